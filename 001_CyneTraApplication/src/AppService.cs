@@ -1,0 +1,143 @@
+using Prism.Events;
+using CyneTra.Core.Info;
+using CyneTra.Core.Utl;
+using System.IO;
+using System.Windows;
+using System.Runtime.InteropServices;
+
+namespace CyneTra.Application
+{
+    public class AppService : BaseService, IAppService
+    {
+
+        #region Attributes
+
+        /// <summary>
+        /// Gets or sets application information
+        /// </summary>
+        public AppInfo AppInfo { get; set; }
+        private IEventAggregator m_pEventAggregator;
+        /// <summary>
+        /// Holds the most recently constructed instance; GetInstance returns null until a
+        /// constructor has run.
+        /// </summary>
+        private static AppService m_pService;
+
+        public static AppService GetInstance()
+        {
+            return m_pService;
+        }
+
+        nint m_pEngineDll = nint.Zero;
+        nint m_pMKLDll = nint.Zero;
+        nint m_pSWMMEngineDll = nint.Zero;
+        nint m_pMSXEngineDll = nint.Zero;
+        #endregion
+        #region CONSTRUCT - DESTRUCT
+
+
+        /// <summary>
+        /// COnstruct the service and instantiate AppInfo
+        /// </summary>
+        /// <param name="eventAggregator">Event aggregator</param>
+        public AppService(IEventAggregator eventAggregator)
+        {
+            AppInfo = new AppInfo();
+            m_pEventAggregator = eventAggregator;
+            m_pService = this;
+        }
+
+        /// <summary>
+        /// To construct the service in XAML - there is an error otherwize
+        /// </summary>
+        public AppService()
+        {
+            AppInfo = new AppInfo();
+            m_pService = this;
+        }
+
+        public void SetAppHome(string sPath)
+        {
+            AppInfo.AppHome = sPath;
+        }
+
+        public string GetAppHome()
+        {
+            if (AppInfo == null)
+                return "";
+            return AppInfo.AppHome;
+        }
+
+        public string GetLogoFile()
+        {
+            if (AppInfo == null)
+                return "";
+            string sPath = Path.Combine(AppInfo.AppHome, "Bin\\Evrelor-Logo.svg");
+            return sPath;
+        }
+
+        /// <summary>
+        /// Load the engine dlls
+        /// </summary>
+        /// <returns></returns>
+        public bool LoadDlls()
+        {
+            if (AppInfo == null)
+                return false;
+            bool bRes = false;
+            string sPath = AppInfo.AppHome + "\\Bin\\TwinWater.dll";
+            if (!File.Exists(sPath))
+            {
+                MessageBox.Show(sPath + " doesn't exist.");
+                return bRes;
+            }
+            // The handle is only requested while still zero, so repeated calls reuse the loaded
+            // engine instead of loading it again; a failed load leaves it zero and the next call
+            // retries.
+            if (m_pEngineDll == nint.Zero)
+                m_pEngineDll = WinAPI.LoadLibrary(sPath);
+            if (m_pEngineDll == nint.Zero)
+            {
+                // GetLastWin32Error reads the error code left by the failed LoadLibrary, so
+                // nothing else may run between the two calls.
+                MessageBox.Show("Could not load " + sPath + "." + Marshal.GetLastWin32Error().ToString());
+                return bRes;
+            }
+
+            var sPathMKL = AppInfo.AppHome + "\\Bin\\mkl_rt.2.dll";
+            // The result of this load is not checked: a missing or failing library here neither
+            // stops loading nor shows a message.
+            if (m_pMKLDll == nint.Zero)
+                m_pMKLDll = WinAPI.LoadLibrary(sPathMKL);
+
+
+            sPath = AppInfo.AppHome + "\\Bin\\TwinSWMM.dll";
+            if (!File.Exists(sPath))
+            {
+                // A missing SWMM engine makes the method return false without any message, unlike
+                // the main engine.
+                return bRes;
+            }
+            if (m_pSWMMEngineDll == nint.Zero)
+            {
+                m_pSWMMEngineDll = WinAPI.LoadLibrary(sPath);
+            }
+            if (m_pSWMMEngineDll == nint.Zero)
+            {
+                MessageBox.Show("Could not load " + sPath + "." + Marshal.GetLastWin32Error().ToString());
+                return bRes;
+            }
+
+            sPath = AppInfo.AppHome + "\\Bin\\TwinMSX.dll";
+            // The MSX engine is optional: when absent or failing to load, the method still returns
+            // true.
+            if (File.Exists(sPath))
+            {
+                if (m_pMSXEngineDll == nint.Zero)
+                    m_pMSXEngineDll = WinAPI.LoadLibrary(sPath);
+            }
+            return true;
+        }
+    }
+    #endregion
+}

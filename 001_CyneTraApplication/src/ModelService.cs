@@ -1,0 +1,1189 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Threading;
+using Prism.Events;
+using Prism.Regions;
+using CyneTra.Application;
+using CyneTra.Application.Engine;
+using CyneTra.Core.Calibration;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using CyneTra.Core.SWMM;
+using CyneTra.Core.Water;
+using CyneTra.Core.Events;
+using CyneTra.EntityFrameworkCore;
+using SQLitePCL;
+
+namespace CyneTra.Application
+{
+    /// <summary>
+    /// Hydraulic model
+    /// </summary>
+    public partial class ModelService : BaseService, IModelService
+    {
+        #region Member Variables
+        private WaterModelInfo m_pModelInfo;
+        private SWMMModelInfo m_pSwmmModelInfo;
+        /// <summary>
+        /// Starts at 1 and is bumped whenever a different model instance is assigned. Consumers
+        /// compare ContextRevision values to tell that the model was swapped. Interlocked keeps the
+        /// 64-bit update and read atomic across threads. The swap itself and the bump are two
+        /// separate steps.
+        /// </summary>
+        private long m_contextRevision = 1;
+        public ProgressStatusInfo ProgressStatusInfo { get; set; } = null;
+
+        /// <summary>
+        /// Holds 11 slots, each null until something assigns a list.
+        /// </summary>
+        public List<TMDataPoint>[] m_pTelemetryDataList = new List<TMDataPoint>[11];
+
+        // Save a database context, for read and write
+        private CyneTraDbContext m_pDBContext = null;
+
+        private IEventAggregator m_pEventAggregator;
+
+        private static ModelService m_pService;
+        #endregion
+
+        #region Read-Write properties
+
+        /// <summary>
+        /// Hydraulic model
+        /// </summary>
+        public WaterModelInfo ModelInfo
+        {
+            get { return m_pModelInfo; }
+            set
+            {
+                // Only a change of reference bumps the revision. Reassigning the same instance, or
+                // editing it in place, leaves ContextRevision unchanged.
+                if (!ReferenceEquals(m_pModelInfo, value))
+                    Interlocked.Increment(ref m_contextRevision);
+                m_pModelInfo = value;
+            }
+        }
+
+        /// <summary>
+        /// SWMM model
+        /// </summary>
+        public SWMMModelInfo SWMMModelInfo
+        {
+            get
+            {
+                return m_pSwmmModelInfo;
+            }
+            set
+            {
+                if (!ReferenceEquals(m_pSwmmModelInfo, value))
+                    Interlocked.Increment(ref m_contextRevision);
+                m_pSwmmModelInfo = value;
+            }
+        }
+
+        /// <summary>
+        /// Atomic read that pairs with the Interlocked.Increment calls in the two model setters.
+        /// </summary>
+        public long ContextRevision => Interlocked.Read(ref m_contextRevision);
+
+        /// <summary>
+        /// Asset Table Info
+        /// </summary>
+        public InfoTables InfoTables { get; set; }
+
+        /// <summary>
+        /// Coordinates the native SWMM worker.
+        /// </summary>
+        public NativeWorkSlot NativeWork { get; }
+
+        #endregion
+
+        #region Method
+
+        /// <summary>
+        /// Returns null until a ModelService has been constructed.
+        /// </summary>
+        public static ModelService GetInstance()
+        {
+            return m_pService;
+        }
+
+        /// <summary>
+        /// Initialization
+        /// </summary>
+        /// <param name="eventAggregator">Event Aggregator</param>
+        public ModelService(IEventAggregator eventAggregator)
+        {
+            // The slot asks this predicate, so a run owning the current progress status is not
+            // blocked by itself.
+            NativeWork = new NativeWorkSlot(IsOtherNativeWorkerBusy);
+            m_pEventAggregator = eventAggregator;
+            // The most recently constructed service becomes the shared instance returned by
+            // GetInstance.
+            m_pService = this;
+        }
+
+        public ModelService()
+        {
+            NativeWork = new NativeWorkSlot(IsOtherNativeWorkerBusy);
+            m_pService = this;
+        }
+
+        /// <summary>
+        /// Another native job counts as busy only when the current progress status has a busy
+        /// worker and that status is not the caller's own. A null status or worker means not busy.
+        /// </summary>
+        private bool IsOtherNativeWorkerBusy(ProgressStatusInfo owner)
+        {
+            ProgressStatusInfo current = ProgressStatusInfo;
+            return current?.Worker?.IsBusy == true && !ReferenceEquals(current, owner);
+        }
+
+        public IEventAggregator EventAggregator
+        {
+            get
+            {
+                return m_pEventAggregator;
+            }
+        }
+
+        /// <summary>
+        /// The context is created once and reused. It keeps the connection string read on the first
+        /// call, so later project changes are not picked up here.
+        /// </summary>
+        private CyneTraDbContext GetDBContext()
+        {
+            if (m_pDBContext == null)
+            {
+                m_pDBContext = new CyneTraDbContext(ProjectService.GetInstance().GetProjectDBConnectionString());
+
+                // The SQLite native provider is selected before Create runs the first database
+                // operation.
+                raw.SetProvider(new SQLite3Provider_e_sqlite3());
+                m_pDBContext.Create();
+            }
+
+            return m_pDBContext;
+        }
+
+        /// <summary>
+        /// Get asset info table
+        /// </summary>
+        /// <param name="nAssetType"></param>
+        /// <returns>Asset info table</returns>
+        public InfoTable GetInfoTable(int nAssetType)
+        {
+            if (InfoTables == null) return null;
+
+            return InfoTables.InfoTable(nAssetType);
+        }
+
+        /// <summary>
+        /// Delete element from asset info table
+        /// </summary>
+        /// <param name="nAssetType"></param>
+        /// <param name="sID"></param>
+        public void RemoveInfoTableELm(int nAssetType, string sID)
+        {
+            // Null or empty IDs are ignored silently.
+            if (string.IsNullOrEmpty(sID)) return;
+
+            InfoTable pTable = GetInfoTable(nAssetType);
+            if (pTable == null || pTable.ElmInfos == null) return;
+
+            if (!pTable.ElmInfos.ContainsKey(sID)) return;
+
+            pTable.ElmInfos.Remove(sID);
+        }
+
+        /// <summary>
+        /// Hashset, key is ID
+        /// </summary>
+        /// <param name="nAssetType"></param>
+        /// <param name="pIDSet"></param>
+        public void RemoveInfoTableELm(int nAssetType, HashSet<string> pIDSet)
+        {
+            // A null set does nothing. Empty or unknown IDs in the set are skipped one by one.
+            if (pIDSet == null) return;
+
+            InfoTable pTable = GetInfoTable(nAssetType);
+            if (pTable == null || pTable.ElmInfos == null) return;
+
+            foreach (string sID in pIDSet)
+            {
+                if (string.IsNullOrEmpty(sID)) continue;
+
+                if (!pTable.ElmInfos.ContainsKey(sID)) continue;
+
+                pTable.ElmInfos.Remove(sID);
+            }
+        }
+
+        /// <summary>
+        /// Convert element infomate from some asset to another asset
+        /// </summary>
+        /// <param name="nAssetType"></param>
+        /// <param name="nToAssetType"></param>
+        /// <param name="sID"></param>
+        public void ConvertInfoTableELm(int nAssetType, int nToAssetType, string sID)
+        {
+            if (string.IsNullOrEmpty(sID)) return;
+
+            InfoTable pTable = GetInfoTable(nAssetType);
+            if (pTable == null || pTable.ElmInfos == null) return;
+
+            if (!pTable.ElmInfos.ContainsKey(sID)) return;
+
+            ElementInfo pElm = pTable.ElmInfos[sID];
+            if (pElm == null) return;
+
+            if (pElm.ElmInfo != null)
+            {
+                InfoTable pTo = GetInfoTable(nToAssetType);
+                if (pTo != null && pTo.TableInfo != null)
+                {
+                    List<CyneTra.Core.Info.FieldInfo> fList = pTo.TableInfo.Fields;
+                    if (fList != null && fList.Count > 0)
+                    {
+                        ElementInfo pElmTo = new ElementInfo();
+                        pElmTo.ElmInfo = new Dictionary<string, object>();
+
+                        foreach (CyneTra.Core.Info.FieldInfo info in fList)
+                        {
+                            // Only fields in the target table's schema that also exist on the
+                            // source element are copied. Other source fields are dropped.
+                            if (pElm.ElmInfo.ContainsKey(info.Name)) pElmTo.ElmInfo[info.Name] = pElm.ElmInfo[info.Name];
+                        }
+
+                        if (pTo.ElmInfos == null) pTo.ElmInfos = new Dictionary<string, ElementInfo>();
+
+                        // An existing target entry with the same ID is replaced.
+                        pTo.ElmInfos[sID] = pElmTo;
+                    }
+                }
+            }
+
+            // The source entry is removed even when nothing was copied, for example when the
+            // target table or its field list is missing or empty. Only a null source element
+            // returns early and keeps the entry.
+            pTable.ElmInfos.Remove(sID);
+        }
+
+        /// <summary>
+        /// Publish run model command event
+        /// </summary>
+        /// <param name="pCmdInfo"></param>
+        public void RunModelCmd(ModelCmdInfo pCmdInfo)
+        {
+            // Requires the constructor that takes an event aggregator; the parameterless one
+            // leaves it null.
+            OnModelCmdEvent onModelCmd = this.m_pEventAggregator.GetEvent<OnModelCmdEvent>();
+            onModelCmd.Publish(pCmdInfo);
+        }
+
+        /// <summary>
+        /// For Model Calibration module, simulation for subcatchment sensitivity
+        /// </summary>
+        /// <param name="inpFile"></param>
+        /// <param name="pPChanges"></param>
+        /// <param name="sOutfile"></param>
+        /// <returns></returns>
+        public bool RunSubcatchSensitivityModel(string inpFile, double[] pPChanges, string sOutfile = "")
+        {
+            bool mFlowOpend = false;
+
+            try
+            {
+                string sPath = inpFile;
+
+                // Paths come from replacing every ".inp" occurrence in the string. For example,
+                // a.inp gives a.rpt and a.out. With an explicit out file such as x.out, the report
+                // goes beside it as x.rpt.
+                string sReportFile = sPath.Replace(".inp", ".rpt");
+                string sOutFile = sOutfile;
+
+                if (string.IsNullOrEmpty(sOutFile))
+                {
+                    sOutFile = sPath.Replace(".inp", ".out");
+                }
+                else
+                {
+                    sReportFile = sOutFile.Replace(".out", ".rpt");
+                }
+
+                SWMMErrorCode nErrCode = SWMMEngineAPI.swmm_open(inpFile, sReportFile, sOutFile, this.ProgressRun);
+                if (nErrCode != SWMMErrorCode.NOError)
+                {
+                    // When open fails the engine is not closed, and the report is shown in
+                    // Notepad.
+                    mFlowOpend = false;
+
+                    OpenReport(sReportFile);
+
+                    return false;
+                }
+
+                mFlowOpend = true;
+
+                // pPChanges must hold at least 8 entries. Fractions become percentages, so 0.1
+                // becomes 10. A shorter array throws, and the catch block shows the message.
+                double[] rValueChanges = new double[8];
+
+                for (int i = 0; i < 8; i++)
+                {
+                    rValueChanges[i] = pPChanges[i] * 100;
+                }
+
+                nErrCode = SWMMEngineAPI.swmm_setSubcatchValue(rValueChanges);
+
+                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
+
+                if (nErrCode == SWMMErrorCode.NOError)
+                {
+                    nErrCode = SWMMEngineAPI.swmm_solve();
+                }
+
+                // swmm_end runs whether start or solve failed. swmm_close then follows in finally,
+                // only after a successful open.
+                SWMMEngineAPI.swmm_end();
+
+                if (nErrCode != SWMMErrorCode.NOError)
+                {
+                    return false;
+                }
+
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+                return false;
+            }
+            finally
+            {
+                // Closing is tied to a successful open, so a failed open is not closed twice.
+                if (mFlowOpend) SWMMEngineAPI.swmm_close();
+            }
+        }
+
+        /// <summary>
+        /// For Model Calibration module, simulation for RDII Model parameter sensitivity
+        /// </summary>
+        /// <param name="inpFile"></param>
+        /// <param name="rRTKValues"></param>
+        /// <param name="rAreaChange"></param>
+        /// <param name="sOutfile"></param>
+        /// <returns></returns>
+        public bool RunRDIISensitivityModel(string inpFile, double[] rRTKValues, double rAreaChange, string sOutfile = "")
+        {
+            bool mFlowOpend = false;
+
+            try
+            {
+                string sPath = inpFile;
+
+                string sReportFile = sPath.Replace(".inp", ".rpt");
+                string sOutFile = sOutfile;
+
+                if (string.IsNullOrEmpty(sOutFile))
+                {
+                    sOutFile = sPath.Replace(".inp", ".out");
+                }
+                else
+                {
+                    sReportFile = sOutFile.Replace(".out", ".rpt");
+                }
+
+                SWMMErrorCode nErrCode = SWMMEngineAPI.swmm_open(inpFile, sReportFile, sOutFile, this.ProgressRun);
+                if (nErrCode != SWMMErrorCode.NOError)
+                {
+                    mFlowOpend = false;
+
+                    OpenReport(sReportFile);
+
+                    return false;
+                }
+
+                mFlowOpend = true;
+
+                // rRTKValues is read as a 3x3 block in rows and passed column by column. Input
+                // order i0..i8 becomes i0,i3,i6,i1,i4,i7,i2,i5,i8. At least 9 entries are
+                // required.
+                double[] rValues = new double[9];
+
+                rValues[0] = rRTKValues[0];
+                rValues[1] = rRTKValues[3];
+                rValues[2] = rRTKValues[6];
+
+                rValues[3] = rRTKValues[1];
+                rValues[4] = rRTKValues[4];
+                rValues[5] = rRTKValues[7];
+
+                rValues[6] = rRTKValues[2];
+                rValues[7] = rRTKValues[5];
+                rValues[8] = rRTKValues[8];
+
+                // A fraction becomes a percentage, so 0.25 becomes 25.
+                double rAreaPercent = rAreaChange * 100;
+
+                nErrCode = SWMMEngineAPI.swmm_setRTKValues(rValues, rAreaPercent);
+
+                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
+
+                if (nErrCode == SWMMErrorCode.NOError)
+                {
+                    nErrCode = SWMMEngineAPI.swmm_solve();
+                }
+
+                SWMMEngineAPI.swmm_end();
+
+                if (nErrCode != SWMMErrorCode.NOError)
+                {
+                    return false;
+                }
+
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+                return false;
+            }
+            finally
+            {
+                if (mFlowOpend) SWMMEngineAPI.swmm_close();
+            }
+        }
+
+        /// <summary>
+        /// SWMM Engine run, analysis model(or 1D and 2D)
+        /// </summary>
+        /// <param name="inpFile"></param>
+        /// <returns></returns>
+        public bool RunSWMMModel(string inpFile, string sOutfile = "", string s2DDirectory = "", int nRainOnMesh = 1, SteadyStateType nSteadyStateType = SteadyStateType.None)
+        {
+            return RunSWMMModelCore(inpFile, sOutfile, s2DDirectory, nRainOnMesh, nSteadyStateType, null, false);
+        }
+
+        /// <summary>
+        /// SWMM Engine run, analysis model(or 1D and 2D), reporting progress
+        /// through the given progress status.
+        /// </summary>
+        public bool RunSWMMModel(ProgressStatusInfo progressStatusInfo, string inpFile, string sOutfile = "", string s2DDirectory = "", int nRainOnMesh = 1, SteadyStateType nSteadyStateType = SteadyStateType.None)
+        {
+            return RunSWMMModelCore(inpFile, sOutfile, s2DDirectory, nRainOnMesh, nSteadyStateType, progressStatusInfo, true);
+        }
+
+        private bool RunSWMMModelCore(string inpFile, string sOutfile, string s2DDirectory,
+            int nRainOnMesh, SteadyStateType nSteadyStateType, ProgressStatusInfo progressStatusInfo, bool useExactProgress)
+        {
+            bool mFlowOpend = false;
+
+            try
+            {
+                string sPath = inpFile;
+
+                string sReportFile = sPath.Replace(".inp", ".rpt");
+                string sOutFile = sOutfile;
+
+                if (string.IsNullOrEmpty(sOutFile))
+                {
+                    sOutFile = sPath.Replace(".inp", ".out");
+                }
+                else
+                {
+                    sReportFile = sOutFile.Replace(".out", ".rpt");
+                }
+
+                // Previous continuity errors are cleared first, so a failed run does not leave the
+                // last run's values showing.
+                if (SWMMModelInfo != null) SWMMModelInfo.ResetContinuityError();
+
+                SWMMErrorCode nErrCode = SWMMErrorCode.NOError;
+
+                // The exact-progress path uses a callback created for the given progress status.
+                EngineCallback.ProgressCallbackCancel progressCallback = useExactProgress
+                    ? CreateProgressCallback(progressStatusInfo)
+                    : ProgressRun;
+
+                // An empty 2D directory means a 1D run. Peak and Full steady state use the peak
+                // runner. nRainOnMesh only matters for the 2D run.
+                if (string.IsNullOrEmpty(s2DDirectory))
+                {
+                    if (nSteadyStateType == SteadyStateType.Peak || nSteadyStateType == SteadyStateType.Full)
+                        nErrCode = SWMMEngineAPI.swmm_peakrun(inpFile, sReportFile, sOutFile, progressCallback);
+                    else
+                        nErrCode = SWMMEngineAPI.swmm_run(inpFile, sReportFile, sOutFile, progressCallback);
+
+                }
+                else
+                {
+                    // 1D and 2D
+                    nErrCode = SWMMEngineAPI.swmm_2drun(inpFile, sReportFile, sOutFile, s2DDirectory, nRainOnMesh, progressCallback);
+                }
+
+                if (nErrCode != SWMMErrorCode.NOError)
+                {
+                    mFlowOpend = false;
+
+                    OpenReport(sReportFile);
+
+                    return false;
+                }
+
+                float rRunoffError = 0;
+                float rFlowError = 0;
+                float rQualError = 0;
+
+                // If this query fails, the errors stay at their reset values, and the run still
+                // reports success.
+                nErrCode = SWMMEngineAPI.swmm_getMassBalErr(out rRunoffError, out rFlowError, out rQualError);
+
+                if (nErrCode == SWMMErrorCode.NOError)
+                {
+                    // Save mass balance error
+                    if (SWMMModelInfo != null)
+                    {
+                        // Rounded to three decimals, so 1.23456 becomes 1.235.
+                        SWMMModelInfo.ErrRunoff = (float)Math.Round(rRunoffError, 3);
+                        SWMMModelInfo.ErrFlow = (float)Math.Round(rFlowError, 3);
+                        SWMMModelInfo.ErrQuality = (float)Math.Round(rQualError, 3);
+                    }
+                }
+
+                // The SWMM engine is not closed here, its state remains in memory.
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+
+                return false;
+            }
+            finally
+            {
+            }
+        }
+
+        /// <summary>
+        /// Every message starts with "Error Code N: ". Ok and codes without a case return just that
+        /// prefix.
+        /// </summary>
+        private static string GetMsxRunErrorMessage(MSXErrorCode nErrCode)
+        {
+            // This routine returns an appropriate error message for the input error code
+            string sError = "Error Code " + ((int)nErrCode).ToString() + ": ";
+
+            switch (nErrCode)
+            {
+                case MSXErrorCode.Ok: break;      // No error
+                case MSXErrorCode.Err200: sError += "Cannot read EPANET-MSX file."; break;  // Cannot read EPANET-MSX file
+                case MSXErrorCode.Err501: sError += "insufficient memory available."; break;  // Insufficient memory available
+                case MSXErrorCode.Err502: sError += "no EPANET data file supplied."; break;  // No EPANET data file supplied
+                case MSXErrorCode.Err503: sError += "could not open MSX input file."; break;  // Could not open EPANET-MSX file
+                case MSXErrorCode.Err504: sError += "could not open hydraulic results file."; break;  // Hydraulic results file could not be opened
+                case MSXErrorCode.Err505: sError += "could not read hydraulic results file."; break;   // Could not read hydraulic results file
+                case MSXErrorCode.Err506: sError += "could not read MSX input file."; break;   // Could not read EPANET-MSX input file
+                case MSXErrorCode.Err507: sError += "too few pipe reaction expressions."; break;   // Incorrect number of expressions in pipe reaction function
+                case MSXErrorCode.Err508: sError += "too few tank reaction expressions."; break;   // Incorrect number of expressions in tank reaction function
+                case MSXErrorCode.Err509: sError += "could not open differential equation solver."; break;  // Could not open differential equation solver
+                case MSXErrorCode.Err510: sError += "could not open algebraic solver."; break;    // Could not open algebraic solver
+                case MSXErrorCode.Err511: sError += "could not open binary results file."; break;  // Binary results file could not be opened
+                case MSXErrorCode.Err512: sError += "read/write error on binary results file."; break; // Read/write error on binary results file
+                case MSXErrorCode.Err513: sError += "could not integrate reaction rate expressions."; break;  // Could not solve for reaction rates
+                case MSXErrorCode.Err514: sError += "could not solve reaction equilibrium expressions."; break;   // Could not solve for reaction equilibrium
+                case MSXErrorCode.Err515: sError += "reference made to an unknown type of object."; break;   // Reference made to an unknown type of object
+                case MSXErrorCode.Err516: sError += "reference made to an illegal object index."; break;   // Reference made to an undefined object index
+                case MSXErrorCode.Err517: sError += "reference made to an undefined object ID."; break;   // Reference made to an undefined object ID label
+                case MSXErrorCode.Err518: sError += "invalid property values were specified."; break; // Invalid property values were read
+                case MSXErrorCode.Err519: sError += "an MSX project was not opened."; break;  // An MSX project has not been opened
+                case MSXErrorCode.Err520: sError += "an MSX project is already opened."; break;   // An MSX project is already opened
+                case MSXErrorCode.Err521: sError += "could not open MSX report file."; break;     // Could not open the MSX report file
+                case MSXErrorCode.Err522: sError += "could not compile chemistry functions."; break; // Could not compile the MSX chemistry functions
+                case MSXErrorCode.Err523: sError += "could not load functions from compiled chemistry file."; break;  // Could not load functions from the compiled MSX chemistry functions file
+                case MSXErrorCode.Err524: sError += "illegal math operation."; break;         // Illegal math operation
+            }
+            return sError;
+        }
+
+        /// <summary>
+        /// Water distribution engine run, analysis multi-species Water Quality model
+        /// </summary>
+        /// <param name="msxFile"></param>
+        /// <param name="sOutfile"></param>
+        /// <param name="sCompilerPath"></param>
+        /// <param name="sErrMsg"></param>
+        /// <returns></returns>
+        public bool RunMSXModel(string msxFile, string sOutfile, string sCompilerPath, ref string sErrMsg)
+        {
+            sErrMsg = "";
+
+            bool mFlowOpend = false;
+            bool msxOpened = false;
+
+            try
+            {
+                // The network file sits beside the MSX file with an .inp extension. With an
+                // explicit out file r.out, MSX results go to r.msxout and the report to r.msxrpt.
+                string inpFile = msxFile.Replace(".msx", ".inp");
+                string sReportFile = msxFile.Replace(".msx", ".msxrpt");
+
+                string sOutFile = sOutfile;
+                string sBinFile = sOutfile;
+
+                if (string.IsNullOrEmpty(sOutFile))
+                {
+                    sOutFile = msxFile.Replace(".msx", ".msxout");
+                }
+                else
+                {
+                    sBinFile = sOutFile.Replace(".out", ".msxout");
+                    sReportFile = sOutFile.Replace(".out", ".msxrpt");
+                }
+
+                // Open water quality model file
+                ErrorCode nErrCode = WaterEngineAPI.ENopen(inpFile, sReportFile, sOutFile, this.ProgressRun, 1);
+
+                if (nErrCode != ErrorCode.NO_ERROR)
+                {
+                    // On a failed open, the report is written and the project closed right here,
+                    // because finally only closes when the open succeeded.
+                    WaterEngineAPI.ENreport();
+                    WaterEngineAPI.ENclose();
+
+                    mFlowOpend = false;
+
+                    OpenReport(sReportFile);
+
+                    ServiceModule.ShowMsg("Unable to read inp file. " + ModelService.GetRunErrorMessage(nErrCode), MessageCategory.Warning, nErrCode);
+
+                    return false;
+                }
+
+                mFlowOpend = true;
+
+                float quality = 0.0F;
+                float _lcon = 0.0F;
+                float loss = 0.0F;
+
+                // Open MSX file
+                MSXErrorCode msxErrCode = MSXEngineAPI.MSXopen(msxFile, this.ProgressRun);
+
+                if (msxErrCode != MSXErrorCode.Ok)
+                {
+                    MSXEngineAPI.MSXreport();
+                    // MSX is closed here and msxOpened stays false, so finally does not close it a
+                    // second time.
+                    MSXEngineAPI.MSXclose();
+
+                    OpenReport(sReportFile);
+                    sErrMsg = GetMsxRunErrorMessage(msxErrCode);
+                    return false;
+                }
+
+                msxOpened = true;
+
+                // Solve hydraulics
+                msxErrCode = MSXEngineAPI.MSXsolveH();
+
+                if (msxErrCode != MSXErrorCode.Ok)
+                {
+                    MSXEngineAPI.MSXreport();
+
+                    OpenReport(sReportFile);
+                    sErrMsg = GetMsxRunErrorMessage(msxErrCode);
+                    return false;
+                }
+
+                // Solve water quality
+                msxErrCode = MSXEngineAPI.MSXsolveQ();
+
+                if (msxErrCode != MSXErrorCode.Ok)
+                {
+                    MSXEngineAPI.MSXreport();
+
+                    OpenReport(sReportFile);
+                    sErrMsg = GetMsxRunErrorMessage(msxErrCode);
+                    return false;
+                }
+
+                // The report is written only after both hydraulics and quality were solved.
+                msxErrCode = MSXEngineAPI.MSXreport();
+
+                if (msxErrCode != MSXErrorCode.Ok)
+                {
+                    sErrMsg = GetMsxRunErrorMessage(msxErrCode);
+                    return false;
+                }
+
+                msxErrCode = MSXEngineAPI.MSXsaveoutfile(sBinFile);
+
+                if (msxErrCode != MSXErrorCode.Ok)
+                {
+                    sErrMsg = GetMsxRunErrorMessage(msxErrCode);
+                    return false;
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                sErrMsg = ex.Message;
+
+                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+                return false;
+            }
+            finally
+            {
+                // Close in reverse order of opening: MSX first, then the network it depends on.
+                if (msxOpened) MSXEngineAPI.MSXclose();
+
+                if (mFlowOpend) WaterEngineAPI.ENclose();
+            }
+        }
+
+        /// <summary>
+        /// Launch System Safety module using its command event.
+        /// </summary>
+        public void LuanchSystemSafety()
+        {
+            // A missing model is replaced with an empty one so FireflowOption can be published.
+            // Going through the property setter also bumps ContextRevision.
+            if (ModelInfo == null) ModelInfo = new WaterModelInfo();
+            OnSystemSafetyEvent eventOnSystemSafety = this.m_pEventAggregator.GetEvent<OnSystemSafetyEvent>();
+            eventOnSystemSafety.Publish(ModelInfo.FireflowOption);
+        }
+
+        /// <summary>
+        /// Hydraulic model run error mesage
+        /// </summary>
+        /// <param name="nErrCode"></param>
+        /// <returns></returns>
+        public static string GetRunErrorMessage(ErrorCode nErrCode)
+        {
+            // Codes without a case fall back to the numeric text. Engine warnings carry a
+            // "WARNING:" prefix, unlike the numbered errors.
+            string sError = "Error Code: " + ((int)nErrCode).ToString();
+
+            switch (nErrCode)
+            {
+                case ErrorCode.NO_ERROR:
+                    sError = "No error.";
+                    break;
+                case ErrorCode.UNBALANCED:
+                    sError = "WARNING: System hydraulically unbalanced.";
+                    break;
+                case ErrorCode.UNSTABLE:
+                    sError = "WARNING: System may be hydraulically unstable";
+                    break;
+                case ErrorCode.DISCONNECTED:
+                    sError = "WARNING: System disconnected.";
+                    break;
+                case ErrorCode.PUMPS_FLOW_LIMIT:
+                    sError = "WARNING: Pumps cannot deliver enough flow or head.";
+                    break;
+                case ErrorCode.VALVES_FLOW_LIMIT:
+                    sError = "WARNING: Valves cannot deliver enough flow.";
+                    break;
+                case ErrorCode.NEGATIVE_PRESSURES:
+                    sError = "WARNING: System has negative pressures.";
+                    break;
+                case ErrorCode.NO_MEMORY:
+                    sError = "System Error 101: insufficient memory available.";
+                    break;
+                case ErrorCode.NO_HYD_DATA:
+                    sError = "System Error 102: no network data available.";
+                    break;
+                case ErrorCode.HYD_NOT_INIT:
+                    sError = "System Error 103: hydraulics not initialized.";
+                    break;
+                case ErrorCode.NO_HYD_FOR_WQ:
+                    sError = "System Error 104: no hydraulics for water quality analysis.";
+                    break;
+                case ErrorCode.WQ_NOT_INIT:
+                    sError = "System Error 105: water quality not initialized.";
+                    break;
+                case ErrorCode.NO_RESULTS_TO_REPORT:
+                    sError = "System Error 106: no results saved to report on.";
+                    break;
+                case ErrorCode.USING_HYD_FILE:
+                    sError = "System Error 107: hydraulics supplied from external file.";
+                    break;
+                case ErrorCode.CANT_USE_HYD_FILE:
+                    sError = "System Error 108: cannot use external file while hydraulics solver is active.";
+                    break;
+                case ErrorCode.NO_CHG_TIME_PARAM:
+                    sError = "System Error 109: cannot change time parameter when solver is active.";
+                    break;
+                case ErrorCode.ERR_NET_SOLVER:
+                    sError = "System Error 110: cannot solve network hydraulic equations.";
+                    break;
+                case ErrorCode.ERR_QA_SOLVER:
+                    sError = "System Error 120: cannot solve water quality transport equations.";
+                    break;
+                case ErrorCode.ERR_INP_FILE:
+                    sError = "Input Error 200: one or more errors in input file.";
+                    break;
+                case ErrorCode.ERR_INP_NUMBER:
+                    sError = "Input Error 201: syntax error.";
+                    break;
+                case ErrorCode.ERR_INP_KEYWORD:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_NODE_REF:
+                    sError = "Input Error 203: refers to undefined node";
+                    break;
+                case ErrorCode.ERR_INP_LINK_REF:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_CURVE_REF:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_CONTROL_RULES:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_RULE_CLAUSE:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_PATTERN_REF:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_QUALITY:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_SOURCE:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_REACTION:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_MIXING:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_ENERGY:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_TIME:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_OPTION:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_COORDINATES:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_PUMP_DATA:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_VALVE_TANK:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_VALVE_CONNECTION:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_SAME_NODES:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_INSUFFIC:
+                    sError = "Input Error 223: not enough nodes in network";
+                    break;
+                case ErrorCode.ERR_INP_DUP_ID:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WRONG_DATA_TYPE:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_TANK_LEVELS:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_HEAD_CURVE:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_CURVE_X:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_NET_UNBALANCED:
+                    sError = "Input Error 233: network has unconnected nodes.";
+                    break;
+                case ErrorCode.ERR_INP_CURVE_DATA:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_DATA_TYPE:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_INITFLOW:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_DIR_INVALID:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_REPORT:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_LINE8:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_OBJECT_SYNTX:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_TERM_SYNTX:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_REACTION_KEYWORD:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_REACTION_SYNTX:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_REACTION_PARAM_SYNTX:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_EXPRESSION_TOKENS:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_EXPRESSION_PARENTH:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_CONSTANT_MISPLACED:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_EXPRESSION_NUMBER:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_INP_WQ_EXPRESSION_MIXED:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_BINARY_OPEN:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_HYD_OPEN:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_HYD_MISMATCH:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_HYD_READ:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_SAVE_RESULTS:
+                    sError = "";
+                    break;
+                case ErrorCode.ERR_FILE_SAVE_REPORT:
+                    sError = "";
+                    break;
+            }
+
+            return sError;
+        }
+
+
+        /// <summary>
+        /// Open text file
+        /// </summary>
+        /// <param name="sReportFile"></param>
+        public void OpenReport(string sReportFile)
+        {
+            // A missing report does nothing, and a failure to start Notepad is swallowed.
+            // Disposing the Process only releases its handle; Notepad keeps running and is not
+            // waited for.
+            if (!File.Exists(sReportFile)) return;
+
+            try
+            {
+                // Use ProcessStartInfo class
+                ProcessStartInfo startInfo = new ProcessStartInfo("Notepad.exe", sReportFile);
+
+                using (Process folderProcess = Process.Start(startInfo))
+                {
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Upgrade EPANET model artifacts to the version supported by the current engine.
+        /// </summary>
+        /// <param name="inpFile">Original EPANET inp file path.</param>
+        /// <returns>Whether the upgrade succeeded.</returns>
+        public bool UpgradeEPANETFile(string inpFile, string sOutputFile = "")
+        {
+            bool mFlowOpend = false;
+
+            try
+            {
+                string sReportFile = inpFile.Replace(".inp", ".rpt");
+                string sBinFile = inpFile.Replace(".inp", ".out");
+                // The backup is named from the input path, so a.inp gives a_AquaTwinBackup.inp.
+                string sBackupFile = inpFile.Replace(".inp", "_AquaTwinBackup.inp");
+
+                ErrorCode nErrCode = ErrorCode.NO_ERROR;
+
+                // No progress callback is given; this run only loads and re-saves the file.
+                nErrCode = WaterEngineAPI.ENopen(inpFile, sReportFile, sBinFile, null, 1);
+
+                if (nErrCode != ErrorCode.NO_ERROR)
+                {
+                    // On a failed open the engine is closed here, because finally only closes
+                    // after a successful open.
+                    WaterEngineAPI.ENclose();
+                    mFlowOpend = false;
+
+                    ServiceModule.ShowMsg("Unable to read inp file. " + ModelService.GetRunErrorMessage(nErrCode), MessageCategory.Warning, nErrCode);
+
+                    return false;
+                }
+
+                mFlowOpend = true;
+
+                // The backup is copied before the input is overwritten. File.Copy does not
+                // overwrite, so an existing backup throws, the catch block reports it, and the
+                // input is left unchanged.
+                File.Copy(inpFile, sBackupFile);
+
+                WaterEngineAPI.ENsaveinpfile(inpFile);
+                
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+                return false;
+            }
+            finally
+            {
+                if (mFlowOpend) WaterEngineAPI.ENclose();
+            }
+        }
+
+        /// <summary>
+        /// Read the time series results of one mesh from the 2D output file
+        /// </summary>
+        /// <param name="outputFile"></param>
+        /// <param name="meshIndex"></param>
+        /// <param name="elevation"></param>
+        /// <param name="maxDepth"></param>
+        /// <param name="output"></param>
+        /// <param name="errMessage"></param>
+        /// <param name="flowPrecision"></param>
+        /// <param name="outputPrecision"></param>
+        /// <returns></returns>
+        public bool Read2DOutputTSData(string outputFile, long meshIndex, double elevation, ref double maxDepth, ref List<Dictionary<string, float>> output, ref string errMessage, int flowPrecision = 2, int outputPrecision = 2)
+        {
+            errMessage = "";
+
+            if (!File.Exists(outputFile))
+            {
+                errMessage = "Output file doesn't exist.";
+                return false;
+            }
+
+            // This uses the shared instance's SWMM model, not necessarily this object's.
+            SWMMModelInfo pSwmmModel = GetInstance().SWMMModelInfo;
+            if (pSwmmModel == null)
+            {
+                errMessage = "Digital Twin data is empty.";
+                return false;
+            }
+
+            // FileShare.ReadWrite lets this read succeed while another process still has the
+            // output file open for writing.
+            FileStream pStream = new FileStream(outputFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            BinaryReader pReader = new BinaryReader(pStream);
+
+            try
+            {
+                int nPeriods = pReader.ReadInt32();
+                int nMeshCount = pReader.ReadInt32();
+
+                // Both counts come from the file header. A non-positive value stops here, before
+                // any seek.
+                if (nMeshCount < 1)
+                {
+                    errMessage = "Invalid mesh number.";
+                    return false;
+                }
+
+                if (nPeriods < 1)
+                {
+                    errMessage = "Empty output data.";
+                    return false;
+                }
+
+                // The index is checked against the mesh count stored in the file, not against the
+                // loaded model.
+                if (meshIndex < 0 || meshIndex >= nMeshCount)
+                {
+                    errMessage = $"Invalid mesh index '{meshIndex}'. Valid range is 0 to {nMeshCount - 1}.";
+                    return false;
+                }
+
+                // Records are appended to the caller's list, never cleared, so a reused list keeps
+                // earlier meshes' rows. Null gets a fresh list.
+                if (output == null) output = new List<Dictionary<string, float>>();
+
+                // The buffer is reused for every period. Slots 0, 3, 5, 6, 7 and 8 feed the record
+                // keys; the remaining slots are read only to stay aligned.
+                float[] rValues = new float[9];
+
+                for (int nPeriod = 0; nPeriod < nPeriods; nPeriod++)
+                {
+                    // Header, then per period an 8 byte header and 9 floats per mesh
+                    long nOffset = 8L + nPeriod * (8L + 36L * nMeshCount) + 8L + meshIndex * 9L * 4L;
+                    pStream.Seek(nOffset, SeekOrigin.Begin);
+
+                    for (int i = 0; i < 9; i++)
+                    {
+                        rValues[i] = pReader.ReadSingle();
+                    }
+
+                    Dictionary<string, float> pRecord = new Dictionary<string, float>();
+                    pRecord.Add("Depth", (float)Math.Round(rValues[0], outputPrecision));
+                    pRecord.Add("Velocity", (float)Math.Round(rValues[3], outputPrecision));
+                    // Head is the stored depth plus the elevation passed in by the caller, rounded
+                    // like the other levels. For example, depth 0.35 and elevation 12.1 give
+                    // 12.45.
+                    pRecord.Add("Head", (float)Math.Round(rValues[0] + elevation, outputPrecision));
+                    pRecord.Add("Outflow", (float)Math.Round(rValues[5], flowPrecision));
+                    pRecord.Add("Infiltration", (float)Math.Round(rValues[6], flowPrecision));
+                    pRecord.Add("Rainfall", (float)Math.Round(rValues[7], flowPrecision));
+                    pRecord.Add("Evaporation", (float)Math.Round(rValues[8], flowPrecision));
+
+                    output.Add(pRecord);
+                }
+
+                // maxDepth changes only if this second read succeeds and the result array reaches
+                // meshIndex. Otherwise the caller's value is kept. The method still returns true,
+                // and errMessage may then hold text from this call.
+                if (pSwmmModel.Read2DOutputBinary(outputFile, -1L, true, ref errMessage))
+                {
+                    MeshResult[] pMeshResults = pSwmmModel.MeshResults;
+                    if (pMeshResults != null && pMeshResults.Length > meshIndex) maxDepth = pMeshResults[meshIndex].MD;
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errMessage = ex.Message;
+                return false;
+            }
+            finally
+            {
+                pReader.Close();
+                pStream.Close();
+            }
+        }
+
+        #endregion
+    }
+
+}

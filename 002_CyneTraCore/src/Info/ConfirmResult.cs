@@ -1,0 +1,11 @@
+namespace CyneTra.Core.Info;
+
+/// <summary>
+/// Yes is 0, so a ConfirmResult that is never assigned reads as Yes, not Cancel.
+/// </summary>
+public enum ConfirmResult
+{
+    Yes,
+    No,
+    Cancel
+}

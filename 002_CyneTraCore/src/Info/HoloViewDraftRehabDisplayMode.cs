@@ -1,0 +1,10 @@
+namespace CyneTra.Core.Info;
+
+/// <summary>
+/// Merged is 0, so it is the default display mode.
+/// </summary>
+public enum HoloViewDraftRehabDisplayMode
+{
+    Merged,
+    Individual
+}

@@ -1,0 +1,16 @@
+namespace CyneTra.Core.Info;
+
+/// <summary>
+/// Defines the options for connecting a service lateral to the distribution system.
+/// </summary>
+public enum MeterConnectOption
+{
+    /// <summary>
+    /// Connect the service lateral to the nearest junction node.
+    /// </summary>
+    Junction,
+    /// <summary>
+    /// Connect the service lateral to the nearest pipe.
+    /// </summary>
+    Pipe
+}

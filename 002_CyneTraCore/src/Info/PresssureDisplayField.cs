@@ -1,0 +1,12 @@
+namespace CyneTra.Core.Info;
+
+/// <summary>
+/// Values follow declaration order, with CurrentTime at 0 as the default.
+/// </summary>
+public enum PresssureDisplayField
+{
+    CurrentTime,
+    Min,
+    Max,
+    Avg
+}

@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using CyneTra.Model;
+
+namespace CyneTra.Core.Info
+{
+    public class ProgressStatusInfo
+    {
+
+        public BackgroundWorker Worker { get; set; }
+        public DoWorkEventArgs WorkEventArgs { get; set; }
+        public int NumberToCompute { get; set; } = 0;
+        /// <summary>
+        /// Holds the highest percentage shown so far, so that progress updates can skip values that
+        /// would not move the bar.
+        /// </summary>
+        public int HighestPercentageReached { get; set; } = 0;
+        public string DialogTitle { get; set; } = "Status";
+        public string Message { get; set; } = "Progressing...";
+        public string Status { get; set; } = "";
+        /// <summary>
+        /// Canceled records that a stop was asked for, and Cancelable controls whether the dialog
+        /// lets the user ask.
+        /// </summary>
+        public bool Canceled { get; set; } = false;
+        public bool Cancelable { get; set; } = true;
+        public bool ShowPercentage { get; set; } = true;
+        public int CommendIndex { get; set; } = 0;
+        public bool ToFix { get; set; } = false;
+
+        public object SenderObject { get; set; } = null;
+
+
+        /// <summary>
+        /// Only the title is set here; the worker and its event args must be given before the
+        /// object is used for background work.
+        /// </summary>
+        public ProgressStatusInfo(string sTitle)
+        {
+            DialogTitle = sTitle;
+        
+        }
+
+
+    }
+
+}

@@ -1,0 +1,62 @@
+using CyneTra.Core.Calc;
+using CyneTra.Core.Utl;
+using System;
+using CyneTra.Model;
+
+namespace CyneTra.Core.Info
+{
+    public class SWMMOutageInfo
+    {
+        public string TargetPipe { get; set; } = "";
+        public string OutageTime { get; set; } = "00:00";
+        public double Duration { get; set; } = 12;
+
+        public SWMMOutageInfo()
+        {
+
+        }
+
+
+        /// <summary>
+        /// Returns an empty string when no pipe is set, so callers can add the result to a control
+        /// section without checking it first.
+        /// </summary>
+        public string GetControlStatement()
+        {
+            string sControl = "";
+            if (string.IsNullOrEmpty(TargetPipe))
+                return sControl;
+
+            // OutageTime is turned into hours, so the rule times are in hours; for example "06:30"
+            // gives a start of 6.5 and, with Duration 12, an end of 18.5.
+            double dStartTime = CyneTra.Core.Utl.ModelUtl.GetHours(OutageTime);
+            double dEndTime = dStartTime;
+            // A zero or negative Duration leaves the pipe closed from the start time to the end of
+            // the run, with no reopen rule.
+            if(Duration>0)
+                dEndTime = dStartTime + Duration;
+
+            sControl = "RULE OUTAGE_RULE1" + Environment.NewLine;
+            // ToString uses the current culture, so a comma decimal separator would appear in the
+            // rule text.
+            sControl += "IF SIMULATION TIME >= " + dStartTime.ToString() + Environment.NewLine;
+            if (Duration>0)
+            {
+                sControl += "AND SIMULATION TIME < " + dEndTime.ToString() + Environment.NewLine;
+            }
+            sControl += "THEN CONDUIT " + TargetPipe + " STATUS = CLOSED" + Environment.NewLine;
+            if (Duration>0)
+            { 
+
+                // The second rule reopens the conduit at the end time, which is also where the
+                // first rule's closing window stops.
+                sControl += "RULE OUTAGE_RULE2" + Environment.NewLine;
+                sControl += "IF SIMULATION TIME >= " + dEndTime.ToString() + Environment.NewLine;
+                sControl += "THEN CONDUIT " + TargetPipe + " STATUS = OPEN" + Environment.NewLine;
+            }
+
+            return sControl;
+        }
+
+    }
+}

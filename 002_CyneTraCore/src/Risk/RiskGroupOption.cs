@@ -1,0 +1,10 @@
+namespace CyneTra.Core.Risk;
+
+/// <summary>
+/// GroupField is 0, so it is the default grouping option.
+/// </summary>
+public enum RiskGroupOption
+{
+    GroupField,
+    PoundID
+}

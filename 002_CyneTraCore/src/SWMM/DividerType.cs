@@ -1,0 +1,12 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// CUTOFF is 0, so it is the default divider type.
+/// </summary>
+public enum DividerType
+{
+    CUTOFF,
+    TABULAR,
+    WEIR,
+    OVERFLOW
+}

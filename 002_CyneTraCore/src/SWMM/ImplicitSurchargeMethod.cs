@@ -1,0 +1,10 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// Slot is 0, so it is the default method.
+/// </summary>
+public enum ImplicitSurchargeMethod
+{
+    Slot,
+    Dynamic_Slot
+}

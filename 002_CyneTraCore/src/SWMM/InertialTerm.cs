@@ -1,0 +1,11 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// Keep is 0, so the inertial terms are kept by default.
+/// </summary>
+public enum InertialTerm
+{
+    Keep,
+    Dampen,
+    Ignore
+}

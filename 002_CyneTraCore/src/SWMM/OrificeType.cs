@@ -1,0 +1,10 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// SIDE is 0, so it is the default orifice type.
+/// </summary>
+public enum OrificeType
+{
+    SIDE,
+    BOTTOM
+}

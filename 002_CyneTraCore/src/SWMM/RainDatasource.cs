@@ -1,0 +1,10 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// TIMESERIES is 0, so it is the default rain source.
+/// </summary>
+public enum RainDatasource
+{
+    TIMESERIES,
+    FILE
+}

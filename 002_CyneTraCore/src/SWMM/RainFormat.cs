@@ -1,0 +1,11 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// INTENSITY is 0, so it is the default rain format.
+/// </summary>
+public enum RainFormat
+{
+    INTENSITY,
+    VOLUME,
+    CUMULATIVE
+}

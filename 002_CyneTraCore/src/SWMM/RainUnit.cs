@@ -1,0 +1,10 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// IN is 0, so it is the default rain unit.
+/// </summary>
+public enum RainUnit
+{
+    IN,
+    MM
+}

@@ -1,0 +1,17 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// EPASWMM is 0, so it is the default runoff model.
+/// </summary>
+public enum RunoffModel
+{
+    EPASWMM,
+    Rational,
+    Modified_Rational,
+    SCS_Dimensionless,
+    SCS_Triangular,
+    Delmarva,
+    San_Diego,
+    Colorado,
+    Santa_Barbara
+}

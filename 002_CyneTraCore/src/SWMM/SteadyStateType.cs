@@ -1,0 +1,11 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// None is 0, so steady state is off by default.
+/// </summary>
+public enum SteadyStateType
+{
+    None,
+    Peak_DWF_Pre_Routing,
+    Peak_DWF_Post_Routing
+}

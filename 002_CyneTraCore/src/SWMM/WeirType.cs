@@ -1,0 +1,13 @@
+namespace CyneTra.Core.SWMM;
+
+/// <summary>
+/// TRANSVERSE is 0, so it is the default weir type.
+/// </summary>
+public enum WeirType
+{
+    TRANSVERSE,
+    SIDEFLOW,
+    VNOTCH,
+    TRAPEZOIDAL,
+    ROADWAY
+}

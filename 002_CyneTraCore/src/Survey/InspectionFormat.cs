@@ -1,0 +1,10 @@
+namespace CyneTra.Core.Survey;
+
+/// <summary>
+/// NASCCO is 0, so it is the default format.
+/// </summary>
+public enum InspectionFormat
+{
+    NASCCO,
+    EU,
+}

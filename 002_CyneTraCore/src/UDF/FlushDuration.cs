@@ -1,0 +1,10 @@
+namespace CyneTra.Core.UDF;
+
+/// <summary>
+/// Minutes is 0, so durations are measured in minutes by default.
+/// </summary>
+public enum FlushDuration
+{
+    Minutes,
+    Turnovers
+}

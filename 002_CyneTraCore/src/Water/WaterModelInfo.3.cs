@@ -1,0 +1,1053 @@
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace CyneTra.Core.Water
+{
+    /// <summary>
+    /// EPANET模型数据信息
+    /// </summary>
+    public partial class WaterModelInfo
+    {
+        /// <summary>
+        /// 获取指定资产信息
+        /// </summary>
+        /// <param name="nAssetType">资产类型</param>
+        /// <param name="sAssetID">资产编号</param>
+        /// <param name="nTimeStep">时间步序</param>
+        /// <param name="pInfoTable">属性表定义</param>
+        /// <param name="pUnitInfos">单位定义</param>
+        /// <returns>资产属性对象</returns>
+        public object GetModelElmInfo(WaterAssetType nAssetType, string sAssetID, int nTimeStep, InfoTable pInfoTable = null, UnitInfo[] pUnitInfos = null)
+        {
+            // These defaults apply only when no hydraulic options are loaded. Otherwise the
+            // model's own flow and pressure units are used.
+            FlowUnit nFlowUnit = FlowUnit.GPM;
+
+            PressureUnit nPressureUnit = PressureUnit.psi;
+
+            if (OptionHydraulic != null)
+            {
+                nFlowUnit = OptionHydraulic.FlowUnit;
+                nPressureUnit = OptionHydraulic.PressureUnit;
+            }
+
+            if (pInfoTable != null)
+            {
+                // Creates the dictionary so InitElmInfo has somewhere to store the entry that is
+                // read back by key after each lookup.
+                if (pInfoTable.ElmInfos == null)
+                    pInfoTable.ElmInfos = new Dictionary<string, ElementInfo>();
+            }
+
+            switch (nAssetType)
+            {
+                case WaterAssetType.Junction:
+                    if (Junctions != null)
+                    {
+                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                        {
+                            aa.SetFlowUnit(nFlowUnit);
+                            aa.SetPressureUnit(nPressureUnit);
+                            aa.SetTimeStep(nTimeStep);
+
+                            // The unit array is assigned as passed, so null clears any units set
+                            // by an earlier call.
+                            aa.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                // InitElmInfo must run first so that the ElmInfos indexer finds
+                                // sAssetID. Otherwise the indexer throws KeyNotFoundException.
+                                InitElmInfo(pInfoTable, sAssetID);
+                                aa.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+
+                        // Returns null when no junction has the ID. Null is also returned when the
+                        // collection is null or the type is not handled.
+                        return aa;
+                    }
+                    break;
+                case WaterAssetType.Tank:
+                    if (Tanks != null)
+                    {
+                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                        {
+                            aa.SetFlowUnit(nFlowUnit);
+                            aa.SetPressureUnit(nPressureUnit);
+                            aa.SetTimeStep(nTimeStep);
+
+                            aa.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                InitElmInfo(pInfoTable, sAssetID);
+                                aa.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+                        else
+                        {
+                            // When no tank has the ID, the same ID is looked up among reservoirs,
+                            // so callers asking for a Tank may get a Reservoir back. Reservoirs is
+                            // not null-checked on this path.
+                            var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                            if (bb != null)
+                            {
+                                bb.SetFlowUnit(nFlowUnit);
+                                bb.SetPressureUnit(nPressureUnit);
+                                bb.SetTimeStep(nTimeStep);
+
+                                bb.UnitInfos = pUnitInfos;
+
+                                if (pInfoTable != null)
+                                {
+                                    InitElmInfo(pInfoTable, sAssetID);
+                                    bb.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                }
+                            }
+
+                            return bb;
+                        }
+
+                        return aa;
+                    }
+                    break;
+                case WaterAssetType.Reservoir:
+                    if (Reservoirs != null)
+                    {
+                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (bb != null)
+                        {
+                            bb.SetFlowUnit(nFlowUnit);
+                            bb.SetPressureUnit(nPressureUnit);
+                            bb.SetTimeStep(nTimeStep);
+
+                            bb.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                InitElmInfo(pInfoTable, sAssetID);
+                                bb.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+
+                        return bb;
+                    }
+                    break;
+                case WaterAssetType.Pump:
+                    if (Pumps != null)
+                    {
+                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (cc != null)
+                        {
+                            cc.SetFlowUnit(nFlowUnit);
+                            cc.SetPressureUnit(nPressureUnit);
+                            cc.SetTimeStep(nTimeStep);
+
+                            cc.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                InitElmInfo(pInfoTable, sAssetID);
+                                cc.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+
+                        return cc;
+                    }
+                    break;
+                case WaterAssetType.Valve:
+                    if (Valves != null)
+                    {
+                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (dd != null)
+                        {
+                            dd.SetFlowUnit(nFlowUnit);
+                            dd.SetPressureUnit(nPressureUnit);
+                            dd.SetTimeStep(nTimeStep);
+
+                            dd.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                InitElmInfo(pInfoTable, sAssetID);
+                                dd.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+
+                        return dd;
+                    }
+                    break;
+                case WaterAssetType.Pipe:
+                    if (Pipes != null)
+                    {
+                        var ff = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (ff != null)
+                        {
+                            ff.SetFlowUnit(nFlowUnit);
+                            ff.SetPressureUnit(nPressureUnit);
+                            ff.SetTimeStep(nTimeStep);
+
+                            ff.UnitInfos = pUnitInfos;
+
+                            if (pInfoTable != null)
+                            {
+                                InitElmInfo(pInfoTable, sAssetID);
+                                ff.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                            }
+                        }
+
+                        return ff;
+                    }
+                    break;
+                default:
+                    break;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// 完善控制描述
+        /// </summary>
+        public void PopulateControlDescription()
+        {
+            // Controls that find no matching ID keep whatever descriptions they already had.
+            if (Controls == null || Controls.Count < 1)
+                return;
+
+            var NodeDesDic = GetNodeDescriptionDictionary();
+            var LinkDesDic = GetLinkDescriptionDictionary();
+
+            foreach (var con in Controls)
+            {
+                // Link descriptions are looked up by AssetId and node descriptions by NodeId. An
+                // empty ID skips the lookup instead of throwing.
+                if (!string.IsNullOrEmpty(con.AssetId) && LinkDesDic.ContainsKey(con.AssetId))
+                    con.LinkDescription = LinkDesDic[con.AssetId];
+
+                if (!string.IsNullOrEmpty(con.NodeId) && NodeDesDic.ContainsKey(con.NodeId))
+                    con.NodeDescription = NodeDesDic[con.NodeId];
+            }
+        }
+
+        /// <summary>
+        /// 获取指定资产描述信息
+        /// </summary>
+        /// <param name="nAssetType">资产类型</param>
+        /// <param name="sAssetID">资产编号</param>
+        /// <returns>资产描述信息</returns>
+        public string GetAssetDescription(WaterAssetType nAssetType, string sAssetID)
+        {
+            // An unmatched ID or an unhandled type yields an empty string. A matched element with
+            // a null description yields null.
+            string sDescription = "";
+            switch (nAssetType)
+            {
+                case WaterAssetType.Junction:
+                    if (Junctions != null)
+                    {
+                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                            sDescription = aa.Description;
+                    }
+                    break;
+                case WaterAssetType.Tank:
+                    if (Tanks != null)
+                    {
+                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                            sDescription = aa.Description;
+                    }
+                    break;
+                case WaterAssetType.Reservoir:
+                    if (Reservoirs != null)
+                    {
+                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (bb != null)
+                            sDescription = bb.Description;
+                    }
+                    break;
+                case WaterAssetType.Pump:
+                    if (Pumps != null)
+                    {
+                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (cc != null)
+                            sDescription = cc.Description;
+                    }
+                    break;
+                case WaterAssetType.Valve:
+                    if (Valves != null)
+                    {
+                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (dd != null)
+                            sDescription = dd.Description;
+                    }
+                    break;
+                case WaterAssetType.Pipe:
+                    if (Pipes != null)
+                    {
+                        var ff = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (ff != null)
+                            sDescription = ff.Description;
+                    }
+                    break;
+                default:
+                    break;
+            }
+
+            // Whitespace is trimmed only from the returned copy. The element's stored description
+            // is unchanged.
+            if (sDescription != null)
+                sDescription = sDescription.Trim();
+
+            return sDescription;
+        }
+
+        /// <summary>
+        /// 获取指定类型资产编号集合
+        /// </summary>
+        /// <param name="bIsNode">是否接点</param>
+        /// <returns>资产编号集合</returns>
+        public HashSet<string> GetIDSet(bool bIsNode)
+        {
+            // Nodes cover junctions, tanks and reservoirs, and links cover pipes, pumps and
+            // valves. Empty IDs are skipped, and an ID shared by two types appears once.
+            HashSet<string> setResult = new HashSet<string>();
+            if (bIsNode)
+            {
+                if (Junctions != null)
+                {
+                    foreach (var item in Junctions)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+
+                if (Tanks != null)
+                {
+                    foreach (var item in Tanks)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+
+                if (Reservoirs != null)
+                {
+                    foreach (var item in Reservoirs)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+            }
+            else
+            {
+                if (Pipes != null)
+                {
+                    foreach (var item in Pipes)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+
+                if (Pumps != null)
+                {
+                    foreach (var item in Pumps)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+
+                if (Valves != null)
+                {
+                    foreach (var item in Valves)
+                    {
+                        if (string.IsNullOrEmpty(item.AssetId))
+                            continue;
+
+                        if (!setResult.Contains(item.AssetId))
+                            setResult.Add(item.AssetId);
+                    }
+                }
+            }
+
+            return setResult;
+        }
+
+        /// <summary>
+        /// 获取接点描述字典
+        /// </summary>
+        /// <returns>接点描述字典</returns>
+        public Dictionary<string, string> GetNodeDescriptionDictionary()
+        {
+            // Elements with empty IDs are skipped. When types share an ID, the later loop wins, so
+            // a reservoir overrides a tank and a tank overrides a junction.
+            Dictionary<string, string> dicAll = new Dictionary<string, string>();
+            string sDescription = "";
+
+            if (Junctions != null)
+            {
+                foreach (var item in Junctions)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            if (Tanks != null)
+            {
+                foreach (var item in Tanks)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            if (Reservoirs != null)
+            {
+                foreach (var item in Reservoirs)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            return dicAll;
+        }
+
+        /// <summary>
+        /// 获取管线描述字典
+        /// </summary>
+        /// <returns>管线描述字典</returns>
+        public Dictionary<string, string> GetLinkDescriptionDictionary()
+        {
+            // When types share an ID, pipes override valves and valves override pumps, because
+            // pipes are added last.
+            Dictionary<string, string> dicAll = new Dictionary<string, string>();
+            string sDescription = "";
+
+            if (Pumps != null)
+            {
+                foreach (var item in Pumps)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            if (Valves != null)
+            {
+                foreach (var item in Valves)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            if (Pipes != null)
+            {
+                foreach (var item in Pipes)
+                {
+                    if (string.IsNullOrEmpty(item.AssetId))
+                        continue;
+
+                    sDescription = item.Description;
+
+                    dicAll[item.AssetId] = sDescription;
+                }
+            }
+
+            return dicAll;
+        }
+
+        /// <summary>
+        /// 获取描述信息字典
+        /// </summary>
+        /// <param name="nAssetType">资产类型</param>
+        /// <returns>资产编号与描述信息字典</returns>
+        public Dictionary<string, string> GetDescriptionDictionary(WaterAssetType nAssetType)
+        {
+            // Only the requested type is read. Within it, a repeated ID keeps the description of
+            // the last element with that ID. An unhandled type gives an empty dictionary.
+            Dictionary<string, string> dicResult = new Dictionary<string, string>();
+            switch (nAssetType)
+            {
+                case WaterAssetType.Junction:
+                    if (Junctions != null)
+                    {
+                        foreach (var item in Junctions)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Tank:
+                    if (Tanks != null)
+                    {
+                        foreach (var item in Tanks)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Reservoir:
+                    if (Reservoirs != null)
+                    {
+                        foreach (var item in Reservoirs)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Pump:
+                    if (Pumps != null)
+                    {
+                        foreach (var item in Pumps)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Valve:
+                    if (Valves != null)
+                    {
+                        foreach (var item in Valves)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Pipe:
+                    if (Pipes != null)
+                    {
+                        foreach (var item in Pipes)
+                        {
+                            if (string.IsNullOrEmpty(item.AssetId))
+                                continue;
+
+                            dicResult[item.AssetId] = item.Description;
+                        }
+                    }
+                    break;
+            }
+
+            return dicResult;
+        }
+
+        /// <summary>
+        /// 修改关联管线
+        /// </summary>
+        /// <param name="sAssetID">资产编号</param>
+        /// <param name="sNewID">新资产编号</param>
+        private void ChangeConnectedID(string sAssetID, string sNewID)
+        {
+            if (Pipes != null)
+            {
+                // The Where query is lazy. Count forces one pass, and the foreach runs it again.
+                // Renaming the ends only changes properties and never alters the list, so
+                // iterating stays valid.
+                var ccc = Pipes.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (ccc != null && ccc.ToList().Count > 0)
+                {
+                    foreach (var item in ccc)
+                    {
+                        // Both ends are tested separately, so a link whose two ends share the old
+                        // ID has both renamed.
+                        if (item.FromNodeId == sAssetID)
+                            item.FromNodeId = sNewID;
+
+                        if (item.ToNodeId == sAssetID)
+                            item.ToNodeId = sNewID;
+                    }
+                }
+            }
+
+            if (Pumps != null)
+            {
+                var ccc = Pumps.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (ccc != null && ccc.ToList().Count > 0)
+                {
+                    foreach (var item in ccc)
+                    {
+                        if (item.FromNodeId == sAssetID)
+                            item.FromNodeId = sNewID;
+
+                        if (item.ToNodeId == sAssetID)
+                            item.ToNodeId = sNewID;
+                    }
+                }
+            }
+
+            if (Valves != null)
+            {
+                var ccc = Valves.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (ccc != null && ccc.ToList().Count > 0)
+                {
+                    foreach (var item in ccc)
+                    {
+                        if (item.FromNodeId == sAssetID)
+                            item.FromNodeId = sNewID;
+
+                        if (item.ToNodeId == sAssetID)
+                            item.ToNodeId = sNewID;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 修改资产编号
+        /// </summary>
+        /// <param name="nAssetType">资产类型</param>
+        /// <param name="sAssetID">资产编号</param>
+        /// <param name="sNewID">新编号</param>
+        /// <returns>修改是否成功</returns>
+        public bool ChangeAssetID(WaterAssetType nAssetType, string sAssetID, string sNewID)
+        {
+            // Renames the first element of the given type with sAssetID. Only node renames are
+            // carried into link endpoints. Link renames leave controls and other references on the
+            // old ID. Returns false when nothing matched.
+            switch (nAssetType)
+            {
+                case WaterAssetType.Junction:
+                    if (Junctions != null)
+                    {
+                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                        {
+                            // The element's ID is changed before the links are updated, and
+                            // ChangeConnectedID matches links by the old ID. The new ID is not
+                            // checked against existing IDs.
+                            aa.AssetId = sNewID;
+                            ChangeConnectedID(sAssetID, sNewID);
+                            return true;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Tank:
+                    if (Tanks != null)
+                    {
+                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (aa != null)
+                        {
+                            aa.AssetId = sNewID;
+                            ChangeConnectedID(sAssetID, sNewID);
+                            return true;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Reservoir:
+                    if (Reservoirs != null)
+                    {
+                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (bb != null)
+                        {
+                            bb.AssetId = sNewID;
+                            ChangeConnectedID(sAssetID, sNewID);
+                            return true;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Pump:
+                    if (Pumps != null)
+                    {
+                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (cc != null)
+                        {
+                            // Pumps, valves and pipes are links, so renaming them touches no
+                            // endpoint fields.
+                            cc.AssetId = sNewID;
+                            return true;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Valve:
+                    if (Valves != null)
+                    {
+                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (dd != null)
+                        {
+                            dd.AssetId = sNewID;
+                            return true;
+                        }
+                    }
+                    break;
+                case WaterAssetType.Pipe:
+                    if (Pipes != null)
+                    {
+                        var ee = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+
+                        if (ee != null)
+                        {
+                            ee.AssetId = sNewID;
+                            return true;
+                        }
+                    }
+                    break;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// 合并可选方案
+        /// </summary>
+        /// <param name="nType">可变类型</param>
+        /// <param name="sFile1">文件1</param>
+        /// <param name="sFile2">文件2</param>
+        /// <returns>合并是否成功</returns>
+        public bool MregeAlternatives(WaterAlternativeType nType, string sFile1, string sFile2)
+        {
+            try
+            {
+                // Only sFile1 is checked for existence. A missing sFile2 makes StreamReader throw,
+                // which leads to false.
+                if (!File.Exists(sFile1))
+                    return false;
+
+                string sJson1 = "";
+                using (StreamReader sr = new StreamReader(sFile1))
+                {
+                    sJson1 = sr.ReadToEnd();
+                }
+                if (string.IsNullOrEmpty(sJson1))
+                    return false;
+
+                string sJson2 = "";
+                using (StreamReader sr = new StreamReader(sFile2))
+                {
+                    sJson2 = sr.ReadToEnd();
+                }
+
+                string sResult = "";
+                // When sFile2 is empty, sFile1's text is copied verbatim without being parsed, so
+                // no check is made that it matches nType.
+                if (string.IsNullOrEmpty(sJson2))
+                {
+                    sResult = sJson1;
+                }
+                else
+                {
+                    switch (nType)
+                    {
+                        case WaterAlternativeType.Junction:
+                            var aaaaa = JsonConvert.DeserializeObject<List<Junction>>(sJson1);
+                            // An empty or unparsable first list aborts the merge, so sFile2 is
+                            // never overwritten with nothing.
+                            if (aaaaa == null || aaaaa.Count < 1)
+                                return false;
+
+                            var aaa11 = JsonConvert.DeserializeObject<List<Junction>>(sJson2);
+                            // If the second list parses to nothing, sFile1's original text is
+                            // written instead of a re-serialized copy.
+                            if (aaa11 == null || aaa11.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            // ToDictionary throws when sFile2 holds two entries with the same ID
+                            // or a null ID. The catch below then returns false and leaves sFile2
+                            // unwritten. Duplicates in sFile1 do not throw, because the indexer
+                            // lets the last one win.
+                            var ddeee1 = aaa11.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa)
+                            {
+                                // Indexer assignment lets an entry from sFile1 overwrite an entry
+                                // from sFile2 or add a new one. The output order follows the
+                                // dictionary, so sFile2's entries come first.
+                                ddeee1[item.AssetId] = item;
+                            }
+
+                            var lll2 = ddeee1.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll2, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Tank:
+                            var aaaaa1 = JsonConvert.DeserializeObject<List<Tank>>(sJson1);
+                            if (aaaaa1 == null || aaaaa1.Count < 1)
+                                return false;
+
+                            var aaa111 = JsonConvert.DeserializeObject<List<Tank>>(sJson2);
+                            if (aaa111 == null || aaa111.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee11 = aaa111.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa1)
+                            {
+                                ddeee11[item.AssetId] = item;
+                            }
+
+                            var lll21 = ddeee11.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll21, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Reservoir:
+                            var aaaaa2 = JsonConvert.DeserializeObject<List<Reservoir>>(sJson1);
+                            if (aaaaa2 == null || aaaaa2.Count < 1)
+                                return false;
+
+                            var aaa1112 = JsonConvert.DeserializeObject<List<Reservoir>>(sJson2);
+                            if (aaa1112 == null || aaa1112.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee12 = aaa1112.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa2)
+                            {
+                                ddeee12[item.AssetId] = item;
+                            }
+
+                            var lll22 = ddeee12.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll22, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Pump:
+                            var aaaaa3 = JsonConvert.DeserializeObject<List<Pump>>(sJson1);
+                            if (aaaaa3 == null || aaaaa3.Count < 1)
+                                return false;
+
+                            var aaa1113 = JsonConvert.DeserializeObject<List<Pump>>(sJson2);
+                            if (aaa1113 == null || aaa1113.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee13 = aaa1113.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa3)
+                            {
+                                ddeee13[item.AssetId] = item;
+                            }
+
+                            var lll23 = ddeee13.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll23, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Valve:
+                            var aaaaa4 = JsonConvert.DeserializeObject<List<Valve>>(sJson1);
+                            if (aaaaa4 == null || aaaaa4.Count < 1)
+                                return false;
+
+                            var aaa1114 = JsonConvert.DeserializeObject<List<Valve>>(sJson2);
+                            if (aaa1114 == null || aaa1114.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee14 = aaa1114.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa4)
+                            {
+                                ddeee14[item.AssetId] = item;
+                            }
+
+                            var lll24 = ddeee14.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll24, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Pipe:
+                            var aaaaa5 = JsonConvert.DeserializeObject<List<Pipe>>(sJson1);
+                            if (aaaaa5 == null || aaaaa5.Count < 1)
+                                return false;
+
+                            var aaa1115 = JsonConvert.DeserializeObject<List<Pipe>>(sJson2);
+                            if (aaa1115 == null || aaa1115.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee15 = aaa1115.ToDictionary(p => p.AssetId);
+
+                            foreach (var item in aaaaa5)
+                            {
+                                ddeee15[item.AssetId] = item;
+                            }
+
+                            var lll25 = ddeee15.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll25, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Pattern:
+                            var aaaaa6 = JsonConvert.DeserializeObject<List<Pattern>>(sJson1);
+                            if (aaaaa6 == null || aaaaa6.Count < 1)
+                                return false;
+
+                            var aaa1116 = JsonConvert.DeserializeObject<List<Pattern>>(sJson2);
+                            if (aaa1116 == null || aaa1116.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            // Patterns and curves are keyed by ID rather than AssetId, and
+                            // controls by UID. An ID clash is judged on that key alone.
+                            var ddeee116 = aaa1116.ToDictionary(p => p.ID);
+
+                            foreach (var item in aaaaa6)
+                            {
+                                ddeee116[item.ID] = item;
+                            }
+
+                            var lll216 = ddeee116.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll216, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Curve:
+                            var aaaaa7 = JsonConvert.DeserializeObject<List<Curve>>(sJson1);
+                            if (aaaaa7 == null || aaaaa7.Count < 1)
+                                return false;
+
+                            var aaa1117 = JsonConvert.DeserializeObject<List<Curve>>(sJson2);
+                            if (aaa1117 == null || aaa1117.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee117 = aaa1117.ToDictionary(p => p.ID);
+
+                            foreach (var item in aaaaa7)
+                            {
+                                ddeee117[item.ID] = item;
+                            }
+
+                            var lll217 = ddeee117.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll217, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Control:
+                            var aaaa1 = JsonConvert.DeserializeObject<List<Control>>(sJson1);
+                            if (aaaa1 == null || aaaa1.Count < 1)
+                                return false;
+
+                            var ccc1 = JsonConvert.DeserializeObject<List<Control>>(sJson2);
+                            if (ccc1 == null || ccc1.Count < 1)
+                            {
+                                sResult = sJson1;
+                                break;
+                            }
+
+                            var ddeee = ccc1.ToDictionary(p => p.UID);
+
+                            foreach (var item in aaaa1)
+                            {
+                                ddeee[item.UID] = item;
+                            }
+
+                            var lll = ddeee.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(lll, Newtonsoft.Json.Formatting.None);
+
+                            break;
+                        case WaterAlternativeType.Rule:
+                            // Rules and runs are not merged. sFile2's own text is written back, so
+                            // sFile2's content stays as it was.
+                            sResult = sJson2;
+
+                            break;
+                        case WaterAlternativeType.Run:
+                            sResult = sJson2;
+
+                            break;
+                    }
+                }
+
+                // This overwrites sFile2 in place. It is reached only after a result has been
+                // fully built, so an early return leaves the file untouched.
+                File.WriteAllText(sFile2, sResult);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,244 @@
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Core.Geoprocessing;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using CyneTra.Application;
+using CyneTra.Core.Info;
+using CyneTra.Core.Risk;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CyneTra.AssetModule.Risk
+{
+    public partial class RiskUtl
+    {
+        private static async Task<Dictionary<string, SpatialFeature>> CalculateProximityAsync(BackgroundWorker worker,
+                                                                                               DoWorkEventArgs e,
+                                                                                               AssetScopeSnapshot assetScope,
+                                                                                               string assetIdField,
+                                                                                               COFItemInfo item)
+        {
+            SpatialAnalysisContext context = await PrepareSpatialAnalysisContextAsync(assetScope, item, "Proximity");
+            var results = new Dictionary<string, SpatialFeature>(StringComparer.OrdinalIgnoreCase);
+            // Returns an empty result before any temporary table is named or created, so nothing
+            // needs cleaning up on this path.
+            if (context.AssetScope.Count < 1L || context.JoinCount < 1L || IsCancellationPending(worker, e))
+            {
+                return results;
+            }
+
+            // The "N" format gives 32 hex digits without hyphens, so each run gets its own valid
+            // geodatabase table names and runs do not overwrite each other's tables.
+            string runId = Guid.NewGuid().ToString("N");
+            string targetName = "CyveVelProximityTarget_" + runId;
+            string nearName = "CyveVelProximityNear_" + runId;
+            string outputName = "CyveVelProximity_" + runId;
+            string defaultGeodatabasePath = Project.Current?.DefaultGeodatabasePath;
+            if (string.IsNullOrWhiteSpace(defaultGeodatabasePath))
+            {
+                throw new InvalidOperationException("The current ArcGIS project does not have a default geodatabase for the Proximity calculation.");
+            }
+
+            string targetPath = Path.Combine(defaultGeodatabasePath, targetName);
+            string nearPath = Path.Combine(defaultGeodatabasePath, nearName);
+            string outputPath = Path.Combine(defaultGeodatabasePath, outputName);
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            long matchCount = 0L;
+            // These point at the unfiltered sources and the context's lookups; each is replaced
+            // only when its filtered copy is made below.
+            var targetInput = new PreparedSpatialInput { InputPath = context.AssetScope.TargetSource };
+            var nearInput = new PreparedSpatialInput { InputPath = context.JoinSource };
+            Dictionary<long, string> assetIdsByObjectId = context.AssetScope.AssetIdsByObjectId;
+            Dictionary<long, object> joinValuesByObjectId = context.JoinValuesByObjectId;
+            bool fieldBased = !string.IsNullOrWhiteSpace(item.FieldName);
+            AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
+            AssetUnitType systemUnitType = assetRegInfo?.DefaultAssetUnitType ?? default;
+            // Checked before any temporary data exists, so a failure here leaves nothing behind.
+            if (!double.IsFinite(context.AssetScope.TargetMetersPerUnit) || context.AssetScope.TargetMetersPerUnit <= 0d)
+            {
+                throw new InvalidOperationException("The active asset layer must use a projected coordinate system with a valid linear unit for Proximity calculations.");
+            }
+
+            string searchRadius = FormatProximitySearchRadius(item.MaxDistance, systemUnitType);
+            using (var cancellation = new CancellationTokenSource())
+            {
+                void OnGeoprocessingEvent(string eventName, object eventArgs) =>
+                    HandleGeoprocessingEvent(worker, e, cancellation, eventName, eventArgs);
+
+                try
+                {
+                    if (context.AssetScope.RequiresFilteredTarget)
+                    {
+                        ReportProgress(worker, "Preparing scoped Proximity assets for " + item.Name + "...", 0);
+                        targetInput = await PrepareFilteredSpatialInputAsync(context.AssetScope.TargetSource,
+                                                                             targetPath,
+                                                                             BuildObjectIdWhereClause(context.AssetScope.ObjectIdField, context.AssetScope.ObjectIds, 900),
+                                                                             "scoped Proximity asset input for '" + item.Name + "'",
+                                                                             cancellation.Token,
+                                                                             OnGeoprocessingEvent);
+                        // The near table reports ObjectIDs of the filtered copy, so the asset-id
+                        // lookup is rebuilt from that copy instead of reusing the source mapping.
+                        assetIdsByObjectId = await ReadAssetIdsByObjectIdAsync(defaultGeodatabasePath, targetName, assetIdField);
+                    }
+
+                    if (context.RequiresFilteredJoin)
+                    {
+                        ReportProgress(worker, "Preparing filtered Proximity layer for " + item.Name + "...", 0);
+                        nearInput = await PrepareFilteredSpatialInputAsync(context.JoinSource,
+                                                                           nearPath,
+                                                                           context.JoinWhereClause,
+                                                                           "filtered Proximity layer '" + item.LayerName + "'",
+                                                                           cancellation.Token,
+                                                                           OnGeoprocessingEvent);
+                        if (fieldBased)
+                        {
+                            // Join values are only needed for field-based scoring, and they must
+                            // be keyed by the filtered copy's ObjectIDs for the same reason.
+                            joinValuesByObjectId = await ReadValuesByObjectIdAsync(defaultGeodatabasePath, nearName, item.FieldName);
+                        }
+                    }
+
+                    ReportProgress(worker, "Calculating Proximity distances for " + item.Name + "...", 25);
+                    // Positional Generate Near Table arguments. Field-based scoring uses "ALL"
+                    // with a count of 0, which keeps every feature within the radius so values can
+                    // be aggregated. Otherwise only the closest feature per asset is kept.
+                    IReadOnlyList<string> parameters = Geoprocessing.MakeValueArray(targetInput.InputPath,
+                                                                                    nearInput.InputPath,
+                                                                                    outputPath,
+                                                                                    searchRadius,
+                                                                                    "NO_LOCATION",
+                                                                                    "NO_ANGLE",
+                                                                                    fieldBased ? "ALL" : "CLOSEST",
+                                                                                    0,
+                                                                                    "PLANAR");
+                    // The event callback lets cancellation stop the tool while it runs, not only
+                    // between steps.
+                    IGPResult result = await Geoprocessing.ExecuteToolAsync("analysis.GenerateNearTable",
+                                                                            parameters,
+                                                                            null,
+                                                                            cancellation.Token,
+                                                                            OnGeoprocessingEvent,
+                                                                            GPExecuteToolFlags.InheritGPOptions);
+                    if (result.IsFailed)
+                    {
+                        throw new InvalidOperationException(BuildGeoprocessingFailureMessage("The batched Proximity Generate Near Table for '" + item.Name + "'", result, parameters));
+                    }
+
+                    ReportProgress(worker, "Reading Proximity results for " + item.Name + "...", 90);
+                    // Geodatabase reads run on the ArcGIS Pro main CIT thread through QueuedTask.
+                    List<(string, double, object)> matches = await QueuedTask.Run(() =>
+                        ReadProximityMatches(defaultGeodatabasePath,
+                                             outputName,
+                                             assetIdsByObjectId,
+                                             joinValuesByObjectId,
+                                             fieldBased,
+                                             context,
+                                             systemUnitType));
+                    matchCount = matches.Count;
+                    return AggregateProximityMatches(matches, fieldBased, item.MaxDistance);
+                }
+                finally
+                {
+                    // Runs on success, failure and cancellation. matchCount stays 0 in the trace
+                    // when the run stops before results are read.
+                    stopwatch.Stop();
+                    ResetProgress(worker);
+                    Trace.WriteLine("CyveVel Proximity Generate Near Table '" + item.Name + "': " +
+                                    context.AssetScope.Count.ToString(CultureInfo.InvariantCulture) + " target assets, " +
+                                    context.JoinCount.ToString(CultureInfo.InvariantCulture) + " near features, " +
+                                    matchCount.ToString(CultureInfo.InvariantCulture) + " matches, " +
+                                    stopwatch.ElapsedMilliseconds.ToString(CultureInfo.InvariantCulture) + " ms.");
+                    try
+                    {
+                        // Uses CancellationToken.None so the output table is still deleted after
+                        // the user cancels. A delete failure is ignored so it does not replace the
+                        // exception already being thrown.
+                        await Geoprocessing.ExecuteToolAsync("management.Delete",
+                                                             Geoprocessing.MakeValueArray(outputPath),
+                                                             null,
+                                                             CancellationToken.None,
+                                                             null,
+                                                             GPExecuteToolFlags.InheritGPOptions);
+                    }
+                    catch
+                    {
+                    }
+
+                    await DeleteSpatialInputAsync(nearInput);
+                    await DeleteSpatialInputAsync(targetInput);
+                }
+            }
+        }
+    }
+
+    public sealed class ScoringInputDiagnostic
+    {
+        /// <summary>
+        /// Identifier-like names use dot notation and anything else is bracketed as a JSON string.
+        /// For example, ("$", "max_distance") gives "$.max_distance", ("$", "2 km") gives "$[\"2
+        /// km\"]", and an empty name gives "$[\"\"]". The length check keeps name[0] from being
+        /// read on an empty name.
+        /// </summary>
+        internal static string PropertyPath(string parent, string name) =>
+            name.Length > 0 && (char.IsLetter(name[0]) || name[0] == '_') &&
+                       name.All(c => char.IsLetterOrDigit(c) || c == '_')
+                ? parent + "." + name
+                : parent + "[" + JsonSerializer.Serialize(name) + "]";
+
+        internal static TException Attach<TException>(TException exception,
+                                                      string code,
+                                                      string path,
+                                                      string expected,
+                                                      string actual,
+                                                      string? hint = null)
+                                                      where TException : Exception
+        {
+            // Keyed by the type, so an exception holds at most one diagnostic and attaching again
+            // replaces it.
+            exception.Data[typeof(ScoringInputDiagnostic)] = new ScoringInputDiagnostic
+            {
+                Code = code,
+                Path = path,
+                Expected = expected,
+                Actual = actual,
+                Hint = hint
+            };
+            // Returning the same exception allows `throw Attach(new ..., ...)` in one expression.
+            return exception;
+        }
+
+        /// <summary>
+        /// Null when nothing was attached, or when the stored value is not a diagnostic.
+        /// </summary>
+        public static ScoringInputDiagnostic? Get(Exception exception) =>
+                                            exception.Data[typeof(ScoringInputDiagnostic)] as ScoringInputDiagnostic;
+
+        /// <summary>
+        /// JsonElement values report their ValueKind, such as "Number" or "String", while CLR
+        /// values use lower-case names. Numeric types not listed, such as short, fall through to
+        /// their type name.
+        /// </summary>
+        internal static string Describe(object? value) => value switch
+        {
+            null => "null",
+            JsonElement element => element.ValueKind.ToString(),
+            string => "string",
+            bool => "Boolean",
+            int or double or float or long or decimal => "number",
+            _ => value.GetType().Name
+        };
+
+        public string Code { get; init; } = string.Empty;
+        public string Path { get; init; } = string.Empty;
+        public string Expected { get; init; } = string.Empty;
+        public string Actual { get; init; } = string.Empty;
+        public string? Hint { get; init; }
+    }
+}

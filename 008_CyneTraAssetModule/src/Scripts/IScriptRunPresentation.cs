@@ -1,0 +1,22 @@
+namespace CyneTra.AssetModule.Scripts
+{
+    /// <summary>
+    /// Starting is 0, so a default state reads as Starting, not Unknown.
+    /// </summary>
+    internal enum ScriptRunState { Starting, Running, Stopping, Completed, Canceled, Failed, Unknown }
+
+    internal enum ScriptRuntimePromptKind { Value, Eof, Stop }
+
+    /// <summary>
+    /// IsDisposed and Disposed let callers stop updating a closed view.
+    /// </summary>
+    internal interface IScriptRunPresentation
+    {
+        bool IsDisposed { get; }
+        event System.EventHandler Disposed;
+        void SetState(ScriptRunState state, string message);
+        void SetOutcome(ScriptRunOutcome outcome);
+        void SetNotStarted(string message);
+        void AllowCloseAfterNotStarted();
+    }
+}

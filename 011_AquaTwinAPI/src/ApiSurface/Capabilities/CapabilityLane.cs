@@ -1,0 +1,16 @@
+using System.Text.Json.Serialization;
+
+namespace AquaTwinAPI.ApiSurface.Capabilities;
+
+/// <summary>
+/// Serialized by name, so renaming a member changes the wire value.
+/// </summary>
+[JsonConverter(typeof(JsonStringEnumConverter))]
+public enum CapabilityLane
+{
+    Read,
+    HostInteraction,
+    Action,
+    Assist,
+    Execute
+}

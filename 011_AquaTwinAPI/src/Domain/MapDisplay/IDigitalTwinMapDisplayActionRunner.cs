@@ -1,0 +1,24 @@
+using System.Text.Json;
+using AquaTwinAPI.ApiSurface.Actions;
+using AquaTwinAPI.ApiSurface.Authorization;
+using AquaTwinAPI.Clients.AquaView;
+using AquaView.Independent.Legacy.Csv.Compatibility;
+using CyneTra.AquaView.Contracts.HostViewer;
+using CyneTra.AssetModule.Domain.Standalone.Csv;
+using CyneTra.ModelModule.Domain;
+
+namespace AquaTwinAPI.Domain.MapDisplay;
+
+/// <summary>
+/// Two steps: Preview builds a DigitalTwinMapDisplayActionPreview, and Run takes that preview back
+/// together with the authorization to start.
+/// </summary>
+public interface IDigitalTwinMapDisplayActionRunner
+{
+    ActionResult Preview(DigitalTwinMapDisplayActionRequest request);
+
+    ActionResult Run(
+        DigitalTwinMapDisplayActionRequest request,
+        DigitalTwinMapDisplayActionPreview preparedPreview,
+        ExecutionStartAuthorization executionStart);
+}

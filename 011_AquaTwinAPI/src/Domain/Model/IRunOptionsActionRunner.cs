@@ -1,0 +1,28 @@
+using System.Text.Json;
+using CyveVel.Agent.Domain.Legacy.Features.Scenario;
+using CyveVel.Agent.Domain.Services.Scenario;
+using CyneTra.ModelModule.Domain.Recipe;
+using Microsoft.Extensions.DependencyInjection;
+using AquaTwinAPI.ApiSurface.Actions;
+using AquaTwinAPI.ApiSurface.Authorization;
+using AquaTwinAPI.ApiSurface.Capabilities;
+
+namespace AquaTwinAPI.Domain.Model;
+
+/// <summary>
+/// GetAvailability answers per capability id, alongside a separate availability version string; Run
+/// receives the preview from Preview.
+/// </summary>
+public interface IRunOptionsActionRunner
+{
+    CapabilityAvailability GetAvailability(string capabilityId);
+
+    string GetAvailabilityVersion();
+
+    ActionResult Preview(RunOptionsActionRequest request);
+
+    ActionResult Run(
+        RunOptionsActionRequest request,
+        RunOptionsActionPreview preview,
+        ExecutionStartAuthorization executionStart);
+}

@@ -1,0 +1,38 @@
+using System.Text.Json;
+using System.Windows.Threading;
+using CyveVel.Agent.Domain.Legacy.Features.Scenario;
+using CyveVel.Agent.Domain.Legacy.Features.Water;
+using CyveVel.Agent.Domain.Legacy.Features.Water.ContourMap.McpArguments;
+using CyveVel.Agent.Domain.Queries.Water.ContourMap;
+using CyveVel.Agent.Domain.Services.Scenario;
+using CyneTra.ModelModule.Domain.Recipe;
+using CyneTra.ModelModule.Domain.Scenario;
+using Microsoft.Extensions.DependencyInjection;
+using AquaTwinAPI.ApiSurface.Actions;
+using AquaTwinAPI.ApiSurface.Authorization;
+
+namespace AquaTwinAPI.Domain.Water;
+
+/// <summary>
+/// Which junctions the contour covers: every junction, the current selection, or an explicit list
+/// of junction ids.
+/// </summary>
+public static class ContourMapScopes
+{
+    public const string All = "all";
+    public const string Selection = "selection";
+    public const string JunctionIds = "junctionIds";
+}
+
+/// <summary>
+/// Preview first, then Run with the prepared preview.
+/// </summary>
+public interface IContourMapActionRunner
+{
+    ActionResult Preview(ContourMapActionRequest request);
+
+    ActionResult Run(
+        ContourMapActionRequest request,
+        ContourMapActionPreview preparedPreview,
+        ExecutionStartAuthorization executionStart);
+}

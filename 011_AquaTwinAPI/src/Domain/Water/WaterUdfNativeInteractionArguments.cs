@@ -1,0 +1,72 @@
+using AquaTwinAPI.ApiSurface.Arguments;
+using AquaTwinAPI.ApiSurface.HostInteraction;
+using System.Text.Json;
+namespace AquaTwinAPI.Domain.Water;
+public static class WaterUdfNativeInteractionArguments
+{
+    /// <summary>
+    /// Shared prefix for the text-valued descriptions below; each appends its own sentence after
+    /// the trailing space.
+    /// </summary>
+    private const string TextConversion = "Raw value with no value-wrapper unwrapping. JSON strings use their contents; other JSON kinds use JsonElement.ToString (null becomes empty). The native form then assigns or selects the converted text without trimming. ";
+    public static string? OptionalString(JsonElement arguments, string propertyName) => FireFlowOptionsInteractionArguments.OptionalString(arguments, propertyName);
+    /// <summary>
+    /// Trimming happens only after the nonblank check. On failure the structured error travels in
+    /// Exception.Data under typeof(ArgumentValidationError). Its code is wrongType for a nonobject
+    /// argument or a nonstring property, missing when the property is absent, and empty for a blank
+    /// or whitespace string. A nonobject argument reports its whole raw JSON as Actual and the path
+    /// as arguments.
+    /// </summary>
+    public static string RequiredString(JsonElement arguments, string propertyName)
+    { var value = OptionalString(arguments, propertyName); if (!string.IsNullOrWhiteSpace(value)) return value.Trim(); JsonElement property=default; bool has=arguments.ValueKind==JsonValueKind.Object && arguments.TryGetProperty(propertyName,out property); var ex=new InvalidOperationException($"Argument '{propertyName}' is required."); ex.Data[typeof(ArgumentValidationError)]=new ArgumentValidationError{Code=arguments.ValueKind!=JsonValueKind.Object?"wrongType":!has?"missing":property.ValueKind!=JsonValueKind.String?"wrongType":"empty",Path=arguments.ValueKind==JsonValueKind.Object?ArgumentReader.PropertyPath("arguments",propertyName):"arguments",Actual=Actual(has?property:(arguments.ValueKind==JsonValueKind.Object?new JsonElement():arguments)),Expected=arguments.ValueKind==JsonValueKind.Object?"nonblank string":"JSON object",Message=ex.Message,Hint="Supply an object with the exact required field name. Required UDF surface/name strings are trimmed; native readiness and item lookup remain authoritative."}; throw ex; }
+    /// <summary>
+    /// Classified like RequiredString, except that any string surface, blank or unsupported, is
+    /// reported as invalidValue.
+    /// </summary>
+    public static ArgumentValidationError DescribeSurfaceFailure(JsonElement arguments,string? message=null)
+    { JsonElement p=default; bool hasSurface=arguments.ValueKind==JsonValueKind.Object&&arguments.TryGetProperty("surface",out p); return new(){Code=arguments.ValueKind!=JsonValueKind.Object?"wrongType":!hasSurface?"missing":p.ValueKind!=JsonValueKind.String?"wrongType":"invalidValue",Path=arguments.ValueKind==JsonValueKind.Object?"arguments.surface":"arguments",Actual=Actual(hasSurface?p:(arguments.ValueKind==JsonValueKind.Object?new JsonElement():arguments)),Expected=arguments.ValueKind==JsonValueKind.Object?"zone, sequence, zoneOptions, or batchRun (trimmed exact string)":"JSON object",Message=message??"surface must be zone, sequence, zoneOptions, or batchRun.",Hint="Use an exact supported surface spelling. For zone/sequence/zoneOptions supply zoneName; sequence also needs sequenceName."}; }
+    /// <summary>
+    /// The id is JSON-serialized so Actual reads as a quoted JSON string, like the raw-JSON actuals
+    /// of the other errors.
+    /// </summary>
+    public static ArgumentValidationError DescribeUnknownElement(string elementId,bool command)=>new(){Code="unknown",Path="elementId",Actual=JsonSerializer.Serialize(elementId),Expected=command?"a current native UDF command":"a current writable native UDF element",Message=(command?"Unknown UDF command '":"UDF element '")+elementId+(command?"'.":"' is read-only or unknown."),Hint="Read the current session and use its exact elementId and supported command. Native enabled/visible state remains authoritative."};
+    public static JsonElement? DescribeValue(string surfaceKind,string elementId)
+    { string? expected;
+      // durationMode and selectedZones map to null only as placeholders. The two early returns
+      // give them structured schemas and must run before the final null check, or both would
+      // report no description. In the sequence arm, any listed name that no nested condition
+      // matches gets the comments text, so a name added to SequenceTextValues needs its own
+      // branch. The durationMode pattern spells case-insensitivity per character. The trailing
+      // (?![\s\S]) stops .NET's $ from also matching before a final newline, so "tURNOVERS" passes
+      // while "Minutes\n" fails.
+      expected=(surfaceKind,elementId) switch { ("udfZone","selectedSequence") => TextConversion+"Select an existing sequence using current sequences; native name matching is case-insensitive and does not trim the value.", ("udfZone","selectedSequenceDescription") => TextConversion+"Requires an existing selected/focused sequence, then changes its description and marks the zone dirty.", ("udfSequence","durationMode") => null!, ("udfSequence",var id) when SequenceTextValues.Contains(id,StringComparer.Ordinal) => TextConversion+(id=="sequenceName"?"Select an existing sequence using sequenceOptions (case-insensitive). Switching first saves current edits, then initializes the chosen sequence; availability/save failures remain native-owned.":id is "flushDate" or "startTime"?"Assigned as text, without a date/time parser on this setter. Native SaveData stores the text; later flush/model behavior remains authoritative.":id is "minutes" or "turnovers"?"Assigned as text. Native SaveData later uses StringHandling.Str2Dbl with malformed text fallback zero; no added numeric, positive or duration-range restriction.":id is "primaryHydrant" or "secondaryHydrant"?"Assigned as raw hydrant text. Native save/run and current model membership remain authoritative.":"Assigned as raw comments and focuses the native Comments tab. Native dirty/save/close behavior is unchanged."), ("udfZoneOptions","selectedProperty") => TextConversion+"Blank/whitespace clears selection. Other text selects a case-insensitive native PropertyDescriptor name; selection alone does not make a field batch-editable. Prefer current editableProperties.", ("udfZoneOptions","selectedPropertyValue") => "Raw JSON with no wrapper unwrapping. A currently selected browsable, non-readonly Hydrant Operation or Flush Constraints PropertyDescriptor is required before conversion. Strings use contents, numbers use raw numeric text, booleans remain Boolean, null passes through, objects/arrays become JSON text. Matching CLR values pass through; otherwise the selected descriptor's converter receives invariant-culture text. Prefer current selectedPropertyOptions and editableProperties valueOptions when present: these are native converter choices, including friendly text. Also read selectedPropertyType and editableProperties typeName/value information; native converters/choices are authoritative. Nonfinite float/double readback uses named text only for JSON delivery, without changing stored native values.", ("udfBatchRun","selectedZones") => null!, _ => null }; string? text=expected; if(surfaceKind=="udfSequence"&&elementId=="durationMode")return JsonSerializer.SerializeToElement(new{expected="string",pattern=@"^(?:[mM][iI][nN][uU][tT][eE][sS]|[tT][uU][rR][nN][oO][vV][eE][rR][sS])$(?![\s\S])",description=TextConversion+"Must equal Minutes or Turnovers ignoring case, without trimming. The selected native radio control changes; no save or calculation is performed by this setter."});
+      if(surfaceKind=="udfBatchRun"&&elementId=="selectedZones")return JsonSerializer.SerializeToElement(new{expected="array",items=new{expected=new[]{"string","null"}},description="Raw JSON array without wrapper unwrapping. Each member uses GetString: nonstrings other than null reject. Null/blank/whitespace names are dropped; retained names are not trimmed and become a case-insensitive set. Existing zone names are checked by membership, unknown names ignored, duplicates collapsed, empty clears checks. Native running/selection state and run eligibility remain authoritative."}); return text==null?null:JsonSerializer.SerializeToElement(new{description=text}); }
+
+    /// <summary>
+    /// Each surface accepts only its own command ids, compared ordinally, and an unknown surface
+    /// accepts none. Any other pair returns null.
+    /// </summary>
+    public static IReadOnlyList<HostInteractionCommand> DescribeCommand(string surfaceKind,string commandId,bool requiresConfirmation)
+    { var ids=surfaceKind switch{"udfZone"=>new[]{"runAll","closeYes","closeNo","closeCancel","captureScreenshot","close"},"udfSequence"=>new[]{"save","closeYes","closeNo","closeCancel","captureScreenshot","close","previous","next"},"udfZoneOptions"=>new[]{"applyOtherZones","saveClose","discardClose","captureScreenshot","previewApplyOtherZones","closeCancel","close"},"udfBatchRun"=>new[]{"run","captureScreenshot","cancelRun","selectAll","deselectAll","close"},_=>Array.Empty<string>()}; if(!ids.Contains(commandId,StringComparer.Ordinal))return null!;
+      // Only close reaches the default arm, since every other listed id has its own text.
+      // closeCancel reads differently for zoneOptions than for the other surfaces.
+      var text=commandId switch{"captureScreenshot"=>"Capture the current native dialog as in-memory PNG bytes/base64 with dimensions; no input path, file export or native command arguments.","runAll"=>"Await the existing zone batch runner after native busy/sequence/save checks, preserving result/model persistence and native finally cleanup.","run"=>"Await the existing batch runner after busy/selected-zone/sequence checks; native progress and cancellation stop after the current sequence. Results/persistence and terminal state remain native-owned.","cancelRun"=>"Request native cancellation; this is not a terminal result and does not cancel or abandon the accepted run task.","applyOtherZones" or "previewApplyOtherZones"=>"Use the current eligible property and native other-zone loading/preparation. Apply saves other-zone values immediately; closing/discarding this form does not undo those updates.","save"=>"Persist the current native sequence/zone/results using the existing save path; native save faults remain authoritative.","saveClose"=>"Accept the current zone options and request native close.","discardClose"=>"Request native discard of current unsaved zone-option changes; prior updates applied to other zones remain saved.","closeCancel"=>surfaceKind=="udfZoneOptions"?"Set the existing No discard decision and request close; unsaved changes keep this dialog open.":"Set the existing Cancel decision and request native close; the native unsaved-change check may keep the dialog open.","closeYes"=>"Set the existing Yes save decision and request native close; native save failure may keep the dialog open.","closeNo"=>"Set the existing No decision and request native close, retaining the form's current discard/restore behavior.","previous" or "next"=>"Invoke the existing sequence navigation handler, including its native save/selection/initialization order.","selectAll" or "deselectAll"=>"Invoke existing native checked-zone selection and summary updates.",_=>"Request native close; native dirty prompts, save/discard/cancel decisions and batch-running cancellation remain authoritative."};
+      // Always a single entry whose CommandId is invoke; the requested id travels in DisplayName.
+      return new HostInteractionCommand[]{new(){CommandId="invoke",DisplayName=commandId,RequiresConfirmation=requiresConfirmation,ArgumentSchema=JsonSerializer.SerializeToElement(new{description="All supplied command arguments are ignored, including nonobjects and extra fields. Session lookup/UI dispatch/current state precede Execute authorization/start where required by the existing mode. "+text})}}; }
+    private static object SurfaceSchema(string surface,params string[] names)
+    { var fields=new Dictionary<string,object>{["surface"]=new{expected="string",pattern=@"^[\t\n\v\f\r \u0085\u00a0\u1680\u2000-\u200a\u2028\u2029\u202f\u205f\u3000]*"+surface+@"[\t\n\v\f\r \u0085\u00a0\u1680\u2000-\u200a\u2028\u2029\u202f\u205f\u3000]*$(?![\s\S])"}}; foreach(var name in names)fields[name]=new{expected="string",pattern=@"[^\t\n\v\f\r \u0085\u00a0\u1680\u2000-\u200a\u2028\u2029\u202f\u205f\u3000]"}; return new{allowedFields=new[]{"surface"}.Concat(names).ToArray(),fields}; }
+    private static readonly string[] SequenceTextValues={"sequenceName","flushDate","startTime","minutes","turnovers","primaryHydrant","secondaryHydrant","comments"};
+    /// <summary>
+    /// A default JsonElement is Undefined, and GetRawText on it throws, so callers pass new
+    /// JsonElement() to get the text missing.
+    /// </summary>
+    private static string Actual(JsonElement value)=>value.ValueKind==JsonValueKind.Undefined?"missing":value.GetRawText();
+    public static JsonElement OpenSchema { get; } = JsonSerializer.SerializeToElement(new
+    { expected="object", fields=new{
+      surface=new{expected="string",description="Required nonblank string, trimmed, then matched exactly to zone, sequence, zoneOptions or batchRun."},
+      zoneName=new{description="Required nonblank string for zone, sequence and zoneOptions; trimmed for native lookup. Ignored by batchRun."},
+      sequenceName=new{description="For sequence: required nonblank string, trimmed before zone/sequence lookup. For zone: optional raw string passed to native Init; nonstrings/missing/null become empty. Ignored by zoneOptions and batchRun."}
+    },
+    oneOf=new object[]{SurfaceSchema("zone","zoneName"),SurfaceSchema("sequence","zoneName","sequenceName"),SurfaceSchema("zoneOptions","zoneName"),SurfaceSchema("batchRun")},
+    description="Water UDF registry/folder readiness and UI dispatch/cancellation precede parsing. Open creates a new native form; it does not attach a visible surface. Exact-case string lookup uses the last exact duplicate and ignores extra fields. Required fields treat nonstrings as absent and retain the original required-argument error. Native zone/sequence lookup, initialization, save/run and close decisions remain authoritative."});
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace CyneTra.ArcGISProUI.AquaViewHost
+{
+    public partial class frmDashboardViewer : Form
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Opens the asset help page in the browser. This is read-only, so the project stays clean.
+    /// </summary>
+    class ButtonsAssetAssetHelp : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override void OnClick()
+        {
+            ToolUtl.OpenUrl("https://help.example/twinhelp/asset");
+        }
+    }
+}

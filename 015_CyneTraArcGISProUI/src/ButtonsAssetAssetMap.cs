@@ -1,0 +1,30 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Core.CIM;
+using ArcGIS.Desktop.Core;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Opens the asset map display settings and then marks the project as changed.
+    /// </summary>
+    class ButtonsAssetAssetMap : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override void OnClick()
+        {
+            AssetModule.AssetModule.LuanchAssetMapDisplay();
+            Project.Current.SetDirty(true);
+        }
+    }
+}

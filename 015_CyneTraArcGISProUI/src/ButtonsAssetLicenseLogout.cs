@@ -1,0 +1,28 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Logs out of the license manager. The project's dirty state is left unchanged.
+    /// </summary>
+    class ButtonsAssetLicenseLogout : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override void OnClick()
+        {
+            MainModule.LogoutLicenseManager();
+        }
+    }
+}

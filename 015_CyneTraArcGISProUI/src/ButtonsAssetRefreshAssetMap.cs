@@ -1,0 +1,29 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Reapplies the asset color map to the map and then marks the project as changed.
+    /// </summary>
+    class ButtonsAssetRefreshAssetMap : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override void OnClick()
+        {
+            AssetModule.AssetModule.RefreshAssetColorMap();
+            Project.Current.SetDirty(true);
+        }
+    }
+}

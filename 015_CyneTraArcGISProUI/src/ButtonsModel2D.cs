@@ -1,0 +1,33 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+using System.Windows;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Launches the 2D model through TwoDModelUtl and then marks the project as modified
+    /// afterwards.
+    /// </summary>
+    class ButtonsModel2D : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override async void OnClick()
+        {
+            TwoDModelUtl.Launch2DModel();
+
+            Project.Current.SetDirty(true);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+using System.Windows;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Activates every asset through the GIS tools, then marks the project as changed so the new
+    /// status is saved.
+    /// </summary>
+    class ButtonsModelActivateAll : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override async void OnClick()
+        {
+            GISTools.ActivateAll();
+
+            Project.Current.SetDirty(true);
+        }
+    }
+}

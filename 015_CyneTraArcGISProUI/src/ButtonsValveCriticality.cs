@@ -1,0 +1,32 @@
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+
+using CyneTra.Core.Info;
+using CyneTra.Core.Data;
+using CyneTra.Core.Common;
+using CyneTra.Core.Extensions;
+using CyneTra.Core.Utility;
+using CyneTra.Application;
+using CyneTra.AssetModule;
+using CyneTra.ModelModule;
+using CyneTra.License;
+using ArcGIS.Desktop.Core;
+using System.Windows;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+
+namespace CyneTra.ArcGISProUI
+{
+    /// <summary>
+    /// Starts the valve criticality analysis. The call is not awaited, so the dirty flag is set
+    /// when it returns.
+    /// </summary>
+    class ButtonsValveCriticality : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        protected override async void OnClick()
+        {
+            ModelModule.ModelModule.RunValveCriticality();
+            Project.Current.SetDirty(true);
+        }
+    }
+}
