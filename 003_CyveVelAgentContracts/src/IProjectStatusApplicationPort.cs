@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace CyveVel.Agent.Contracts;
 
 /// <summary>
-/// The only port CyveVelApplicationPorts requires, so every host must supply it.
+/// The only port AquaTwinApplicationPorts requires, so every host must supply it.
 /// </summary>
 public interface IProjectStatusApplicationPort
 {

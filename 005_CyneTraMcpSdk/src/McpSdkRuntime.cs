@@ -1360,7 +1360,7 @@ internal sealed class McpSdkRuntime : IMcpSdkRuntime
             PrepareForFirstWrite();
             return _inner.WriteAsync(buffer, offset, count, cancellationToken);
         }
-        public override ValueTask WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
+        public ValueTask WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
         {
             PrepareForFirstWrite();
             return _inner.WriteAsync(buffer, cancellationToken);

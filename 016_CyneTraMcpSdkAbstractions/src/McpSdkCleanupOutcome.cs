@@ -7,7 +7,8 @@ public enum McpSdkCleanupState
     Pending,
     Released,
     ReleasedWithFailure,
-    NotReleased
+    NotReleased,
+    IsolationBoundaryFailure
 }
 
 public sealed class McpSdkCleanupOutcome

@@ -15,7 +15,12 @@ public enum McpSdkHttpResponseFeatures
     SessionCreated = 1 << 2,
     SessionClosed = 1 << 3,
     ProtocolError = 1 << 4,
-    UnsolicitedServerEvents = 1 << 5
+    UnsolicitedServerEvents = 1 << 5,
+    StreamableHttpHeaders = 1 << 6,
+    RetryAfter = 1 << 7,
+    SessionHeader = 1 << 8,
+    StandaloneEventStream = 1 << 9,
+    SessionTerminated = 1 << 10
 }
 
 public sealed class McpSdkHttpResponse

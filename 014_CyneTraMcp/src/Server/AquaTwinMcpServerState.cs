@@ -13,5 +13,6 @@ public enum AquaTwinMcpServerState
     Running,
     Stopping,
     Faulted,
-    Disposed
+    Disposed,
+    Disposing
 }

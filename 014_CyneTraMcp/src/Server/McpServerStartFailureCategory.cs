@@ -13,4 +13,5 @@ public enum McpServerStartFailureCategory
     AccessDenied = 2,
     ListenerFailure = 3,
     LifecycleFailure = 4,
+    ListenerUnavailable = ListenerFailure,
 }

@@ -11,5 +11,6 @@ public enum McpServerStartStatus
     Started,
     AlreadyRunning,
     PortInUse,
-    Failed
+    Failed,
+    Reused = AlreadyRunning
 }

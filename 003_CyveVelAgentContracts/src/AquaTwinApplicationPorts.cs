@@ -6,9 +6,9 @@ namespace CyveVel.Agent.Contracts;
 /// Only project status is mandatory. Every other port is null when not supplied, so callers must
 /// check before use.
 /// </summary>
-public sealed class CyveVelApplicationPorts
+public sealed class AquaTwinApplicationPorts
 {
-    public CyveVelApplicationPorts(
+    public AquaTwinApplicationPorts(
         IProjectStatusApplicationPort projectStatus,
         ICapabilityApplicationPort? capabilities = null,
         IReadApplicationPort? reads = null,
