@@ -6,6 +6,7 @@ using Microsoft.ML;
 using Microsoft.ML.Data;
 
 using TelraTec.Model;
+using CyneTra.AI;
 using Common;
 using System.Reflection;
 using Microsoft.ML.AutoML;
@@ -396,7 +397,7 @@ namespace FennoNia
 		{
 			// Data process configuration with pipeline data transformations 
 			var dataProcessPipeline = mlContext.Transforms.Categorical.OneHotEncoding(new[] { new InputOutputColumnPair(@"AssetID", @"AssetID"), new InputOutputColumnPair(@"dteday", @"dteday"), new InputOutputColumnPair(@"landuse", @"landuse"), new InputOutputColumnPair(@"custom2", @"custom2") })
-								   .Append(mlContext.Transforms.ReplaceMissingValues(new InputOutputColumnPair(@"instant", @"instant"), new InputOutputColumnPair(@"season", @"season"), new InputOutputColumnPair(@"yr", @"yr"), new InputOutputColumnPair(@"mnth", @"mnth"), new InputOutputColumnPair(@"hr", @"hr"), new InputOutputColumnPair(@"holiday", @"holiday"), new InputOutputColumnPair(@"weekday", @"weekday"), new InputOutputColumnPair(@"workingday", @"workingday"), new InputOutputColumnPair(@"weathersit", @"weathersit"), new InputOutputColumnPair(@"temp", @"temp"), new InputOutputColumnPair(@"atemp", @"atemp"), new InputOutputColumnPair(@"hum", @"hum"), new InputOutputColumnPair(@"windspeed", @"windspeed"), new InputOutputColumnPair(@"population", @"population"), new InputOutputColumnPair(@"custom1", @"custom1")))
+								   .Append(mlContext.Transforms.ReplaceMissingValues(new[] { new InputOutputColumnPair(@"instant", @"instant"), new InputOutputColumnPair(@"season", @"season"), new InputOutputColumnPair(@"yr", @"yr"), new InputOutputColumnPair(@"mnth", @"mnth"), new InputOutputColumnPair(@"hr", @"hr"), new InputOutputColumnPair(@"holiday", @"holiday"), new InputOutputColumnPair(@"weekday", @"weekday"), new InputOutputColumnPair(@"workingday", @"workingday"), new InputOutputColumnPair(@"weathersit", @"weathersit"), new InputOutputColumnPair(@"temp", @"temp"), new InputOutputColumnPair(@"atemp", @"atemp"), new InputOutputColumnPair(@"hum", @"hum"), new InputOutputColumnPair(@"windspeed", @"windspeed"), new InputOutputColumnPair(@"population", @"population"), new InputOutputColumnPair(@"custom1", @"custom1") }))
 								   .Append(mlContext.Transforms.Concatenate(@"Features", new[] { "AssetID", "dteday", "landuse", "custom2", @"instant", @"season", @"yr", @"mnth", @"hr", @"holiday", @"weekday", @"workingday", @"weathersit", @"temp", @"atemp", @"hum", @"windspeed", @"population", @"custom1" }));
 
 			// Choose the best performing trainer providing hyperparameters, as determined through experimentation and Model Builder

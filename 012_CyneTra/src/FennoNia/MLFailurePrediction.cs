@@ -1,6 +1,7 @@
 using Common;
 using FennoNia;
 using TelraTec.Model;
+using CyneTra.AI;
 using Microsoft.ML;
 using Microsoft.ML.AutoML;
 using Microsoft.ML.Data;
