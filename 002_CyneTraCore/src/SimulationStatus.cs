@@ -1,5 +1,4 @@
 using CyneTra.Core;
-using CyneTra.Core.Sta.Simulation;
 using CyneTra.Core.Water;
 
 namespace CyneTra.Core
@@ -9,7 +8,10 @@ namespace CyneTra.Core
     /// </summary>
     public enum SimulationStatus
     {
-        Unknown, OK, Warning, Error
+        Unknown, OK, Warning, Error,
+        Failed = 4,
+        Successful = 5,
+        Unbalanced = 6
     }
 
 }

@@ -480,6 +480,15 @@ public sealed partial class ArcGisBridgeService : IArcGisBridgeProgressHost, IAr
     /// </summary>
     private object DescribeMember(Map map, MapMember member) => new { memberRef = Ref(map, member), mapRef = Ref(map, map), name = member.Name, type = member.GetType().Name, visible = (member as Layer)?.IsVisible, connectionStatus = (member as Layer)?.ConnectionStatus.ToString() ?? ((StandaloneTable)member).ConnectionStatus.ToString() };
 
+    /// <summary>
+    /// Reads caller-supplied CIM JSON as the requested CIM type; anything else is a conversion error.
+    /// </summary>
+    private static T Cim<T>(JsonElement value) where T : CIMObject
+    {
+        try { return CIMObject.FromJson(value.GetRawText()) as T ?? throw ArcGisBridge.Conversion($"The value is not a native {typeof(T).Name}."); }
+        catch (JsonException error) { throw ArcGisBridge.Conversion(error.Message); }
+    }
+
     private static void Paging(int offset, int limit) => ArcGisBridgePaging.Validate(offset, limit);
 
     private static object Page<T>(T[] items, int offset, int limit, Func<T, object> describe) =>

@@ -104,14 +104,15 @@ public static class ArcGisLayerService
 
                 return new ArcGisFeatureLayerInfo(
                     Name: layer.Name,
-                    DatasetName: table.GetName(),
+                    FeatureClassName: table.GetName(),
                     GeometryType: geometryType,
-                    OidField: definition.GetObjectIDField(),
+                    ObjectIdField: definition.GetObjectIDField(),
                     Visible: layer.IsVisible,
                     Readable: true,
                     Source: includeLegacySource ? layer.GetPath()?.ToString() : null,
-                    RowCount: includeCount ? table.GetCount() : null,
-                    Fields: fields);
+                    FeatureCount: includeCount ? table.GetCount() : null,
+                    Fields: fields,
+                    Error: null);
             }
             finally
             {
@@ -131,13 +132,13 @@ public static class ArcGisLayerService
     private static ArcGisFeatureLayerInfo UnreadableFeature(
         FeatureLayer layer, bool includeLegacySource, string error) => new(
             Name: layer.Name,
-            DatasetName: null,
+            FeatureClassName: null,
             GeometryType: null,
-            OidField: null,
+            ObjectIdField: null,
             Visible: layer.IsVisible,
             Readable: false,
             Source: includeLegacySource ? layer.GetPath()?.ToString() : null,
-            RowCount: null,
+            FeatureCount: null,
             Fields: Array.Empty<ArcGisFeatureLayerFieldInfo>(),
             Error: error);
 }

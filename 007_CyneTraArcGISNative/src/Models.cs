@@ -29,9 +29,9 @@ public sealed record ArcGisNativeResult(
     bool IsCanceled,
     int ErrorCode,
     bool HasWarnings,
-    string ReturnValue,
-    IReadOnlyList<string> Values,
-    IReadOnlyList<ArcGisNativeMessage> Messages);
+    string? ReturnValue = null,
+    IReadOnlyList<string>? Values = null,
+    IReadOnlyList<ArcGisNativeMessage>? Messages = null);
 
 /// <summary>Single bridge execution result.</summary>
 /// <param name="Tool">Tool name exactly as passed.</param>

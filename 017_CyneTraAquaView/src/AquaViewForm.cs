@@ -1169,7 +1169,7 @@ internal sealed class AquaViewForm : Form
             throw new FileNotFoundException("Flood data file was not found.", path);
         }
 
-        await using var stream = File.OpenRead(path);
+        using var stream = File.OpenRead(path);
         var model = await JsonSerializer.DeserializeAsync<AquaViewStandaloneModel>(
             stream,
             new JsonSerializerOptions

@@ -7,7 +7,7 @@ using System.Text.Json;
 /// Persisted Aqua-View viewer settings.
 /// These are not imported network layer properties.
 /// </summary>
-internal sealed class AquaViewViewerSettings
+public sealed class AquaViewViewerSettings
 {
     /// <summary>Viewer settings format version written to disk.</summary>
     public const int CurrentVersion = 1;
@@ -154,7 +154,7 @@ internal sealed class AquaViewViewerSettings
 /// <summary>
 /// High-level Aqua-View symbology settings that belong to the viewer rather than the project data files.
 /// </summary>
-internal sealed class AquaViewSymbologySettings
+public sealed class AquaViewSymbologySettings
 {
     /// <summary>
     /// Display defaults; Normalize keeps each value in its allowed range or set of known values.
@@ -328,7 +328,7 @@ internal sealed class AquaViewSymbologySettings
 /// <summary>
 /// Per-asset display overrides for imported network layers.
 /// </summary>
-internal sealed class AquaViewNetworkAssetSettings
+public sealed class AquaViewNetworkAssetSettings
 {
     public string Id { get; set; } = string.Empty;
     public bool Enabled { get; set; } = true;

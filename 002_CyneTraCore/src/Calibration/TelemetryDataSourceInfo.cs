@@ -13,7 +13,12 @@ namespace CyneTra.Core.Calibration
     /// </summary>
     public enum TelemetryDatasourceType
     {
-        File, Table, Layer
+        File, Table, Layer,
+        CSV = 3,
+        CSVFile = 4,
+        FeatureLayer = 5,
+        WaterLayer = 6,
+        WaterTable = 7
     } 
 
     public enum TelemetryDataTarget
@@ -21,7 +26,11 @@ namespace CyneTra.Core.Calibration
         All,
         Calibration,
         Live,
-        RTK
+        RTK,
+        Digital_Twin = 4,
+        HGL = 5,
+        Modeling = 6,
+        Water = 7
     }
 
     public enum TelemetryDataType

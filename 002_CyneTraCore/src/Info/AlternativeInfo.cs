@@ -1,5 +1,4 @@
 using CyneTra.Core.SWMM;
-using CyneTra.Core.Utility;
 using CyneTra.Core.Water;
 using CyneTra.Editor;
 using CyneTra.Editor.SWMM;

@@ -263,6 +263,13 @@ namespace CyneTra.Core.Info
         public bool ShowProfileSurfaceWater { get; set; } = false;
 
         /// <summary>
+        /// Show the 1D model in profiles, and snap SCADA data to the output time range in graphs
+        /// (the project defaults of the graph options)
+        /// </summary>
+        public bool ShowProfile1D { get; set; } = true;
+        public bool GraphSnapSCADA { get; set; } = false;
+
+        /// <summary>
         /// default building height
         /// </summary>
         public double BuildingHeight { get; set; } = 10;

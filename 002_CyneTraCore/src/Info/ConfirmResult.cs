@@ -7,5 +7,7 @@ public enum ConfirmResult
 {
     Yes,
     No,
-    Cancel
+    Cancel,
+    Cance = 3,
+    not_come = 4
 }

@@ -91,19 +91,19 @@ namespace CyneTra.Core.Info
         public static double GetFactor(SWMMFlowUnit nFlowUnit, SWMMUnitCat nUnitCat, int nUnitType)
         {
             bool bUS = (int)nFlowUnit < (int)Core.SWMM.SWMMFlowUnit.CMS;
-            if (nUnitCat == Core.SWMM.SWMMUnitCat.Flow)
+            if (nUnitCat == SWMMUnitCat.Flow)
             {
                 if ((int)nFlowUnit == nUnitType) return 1;
                 else return ModelUtl.FlowUnitConversion(1, nFlowUnit, (Core.SWMM.SWMMFlowUnit)nUnitType);
             }
-            else if (nUnitCat == Core.SWMM.SWMMUnitCat.FlowVolume || nUnitCat == Core.SWMM.SWMMUnitCat.StorageVolume)
+            else if (nUnitCat == SWMMUnitCat.FlowVolume || nUnitCat == SWMMUnitCat.StorageVolume)
             {
                 if (bUS)
                     return GetVolFromFt3(1, (VolumeUnit)nUnitType);
                 else
                     return GetVolFromM3(1, (VolumeUnit)nUnitType);
             }
-            else if (nUnitCat == Core.SWMM.SWMMUnitCat.FloodVolume || nUnitCat == Core.SWMM.SWMMUnitCat.SumFlowVolume)
+            else if (nUnitCat == SWMMUnitCat.FloodVolume || nUnitCat == SWMMUnitCat.SumFlowVolume)
             {
                 if (bUS)
                     return GetVolFromMgal(1, (VolumeUnit)nUnitType);

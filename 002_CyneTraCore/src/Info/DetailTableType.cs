@@ -9,4 +9,13 @@ public enum DetailTableType
     Connections,
     PipeScore,
     ManholeScore,
+    Condition = 4,
+    Connection = 5,
+    ManholeConnection = 6,
+    Master = 7,
+    Milestone = 8,
+    PortableSpecialTable = 9,
+    Replace = 10,
+    Score = 11,
+    Standard = 12
 }

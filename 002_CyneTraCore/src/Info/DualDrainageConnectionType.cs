@@ -6,5 +6,7 @@ namespace CyneTra.Core.Info;
 public enum DualDrainageConnectionType
 {
     Junction,
-    Inlet
+    Inlet,
+    Parallel = 2,
+    Separated = 3
 }

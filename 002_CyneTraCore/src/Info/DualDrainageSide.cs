@@ -6,5 +6,6 @@ namespace CyneTra.Core.Info;
 public enum DualDrainageSide
 {
     Left,
-    Right
+    Right,
+    Downstream = 2
 }

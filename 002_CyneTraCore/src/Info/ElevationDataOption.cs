@@ -6,5 +6,7 @@ namespace CyneTra.Core.Info;
 public enum ElevationDataOption
 {
     Field,
-    Layer
+    Layer,
+    DATAFIELD = 2,
+    DEM = 3
 }

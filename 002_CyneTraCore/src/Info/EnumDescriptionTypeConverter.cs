@@ -23,7 +23,7 @@ namespace CyneTra.Core.Info
             // base converter.
             if (destinationType == typeof(string) && value != null)
             {
-                FieldInfo pField = value.GetType().GetField(value.ToString());
+                System.Reflection.FieldInfo pField = value.GetType().GetField(value.ToString());
                 if (pField != null)
                 {
                     DescriptionAttribute pDescription = Attribute.GetCustomAttribute(pField, typeof(DescriptionAttribute)) as DescriptionAttribute;
@@ -41,7 +41,7 @@ namespace CyneTra.Core.Info
             {
                 // GetFields also returns the instance field value__, which has no Description; its
                 // name only matches the text "value__", and GetValue(null) then throws.
-                foreach (FieldInfo pField in EnumType.GetFields())
+                foreach (System.Reflection.FieldInfo pField in EnumType.GetFields())
                 {
                     DescriptionAttribute pDescription = Attribute.GetCustomAttribute(pField, typeof(DescriptionAttribute)) as DescriptionAttribute;
                     // Description match and exact-case name match are both accepted; the first

@@ -6,5 +6,6 @@ namespace CyneTra.Core.Info;
 public enum GraphLegendLabelField
 {
     ID,
-    Description
+    Description,
+    AssetDescriptionId = 2
 }

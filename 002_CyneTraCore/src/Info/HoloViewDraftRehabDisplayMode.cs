@@ -6,5 +6,7 @@ namespace CyneTra.Core.Info;
 public enum HoloViewDraftRehabDisplayMode
 {
     Merged,
-    Individual
+    Individual,
+    ComposedModel = 2,
+    IndividualItems = 3
 }

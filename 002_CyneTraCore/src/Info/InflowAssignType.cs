@@ -6,5 +6,6 @@ namespace CyneTra.Core.Info;
 public enum InflowAssignType
 {
     Upstream,
-    Downstream
+    Downstream,
+    ToUpstream = 2
 }

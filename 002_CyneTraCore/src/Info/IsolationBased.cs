@@ -6,5 +6,12 @@ namespace CyneTra.Core.Info;
 public enum IsolationBased
 {
     DigitalTwin,
-    GISConnectivity
+    GISConnectivity,
+    AssetGeometry = 2,
+    EnhancedScopeView = 3,
+    GIS = 4,
+    GISNetwork = 5,
+    Model = 6,
+    On_ValveCount = 7,
+    Valves = 8
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyneTra.Core.Geometry;
 using CyneTra.Core.Common;
 using CyneTra.Core.Water;
 using CyneTra.Core.Utl;

@@ -1,4 +1,3 @@
-using CyneTra.Core.Geometry;
 
 namespace CyneTra.Core.Info
 {

@@ -12,5 +12,17 @@ public enum LiveSelectType
     PickPolygon,
     PickLine,
     UDFSelect,
-    BackgroundFeatureSelect
+    BackgroundFeatureSelect,
+    Circle = 8,
+    Extent = 9,
+    Feature = 10,
+    LST_LINE = 11,
+    LST_POINT = 12,
+    LST_SEGMENT = 13,
+    Line = 14,
+    None = 15,
+    Point = 16,
+    TargetLayer = 17,
+    UDF = 18,
+    Node = 19
 }

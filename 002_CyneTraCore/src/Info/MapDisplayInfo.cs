@@ -3,7 +3,6 @@ using System.IO;
 
 using Newtonsoft.Json;
 using CyneTra.Core.Common;
-using CyneTra.Core.Geometry;
 using CyneTra.Core.Utl;
 
 namespace CyneTra.Core.Info

@@ -5,12 +5,14 @@ namespace CyneTra.Core.Info;
 /// </summary>
 public enum MeterConnectOption
 {
+    JUNCTION = Junction,
     /// <summary>
     /// Connect the service lateral to the nearest junction node.
     /// </summary>
-    Junction,
+    Junction = 0,
     /// <summary>
     /// Connect the service lateral to the nearest pipe.
     /// </summary>
-    Pipe
+    Pipe,
+    PIPE = Pipe
 }

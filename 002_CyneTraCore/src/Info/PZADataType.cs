@@ -7,5 +7,6 @@ public enum PZADataType
 {
     Zone,
     Tank,
-    Reservoir
+    Reservoir,
+    TankLevel = 3
 }

@@ -1,5 +1,4 @@
 using CyneTra.Core.Utl;
-using CyneTra.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

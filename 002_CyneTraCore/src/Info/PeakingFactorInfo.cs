@@ -1,8 +1,5 @@
-using CyneTra.Core.Calc;
 using System.Collections.Generic;
 using System.ComponentModel;
-using CyneTra.Calculator;
-using CyneTra.Model;
 
 namespace CyneTra.Core.Info
 {

@@ -6,5 +6,7 @@ namespace CyneTra.Core.Info;
 public enum PeakingFactorType
 {
     Flow,
-    Population
+    Population,
+    FlowBased = 2,
+    PopulationBased = 3
 }

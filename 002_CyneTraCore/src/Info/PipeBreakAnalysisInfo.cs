@@ -1,4 +1,3 @@
-using CyneTra.Core.Calc;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -3,19 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Data;
-using CyneTra.Core.UI;
 using CyneTra.Core.Utl;
-using GPU.Metro;
-using CyneTra.Controls;
 using System.Security.AccessControl;
-using CyneTra.Editor.Controls;
 using System.ComponentModel.Design;
-using System.Runtime.InteropServices.ObjectiveC;
 using CyneTra.Core.Rehab;
-using CyneTra.Editor.Utl;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using CyneTra.Core.Utility;
 using CyneTra.Core.Water;
 
 namespace CyneTra.Core.Info

@@ -8,5 +8,9 @@ public enum PresssureDisplayField
     CurrentTime,
     Min,
     Max,
-    Avg
+    Avg,
+    AvgPressure = 4,
+    MaxPressure = 5,
+    MinPressure = 6,
+    Pressure = 7
 }

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using CyneTra.Model;
 
 namespace CyneTra.Core.Info
 {

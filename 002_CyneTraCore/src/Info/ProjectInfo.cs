@@ -1,5 +1,4 @@
 using System;
-using CyneTra.Core.Calc;
 
 namespace CyneTra.Core.Info
 {

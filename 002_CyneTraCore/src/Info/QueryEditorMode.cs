@@ -11,5 +11,7 @@ namespace CyneTra.Core.Info;
 public enum QueryEditorMode
 {
     Basic,
-    Advanced
+    Advanced,
+    Builder = 2,
+    Visual = 3
 }

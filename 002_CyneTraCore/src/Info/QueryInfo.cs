@@ -9,7 +9,6 @@ using System.Data;
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
-using DbfDataReader;
 
 namespace CyneTra.Core.Info
 {

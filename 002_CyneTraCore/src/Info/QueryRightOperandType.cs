@@ -11,5 +11,6 @@ namespace CyneTra.Core.Info;
 public enum QueryRightOperandType
 {
     Value,
-    Field
+    Field,
+    Constant = 2
 }

@@ -15,7 +15,18 @@ public enum QueryValueType
     String,
     Number,
     DateTime,
-    Date,
+    Datetime = DateTime,
+    Date = 4,
     Time,
-    Boolean
+    Boolean,
+    Bool = 7,
+    BooleanType = 8,
+    DateOnly = 9,
+    Enum = 10,
+    None = 11,
+    Numeric = 12,
+    StringType = 13,
+    Text = 14,
+    TimeOnly = 15,
+    Unspecified = 16
 }

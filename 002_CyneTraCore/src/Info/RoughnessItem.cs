@@ -21,7 +21,9 @@ namespace CyneTra.Core.Info
         Inflow,
         Level,
         [Description("Level - Rating Curve")]
-        Level_RatingCurve
+        Level_RatingCurve,
+        Inner = 8,
+        Outside_Include = 9
     }
 
     public enum BoundaryLineType

@@ -1,7 +1,5 @@
-using CyneTra.Core.Calc;
 using CyneTra.Core.Utl;
 using System;
-using CyneTra.Model;
 
 namespace CyneTra.Core.Info
 {

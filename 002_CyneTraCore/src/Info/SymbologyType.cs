@@ -6,6 +6,14 @@ namespace CyneTra.Core.Info;
 public enum SymbologyType
 {
     Node,
-    Link,
-    Subcatchment
+    NODE = Node,
+    Link = 1,
+    LINK = Link,
+    Subcatchment = 2,
+    LinkSymbol = 3,
+    NodeSymbol = 4,
+    SWMM_Conduit = 5,
+    SWMM_Junction = 6,
+    SWMM_SubCatchment = 7,
+    SubcatchSymbol = 8
 }

@@ -7,5 +7,7 @@ public enum ThiessenBoundaryType
 {
     Convex,
     User,
-    Background
+    Background,
+    PolygonLayer = 3,
+    UserDefined = 4
 }

@@ -132,7 +132,7 @@ namespace CyneTra.Core.Info
                 }
                 else
                 {
-                    for (Core.Water.VolumeUnit nType = Core.Water.VolumeUnit.ft3; nType <= Core.Water.VolumeUnit.ML; ++nType)
+                    for (VolumeUnit nType = VolumeUnit.ft3; nType <= VolumeUnit.ML; ++nType)
                     {
                         lstUnitTypes.Add((nType.ToString(), CustomUnitInfo.GetFactor(nFlowUnit, nUnitCat, (int)nType)));
                     }
@@ -152,7 +152,7 @@ namespace CyneTra.Core.Info
                 }
                 else
                 {
-                    for (Core.Water.VolumeUnit nType = Core.Water.VolumeUnit.ft3; nType <= Core.Water.VolumeUnit.ML; ++nType)
+                    for (VolumeUnit nType = VolumeUnit.ft3; nType <= VolumeUnit.ML; ++nType)
                     {
                         lstUnitTypes.Add((nType.ToString(), CustomUnitInfo.GetFactor(nFlowUnit, nUnitCat, (int)nType)));
                     }

@@ -6,5 +6,7 @@ namespace CyneTra.Core.Info;
 /// </summary>
 public enum ValidationType
 {
-    DifferentAttribute
+    DIFFERENT_ATTRIBUTE = DifferentAttribute,
+    DifferentAttribute = 0,
+    IgnoreOrder = 1
 }

@@ -6,5 +6,15 @@ namespace CyneTra.Core.Info;
 public enum ValveIsolationMethod
 {
     SystemValve,
-    ClosablePipe
+    ClosablePipe,
+    Active = 2,
+    ByAllValves = 3,
+    ByClosablePipes = 4,
+    ClosableFittings = 5,
+    ClosablePipes = 6,
+    ClosableValves = 7,
+    ClosePipes = 8,
+    Proximity = 9,
+    ValveLayer = 10,
+    bySpatialRelationship = 11
 }

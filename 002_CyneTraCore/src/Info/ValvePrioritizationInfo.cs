@@ -1,5 +1,3 @@
-using CyneTra.Calculator.BES;
-using CyneTra.Core.Data;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.ComponentModel;

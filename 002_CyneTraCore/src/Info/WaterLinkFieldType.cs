@@ -15,4 +15,10 @@ public enum WaterLinkFieldType
     Downstream_Junction,
     Downstream_Tank,
     Downstream_Reservoir,
+    WATERAT_IN,
+    WATERAT_INSTARR,
+    WATERAT_INSTMAX,
+    WATERAT_NUMINCOM,
+    WATERAT_CAPRIORITY,
+    WATERAT_INSTVALVE,
 }

@@ -15,4 +15,10 @@ public enum WaterNodeFieldType
     Downstream_Pipe,
     Downstream_Pump,
     Downstream_Valve,
+    WATERAT_IN,
+    WATERAT_INSTARR,
+    WATERAT_INSTMAX,
+    WATERAT_NUMINCOM,
+    WATERAT_CAPRIORITY,
+    WATERAT_INSTVALVE,
 }

@@ -8,9 +8,23 @@ public enum ProductType
 {
     Asset,
     Asset_Pro,
-    Water,
+    AssetPro = Asset_Pro,
+    Water = 2,
     Water_Pro,
-    Sewer,
+    WaterPro = Water_Pro,
+    Sewer = 4,
     Sewer_2D,
-    Surge
+    Sewer2D = Sewer_2D,
+    Surge = 6,
+    AquaAssetPro = 7,
+    AquaSewerPRO = 8,
+    AquaWaterPRO = 9,
+    GeoSewerInfo = 10,
+    GeoSewerInfo2D = 11,
+    GeoSurgeInfo = 12,
+    GeoWaterInfo = 13,
+    GeoWaterInfoPro = 14,
+    TwinAsset = 15,
+    TwinSewer = 16,
+    TwinWater = 17
 }

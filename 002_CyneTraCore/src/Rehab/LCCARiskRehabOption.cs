@@ -6,5 +6,6 @@ namespace CyneTra.Core.Rehab;
 public enum LCCARiskRehabOption
 {
     Replace,
-    Repair
+    Repair,
+    Rehab = 2
 }

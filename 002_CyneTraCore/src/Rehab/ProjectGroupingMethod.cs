@@ -6,5 +6,6 @@ namespace CyneTra.Core.Rehab;
 public enum ProjectGroupingMethod
 {
     GroupingRules,
-    RiskGroup
+    RiskGroup,
+    RiskAndBudget = 2
 }

@@ -17,4 +17,6 @@ public enum ProjectGroupingType
     /// 按属性
     /// </summary>
     Attribute,
+    Connected = 3,
+    Same = 4
 }

@@ -8,5 +8,18 @@ public enum GroupRiskNormMethod
     Count,
     Length,
     IsolatedCustomers,
-    LowPressureCustomers
+    LowPressureCustomers,
+    ByAsset = 4,
+    ByIsolatedCustomers = 5,
+    ByLength = 6,
+    ByLowPressureCustomers = 7,
+    IsolateCount = 8,
+    LowPressCount = 9,
+    MassStress = 10,
+    MinMax = 11,
+    NoNorm = 12,
+    NoWeighting = 13,
+    None = 14,
+    Uncalculated = 15,
+    VelocityStress = 16
 }

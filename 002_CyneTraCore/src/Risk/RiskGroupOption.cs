@@ -6,5 +6,8 @@ namespace CyneTra.Core.Risk;
 public enum RiskGroupOption
 {
     GroupField,
-    PoundID
+    PoundId = PoundID,
+    PoundID = 1,
+    ByGroupField = 2,
+    ByValveLayerPoundID = 3
 }

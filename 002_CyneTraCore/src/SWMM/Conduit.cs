@@ -1,7 +1,5 @@
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Params;
-using CyneTra.Core.ProjectMgr;
 using CyneTra.Core.Utl;
 using CyneTra.Editor;
 using CyneTra.Editor.SWMM;

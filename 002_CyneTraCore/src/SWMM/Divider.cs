@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using Newtonsoft.Json;
-using CyneTra.Core.SWMM.Units;
 using CyneTra.Core.Info;
 using CyneTra.Editor;
 

@@ -6,7 +6,8 @@ namespace CyneTra.Core.SWMM;
 public enum DividerType
 {
     CUTOFF,
-    TABULAR,
+    Cutoff = CUTOFF,
+    TABULAR = 1,
     WEIR,
     OVERFLOW
 }

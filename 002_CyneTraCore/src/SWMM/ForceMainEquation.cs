@@ -5,6 +5,7 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum ForceMainEquation
 {
-    Hazen_Williams,
-    Darcy_Weisbach,
+    HazenWilliams = Hazen_Williams,
+    Hazen_Williams = 0,
+    Darcy_Weisbach
 }

@@ -6,5 +6,7 @@ namespace CyneTra.Core.SWMM;
 public enum ImplicitSurchargeMethod
 {
     Slot,
-    Dynamic_Slot
+    Dynamic_Slot,
+    Iterative = 2,
+    Trapezoidal = 3
 }

@@ -7,5 +7,6 @@ public enum InertialTerm
 {
     Keep,
     Dampen,
-    Ignore
+    Ignore,
+    NoDamping = 3
 }

@@ -5,6 +5,11 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum LinkOffsets
 {
-    Depth,
-    Elevation
+    DEPTH = Depth,
+    Depth = 0,
+    ELEVATION = Elevation,
+    Elevation = 1,
+    DepthOffset = 2,
+    ElevationOffset = 3,
+    DepthOffsets = 4
 }

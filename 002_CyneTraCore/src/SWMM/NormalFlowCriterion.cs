@@ -7,6 +7,9 @@ public enum NormalFlowCriterion
 {
     Slope,
     Froude_Number,
-    Both,
-    None
+    FroudeNumber = Froude_Number,
+    Both = 2,
+    None,
+    FlowClassification = 4,
+    Neither = 5
 }

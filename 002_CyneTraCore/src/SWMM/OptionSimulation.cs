@@ -35,9 +35,9 @@ namespace CyneTra.Core.SWMM
                         int nSeconds = 0;
                         // A plain number is read as seconds and scaled by 6 before truncation,
                         // e.g. "30" gives 180 s and "0.5" gives 3 s.
-                        if (Editor.StringHandling.IsNumeric(OptionTimeSteps.RoutingStep))
+                        if (Utl.StringHandling.IsNumeric(OptionTimeSteps.RoutingStep))
                         {
-                            double val = Editor.StringHandling.Str2Dbl(OptionTimeSteps.RoutingStep);
+                            double val = Utl.StringHandling.Str2Dbl(OptionTimeSteps.RoutingStep);
                             val *= 6;
                             nSeconds = (int)val;
                         }

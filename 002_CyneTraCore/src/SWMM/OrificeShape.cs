@@ -5,6 +5,8 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum OrificeShape
 {
-    CIRCULAR,
-    RECT_CLOSED
+    Circular = CIRCULAR,
+    CIRCULAR = 0,
+    RECT_CLOSED,
+    Rectangular = 2
 }

@@ -6,5 +6,7 @@ namespace CyneTra.Core.SWMM;
 public enum OrificeType
 {
     SIDE,
-    BOTTOM
+    BOTTOM,
+    Bottom = BOTTOM,
+    Sideway = 2
 }

@@ -9,5 +9,6 @@ public enum OutletRatingCurveType
     TABULAR_DEPTH,
     TABULAR_HEAD,
     FUNCTIONAL_DEPTH,
-    FUNCTIONAL_HEAD
+    FUNCTIONAL_HEAD,
+    NONE = 4
 }

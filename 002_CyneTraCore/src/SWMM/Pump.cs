@@ -2,9 +2,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using CyneTra.Editor;
 using Newtonsoft.Json;
-using CyneTra.Core.Objects;
 using CyneTra.Core.Common;
-using CyneTra.Calculator.Extensions.Calculator.Parser;
 
 using System;
 using System.Collections.Generic;

@@ -6,5 +6,8 @@ namespace CyneTra.Core.SWMM;
 public enum RainDatasource
 {
     TIMESERIES,
-    FILE
+    TimeSeries = TIMESERIES,
+    FILE = 1,
+    External = 2,
+    RAINDATASTATION = 3
 }

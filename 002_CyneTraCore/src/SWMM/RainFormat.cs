@@ -5,7 +5,8 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum RainFormat
 {
-    INTENSITY,
+    Intensity = INTENSITY,
+    INTENSITY = 0,
     VOLUME,
     CUMULATIVE
 }

@@ -6,5 +6,7 @@ namespace CyneTra.Core.SWMM;
 public enum RainUnit
 {
     IN,
-    MM
+    MM,
+    INCHES = 2,
+    Inches = INCHES
 }

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing.Design;
 using Newtonsoft.Json;
-using CyneTra.Core.Objects;
 using CyneTra.Editor;
 
 using System;

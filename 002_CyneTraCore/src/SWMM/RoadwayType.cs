@@ -6,5 +6,7 @@ namespace CyneTra.Core.SWMM;
 public enum RoadwayType
 {
     PAVED,
-    GRAVEL
+    GRAVEL,
+    ASPHALT = 2,
+    BITUMINOUS = 3
 }

@@ -5,8 +5,12 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum RoutingModel
 {
-    Steady_Flow,
-    Kinematic_Wave,
-    Dynamic_Wave,
-    Implicit_FSGI
+    STEADY = Steady_Flow,
+    Steady_Flow = 0,
+    KINWAVE = Kinematic_Wave,
+    Kinematic_Wave = 1,
+    DYNWAVE = Dynamic_Wave,
+    Dynamic_Wave = 2,
+    Implicit_FSGI,
+    Implicit = 4
 }

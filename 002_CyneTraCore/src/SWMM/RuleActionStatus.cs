@@ -7,5 +7,6 @@ public enum RuleActionStatus
 {
     Closed,
     Open,
-    Settings
+    Settings,
+    Setting = 3
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using CyneTra.Core.Objects;
 
 using System;
 

@@ -10,5 +10,7 @@ public enum RuleStatementType
     Action,
     Variable,
     Expression,
-    Priority
+    Priority,
+    Condition = 6,
+    Rule = 7
 }

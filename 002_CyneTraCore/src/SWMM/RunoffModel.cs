@@ -13,5 +13,12 @@ public enum RunoffModel
     Delmarva,
     San_Diego,
     Colorado,
-    Santa_Barbara
+    Santa_Barbara,
+    EPARET = 9,
+    MUSIC = 10,
+    NONE = 11,
+    PRC = 12,
+    RETS = 13,
+    SWMM5 = 14,
+    USDA = 15
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection.Metadata;
 
 namespace CyneTra.Core.SWMM;
 
@@ -14,128 +13,127 @@ public enum SWMMErrorCode
     // 0. No error or Nothing to report
     // ---------------------------
     Ok = 0,
-
+    OK = Ok,
     // ---------------------------
     // System errors
     // ---------------------------
-    ERR_MEMORY = 1,            // Memory allocation error
+    ERR_MEMORY = 1, // Memory allocation error
     /// <summary>
     /// The comments on each member describe its condition. The values run without gaps from 1 to
     /// 103.
     /// </summary>
-    ERR_KINWAVE = 2,            // Ill condition kinematic wave
-
+    ERR_KINWAVE = 2, // Ill condition kinematic wave
     // ---------------------------
     // General simulation error
     // ---------------------------
-    ERR_ODE_SOLVER = 3,       //ODE solver error
+    ERR_ODE_SOLVER = 3, //ODE solver error
     /// <summary>
     /// ERR_ODE_SOLVER through ERR_FILE_SIZE continue the numbering one by one, so each name is tied
     /// to a fixed engine code.
     /// </summary>
-    ERR_TIMESTEP = 4,       //Time step
-    ERR_SUBCATCH_OUTLET = 5,          //Subcatchment outlet specification
-    ERR_AQUIFER_PARAMS = 6,          //Aquifer parameters
-    ERR_GROUND_ELEV = 7,           //Ground elevation error
-    ERR_LENGTH = 8,           //Conduit length
-    ERR_ELEV_DROP = 9,           //Elevation drop is negative
-    ERR_ROUGHNESS = 10,           //Conduit roughness
-    ERR_BARRELS = 11,           //Conduit barrels
-    ERR_SLOPE = 12,           //Conduit slope
-    ERR_NO_XSECT = 13,           //Missing cross-section parama
-    ERR_XSECT = 14,           //Cross-section parameters
-    ERR_NO_CURVE = 15,           //Referenced curve could not be found
-    ERR_PUMP_LIMITS = 16,           //Pump startup depth exceeds shut-off depth
-    ERR_LOOP = 17,           //Conduits form a loop
-    ERR_MULTI_OUTLET = 18,           //Outlet link specified for more than one subcatchment
-    ERR_DUMMY_LINK = 19,           //Dummy link specified between non-simple conveyances
-    ERR_DIVIDER = 20,           //Divider
-    ERR_DIVIDER_LINK = 21,           //Divider link required
-    ERR_WEIR_DIVIDER = 22,           //Weir type divider parameters
-    ERR_NODE_DEPTH = 23,           //Node depth exceeds maximum
-    ERR_REGULATOR = 24,           //Regulator parameters error
-    ERR_OUTFALL = 25,           //Outfall can have only one incoming link
-    ERR_REGULATOR_SHAPE = 26,           //Regulator link must have rectangular shape
-    ERR_NO_OUTLETS = 27,           //Number of outlet curves specified is too small
-    ERR_UNITHYD_TIMES = 28,           //UnitHyd has invalid time base
-    ERR_UNITHYD_RATIOS = 29,           //UnitHyd has invalid recession ratio
-    ERR_RDII_AREA = 30,           //RDII has invalid area
-    ERR_RAIN_FILE_CONFLICT = 31,           //Rainfile conflicts with another rain gage
-    ERR_RAIN_GAGE_FORMAT = 32,           //Rain gage data format
-    ERR_RAIN_GAGE_TSERIES = 33,           //Rain gage missing time series
-    ERR_RAIN_GAGE_INTERVAL = 34,           //Rain gage time interval
-    ERR_CYCLIC_TREATMENT = 35,           //Cyclic dependency in pollutant treatment
-    ERR_CURVE_SEQUENCE = 36,           //Curve data out-of-sequence
-    ERR_TIMESERIES_SEQUENCE = 37,           //Time series data out-of-sequence
-    ERR_SNOWMELT_PARAMS = 38,           //Snow melt climatic parameters
-    ERR_SNOWPACK_PARAMS = 39,           //Snow pack parameters
-    ERR_LID_TYPE = 40,           //LID has invalid type
-    ERR_LID_LAYER = 41,           //LID has missing layer
-    ERR_LID_PARAMS = 42,           //LID has missing parameters
-    ERR_SUBCATCH_LID = 43,           //Subcatchment has missing LID control
-    ERR_LID_AREAS = 44,           //LID areas exceed total subcatchment area
-    ERR_LID_CAPTURE_AREA = 45,           //LID results in no capture area
-    ERR_START_DATE = 46,           //Invalid starting date for a time series as specified in the [EVENT] or [TEMPERATURE] Section
-    ERR_REPORT_DATE = 47,           //Invalid starting date for a time series as specified in the [REPORT] Section
-    ERR_REPORT_STEP = 48,           //Invalid time step value for a time series as specified in the [REPORT] Section
-    ERR_INPUT = 49,           //Illegal numeric value found while parsing the input line
-    ERR_LINE_LENGTH = 50,           //Input line too long
-    ERR_ITEMS = 51,           //Too many input items found while parsing the line
-    ERR_KEYWORD = 52,           //Unrecognized keyword
-    ERR_DUP_NAME = 53,           //Duplicate object name
-    ERR_NAME = 54,           //Undefined object name
-    ERR_NUMBER = 55,           //Invalid numeric value
-    ERR_DATETIME = 56,           //Illegal date/time value found while parsing the input line
-    ERR_RULE = 57,           //Control rule
-    ERR_TRANSECT_UNKNOWN = 58,           //Unknown
-    ERR_TRANSECT_SEQUENCE = 59,           //Sequences or depth and station data are out of order in transect
-    ERR_TRANSECT_TOO_FEW = 60,           //Fewer than 2 depth and station pairs entered for transect
-    ERR_TRANSECT_TOO_MANY = 61,           //More than MAXTRANSECTSTATION depth and station values entered for transect
-    ERR_TRANSECT_MANNING = 62,           //Too many Manning's N roughness values entered for transect
-    ERR_TRANSECT_OVERBANK = 63,           //Overbank ineffective flow station locations are out of sequence for transect
-    ERR_TRANSECT_NO_DEPTH = 64,           //No depth data provided for a Natural channel transect
-    ERR_TREATMENT_EXPR = 65,           //Erroneous mathematical expression found for treatment function
-    ERR_FILE_NAME = 66,           //The .ini filename given does not end with .ini
-    ERR_INP_FILE = 67,           //Input file
-    ERR_RPT_FILE = 68,           //Report file
-    ERR_OUT_FILE = 69,           //Binary output file
-    ERR_OUT_WRITE = 70,           //Writing to binary output file
-    ERR_OUT_READ = 71,           //Reading from binary output file
-    ERR_RAIN_FILE_SCRATCH = 72,           //Scratch rainfall interface file
-    ERR_RAIN_FILE_OPEN = 73,           //Rainfall interface file
-    ERR_RAIN_FILE_DATA = 74,           //Missing rainfall file data
-    ERR_RAIN_FILE_SEQUENCE = 75,           //Rainfall file data are out of sequence in time
-    ERR_RAIN_FILE_FORMAT = 76,           //Unrecognized rainfall file format
-    ERR_RAIN_IFACE_FORMAT = 77,           //Could not determine if rainfall interface file uses US or SI units
-    ERR_RAIN_FILE_GAGE = 78,           //Mismatch between rain gage and rain file format or interval
-    ERR_RUNOFF_FILE_OPEN = 79,           //Runoff interface file
-    ERR_RUNOFF_FILE_FORMAT = 80,           //Format of runoff interface file
-    ERR_RUNOFF_FILE_END = 81,           //End of file reached reading runoff interface file
-    ERR_RUNOFF_FILE_READ = 82,           //Error reading runoff interface file
-    ERR_HOTSTART_FILE_NAMES = 83,           //Hotstart files to read and write have identical names
-    ERR_HOTSTART_FILE_OPEN = 84,           //Hotstart interface file
-    ERR_HOTSTART_FILE_FORMAT = 85,           //Format of hotstart interface file
-    ERR_HOTSTART_FILE_READ = 86,           //Error reading hotstart interface file
-    ERR_NO_CLIMATE_FILE = 87,           //No climate file specified in [EVAP] section
-    ERR_CLIMATE_FILE_OPEN = 88,           //Climate interface file
-    ERR_CLIMATE_FILE_READ = 89,           //Reading climate interface file
-    ERR_CLIMATE_END_OF_FILE = 90,           //End of file reached reading climate interface file
-    ERR_RDII_FILE_SCRATCH = 91,           //Scratch RDII interface file
-    ERR_RDII_FILE_OPEN = 92,           //RDII interface file
-    ERR_RDII_FILE_FORMAT = 93,           //Format of RDII interface file
-    ERR_ROUTING_FILE_OPEN = 94,           //External routing interface file
-    ERR_ROUTING_FILE_FORMAT = 95,           //Format of external routing interface file
-    ERR_ROUTING_FILE_NOMATCH = 96,           //A node or link in the external routing interface file is missing from the input file
-    ERR_ROUTING_FILE_NAMES = 97,           //External routing interface files listed in input and output files are out of sequence or missing
-    ERR_TABLE_FILE_OPEN = 98,           //Open look-up table interface file
-    ERR_TABLE_FILE_READ = 99,           //Reading look-up table interface file
-    ERR_SYSTEM = 100,           //Shell error
-    ERR_NOT_CLOSED = 101,           //Failure to close output file at end of simulation
-    ERR_NOT_OPEN = 102,           //No simulation results matching selected date are available
-    ERR_FILE_SIZE = 103,           //Simulation results not complete due to insufficient file size
-
+    ERR_TIMESTEP = 4, //Time step
+    ERR_SUBCATCH_OUTLET = 5, //Subcatchment outlet specification
+    ERR_AQUIFER_PARAMS = 6, //Aquifer parameters
+    ERR_GROUND_ELEV = 7, //Ground elevation error
+    ERR_LENGTH = 8, //Conduit length
+    ERR_ELEV_DROP = 9, //Elevation drop is negative
+    ERR_ROUGHNESS = 10, //Conduit roughness
+    ERR_BARRELS = 11, //Conduit barrels
+    ERR_SLOPE = 12, //Conduit slope
+    ERR_NO_XSECT = 13, //Missing cross-section parama
+    ERR_XSECT = 14, //Cross-section parameters
+    ERR_NO_CURVE = 15, //Referenced curve could not be found
+    ERR_PUMP_LIMITS = 16, //Pump startup depth exceeds shut-off depth
+    ERR_LOOP = 17, //Conduits form a loop
+    ERR_MULTI_OUTLET = 18, //Outlet link specified for more than one subcatchment
+    ERR_DUMMY_LINK = 19, //Dummy link specified between non-simple conveyances
+    ERR_DIVIDER = 20, //Divider
+    ERR_DIVIDER_LINK = 21, //Divider link required
+    ERR_WEIR_DIVIDER = 22, //Weir type divider parameters
+    ERR_NODE_DEPTH = 23, //Node depth exceeds maximum
+    ERR_REGULATOR = 24, //Regulator parameters error
+    ERR_OUTFALL = 25, //Outfall can have only one incoming link
+    ERR_REGULATOR_SHAPE = 26, //Regulator link must have rectangular shape
+    ERR_NO_OUTLETS = 27, //Number of outlet curves specified is too small
+    ERR_UNITHYD_TIMES = 28, //UnitHyd has invalid time base
+    ERR_UNITHYD_RATIOS = 29, //UnitHyd has invalid recession ratio
+    ERR_RDII_AREA = 30, //RDII has invalid area
+    ERR_RAIN_FILE_CONFLICT = 31, //Rainfile conflicts with another rain gage
+    ERR_RAIN_GAGE_FORMAT = 32, //Rain gage data format
+    ERR_RAIN_GAGE_TSERIES = 33, //Rain gage missing time series
+    ERR_RAIN_GAGE_INTERVAL = 34, //Rain gage time interval
+    ERR_CYCLIC_TREATMENT = 35, //Cyclic dependency in pollutant treatment
+    ERR_CURVE_SEQUENCE = 36, //Curve data out-of-sequence
+    ERR_TIMESERIES_SEQUENCE = 37, //Time series data out-of-sequence
+    ERR_SNOWMELT_PARAMS = 38, //Snow melt climatic parameters
+    ERR_SNOWPACK_PARAMS = 39, //Snow pack parameters
+    ERR_LID_TYPE = 40, //LID has invalid type
+    ERR_LID_LAYER = 41, //LID has missing layer
+    ERR_LID_PARAMS = 42, //LID has missing parameters
+    ERR_SUBCATCH_LID = 43, //Subcatchment has missing LID control
+    ERR_LID_AREAS = 44, //LID areas exceed total subcatchment area
+    ERR_LID_CAPTURE_AREA = 45, //LID results in no capture area
+    ERR_START_DATE = 46, //Invalid starting date for a time series as specified in the [EVENT] or [TEMPERATURE] Section
+    ERR_REPORT_DATE = 47, //Invalid starting date for a time series as specified in the [REPORT] Section
+    ERR_REPORT_STEP = 48, //Invalid time step value for a time series as specified in the [REPORT] Section
+    ERR_INPUT = 49, //Illegal numeric value found while parsing the input line
+    ERR_LINE_LENGTH = 50, //Input line too long
+    ERR_ITEMS = 51, //Too many input items found while parsing the line
+    ERR_KEYWORD = 52, //Unrecognized keyword
+    ERR_DUP_NAME = 53, //Duplicate object name
+    ERR_NAME = 54, //Undefined object name
+    ERR_NUMBER = 55, //Invalid numeric value
+    ERR_DATETIME = 56, //Illegal date/time value found while parsing the input line
+    ERR_RULE = 57, //Control rule
+    ERR_TRANSECT_UNKNOWN = 58, //Unknown
+    ERR_TRANSECT_SEQUENCE = 59, //Sequences or depth and station data are out of order in transect
+    ERR_TRANSECT_TOO_FEW = 60, //Fewer than 2 depth and station pairs entered for transect
+    ERR_TRANSECT_TOO_MANY = 61, //More than MAXTRANSECTSTATION depth and station values entered for transect
+    ERR_TRANSECT_MANNING = 62, //Too many Manning's N roughness values entered for transect
+    ERR_TRANSECT_OVERBANK = 63, //Overbank ineffective flow station locations are out of sequence for transect
+    ERR_TRANSECT_NO_DEPTH = 64, //No depth data provided for a Natural channel transect
+    ERR_TREATMENT_EXPR = 65, //Erroneous mathematical expression found for treatment function
+    ERR_FILE_NAME = 66, //The .ini filename given does not end with .ini
+    ERR_INP_FILE = 67, //Input file
+    ERR_RPT_FILE = 68, //Report file
+    ERR_OUT_FILE = 69, //Binary output file
+    ERR_OUT_WRITE = 70, //Writing to binary output file
+    ERR_OUT_READ = 71, //Reading from binary output file
+    ERR_RAIN_FILE_SCRATCH = 72, //Scratch rainfall interface file
+    ERR_RAIN_FILE_OPEN = 73, //Rainfall interface file
+    ERR_RAIN_FILE_DATA = 74, //Missing rainfall file data
+    ERR_RAIN_FILE_SEQUENCE = 75, //Rainfall file data are out of sequence in time
+    ERR_RAIN_FILE_FORMAT = 76, //Unrecognized rainfall file format
+    ERR_RAIN_IFACE_FORMAT = 77, //Could not determine if rainfall interface file uses US or SI units
+    ERR_RAIN_FILE_GAGE = 78, //Mismatch between rain gage and rain file format or interval
+    ERR_RUNOFF_FILE_OPEN = 79, //Runoff interface file
+    ERR_RUNOFF_FILE_FORMAT = 80, //Format of runoff interface file
+    ERR_RUNOFF_FILE_END = 81, //End of file reached reading runoff interface file
+    ERR_RUNOFF_FILE_READ = 82, //Error reading runoff interface file
+    ERR_HOTSTART_FILE_NAMES = 83, //Hotstart files to read and write have identical names
+    ERR_HOTSTART_FILE_OPEN = 84, //Hotstart interface file
+    ERR_HOTSTART_FILE_FORMAT = 85, //Format of hotstart interface file
+    ERR_HOTSTART_FILE_READ = 86, //Error reading hotstart interface file
+    ERR_NO_CLIMATE_FILE = 87, //No climate file specified in [EVAP] section
+    ERR_CLIMATE_FILE_OPEN = 88, //Climate interface file
+    ERR_CLIMATE_FILE_READ = 89, //Reading climate interface file
+    ERR_CLIMATE_END_OF_FILE = 90, //End of file reached reading climate interface file
+    ERR_RDII_FILE_SCRATCH = 91, //Scratch RDII interface file
+    ERR_RDII_FILE_OPEN = 92, //RDII interface file
+    ERR_RDII_FILE_FORMAT = 93, //Format of RDII interface file
+    ERR_ROUTING_FILE_OPEN = 94, //External routing interface file
+    ERR_ROUTING_FILE_FORMAT = 95, //Format of external routing interface file
+    ERR_ROUTING_FILE_NOMATCH = 96, //A node or link in the external routing interface file is missing from the input file
+    ERR_ROUTING_FILE_NAMES = 97, //External routing interface files listed in input and output files are out of sequence or missing
+    ERR_TABLE_FILE_OPEN = 98, //Open look-up table interface file
+    ERR_TABLE_FILE_READ = 99, //Reading look-up table interface file
+    ERR_SYSTEM = 100, //Shell error
+    ERR_NOT_CLOSED = 101, //Failure to close output file at end of simulation
+    ERR_NOT_OPEN = 102, //No simulation results matching selected date are available
+    ERR_FILE_SIZE = 103, //Simulation results not complete due to insufficient file size
     // Must always be last
-    MAXERRMSG
+    MAXERRMSG,
+    NOError = 105
 }
 
 
@@ -257,12 +255,14 @@ public enum SWMMProperty
 /// </summary>
 public enum SWMMFlowUnit
 {
-    CFS,//0 ft3/sec
-    GPM,//1 gal/min
-    MGD,//2 mgal/day
-    CMS,//3 m3/sec
-    LPS,//4 liters/sec
-    MLD,//5 mliters/day
+    Cfs = CFS,
+    CFS = 0, //0 ft3/sec
+    GPM, //1 gal/min
+    MGD, //2 mgal/day
+    CMS, //3 m3/sec
+    LPS, //4 liters/sec
+    MLD, //5 mliters/day
+    USUnit_L = 6
 }
 
 
@@ -357,10 +357,17 @@ public enum SWMMSubcatchSumFldIndex
 public enum SWMMSaveFlag
 {
     None = 0,
-    Save = 1
+    Save = 1,
+    EN_SAVE = Save
 }
 
 /// <summary>
 /// Subcatchment is 0, so None, at 5, is not the default value.
 /// </summary>
-public enum SWMMOutputSectionType { Subcatchment, Node, Link, Pollutant, System, None }
+public enum SWMMOutputSectionType { Subcatchment, Node, Link, Pollutant, System, None,
+ Outfall = 6,
+ eLink = 7,
+ eNode = 8,
+ ePollutant = 9,
+ eSubCatchment = 10
+}

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyneTra.Core.db;
 using CyneTra.Core.Utl;
-using CyneTra.Editor.Eco;
 using CyneTra.Editor.SWMM;
-using CyneTra.Editor.SWMM.Model;
 
 namespace CyneTra.Core.SWMM
 {

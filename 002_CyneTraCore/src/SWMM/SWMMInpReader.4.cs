@@ -13,7 +13,7 @@ namespace CyneTra.Core.SWMM
     /// are read field by field, so the field order in each method is the column order of its
     /// section.
     /// </summary>
-    public class SWMMInpReader
+    public partial class SWMMInpReader
     {
         #region GetSection List
         private List<Storage> GetStorages(List<string> pLineList)

@@ -1,4 +1,3 @@
-using CyneTra.Editor.GIS;
 using CyneTra.Editor.SWMM;
 using Newtonsoft.Json;
 using System;

@@ -1,8 +1,4 @@
-using CyneTra.Calculator.Irregular;
 using CyneTra.Core.Common;
-using CyneTra.Core.DataOP;
-using CyneTra.Core.DataOP.Import;
-using CyneTra.Core.Time;
 using CyneTra.Core.Utl;
 using CyneTra.Editor.SWMM;
 using Microsoft.VisualBasic;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyneTra.Core.Utl;
-using CyneTra.Editor.SWMM.Interface;
-using CyneTra.Core.SWMM.Interface;
 using CyneTra.Editor.SWMM;
 
 namespace CyneTra.Core.SWMM

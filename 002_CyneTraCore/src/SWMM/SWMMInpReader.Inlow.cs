@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CyneTra.Core.Utl;
-using CyneTra.Editor.SWMM.Interface;
-using CyneTra.Core.SWMM.Interface;
 using CyneTra.Editor.SWMM;
 
 namespace CyneTra.Core.SWMM

@@ -1,4 +1,3 @@
-using CyneTra.Calculator;
 using CyneTra.Core.Utl;
 using CyneTra.Editor.SWMM;
 using System;
@@ -423,7 +422,7 @@ namespace CyneTra.Core.SWMM
         /// </summary>
         /// <param name="pLineList"></param>
         /// <returns></returns>
-        private List<CyneTra.Editor.SWMM.Raingage> GetRaingages(List<string> pLineList)
+        private List<Raingage> GetRaingages(List<string> pLineList)
         {
             // Each non-empty line makes one gage. A bad field falls back to its default and does
             // not drop the gage.
@@ -435,7 +434,7 @@ namespace CyneTra.Core.SWMM
 
                 string id = str.GetFirstToken("\t");
                 if (string.IsNullOrEmpty(id)) continue;
-                CyneTra.Editor.SWMM.Raingage raingage = new Raingage();
+                Raingage raingage = new Raingage();
                 raingage.AssetId = id;
                 // The text after the first ';' becomes the description. The fields are then read
                 // only from the part before it, so a ';' inside a file name would cut the line

@@ -6,9 +6,7 @@ using CsvHelper;
 using System.Linq;
 using System;
 using System.ComponentModel;
-using CyneTra.Calculator.SWMM;
 using Newtonsoft.Json;
-using CyneTra.Core.Hydraulic;
 using CyneTra.Core.Info;
 
 

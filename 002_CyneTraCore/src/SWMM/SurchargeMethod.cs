@@ -7,5 +7,7 @@ public enum SurchargeMethod
 {
     Extran,
     Slot,
-    Dynamic_Slot
+    Dynamic_Slot,
+    FreeSurface = 3,
+    InferredSlot = 4
 }

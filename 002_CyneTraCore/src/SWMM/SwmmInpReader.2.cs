@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyneTra.Editor.SWMM;
-using CyneTra.Calculator.SWMM;
 using CyneTra.Core.Utl;
 using System.Net.Http;
 

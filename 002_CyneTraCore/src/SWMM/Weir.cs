@@ -1,4 +1,3 @@
-using DbfDataReader;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Editor;

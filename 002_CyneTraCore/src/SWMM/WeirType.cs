@@ -6,7 +6,8 @@ namespace CyneTra.Core.SWMM;
 public enum WeirType
 {
     TRANSVERSE,
-    SIDEFLOW,
+    Transverse = TRANSVERSE,
+    SIDEFLOW = 1,
     VNOTCH,
     TRAPEZOIDAL,
     ROADWAY

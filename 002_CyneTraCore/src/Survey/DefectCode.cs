@@ -46,6 +46,20 @@ namespace CyneTra.Core.Survey
         /// </summary>
         public string RehabMethod { get; set; }
 
+        /// <summary>
+        /// The other repair a code table may suggest, and the manhole tables' repairs of each
+        /// component (bench, channel, chimney, cone and wall).
+        /// </summary>
+        public string AlternativeRehabMethod { get; set; }
+        public string BenchRehabMethod { get; set; }
+        public string ChannelRehabMethod { get; set; }
+        public string ChimneyExteriorRehabMethod { get; set; }
+        public string ChimneyInteriorRehabMethod { get; set; }
+        public string ConeExteriorRehabMethod { get; set; }
+        public string ConeInteriorRehabMethod { get; set; }
+        public string WallExteriorRehabMethod { get; set; }
+        public string WallInteriorRehabMethod { get; set; }
+
         #region Clock Position Score
 
         /// <summary>

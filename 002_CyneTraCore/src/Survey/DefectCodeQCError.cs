@@ -9,5 +9,9 @@ public enum DefectCodeQCError
     NoError,
     Large,
     Medium,
-    Small
+    Small,
+    AccurateCoding = 4,
+    CriticalCodeError = 5,
+    MajorCodeError = 6,
+    MinorCodeError = 7
 }

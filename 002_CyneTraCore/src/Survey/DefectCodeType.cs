@@ -5,9 +5,20 @@ namespace CyneTra.Core.Survey;
 /// </summary>
 public enum DefectCodeType
 {
-    Structural,
+    STRUCTURAL = Structural,
+    Structural = 0,
     OnM,
     Construction,
     Miscellaneous,
-    Undefined
+    Undefined,
+    Container = 5,
+    MS = 6,
+    OM = 7,
+    Opeational = 8,
+    Type_None = 9,
+    eAssetInspected = 10,
+    eConstructionFeature = 11,
+    eMiscellaneous = 12,
+    eOandM = 13,
+    eStructuralDefect = 14
 }

@@ -750,10 +750,4 @@ namespace CyneTra.Core.Survey
         [JsonProperty("fieldValue")]
         public object FieldValue { get; set; }
     }
-
-    public class AssetResponse
-    {
-        public List<ITAsset> items { get; set; }
-        public bool hasNext { get; set; }
-    }
 }

@@ -7,4 +7,6 @@ public enum InspectionFormat
 {
     NASCCO,
     EU,
+    AS5488 = 2,
+    zPipes2007 = 3
 }

@@ -1,5 +1,4 @@
 using System.Data;
-using CyneTra.Core.Model.Projects;
 using CyneTra.Core.Utl;
 using Newtonsoft.Json;
 using Prism.Events;

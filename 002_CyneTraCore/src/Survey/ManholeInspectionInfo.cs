@@ -10,6 +10,8 @@ namespace CyneTra.Core.Survey
     {
         public string Name { get; set; }
         public string Comment { get; set; }
+        public string DefectCodeStandardId { get; set; }
+        public int DefectCodeStandardRevision { get; set; }
         public List<ManholeInspection> Inspections { get; set; }
     }
 }

@@ -6,5 +6,8 @@ namespace CyneTra.Core.Survey;
 public enum PipeIDOption
 {
     Node_IDs,
-    Pipe_Segment_Reference,
+    PipeSegmentReference = Pipe_Segment_Reference,
+    Pipe_Segment_Reference = 1,
+    NodeReference = 2,
+    UpMH_DownMH = 3
 }

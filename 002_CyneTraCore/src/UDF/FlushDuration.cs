@@ -6,5 +6,9 @@ namespace CyneTra.Core.UDF;
 public enum FlushDuration
 {
     Minutes,
-    Turnovers
+    Turnovers,
+    ByMinute = 2,
+    ByTurnover = 3,
+    Minute = 4,
+    TurnOverVolume = 5
 }

@@ -8,11 +8,9 @@ using System.Linq;
 using System.Reflection;
 using CsvHelper;
 using CsvHelper.Configuration;
-using DbfDataReader;
 using Newtonsoft.Json;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
-using CyneTra.Editor.Views;
 
 namespace CyneTra.Core.Utl
 {
@@ -27,7 +25,7 @@ namespace CyneTra.Core.Utl
         /// <param name="p"></param>
         /// <param name="sPropName"></param>
         /// <returns></returns>
-        public static string GetFieldCategory(object p, string sPropName)
+        public static string GetFieldCategory(this object p, string sPropName)
         {
             // Any failure, including a property with no Category attribute, yields an empty string
             // instead of an exception.
@@ -146,10 +144,10 @@ namespace CyneTra.Core.Utl
             {
                 // Public fields are tried first; the property path runs only when the source has
                 // no field of that name.
-                FieldInfo fi = pFrom.GetType().GetField(sFieldName);
+                System.Reflection.FieldInfo fi = pFrom.GetType().GetField(sFieldName);
                 if (fi != null)
                 {
-                    FieldInfo fiTo = pTo.GetType().GetField(sFieldName);
+                    System.Reflection.FieldInfo fiTo = pTo.GetType().GetField(sFieldName);
                     // A member missing on the target is skipped silently, so the two objects may
                     // be of different types.
                     if (fiTo == null)
@@ -1214,7 +1212,7 @@ namespace CyneTra.Core.Utl
                 {
                     // The children are read from a public field, not a property, of each parent
                     // record.
-                    FieldInfo childInfo = x.GetType().GetField(sChildPropertyName);
+                    System.Reflection.FieldInfo childInfo = x.GetType().GetField(sChildPropertyName);
                     if (childInfo == null)
                         return false;
 

@@ -1,4 +1,3 @@
-using CyneTra.Core.Ext;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

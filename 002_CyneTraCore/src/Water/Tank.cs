@@ -9,9 +9,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 
 using CyneTra.Core.Common;
-using CyneTra.Core.Validation;
 using CyneTra.Core.Info;
-using CyneTra.Core.Const;
 
 using CyneTra.Editor;
 

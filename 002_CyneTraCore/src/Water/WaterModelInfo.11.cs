@@ -1,5 +1,3 @@
-using CyneTra.Core.Models;
-using CyneTra.Core.Tools.Optimization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,9 +10,6 @@ using System.Globalization;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.Editor;
-using static CyneTra.Calculator.Operator;
-using CyneTra.Core.Localization;
-using CyneTra.Core.Localization.ControlLang;
 
 namespace CyneTra.Core.Water
 {

@@ -11,18 +11,8 @@ namespace CyneTra.Core.Water
     /// It does not hold model info such as AssetManager.UID, InfoTable.Timer, etc,
     /// which are located in other classes.
     /// </summary>
-    public class WaterModelInfo
+    public partial class WaterModelInfo
     {
-        // Water model asset list
-        public List<Junction>? Junctions { get; set; }
-        public List<Tank>? Tanks { get; set; }
-        public List<Reservoir>? Reservoirs { get; set; }
-        public List<Pipe>? Pipes { get; set; }
-        public List<Valve>? Valves { get; set; }
-        public List<Pump>? Pumps { get; set; }
-        public List<Pattern>? Patterns { get; set; }
-        public List<Curve>? Curves { get; set; }
-        public List<Control>? Controls { get; set; }
 
         #region Public methods
 

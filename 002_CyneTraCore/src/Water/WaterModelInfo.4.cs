@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Text.Json;
 using System.Diagnostics;
-using DbfDataReader;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Physical;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water.Surge;
 

@@ -1,29 +1,17 @@
 using CyneTra.Core.Common;
-using CyneTra.Core.IO;
 using CyneTra.Core.Utl;
-using CyneTra.Data;
-using CyneTra.Editor.SimpleNode;
 using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.ConstrainedExecution;
-using static CyneTra.Core.Common.GeneralFunctions;
 
 
 namespace CyneTra.Core.Water
 {
-    public class WaterModelInfo
+    public partial class WaterModelInfo
     {
-        public List<Junction> Junctions { get; set; }
-        public List<Tank> Tanks { get; set; }
-        public List<Reservoir> Reservoirs { get; set; }
-        public List<Pipe> Pipes { get; set; }
-        public List<Valve> Valves { get; set; }
-        public List<Pump> Pumps { get; set; }
-
-        public OptionQuality OptionQuality { get; set; }
 
 
         /// <summary>

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
-using static CyneTra.Core.Utl.CoordConvertion;
-using static CyneTra.Core.Utl.ErrorReport;
-using static CyneTra.Core.Water.ModelStructures;
-using static CyneTra.Core.Water.ModelUtilCEPADI;
-using static CyneTra.Core.Water.ModelUtilGDAL;
 
 namespace CyneTra.Core.Water {
     /// <summary>Water model information</summary>

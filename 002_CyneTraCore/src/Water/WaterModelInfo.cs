@@ -6,7 +6,6 @@ using CyneTra.Core.Utl;
 using Newtonsoft.Json;
 using CyneTra.Core.Common;
 using Prism.Mvvm;
-using CyneTra.Core.ViewModel;
 
 namespace CyneTra.Core.Water
 {

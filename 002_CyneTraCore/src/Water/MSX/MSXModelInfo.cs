@@ -1,4 +1,3 @@
-using CyneTra.Core.Water.EPANET;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Reflection.PortableExecutable;
 using System.Text.Json.Serialization;
 
 namespace CyneTra.Core.Water.Surge

@@ -1,5 +1,3 @@
-using CyneTra.Calculator;
-using CyneTra.Core.Localization.ControlLang;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Core.Water.Surge;
@@ -363,34 +361,6 @@ namespace CyneTra.Core.Water.Surge
                 return jn;
             }
         }
-    }
-    public class OperationPump
-    {
-        [Browsable(false)]
-        [DisplayName("Pump ID")]
-        public string AssetID { get; set; }
-        [DisplayName("Operation's Curve ID")]
-        [TypeConverter(typeof(BaseStringConverter))]
-        public string CurveID { get; set; }
-        [DisplayName("Pump Bypass Installed")]
-        public bool BypassInstalled { get; set; } = false;
-        [DisplayName("Pump Bypass Diameter (in or mm)")]
-        public double BypassDiameter { get; set; } = 6;
-        [DisplayName("Pump Bypass Loss Coefficient")]
-        public double BypassLossCoeff { get; set; } = 0.5;
-        [DisplayName("Pump CV Installed")]
-        [Browsable(false)]
-        public bool CVInstalled { get; set; } = false;
-        [DisplayName("Pump CV Reopen")]
-        public bool ReopenCV { get; set; } = false;
-        [DisplayName("Pump CV Diameter (in or mm)")]
-        public double CVDiameter { get; set; } = 6;
-        [DisplayName("Pump CV Loss Coefficient")]
-        public double CVCoeff { get; set; } = 0.1;
-        [DisplayName("Pump CV Open/Close Time (sec)")]
-        public double CVTime { get; set; } = 1;
-
-
     }
     public class OperationValve
     {

@@ -12,7 +12,7 @@ namespace CyneTra.Core.Water.Surge
     /// Pump curve file management. 
     /// Has data of speed US/SI, shape number and format of line x y z
     /// </summary>
-    public class SurgePumpFile
+    public partial class SurgePumpFile
     {
         /// <summary>
         /// The KEY

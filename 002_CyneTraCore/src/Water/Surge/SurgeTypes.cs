@@ -5,7 +5,7 @@ using CyneTra.Editor;
 
 namespace CyneTra.Core.Water.Surge
 {
-    public class SurgePumpFile
+    public partial class SurgePumpFile
     {
         public SurgePumpFile()
         {

@@ -48,3 +48,12 @@ public sealed class PortableFloodViewerCameraV1
     public double Bearing { get; init; }
     public double Pitch { get; init; }
 }
+
+/// <summary>
+/// Symbology carried in a portable viewer state; the exported network styles read their size scale
+/// from it ("symbology.networkSizeScale").
+/// </summary>
+public sealed class PortableFloodViewerSymbologyV1
+{
+    public double NetworkSizeScale { get; init; } = 1.0;
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace CyneTra.Core.UDF;
+
+/// <summary>
+/// A flushing hydrant and its lateral: the pipe it hangs on, the lateral's length, diameter,
+/// roughness and minor loss, the hydrant's elevation, location and emitter coefficient.
+/// </summary>
+public class UDFHydrant
+{
+    public string AssetId { get; set; }
+    public string PipeID { get; set; }
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double Elevation { get; set; }
+    public double Length { get; set; }
+    public double Diameter { get; set; }
+    public double Roughness { get; set; } = 130;
+    public double MinorLoss { get; set; }
+    public double EmitterCoeff { get; set; }
+
+    public UDFHydrant()
+    {
+    }
+
+    /// <summary>A hydrant with the given emitter coefficient and a 6 in, 10 ft lateral (150 mm, 3 m in SI units).</summary>
+    public UDFHydrant(double rEmitterCoeff, bool bUSUnit = true)
+    {
+        EmitterCoeff = rEmitterCoeff;
+        Diameter = bUSUnit ? 6 : 150;
+        Length = bUSUnit ? 10 : 3;
+    }
+}
+
+/// <summary>The project's flushing hydrants by ID; Dirty marks unsaved changes.</summary>
+public class UDFAssetModelInfo
+{
+    public Dictionary<string, UDFHydrant> Hydrants { get; set; } = new Dictionary<string, UDFHydrant>();
+
+    [JsonIgnore]
+    public bool Dirty { get; set; }
+
+    public List<UDFHydrant> GetHydrantList()
+    {
+        return Hydrants == null ? new List<UDFHydrant>() : Hydrants.Values.ToList();
+    }
+}
