@@ -2,7 +2,7 @@ using Prism.Events;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using System.IO;
-using System.Windows;
+using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 namespace CyneTra.Application
@@ -16,6 +16,7 @@ namespace CyneTra.Application
         /// Gets or sets application information
         /// </summary>
         public AppInfo AppInfo { get; set; }
+        public MapService MapService { get; } = new MapService();
         private IEventAggregator m_pEventAggregator;
         /// <summary>
         /// Holds the most recently constructed instance; GetInstance returns null until a
@@ -28,10 +29,10 @@ namespace CyneTra.Application
             return m_pService;
         }
 
-        nint m_pEngineDll = nint.Zero;
-        nint m_pMKLDll = nint.Zero;
-        nint m_pSWMMEngineDll = nint.Zero;
-        nint m_pMSXEngineDll = nint.Zero;
+        nint m_pEngineDll = IntPtr.Zero;
+        nint m_pMKLDll = IntPtr.Zero;
+        nint m_pSWMMEngineDll = IntPtr.Zero;
+        nint m_pMSXEngineDll = IntPtr.Zero;
         #endregion
         #region CONSTRUCT - DESTRUCT
 
@@ -94,9 +95,9 @@ namespace CyneTra.Application
             // The handle is only requested while still zero, so repeated calls reuse the loaded
             // engine instead of loading it again; a failed load leaves it zero and the next call
             // retries.
-            if (m_pEngineDll == nint.Zero)
+            if (m_pEngineDll == IntPtr.Zero)
                 m_pEngineDll = WinAPI.LoadLibrary(sPath);
-            if (m_pEngineDll == nint.Zero)
+            if (m_pEngineDll == IntPtr.Zero)
             {
                 // GetLastWin32Error reads the error code left by the failed LoadLibrary, so
                 // nothing else may run between the two calls.
@@ -107,7 +108,7 @@ namespace CyneTra.Application
             var sPathMKL = AppInfo.AppHome + "\\Bin\\mkl_rt.2.dll";
             // The result of this load is not checked: a missing or failing library here neither
             // stops loading nor shows a message.
-            if (m_pMKLDll == nint.Zero)
+            if (m_pMKLDll == IntPtr.Zero)
                 m_pMKLDll = WinAPI.LoadLibrary(sPathMKL);
 
 
@@ -118,11 +119,11 @@ namespace CyneTra.Application
                 // the main engine.
                 return bRes;
             }
-            if (m_pSWMMEngineDll == nint.Zero)
+            if (m_pSWMMEngineDll == IntPtr.Zero)
             {
                 m_pSWMMEngineDll = WinAPI.LoadLibrary(sPath);
             }
-            if (m_pSWMMEngineDll == nint.Zero)
+            if (m_pSWMMEngineDll == IntPtr.Zero)
             {
                 MessageBox.Show("Could not load " + sPath + "." + Marshal.GetLastWin32Error().ToString());
                 return bRes;
@@ -133,10 +134,37 @@ namespace CyneTra.Application
             // true.
             if (File.Exists(sPath))
             {
-                if (m_pMSXEngineDll == nint.Zero)
+                if (m_pMSXEngineDll == IntPtr.Zero)
                     m_pMSXEngineDll = WinAPI.LoadLibrary(sPath);
             }
             return true;
+        }
+
+        public bool HasEngineDllLoaded()
+        {
+            return m_pEngineDll != IntPtr.Zero;
+        }
+
+        public bool HasSWMMEngineDllLoaded()
+        {
+            return m_pSWMMEngineDll != IntPtr.Zero;
+        }
+
+        public bool HasMSXEngineDllLoaded()
+        {
+            return m_pMSXEngineDll != IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Frees the engine dlls loaded by LoadDlls
+        /// </summary>
+        public void UnloadDlls()
+        {
+            WinAPI.FreeLibrary(m_pMSXEngineDll);
+            WinAPI.FreeLibrary(m_pSWMMEngineDll);
+            WinAPI.FreeLibrary(m_pMKLDll);
+            WinAPI.FreeLibrary(m_pEngineDll);
+            m_pEngineDll = m_pMKLDll = m_pSWMMEngineDll = m_pMSXEngineDll = IntPtr.Zero;
         }
     }
     #endregion

@@ -7,11 +7,9 @@ using Newtonsoft.Json;
 
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Project;
 
 using CyneTra.EntityFrameworkCore;
 using CyneTra.Core.Risk;
-using CyneTra.Core.Graph;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Rehab;

@@ -1,4 +1,3 @@
-using CyneTra.Application.Services;
 using System;
 using Unity;
 

@@ -1,5 +1,4 @@
 using CyneTra.Application;
-using CyneTra.Application.Services;
 using CyneTra.Core.Common;
 using CyneTra.Core.Events;
 using CyneTra.Core.Info;

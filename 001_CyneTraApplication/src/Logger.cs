@@ -1,5 +1,4 @@
 using CyneTra.Core.Info;
-using CyneTra.Core.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;

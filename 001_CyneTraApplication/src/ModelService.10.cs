@@ -4,7 +4,6 @@ using System.Linq;
 using Prism.Events;
 using Prism.Mvvm;
 using CyneTra.Core;
-using CyneTra.Core.Base;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Events;
 using CyneTra.Core.Common;
@@ -14,12 +13,9 @@ using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Application.Engine;
 using System.IO;
-using CyneTra.Application.Engine.EngineCallback;
+using static CyneTra.Application.Engine.EngineCallback;
 using System.Windows;
 using System.Diagnostics;
-using CyneTra.Editor.Base;
-using CyneTra.Core.Misc;
-using CyneTra.Core.LID;
 
 namespace CyneTra.Application
 {
@@ -141,109 +137,10 @@ namespace CyneTra.Application
             }
         }
 
-        public bool Read2DOutputTSData(string outputFile, long meshIndex, double elevation, ref double maxDepth, ref List<Dictionary<string,float>> output,
-            ref string errMessage, int flowPrecision = 2, int outputPrecision = 2)
-        {
-            errMessage = "";
-            if (File.Exists(outputFile) == false)
-            {
-                errMessage = "Output file doesn't exist.";
-                return false;
-            }
-
-            var fileStream = new FileStream(outputFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var binaryReader = new BinaryReader(fileStream);
-            try
-            {
-                var outputStep = binaryReader.ReadInt32();
-                var nMesh = binaryReader.ReadInt32();
-                if (nMesh < 1)
-                {
-                    errMessage = "Invalid mesh number.";
-                    return false;
-                }
-                // A file with no time steps has no records to seek into, so it is rejected before
-                // any per-step seek.
-                if (outputStep <1)
-                {
-                    errMessage = "Empty output data.";
-                    return false;
-                }
-                if(meshIndex<0|| meshIndex >= nMesh)
-                {
-                    errMessage = $"Invalid mesh index '{meshIndex}'. Valid range is 0 to {nMesh - 1}.";
-                    return false;
-                }
 
 
-                // Results are appended, so a caller that passes an existing list keeps its earlier
-                // entries ahead of the new ones.
-                if (output == null)
-                    output = new List<Dictionary<string, float>>();
-                var meshValues = new float[9];
-                for (int i = 0; i < outputStep; i++)
-                {
-                    // The same record layout as in Read2DOutputBinary: file header, i whole step
-                    // records, then that step's 8-byte header.
-                    var position = 8 + (long)i * (8 + 36 * nMesh) + 8;
-                    // Moves to this mesh's 9-float slot within the step. For meshIndex = 5 this
-                    // adds 5 * 36 = 180 bytes.
-                    position +=  meshIndex * 9 * 4;
-                    fileStream.Seek(position, SeekOrigin.Begin);
-
-                    for (int j = 0; j < 9; j++)
-                    {
-                        meshValues[j] = binaryReader.ReadSingle();
-                    }
-
-                    var outValue = new Dictionary<string, float>();
-                    outValue.Add("Depth", (float)Math.Round((double)meshValues[0], outputPrecision));
-                    outValue.Add("Velocity", (float)Math.Round((double)meshValues[3], outputPrecision));
-                    // Head is depth plus the caller-supplied ground elevation, rounded with the
-                    // output precision rather than the flow precision.
-                    outValue.Add("Head", (float)Math.Round(meshValues[0] + elevation, outputPrecision));
-                    // Flow-type values use flowPrecision, while depth, velocity and head use
-                    // outputPrecision. The two can be tuned separately.
-                    outValue.Add("Outflow", (float)Math.Round((double)meshValues[5], flowPrecision));
-                    outValue.Add("Infiltration", (float)Math.Round((double)meshValues[6], flowPrecision));
-                    outValue.Add("Rainfall", (float)Math.Round((double)meshValues[7], flowPrecision));
-                    outValue.Add("Evaporation", (float)Math.Round((double)meshValues[8], flowPrecision));
-                    output.Add(outValue);
-                }
-                MeshResult[] maxMeshResult = null;
-                // Passing -1 as the time step skips the per-step read, so only the maximum block
-                // is loaded. If that read fails, maxDepth keeps its incoming value and the method
-                // still returns true with the series. The errMessage it sets can be non-empty even
-                // then.
-                if (Read2DOutputBinary(outputFile, -1, true, ref maxMeshResult, ref errMessage))
-                {
-                    // meshIndex was already checked against nMesh. This guard only protects
-                    // against a maximum result array shorter than expected.
-                    if (maxMeshResult != null && meshIndex< maxMeshResult.Length)
-                    {
-                        maxDepth = maxMeshResult[meshIndex].MD;
-                    }
-                }
-                return true;
-            }
-            catch (Exception e)
-            {
-                errMessage = e.Message;
-                return false;
-            }
-            finally
-            {
-                binaryReader.Close();
-                fileStream.Close();
-            }
-        }
-
-        public WaterModelInfo ModelInfo { get; set; }
-
-        public SWMMModelInfo SWMMModelInfo { get; set; }
 
 
-        public InfoTables InfoTables { get; set; }
         public ProgressStatusInfo ProgressStatusInfo { get; set; } = null;
 
         /// <summary>
@@ -252,14 +149,6 @@ namespace CyneTra.Application
         public List<TMDataPoint>[] m_pTelemetryDataList = new List<TMDataPoint>[11];
         private CyneTraDbContext m_pDBContext = null;
 
-        public ModelService(IEventAggregator eventAggregator)
-        {
-            m_pEventAggregator = eventAggregator;
-
-            // The last constructed instance wins. GetInstance returns whichever constructor ran
-            // most recently.
-            m_pService = this;
-        }
 
         /// <summary>
         /// This constructor leaves m_pEventAggregator null, so RunModelCmd and LuanchSystemSafety
@@ -308,227 +197,14 @@ namespace CyneTra.Application
 
         #region Interface method         
 
-        /// <summary>
-        /// Get Inf Table
-        /// </summary>
-        /// <param name="nAssetType"></param>
-        /// <returns></returns>
-        public InfoTable GetInfoTable(int nAssetType)
-        {
-            if (InfoTables == null) return null;
-            return InfoTables.InfoTable(nAssetType);
-        }
 
-        /// <summary>
-        /// Remove info table element
-        /// </summary>
-        /// <param name="sID"></param>
-        public void RemoveInfoTableELm(int nAssetType, string sID)
-        {
-            if (String.IsNullOrEmpty(sID)) return;
 
-            InfoTable pTable = GetInfoTable(nAssetType);
-            if (pTable == null || pTable.ElmInfos == null) return;
-            if (!pTable.ElmInfos.ContainsKey(sID)) return;
-            pTable.ElmInfos.Remove(sID);
-        }
-
-        /// <summary>
-        /// Remove info table element
-        /// </summary>
-        /// <param name="pIDSet"></param>
-        public void RemoveInfoTableELm(int nAssetType, HashSet<string> pIDSet)
-        {
-            if (pIDSet == null) return;
-            InfoTable pTable = GetInfoTable(nAssetType);
-            if (pTable == null || pTable.ElmInfos == null) return;
-            foreach (string sID in pIDSet)
-            {
-                if (string.IsNullOrEmpty(sID))
-                    continue;
-                if (!pTable.ElmInfos.ContainsKey(sID))
-                    continue;
-                pTable.ElmInfos.Remove(sID);
-            }
-        }
-        /// <summary>
-        /// Convert info table element
-        /// </summary>
-        /// <param name="sID"></param>
-        public void ConvertInfoTableELm(int nAssetType, int nToAssetType, string sID)
-        {
-            if (String.IsNullOrEmpty(sID)) return;
-
-            InfoTable pTable = GetInfoTable(nAssetType);
-            if (pTable == null || pTable.ElmInfos == null) return;
-            if (!pTable.ElmInfos.ContainsKey(sID)) return;
-            ElementInfo pInfo = pTable.ElmInfos[sID];
-            if (pInfo == null) return;
-
-            // When the source element has no attributes, it is still removed below but nothing is
-            // added to the target table.
-            if (pInfo.ElmInfo != null)
-            {
-                InfoTable pToTable = GetInfoTable(nToAssetType);
-                if (pToTable != null && pToTable.TableInfo != null)
-                {
-                    List<FieldInfo> pFieldInfos = pToTable.TableInfo.Fields;
-                    if (pFieldInfos != null && pFieldInfos.Count > 0)
-                    {
-                        ElementInfo pToInfo = new ElementInfo();
-                        pToInfo.ElmInfo = new Dictionary<string, object>();
-                        foreach (FieldInfo pField in pFieldInfos)
-                        {
-                            // Only fields defined on the target table are carried over. Source
-                            // attributes with no matching field name are dropped.
-                            if (pInfo.ElmInfo.ContainsKey(pField.Name)) pToInfo.ElmInfo[pField.Name] = pInfo.ElmInfo[pField.Name];
-                        }
-                        if (pToTable.ElmInfos == null) pToTable.ElmInfos = new Dictionary<string, ElementInfo>();
-                        // An existing entry with the same ID in the target table is overwritten.
-                        pToTable.ElmInfos[sID] = pToInfo;
-                    }
-                }
-            }
-            // The source entry is removed even when the target table is missing or has no fields,
-            // so the element's attributes can be lost.
-            pTable.ElmInfos.Remove(sID);
-        }
         #endregion
 
 
         #region Water Modeling
 
-        public void RunModelCmd(ModelCmdInfo pCmdInfo)
-        {
-            OnModelCmdEvent cmdEvent = m_pEventAggregator.GetEvent<OnModelCmdEvent>();
-            cmdEvent.Publish(pCmdInfo);
-        }
 
-        public bool RunSubcatchSensitivityModel(string inpFile, double[] pPChanges, string sOutfile = "")
-        {
-            bool pHydraulicOpen = false;
-            try
-            {
-                // Plain string replacement changes every ".inp" in the path, not just the
-                // extension.
-                string rptFile = inpFile.Replace(".inp", ".rpt");
-                string outFile = sOutfile;
-                if (String.IsNullOrEmpty(outFile))
-                {
-                    outFile = inpFile.Replace(".inp", ".out");
-                }
-                else
-                {
-                    // With an explicit output file, the report is placed next to it rather than
-                    // next to the input.
-                    rptFile = outFile.Replace(".out", ".rpt");
-                }
-                SWMMErrorCode nErrCode = SWMMEngineAPI.swmm_open(inpFile, rptFile, outFile, new ProgressCallbackCancel(ProgressRun));
-
-                // After a failed open the engine is not closed in finally, because pHydraulicOpen
-                // stays false.
-                if (nErrCode != 0)
-                {
-                    pHydraulicOpen = false;
-                    OpenReport(rptFile);
-                    return false;
-                }
-                pHydraulicOpen = true;
-
-                // The first eight percentage changes are scaled by 100 before being sent, so
-                // pPChanges must hold at least eight fractions. For example, 0.05 becomes 5.
-                double[] values = new double[8];
-                for(int i =0; i<8; i++)
-                {
-                    values[i] = pPChanges[i] * 100;
-                }
-                // The result of this call is overwritten by swmm_start, so a failure here does not
-                // stop the run.
-                nErrCode = SWMMEngineAPI.swmm_setSubcatchValue(values);
-
-                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.Save);
-                if (nErrCode == SWMMErrorCode.Ok)
-                {
-                    nErrCode = SWMMEngineAPI.swmm_solve();
-                }
-                // swmm_end runs even when start or solve failed. It comes before the swmm_close in
-                // finally.
-                SWMMEngineAPI.swmm_end();
-
-                // The returned status reflects start or solve; the swmm_end result is not checked.
-                return nErrCode == SWMMErrorCode.Ok;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Modal, null);
-                return false;
-            }
-            finally
-            {
-                if (pHydraulicOpen) SWMMEngineAPI.swmm_close();
-            }
-        }
-        public bool RunRDIISensitivityModel(string inpFile, double[] rRTKValues, double rAreaChange, string sOutfile = "")
-        {
-            bool pHydraulicOpen = false;
-            try
-            {
-                string rptFile = inpFile.Replace(".inp", ".rpt");
-                string outFile = sOutfile;
-                if (String.IsNullOrEmpty(outFile))
-                {
-                    outFile = inpFile.Replace(".inp", ".out");
-                }
-                else
-                {
-                    rptFile = outFile.Replace(".out", ".rpt");
-                }
-                SWMMErrorCode nErrCode = SWMMEngineAPI.swmm_open(inpFile, rptFile, outFile, new ProgressCallbackCancel(ProgressRun));
-
-                if (nErrCode != 0)
-                {
-                    pHydraulicOpen = false;
-                    OpenReport(rptFile);
-                    return false;
-                }
-                pHydraulicOpen = true;
-
-                // The nine input values are reordered by taking every third element. Input order
-                // 0,1,2,3,4,5,6,7,8 is sent as 0,3,6,1,4,7,2,5,8. rRTKValues must hold at least
-                // nine entries.
-                double[] pValues = new double[9];
-                pValues[0] = rRTKValues[0];
-                pValues[1] = rRTKValues[3];
-                pValues[2] = rRTKValues[6];
-                pValues[3] = rRTKValues[1];
-                pValues[4] = rRTKValues[4];
-                pValues[5] = rRTKValues[7];
-                pValues[6] = rRTKValues[2];
-                pValues[7] = rRTKValues[5];
-                pValues[8] = rRTKValues[8];
-                // The area change is sent as a percentage, so 0.1 becomes 10.
-                double rAreaRatio = rAreaChange * 100;
-                nErrCode = SWMMEngineAPI.swmm_setRTKValues(pValues, rAreaRatio);
-
-                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.Save);
-                if(nErrCode == SWMMErrorCode.Ok)
-                {
-                    nErrCode = SWMMEngineAPI.swmm_solve();
-                }
-                SWMMEngineAPI.swmm_end();
-
-                return nErrCode == SWMMErrorCode.Ok;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Modal, null);
-                return false;
-            }
-            finally
-            {
-                if (pHydraulicOpen) SWMMEngineAPI.swmm_close();
-            }
-        }
 
         public bool RunSWMMModel(string inpFile, string sOutfile = "", string s2DDirectory = "", int nRainOnMesh = 1, SteadyStateType nSteadyStateType = 0)
         {
@@ -639,108 +315,6 @@ namespace CyneTra.Application
             return errMsg;
         }
 
-        public bool RunMSXModel(string msxFile, string sOutfile, string sCompilerPath, ref string sErrMsg)
-        {
-            sErrMsg = "";
-            bool pHydraulicOpen = false;
-            bool pMsxOpen = false;
-            try
-            {
-                // The hydraulic input and report files are derived from the MSX file name by
-                // swapping the extension.
-                string inpFile = msxFile.Replace(".msx", ".inp");
-                string rptFile = msxFile.Replace(".msx", ".msxrpt");
-                string outFile = sOutfile;
-                // With no output file given, msxoutfile stays empty while outFile becomes the
-                // .msxout path.
-                string msxoutfile = sOutfile;
-                if (String.IsNullOrEmpty(outFile))
-                {
-                    outFile = msxFile.Replace(".msx", ".msxout");
-                }
-                else
-                {
-                    msxoutfile = outFile.Replace(".out", ".msxout");
-                    rptFile = outFile.Replace(".out", ".msxrpt");
-                }
-                ErrorCode nErrCode = WaterEngineAPI.ENopen(inpFile, rptFile, outFile, new ProgressCallbackCancel(ProgressRun), 1);
-
-                // On an open failure the engine is closed here directly, since finally only closes
-                // it once pHydraulicOpen is set.
-                if (nErrCode != 0)
-                {
-                    WaterEngineAPI.ENreport();
-                    WaterEngineAPI.ENclose();
-
-                    pHydraulicOpen = false;
-                    OpenReport(rptFile);
-                    ServiceModule.ShowMsg("Unable to read inp file. " + GetRunErrorMessage(nErrCode), MessageCategory.Error, nErrCode);
-                    return false;
-                }
-                pHydraulicOpen = true;
-
-                MSXErrorCode msxErr = MSXEngineAPI.MSXopen(msxFile, new ProgressCallbackCancel(ProgressRun));
-                // MSX is closed here on an open failure. pMsxOpen is still false, so finally
-                // closes only the hydraulic engine.
-                if (msxErr != 0)
-                {
-                    MSXEngineAPI.MSXreport();
-                    MSXEngineAPI.MSXclose();
-
-                    OpenReport(rptFile);
-                    sErrMsg = GetMsxRunErrorMessage(msxErr);
-                    return false;
-                }
-                pMsxOpen = true;
-
-                // Hydraulics must be solved before water quality, since the quality step uses the
-                // hydraulic results.
-                msxErr = MSXEngineAPI.MSXsolveH();
-                if (msxErr != 0)
-                {
-                    MSXEngineAPI.MSXreport();
-                    OpenReport(rptFile);
-                    sErrMsg = GetMsxRunErrorMessage(msxErr);
-                    return false;
-                }
-                msxErr = MSXEngineAPI.MSXsolveQ();
-                if (msxErr != 0)
-                {
-                    MSXEngineAPI.MSXreport();
-                    OpenReport(rptFile);
-                    sErrMsg = GetMsxRunErrorMessage(msxErr);
-                    return false;
-                }
-
-                // The report is written before saving the output file. A report failure stops the
-                // run before anything is saved.
-                msxErr = MSXEngineAPI.MSXreport();
-                if (msxErr != 0)
-                {
-                    sErrMsg = GetMsxRunErrorMessage(msxErr);
-                    return false;
-                }
-                msxErr = MSXEngineAPI.MSXsaveoutfile(msxoutfile);
-                if (msxErr != 0)
-                {
-                    sErrMsg = GetMsxRunErrorMessage(msxErr);
-                    return false;
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                sErrMsg = ex.Message;
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Modal, null);
-                return false;
-            }
-            finally
-            {
-                // MSX is closed before the hydraulic engine it depends on.
-                if (pMsxOpen) MSXEngineAPI.MSXclose();
-                if (pHydraulicOpen) WaterEngineAPI.ENclose();
-            }
-        }
 
         /// <summary>
         /// Luanch SystemSafety
@@ -987,28 +561,6 @@ namespace CyneTra.Application
             return errMsg;
         }
 
-        /// <summary>
-        /// Open report
-        /// </summary>
-        /// <param name="sReportFile"></param>
-        public void OpenReport(string sReportFile)
-        {
-            // A missing report file is skipped without any message.
-            if (!File.Exists(sReportFile)) return;
-            try
-            {
-                ProcessStartInfo info = new ProcessStartInfo("Notepad.exe", sReportFile);
-                // The process handle is disposed immediately; Notepad keeps running on its own.
-                // Launch failures are ignored.
-                using (Process.Start(info))
-                {
-                }
-
-            }
-            catch (Exception)
-            {
-            }
-        }
 
         #endregion
 

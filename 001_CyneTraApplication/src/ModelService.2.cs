@@ -1,17 +1,10 @@
 using System.Text;
 using CyneTra.Application.Engine;
-using CyneTra.Application.Properties;
-using CyneTra.Core.Blocks;
 using CyneTra.Core.Common;
-using CyneTra.Core.Hydrology;
-using CyneTra.Core.Metro;
-using CyneTra.Core.Pollution;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using Prism.Events;
 using Unity;
-using static CyneTra.Presentation.Consts;
-using static CyneTra.Presentation.EventAggregatorExtension;
 
 namespace CyneTra.Application
 {

@@ -1,15 +1,13 @@
 using CyneTra.Application.Engine;
-using CyneTra.Core.AssetInventory;
-using CyneTra.Core.Base;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;
-using CyneTra.Core.DataModel;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
+using Junction = CyneTra.Core.Water.Junction;
+using Pump = CyneTra.Core.Water.Pump;
 using CyneTra.Core.Water.Surge;
-using CyneTra.EntityFrameworkCore.Db;
 using CyneTra.Editor.SWMM;
 using System;
 using System.Collections.Generic;
@@ -24,18 +22,10 @@ namespace CyneTra.Application
     public partial class ModelService : BaseService, IModelService
     {
         #region WaterModelInfo
-        /// <summary>
-        /// Water model information
-        /// </summary>
-        public WaterModelInfo ModelInfo { get; set; }
         #endregion
       
         #region SWMMModelInfo
 
-        /// <summary>
-        /// SWMM model information
-        /// </summary>
-        public SWMMModelInfo SWMMModelInfo { get; set; }
 
         #endregion
 
@@ -597,87 +587,11 @@ namespace CyneTra.Application
 
         #region Progress Run
 
-        /// <summary>
-        /// Progress run
-        /// </summary>
-        /// <param name="nPrecentage">Percentage</param>
-        /// <param name="sMessage">Message</param>
-        /// <param name="nCancel">Cancel or not</param>
-        private void ProgressRun(int nPrecentage, string sMessage, out int nCancel)
-        {
-            nCancel = 0;
-            if (ProgressStatusInfo != null)
-            {
-                // Worker is dereferenced before its null check further down, so a progress holder
-                // without a worker is not supported here.
-                if (ProgressStatusInfo.Worker.CancellationPending)
-                {
-                    ProgressStatusInfo.Canceled = true;
-                    ProgressStatusInfo.WorkEventArgs.Cancel = true;
-                    // A nonzero nCancel tells the engine to stop. The cancel flag is also set on
-                    // the worker arguments so that the background work ends as canceled.
-                    nCancel = 1;
-                }
-                else
-                {
-                    ProgressStatusInfo.Message = sMessage;
-
-                    // 100 * n / 100 in integer arithmetic equals n for values that do not
-                    // overflow, so the engine percentage is reported unchanged.
-                    // HighestPercentageReached is overwritten even when the value goes down.
-                    int nPercentage = 100 * nPrecentage / 100;
-                    ProgressStatusInfo.HighestPercentageReached = nPercentage;
-                    if (ProgressStatusInfo.Worker != null)
-                        ProgressStatusInfo.Worker.ReportProgress(nPercentage);
-                }
-            }
-        }
 
         #endregion
 
         #region Autocalibration
 
-        /// <summary>
-        /// Progress run
-        /// </summary>
-        /// <param name="rPercentage">Percentage</param>
-        /// <param name="nGeneration">Generation</param>
-        /// <param name="rValue">Value</param>
-        /// <param name="sMessage">Message</param>
-        /// <param name="nCancel">Cancel or not</param>
-        private void ProgressRunAutoCal(int rPercentage, int nGeneration, double rValue, string sMessage, out int nCancel)
-        {
-            nCancel = 0;
-            if (ProgressStatusInfo != null)
-            {
-                if (ProgressStatusInfo.Worker.CancellationPending)
-                {
-                    ProgressStatusInfo.Canceled = true;
-                    ProgressStatusInfo.WorkEventArgs.Cancel = true;
-                    nCancel = 1;
-                }
-                else
-                {
-                    string sValueMsg = "Deviation: " + Math.Round(rValue, 4);
-                    string sGenerationMsg = "Generation no.: " + nGeneration;
-                    // Autocalibration progress shows generation and deviation text instead of a
-                    // percentage.
-                    ProgressStatusInfo.ShowPercentage = false;
-                    ProgressStatusInfo.Message = sGenerationMsg;
-                    ProgressStatusInfo.Status = sValueMsg;
-
-                    int nPercentage = 100 * rPercentage / 100;
-                    // Unlike ProgressRun, progress is only reported when it rises, so the bar
-                    // never moves backwards between generations.
-                    if (nPercentage > ProgressStatusInfo.HighestPercentageReached)
-                    {
-                        ProgressStatusInfo.HighestPercentageReached = nPercentage;
-                        if (ProgressStatusInfo.Worker != null)
-                            ProgressStatusInfo.Worker.ReportProgress(nPercentage);
-                    }
-                }
-            }
-        }
 
         #endregion
 
@@ -889,8 +803,8 @@ namespace CyneTra.Application
                     pSelInfo = AssetService.GetInstance().GetSelectionInfo(pFFZoneInfo.FireflowOption.SavedSelectionID);
                     if (pSelInfo != null)
                     {
-                        pJunctionIDSet = pSelInfo.GetAssetIDs(AssetType.Junction);
-                        pPipeIDSet = pSelInfo.GetAssetIDs(AssetType.Pipe);
+                        pJunctionIDSet = pSelInfo.GetAssetIDs((int)WaterAssetType.Junction);
+                        pPipeIDSet = pSelInfo.GetAssetIDs((int)WaterAssetType.Pipe);
                     }
                 }
 

@@ -2,16 +2,11 @@ namespace CyneTra.Application
 {
     using CyneTra.Application.Engine;
     using CyneTra.Core;
-    using CyneTra.Core.ABTesting;
     using CyneTra.Core.Calibration;
     using CyneTra.Core.Common;
     using CyneTra.Core.Info;
-    using CyneTra.Core.MeterOperation;
-    using CyneTra.Core.Scenario;
     using CyneTra.Core.Utl;
     using CyneTra.Core.Water;
-    using CyneTra.Editor.DomainCommand;
-    using CyneTra_CSharp_API;
     using Microsoft.Win32.SafeHandles;
     using Newtonsoft.Json;
     using Prism.Events;
@@ -195,7 +190,7 @@ namespace CyneTra.Application
                     WaterEngineAPI.ENclose();
 
                     bInit = false;
-                    return new ValveCriticalityRunResult(false, string.Format("Unable to read inp file. {0}", this.GetRunErrorMessage(eErrorCode)), eErrorCode, sRptFile);
+                    return new ValveCriticalityRunResult(false, string.Format("Unable to read inp file. {0}", GetRunErrorMessage(eErrorCode)), eErrorCode, sRptFile);
                 }
 
                 // From here on, every return goes through the finally block, which closes the
@@ -253,13 +248,13 @@ namespace CyneTra.Application
                 eErrorCode = WaterEngineAPI.ENopenH();
                 if (eErrorCode != ErrorCode.Success)
                 {
-                    return new ValveCriticalityRunResult(false, string.Format("Unable to open hydraulic model. {0}", this.GetRunErrorMessage(eErrorCode)), eErrorCode);
+                    return new ValveCriticalityRunResult(false, string.Format("Unable to open hydraulic model. {0}", GetRunErrorMessage(eErrorCode)), eErrorCode);
                 }
 
                 eErrorCode = WaterEngineAPI.ENinitH(SaveOptions.EN_NOSAVE);
                 if (eErrorCode != ErrorCode.Success)
                 {
-                    return new ValveCriticalityRunResult(false, string.Format("Unable to initialize hydraulic model. {0}", this.GetRunErrorMessage(eErrorCode)), eErrorCode);
+                    return new ValveCriticalityRunResult(false, string.Format("Unable to initialize hydraulic model. {0}", GetRunErrorMessage(eErrorCode)), eErrorCode);
                 }
 
                 Dictionary<string, Pipe> pPipeDict = pDataInfo.ModelInfo.GetPipeDictionary(false);
@@ -577,374 +572,10 @@ namespace CyneTra.Application
         }
 
 
-        /// <summary>
-        /// Reads tab-separated lines and collects the third field of each line whose first field is
-        /// DISCONNECTEDLINK. For example, "DISCONNECTEDLINK\tx\tP12" yields P12. Returns null, with
-        /// a message, when the file is missing or cannot be read.
-        /// </summary>
-        private HashSet<string> ReadAdditionReportDisconnectedLinks(string sRpt2File, ref string sErrMessage)
-        {
-            sErrMessage = string.Empty;
 
-            if (!File.Exists(sRpt2File))
-            {
-                sErrMessage = "Output file doesn't exist.";
-                return null;
-            }
 
-            HashSet<string> disconnectPipeList = new HashSet<string>();
 
-            try
-            {
-                // FileShare.ReadWrite lets the file be opened even while another handle has it
-                // open for writing.
-                using (var fileStream = new FileStream(sRpt2File, FileMode.Open, FileAccess.Read, System.IO.FileShare.ReadWrite))
-                using (var streamReader = new StreamReader(fileStream))
-                {
-                    string sText = string.Empty;
-                    while ((sText = streamReader.ReadLine()) != null)
-                    {
-                        sText = sText.Trim();
 
-                        if (sText.Length < 1)
-                            continue;
-
-                        string sToken = StringHandling.GetFirstToken(sText, "\t");
-                        if (string.IsNullOrWhiteSpace(sToken))
-                            continue;
-
-                        if (sToken == "DISCONNECTEDLINK")
-                        {
-                            sText = StringHandling.TrimFirstToken(sText, "\t");
-                            sText = StringHandling.TrimFirstToken(sText, "\t");
-
-                            string sPipeID = StringHandling.GetFirstToken(sText, "\t");
-                            if (string.IsNullOrWhiteSpace(sPipeID))
-                                continue;
-
-                            if (!disconnectPipeList.Contains(sPipeID))
-                                disconnectPipeList.Add(sPipeID);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                sErrMessage = ex.Message;
-                return null;
-            }
-
-            return disconnectPipeList;
-        }
-
-        /// <summary>
-        /// Applies one speed to every pump group, one loss value to every valve group and each
-        /// group's own roughness, then solves the hydraulics and the quality and writes the report.
-        /// </summary>
-        public bool RunWaterCalibration(string inpFile, WaterCalibrationInfo pWaterCalInfo, ref string sErrMsg, string sOutfile = "", bool bForceSilent = false)
-        {
-            bool bInit = false;
-            sErrMsg = "";
-
-            try
-            {
-                string sRptFile = inpFile.Replace(".inp", ".rpt");
-                string sOutFile = sOutfile;
-                if (string.IsNullOrEmpty(sOutFile))
-                {
-                    sOutFile = inpFile.Replace(".inp", ".out");
-                }
-                else
-                {
-                    sRptFile = sOutFile.Replace(".out", ".rpt");
-                }
-
-                ErrorCode eErrorCode = ErrorCode.Success;
-
-                if (this.ProgressStatusInfo != null && !bForceSilent)
-                {
-                    // The progress callback is passed only when progress info exists and the run
-                    // is not forced silent.
-                    eErrorCode = WaterEngineAPI.ENopen(inpFile, sRptFile, sOutFile, this.ProgressRun, 1);
-                }
-                else
-                {
-                    eErrorCode = WaterEngineAPI.ENopen(inpFile, sRptFile, sOutFile, null, 1);
-                }
-
-                if (eErrorCode != ErrorCode.Success)
-                {
-                    WaterEngineAPI.ENreport();
-                    WaterEngineAPI.ENclose();
-
-                    bInit = false;
-                    this.OpenReport(sRptFile);
-                    ServiceModule.ShowMsg(string.Format("Unable to read inp file. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
-                    return false;
-                }
-
-                bInit = true;
-
-                if (pWaterCalInfo.PumpGroups != null && pWaterCalInfo.PumpGroups.Count > 0)
-                {
-                    int nCounter = pWaterCalInfo.PumpGroups.Count;
-                    double[] pSpeedValueArray = new double[nCounter];
-                    for (int i = 0; i < nCounter; i++)
-                    {
-                        pSpeedValueArray[i] = pWaterCalInfo.PumpValue;
-                    }
-
-                    eErrorCode = WaterEngineAPI.ENsetgrouppumpspeed(pSpeedValueArray);
-                }
-
-                if (pWaterCalInfo.ValveGroups != null && pWaterCalInfo.ValveGroups.Count > 0)
-                {
-                    int nCounter = pWaterCalInfo.ValveGroups.Count;
-                    double[] pLCValueArray = new double[nCounter];
-                    for (int i = 0; i < nCounter; i++)
-                    {
-                        pLCValueArray[i] = pWaterCalInfo.ValveValue;
-                    }
-
-                    eErrorCode = WaterEngineAPI.ENsetgroupvalveloss(pLCValueArray);
-                }
-
-                if (pWaterCalInfo.RoughnessGroups != null && pWaterCalInfo.RoughnessGroups.Count > 0)
-                {
-                    int nCounter = pWaterCalInfo.RoughnessGroups.Count;
-                    double[] pRoughnessArray = new double[nCounter];
-                    for (int i = 0; i < nCounter; i++)
-                    {
-                        pRoughnessArray[i] = pWaterCalInfo.RoughnessGroups[i].Roughness;
-                    }
-
-                    eErrorCode = WaterEngineAPI.ENsetgrouproughness(pRoughnessArray);
-                }
-
-                eErrorCode = WaterEngineAPI.ENsolveH();
-                if (eErrorCode != ErrorCode.Success)
-                {
-                    // Codes below 100 are warnings, so the run goes on to the quality solve and
-                    // the report.
-                    if ((int)eErrorCode < 100)
-                    {
-                        //just warning and still need to create tables
-                    }
-                    else
-                    {
-                        // On a hydraulic error the engine is closed here and bInit is cleared, so
-                        // the finally block does not close it again.
-                        WaterEngineAPI.ENreport();
-                        WaterEngineAPI.ENcloseH();
-                        WaterEngineAPI.ENclose();
-
-                        bInit = false;
-                        this.OpenReport(sRptFile);
-                        ServiceModule.ShowMsg(string.Format("Unable to run hydraulic model. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
-                        return false;
-                    }
-                }
-
-                eErrorCode = WaterEngineAPI.ENsolveQ();
-
-                WaterEngineAPI.ENreport();
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Warning);
-                return false;
-            }
-            finally
-            {
-                if (bInit)
-                    WaterEngineAPI.ENclose();
-            }
-        }
-
-        public bool RunWaterAutoCalibration(string inpFile, ref string sErrMsg, string sOutfile = "")
-        {
-            bool bInit = false;
-            sErrMsg = "";
-
-            try
-            {
-                string sRptFile = inpFile.Replace(".inp", ".rpt");
-                string sOutFile = sOutfile;
-                if (string.IsNullOrEmpty(sOutFile))
-                {
-                    sOutFile = inpFile.Replace(".inp", ".out");
-                }
-                else
-                {
-                    sRptFile = sOutFile.Replace(".out", ".rpt");
-                }
-
-                ErrorCode eErrorCode = ErrorCode.Success;
-
-                if (this.ProgressStatusInfo != null)
-                {
-                    eErrorCode = WaterEngineAPI.epanet_calruneps(inpFile, sRptFile, sOutFile, this.ProgressRunAutoCal);
-                }
-                else
-                {
-                    eErrorCode = WaterEngineAPI.epanet_calruneps(inpFile, sRptFile, sOutFile, null);
-                }
-
-                // A canceled run shows information and still returns true. Any other positive
-                // code, warnings included, fails the run.
-                if (eErrorCode == ErrorCode.CANCELED)
-                {
-                    ServiceModule.ShowMsg("Auto calibration run canceled.", MessageCategory.Information, eErrorCode);
-                }
-                else if ((int)eErrorCode > 0)
-                {
-                    this.OpenReport(sRptFile);
-                    ServiceModule.ShowMsg(string.Format("Unable to run auto calibration. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
-                    return false;
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Warning);
-                return false;
-            }
-            finally
-            {
-                if (bInit)
-                    WaterEngineAPI.ENclose();
-            }
-        }
-
-        public bool RunWaterFireflowtTestCalibration(string inpFile, ref string sErrMsg, bool bSteadState, string sOutfile = "")
-        {
-            bool bInit = false;
-            sErrMsg = "";
-
-            try
-            {
-                string sRptFile = inpFile.Replace(".inp", ".rpt");
-                string sOutFile = sOutfile;
-                if (string.IsNullOrEmpty(sOutFile))
-                {
-                    sOutFile = inpFile.Replace(".inp", ".out");
-                }
-                else
-                {
-                    sRptFile = sOutFile.Replace(".out", ".rpt");
-                }
-
-                ErrorCode eErrorCode = ErrorCode.Success;
-
-                // Steady state and extended period calibrations share the same file names and
-                // callback.
-                if (bSteadState)
-                {
-                    if (this.ProgressStatusInfo != null)
-                    {
-                        eErrorCode = WaterEngineAPI.epanet_calrunsteady(inpFile, sRptFile, sOutFile, this.ProgressRunAutoCal);
-                    }
-                    else
-                    {
-                        eErrorCode = WaterEngineAPI.epanet_calrunsteady(inpFile, sRptFile, sOutFile, null);
-                    }
-                }
-                else
-                {
-                    if (this.ProgressStatusInfo != null)
-                    {
-                        eErrorCode = WaterEngineAPI.epanet_calruneps(inpFile, sRptFile, sOutFile, this.ProgressRunAutoCal);
-                    }
-                    else
-                    {
-                        eErrorCode = WaterEngineAPI.epanet_calruneps(inpFile, sRptFile, sOutFile, null);
-                    }
-                }
-
-                // A canceled run returns true. Any other positive code fails the run.
-                if (eErrorCode == ErrorCode.CANCELED)
-                {
-                    ServiceModule.ShowMsg("Hydrant flow calibaration run canceled.", MessageCategory.Information, eErrorCode);
-                }
-                else if ((int)eErrorCode > 0)
-                {
-                    this.OpenReport(sRptFile);
-                    ServiceModule.ShowMsg(string.Format("Unable to run hydrant flow calibaration. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
-                    return false;
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Warning);
-                return false;
-            }
-            finally
-            {
-                if (bInit)
-                    WaterEngineAPI.ENclose();
-            }
-        }
-
-        public bool RunSurge(string inpFile, ref string sErrMsg, string sOutfile = "")
-        {
-            bool bInit = false;
-            sErrMsg = "";
-
-            try
-            {
-                string sRptFile = inpFile.Replace(".inp", ".surgerpt");
-                string sOutFile = sOutfile;
-                if (string.IsNullOrEmpty(sOutFile))
-                {
-                    sOutFile = inpFile.Replace(".inp", ".surgeout");
-                }
-                else
-                {
-                    // With an explicit output path, the report name replaces .surgeout, so
-                    // run.surgeout gives run.surgerpt.
-                    sRptFile = sOutFile.Replace(".surgeout", ".surgerpt");
-                }
-
-                ErrorCode eErrorCode = ErrorCode.Success;
-
-                if (this.ProgressStatusInfo != null)
-                {
-                    eErrorCode = WaterEngineAPI.epanet_surgerun(inpFile, sRptFile, sOutFile, this.ProgressRun);
-                }
-                else
-                {
-                    eErrorCode = WaterEngineAPI.epanet_surgerun(inpFile, sRptFile, sOutFile, null);
-                }
-
-                if (eErrorCode == ErrorCode.CANCELED)
-                {
-                    ServiceModule.ShowMsg("Surge run canceled.", MessageCategory.Information, eErrorCode);
-                }
-                else if ((int)eErrorCode > 100)
-                {
-                    this.OpenReport(sRptFile);
-                    ServiceModule.ShowMsg(string.Format("Unable to run surge. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
-                    return false;
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Warning);
-                return false;
-            }
-            finally
-            {
-                if (bInit)
-                    WaterEngineAPI.ENclose();
-            }
-        }
 
         /// <summary>
         /// Runs the live model and reports its progress.
@@ -1038,7 +669,7 @@ namespace CyneTra.Application
                     if (!bSilentRun)
                         this.OpenReport(sRptFile);
 
-                    ServiceModule.ShowMsg(string.Format("Unable to run live model. {0}", this.GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
+                    ServiceModule.ShowMsg(string.Format("Unable to run live model. {0}", GetRunErrorMessage(eErrorCode)), MessageCategory.Error, eErrorCode);
                     return false;
                 }
 
@@ -1056,26 +687,5 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// Opens the EPANET inp file and optionally runs the requested analyses.
-        /// </summary>
-        public bool OpenEPANET(string inpFile, bool bRunModel = false, bool bRunBreakConsequence = false, bool bRunFireFlow = false, bool bRunSystemCurve = false, bool bRunFileflowCapacityCurve = false, string sOutfile = "", string sBreakSelectionID = "", bool bReadModelInfo = true, bool bRunSimuFF = false, bool bRunGroupFF = false, List<ValvePipeInfo> pValvePipeList = null, FireflowZoneInfo pFFZoneInfo = null)
-        {
-            return OpenEPANETCore(inpFile,
-                bRunModel,
-                bRunBreakConsequence,
-                bRunFireFlow,
-                bRunSystemCurve,
-                bRunFileflowCapacityCurve,
-                sOutfile,
-                sBreakSelectionID,
-                bReadModelInfo,
-                bRunSimuFF,
-                bRunGroupFF,
-                pValvePipeList,
-                pFFZoneInfo,
-                null,
-                false);
-        }
     }
 }

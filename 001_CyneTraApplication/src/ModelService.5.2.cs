@@ -12,6 +12,7 @@ using CyneTra.Application.Engine;
 using System.IO;
 using CyneTra.Core.Info;
 using CyneTra.Editor.Water;
+using static CyneTra.Application.ServiceModule;
 
 namespace CyneTra.Application
 {
@@ -29,7 +30,7 @@ namespace CyneTra.Application
                                 bool bReadModelInfo = true,
                                 bool bRunSimuFF = false,
                                 bool bRunGroupFF = false,
-                                List<ValvePipeInfo> pValvePipeList = null,
+                                List<ValvePipeInfo> pValveList = null,
                                 FireflowZoneInfo pFFZoneInfo = null)
         {
             bool boEpOpened = false;
@@ -527,9 +528,9 @@ namespace CyneTra.Application
                         breakTime = ModelUtl.GetSeconds(ModelInfo.OptionBreakConsequence.Time);
                     }
 
-                    if (pValvePipeList != null)
+                    if (pValveList != null)
                     {
-                        int iValveCount = pValvePipeList.Count;
+                        int iValveCount = pValveList.Count;
                         if (iValveCount < 1)
                         {
                             ShowMsg("Valve data is empty.", MessageCategory.Warning);
@@ -566,7 +567,7 @@ namespace CyneTra.Application
                             if (time + tstep >= breakTime)
                             {
                                 int iCount = 0;
-                                foreach (ValvePipeInfo pValvePipe in pValvePipeList)
+                                foreach (ValvePipeInfo pValvePipe in pValveList)
                                 {
                                     iCount++;
                                     if (this.ProgressStatusInfo != null && iValveCount > 0)

@@ -1,8 +1,5 @@
 using CyneTra.Core;
 using CyneTra.Core.Info;
-using CyneTra.Core.Model;
-using CyneTra.Core.Util;
-using CyneTra.EditorModel;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using System.Collections.Generic;
@@ -17,12 +14,12 @@ namespace CyneTra.Application
         /// </summary>
         public bool OpenEPANET(ProgressStatusInfo progressStatusInfo, string inpFile, bool bRunModel = false, bool bRunBreakConsequence = false, bool bRunFireFlow = false
           , bool bRunSystemCurve = false, bool bRunFileflowCapacityCurve = false, string sOutfile = "", string sBreakSelectionID = "", bool bReadModelInfo = true
-          , bool bRunSimuFF = false, bool bRunGroupFF = false, List<ValvePipeInfo> pValvePipeList = null, FireflowZoneInfo pFFZoneInfo = null)
+          , bool bRunSimuFF = false, bool bRunGroupFF = false, List<ValvePipeInfo> pValveList = null, FireflowZoneInfo pFFZoneInfo = null)
         {
             // The core takes the progress info last, after the zone info, so keep both argument
             // lists aligned when adding parameters.
             return OpenEPANETCore(inpFile, bRunModel, bRunBreakConsequence, bRunFireFlow, bRunSystemCurve, bRunFileflowCapacityCurve, sOutfile, sBreakSelectionID, bReadModelInfo,
-                bRunSimuFF, bRunGroupFF, pValvePipeList, pFFZoneInfo, progressStatusInfo, true);
+                bRunSimuFF, bRunGroupFF, pValveList, pFFZoneInfo, progressStatusInfo, true);
         }
 
     }

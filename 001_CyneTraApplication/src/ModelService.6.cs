@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using CyneTra.Application.Engine;
 using CyneTra.Core;
-using CyneTra.Core.Asset;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
@@ -1136,7 +1135,7 @@ namespace CyneTra.Application
                                         /*
                                          * Apply selection
                                          */
-                                        if (!pSelectionInfo.ContainsAsset((int)AssetType.Pipe, pPipe.AssetId))
+                                        if (!pSelectionInfo.ContainsAsset((int)WaterAssetType.Pipe, pPipe.AssetId))
                                         {
                                             continue;
                                         }
@@ -1402,8 +1401,8 @@ namespace CyneTra.Application
                             pSelectionInfo = AssetService.GetInstance().GetSelectionInfo(pOption.SavedSelectionID);
                             if (pSelectionInfo != null)
                             {
-                                hsJunction = pSelectionInfo.GetAssetIDs((int)AssetType.Junction);
-                                hsPipe = pSelectionInfo.GetAssetIDs((int)AssetType.Pipe);                                        
+                                hsJunction = pSelectionInfo.GetAssetIDs((int)WaterAssetType.Junction);
+                                hsPipe = pSelectionInfo.GetAssetIDs((int)WaterAssetType.Pipe);                                        
                             }
                         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using CyneTra.Core.Utl;
 using System.IO;
 using CyneTra.Core.Info;
-using System.Diagnostics.Metrics;
 
 namespace CyneTra.Application
 {
@@ -17,7 +16,6 @@ namespace CyneTra.Application
 
         #region Properties
 
-        public SWMMModelInfo SWMMModelInfo { get; set; }        
 
         #endregion
 

@@ -1,12 +1,5 @@
 using CyneTra.Core.Common;
-using CyneTra.Core.DataInterface.Info;
-using CyneTra.Core.DataInterface.Interface;
-using CyneTra.Core.DataInterface.Management;
 using CyneTra.Core.Info;
-using CyneTra.Core.Interface;
-using CyneTra.Core.Management;
-using CyneTra.Core.Project;
-using CyneTra.Core.Serv;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using System;
@@ -181,116 +174,6 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// Builds one Energy per pump from the file's energy block and sets rPeakUsage. pEnergyList
-        /// and rPeakUsage are only assigned on success, so a failure leaves the caller's values as
-        /// they were.
-        /// </summary>
-        public bool ReadEnergyConsumptionData(string sOutputFile, ref List<Energy> pEnergyList, ref float rPeakUsage, ref string sErrMessage)
-        {
-            sErrMessage = "";
-            if (!File.Exists(sOutputFile)) return false;
-
-            WaterModelInfo pWaterInfo = ModelService.GetInstance().ModelInfo;
-            // A null model or pump list returns false without a message.
-            if (pWaterInfo == null || pWaterInfo.Pumps == null) return false;
-
-            int nPumpCount = pWaterInfo.Pumps.Count;
-            if (nPumpCount < 1)
-            {
-                sErrMessage = "Pump information is empty.";
-                return false;
-            }
-
-            FileStream fileStream = new FileStream(sOutputFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            BinaryReader br = new BinaryReader(fileStream);
-            try
-            {
-                // --- read pos 0(total 4 bytes)
-                int MagicNumber = br.ReadInt32();
-                if (MagicNumber != 516114521)
-                {
-                    sErrMessage = "Invalid output file.";
-                    return false;
-                }
-
-                // --- read pos 4(24 bytes)
-                int Version = br.ReadInt32();
-                int nNodes = br.ReadInt32();
-                int nTanks = br.ReadInt32();
-                int nLinks = br.ReadInt32();
-                int nPumps = br.ReadInt32();
-                int nPolluts = br.ReadInt32();
-
-                if (nPumps < 1)
-                {
-                    sErrMessage = "Pump data is empty.";
-                    return false;
-                }
-
-                // Same offset as posDemand in ReadOutputSystemFlowData; the pump records start
-                // here.
-                long result_Start_Pos = 884 + 32 * nNodes + 32 * nLinks + 12 * nLinks + 8 * nTanks + 4 * nNodes + 8 * nLinks;
-                int nEachContent = 28 * nPumps + 4;
-
-                // Seven floats per pump in file order: column 0 holds a link value and columns 1
-                // to 6 hold the statistics copied below.
-                float[,] pPumpStatus = new float[nPumps, 7];
-                float rPeakConsumption = 0.0f;
-
-                fileStream.Seek(result_Start_Pos, SeekOrigin.Begin);
-                for (int i = 0; i < nPumps; i++)
-                {
-                    pPumpStatus[i, 0] = br.ReadSingle();
-                    pPumpStatus[i, 1] = br.ReadSingle();
-                    pPumpStatus[i, 2] = br.ReadSingle();
-                    pPumpStatus[i, 3] = br.ReadSingle();
-                    pPumpStatus[i, 4] = br.ReadSingle();
-                    pPumpStatus[i, 5] = br.ReadSingle();
-                    pPumpStatus[i, 6] = br.ReadSingle();
-                }
-                // The peak float follows the last pump record, so it must be read after the loop.
-                rPeakConsumption = br.ReadSingle();
-
-                List<Energy> list = new List<Energy>();
-                for (int i = 0; i < nPumps; i++)
-                {
-                    // File records beyond the model's pump count are skipped. Model pumps beyond
-                    // the file's count get no entry.
-                    if (i >= nPumpCount) continue;
-
-                    int link = (int)pPumpStatus[i, 0];
-                    // Pumps are matched to the file by list position, not by the value in column
-                    // 0.
-                    CyneTra.Core.Water.Pump pump = pWaterInfo.Pumps[i];
-                    if (pump == null) continue;
-
-                    Energy energy = new Energy();
-                    energy.AssetId = pump.AssetId;
-                    // Each statistic is rounded to two decimals, e.g. 3.14159 becomes 3.14.
-                    energy.Utilization = (float)Math.Round(pPumpStatus[i, 1], 2);
-                    energy.Effic = (float)Math.Round(pPumpStatus[i, 2], 2);
-                    energy.VolKw = (float)Math.Round(pPumpStatus[i, 3], 2);
-                    energy.AvgKw = (float)Math.Round(pPumpStatus[i, 4], 2);
-                    energy.PeakKw = (float)Math.Round(pPumpStatus[i, 5], 2);
-                    energy.CostPerDay = (float)Math.Round(pPumpStatus[i, 6], 2);
-                    list.Add(energy);
-                }
-                rPeakUsage = (float)Math.Round(rPeakConsumption, 2);
-                pEnergyList = list;
-                return true;
-            }
-            catch (System.Exception ex)
-            {
-                sErrMessage = ex.Message;
-                return false;
-            }
-            finally
-            {
-                br.Close();
-                fileStream.Close();
-            }
-        }
 
         /// <summary>
         /// Maps a parameter name to an asset ID-type mask, which ReadTelemetryModelInfo ANDs with
@@ -390,23 +273,6 @@ namespace CyneTra.Application
             return nRet;
         }
 
-        /// <summary>
-        /// Clears each list and leaves its slot null; the array length is unchanged. Any exception,
-        /// including a null array, is swallowed.
-        /// </summary>
-        public void ResetTelemetryData()
-        {
-            try
-            {
-                for (int i = 0; i < m_pTelemetryDataList.Length; i++)
-                {
-                    if (m_pTelemetryDataList[i] != null)
-                        m_pTelemetryDataList[i].Clear();
-                    m_pTelemetryDataList[i] = null;
-                }
-            }
-            catch { }
-        }
 
         /// <summary>
         /// Finds the asset with sAssetID among the asset types whose ID-type mask overlaps the

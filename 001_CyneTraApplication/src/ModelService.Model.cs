@@ -1,25 +1,13 @@
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;
-using CyneTra.Model.Surge;
-using CyneTra.Model.Water;
-using CyneTra.Log;
-using CyneTra.Model;
-using CyneTra.Model.Wds;
-using MapInfo;
-using CyneTra.Core.Wds;
 using CyneTra.Core.Water;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CyneTra.Core.GIS;
-using CyneTra.Core.Data;
-using CyneTra.WPF;
 using CyneTra.Core.SWMM;
 using CyneTra.Core;
-using CyneTra.Core.Stm;
 using CyneTra.Application;
-using TelraTec.Model.WDS;
 
 namespace CyneTra.Application
 {
@@ -31,7 +19,6 @@ namespace CyneTra.Application
 
     public partial class ModelService : BaseService, IModelService
     {
-        public SWMMModelInfo SWMMModelInfo { get; set; } = null;
 
 
 

@@ -35,19 +35,11 @@ namespace CyneTra.Application
         /// separate steps.
         /// </summary>
         private long m_contextRevision = 1;
-        public ProgressStatusInfo ProgressStatusInfo { get; set; } = null;
 
-        /// <summary>
-        /// Holds 11 slots, each null until something assigns a list.
-        /// </summary>
-        public List<TMDataPoint>[] m_pTelemetryDataList = new List<TMDataPoint>[11];
 
         // Save a database context, for read and write
-        private CyneTraDbContext m_pDBContext = null;
 
-        private IEventAggregator m_pEventAggregator;
 
-        private static ModelService m_pService;
         #endregion
 
         #region Read-Write properties
@@ -104,13 +96,6 @@ namespace CyneTra.Application
 
         #region Method
 
-        /// <summary>
-        /// Returns null until a ModelService has been constructed.
-        /// </summary>
-        public static ModelService GetInstance()
-        {
-            return m_pService;
-        }
 
         /// <summary>
         /// Initialization
@@ -127,11 +112,6 @@ namespace CyneTra.Application
             m_pService = this;
         }
 
-        public ModelService()
-        {
-            NativeWork = new NativeWorkSlot(IsOtherNativeWorkerBusy);
-            m_pService = this;
-        }
 
         /// <summary>
         /// Another native job counts as busy only when the current progress status has a busy
@@ -143,32 +123,7 @@ namespace CyneTra.Application
             return current?.Worker?.IsBusy == true && !ReferenceEquals(current, owner);
         }
 
-        public IEventAggregator EventAggregator
-        {
-            get
-            {
-                return m_pEventAggregator;
-            }
-        }
 
-        /// <summary>
-        /// The context is created once and reused. It keeps the connection string read on the first
-        /// call, so later project changes are not picked up here.
-        /// </summary>
-        private CyneTraDbContext GetDBContext()
-        {
-            if (m_pDBContext == null)
-            {
-                m_pDBContext = new CyneTraDbContext(ProjectService.GetInstance().GetProjectDBConnectionString());
-
-                // The SQLite native provider is selected before Create runs the first database
-                // operation.
-                raw.SetProvider(new SQLite3Provider_e_sqlite3());
-                m_pDBContext.Create();
-            }
-
-            return m_pDBContext;
-        }
 
         /// <summary>
         /// Get asset info table
@@ -461,15 +416,6 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// SWMM Engine run, analysis model(or 1D and 2D)
-        /// </summary>
-        /// <param name="inpFile"></param>
-        /// <returns></returns>
-        public bool RunSWMMModel(string inpFile, string sOutfile = "", string s2DDirectory = "", int nRainOnMesh = 1, SteadyStateType nSteadyStateType = SteadyStateType.None)
-        {
-            return RunSWMMModelCore(inpFile, sOutfile, s2DDirectory, nRainOnMesh, nSteadyStateType, null, false);
-        }
 
         /// <summary>
         /// SWMM Engine run, analysis model(or 1D and 2D), reporting progress
@@ -572,46 +518,6 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// Every message starts with "Error Code N: ". Ok and codes without a case return just that
-        /// prefix.
-        /// </summary>
-        private static string GetMsxRunErrorMessage(MSXErrorCode nErrCode)
-        {
-            // This routine returns an appropriate error message for the input error code
-            string sError = "Error Code " + ((int)nErrCode).ToString() + ": ";
-
-            switch (nErrCode)
-            {
-                case MSXErrorCode.Ok: break;      // No error
-                case MSXErrorCode.Err200: sError += "Cannot read EPANET-MSX file."; break;  // Cannot read EPANET-MSX file
-                case MSXErrorCode.Err501: sError += "insufficient memory available."; break;  // Insufficient memory available
-                case MSXErrorCode.Err502: sError += "no EPANET data file supplied."; break;  // No EPANET data file supplied
-                case MSXErrorCode.Err503: sError += "could not open MSX input file."; break;  // Could not open EPANET-MSX file
-                case MSXErrorCode.Err504: sError += "could not open hydraulic results file."; break;  // Hydraulic results file could not be opened
-                case MSXErrorCode.Err505: sError += "could not read hydraulic results file."; break;   // Could not read hydraulic results file
-                case MSXErrorCode.Err506: sError += "could not read MSX input file."; break;   // Could not read EPANET-MSX input file
-                case MSXErrorCode.Err507: sError += "too few pipe reaction expressions."; break;   // Incorrect number of expressions in pipe reaction function
-                case MSXErrorCode.Err508: sError += "too few tank reaction expressions."; break;   // Incorrect number of expressions in tank reaction function
-                case MSXErrorCode.Err509: sError += "could not open differential equation solver."; break;  // Could not open differential equation solver
-                case MSXErrorCode.Err510: sError += "could not open algebraic solver."; break;    // Could not open algebraic solver
-                case MSXErrorCode.Err511: sError += "could not open binary results file."; break;  // Binary results file could not be opened
-                case MSXErrorCode.Err512: sError += "read/write error on binary results file."; break; // Read/write error on binary results file
-                case MSXErrorCode.Err513: sError += "could not integrate reaction rate expressions."; break;  // Could not solve for reaction rates
-                case MSXErrorCode.Err514: sError += "could not solve reaction equilibrium expressions."; break;   // Could not solve for reaction equilibrium
-                case MSXErrorCode.Err515: sError += "reference made to an unknown type of object."; break;   // Reference made to an unknown type of object
-                case MSXErrorCode.Err516: sError += "reference made to an illegal object index."; break;   // Reference made to an undefined object index
-                case MSXErrorCode.Err517: sError += "reference made to an undefined object ID."; break;   // Reference made to an undefined object ID label
-                case MSXErrorCode.Err518: sError += "invalid property values were specified."; break; // Invalid property values were read
-                case MSXErrorCode.Err519: sError += "an MSX project was not opened."; break;  // An MSX project has not been opened
-                case MSXErrorCode.Err520: sError += "an MSX project is already opened."; break;   // An MSX project is already opened
-                case MSXErrorCode.Err521: sError += "could not open MSX report file."; break;     // Could not open the MSX report file
-                case MSXErrorCode.Err522: sError += "could not compile chemistry functions."; break; // Could not compile the MSX chemistry functions
-                case MSXErrorCode.Err523: sError += "could not load functions from compiled chemistry file."; break;  // Could not load functions from the compiled MSX chemistry functions file
-                case MSXErrorCode.Err524: sError += "illegal math operation."; break;         // Illegal math operation
-            }
-            return sError;
-        }
 
         /// <summary>
         /// Water distribution engine run, analysis multi-species Water Quality model
@@ -749,239 +655,7 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// Launch System Safety module using its command event.
-        /// </summary>
-        public void LuanchSystemSafety()
-        {
-            // A missing model is replaced with an empty one so FireflowOption can be published.
-            // Going through the property setter also bumps ContextRevision.
-            if (ModelInfo == null) ModelInfo = new WaterModelInfo();
-            OnSystemSafetyEvent eventOnSystemSafety = this.m_pEventAggregator.GetEvent<OnSystemSafetyEvent>();
-            eventOnSystemSafety.Publish(ModelInfo.FireflowOption);
-        }
 
-        /// <summary>
-        /// Hydraulic model run error mesage
-        /// </summary>
-        /// <param name="nErrCode"></param>
-        /// <returns></returns>
-        public static string GetRunErrorMessage(ErrorCode nErrCode)
-        {
-            // Codes without a case fall back to the numeric text. Engine warnings carry a
-            // "WARNING:" prefix, unlike the numbered errors.
-            string sError = "Error Code: " + ((int)nErrCode).ToString();
-
-            switch (nErrCode)
-            {
-                case ErrorCode.NO_ERROR:
-                    sError = "No error.";
-                    break;
-                case ErrorCode.UNBALANCED:
-                    sError = "WARNING: System hydraulically unbalanced.";
-                    break;
-                case ErrorCode.UNSTABLE:
-                    sError = "WARNING: System may be hydraulically unstable";
-                    break;
-                case ErrorCode.DISCONNECTED:
-                    sError = "WARNING: System disconnected.";
-                    break;
-                case ErrorCode.PUMPS_FLOW_LIMIT:
-                    sError = "WARNING: Pumps cannot deliver enough flow or head.";
-                    break;
-                case ErrorCode.VALVES_FLOW_LIMIT:
-                    sError = "WARNING: Valves cannot deliver enough flow.";
-                    break;
-                case ErrorCode.NEGATIVE_PRESSURES:
-                    sError = "WARNING: System has negative pressures.";
-                    break;
-                case ErrorCode.NO_MEMORY:
-                    sError = "System Error 101: insufficient memory available.";
-                    break;
-                case ErrorCode.NO_HYD_DATA:
-                    sError = "System Error 102: no network data available.";
-                    break;
-                case ErrorCode.HYD_NOT_INIT:
-                    sError = "System Error 103: hydraulics not initialized.";
-                    break;
-                case ErrorCode.NO_HYD_FOR_WQ:
-                    sError = "System Error 104: no hydraulics for water quality analysis.";
-                    break;
-                case ErrorCode.WQ_NOT_INIT:
-                    sError = "System Error 105: water quality not initialized.";
-                    break;
-                case ErrorCode.NO_RESULTS_TO_REPORT:
-                    sError = "System Error 106: no results saved to report on.";
-                    break;
-                case ErrorCode.USING_HYD_FILE:
-                    sError = "System Error 107: hydraulics supplied from external file.";
-                    break;
-                case ErrorCode.CANT_USE_HYD_FILE:
-                    sError = "System Error 108: cannot use external file while hydraulics solver is active.";
-                    break;
-                case ErrorCode.NO_CHG_TIME_PARAM:
-                    sError = "System Error 109: cannot change time parameter when solver is active.";
-                    break;
-                case ErrorCode.ERR_NET_SOLVER:
-                    sError = "System Error 110: cannot solve network hydraulic equations.";
-                    break;
-                case ErrorCode.ERR_QA_SOLVER:
-                    sError = "System Error 120: cannot solve water quality transport equations.";
-                    break;
-                case ErrorCode.ERR_INP_FILE:
-                    sError = "Input Error 200: one or more errors in input file.";
-                    break;
-                case ErrorCode.ERR_INP_NUMBER:
-                    sError = "Input Error 201: syntax error.";
-                    break;
-                case ErrorCode.ERR_INP_KEYWORD:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_NODE_REF:
-                    sError = "Input Error 203: refers to undefined node";
-                    break;
-                case ErrorCode.ERR_INP_LINK_REF:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_CURVE_REF:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_CONTROL_RULES:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_RULE_CLAUSE:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_PATTERN_REF:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_QUALITY:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_SOURCE:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_REACTION:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_MIXING:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_ENERGY:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_TIME:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_OPTION:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_COORDINATES:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_PUMP_DATA:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_VALVE_TANK:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_VALVE_CONNECTION:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_SAME_NODES:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_INSUFFIC:
-                    sError = "Input Error 223: not enough nodes in network";
-                    break;
-                case ErrorCode.ERR_INP_DUP_ID:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WRONG_DATA_TYPE:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_TANK_LEVELS:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_HEAD_CURVE:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_CURVE_X:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_NET_UNBALANCED:
-                    sError = "Input Error 233: network has unconnected nodes.";
-                    break;
-                case ErrorCode.ERR_INP_CURVE_DATA:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_DATA_TYPE:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_INITFLOW:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_DIR_INVALID:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_REPORT:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_LINE8:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_OBJECT_SYNTX:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_TERM_SYNTX:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_REACTION_KEYWORD:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_REACTION_SYNTX:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_REACTION_PARAM_SYNTX:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_EXPRESSION_TOKENS:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_EXPRESSION_PARENTH:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_CONSTANT_MISPLACED:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_EXPRESSION_NUMBER:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_INP_WQ_EXPRESSION_MIXED:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_BINARY_OPEN:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_HYD_OPEN:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_HYD_MISMATCH:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_HYD_READ:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_SAVE_RESULTS:
-                    sError = "";
-                    break;
-                case ErrorCode.ERR_FILE_SAVE_REPORT:
-                    sError = "";
-                    break;
-            }
-
-            return sError;
-        }
 
 
         /// <summary>
@@ -1009,60 +683,6 @@ namespace CyneTra.Application
             }
         }
 
-        /// <summary>
-        /// Upgrade EPANET model artifacts to the version supported by the current engine.
-        /// </summary>
-        /// <param name="inpFile">Original EPANET inp file path.</param>
-        /// <returns>Whether the upgrade succeeded.</returns>
-        public bool UpgradeEPANETFile(string inpFile, string sOutputFile = "")
-        {
-            bool mFlowOpend = false;
-
-            try
-            {
-                string sReportFile = inpFile.Replace(".inp", ".rpt");
-                string sBinFile = inpFile.Replace(".inp", ".out");
-                // The backup is named from the input path, so a.inp gives a_AquaTwinBackup.inp.
-                string sBackupFile = inpFile.Replace(".inp", "_AquaTwinBackup.inp");
-
-                ErrorCode nErrCode = ErrorCode.NO_ERROR;
-
-                // No progress callback is given; this run only loads and re-saves the file.
-                nErrCode = WaterEngineAPI.ENopen(inpFile, sReportFile, sBinFile, null, 1);
-
-                if (nErrCode != ErrorCode.NO_ERROR)
-                {
-                    // On a failed open the engine is closed here, because finally only closes
-                    // after a successful open.
-                    WaterEngineAPI.ENclose();
-                    mFlowOpend = false;
-
-                    ServiceModule.ShowMsg("Unable to read inp file. " + ModelService.GetRunErrorMessage(nErrCode), MessageCategory.Warning, nErrCode);
-
-                    return false;
-                }
-
-                mFlowOpend = true;
-
-                // The backup is copied before the input is overwritten. File.Copy does not
-                // overwrite, so an existing backup throws, the catch block reports it, and the
-                // input is left unchanged.
-                File.Copy(inpFile, sBackupFile);
-
-                WaterEngineAPI.ENsaveinpfile(inpFile);
-                
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
-                return false;
-            }
-            finally
-            {
-                if (mFlowOpend) WaterEngineAPI.ENclose();
-            }
-        }
 
         /// <summary>
         /// Read the time series results of one mesh from the 2D output file

@@ -1,6 +1,4 @@
 using CyneTra.Core.Info;
-using CyneTra.Core.Interface;
-using CyneTra.Core.Project;
 using Prism.Events;
 
 namespace CyneTra.Application

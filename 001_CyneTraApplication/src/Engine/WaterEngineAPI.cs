@@ -207,7 +207,7 @@ namespace CyneTra.Application.Engine
             BestFitMapping = false)]
         public static extern ErrorCode ENopen([MarshalAs(STRING)] string f1, [MarshalAs(STRING)] string f2,
             [Optional, DefaultParameterValue(""), MarshalAs(STRING)] string f3,
-            [MarshalAs(UnmanagedType.FunctionPtr)] EngineCallback.ProgressCallbackCancel callbackPointer, int aquarun = 1);
+            [MarshalAs(UnmanagedType.FunctionPtr)] EngineCallback.ProgressCallbackCancel callbackPointer = null, int aquarun = 1);
 
         [DllImport(EngineDll, ExactSpelling = true, CallingConvention = CONVENTION, CharSet = CHARSET,
         ThrowOnUnmappableChar = true, BestFitMapping = false)]

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Numerics;
-using CyneTra.Model;
 
 namespace CyneTra.Application.Scripts;
 
@@ -148,7 +147,7 @@ internal sealed class ScriptNumericBound : IComparable<ScriptNumericBound>
         // 1e-999999, cannot overflow.
         var exponent = exponentIndex < 0
             ? BigInteger.Zero
-            : BigInteger.Parse(unsigned.AsSpan(exponentIndex + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
+            : BigInteger.Parse(unsigned.Substring(exponentIndex + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
         var dot = mantissa.IndexOf('.');
         var fractionLength = dot < 0 ? 0 : mantissa.Length - dot - 1;
         var digits = dot < 0 ? mantissa : mantissa.Remove(dot, 1);

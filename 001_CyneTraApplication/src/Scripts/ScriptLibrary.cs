@@ -4,6 +4,7 @@ using System.Text.Json;
 
 namespace CyneTra.Application.Scripts {
     public sealed class ScriptLibrary {
+        public const int MaxDescriptionCharacters = 4096;
         private static readonly object EditorGate = new();
         private static readonly Dictionary<string, int> Editors = new(StringComparer.OrdinalIgnoreCase);
         private static readonly ConcurrentDictionary<string, object> Gates = new(StringComparer.OrdinalIgnoreCase);
@@ -217,7 +218,7 @@ namespace CyneTra.Application.Scripts {
 
         private static string ValidateDescription(string? description) {
             // An empty description is allowed, but null is not. The text is not trimmed.
-            if (description == null || description.Length > 4096) throw new ScriptFault(ScriptStatus.InvalidArgument, "Use a description of at most 4096 characters.");
+            if (description == null || description.Length > MaxDescriptionCharacters) throw new ScriptFault(ScriptStatus.InvalidArgument, "Use a description of at most 4096 characters.");
             try { ScriptStore.Utf8.GetByteCount(description); }
             catch (EncoderFallbackException) { throw new ScriptFault(ScriptStatus.InvalidArgument, "Descriptions must be valid Unicode text."); }
             return description;

@@ -270,6 +270,29 @@ namespace CyneTra.Core.Info
         public bool GraphSnapSCADA { get; set; } = false;
 
         /// <summary>
+        /// How many assets a multiple-asset graph shows at most
+        /// </summary>
+        public int GraphMaxAsset { get; set; } = 20;
+
+        /// <summary>
+        /// Whether asset ID searches match case
+        /// </summary>
+        public bool SearchMatchCase { get; set; } = false;
+
+        /// <summary>
+        /// How far along a pipe a video or image position is searched (ft or m)
+        /// </summary>
+        public double VideoSearchDistance { get; set; } = 10;
+
+        /// <summary>
+        /// The folder, the saved selection and whether every time step is written, as last used by
+        /// the CSV output export
+        /// </summary>
+        public string CSVExportLocation { get; set; }
+        public string CSVExportSelection { get; set; }
+        public bool CSVExportAllTimeStep { get; set; } = false;
+
+        /// <summary>
         /// default building height
         /// </summary>
         public double BuildingHeight { get; set; } = 10;

@@ -179,7 +179,7 @@ namespace CyneTra.Core.Utl
         /// <param name="pFrom"></param>
         /// <param name="pTo"></param>
         /// <param name="pFieldSet"></param>
-        public static void UpdateFields(object pFrom, object pTo, HashSet<string> pFieldSet)
+        public static void UpdateFields(this object pFrom, object pTo, HashSet<string> pFieldSet)
         {
             // A null or empty set copies nothing.
             if (pFieldSet == null || pFieldSet.Count < 1)

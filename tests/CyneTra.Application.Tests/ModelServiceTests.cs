@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using CyneTra.Core.Water;
+using Xunit;
+
+namespace CyneTra.Application.Tests;
+
+public class ModelServiceTests
+{
+    private const string Network = @"[TITLE]
+Two pipes from a reservoir
+
+[JUNCTIONS]
+;ID  Elev  Demand
+ J1  10    5
+ J2  12    3
+
+[RESERVOIRS]
+ R1  60
+
+[PIPES]
+;ID  Node1  Node2  Length  Diameter  Roughness
+ P1  R1     J1     1000    300       100
+ P2  J1     J2     500     200       100
+
+[TIMES]
+ Duration           2:00
+ Hydraulic Timestep 1:00
+ Report Timestep    1:00
+
+[OPTIONS]
+ Units  LPS
+
+[COORDINATES]
+ J1  0    0
+ J2  100  0
+ R1  -100 0
+
+[END]
+";
+
+    [Fact]
+    public void AnEpanetModelIsOpenedAndRunThroughTheEngines()
+    {
+        using var fixture = new ProjectFixture();
+        var app = AppService.GetInstance();
+        // The engines load from <AppHome>\Bin: the test's own folder holds the engine stand-ins in Bin.
+        app.SetAppHome(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+        // A missing engine would stop LoadDlls at a message box; fail here instead.
+        Assert.True(File.Exists(Path.Combine(app.GetAppHome(), "Bin", "TwinWater.dll")), "Build the engine stand-ins first: stubs/TwinEngines/build.sh");
+        Assert.True(app.LoadDlls());
+        Assert.True(app.HasEngineDllLoaded());
+
+        var model = new ModelService(null);
+        string folder = fixture.Folder;
+        string inp = Path.Combine(folder, "Base.inp");
+        string output = Path.Combine(folder, "Base.out");
+        File.WriteAllText(inp, Network);
+
+        Assert.True(model.OpenEPANET(inp, bRunModel: true, sOutfile: output), string.Join("; ", fixture.Messages.Select(m => m.Description)));
+        Assert.Equal(new[] { "J1", "J2" }, model.ModelInfo.Junctions.Select(j => j.AssetId));
+        Assert.Equal(new[] { "P1", "P2" }, model.ModelInfo.Pipes.Select(p => p.AssetId));
+        Assert.True(File.Exists(output));
+
+        int start = 0, step = 0, duration = 0;
+        string error = "";
+        Assert.True(model.ReadOutputTimeInfo(output, ref start, ref step, ref duration, ref error), error);
+        Assert.Equal(3600, step);
+        Assert.Equal(7200, duration);
+    }
+}

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneTra.Core.Info;
+using CyneTra.Core.Water;
+using Xunit;
+
+namespace CyneTra.Core.Tests;
+
+public class QueryAndLicenceTests
+{
+    [Fact]
+    public void AttributeQuery_SelectsThePipesAndRendersTheWhereClause()
+    {
+        QueryInfo q = new QueryInfo(5) { Field1 = "Diameter", Field2 = "AssetId", IsAnd = true };
+        q.SetValue1FromUserInput(CompareFieldOperation.GreaterEqual, "8");
+        q.SetValue2FromUserInput(CompareFieldOperation.Contains, new List<string> { "P1", "P3", "P5" });
+
+        List<Pipe> pPipes = WaterModelTests.MakeModel().Pipes;
+        Assert.Equal(new[] { "P1", "P3" }, pPipes.Where(p => q.InMemoryPredicateEvaluator(p)).Select(p => p.AssetId));
+        Assert.Equal("Diameter>=8 and AssetId IN ('P1','P3','P5')", q.GetArcGISWhereClause());
+
+        q.IsAnd = false;
+        q.QueryExpression = null;
+        Assert.Equal(new[] { "P1", "P2", "P3", "P4", "P5" }, pPipes.Where(p => q.InMemoryPredicateEvaluator(p)).Select(p => p.AssetId));
+        Assert.Equal("Diameter>=8 or AssetId IN ('P1','P3','P5')", q.GetArcGISWhereClause());
+    }
+
+    [Fact]
+    public void LicenceKey_IsRefused()
+    {
+        AppInfo pInfo = new AppInfo();
+        Assert.False(pInfo.ValidateWaterProductKey("AAAAA-BBBBB-CCCCC-DDDDD"));
+        Assert.False(pInfo.WaterIsValid);
+        Assert.Null(pInfo.WaterProductKey);
+        Assert.False(pInfo.ProductValid(CyneTra.Core.License.ProductType.Water));
+    }
+}
