@@ -175,6 +175,11 @@ namespace CyneTra.Core.Tests
             "[PATTERNS]",
             "DP1\tMONTHLY\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1",
             "",
+            "[TRANSECTS]",
+            "NC\t0.03\t0.03\t0.015",
+            "X1\tTR1\t3\t0\t20\t0\t0\t0\t1.5\t2\t0.25",
+            "GR\t10\t0\t0\t10\t10\t20",
+            "",
             "[EVENTS]",
             "01/15/2024\t06:00\t01/15/2024\t12:00",
             "",
@@ -205,6 +210,8 @@ namespace CyneTra.Core.Tests
                 Assert.Equal(12, pModel.OptionSimulation.OptionImplicit.MaxTrials);
                 Assert.Equal("0.001*(Hgw-Hcb)", pModel.Subcatchments[1].Groundwater.LatExpr);
                 Assert.Equal(2, pModel.UHGroups[0].UHs.Count);
+                Assert.Equal(1.5, pModel.Transects[0].Lfactor, 3);
+                Assert.Equal(0.25, pModel.Transects[0].Eoffset, 3);
 
                 // bRelativePath keeps the file names as the model holds them.
                 Assert.True(pModel.ExportInpFile(sExported, sFolder, true));

@@ -65,8 +65,9 @@ namespace CyneTra.Core.SWMM
                     pTransect.Xleft = StringHandling.Str2Dbl(StringHandling.GetFirstToken(sLine));
                     sLine = StringHandling.TrimFirstToken(sLine);
                     pTransect.Xright = StringHandling.Str2Dbl(StringHandling.GetFirstToken(sLine));
-                    // Three tokens are skipped here. The next value read is the seventh field
-                    // after the ID and point count.
+                    // Xright and the three unused fields are skipped. The next value read is the
+                    // seventh field after the ID.
+                    sLine = StringHandling.TrimFirstToken(sLine);
                     sLine = StringHandling.TrimFirstToken(sLine);
                     sLine = StringHandling.TrimFirstToken(sLine);
                     sLine = StringHandling.TrimFirstToken(sLine);
