@@ -22,17 +22,17 @@ namespace CyneTra.ArcGISProUI
     {
         protected override void OnClick()
         {
-            // Unknown is only a starting value. Every path through the switch overwrites it.
-            MLAppType mlApp = MLAppType.Unknown;
+            // The default is only a starting value. Every path through the switch overwrites it.
+            MLAppType mlApp = default;
             // The cases must match the combo's display text exactly, including case and spacing.
             switch (ComboAppType.GetComboText())
             {
-                case "Demand Forecast": mlApp = MLAppType.DemandForecast; break;
-                case "Anomaly Detection": mlApp = MLAppType.AnomalyDetection; break;
-                case "TS Pattern Prediction": mlApp = MLAppType.TSPatternPrediction; break;
-                // Any text not listed above, including an empty combo, falls through to
-                // WaterTreatment rather than Unknown.
-                default: mlApp = MLAppType.WaterTreatment; break;
+                case "Demand Forecast": mlApp = MLAppType.DemandForcast; break;
+                case "Anomaly Detection": mlApp = MLAppType.AnormalyDetection; break;
+                case "TS Pattern Prediction": mlApp = MLAppType.TimeseriesForecast; break;
+                // Any text not listed above, including "Failure Prediction" and an empty combo,
+                // falls through to FailurePrediction.
+                default: mlApp = MLAppType.FailurePrediction; break;
             }
 
             AssetModule.AssetModule.ContinousLeaning(mlApp);
@@ -56,13 +56,13 @@ namespace CyneTra.ArcGISProUI
     {
         protected override void OnClick()
         {
-            MLAppType mlApp = MLAppType.Unknown;
+            MLAppType mlApp = default;
             switch (ComboAppType.GetComboText())
             {
-                case "Demand Forecast": mlApp = MLAppType.DemandForecast; break;
-                case "Anomaly Detection": mlApp = MLAppType.AnomalyDetection; break;
-                case "TS Pattern Prediction": mlApp = MLAppType.TSPatternPrediction; break;
-                default: mlApp = MLAppType.WaterTreatment; break;
+                case "Demand Forecast": mlApp = MLAppType.DemandForcast; break;
+                case "Anomaly Detection": mlApp = MLAppType.AnormalyDetection; break;
+                case "TS Pattern Prediction": mlApp = MLAppType.TimeseriesForecast; break;
+                default: mlApp = MLAppType.FailurePrediction; break;
             }
 
             AssetModule.AssetModule.LaunchPFI(mlApp);

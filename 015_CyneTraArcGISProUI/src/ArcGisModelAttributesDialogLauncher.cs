@@ -1,10 +1,7 @@
 using CyneTra.AssetModule.Frm;
 using CyneTra.Core.Common;
-using CyneTra.Core.Model;
 using CyneTra.Core.Info;
 using CyneTra.Application;
-using CyneTra.Editor.WorkFlow;
-using CyneTra.Editor.Template;
 using CyneTra.ModelModule;
 using CyneTra.ModelModule.Frm;
 using ArcGIS.Desktop.Catalog;

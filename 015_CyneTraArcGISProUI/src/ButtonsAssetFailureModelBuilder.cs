@@ -18,13 +18,13 @@ namespace CyneTra.ArcGISProUI
                     CyneTra.AssetModule.AssetModule.FailureModelBuilder();
                     break;
                 case "Demand Forecast":
-                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.DemandForecast);
+                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.DemandForcast);
                     break;
                 case "Anomaly Detection":
-                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.AnomalyDetection);
+                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.AnormalyDetection);
                     break;
                 case "TS Pattern Prediction":
-                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.TimeSeriesPattern);
+                    CyneTra.AssetModule.AssetModule.MLModelBuilder(MLAppType.TimeseriesForecast);
                     break;
             }
 
@@ -41,13 +41,13 @@ namespace CyneTra.ArcGISProUI
             switch (sCode)
             {
                 case "Demand Forecast":
-                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.DemandForecast);
+                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.DemandForcast);
                     break;
                 case "Anomaly Detection":
-                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.AnomalyDetection);
+                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.AnormalyDetection);
                     break;
                 case "TS Pattern Prediction":
-                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.TimeSeriesPattern);
+                    CyneTra.AssetModule.AssetModule.RunAutoML(MLAppType.TimeseriesForecast);
                     break;
                 // Any other text, including "Failure Prediction", runs AutoML for failure
                 // prediction.

@@ -1,15 +1,10 @@
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISProUI.AquaTwin;
 using CyneTra.ModelModule.Viewers;
 using Core = ArcGIS.Core;
 using Geom = ArcGIS.Core.Geometry;
 using Cal = ArcGIS.Desktop.Framework.Threading.Tasks;
-using CyneTra.Core.Attributes;
 using CyneTra.Core.Info;
-using CyneTra.Core.LicenseChecker;
-using CyneTra.Core.Misc;
-using CyneTra.Core.Struct;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Utl;
@@ -23,15 +18,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using CyneTra.Core.SQL.LIT_SQL;
 using LibVLCSharp.Shared;
 using LibVLCSharp.WPF;
 using System.Text.RegularExpressions;
 using LibVLCSharp.Shared.Structures;
 using System.Text.Json;
 using System.Windows.Media.Animation;
-using CyneTra.Core.Unity;
-using CyneTra.Core.Unity.Attributes;
 using Condition = CyneTra.Core.Survey.Condition;
 
 namespace CyneTra.ArcGISProUI

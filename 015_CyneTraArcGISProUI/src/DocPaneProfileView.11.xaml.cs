@@ -18,18 +18,15 @@ using CyneTra.Core.Survey;
 using CyneTra.Core.Rehab;
 using ArcGIS.Desktop.Framework;
 using CyneTra.Application;
-using CyneTra.Application.Helper;
 using System.Runtime;
 using CyneTra.Editor;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISProUI.Edit;
 using Unity;
 using CyneTra.AquaView.WebHost;
 using LibVLCSharp.Shared;
 using CyneTra.Core.Common;
-using CyneTra.Core.Common.Helpers;
 using System.Windows.Media.Effects;
 
 namespace CyneTra.ArcGISProUI

@@ -28,8 +28,6 @@ namespace CyneTra.ArcGISProUI
 
         #region Private Members
 
-        static DocPaneProfileView m_pInstance = null;
-
         static HoloViewInfo m_pPendingHoloViewInfo = null;
         #endregion
 
@@ -64,6 +62,27 @@ namespace CyneTra.ArcGISProUI
             public IReadOnlyList<Point3D> SelectionPath { get; init; }
             public double StartDistance { get; init; }
             public double EndDistance { get; init; }
+        }
+
+        /// <summary>
+        /// One run of back-shadow points: the overlay it draws and the polyline being filled.
+        /// </summary>
+        private struct PipeBackShadowRunBuilder
+        {
+            public PipeBackShadowOverlay Overlay;
+            public Polyline? CurrentPolyline;
+        }
+
+        /// <summary>Where pipe distance labels start across the overlay canvas.</summary>
+        private struct DistanceLabelPlacementContext
+        {
+            public double LabelLeft;
+        }
+
+        /// <summary>Where manhole distance labels start across the overlay canvas.</summary>
+        private struct ManholeDistanceLabelPlacementContext
+        {
+            public double LabelLeft;
         }
 
         private sealed class PipeBackShadowOverlay

@@ -17,7 +17,7 @@ using CyneTra.ArcGISNative;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
-using CyneTra.License;
+using CyneTra.Core.License;
 using LibVLCSharp.Shared;
 using Microsoft.Win32;
 

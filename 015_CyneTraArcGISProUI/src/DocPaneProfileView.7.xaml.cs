@@ -11,18 +11,12 @@ using CyneTra.AssetModule;
 using CyneTra.Core.Info;
 using CyneTra.Core;
 using CyneTra.Core.Survey;
-using CyneTra.Core.Plating;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.CatLog;
-using CyneTra.Core.Ops;
-using CyneTra.Core.Test;
-using CyneTra.Core.Eval;
 using CyneTra.Core.Utl;
-using CyneTra.License;  // 로그인한 사용자 정보 사용을 위해
+using CyneTra.Core.License;  // 로그인한 사용자 정보 사용을 위해
 using CyneTra.ModelModule;
 using CyneTra.AquaView.WebHost;
 using CyneTra.Mcp;
-using CyneTra.Mcp.UI;
 using HelixToolkit.Wpf;
 using System.Windows.Media;
 using System;

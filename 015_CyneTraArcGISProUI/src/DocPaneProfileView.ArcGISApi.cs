@@ -7,9 +7,6 @@ using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.AquaView.Contracts;
-using CyneTra.Core.Interface;
-using CyneTra.Core.ViewModels;
-using CyneTra.Utilities;
 using System;
 using System.Drawing;
 using System.Runtime.Serialization.Json;
@@ -20,14 +17,10 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using CyneTra.Mcp;
 using Newtonsoft.Json;
-using CyneTra.Core.Repository;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Assets.Segment;
 using CyneTra.Core.Survey;
-using CyneTra.ArcGISNative.Layers;
 using Clipboard = System.Windows.Clipboard;
 using DataGrid = System.Windows.Controls.DataGrid;
-using IFolder = ArcGIS.Desktop.Core.IFolder;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using WpfContextMenu = System.Windows.Controls.ContextMenu;
@@ -37,7 +30,6 @@ using WpfTextBox = System.Windows.Controls.TextBox;
 using Cursor = System.Windows.Input.Cursor;
 using MessageBox = System.Windows.MessageBox;
 using Color = System.Windows.Media.Color;
-using RehabPriority = CyneTra.Core.Rehab.RehabPriority;
 
 namespace CyneTra.ArcGISProUI
 {

@@ -959,14 +959,14 @@ namespace CyneTra.ArcGISProUI
          }
          if (!FrameworkApplication.State.Contains("CyneTra_IsTwinAssetLicValid"))
          {
-            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinAsset) ||
-               appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaAssetPro))
+            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset) ||
+               appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset_Pro))
                FrameworkApplication.State.Activate("CyneTra_IsTwinAssetLicValid");
          }
          else
          {
-            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinAsset) &&
-               !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaAssetPro))
+            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset) &&
+               !appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset_Pro))
                FrameworkApplication.State.Deactivate("CyneTra_IsTwinAssetLicValid");
          }
       }
@@ -982,14 +982,14 @@ namespace CyneTra.ArcGISProUI
          }
          if (!FrameworkApplication.State.Contains("CyneTra_IsTwinWaterLicValid"))
          {
-            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) ||
-               appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO))
+            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) ||
+               appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro))
                FrameworkApplication.State.Activate("CyneTra_IsTwinWaterLicValid");
          }
          else
          {
-            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) &&
-               !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO))
+            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) &&
+               !appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro))
                FrameworkApplication.State.Deactivate("CyneTra_IsTwinWaterLicValid");
          }
       }
@@ -1004,14 +1004,14 @@ namespace CyneTra.ArcGISProUI
          if (!FrameworkApplication.State.Contains("CyneTra_IsTwinWaterEligible"))
          {
             if (assetRegInfo.IsWater() &&
-               (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) ||
-               appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO)))
+               (appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) ||
+               appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro)))
                FrameworkApplication.State.Activate("CyneTra_IsTwinWaterEligible");
          }
          else
          {
-            if (!assetRegInfo.IsWater() || (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) &&
-               !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO)))
+            if (!assetRegInfo.IsWater() || (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) &&
+               !appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro)))
                FrameworkApplication.State.Deactivate("CyneTra_IsTwinWaterEligible");
          }
       }
@@ -1026,14 +1026,14 @@ namespace CyneTra.ArcGISProUI
          }
          if (!FrameworkApplication.State.Contains("CyneTra_IsTwinSewerLicValid"))
          {
-            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) ||
-               appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO))
+            if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) ||
+               appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D))
                FrameworkApplication.State.Activate("CyneTra_IsTwinSewerLicValid");
          }
          else
          {
-            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) &&
-               !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO))
+            if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) &&
+               !appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D))
                FrameworkApplication.State.Deactivate("CyneTra_IsTwinSewerLicValid");
          }
       }
@@ -1047,14 +1047,14 @@ namespace CyneTra.ArcGISProUI
          if (!FrameworkApplication.State.Contains("CyneTra_IsTwinSewerEligible"))
          {
             if (!assetRegInfo.IsWater() &&
-               (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) ||
-               appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO)))
+               (appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) ||
+               appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D)))
                FrameworkApplication.State.Activate("CyneTra_IsTwinSewerEligible");
          }
          else
          {
-            if (assetRegInfo.IsWater() || (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) &&
-               !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO)))
+            if (assetRegInfo.IsWater() || (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) &&
+               !appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D)))
                FrameworkApplication.State.Deactivate("CyneTra_IsTwinSewerEligible");
          }
       }
@@ -1075,24 +1075,24 @@ namespace CyneTra.ArcGISProUI
          {
             if(assetRegInfo.IsWater())
             {
-               if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinAsset))
+               if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset))
                {
                   FrameworkApplication.State.Activate("CyneTra_IsDigitalTwinEligible");
                }
-               else if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) ||
-                  appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO))
+               else if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) ||
+                  appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro))
                {
                   FrameworkApplication.State.Activate("CyneTra_IsDigitalTwinEligible");
                }
             }
             else
             {
-               if (appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaAssetPro))
+               if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset_Pro))
                {
                   FrameworkApplication.State.Activate("CyneTra_IsDigitalTwinEligible");
                }
-               else if (appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) ||
-                  appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO))
+               else if (appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) ||
+                  appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D))
                {
                   FrameworkApplication.State.Activate("CyneTra_IsDigitalTwinEligible");
                }
@@ -1102,19 +1102,19 @@ namespace CyneTra.ArcGISProUI
          {
             if(assetRegInfo.IsWater())
             {
-               if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinWater) &&
-                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaWaterPRO) &&
-                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinAsset) &&
-                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaAssetPro))
+               if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Water) &&
+                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.Water_Pro) &&
+                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset) &&
+                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset_Pro))
                {
                   FrameworkApplication.State.Deactivate("CyneTra_IsDigitalTwinEligible");
                }
             }
             else
             {
-               if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.TwinSewer) &&
-                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaSewerPRO) &&
-                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.AquaAssetPro))
+               if (!appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer) &&
+                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.Sewer_2D) &&
+                  !appInfo.ProductValid(CyneTra.Core.License.ProductType.Asset_Pro))
                {
                   FrameworkApplication.State.Deactivate("CyneTra_IsDigitalTwinEligible");
                }

@@ -13,10 +13,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ArcGIS.Core.CIM;
 using Polyline = ArcGIS.Core.Geometry.Polyline;
-using CyneTra.Core.Workspace;
 using ArcGIS.Desktop.Editing;
 using CyneTra.Core;
-using CyneTra.Core.Entity;
 
 namespace CyneTra.ArcGISProUI
 {
@@ -90,7 +88,7 @@ namespace CyneTra.ArcGISProUI
                     pt = MapView.Active.ClientToMap(e.ClientPoint);
                 }
 
-                AssetInfo pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.AT_Node, pt, false, true, true);
+                AssetInfo pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true, true);
                 // Handles a miss on any node, or a hit on the start node again, which would make a
                 // node-to-itself link. The final vertex is removed from the stored sketch and the
                 // sketch restarts from it, so the user can keep drawing.
@@ -132,7 +130,7 @@ namespace CyneTra.ArcGISProUI
                         pt = MapView.Active.ClientToMap(e.ClientPoint);
                     }
 
-					AssetInfo pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.AT_Node, pt, false, true, true);
+					AssetInfo pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true, true);
 					// The first click is not on a node, so the sketch ends at once. No start node
 					// is stored, so completion creates nothing.
 					if (pAssetInfo == null || string.IsNullOrEmpty(pAssetInfo.AssetID))
@@ -167,7 +165,7 @@ namespace CyneTra.ArcGISProUI
 
                 Geometry pPipe = GISTools.SnapEndPoints(geometry, (MapPoint)m_pFromNodeInfo.GetGeometry(), (MapPoint)m_pToNodeInfo.GetGeometry());
                 // The from and to IDs follow click order: upstream first, downstream second.
-                await ModelModule.ModelModule.CreateAsset(AssetIDType.AT_Link, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID);
+                await ModelModule.ModelModule.CreateAsset(AssetIDType.Pipe, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID);
                 m_pFromNodeInfo = null;
                 m_pToNodeInfo = null;
                 m_pLastGeo = null;

@@ -61,7 +61,7 @@ internal class ToolsAssetEditAddNode : MapTool
             var pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 4.0, SimpleMarkerStyle.Circle).MakeSymbolReference();
             pObj = await this.AddOverlayAsync(geometry, pSymRef);
         });
-        await ModelModule.ModelModule.CreateAsset(AssetIDType.FeatureNode, this.m_pCurrentPoint);
+        await ModelModule.ModelModule.CreateAsset(AssetIDType.Junction, this.m_pCurrentPoint);
         if (pObj != null) pObj.Dispose();
         return await base.OnSketchCompleteAsync(geometry);
     }

@@ -64,7 +64,7 @@ internal class ToolsAssetEditAddSubcatch : MapTool
             var pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 4.0, SimpleMarkerStyle.Circle).MakeSymbolReference();
             pObj = await this.AddOverlayAsync(geometry, pSymRef);
         });
-        ModelModule.ModelModule.CreateAsset(AssetIDType.FeatureArea, geometry);
+        ModelModule.ModelModule.CreateAsset(AssetIDType.Subcatchment, geometry);
         if (pObj != null) pObj.Dispose();
         return base.OnSketchCompleteAsync(geometry);
     }

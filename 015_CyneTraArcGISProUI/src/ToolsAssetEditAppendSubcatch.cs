@@ -55,7 +55,7 @@ namespace CyneTra.ArcGISProUI
                 {
                     var pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 4, SimpleMarkerStyle.Circle).MakeSymbolReference();
                     pObj = await AddOverlayAsync(pNewGeo, pSymRef, -1);
-                    await CyneTra.ModelModule.ModelModule.CreateAsset(AssetIDType.SubCatch, pNewGeo, "", "", false, -1);
+                    await CyneTra.ModelModule.ModelModule.CreateAsset(AssetIDType.Subcatchment, pNewGeo, "", "", false, -1);
                 }
             });
             // The overlay is removed only after the queued work, including CreateAsset, has

@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using HelperTools = CyneTra.AssetModule.GISTools;
 using AssetModuleHelper = CyneTra.AssetModule.AssetModule;
 using CyneTra.Core.Common;
-using CyneTra.Core.Entity;
 
 namespace CyneTra.ArcGISProUI
 {
@@ -59,7 +58,7 @@ namespace CyneTra.ArcGISProUI
                 // clicks just add vertices to the split line.
                 if (m_pSelectNodeInfo == null)
                 {
-                    AssetInfo pAssetInfo = await AssetModuleHelper.SelectAsset(AssetIDType.AT_Subcath, pt, true, true, true);
+                    AssetInfo pAssetInfo = await AssetModuleHelper.SelectAsset(AssetIDType.Subcatchment, pt, true, true, true);
                     // Ends the sketch begun by the selecting click, so the split line is drawn as
                     // a new sketch.
                     base.FinishSketchAsync();

@@ -6,7 +6,6 @@ using System.Text.Json.Nodes;
 using System.Windows.Forms;
 using AquaTwinAPI;
 using AquaTwinAPI.Events;
-using CyneTra.Application.Project;
 using CyneTra.AquaView.Contracts;
 using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.AquaView.WebHost;

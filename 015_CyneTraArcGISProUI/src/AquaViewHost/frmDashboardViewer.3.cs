@@ -13,15 +13,10 @@ using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Core;
-using CyneTra.Core.Panel;
-using CyneTra.Core.Model;
-using CyneTra.Core.Network;
 using CyneTra.Application;
 using CyneTra.Editor;
-using CyneTra.ArcGISNative.GeoProcessCore;
 using CyneTra.AssetModule;
 using CyneTra.AssetModule.Service;
-using CyneTra.ArcGISProUI.Panels;
 using CyneTra.Core.Common;
 using CyneTra.AquaView.WebHost;
 

@@ -5,8 +5,6 @@ using AquaTwinAPI.ApiSurface.Read;
 using AquaTwinAPI.Clients.AquaView;
 using CyneTra.Application;
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.HostingIntegration.AquaView;
-using CyneTra.HostingIntegration.Dashboard;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,9 +1,4 @@
 using CyveVel.Agent.Contracts;
-using CyneTra.Core.IO;
-using CyneTra.Editor.Services;
-using CyneTra.Editor.Session;
-using CyneTra.Editor.Session.Adapters;
-using CyneTra.Editor.Session.Ipc;
 using CyneTra.Mcp.Server;
 using System.Runtime.ExceptionServices;
 using AquaTwinAPI.ApiSurface.Capabilities.Configuration;

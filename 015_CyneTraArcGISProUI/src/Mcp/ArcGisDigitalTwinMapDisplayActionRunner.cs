@@ -10,7 +10,7 @@ using AquaTwinAPI.Domain.MapDisplay;
 using CyneTra.Application;
 using CyneTra.AssetModule;
 using CyneTra.Core.Info;
-using CyneTra.License;
+using CyneTra.Core.License;
 using System.Windows.Threading;
 
 namespace CyneTra.ArcGISProUI.Mcp;

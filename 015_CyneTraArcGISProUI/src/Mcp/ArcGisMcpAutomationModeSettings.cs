@@ -9,7 +9,7 @@ namespace CyneTra.ArcGISProUI.Mcp;
 /// </summary>
 internal static class ArcGisMcpAutomationModeSettings
 {
-    internal const AiAutomationMode DefaultMode = AiAutomationMode.AskBeforeChanges;
+    internal const AiAutomationMode DefaultMode = AiAutomationMode.Assisted;
 
     private static readonly object SettingsGate = new();
     private static readonly McpAutomationModeFileStore Store = new();
@@ -85,7 +85,7 @@ internal static class ArcGisMcpAutomationModeSettings
         return mode switch
         {
             AiAutomationMode.ReadOnly => "Read only",
-            AiAutomationMode.AskBeforeChanges => "Ask before changes",
+            AiAutomationMode.Assisted => "Ask before changes",
             AiAutomationMode.FullAccess => "Full access",
             _ => "Unavailable"
         };
@@ -96,7 +96,7 @@ internal static class ArcGisMcpAutomationModeSettings
         return mode switch
         {
             AiAutomationMode.ReadOnly => "Allow MCP and Python Scripting API reads and views, but block commands that change AquaTwin data.",
-            AiAutomationMode.AskBeforeChanges => "Allow MCP and Python Scripting API reads and views, and ask for approval before commands that make changes.",
+            AiAutomationMode.Assisted => "Allow MCP and Python Scripting API reads and views, and ask for approval before commands that make changes.",
             AiAutomationMode.FullAccess => "Allow MCP and Python Scripting API commands without a separate approval dialog. Exact preview confirmation is still required.",
             _ => "This automation mode is not available from the permissions menu."
         };

@@ -16,9 +16,9 @@ namespace CyneTra.ArcGISProUI.Mcp
         /// </summary>
         private static readonly IReadOnlyList<ScriptPermissionOption> Options = System.Array.AsReadOnly(new[]
         {
-            Option(ScriptPermissionMode.PreviewWriteBackOnly),
-            Option(ScriptPermissionMode.ReadOnlyScenarios),
-            Option(ScriptPermissionMode.WritableScenarios)
+            Option(ScriptPermissionMode.ReadOnly),
+            Option(ScriptPermissionMode.Assisted),
+            Option(ScriptPermissionMode.FullAccess)
         });
 
         public ScriptPermissionsState GetState() =>
@@ -38,18 +38,18 @@ namespace CyneTra.ArcGISProUI.Mcp
         private static AiAutomationMode ToAutomationMode(ScriptPermissionMode mode) =>
             mode switch
             {
-                ScriptPermissionMode.PreviewWriteBackOnly => AiAutomationMode.PreviewWriteBackOnly,
-                ScriptPermissionMode.ReadOnlyScenarios => AiAutomationMode.ReadOnlyScenarios,
-                ScriptPermissionMode.WritableScenarios => AiAutomationMode.WritableScenarios,
+                ScriptPermissionMode.ReadOnly => AiAutomationMode.ReadOnly,
+                ScriptPermissionMode.Assisted => AiAutomationMode.Assisted,
+                ScriptPermissionMode.FullAccess => AiAutomationMode.FullAccess,
                 _ => throw new System.ArgumentOutOfRangeException(nameof(mode))
             };
 
         private static ScriptPermissionMode FromAutomationMode(AiAutomationMode mode) =>
             mode switch
             {
-                AiAutomationMode.PreviewWriteBackOnly => ScriptPermissionMode.PreviewWriteBackOnly,
-                AiAutomationMode.ReadOnlyScenarios => ScriptPermissionMode.ReadOnlyScenarios,
-                AiAutomationMode.WritableScenarios => ScriptPermissionMode.WritableScenarios,
+                AiAutomationMode.ReadOnly => ScriptPermissionMode.ReadOnly,
+                AiAutomationMode.Assisted => ScriptPermissionMode.Assisted,
+                AiAutomationMode.FullAccess => ScriptPermissionMode.FullAccess,
                 _ => throw new System.ArgumentOutOfRangeException(nameof(mode))
             };
     }

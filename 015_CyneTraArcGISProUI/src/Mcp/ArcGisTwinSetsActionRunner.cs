@@ -249,7 +249,7 @@ internal sealed partial class ArcGisTwinSetsActionRunner : ITwinSetsActionRunner
         {
             // Across types, only some selection anywhere is required. Types without one get an
             // empty Ids list from CaptureSelection.
-            if (!AssetModule.AssetModule.HasSelectionAsync(AssetIDType.AllAssetTypes).GetAwaiter().GetResult()) throw new ArgumentException("The current network selection is empty.");
+            if (!AssetModule.AssetModule.HasSelectionAsync(AssetIDType.AllNetwork).GetAwaiter().GetResult()) throw new ArgumentException("The current network selection is empty.");
         }
         else
         {

@@ -17,7 +17,6 @@ using CyneTra.AssetModule;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Util;
 using CyneTra.Core.Water;
 using CyneTra.ModelModule;
 using CyneTra.Application;

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using AquaTwinAPI.Domain.Model;
-using CyneTra.ArcGISProUI.ViewModels;
 
 namespace CyneTra.ArcGISProUI.Mcp;
 

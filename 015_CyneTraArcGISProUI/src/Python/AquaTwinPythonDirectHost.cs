@@ -221,10 +221,10 @@ internal sealed class NotebookDirectResult
 
 internal sealed class NotebookDirectException : Exception
 {
-    internal NotebookDirectException(string code, string message, string outcome = "not_submitted") : base(message)
+    internal NotebookDirectException(string code, string message, string implementationStarted = "not_submitted") : base(message)
     {
         Code = code;
-        Outcome = outcome;
+        Outcome = implementationStarted;
     }
 
     internal string Code { get; }
