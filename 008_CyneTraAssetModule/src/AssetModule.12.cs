@@ -6,15 +6,11 @@ using DevExpress.XtraBars;
 using DevExpress.XtraCharts;
 using CyneTra.Application;
 using CyneTra.ArcGISNative;
-using CyneTra.Core.Asset;
 using CyneTra.Core.Common;
-using CyneTra.Core.Converter;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Risk;
-using CyneTra.Core.Spatial;
 using CyneTra.Core.Survey;
-using CyneTra.Model.Entity;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;
 using Prism.Ioc;
@@ -27,15 +23,12 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection.PortableExecutable;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Xml;
 using UIArmorCore;
-using ultility;
-using static NetTopologySuite.IO.WKBGeometryWriter;
 
 namespace CyneTra.AssetModule
 {

@@ -8,16 +8,12 @@ using ArcGIS.Desktop.Mapping.Events;
 using ArcGIS.Desktop.Mapping.Indexing;
 using DevExpress.XtraEditors;
 using CyneTra.Application;
-using CyneTra.AssetModule.Information;
-using CyneTra.AssetModule.Operation;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
-using CyneTra.Data.Provider.GSS.Sewer;
-using CyneTra.Data.Provider.GSS.Water;
 using DevExpress.XtraCharts;
 using Prism.Modularity;
 using Prism.Regions;
@@ -31,13 +27,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using DRay = CyneTra.Calculator.DigitalTwin.GIS.Ray;
-using DCoord = CyneTra.Calculator.DigitalTwin.GIS.Coordinate;
-using DPoint = CyneTra.Calculator.DigitalTwin.GIS.Point;
-using DLine = CyneTra.Calculator.DigitalTwin.GIS.Line;
-using DPipe = CyneTra.Calculator.DigitalTwin.GIS.Pipe;
-using DManhole = CyneTra.Calculator.DigitalTwin.GIS.Manhole;
-using DSpatial = CyneTra.Calculator.DigitalTwin.GIS.SpatialAnalysis;
 
 namespace CyneTra.AssetModule
 {

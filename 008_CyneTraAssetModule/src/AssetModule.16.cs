@@ -1,8 +1,6 @@
 using CyneTra.Core.Info;
-using CyneTra.Core.Mts;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
-using CyneTra.Editor.Publisher;
 using TelraTec;
 using TelraTec.Model;
 using Prism.Modularity;
@@ -15,10 +13,8 @@ using System.Linq;
 
 using CyneTra.ArcGISNative;
 
-using ES = CyneTra.ArcGISNative.EditorSupport;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Editing.Templates;
-using CyneTra.Core.LC;
 using CyneTra.Application;
 
 namespace CyneTra.AssetModule

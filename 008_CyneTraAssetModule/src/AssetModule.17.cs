@@ -15,9 +15,7 @@ using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core;
-using CyneTra.Core.Adapter;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
@@ -25,18 +23,15 @@ using CyneTra.Core.Risk;
 using CyneTra.Core.Survey;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
-using Application = CyneTra.Application.Application;
 using Column = DevExpress.XtraGrid.Columns.GridColumn;
-using Bounds = ArcGIS.Core.Geometry.Bounds;
 using MapView = ArcGIS.Desktop.Mapping.MapView;
 using System.Runtime.CompilerServices;
-using CyneTra.Application.Survey;
-using CyneTra.Core.Data;
 using ArcGIS.Desktop.Layouts;
 using gmaps = ArcGIS.Desktop.Mapping;
 using mapping = ArcGIS.Desktop.Core;
 using DevExpress.XtraGrid.Views.Grid;
 using System.Text.Json;
+using TelraTec.Model;
 
 namespace CyneTra.AssetModule
 {

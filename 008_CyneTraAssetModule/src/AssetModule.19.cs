@@ -1,7 +1,6 @@
 using ArcGIS.Desktop.Framework;
 using CyneTra.ArcGISNative;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.License;

@@ -17,7 +17,6 @@ using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Demand;
 using CyneTra.Core.ML;
 using CyneTra.Core.Common;
 

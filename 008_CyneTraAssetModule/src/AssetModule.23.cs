@@ -18,45 +18,21 @@ using Prism.Modularity;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Index.Strtree;
 
-using CyneTra.AssetModule.Asset;
-using CyneTra.AssetModule.Licensing;
-using CyneTra.AssetModule.Logging;
-using CyneTra.AssetModule.Maintenance;
 using CyneTra.AssetModule.Report;
-using CyneTra.AssetModule.Tools;
 using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Prediction;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Water;
 
 using CyneTra.ArcGISNative;
-using CyneTra.Editor.Calculator;
 
 using System.Windows.Forms;
 using CyneTra.AssetModule.Telemetry;
 using CyneTra.Core.Calibration;
-using CyneTra.Core.Report;
 using static ArcGIS.Desktop.Framework.FrameworkApplication;
-using CyneTra.Core.SWMM.Junction;
-using CyneTra.Core.SWMM.Orifice;
-using CyneTra.Core.SWMM.Outfall;
-using CyneTra.Core.SWMM.Pipe;
-using CyneTra.Core.SWMM.Pump;
-using CyneTra.Core.SWMM.Storage;
-using CyneTra.Core.SWMM.Weir;
 using CyneTra.AssetModule.SWMM;
-using CyneTra.Core.Exceptions;
-using CyneTra.Core.IO;
-using CyneTra.Core.Location;
-using CyneTra.Core.Metadata;
-using CyneTra.Core.Pressure;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Resilience;
-using CyneTra.Core.ST;
-using CyneTra.Core.Telemetry;
-using CyneTra.Core.Waste;
 
 
 namespace CyneTra.AssetModule

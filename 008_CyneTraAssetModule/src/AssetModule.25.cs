@@ -12,13 +12,10 @@ using ArcGIS.Desktop.Framework.Dialogs;
 using Prism.Modularity;
 
 using CyneTra.Application;
-using static CyneTra.Application.SymbologyService;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
-using CyneTra.Core.Analyst;
-using CyneTra.Core.Services;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Water;

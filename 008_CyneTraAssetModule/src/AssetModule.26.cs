@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Row = ArcGIS.Core.Data.Row;
+using Junction = CyneTra.Core.Water.Junction;
 
 namespace CyneTra.AssetModule;
 

@@ -4,15 +4,11 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core.Geoprocessing;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.Core.Asset;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Water;
-using CyneTra.Data;
 using CyneTra.Editor;
-using CyneTra.Geodatabase;
-using CyneTra.Tool.Report;
 using TelraTec;
 using TelraTec.Model;
 using Microsoft.Win32;
@@ -25,7 +21,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static TelraTec.Inspection.STM_AssetInspModel;
 
 namespace CyneTra.AssetModule
 {

@@ -21,7 +21,6 @@ using Prism.Regions;
 using CyneTra.Application;
 using CyneTra.Core;
 using CyneTra.Core.Info;
-using CyneTra.Core.ArcGISNative;
 using Unity;
 
 namespace CyneTra.AssetModule

@@ -7,15 +7,11 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.AssetModule.Views;
 using CyneTra.Core;
-using CyneTra.Core.BasicTasks;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.BaseSewerWater;
 using CyneTra.Core.Common;
 using CyneTra.Core.Risk;
-using CyneTra.Core.System;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Survey;
@@ -27,16 +23,9 @@ using Unity;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Editing;
 using CyneTra.ArcGISNative;
-using CyneTra.AssetModule.ViewModels;
-using CyneTra.Calculator;
 using CyneTra.Core.Utl;
-using CyneTra.Pages;
 using DevExpress.XtraEditors;
-using CyneTra.AssetModule.Common;
-using CyneTra.Core.Wizard;
 using ArcGIS.Desktop.KnowledgeGraph;
-using CyneTra.AssetModule.Scada;
-using CyneTra.AssetModule.Services;
 using ArcGIS.Desktop.Catalog;
 using System.Linq.Expressions;
 using System.Data;
@@ -683,6 +672,293 @@ namespace CyneTra.AssetModule
             {
                 FindQueryDescendants(queryInfos, childName, descendants);
             }
+        }
+    }
+}
+
+// Members of AssetModule that only AssetModule.6.2.cs holds (the rest of that file repeats this class).
+namespace CyneTra.AssetModule
+{
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::ArcGIS.Core.Data;
+    using global::ArcGIS.Desktop.Mapping;
+    using global::ArcGIS.Desktop.Framework.Threading.Tasks;
+    using global::ArcGIS.Desktop.Editing;
+    using global::System.Windows.Media;
+    using global::System.Linq;
+    using global::System.IO;
+    using global::ArcGIS.Desktop.Core;
+    using global::ArcGIS.Core.Geometry;
+    using global::ArcGIS.Desktop.KnowledgeGraph;
+    using global::CyneTra.Editor;
+    using global::ArcGIS.Desktop.Editing.Attributes;
+    using global::ArcGIS.Desktop.Core.Geoprocessing;
+    using global::NetTopologySuite.Index.Strtree;
+    using global::ArcGIS.Desktop.Editing.Events;
+    using global::DevExpress.XtraEditors.DXErrorProvider;
+    using global::ArcGIS.Desktop.Mapping.Events;
+    using global::CyneTra.Core.Risk;
+    using global::System.Threading.Tasks;
+    using global::CyneTra.Core.Utl;
+    using global::ArcGIS.Core.CIM;
+    using global::CyneTra.Core.Common;
+    using global::ArcGIS.Desktop.Framework;
+    using global::ArcGIS.Desktop.Editing.Templates;
+    using global::System.Windows;
+    using global::DevExpress.XtraPdfViewer;
+    using global::CyneTra.Core.Info;
+    using global::CyneTra.Application;
+    using static global::CyneTra.Core.Utl.ExtensionMethod;
+    using static global::DevExpress.XtraPrinting.ExportSettingsBase;
+    using global::System.Transactions;
+    using global::DevExpress.XtraPdfViewer.Internal;
+    using global::CyneTra.Core.Survey;
+    using global::TelraTec.Model;
+    using global::UIArmor;
+    using global::ArcGIS.Desktop.Catalog;
+    using global::Newtonsoft.Json.Linq;
+    public partial class AssetModule
+    {
+        /// <summary>
+        /// Builds the class table for pClassifyInfo from a cursor that the caller has already moved
+        /// onto its first row, so that row is read as Current before any MoveNext. Numeric and date
+        /// fields get equal-interval breaks. Any other field type gets one class per distinct text
+        /// value. Returns false when the field name is empty, the cursor or current row is null, or
+        /// the field is not found.
+        /// </summary>
+        private static async Task<bool> CreateDataClassification(RowCursor pCursor, COFItemInfo pClassifyInfo, int nClass, string sField, FieldType nFieldType)
+        {
+            if (string.IsNullOrEmpty(sField)) return false;
+            // All row and field reads run on the QueuedTask thread because the cursor belongs to
+            // the geodatabase.
+            return await QueuedTask.Run(async () =>
+            {
+                if (pCursor == null) return false;
+                Row pRow = pCursor.Current;
+                if (pRow == null) return false;
+                // Dates count as numeric and are classified by their year only.
+                bool isNumarical = (nFieldType == FieldType.Double) || (nFieldType == FieldType.Integer) || (nFieldType == FieldType.Single) || (nFieldType == FieldType.Date);
+                int nFldIndex = pRow.FindField(sField);
+                if (nFldIndex == -1) return false;
+                List<string> list = new List<string>();
+                double rMin = 0;
+                double rMax = 0;
+                string sValue = "";
+                double rValue = 0;
+                int nScore = 0;
+                double rBreak = 0.0;
+                bool bInteger = false;
+                bool bFirstRecord = true;
+                if (isNumarical)
+                {
+                    pClassifyInfo.UniqueValue = false;
+                    if (nFieldType == FieldType.Date)
+                    {
+                        // A null date on the first row leaves bFirstRecord true. The 1900 to 2000
+                        // range is then only a placeholder until the first non-null year replaces
+                        // both limits.
+                        if (pRow[nFldIndex] != null)
+                        {
+                            DateTime rDate = Convert.ToDateTime(pRow[nFldIndex]);
+                            rMin = rDate.Year;
+                            rMax = rDate.Year;
+                            bFirstRecord = false;
+                        }
+                        else
+                        {
+                            rMin = 1900;
+                            rMax = 2000;
+                        }
+                        bInteger = true;
+                    }
+                    else
+                    {
+                        rMin = Convert.ToDouble(pRow[nFldIndex]);
+                        rMax = Convert.ToDouble(pRow[nFldIndex]);
+                        bInteger = nFieldType == FieldType.Integer;
+                    }
+                }
+                else
+                {
+                    // Text values rely on the cursor being sorted on this field. Equal values then
+                    // arrive together, and comparing each value with the previous one is enough to
+                    // list each value once.
+                    pClassifyInfo.UniqueValue = true;
+                    sValue = Convert.ToString(pRow[nFldIndex]);
+                    pClassifyInfo.Classes = new List<ClassInfo>();
+                    // The first distinct value gets score 0. Each later value adds one, up to a
+                    // cap of 10.
+                    pClassifyInfo.Classes.Add(new ClassInfo() { ID = pClassifyInfo.ID.ToString(), Score = nScore, Class = sValue, Label = sValue });
+                }
+                while (pCursor.MoveNext())
+                {
+                    pRow = pCursor.Current;
+                    if (isNumarical)
+                    {
+                        if (nFieldType == FieldType.Date)
+                        {
+                            rValue = 0;
+                            // Null dates are skipped and do not affect the year range.
+                            if (pRow[nFldIndex] != null)
+                            {
+                                DateTime rDate = Convert.ToDateTime(pRow[nFldIndex]);
+                                rValue = rDate.Year;
+                                // The first non-null year replaces the placeholder limits instead
+                                // of being compared against them.
+                                if (bFirstRecord)
+                                {
+                                    rMin = rValue;
+                                    rMax = rValue;
+                                }
+                                else
+                                {
+                                    if (rValue < rMin) rMin = rValue;
+                                    if (rValue > rMax) rMax = rValue;
+                                }
+                                bFirstRecord = false;
+                            }
+                        }
+                        else
+                        {
+                            rValue = Convert.ToDouble(pRow[nFldIndex]);
+                            if (rValue < rMin) rMin = rValue;
+                            if (rValue > rMax) rMax = rValue;
+                        }
+                    }
+                    else
+                    {
+                        string sCurrentValue = Convert.ToString(pRow[nFldIndex]);
+                        // A new class starts only where the value differs from the previous row.
+                        // With the sort order from the caller, the first 11 distinct values score
+                        // 0 to 10 and every later value scores 10.
+                        if (sCurrentValue != sValue)
+                        {
+                            sValue = sCurrentValue;
+                            nScore++;
+                            if (nScore > 10) nScore = 10;
+                            pClassifyInfo.Classes.Add(new ClassInfo() { ID = pClassifyInfo.ID.ToString(), Score = nScore, Class = sValue, Label = sValue });
+                        }
+                    }
+                }
+                // Breaks are built only when the range has width. If every value is equal, or the
+                // field is text, the classes set earlier are kept. For a numeric field with one
+                // value, no new classes are built here.
+                if (rMax > rMin)
+                {
+                    pClassifyInfo.Classes = new List<ClassInfo>();
+                    for (int i = 1; i <= nClass; i++)
+                    {
+                        if (nFieldType == FieldType.Date)
+                        {
+                            // Date scores run downward, so newer years score lower. With nClass 5
+                            // the scores are 10, 8, 6, 4, 2.
+                            nScore = (nClass - i + 1) * 10 / nClass;
+                        }
+                        else
+                            nScore = i * 10 / nClass;
+                        if (nScore > 10) nScore = 10;
+                        // Each break is an upper bound of an equal-width interval. For a minimum
+                        // of 0, a maximum of 100 and 5 classes, the breaks are 20, 40, 60, 80,
+                        // 100. The last break always equals rMax before rounding.
+                        rBreak = rMin + ((i * (rMax - rMin)) / nClass);
+                        // Integer and date-year breaks are rounded to whole numbers, and other
+                        // numeric breaks to four decimals.
+                        if (bInteger)
+                            rBreak = Math.Round(rBreak, 0);
+                        else
+                            rBreak = Math.Round(rBreak, 4);
+                        pClassifyInfo.Classes.Add(new ClassInfo() { ID = pClassifyInfo.ID.ToString(), Score = nScore, Breaker = rBreak, Label = "<" + rBreak.ToString() });
+                    }
+                }
+                pClassifyInfo.FieldType = (int)nFieldType;
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Opens the table behind a standalone table, sorts it on the field, and moves to the first
+        /// row before handing the cursor on. An empty table returns false and leaves the classes
+        /// unchanged.
+        /// </summary>
+        private static async Task<bool> CreateTableClassification(StandaloneTable pTable, COFItemInfo pClassifyInfo, int nClass, string sField)
+        {
+            if (string.IsNullOrEmpty(sField)) return false;
+            return await QueuedTask.Run(async () =>
+            {
+                Table pFeatClassVal = pTable.GetTable();
+                if (pFeatClassVal == null) return false;
+                var pFeatureClassDef = pFeatClassVal.GetDefinition();
+                if (pFeatureClassDef == null) return false;
+                int nFldIndex = pFeatureClassDef.FindField(sField);
+                if (nFldIndex == -1) return false;
+                var pField = pFeatureClassDef.GetFields()[nFldIndex];
+                var pCursor = await LayerWrapper.Sort(pFeatClassVal, sField);
+                if (pCursor == null || !pCursor.MoveNext())
+                    return false;
+                return await CreateDataClassification(pCursor, pClassifyInfo, nClass, sField, pField.FieldType);
+            });
+        }
+
+        /// <summary>
+        /// Does the same as the table version for a feature layer. The sort keeps equal text values
+        /// adjacent, which the unique-value branch depends on.
+        /// </summary>
+        private static async Task<bool> CreateLayerClassification(FeatureLayer pLayer, COFItemInfo pClassifyInfo, int nClass, string sField)
+        {
+            if (string.IsNullOrEmpty(sField)) return false;
+            return await QueuedTask.Run(async () =>
+            {
+                FeatureClass pFeatClassVal = pLayer.GetFeatureClass();
+                if (pFeatClassVal == null) return false;
+                var pFeatureClassDef = await LayerWrapper.GetFeatureClassDefinition(pFeatClassVal);
+                if (pFeatureClassDef == null) return false;
+                int nFldIndex = pFeatureClassDef.FindField(sField);
+                if (nFldIndex == -1) return false;
+                var pField = pFeatureClassDef.GetFields()[nFldIndex];
+                bool isNumarical = (pField.FieldType == FieldType.Double) || (pField.FieldType == FieldType.Integer) || (pField.FieldType == FieldType.Single);
+                var pCursor = await LayerWrapper.Sort(pFeatClassVal, sField);
+                if (pCursor == null || !pCursor.MoveNext())
+                    return false;
+                return await CreateDataClassification(pCursor, pClassifyInfo, nClass, sField, pField.FieldType);
+            });
+        }
+
+        /// <summary>
+        /// Classifies a field of the asset layer that is currently active. Returns false when no
+        /// asset layer is active.
+        /// </summary>
+        private static async Task<bool> CreateActiveAssetLayerClassification(COFItemInfo pClassifyInfo, int nClass, string sField)
+        {
+            if (string.IsNullOrEmpty(sField)) return false;
+            FeatureLayer? pAssetLayer = GetActiveAssetLayer();
+            if (pAssetLayer == null) return false;
+            return await CreateLayerClassification(pAssetLayer, pClassifyInfo, nClass, sField);
+        }
+
+        /// <summary>
+        /// Looks up a feature layer by name and classifies one of its fields. Returns false when
+        /// the name is empty or no layer has that name.
+        /// </summary>
+        private static async Task<bool> CreateExternalLayerClassification(string sLayer, COFItemInfo pClassifyInfo, int nClass, string sField)
+        {
+            if (string.IsNullOrEmpty(sLayer)) return false;
+            if (string.IsNullOrEmpty(sField)) return false;
+            FeatureLayer? pLayer = LayerWrapper.GetFeatureLayer(sLayer);
+            if (pLayer == null) return false;
+            return await CreateLayerClassification(pLayer, pClassifyInfo, nClass, sField);
+        }
+
+        /// <summary>
+        /// Looks up a standalone table by name and classifies one of its fields.
+        /// </summary>
+        private static async Task<bool> CreateExternalTableClassification(string sTable, COFItemInfo pClassifyInfo, int nClass, string sField)
+        {
+            if (string.IsNullOrEmpty(sTable)) return false;
+            if (string.IsNullOrEmpty(sField)) return false;
+            StandaloneTable? pTable = LayerWrapper.GetTable(sTable);
+            if (pTable == null) return false;
+            return await CreateTableClassification(pTable, pClassifyInfo, nClass, sField);
         }
     }
 }

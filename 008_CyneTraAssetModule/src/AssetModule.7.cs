@@ -5,12 +5,9 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
 using CyneTra.Core.Common;
-using CyneTra.Core.Data;
-using CyneTra.Core.DBData;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
-using CyneTra.Modules.AssetModule;
 using TelraTec.Model;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -19,8 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static CyneTra.Modules.AssetModule.AssetUtil;
-using static CyneTra.Modules.HydModule.HydUtil;
 using Path = System.IO.Path;
 
 namespace CyneTra.AssetModule

@@ -25,10 +25,10 @@ using CyneTra.Core.Info;
 using System.Linq;
 using DevExpress.XtraCharts;
 using CyneTra.Core.Utl;
-using RBush;
 using NetTopologySuite.Geometries;
 using ArcGIS.Desktop.Mapping.Contracts;
 using CyneTra.Core.Survey;
+using RBush;
 
 namespace CyneTra.AssetModule
 {

@@ -5,17 +5,11 @@ using CyneTra.Application;
 using CyneTra.AssetModule.Risk;
 using CyneTra.Core;
 using CyneTra.Core.Common;
-using CyneTra.Core.Geometries;
 using CyneTra.Core.Info;
-using CyneTra.Core.LayerInfo;
-using CyneTra.Core.Properties;
-using CyneTra.Core.Query;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Survey;
-using CyneTra.Calculator.Utilities;
 using CyneTra.Core.Utl;
-using TelraTec.Control;
 using TelraTec.Model;
 using Prism.Modularity;
 using System;
@@ -30,6 +24,59 @@ namespace CyneTra.AssetModule
 {
 	public partial class AssetModule : IModule
 	{
+		/// <summary>Brings an older project's asset and twin data up to the current layout.</summary>
+		public static void UpgradeAssetDatabase()
+		{
+			UpgradeAssetDatabaseV3();
+			UpgradeTwinDatabase();
+		}
+
+		/// <summary>Opens the asset registration (layers and fields of the project) and saves it on OK.</summary>
+		public static async void RegisterAssetData()
+		{
+			AssetService pAssetService = AssetService.GetInstance();
+			if (pAssetService?.AssetRegInfo == null)
+				return;
+			frmAssetRegistration frm = new frmAssetRegistration();
+			if (await frm.InitAsync(pAssetService.AssetRegInfo))
+				frm.ShowDialog();
+		}
+
+		/// <summary>
+		/// Reads the project's settings file (.ATD beside the project key) again and refreshes the
+		/// data window, as opening the project does.
+		/// </summary>
+		public static void ReloadProject()
+		{
+			AssetService pAssetService = AssetService.GetInstance();
+			ProjectService pProjectService = ProjectService.GetInstance();
+			if (pAssetService == null || pProjectService == null)
+				return;
+			string sAssetRegFile = pProjectService.GetProjectKey() + ".ATD";
+			pAssetService.Reset();
+			if (!pAssetService.InitializeAssetRegInfo(sAssetRegFile))
+			{
+				ServiceModule.ShowMsg("Could not read the AquaTwin project settings file: " + sAssetRegFile, MessageCategory.Error);
+				return;
+			}
+			UpgradeAssetDatabase();
+			DocWinData.Instance?.UpdateWindow();
+		}
+
+		/// <summary>Opens the summary report of the given kind.</summary>
+		public static void LaunchReport(SummaryReportType nType)
+		{
+			frmSummaryReport frm = new frmSummaryReport();
+			if (frm.Init(nType))
+				frm.ShowDialog();
+		}
+
+		/// <summary>Opens the risk dialog on the project's base risk analysis.</summary>
+		public static void LaunchRiskDialog()
+		{
+			EditRiskInfo("Base");
+		}
+
 		/// <summary>
 		/// Moves v3 settings into records named "Base" for risk, pipe inspection and rehab. Runs
 		/// only for DatabaseVersion 3 or lower, and any error is shown as a message instead of

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyneTra.Core.Water;
+using Control = CyneTra.Core.Water.Control;
 
 namespace CyneTra.AssetModule
 {

@@ -4,7 +4,6 @@ using DevExpress.XtraCharts;
 using CyneTra.Core;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Survey;
-using CyneTra.Editor.Asset;
 using CyneTra.Editor.SWMM;
 using System.Collections.Generic;
 

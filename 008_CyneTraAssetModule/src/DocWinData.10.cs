@@ -7,17 +7,10 @@ using DevExpress.XtraPrinting.Native;
 using DevExpress.XtraReports.UI;
 using CyneTra.AssetModule;
 using CyneTra.Core;
-using CyneTra.Core.Asset;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Model;
-using CyneTra.Core.Ors;
-using CyneTra.Core.Pres;
-using CyneTra.Core.Trans;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
-using CyneTra.Editor.View;
-using CyneTra.View;
 using System;
 using System.Diagnostics.Eventing.Reader;
 using System.Drawing;
@@ -25,7 +18,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using static CyneTra.Core.Ors.CP2Lines;
 using Application = CyneTra.Application;
 
 namespace CyneTra.AssetModule

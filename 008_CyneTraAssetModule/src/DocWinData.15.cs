@@ -1,8 +1,6 @@
 using ArcGIS.Desktop.Mapping;
 using System.Threading;
 using System.Windows.Forms;
-using Scenarios;
-using CyneTraToolsModule;
 #pragma warning disable SYSLIB0003
 #pragma warning disable CS0618
 #pragma warning disable CS0219

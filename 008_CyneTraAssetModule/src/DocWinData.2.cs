@@ -16,22 +16,13 @@ using ArcGIS.Desktop.Editing;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Common;
-using CyneTra.Loader.Service;
 using CyneTra.Application;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
-using CyneTra.Core.DDM;
-using CyneTra.Core.MFM;
 using CyneTra.Editor;
 using CyneTra.Editor.SWMM;
-using CyneTra.Core.CitySDK;
-using CyneTra.LineChart;
-using CyneTra.Core.Geometry;
-using CyneTra.Core.GIS;
-using CyneTra.Core.Policy;
 using DevExpress.XtraEditors;
 using DevExpress.XtraTreeList.Nodes;
-using CyneTra.Core.ScenarioTree;
 using System.IO;
 
 namespace CyneTra.AssetModule

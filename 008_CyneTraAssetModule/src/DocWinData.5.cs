@@ -4,26 +4,15 @@ using System.Drawing;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.Core.CoFRisk;
 using CyneTra.Core.Info;
-using CyneTra.Core.Project;
 using CyneTra.Core.Survey;
-using CyneTra.Core.Repair;
 using CyneTra.Core.Utl;
-using CyneTra.Core.Map;
-using CyneTra.ArcGISNative.Mapping;
-using CyneTra.ArcGISNative.Editing;
 using CyneTra.Application;
-using CyneTra.Core.Wait;
-using CyneTra.Core.Survey.STANDARD;
-using CyneTra.Core.Repair.Scheme;
 using CyneTra.AssetModule.Report;
 using ArcGIS.Desktop.Core;
-using CyneTra.Core.Utl.Diagnostics;
 using CyneTra.Core;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework;
-using GeometryExtensions = CyneTra.Application.GeometryExtensions;
 using ArcGIS.Desktop.Editing.Templates;
 using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Core.Geoprocessing;
@@ -36,8 +25,6 @@ using TreeNode = System.Windows.Forms.TreeNode;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Core.Events;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using CyneTra.Core.Repair.MR;
-using CyneTra.Core.Project.MR;
 
 namespace CyneTra.AssetModule
 {

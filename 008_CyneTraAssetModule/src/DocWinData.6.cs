@@ -6,22 +6,14 @@ using ArcGIS.Desktop.Mapping;
 using CsvHelper;
 using DevExpress.XtraCharts;
 using DevExpress.XtraPrinting;
-using ZenreRen.DigitalTwin;
 using CyneTra.Application;
-using CyneTra.Application.Controls.Bases;
-using CyneTra.Application.Controls.Grids;
-using CyneTra.Application.Controls.Models;
 using CyneTra.Core.Common;
-using CyneTra.Core.Map;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Editor.SWMM;
-using CyneTra.Model;
-using CyneTra.Model.Operation;
 using TelraTec.Model;
 using System.Windows.Forms;
-using PathwaySnake;
 
 
 namespace CyneTra.AssetModule

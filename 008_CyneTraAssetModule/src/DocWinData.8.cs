@@ -13,18 +13,9 @@ using ArcGIS.Desktop.Mapping;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using CyneTra.ArcGISNative;
-using CyneTra.Calculator;
 using CyneTra.Core;
-using CyneTra.Editor.Base;
-using CyneTra.Editor.Feature;
-using CyneTra.AssetModule.Form;
-using CyneTra.Editor.Tool.Features;
-using CyneTra.GIS.Utils;
 using Newtonsoft.Json;
-using CyneTra.AssetModule.Utils.DevEx;
-using CyneTra.BaseEditorAsset;
 using Threading = System.Threading.Tasks;
-using CyneTra.AssetModule.Form.Programs;
 using Newtonsoft.Json.Linq;
 
 namespace CyneTra.AssetModule

@@ -17,7 +17,6 @@ using CyneTra.Core.Water;
 using CyneTra.Core.Water.Surge;
 using CyneTra.Core.SWMM;
 using TelraTec.Model;
-using TelraTec.Model.Explorer;
 using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;

@@ -8,7 +8,6 @@ using ArcGIS.Desktop.Core;
 using CyneTra.Application;
 using CyneTra.AssetModule.MSX;
 using CyneTra.AssetModule.RDII;
-using CyneTra.AssetModule.Rehab;
 using CyneTra.AssetModule.Surge;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Info;

@@ -15,15 +15,12 @@ using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.ArcGISNative;
-using CyneTra.Core.ENUM;
 using CyneTra.Core.Info;
-using CyneTra.Core.Utility;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Common;
 using CyneTra.Application;
-using TelraTecModel;
 using DevExpress.XtraLayout.Helpers;
 
 namespace CyneTra.AssetModule

@@ -16,8 +16,6 @@ using System.Diagnostics;
 using CyneTra.Core;
 using CyneTra.ArcGISNative;
 using TelraTec.Model;
-using CyneTra.Application.DockPane;
-using GeneralField = CyneTra.Core.Field;
 
 
 namespace CyneTra.AssetModule

@@ -21,12 +21,9 @@ using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core.Geoprocessing;
 using CyneTra.Core.Info;
-using CyneTra.Core.Modeler;
 using CyneTra.Core.Common;
 using CyneTra.Application;
 using CyneTra.ArcGISNative;
-using CyneTra.Hydraulics.Tree;
-using CyneTra.Hydraulics.Solver;
 using CyneTra.AssetModule.Utl;
 
 namespace CyneTra.AssetModule

@@ -1,4 +1,3 @@
-using static CyneTra.Core.Data.ValueObjects.UnitSystemData;
 
 namespace CyneTra.AssetModule
 {

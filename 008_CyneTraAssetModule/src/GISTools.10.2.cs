@@ -7,7 +7,6 @@ using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
-using CyneTra.Outputs;
 using System;
 using System.Data.Common;
 using System.Linq;

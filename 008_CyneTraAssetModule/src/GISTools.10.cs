@@ -1,16 +1,10 @@
 using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Rev.UI;
-using CyneTra.Core.Rev.Models;
 using CyneTra.Core.Risk;
-using CyneTra.Core.Rev.Managers;
-using CyneTra.Core.Rev.Common;
 
 using CyneTra.ArcGISNative;
 
-using CyneTra.ArcGISNative.Services.AssetExport;
-using CyneTra.ArcGISNative.Services.BusinessLogic;
 
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Data.DDL;
@@ -38,21 +32,13 @@ using System.Windows;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Utl;
-using CyneTra.Core.Rev.Utl;
 using Newtonsoft.Json.Linq;
 using System.Runtime;
-using CyneTra.Core.Rev.Primitives;
-using CyneTra.Core.Movies;
 
 using System.IO;
 using Microsoft.CSharp;
-using CyneTra.Core.Rev.Interfaces;
-using CyneTra.Calculator.Behaviors.GraphA;
 using System.Numerics;
 
-using CyneTra.Core.Projects;
-using CyneTra.Core.Rev.Info;
-using static CyneTra.Application.AssetService;
 using DevExpress.Charts.Native;
 using ArcGIS.Desktop.Mapping.Events;
 

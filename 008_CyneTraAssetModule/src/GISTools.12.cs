@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using CyneTra.Core.Common;
 using ValidationInfo = CyneTra.Core.Info.ValidationInfo;
 using ValidationType = CyneTra.Core.Info.ValidationType;
-using ValidationInfoList = CyneTra.Core.Info.ValidationInfoList;
 using FieldInfo = CyneTra.Core.Info.FieldInfo;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Editing;
@@ -18,10 +17,8 @@ using System.Reflection;
 using CyneTra.Core.Utl;
 using CyneTra.Application;
 using ArcGIS.Desktop.Framework;
-using CyneTra.ArcGIS.Core.Utl;
 using ArcGIS.Desktop.Core;
 using CyneTra.Core.Rehab;
-using RStatus = CyneTra.Core.Common.Status;
 
 namespace CyneTra.AssetModule
 {

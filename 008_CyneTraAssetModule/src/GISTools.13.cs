@@ -3,7 +3,6 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.Application.UIControl;
 using CyneTra.Core.Common;
 using CyneTra.Core.Water;
 using CyneTra.Core.Info;

@@ -381,30 +381,6 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns the geometry length multiplied by LengthScale, rounded to 2 decimals, for
-        /// example 123.4567 map units with a scale of 1 gives 123.46. When automatic length is off
-        /// and not forced, it returns the fixed default of 1000. Any failure, including missing
-        /// registration info, gives 0.
-        /// </summary>
-        public static double GetPipeLength(Geometry pPipeGeo, bool bForceAutoLen = false)
-        {
-            try
-            {
-                double rValue = 1000.00;
-                AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
-                if (!pRegInfo.EditAutoLength && !bForceAutoLen) return rValue;
-
-                rValue = ArcGIS.Core.Geometry.GeometryEngine.Instance.Length(pPipeGeo) * pRegInfo.LengthScale;
-
-                return Math.Round(rValue, 2);
-            }
-            catch
-            {
-                return 0;
-            }
-        }
-
-        /// <summary>
         /// A null list gives an empty list. Z values are not carried over.
         /// </summary>
         public static List<MapPoint> GetMapPoints(List<Vertix> pPoits)
@@ -606,16 +582,6 @@ namespace CyneTra.AssetModule
                 if (bReadAttribute) await DocWinProperty.Instance.ReadAssetData(mappingInfo.assetType, sAssetID, aFeature, mappingInfo.LayerName);
 
                 break;
-            }
-        }
-
-        public static async void GeoBreakHistoryData()
-        {
-            var frm = new frmGeoBreakHistory();
-            // The dialog is shown only when its initialisation reports success.
-            if (await frm.InitAsync())
-            {
-                frm.ShowDialog();
             }
         }
 

@@ -1,7 +1,5 @@
 using ArcGIS.Core.Data;
 using CyneTra.Application;
-using CyneTra.Application.Connections;
-using CyneTra.Calculator.Commands;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
@@ -856,6 +854,65 @@ namespace CyneTra.AssetModule
             // rather than records.
             ServiceModule.ShowMsg("Total imported records: " + nTotalUpdated.ToString(), MessageCategory.Information);
             return true;
+        }
+    }
+}
+
+// Members of GISTools that only GISTools.16.2.cs holds (the rest of that file repeats this class).
+namespace CyneTra.AssetModule
+{
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Threading.Tasks;
+    using global::System.Windows.Forms;
+    using global::ArcGIS.Core.Data;
+    using global::ArcGIS.Core.Geometry;
+    using global::ArcGIS.Desktop.Framework.Threading.Tasks;
+    using global::ArcGIS.Desktop.Mapping;
+    using global::ArcGIS.Desktop.Editing.Attributes;
+    using global::ArcGIS.Desktop.Editing;
+    using global::CyneTra.Core.Info;
+    using VB = global::Microsoft.VisualBasic;
+    using global::CyneTra.Core.Water;
+    using global::System.Linq;
+    using global::CyneTra.Core.SWMM;
+    using global::CyneTra.Application;
+    using global::CyneTra.Core.Common;
+    using global::CyneTra.Core.Utl;
+    public partial class GISTools
+    {
+        /// <summary>
+        /// Returns the geometry length multiplied by LengthScale, rounded to 2 decimals, for
+        /// example 123.4567 map units with a scale of 1 gives 123.46. When automatic length is off
+        /// and not forced, it returns the fixed default of 1000. Any failure, including missing
+        /// registration info, gives 0.
+        /// </summary>
+        public static double GetPipeLength(Geometry pPipeGeo, bool bForceAutoLen = false)
+        {
+            try
+            {
+                double rValue = 1000.00;
+                AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
+                if (!pRegInfo.EditAutoLength && !bForceAutoLen) return rValue;
+
+                rValue = ArcGIS.Core.Geometry.GeometryEngine.Instance.Length(pPipeGeo) * pRegInfo.LengthScale;
+
+                return Math.Round(rValue, 2);
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        public static async void GeoBreakHistoryData()
+        {
+            var frm = new frmGeoBreakHistory();
+            // The dialog is shown only when its initialisation reports success.
+            if (await frm.InitAsync())
+            {
+                frm.ShowDialog();
+            }
         }
     }
 }

@@ -15,11 +15,8 @@ using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
 using CyneTra.Core.Utl;
 using CyneTra.ArcGISNative;
-using CyneTra.GeoprocessingTools;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Editing;
-using Core.GeometryShape.RTree;
-using Core.RTree;
 using CyneTra.Application;
 using ArcGIS.Desktop.Mapping;
 

@@ -6,7 +6,6 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Core.Data;
 using CyneTra.Core.Common;
-using CyneTra.Core.NetWork;
 using CyneTra.Application;
 using CyneTra.Core.Utl;
 using CyneTra.Core.SWMM;

@@ -7,11 +7,11 @@ using CyneTra.Core.Common;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
-using RBush;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using RBush;
 
 namespace CyneTra.AssetModule
 {

@@ -11,23 +11,14 @@ using ArcGIS.Desktop.Framework.Events;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping.Events;
 using CyneTra.Application;
-using CyneTra.AssetModule.DocViews;
 using CyneTra.Core;
-using CyneTra.Core.CalcManage;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
-using CyneTra.Core.WinForm;
-using CyneTra.Core.WinForm.Controls;
-using CyneTra.Core.WinForm.Model;
 using CyneTra.Core.Water;
 using CyneTra.Editor;
-using CyneTra.Editor.Util;
 using DevExpress.XtraCharts;
-using DisplayCondition = CyneTra.Core.Water.DisplayCondition;
-using CyneTra.Core.Tables;
 using NetTopologySuite.Geometries;
 using System.Windows.Forms;
-using CyneTra.AssetModule.LayoutDiagramHelper;
 using System.Data.Common;
 
 namespace CyneTra.AssetModule

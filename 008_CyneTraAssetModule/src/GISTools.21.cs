@@ -6,7 +6,6 @@ using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
-using TelraTec.Model.Basic;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -6,7 +6,6 @@ using ArcGIS.Desktop.Editing.Templates;
 using ArcGIS.Desktop.Framework.Threading;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.Core.Business;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
 using System;
@@ -14,9 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ArcGIS.Core.Internal.CIM;
 using System.Threading.Tasks;
-using CyneTra.Application.DTO.Asset;
 using CyneTra.Core.SWMM;
-using CyneTra.AssetModule.Commands.Asset;
 
 namespace CyneTra.AssetModule
 {

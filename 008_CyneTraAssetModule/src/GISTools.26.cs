@@ -4,7 +4,6 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
 using CyneTra.Core.SWMM;
-using CyneTra.Core.Xml.Watershed;
 
 namespace CyneTra.AssetModule
 {

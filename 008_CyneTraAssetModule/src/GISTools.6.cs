@@ -9,10 +9,8 @@ using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Core.Common;
-using CyneTra.Core.Utility;
 using CyneTra.Core.Water;
 using CyneTra.Application;
-using CyneTra.AssetModule.Water;
 using CyneTra.ArcGISNative;
 
 namespace CyneTra.AssetModule
@@ -21,7 +19,7 @@ namespace CyneTra.AssetModule
     /// Static helpers that write water model assets into a feature class. The method below rebuilds
     /// the layer for one asset type on each call.
     /// </summary>
-    public class GISTools
+    public partial class GISTools
     {
         /// <summary>
         /// 建立管网数字孪生层

@@ -1,31 +1,21 @@
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 using System.Collections.Generic;
-using CyneTra.Core.Element;
 using CyneTra.Core.Info;
-using CyneTra.Core.Element.Subcatchment;
-using CyneTra.Core.Element.Node;
-using CyneTra.Core.Element.Link;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using CyneTra.Core.Utils;
 using CyneTra.Application;
 using Newtonsoft.Json;
-using static CyneTra.Core.Settings.TableMapping;
 using CyneTra.Editor;
-using CyneTra.Editor.NativeMapTools;
 using System.Windows.Forms;
 using ArcGIS.Core.Internal.CIM;
-using CyneTra.Core.Element.Pipe;
-using CyneTra.Core.Element.Channel;
 using CyneTra.Editor.SWMM;
 using Microsoft.VisualBasic;
 using DevExpress.XtraWizard;
 using System.Text.Json;
 using ArcGIS.Desktop.Core;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using CyneTra.Core.DialogType;
 using ArcGIS.Core.CIM;
 
 namespace CyneTra.AssetModule

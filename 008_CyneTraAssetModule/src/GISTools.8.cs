@@ -4,7 +4,6 @@ using ArcGIS.Desktop.Framework.Contracts;
 
 using CyneTra.Application;
 using CyneTra.Core;
-using CyneTra.Core.Collection;
 using CyneTra.Core.Common;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.Info;

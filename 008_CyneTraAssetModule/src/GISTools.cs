@@ -19,15 +19,13 @@ using CyneTra.Core.Utl;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
 using CyneTra.ArcGISNative;
-using Field = ArcGIS.Core.Data.DDL.Field;
 using CyneTra.Application;
-using CyneTra.Core.Cfg;
 using CyneTra.Editor;
 using ArcGIS.Core.Licensing;
 
 namespace CyneTra.AssetModule
 {
-    public class GISTools
+    public partial class GISTools
     {
         /// <summary>
         /// The Advanced license level counts as having 3D without checking the 3D extension count.

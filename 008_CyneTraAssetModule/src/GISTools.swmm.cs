@@ -2,8 +2,6 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Editing.Attributes;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.AssetModule.Controls;
-using CyneTra.AssetModule.ViewModel;
 using CyneTra.Core.Common;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.Info;

@@ -2,7 +2,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using CyneTra.Application.Editing;
 using CyneTra.AssetModule.ServiceInspection;
 using System;
 using System.Data;

@@ -14,7 +14,6 @@ using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Map;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Utl;
 

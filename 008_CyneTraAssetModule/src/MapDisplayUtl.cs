@@ -5,14 +5,10 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.ArcGISNative;
 using CyneTra.Application;
-using CyneTra.Application.Wrapper;
 using CyneTra.Core.Common;
-using CyneTra.Core.GIS;
 using CyneTra.Core.Info;
-using CyneTra.Core.Map;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
-using CyneTra.Editor.Water.Control;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -139,8 +135,8 @@ namespace CyneTra.AssetModule
             if (pMap == null)
                 return false;
 
-            Water.FlowUnit nFlowUnit = Water.FlowUnit.GPM;
-            Water.PressureUnit nPressureUnit = Water.PressureUnit.PSI;
+            Core.Water.FlowUnit nFlowUnit = Core.Water.FlowUnit.GPM;
+            Core.Water.PressureUnit nPressureUnit = Core.Water.PressureUnit.PSI;
             SWMM.SWMMFlowUnit nSWMMFlowUnit = SWMM.SWMMFlowUnit.CFS;
             SpatialReference pSpatialRef = null;
             AssetRegInfo regInfo = AssetService.GetInstance().AssetRegInfo;
@@ -574,7 +570,7 @@ namespace CyneTra.AssetModule
         /// not be null. A non-null pUnitInfos must hold at least two entries: [0] is the demand
         /// unit and [1] the flow unit. Only the Demand and Flow fields use them.
         /// </summary>
-        public static string GetUnitLabel(string sField, Water.FlowUnit nFlowUnit, Water.PressureUnit nPressureUnit, UnitInfo[] pUnitInfos = null)
+        public static string GetUnitLabel(string sField, Core.Water.FlowUnit nFlowUnit, Core.Water.PressureUnit nPressureUnit, UnitInfo[] pUnitInfos = null)
         {
             string sUnit = "";
             // The Quality check runs before the switch, so any "Quality(...)" field is shown as a

@@ -42,42 +42,28 @@ using CyneTra.ArcGISNative;
 
 using System.Runtime.InteropServices.ComTypes;
 using ArcGIS.Desktop.Core.Geoprocessing;
-using CyneTra.Calculator.Solver;
 
-using CyneTra.Calculator;
 
-using CyneTra.AssetModule.Dialogs;
 using CyneTra.AssetModule.SWMM;
 using CyneTra.AssetModule.Report;
 
 using ArcGIS.Desktop.Editing.Templates;
-using CyneTra.AssetModule.Water;
 
-using CyneTra.Core.Water.Results;
 
 using ArcGIS.Desktop.Editing.Attributes;
 using System.Collections.Concurrent;
-using CyneTra.Core.SWMM.Processor;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 using ArcGIS.Desktop.Mapping.CoordinateConversion.UI;
 using System.Reflection;
-using CyneTra.ArcGISNative.LRT;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 
 using DevExpress.XtraCharts;
 
-using CyneTra.AssetModule.Graph.SWMM;
-using CyneTra.AssetModule.Graph;
 
 using EPPlus = OfficeOpenXml;
 
-using CyneTra.AssetModule.Network;
 using ArcGIS.Desktop.GeoProcessing;
 using ArcGIS.Core.Data.Raster;
-using CyneTra.Core.Utl.Geo;
-using CyneTra.Core.SWMM.GIS;
-using CyneTra.AssetModule.SWMM.Toolbox;
-using CyneTra.Core.DataHandling.CSV.SWMM;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Core.CIM;
 using MaxRev.Gdal.Core;

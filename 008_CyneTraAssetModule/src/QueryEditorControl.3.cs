@@ -4,7 +4,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
-using CyneTra.LogControls;
 using System.Data;
 using System.Linq;
 using System.Reflection;
@@ -15,14 +14,11 @@ using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Editing;
-using static CyneTra.AssetModule.PanelSpatialQuery;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using System.Threading.Tasks;
 using ArcGIS.Core.Geometry;
-using static CyneTra.ArcGISNative.Server;
 using ArcGIS.Desktop.Internal.Mapping;
-using CyneTra.Core.DDM;
 
 namespace CyneTra.AssetModule
 {

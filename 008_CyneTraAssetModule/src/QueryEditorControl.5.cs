@@ -15,11 +15,8 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraLayout.Utils;
 using DevExpress.Utils;
 using CyneTra.ArcGISNative;
-using CyneTra.AssetModule.Helpers;
-using CyneTra.AssetModule.Properties;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Manage.Asset;
 
 namespace CyneTra.AssetModule
 {

@@ -10,6 +10,8 @@ namespace CyneTra.AssetModule
         HydrantCurve,
         Fireflow,
         ScatterPlot,
-        SWMMOutage
+        SWMMOutage,
+        Default,
+        Network
     }
 }

@@ -9,7 +9,6 @@ using ArcGIS.Core.Data;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using CyneTra.Calculator;
 using CyneTra.Application;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using System.Text;

@@ -3,7 +3,6 @@ using ArcGIS.Core.Data.DDL;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.AssetModule.Core;
 using CyneTra.AssetModule.UDF;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
@@ -18,7 +17,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static CyneTra.Core.UDF.SequenceParameterUtl;
 
 namespace CyneTra.AssetModule
 {

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using CyneTra.AssetModule.Service;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
-using CyneTra.Core.Feature;
 using CyneTra;
 using CyneTra.Application;
 using CyneTra.Core.Common;

@@ -14,7 +14,6 @@ using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 
 using CyneTra.Application;
-using CyneTra.Core.SchemaBase;
 using TelraTec.Model;
 
 namespace CyneTra.AssetModule

@@ -10,8 +10,6 @@ using CyneTra.Editor;
 using CyneTra.Editor.SWMM;
 using CyneTra.Application;
 using CyneTra.Core.Info;
-using CyneTra.Calculator.Water;
-using CyneTra.Calculator.SWMM;
 
 namespace CyneTra.AssetModule
 {

@@ -13,7 +13,6 @@ using CyneTra.AssetModule.Service;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
-using CyneTra.Editor.Geodatabase;
 
 namespace CyneTra.AssetModule
 {

@@ -5,9 +5,7 @@ namespace CyneTra.AssetModule
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Controls;
     using CyneTra.Application;
-    using CyneTra.Calculator;
     using CyneTra.Core.Common;
-    using CyneTra.Core.Data;
     using CyneTra.Core.Info;
     using CyneTra.Core.Rehab;
     using CyneTra.Core.Risk;

@@ -8,9 +8,7 @@ using CyneTra.Core.Info;
 using CyneTra.Core.Common;
 using CyneTra.Core.Utl;
 using CyneTra.Core.SWMM;
-using CyneTra.Editor.Core;
 using CyneTra.Application;
-using CyneTra.Application.ArcGISNative;
 
 namespace CyneTra.AssetModule
 {

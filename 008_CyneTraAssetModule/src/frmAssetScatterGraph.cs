@@ -5,7 +5,6 @@ using CyneTra.AssetModule.Report;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Interface;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using System;

@@ -9,13 +9,10 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Editing;
-using CyneTra.Core.Edit;
 using CyneTra.Core.Common;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Info;
-using CyneTra.Core.Data;
 using CyneTra.Application;
-using CyneTra.Application.ML;
 using CyneTra.AssetModule.Risk;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Columns;
@@ -26,7 +23,6 @@ using DevExpress.XtraGrid.Views.BandedGrid;
 using CyneTra.Core.Risk;
 using TelraTec.Model;
 using Path = System.IO.Path;
-using static ArcGIS.Core.CoreObjectsBase;
 using DevExpress.XtraPrinting.Export.Web;
 
 namespace CyneTra.AssetModule

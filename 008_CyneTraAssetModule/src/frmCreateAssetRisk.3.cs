@@ -17,7 +17,6 @@ namespace CyneTra.AssetModule
         /// Set just before Close() by the close, cancel and save commands, so the closing prompt
         /// check in ShouldSkipSemanticClosePrompt sees it. Once set it is never cleared here.
         /// </summary>
-        private bool m_bSemanticCloseWithoutPrompt;
 
         /// <summary>
         /// Snapshot of the form as it stands. Divider, breaker, weighting and category values are

@@ -12,11 +12,9 @@ using DevExpress.XtraGrid.Columns;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.Core.Map;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
-using CyneTra.ArcGISNative.Map;
 using CyneTra.AssetModule.Risk;
 
 namespace CyneTra.AssetModule

@@ -10,7 +10,6 @@ using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
 using CyneTra.Editor.SWMM;
-using CyneTra.Editor.Network;
 using DevExpress.Utils.Menu;
 using DevExpress.XtraBars;
 using CyneTra.Core.Water;

@@ -8,12 +8,8 @@ using CyneTra.Core.Water;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Columns;
 using CyneTra.Core.Info;
-using CyneTra.Core.PointF;
 using SWMM = CyneTra.Core.SWMM;
-using CyneTra.Controls.Verification;
-using CyneTra.Core.Verification;
 using CyneTra.Application;
-using CyneTra.Core.Module;
 namespace CyneTra.AssetModule
 {
     public partial class frmFieldStatistics : Form

@@ -17,8 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ServiceModule = CyneTra.Application.ServiceModule;
-using AssetService = CyneTra.Application.AssetService;
-using Logger = CyneTra.Application.Logger;
 using System.Data;
 using CyneTra.Core.Common;
 using ArcGIS.Core.Geometry;
@@ -28,7 +26,6 @@ using ArcGIS.Desktop.Framework;
 using System.Windows.Interop;
 using ArcGIS.Desktop.Catalog;
 using System.Data.SqlTypes;
-using CyneTra.Core.EPS;
 using DevExpress.XtraGrid.Views.Base;
 
 namespace CyneTra.AssetModule

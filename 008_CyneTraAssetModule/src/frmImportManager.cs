@@ -3,7 +3,6 @@ using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
-using TelraTec.Model.CollectionAndDomain;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Windows.Forms;

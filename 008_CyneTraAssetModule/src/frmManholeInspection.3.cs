@@ -17,11 +17,9 @@ using System.IO.Compression;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using CyneTra.Core.Survey;
-using CyneTra.Core.WebService;
 using CyneTra.ArcGISNative;
 using CyneTra.Core.Utl;
 using CyneTra.Application;
-using CyneTra.Core.Container;
 using System.Net;
 using System.Net.Http;
 

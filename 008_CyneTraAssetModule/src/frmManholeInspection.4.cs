@@ -8,7 +8,6 @@ using CyneTra.Core.Survey;
 using CyneTra.Application;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
-using CyneTra.Core.Geoproc;
 using CyneTra.Core.Utl;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -21,7 +20,6 @@ using CyneTra.Core.Info;
 using ArcGIS.Core.Data.UtilityNetwork;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
-using CyneTra.Core.TelraTecService;
 using System.Net.Http;
 
 namespace CyneTra.AssetModule

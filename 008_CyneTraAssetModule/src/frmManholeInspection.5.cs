@@ -11,17 +11,11 @@ using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
 using DevExpress.Utils.Drawing;
 using CyneTra.Core;
-using CyneTra.Core.LogManager;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
-using CyneTra.Core.Config;
-using CyneTra.Core.UI;
-using CyneTra.ArcGISNative.Asset;
-using CyneTra.Core.Map;
 using CyneTra.AssetModule.Risk;
 using System.Text.Json;
 using CyneTra.ArcGISNative;
-using CyneTra.Utility;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Mapping;
@@ -29,9 +23,7 @@ using ArcGIS.Core.Geometry;
 using System.Web;
 using DevExpress.XtraBars.Alerter;
 
-using CyneTra.Module;
 using CyneTra.Application;
-using CyneTra.ArcGISNative.Inspection;
 using System.Threading.Tasks;
 
 namespace CyneTra.AssetModule;

@@ -14,7 +14,6 @@ using CyneTra.Core.SWMM;
 using CyneTra.Editor.SWMM;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.Utl;
-using CyneTra.Core.IO;
 using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Core.Geometry;

@@ -14,7 +14,6 @@ using CyneTra.Core.Survey;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Asset;
 using System.Drawing.Drawing2D;
 using System.Threading.Tasks;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
@@ -24,7 +23,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.Utils.Drag;
-using CyneTra.Core.Map;
 
 namespace CyneTra.AssetModule
 {

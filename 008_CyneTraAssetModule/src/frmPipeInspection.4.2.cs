@@ -14,11 +14,9 @@ using Newtonsoft.Json;
 using CyneTra.Core.Common;
 using ArcGIS.Core.Data;
 using DevExpress.XtraEditors.Internal;
-using System.Net.Http.Json;
 using static System.Windows.Forms.LinkLabel;
 using static System.Net.WebRequestMethods;
 using ArcGIS.Core.Data.PluginDatastore;
-using CyneTra.Calculator;
 using CyneTra.Core.Survey;
 
 namespace CyneTra.AssetModule

@@ -10,7 +10,6 @@ using CyneTra.Application;
 using CyneTra.Core;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Info;
-using CyneTra.Core.Params;
 using CyneTra.Core.Common;
 using CyneTra.Core.Utl;
 

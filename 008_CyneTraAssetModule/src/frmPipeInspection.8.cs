@@ -6,9 +6,7 @@ using CyneTra.Application;
 using CyneTra.AssetModule.ServiceInspection;
 using CyneTra.Core;
 using CyneTra.Core.Info;
-using CyneTra.Core.Service;
 using CyneTra.Core.Survey;
-using CyneTra.UI.Common;
 
 using System;
 using System.Linq;

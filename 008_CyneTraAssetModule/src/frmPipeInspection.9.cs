@@ -711,24 +711,5 @@ namespace CyneTra.AssetModule
                 }
             }
         }
-        private void RemoveExistingInspections(List<Inspection> pInspections)
-        {
-
-            if (m_pInspectionInfo.Inspections == null || m_pInspectionInfo.Inspections.Count<1)
-                return;
-
-            foreach(var pInspect in m_pInspectionInfo.Inspections)
-            {
-                // This overload matches without the segment reference, so records that differ only
-                // in that field are still treated as duplicates.
-                var pInsp = pInspections.FirstOrDefault(p => p.Upstream_MH == pInspect.Upstream_MH && p.Downstream_MH == pInspect.Downstream_MH
-                    && p.Direction == pInspect.Direction && p.Date == pInspect.Date);
-                if (pInsp != null)
-                {
-                    pInspections.Remove(pInsp);
-                    ServiceModule.ShowMsg("Inspection ID '" + pInsp.InspectionID.ToString() + "' is duplicated.  This record has been skipped.", CyneTra.Core.Common.MessageCategory.Warning);
-                }
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
 using CyneTra.AssetModule.Utl;
-using CyneTra.AssetModule.编辑;
 using CyneTra.Core.Utl;
 using DevExpress.XtraEditors;
 using System;

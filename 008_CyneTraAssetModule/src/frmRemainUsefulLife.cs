@@ -3,14 +3,10 @@ using System.Threading.Tasks;
 using System;
 using System.Windows.Forms;
 using CyneTra.Core.Utl;
-using CyneTra.Application.Services;
 using CyneTra.Core.Rehab;
 using CyneTra.Application;
 using CyneTra.AssetModule.Report;
-using CyneTra.Calculator.Rehab;
-using CyneTra.ArcGISNative.Extension;
 using CyneTra.AssetModule.Risk;
-using CyneTra.Core.ComplexType;
 using ArcGIS.Desktop.Internal.Carto;
 
 namespace CyneTra.AssetModule

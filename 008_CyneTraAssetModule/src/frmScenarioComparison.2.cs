@@ -11,7 +11,6 @@ using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
 using CyneTra.Application;
-using static CyneTra.Calculator.ChartData;
 
 namespace CyneTra.AssetModule
 {

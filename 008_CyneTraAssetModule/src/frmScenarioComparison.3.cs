@@ -3,7 +3,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraCharts;
 using CyneTra.Core.Info;
-using CyneTra.Core.Interface;
 using DevExpress.XtraCharts.Native;
 using System.Windows.Forms;
 using CyneTra.Application;

@@ -11,10 +11,8 @@ using DevExpress.Utils.Menu;
 using CyneTra.Core.Water;
 using CyneTra.Core.Utl;
 using CyneTra.Application;
-using CyneTra.Core.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Project;
 
 namespace CyneTra.AssetModule;
 

@@ -6,16 +6,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
-using CyneTra.Application.Map.Editing;
-using CyneTra.Application.Map.Events;
-using CyneTra.Core.DB;
-using CyneTra.Core.DevExpress.Grid;
-using CyneTra.Core.DevExpress.Utils;
-using CyneTra.Core.DevExpress.WaitForm;
-using CyneTra.Core.Log;
-using CyneTra.Core.Map.Events;
-using CyneTra.Core.Map.Model;
-using CyneTra.Core.Utils.ColorRamps;
 using CyneTra.Core.Water;
 using CyneTra.Editor;
 using Prism.Ioc;
@@ -26,7 +16,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Windows.Forms;
-using Settings = TelraTec.Core.Settings;
 using CyneTra.Core.Info;
 
 namespace CyneTra.AssetModule

@@ -8,22 +8,12 @@ using DevExpress.XtraLayout;
 using DevExpress.XtraLayout.Utils;
 using DevExpress.XtraTab;
 using DevExpress.XtraWizard;
-using GISCommonLibrary;
 using CyneTra.Application;
 using CyneTra.Core.Common;
-using CyneTra.Core.GIS;
 using CyneTra.Core.Info;
 using CyneTra.Core.UDF;
-using CyneTra.Core.Widget;
-using CyneTra.Core.Web;
 using CyneTra.Core.Water;
-using TelraTec.View;
-using TelraTec.Web.EngDoc;
-using TelraTec.Web.Setting;
-using TelraTec.Web.Spatial;
 using TelraTec.Model;
-using CyneTraServicesLib;
-using MapActionLib;
 using MaxRev.Gdal.Core;
 using Newtonsoft.Json;
 using System;
@@ -37,7 +27,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using UIArmorCore;
 using UIArmorDDM;
-using WaterFrameworkCore;
 
 namespace CyneTra.AssetModule
 {

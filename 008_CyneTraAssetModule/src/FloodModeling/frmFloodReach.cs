@@ -10,7 +10,6 @@ using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
-using CyneTra.Core.Tables;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

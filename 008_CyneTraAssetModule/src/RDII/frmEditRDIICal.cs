@@ -8,7 +8,6 @@ using ArcGIS.Desktop.Mapping;
 using ArcGIS.Core.Geometry;
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;
-using CyneTra.Core.Geoprocessing;
 using CyneTra.Application;
 using CyneTra.Editor;
 using ArcGIS.Core.Data.Raster;

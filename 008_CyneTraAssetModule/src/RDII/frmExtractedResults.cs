@@ -6,13 +6,10 @@ using System.Linq;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.InfoView;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.SWMM;
 using CyneTra.AssetModule.Report;
-using CyneTra.Calculator;
 using CyneTra.Core.Utl;
-using CyneTra.Editor.Common;
 
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Columns;

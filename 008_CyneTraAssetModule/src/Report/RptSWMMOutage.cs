@@ -2,9 +2,6 @@ using DevExpress.XtraReports.UI;
 using System.IO;
 using System;
 using CyneTra.Core.Info;
-using CyneTra.Core.EnumDomains;
-using CyneTra.Core.Projects;
-using CyneTra.Data.Asset;
 
 namespace CyneTra.AssetModule.Report
 {

@@ -13,14 +13,7 @@ using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;
 using CyneTra.Editor.SWMM;
-using CyneTra.Core.Scenario;
 using CyneTra.Application;
-using CyneTra.Core.WQ;
-using static CyneTra.Calculator.CalcModule;
-using CyneTra.Application.UserDialog;
-using CyneTra.AssetModule.AssetEditor;
-using CyneTra.Application.Model;
-using CyneTra.Application.Telemetry;
 using System.IO;
 using System.Collections.Concurrent;
 

@@ -9,7 +9,6 @@ using DevExpress.XtraEditors.Repository;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Rehab;
-using CyneTra.AssetModule.Rehab;
 using CyneTra.Application;
 using CyneTra.Core.Info;
 using DevExpress.XtraGrid.Views.Grid;

@@ -1,5 +1,4 @@
 using DevExpress.XtraCharts;
-using CyneTra.AssetModule.ArcGIS;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;

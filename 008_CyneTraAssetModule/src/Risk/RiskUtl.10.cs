@@ -242,3 +242,227 @@ namespace CyneTra.AssetModule.Risk
         public string? Hint { get; init; }
     }
 }
+
+// Members of RiskUtl that only RiskUtl.11.cs holds (the rest of that file repeats this class).
+namespace CyneTra.AssetModule.Risk
+{
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel;
+    using global::System.Data;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Threading.Tasks;
+    using global::System.Windows.Forms;
+    using global::ArcGIS.Desktop.Mapping;
+    using global::ArcGIS.Core.Data;
+    using global::ArcGIS.Desktop.Framework.Contracts;
+    using global::ArcGIS.Desktop.Framework.Threading.Tasks;
+    using global::ArcGIS.Desktop.Editing;
+    using global::Newtonsoft.Json;
+    using global::CyneTra.Core;
+    using global::CyneTra.Core.Common;
+    using global::CyneTra.Core.Info;
+    using global::CyneTra.Core.Utl;
+    using global::CyneTra.Core.Water;
+    using global::CyneTra.Core.SWMM;
+    using global::CyneTra.Core.Risk;
+    using global::CyneTra.Core.Survey;
+    using global::CyneTra.Application;
+    using global::CyneTra.AssetModule.Utl;
+    public partial class RiskUtl
+    {
+        /// <summary>
+        /// Records, for each asset within rDistance of the geometry, a hit count, the nearest
+        /// distance and the value of the nearest feature. In field-based mode it records all nearby
+        /// values instead. The dictionary is shared across all features of one item.
+        /// </summary>
+        private static async Task<bool> GetWithinDistanceAssetAsync(BackgroundWorker worker, DoWorkEventArgs e, Dictionary<string, SpatialFeature> pProximityDictionary, ArcGIS.Core.Geometry.Geometry pGeometry, FeatureLayer pAssetLayer, int nAssetIDFldIndex, double rDistance, bool bFieldBased, dynamic pFieldValue = null)
+        {
+            RowCursor pCursor = null;
+            Selection pSelection = null;
+            long nSelectionCount = 0;
+
+            await QueuedTask.Run(() =>
+            {
+                pSelection = pAssetLayer.GetSelection();
+                nSelectionCount = pSelection.GetCount();
+            });
+            // An existing selection on the asset layer limits which assets can be matched, and
+            // with no selection the whole layer is searched. The same rule applies in
+            // GetCrossingAssetAsync.
+            if (pSelection != null && nSelectionCount > 0)
+            {
+                pCursor = await LayerWrapper.Search(pSelection, pGeometry, rDistance);                
+            }
+            else
+            {
+                pCursor = await LayerWrapper.Search(pAssetLayer, pGeometry, rDistance, "");
+            }
+            
+            if (pCursor == null)
+                return false;
+
+            int nValueFldIndex = -1;
+
+            await QueuedTask.Run(() =>
+            {
+                while (pCursor.MoveNext())
+                {
+                    // Cancelling stops this feature's scan. The caller checks CancellationPending
+                    // again before the next feature.
+                    if (worker.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
+                    Feature feature = (Feature)pCursor.Current;
+                    string sAssetID = "";
+                    sAssetID = (string)feature[nAssetIDFldIndex];
+                    if (string.IsNullOrEmpty(sAssetID))
+                        continue;
+                    ArcGIS.Core.Geometry.Geometry pAssetGeometry = feature.GetShape();
+                    try { 
+                        double rCurrentDistance = rDistance;
+                        if (bFieldBased)
+                        {
+                            // Field-based proximity keeps every nearby feature's value in a list,
+                            // and scoring later picks the highest-scoring one. Distance is
+                            // recorded from the first hit only, as the search radius.
+                            if (pProximityDictionary.ContainsKey(sAssetID))
+                            {
+                                pProximityDictionary[sAssetID].Count++;
+                                if(pProximityDictionary[sAssetID].FeatureValue == null)
+                                    pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
+                                pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                            }
+                            else
+                            {
+                                pProximityDictionary[sAssetID] = new SpatialFeature();
+                                pProximityDictionary[sAssetID].Count = 1;
+                                pProximityDictionary[sAssetID].Distance = rCurrentDistance;
+                                pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
+                                pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                            }
+                        }
+                        else
+                        {
+                            // Exact distance is computed only when both geometries report the same
+                            // spatial reference name. It is capped at rDistance so an
+                            // edge-touching hit never scores beyond the search radius.
+                            if (pGeometry.SpatialReference.Name == pAssetGeometry.SpatialReference.Name)
+                            {
+                                rCurrentDistance = GeometryWrapper.GetDistance(pGeometry, pAssetGeometry);
+                                if (rCurrentDistance > rDistance)
+                                    rCurrentDistance = rDistance;
+                            }
+                            else
+                            {
+                                // With differing spatial references the asset is projected first.
+                                // This distance is not capped.
+                                pAssetGeometry = ArcGIS.Core.Geometry.GeometryEngine.Instance.Project(pAssetGeometry, pGeometry.SpatialReference);
+                                rCurrentDistance = ArcGIS.Core.Geometry.GeometryEngine.Instance.Distance(pGeometry, pAssetGeometry);
+                            }
+                            if (pProximityDictionary.ContainsKey(sAssetID))
+                            {
+                                pProximityDictionary[sAssetID].Count++;
+                                // A later, closer feature replaces both the stored distance and
+                                // the value, so the value recorded is the nearest feature's.
+                                if (pProximityDictionary[sAssetID].Distance > rCurrentDistance)
+                                {
+                                    pProximityDictionary[sAssetID].Distance = rCurrentDistance;
+                                    pProximityDictionary[sAssetID].FeatureValue = pFieldValue;
+                                }
+                            }
+                            else
+                            {
+                                // The first distance is rounded to 3 decimals, and later closer
+                                // replacements are stored unrounded. For example, 12.34567 is
+                                // stored as 12.346.
+                                pProximityDictionary.Add(sAssetID, new SpatialFeature { Count = 1, Distance = Math.Round( rCurrentDistance, 3), FeatureValue = pFieldValue});
+                            }
+                        }
+                    }
+                    catch(Exception)
+                    {
+                    }
+                }
+
+            });
+            return true;
+        }
+        /// <summary>
+        /// Counts, for each asset ID, how many spatial features cross it. In field-based mode it
+        /// collects those features' values instead. The dictionary is shared across all features of
+        /// one item.
+        /// </summary>
+        private static async Task<bool> GetCrossingAssetAsync(Dictionary<string, SpatialFeature> pProximityDictionary, ArcGIS.Core.Geometry.Geometry pGeometry, FeatureLayer pAssetLayer, int nAssetIDFldIndex, bool bFieldBased, dynamic pFieldValue = null)
+        {
+            RowCursor pCursor = null;
+            Selection pSelection = null;
+            long nSelectionCount = 0;
+
+            await QueuedTask.Run(() =>
+            {
+                pSelection = pAssetLayer.GetSelection();
+                nSelectionCount = pSelection.GetCount();
+            });
+            if (pSelection != null && nSelectionCount > 0)
+            {
+                pCursor = await LayerWrapper.Search(pSelection, pGeometry, "", SpatialRelationship.Intersects);
+            }
+            else
+            {
+                pCursor = await LayerWrapper.Search(pAssetLayer, pGeometry, "", SpatialRelationship.Intersects);
+            }
+
+            if (pCursor == null)
+                return false;
+
+            await QueuedTask.Run(() =>
+            {
+                while (pCursor.MoveNext())
+                {
+                    Feature feature = (Feature)pCursor.Current;
+                    string sAssetID = "";
+                    sAssetID = (string)feature[nAssetIDFldIndex];
+                    if (string.IsNullOrEmpty(sAssetID))
+                        continue;
+                    if (bFieldBased)
+                    {
+                        if (pProximityDictionary.ContainsKey(sAssetID))
+                        {
+                            pProximityDictionary[sAssetID].Count++;
+                            if (pProximityDictionary[sAssetID].FeatureValue == null)
+                                pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
+                            pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                        }
+                        else
+                        {
+                            pProximityDictionary[sAssetID] = new SpatialFeature();
+                            pProximityDictionary[sAssetID].Count = 1;                            
+                            pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
+                            pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                        }
+                    }
+                    else
+                    {
+                        if (pProximityDictionary.ContainsKey(sAssetID))
+                        {
+                            pProximityDictionary[sAssetID].Count++;                            
+                        }
+                        else
+                        {
+                            // Crossing assets get distance 0 and a count of how many features
+                            // cross them. Scoring then uses Value 1, which matches the "1"
+                            // Crossing class.
+                            pProximityDictionary.Add(sAssetID, new SpatialFeature { Count = 1, Distance = 0, FeatureValue = pFieldValue });
+                        }
+                    }
+                }
+
+            });
+            return true;
+        }
+    }
+}

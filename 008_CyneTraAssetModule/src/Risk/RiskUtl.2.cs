@@ -6,7 +6,6 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 
-using CyneTra.Core.Data;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Survey;

@@ -1,8 +1,6 @@
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.ArcGISNative;
-using CyneTra.Core.Asset;
-using CyneTra.Core.Dto;
 using CyneTra.Core.Risk;
 using System;
 using System.Windows.Forms;

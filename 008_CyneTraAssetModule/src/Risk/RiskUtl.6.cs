@@ -1,10 +1,7 @@
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
-using CyneTra.AssetModule.Ext;
-using CyneTra.AssetModule.Model;
 using CyneTra.AssetModule.Utl;
-using CyneTra.ArcGISNative.Infra;
 using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;

@@ -2,9 +2,6 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.ArcGISNative;
-using CyneTra.Core.Area;
-using CyneTra.Core.Attribute;
-using CyneTra.Core.CustomLayer;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Utl;
@@ -19,10 +16,6 @@ using System.Windows.Forms;
 using CyneTra.Core.Common;
 using CyneTra.Application;
 using CyneTra.Core;
-using CyneTra.Application.ProjectAction;
-using CyneTra.Core.Name;
-using CyneTra.Core.Map;
-using CyneTra.Core.Geometry;
 
 namespace CyneTra.AssetModule.Risk
 {

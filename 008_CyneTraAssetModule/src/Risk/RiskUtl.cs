@@ -6,7 +6,6 @@ using CyneTra.ArcGISNative;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Interface;
 using CyneTra.Core.Risk;
 using TelraTec.Model;
 using NetTopologySuite.IO;

@@ -22,7 +22,6 @@ using CyneTra.Core.Risk;
 using CyneTra.Core.Utl;
 
 using CyneTra.Application;
-using GISTools = CyneTra.AssetModule.Utl.GISTools;
 
 namespace CyneTra.AssetModule.Risk
 {

@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraCharts;
-using WinControl = CyneTra.Core.WinControl;
 
 namespace CyneTra.AssetModule.Risk
 {

@@ -16,7 +16,6 @@ using CyneTra.Application;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Risk;
-using CyneTra.Application.LogSettings;
 
 using ArcGIS.Desktop.Mapping.Events;
 using System.Windows;

@@ -8,7 +8,6 @@ using DevExpress.XtraCharts;
 using DevExpress.XtraCharts.Wizard;
 using DevExpress.XtraReports.Parameters;
 using CyneTra.AssetModule.Report;
-using CyneTra.Calculator;
 using CyneTra.Core;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;

@@ -8,9 +8,7 @@ using ArcGIS.Desktop.Mapping;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using CyneTra.Core.Common;
-using CyneTra.Application.Common;
 using System.Linq;
-using CyneTra.Application.UI;
 using System.Collections.Generic;
 using CyneTra.Core.Utl;
 

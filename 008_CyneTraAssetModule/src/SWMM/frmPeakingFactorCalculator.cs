@@ -1,6 +1,5 @@
 using DevExpress.Data.Filtering;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;

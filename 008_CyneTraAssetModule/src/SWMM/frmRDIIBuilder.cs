@@ -15,8 +15,6 @@ using CyneTra.Core.SWMM;
 using CyneTra.Core.Common;
 using System.Linq;
 using CyneTra.Editor;
-using CyneTra.Editor.Utl;
-using CyneTra.Core.Spatial;
 using System.Data.OleDb;
 using CyneTra.Editor.SWMM;
 

@@ -3,7 +3,6 @@ using CyneTra.Application;
 using CyneTra.AssetModule.Service;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.RKSRegistry;
 using CyneTra.Core.Water;
 using Newtonsoft.Json;
 using System;
@@ -15,7 +14,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Image = System.Drawing.Image;
-using RKSRegistryStatus = CyneTra.Core.RKSRegistry.Status;
 
 namespace CyneTra.AssetModule.SWMM
 {

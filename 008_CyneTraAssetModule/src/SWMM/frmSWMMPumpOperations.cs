@@ -11,7 +11,6 @@ using DevExpress.XtraBars;
 using DevExpress.XtraCharts;
 using CyneTra.Core;
 using CyneTra.Core.Common;
-using CyneTra.Core.Data;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;

@@ -6,7 +6,6 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
 using System;

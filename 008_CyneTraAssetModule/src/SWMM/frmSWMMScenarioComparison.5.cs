@@ -14,9 +14,7 @@ using DevExpress.XtraReports.UI;
 
 using CyneTra;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core;
-using CyneTra.Core.Database;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 

@@ -3,8 +3,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using Newtonsoft.Json;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
-using CyneTra.Framework;
-using CyneTra.Framework.UI;
 using CyneTra.Editor.SWMM;
 using System.Linq;
 using System;

@@ -6,7 +6,6 @@ using CyneTra.Core.Utl;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraGrid.Columns;
 
-using static CyneTra.GlobalModule.Core.GlobalVariables;
 using System.Reflection;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Framework.Dialogs;
-using CyneTra.ArcGISNative.Services;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 

@@ -5,19 +5,16 @@ using System.Windows.Forms;
 namespace CyneTra.AssetModule.Scripts
 {
     /// <summary>
-    /// Only the first two members must be implemented. The run and mutation prompts fall back to
-    /// the close prompt, and the example prompt falls back to No, which leaves script.py untouched.
+    /// The run and mutation prompts ask like the close prompt; the example prompt answering No
+    /// leaves script.py untouched.
     /// </summary>
     internal interface IScriptEditorPrompts
     {
         DialogResult SaveChangesBeforeClose(IWin32Window owner, string scriptName);
         void ShowError(IWin32Window owner, string message);
-        DialogResult SaveBeforeRun(IWin32Window owner, string scriptName) =>
-            SaveChangesBeforeClose(owner, scriptName);
-        DialogResult SaveBeforeMutation(IWin32Window owner, string paths) =>
-            SaveChangesBeforeClose(owner, paths);
-        DialogResult ConfirmExampleReplacement(IWin32Window owner, string programName) =>
-            DialogResult.No;
+        DialogResult SaveBeforeRun(IWin32Window owner, string scriptName);
+        DialogResult SaveBeforeMutation(IWin32Window owner, string paths);
+        DialogResult ConfirmExampleReplacement(IWin32Window owner, string programName);
     }
 
     internal sealed class ScriptEditorPrompts : IScriptEditorPrompts

@@ -6,32 +6,18 @@ namespace CyneTra.AssetModule.Scripts;
 /// <summary>User feedback and modal workflows for the Script menu.</summary>
 internal interface IScriptDialogs
 {
-    (string name, string description)? PromptNewScript(IWin32Window owner, string suggested)
-    {
-        // The default asks only for a name, using the plain name prompt, and leaves the
-        // description empty. A cancelled prompt returns null.
-        string? name = PromptName(owner, "New script", suggested);
-        return name == null ? null : (name, "");
-    }
+    (string name, string description)? PromptNewScript(IWin32Window owner, string suggested);
     /// <summary>Returns null when cancelled.</summary>
     string? PromptName(IWin32Window? owner, string title, string suggested);
     void ShowError(IWin32Window? owner, string message);
-    /// <summary>
-    /// Warnings and run errors fall back to ShowError, so ShowError is the only feedback member an
-    /// implementation must supply.
-    /// </summary>
-    void ShowWarning(IWin32Window? owner, string message) => ShowError(owner, message);
-    void ShowRunError(IWin32Window? owner, string message) => ShowError(owner, message);
+    void ShowWarning(IWin32Window? owner, string message);
+    void ShowRunError(IWin32Window? owner, string message);
     bool ConfirmDelete(IWin32Window? owner, string name);
-    /// <summary>
-    /// These defaults decline: confirmations return false and choosers return null. An
-    /// implementation that keeps them never proceeds with moves, folder imports or program exports.
-    /// </summary>
     bool ConfirmPathChange(IWin32Window? owner, string program, string source, string destination,
-        bool folder, bool moving) => false;
-    string? ChooseProgramExportDirectory(IWin32Window? owner) => null;
-    string? ChooseImportDirectory(IWin32Window? owner) => null;
-    bool ConfirmImport(IWin32Window? owner, ScriptFolderImport import) => false;
+        bool folder, bool moving);
+    string? ChooseProgramExportDirectory(IWin32Window? owner);
+    string? ChooseImportDirectory(IWin32Window? owner);
+    bool ConfirmImport(IWin32Window? owner, ScriptFolderImport import);
     string? ChooseExportPath(IWin32Window? owner, string suggestedFileName);
 }
 

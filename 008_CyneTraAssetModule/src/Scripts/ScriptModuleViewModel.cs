@@ -1,6 +1,5 @@
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISNative.Services;
 using System.Collections.Generic;
 
 namespace CyneTra.AssetModule.Scripts;

@@ -13,9 +13,6 @@ using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.AssetModule.Assets;
-using CyneTra.Core.Models.Assets;
-using CyneTra.Core.Services;
 using Microsoft.Win32;
 
 namespace CyneTra.AssetModule.Scripts;

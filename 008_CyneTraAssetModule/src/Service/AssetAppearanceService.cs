@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Text.Json;
-using CyneTra.ArcGISNative.SymbolControl;
-using CyneTra.Core.Picture;
 
 
 namespace CyneTra.AssetModule.Service

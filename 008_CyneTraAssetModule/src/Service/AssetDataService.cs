@@ -625,7 +625,7 @@ public sealed class AssetDataService : IAssetDataService
 
     private AssetDigitalTwinPropertiesResult GetDigitalTwinProperties(
         AssetDigitalTwinPropertiesRequest request,
-        IReadOnlySet<string> fields,
+        ISet<string> fields,
         object runModel = null)
     {
         if (request == null)
@@ -1203,8 +1203,8 @@ public sealed class AssetDataService : IAssetDataService
         AssetDigitalTwinRowsRequest request,
         int offset,
         int limit,
-        IReadOnlySet<string> sourceFields,
-        IReadOnlySet<string> projectionFields,
+        ISet<string> sourceFields,
+        ISet<string> projectionFields,
         List<AssetDataProvenance> provenance,
         out AssetDigitalTwinRowsResult result)
     {
@@ -1692,7 +1692,7 @@ public sealed class AssetDataService : IAssetDataService
     /// </summary>
     private static List<IReadOnlyDictionary<string, object>> ProjectDigitalTwinRows(
         IReadOnlyList<IReadOnlyDictionary<string, object>> rows,
-        IReadOnlySet<string> selectedFields)
+        ISet<string> selectedFields)
     {
         if (selectedFields.Count == 0)
         {
@@ -3044,7 +3044,7 @@ public sealed class AssetDataService : IAssetDataService
         object modelObject,
         CustomerClassDescriptor propertySource,
         bool includeOutputSummary,
-        IReadOnlySet<string> fields,
+        ISet<string> fields,
         bool summaryOnly = false)
     {
         return propertySource.GetProperties()
@@ -3058,7 +3058,7 @@ public sealed class AssetDataService : IAssetDataService
             .ToList();
     }
 
-    private static bool IsReadableDigitalTwinProperty(PropertyDescriptor property, bool includeOutputSummary, IReadOnlySet<string> fields)
+    private static bool IsReadableDigitalTwinProperty(PropertyDescriptor property, bool includeOutputSummary, ISet<string> fields)
     {
         if (!property.IsBrowsable)
         {

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using CyneTra.ArcGISNative.Database.Core;
 
 namespace CyneTra.AssetModule.Service;
 

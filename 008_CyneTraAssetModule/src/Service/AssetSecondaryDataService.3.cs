@@ -97,7 +97,7 @@ namespace CyneTra.AssetModule.Service
         /// condition. The inspection and condition filters only see the first maxSourceRows
         /// inspections fetched.
         /// </summary>
-        private IEnumerable<Inspection> ResolveInspectionSources(AssetSecondaryRowsRequest request, int maxSourceRows)
+        private IEnumerable<CyneTra.Core.Survey.Inspection> ResolveInspectionSources(AssetSecondaryRowsRequest request, int maxSourceRows)
         {
             if (!string.IsNullOrWhiteSpace(request.AssetId))
             {

@@ -10,7 +10,7 @@ namespace CyneTra.AssetModule.Service;
 
 public sealed partial class AssetSecondaryDataService : IAssetSecondaryDataService
 {
-    private static IReadOnlyDictionary<string, object> ToInspectionRow(Inspection inspection)
+    private static IReadOnlyDictionary<string, object> ToInspectionRow(CyneTra.Core.Survey.Inspection inspection)
     {
         var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
@@ -116,7 +116,7 @@ public sealed partial class AssetSecondaryDataService : IAssetSecondaryDataServi
         };
     }
 
-    private static IReadOnlyList<IReadOnlyDictionary<string, object>> ToInspectionMediaRows(Inspection inspection)
+    private static IReadOnlyList<IReadOnlyDictionary<string, object>> ToInspectionMediaRows(CyneTra.Core.Survey.Inspection inspection)
     {
         // With neither a video name nor a location there is no media, and the shared empty array
         // is returned.

@@ -164,7 +164,7 @@ namespace CyneTra.AssetModule.Service
 
         private static List<IReadOnlyDictionary<string, object>> ApplyInMemoryFilters(
             IReadOnlyList<IReadOnlyDictionary<string, object>> rows,
-            IReadOnlySet<string> knownFields,
+            ISet<string> knownFields,
             IReadOnlyList<AssetDataFilter> filters,
             out string error)
         {
@@ -253,7 +253,7 @@ namespace CyneTra.AssetModule.Service
             }
         }
 
-        private static bool ValidateRequestedFields(IReadOnlyList<string> fields, IReadOnlySet<string> knownFields, out string error)
+        private static bool ValidateRequestedFields(IReadOnlyList<string> fields, ISet<string> knownFields, out string error)
         {
             error = null;
             // A null list means no field restriction and is valid. knownFields must be non-null
@@ -275,7 +275,7 @@ namespace CyneTra.AssetModule.Service
             return true;
         }
 
-        private static bool ValidateRequestedMetricFields(IReadOnlyList<AssetAggregateMetricRequest> metrics, IReadOnlySet<string> knownFields, out string error)
+        private static bool ValidateRequestedMetricFields(IReadOnlyList<AssetAggregateMetricRequest> metrics, ISet<string> knownFields, out string error)
         {
             error = null;
             if (metrics == null)

@@ -1,6 +1,4 @@
-using CyneTra.AssetModule.ViewModel;
 using CyneTra.Core;
-using CyneTra.Core.Data;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Survey;
 using System;
@@ -414,7 +412,7 @@ public sealed partial class AssetSecondaryDataService
         Type sourceType,
         IReadOnlyList<FieldDisplayInfo> displayFields,
         string displaySource,
-        IReadOnlySet<string> excludeNames = null)
+        ISet<string> excludeNames = null)
     {
         // When a name appears more than once, the first entry wins, compared ignoring case.
         var cardValues = (displayFields ?? Array.Empty<FieldDisplayInfo>())

@@ -7,6 +7,7 @@ using CyneTra.Core.Survey;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
 using CyneTra.Editor.SWMM;
+using CurveType = CyneTra.Editor.SWMM.CurveType;
 
 namespace CyneTra.AssetModule.Service;
 

@@ -221,7 +221,7 @@ namespace CyneTra.AssetModule.Service
             return layoutFields.Count > 0 ? layoutFields : registryFields;
         }
 
-        public Inspection GetInspectionByAssetId(string assetId, string datasetId)
+        public CyneTra.Core.Survey.Inspection GetInspectionByAssetId(string assetId, string datasetId)
         {
             var info = GetPipeInspectionInfo(datasetId);
             // The PipeID match is exact and case-sensitive. Only the first matching inspection is
@@ -229,7 +229,7 @@ namespace CyneTra.AssetModule.Service
             return info?.Inspections?.FirstOrDefault(item => item.PipeID == assetId);
         }
 
-        public IReadOnlyList<Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows)
+        public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows)
         {
             var info = GetPipeInspectionInfo(datasetId);
             // A negative maxRows is treated as zero, giving an empty list rather than an
@@ -240,7 +240,7 @@ namespace CyneTra.AssetModule.Service
                 .ToList() ?? new List<Inspection>();
         }
 
-        public IReadOnlyList<Inspection> GetInspections(string datasetId, int maxRows)
+        public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspections(string datasetId, int maxRows)
         {
             var info = GetPipeInspectionInfo(datasetId);
             return info?.Inspections?.Take(Math.Max(0, maxRows)).ToList() ?? new List<Inspection>();

@@ -1,7 +1,6 @@
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.AssetModule.Infrastructure;
 using OSGeo.OGR;
 
 namespace CyneTra.AssetModule.Service;

@@ -1,7 +1,5 @@
 using System.Diagnostics;
 using System.Linq;
-using CyneTra.AssetModule.Component;
-using CyneTra.AssetModule.Models;
 using Newtonsoft.Json.Linq;
 using OSGeo.OGR;
 using OSGeo.OSR;

@@ -50,12 +50,12 @@ namespace CyneTra.AssetModule.Service
         IReadOnlyList<AssetSecondaryDatasetRegistryItem> GetRegistryItems(AssetSecondarySourceContext context);
         IReadOnlyList<FieldDisplayInfo> GetInspectionFields(string datasetId);
 
-        Inspection GetInspectionByAssetId(string assetId, string datasetId);
+        CyneTra.Core.Survey.Inspection GetInspectionByAssetId(string assetId, string datasetId);
         /// <summary>
         /// maxRows limits how many inspections come back.
         /// </summary>
-        IReadOnlyList<Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows);
-        IReadOnlyList<Inspection> GetInspections(string datasetId, int maxRows);
+        IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows);
+        IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspections(string datasetId, int maxRows);
         IReadOnlyList<ManholeInspection> GetManholeInspections(string datasetId, int maxRows);
         IReadOnlyList<DraftRehabResult> GetDraftRehabResults(string datasetId, int maxRows);
         IReadOnlyList<DraftRehabResult> GetManholeDraftRehabResults(string datasetId, int maxRows);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using CyneTra.Application;
 using CyneTra.Core.Common;
-using CyneTra.Core.CommonUtil;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;

@@ -120,14 +120,14 @@ namespace CyneTra.AssetModule.Service
             return Inspection.GetDefaultFieldInfos();
         }
 
-        public Inspection GetInspectionByAssetId(string assetId, string datasetId)
+        public CyneTra.Core.Survey.Inspection GetInspectionByAssetId(string assetId, string datasetId)
         {
             var info = GetInspectionInfo(datasetId);
             // The first match wins, and asset ids are compared ignoring case.
             return info?.Inspections?.FirstOrDefault(item => string.Equals(item.PipeID, assetId, StringComparison.OrdinalIgnoreCase));
         }
 
-        public IReadOnlyList<Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows)
+        public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspectionsByAssetId(string assetId, string datasetId, int maxRows)
         {
             var info = GetInspectionInfo(datasetId);
             return info?.Inspections?
@@ -136,7 +136,7 @@ namespace CyneTra.AssetModule.Service
                 .ToList() ?? new List<Inspection>();
         }
 
-        public IReadOnlyList<Inspection> GetInspections(string datasetId, int maxRows)
+        public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspections(string datasetId, int maxRows)
         {
             var info = GetInspectionInfo(datasetId);
             return info?.Inspections?

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using CyneTra.AssetModule.Models;
 using Newtonsoft.Json.Linq;
 
 namespace CyneTra.AssetModule.Service;

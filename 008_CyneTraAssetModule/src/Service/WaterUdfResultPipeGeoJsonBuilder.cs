@@ -11,6 +11,12 @@ public sealed record WaterUdfResultPipeGeometryIdentity(
     string SequenceId,
     string PipeId);
 
+public sealed record WaterUdfResultPipeGeometryDiagnostic(
+    string ZoneId,
+    string SequenceId,
+    string PipeId,
+    string Message);
+
 public sealed record WaterUdfResultPipeGeoJsonBuildResult(
     string GeoJson,
     IReadOnlyList<WaterUdfResultPipeGeometryDiagnostic> Diagnostics,

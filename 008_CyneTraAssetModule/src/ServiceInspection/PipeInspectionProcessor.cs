@@ -1,7 +1,4 @@
-using CyneTra.Core.Data;
-using CyneTra.Core.Logging;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Spatial;
 using CyneTra.Core.Survey;
 using System;
 using System.Collections.Generic;

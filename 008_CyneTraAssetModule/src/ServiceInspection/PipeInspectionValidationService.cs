@@ -2,7 +2,6 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.AssetModule.ImportManagement;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Survey;

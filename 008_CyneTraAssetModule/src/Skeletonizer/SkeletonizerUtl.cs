@@ -1,4 +1,3 @@
-using CyneTra.AssetModule.Config;
 using CyneTra.Core.Info;
 using TelraTec.Model;
 using System;

@@ -17,6 +17,7 @@ namespace CyneTra.AssetModule.Skeletonizer
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Forms;
+using Junction = CyneTra.Core.SWMM.Junction;
 
     /// <summary>
     /// Dialog that finds chains of consecutive conduits through junctions with exactly two

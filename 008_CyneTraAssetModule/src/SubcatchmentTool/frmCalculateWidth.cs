@@ -5,8 +5,6 @@ using ArcGIS.Desktop.Core.Geoprocessing;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
-using CyneTra.Application.Helpers;
-using CyneTra.Application.Models;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;

@@ -5,7 +5,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using CyneTra.Application;
-using CyneTra.Calculator;
 using CyneTra.Core;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;

@@ -18,7 +18,6 @@ using DevExpress.XtraTreeList.Nodes.Operations;
 using CyneTra.Core.Calibration;
 using CyneTra.AssetModule.Report;
 using CyneTra.AssetModule.Telemetry;
-using CyneTra.Calculator;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Utl;

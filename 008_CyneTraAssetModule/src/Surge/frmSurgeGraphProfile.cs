@@ -2289,7 +2289,7 @@ namespace CyneTra.AssetModule.Surge
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmSurgeGraphProfile));
-            this.toolStrip1 = new CyneTra.AssetModule.Surge.ClickThroughToolStrip();
+            this.toolStrip1 = new CyneTra.AssetModule.ClickThroughToolStrip();
             this.cmbAssetType = new System.Windows.Forms.ToolStripComboBox();
             this.btnSelect = new System.Windows.Forms.ToolStripButton();
             this.btnAddUpstream = new System.Windows.Forms.ToolStripButton();
@@ -2874,6 +2874,6 @@ namespace CyneTra.AssetModule.Surge
         private System.Windows.Forms.CheckBox chkLinkIDLabel;
         private System.Windows.Forms.Label lblPipeClassLabel;
         private System.Windows.Forms.CheckBox chkRange;
-        private CyneTra.AssetModule.Surge.ClickThroughToolStrip toolStrip1;
+        private CyneTra.AssetModule.ClickThroughToolStrip toolStrip1;
     }
 }

@@ -4,7 +4,6 @@ using ArcGIS.Desktop.Mapping;
 using CsvHelper;
 using CyneTra.Application;
 using CyneTra.ArcGISNative;
-using CyneTra.Calculator;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;

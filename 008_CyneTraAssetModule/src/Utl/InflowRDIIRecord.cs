@@ -1,4 +1,3 @@
-using CyneTra.Calculator.CommonClass;
 using CyneTra.Core.SWMM;
 using CyneTra.Editor.SWMM;
 using System;
@@ -12,7 +11,7 @@ namespace CyneTra.AssetModule.Utl
     /// One row per node's rain-derived infiltration inflow, tagged with the node id. A node holds
     /// at most one RDII, so a node gives at most one row.
     /// </summary>
-    public class InflowRDIIRecord : RDII
+    public class InflowRDIIRecord : CyneTra.Editor.SWMM.RDII
     {
         public string AssetId { get; set; }
 
@@ -24,7 +23,7 @@ namespace CyneTra.AssetModule.Utl
         /// Copies Descript, UHgroup and SewerArea from pRec into this record. pRec must not be
         /// null.
         /// </summary>
-        public InflowRDIIRecord(string sAssetId, RDII pRec)
+        public InflowRDIIRecord(string sAssetId, CyneTra.Editor.SWMM.RDII pRec)
         {
             AssetId = sAssetId;
 
@@ -36,7 +35,7 @@ namespace CyneTra.AssetModule.Utl
         /// Returns this same object. After SaveData, the node's RDII is the row itself, so a later
         /// change to the row also changes the node.
         /// </summary>
-        public RDII GetRec()
+        public CyneTra.Editor.SWMM.RDII GetRec()
         {
             return this;
         }

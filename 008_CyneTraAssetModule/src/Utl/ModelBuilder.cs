@@ -15,13 +15,11 @@ using CyneTra.Application;
 
 using CyneTra.Core.Common;
 using CyneTra.Core.Utl;
-using CyneTra.Core.ArcGIS;
 using CyneTra.Core.Info;
-using CyneTra.Core.Mesh;
 using CyneTra.Core.Water;
-
-using RBush;
 using Envelope = RBush.Envelope;
+using RBush;
+
 
 namespace CyneTra.AssetModule.Utl
 {
@@ -585,6 +583,8 @@ namespace CyneTra.AssetModule.Utl
 
         private Envelope envelope;
 
+        public ref readonly Envelope Envelope => ref envelope;
+
         public SpatialPoint(AssetNode point)
         {
             OriginalPoint = point;
@@ -613,6 +613,8 @@ namespace CyneTra.AssetModule.Utl
         public AssetPolygon OriginalPolygon { get; set; }
 
         private Envelope envelope;
+
+        public ref readonly Envelope Envelope => ref envelope;
 
         public SpatialPolygon(long nIndex, MeshRecord pMesh)
         {

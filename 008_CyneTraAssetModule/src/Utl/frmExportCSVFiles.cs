@@ -14,7 +14,6 @@ using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.ML;
-using CyneTra.Core.Recovery;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Risk;
 using CyneTra.Core.SWMM;

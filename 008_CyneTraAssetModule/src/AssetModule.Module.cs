@@ -1,0 +1,172 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using ArcGIS.Desktop.Framework;
+using CyneTra.Application;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Unity;
+using Unity;
+
+namespace CyneTra.AssetModule
+{
+    /// <summary>The module side of AssetModule: what the bootstrapper calls when it loads the module.</summary>
+    public partial class AssetModule : IModule
+    {
+        private IUnityContainer m_pContainer;
+
+        /// <summary>
+        /// Registers the asset service with the container the bootstrapper hands in, and resolves
+        /// it once so that AssetService.GetInstance answers from then on.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            m_pContainer = containerRegistry.GetContainer();
+
+            containerRegistry.Register<IAssetService, AssetService>();
+            BaseService.Container = m_pContainer;
+            AssetService pAssetService = (AssetService)m_pContainer.Resolve(typeof(AssetService), "AssetService");
+        }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+        }
+
+        /// <summary>
+        /// Runs the ML program (CyneTra.AI.exe, beside this assembly) on the project's asset data
+        /// folder: arguments are the model type number, the mode (Auto, Continue, Predict or PFI)
+        /// and the folder. Waits for it to end, since callers read its result files next.
+        /// </summary>
+        public static void LaunchCommandLineApp(MLAppType nAppType, string sMode)
+        {
+            string sExe = Path.Combine(Path.GetDirectoryName(typeof(AssetModule).Assembly.Location), "CyneTra.AI.exe");
+            if (!File.Exists(sExe))
+            {
+                ServiceModule.ShowMsg("Could not find " + sExe + ".", MessageCategory.Error);
+                return;
+            }
+            string sModelFolder = AssetService.GetInstance().GetAssetDataPath(true);
+            using Process pProcess = Process.Start(new ProcessStartInfo(sExe, GetCommandLineArguments(nAppType, sMode, sModelFolder)) { UseShellExecute = false });
+            pProcess?.WaitForExit();
+        }
+
+        internal static string GetCommandLineArguments(MLAppType nAppType, string sMode, string sModelFolder)
+        {
+            return ((int)nAppType).ToString() + " " + sMode + " \"" + sModelFolder + "\"";
+        }
+
+        #region Live selection on the map
+        private const string LiveSelectToolID = "CyneTra_ArcGISProUI_ToolsAssetLiveSelect";
+        private static string m_sToolBeforeLiveSelect = null;
+
+        /// <summary>Picks one asset of the given ID type on the map; its ID, or "" when cancelled.</summary>
+        public static string GetLiveSelectAsset(Form pOwner, AssetIDType nAssetIDType)
+        {
+            object pResult = RunLiveSelect(pOwner, new LiveSelectInfo(LiveSelectType.LST_POINT, nAssetIDType));
+            return pResult?.ToString() ?? "";
+        }
+
+        /// <summary>A line drawn on the map (its geometry), or null when cancelled.</summary>
+        public static object GetLiveSelectLine(Form pOwner)
+        {
+            return RunLiveSelect(pOwner, new LiveSelectInfo(LiveSelectType.LST_LINE, AssetIDType.Node));
+        }
+
+        /// <summary>A polygon drawn on the map, or null when cancelled.</summary>
+        public static object GetLiveSelectPolygon(Form pOwner)
+        {
+            return RunLiveSelect(pOwner, new LiveSelectInfo(LiveSelectType.PickPolygon, AssetIDType.Node));
+        }
+
+        /// <summary>A location clicked on the map, or null when cancelled.</summary>
+        public static object GetLiveSelectLocation(Form pOwner)
+        {
+            return RunLiveSelect(pOwner, new LiveSelectInfo(LiveSelectType.PickLocation, AssetIDType.Node));
+        }
+
+        /// <summary>
+        /// Hands the live select info to the live select map tool and waits, keeping the forms
+        /// responsive, until the tool reports a pick or the selection is cancelled.
+        /// </summary>
+        private static object RunLiveSelect(Form pOwner, LiveSelectInfo pInfo)
+        {
+            AssetService pService = AssetService.GetInstance();
+            if (pService == null)
+                return null;
+            pService.LiveSelectInfo = pInfo;
+            m_sToolBeforeLiveSelect = FrameworkApplication.CurrentTool;
+            FrameworkApplication.SetCurrentToolAsync(LiveSelectToolID);
+            while (!pInfo.Succeeded && !pInfo.Canceled)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return pInfo.Succeeded ? pInfo.ReturnObject : null;
+        }
+
+        /// <summary>Ends a live selection in progress and gives the map back its previous tool.</summary>
+        public static void CancelLiveSelect()
+        {
+            LiveSelectInfo pInfo = AssetService.GetInstance()?.LiveSelectInfo;
+            if (pInfo != null && !pInfo.Succeeded)
+                pInfo.Canceled = true;
+            if (FrameworkApplication.CurrentTool == LiveSelectToolID)
+                FrameworkApplication.SetCurrentToolAsync(string.IsNullOrEmpty(m_sToolBeforeLiveSelect) ? "esri_mapping_exploreTool" : m_sToolBeforeLiveSelect);
+        }
+        #endregion
+
+        #region Help
+        /// <summary>Opens the project's help file (water or sewer) at the given topic.</summary>
+        public static void ShowHelp(Control pParent, int nTopicID)
+        {
+            OpenHelp(pParent, AssetService.GetInstance()?.GetHelpFile(), nTopicID);
+        }
+
+        /// <summary>Opens the asset management help file at the given topic.</summary>
+        public static void ShowAssetHelp(Control pParent, int nTopicID)
+        {
+            OpenHelp(pParent, AssetService.GetInstance()?.GetAssetHelpFile(), nTopicID);
+        }
+
+        public static void LuanchHelpFile()
+        {
+            OpenHelp(null, AssetService.GetInstance()?.GetHelpFile(), 0);
+        }
+
+        private static void OpenHelp(Control pParent, string sHelpFile, int nTopicID)
+        {
+            if (string.IsNullOrEmpty(sHelpFile) || !File.Exists(sHelpFile))
+            {
+                ServiceModule.ShowMsg("Could not find the help file " + sHelpFile + ".", MessageCategory.Warning);
+                return;
+            }
+            if (nTopicID > 0)
+                Help.ShowHelp(pParent, sHelpFile, HelpNavigator.TopicId, nTopicID.ToString());
+            else
+                Help.ShowHelp(pParent, sHelpFile);
+        }
+        #endregion
+
+        /// <summary>
+        /// Closes this module's open forms before the project closes. False when one of them
+        /// stays open (its closing was cancelled), so the project close is cancelled.
+        /// </summary>
+        public static bool CloseProjectBoundForms()
+        {
+            var pForms = System.Windows.Forms.Application.OpenForms.Cast<Form>()
+                .Where(p => p.GetType().Assembly == typeof(AssetModule).Assembly).ToList();
+            foreach (Form pForm in pForms)
+            {
+                pForm.Close();
+                if (!pForm.IsDisposed && pForm.Visible)
+                    return false;
+            }
+            return true;
+        }
+    }
+}
