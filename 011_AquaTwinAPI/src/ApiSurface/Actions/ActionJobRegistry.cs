@@ -549,7 +549,7 @@ public sealed class ActionJobRegistry : IDisposable
         {
             throw new InvalidOperationException($"Action job {operation} result does not match its registered capability and action ID.");
         }
-        ActionJobStatus.Validate(result.Status, requireNonEmpty: true);
+        ActionJobStatus.Validate(result.Status, allowTerminal: true);
     }
 
     /// <summary>

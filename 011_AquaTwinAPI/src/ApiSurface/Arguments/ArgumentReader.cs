@@ -71,6 +71,9 @@ namespace AquaTwinAPI.ApiSurface.Arguments
             return null;
         }
 
+        internal static ArgumentValidationError? Object(JsonElement value, string path, params string[] fields) =>
+            Object(value, path, (IReadOnlyCollection<string>)fields);
+
         /// <summary>
         /// Names match ignoring case, so "Limit" followed by "limit" counts as a duplicate. Unlike
         /// Object, the unknown check runs before the duplicate check.

@@ -100,10 +100,7 @@ namespace AquaTwinAPI.ApiSurface.Authorization
     internal interface IExecutionMutationLease
     {
         CancellationToken CancellationToken { get; }
-        /// <summary>
-        /// Defaults to false for leases that do not override it.
-        /// </summary>
-        bool IsCancellationRequested => false;
+        bool IsCancellationRequested { get; }
 
         bool TryBeginMutation(out string failureReason);
         void PublishRunningResult(object result);

@@ -25,7 +25,8 @@ public enum CapabilityRisk
     HostView,
     MutatingAction,
     AssistiveSuggestion,
-    ExecuteWorkflow
+    ExecuteWorkflow,
+    StaticMetadata
 }
 
 public interface ICapabilityAvailabilityProvider

@@ -6,13 +6,19 @@ namespace AquaTwinAPI.ApiSurface.Capabilities;
 public interface ICapabilityProvider
 {
     IReadOnlyList<CapabilityInfo> GetCapabilities();
+}
 
+/// <summary>
+/// GetCapability for every provider (an extension, as net48 has no default interface members).
+/// </summary>
+public static class CapabilityProviderExtensions
+{
     /// <summary>
     /// Matches trimmed IDs with ordinal, case-sensitive comparison, and a null or blank ID returns
     /// null. The scan continues after a match, so a duplicate ID throws instead of returning the
     /// first match.
     /// </summary>
-    public CapabilityInfo? GetCapability(string capabilityId)
+    public static CapabilityInfo? GetCapability(this ICapabilityProvider provider, string capabilityId)
     {
         var id = capabilityId?.Trim();
         if (string.IsNullOrEmpty(id))
@@ -20,9 +26,9 @@ public interface ICapabilityProvider
             return null;
         }
 
-        var capabilities = GetCapabilities()
+        var capabilities = provider.GetCapabilities()
             ?? throw new InvalidOperationException(
-                $"Capability provider {GetType().FullName} returned null.");
+                $"Capability provider {provider.GetType().FullName} returned null.");
 
         CapabilityInfo? match = null;
         foreach (var capability in capabilities)
@@ -37,7 +43,7 @@ public interface ICapabilityProvider
             if (match != null)
             {
                 throw new InvalidOperationException(
-                    $"Capability provider {GetType().FullName} declares duplicate capability ID " + $"'{id}'.");
+                    $"Capability provider {provider.GetType().FullName} declares duplicate capability ID " + $"'{id}'.");
             }
 
             match = capability;

@@ -981,9 +981,9 @@ public sealed class HostInteractionGateway
         // keeps the live outcome, and any other terminal status reads as notReady.
         var outcome = completion?.Outcome ?? snapshot.Status switch
         {
-            ExecutionApprovalStatus.Cancelled => HostInteractionResult.OutcomeCancelled,
+            ExecutionApprovalStatus.Cancelled => HostInteractionOutcome.Cancelled,
             ExecutionApprovalStatus.Completed => result.Outcome,
-            _ => HostInteractionResult.OutcomeNotReady
+            _ => HostInteractionOutcome.NotReady
         };
         var payload = completion?.Payload ?? (terminal
             ? new { reason = "executionTerminal", operationId = snapshot.OperationId, approvalStatus = snapshot.Status }

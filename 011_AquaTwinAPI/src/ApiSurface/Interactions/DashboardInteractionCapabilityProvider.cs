@@ -1,6 +1,6 @@
 using AquaTwinAPI.ApiSurface.Capabilities;
 
-namespace AquaTwinAPI.ApiSurface.Interactions
+namespace AquaTwinAPI.Domain.AquaView
 {
     /// <summary>
     /// Publishes the public, schema-constrained semantic UI command for opening

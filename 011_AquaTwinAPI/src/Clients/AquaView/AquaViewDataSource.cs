@@ -1,7 +1,4 @@
-using AquaTwinAPI.Common;
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.AssetModule;
-using CyneTra.AssetModule.Service;
 using CyneTra.Core.Info;
 using CyneTra.Core.UDF;
 using CyneTra.Core.Water;

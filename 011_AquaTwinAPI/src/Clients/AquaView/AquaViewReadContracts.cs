@@ -587,14 +587,7 @@ public interface IAquaViewDataSource
 
     AquaViewReadResult ReadValveCriticality(AquaViewReadRequest request);
 
-    /// <summary>
-    /// Default bodies apply because the gateway calls through IAquaViewDataSource, so a source may
-    /// omit Water UDF and Map Display support and still report notSupported.
-    /// </summary>
-    AquaViewReadResult ReadWaterUdf(AquaViewReadRequest request)
-    {
-        return AquaViewReadResult.NotSupported(request.CapabilityId);
-    }
+    AquaViewReadResult ReadWaterUdf(AquaViewReadRequest request);
 
     AquaViewReadResult ReadTerrain(AquaViewReadRequest request);
 
@@ -606,8 +599,5 @@ public interface IAquaViewDataSource
 
     AquaViewReadResult ReadHostReadiness(AquaViewReadRequest request);
 
-    AquaViewReadResult ReadMapDisplay(AquaViewReadRequest request)
-    {
-        return AquaViewReadResult.NotSupported(request.CapabilityId);
-    }
+    AquaViewReadResult ReadMapDisplay(AquaViewReadRequest request);
 }

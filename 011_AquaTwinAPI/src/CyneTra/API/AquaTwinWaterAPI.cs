@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using CyneTra.Application;
 using CyneTra.Core;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
@@ -12,11 +11,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using CyneTra.AssetModule.Service;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using System.Security.Cryptography;
-using CyneTra.Editor.Editor;
 
 namespace CyneTra.API
 {

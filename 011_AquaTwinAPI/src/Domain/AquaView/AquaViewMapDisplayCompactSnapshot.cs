@@ -68,8 +68,9 @@ internal sealed record AquaViewMapDisplayCompactSnapshot(
         var schemas = Schemas
             .Select(static schema => new Schema(
                 new ReadOnlyDictionary<string, AquaViewMapDisplayUnit>(
-                    new Dictionary<string, AquaViewMapDisplayUnit>(
-                        schema.Units,
+                    schema.Units.ToDictionary(
+                        static pair => pair.Key,
+                        static pair => pair.Value,
                         StringComparer.Ordinal)),
                 schema.OutputFields is null ? null : Array.AsReadOnly(schema.OutputFields.ToArray())))
             .ToArray();

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using AquaTwinAPI.Clients.AquaView;
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.ModelModule.Domain;
-using ProjNet.CoordinateSystems;
-using ProjNet.CoordinateSystems.Transformations;
 
 namespace AquaTwinAPI.Domain.AquaView;
 

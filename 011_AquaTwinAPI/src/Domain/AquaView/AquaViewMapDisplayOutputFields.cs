@@ -58,8 +58,8 @@ namespace AquaTwinAPI.Domain.AquaView
             // Preserve the AquaTwin source unit label and total per-unit conversion
             // policy while supplying a distinct deterministic row quantity.
             var resolved = unit(sourceQuantity) with { Quantity = name };
-            resolved.Symbol = name is "ExceedDD" or "ExceedHGL" or "Status" or "qQ"
-                or "SoilMoisture" || (sewer && name == "Quality") ? "" : resolved.Symbol;
+            resolved = resolved with { Symbol = name is "ExceedDD" or "ExceedHGL" or "Status" or "qQ"
+                or "SoilMoisture" || (sewer && name == "Quality") ? "" : resolved.Symbol };
             return resolved;
         }
 

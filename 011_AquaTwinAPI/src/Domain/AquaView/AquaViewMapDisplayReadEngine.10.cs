@@ -1,6 +1,4 @@
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.AquaView.Contracts.MinimalApi;
-using AquaTwinAPI.Domain.Agents;
 
 namespace AquaTwinAPI.Domain.AquaView;
 

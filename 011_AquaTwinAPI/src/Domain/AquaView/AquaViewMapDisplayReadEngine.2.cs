@@ -39,6 +39,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         // Shifts y so the outline is centred on 0. With height 2, the bottom sits at -1 and the
         // top at +1.
         Func<double, double, CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D> Point = (x, y) => new(x, y - halfHeight);
+        var shape = new xk { parameter3 = parameter, width = width, height = height, halfWidth = halfWidth, actualWidth = actualWidth };
         // In the TRAPEZOIDAL arm, G3 and G4 are side offsets per unit of height. Width 2, height 1
         // and G3 0.5 put the top-left corner at x = -1.5. Unknown shapes, and guarded shapes whose
         // parameter fails its guard, yield null.
@@ -67,6 +68,12 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                 .Concat(new[] { Point(-parameter / 2.0, System.Math.Clamp(width ?? 0.0, 0.0, height)) }).ToArray(),
             _ => null
         };
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] PowerPoints(double exponent) => shape.PowerPoints(exponent);
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] RadiusPoints(double radius) => shape.RadiusPoints(radius);
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] BasketPoints(double radius) => shape.BasketPoints(radius);
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] EllipsePoints(double semiWidth, double semiHeight) => shape.EllipsePoints(semiWidth, semiHeight);
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] ElongatedPoints(double widestAt, double widthRatio) => shape.ElongatedPoints(widestAt, widthRatio);
+        CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D[] EllipticalPoints(double radiusFactor, double shoulderFactor) => shape.EllipticalPoints(radiusFactor, shoulderFactor);
     }
     private static (double, double)? StandardCodedSectionSize(CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayGeometryObject item, string unit)
     {

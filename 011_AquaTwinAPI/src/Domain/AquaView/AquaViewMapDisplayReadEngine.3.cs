@@ -80,7 +80,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         // pair. The first such pair is reported.
         var duplicate = request.Layers.GroupBy(layer => (layer.ObjectTypeId, layer.FieldId), new LayerRequestComparer())
             .FirstOrDefault(group => group.Count() > 1);
-        if (duplicate is not null) throw new MapDisplayRequestException($"Duplicate Map Display frame layer '{duplicate.Key.ObjectTypeId}:{duplicate.Key.FieldId}'.");
+        if (duplicate is not null) throw new MapDisplayRequestException($"Duplicate Map Display frame layer '{duplicate.Key.Item1}:{duplicate.Key.Item2}'.");
         return timestep;
     }
 

@@ -1,15 +1,9 @@
-using AquaTwinAPI.Application.Services;
-using CyveVel.Agent.Contracts.OpenModelers.Models;
-using CyveVel.Agent.Contracts.Solver.Abstraction;
 using CyneTra.AquaView.Contracts.HostViewer;
 using System.Buffers;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using CyneTra.AquaView.Contracts;
-using CyneTra.ModelModule;
-using CyneTra.ModelModule.DataTypes;
-using CyneTra.ModelModule.ModelObjects;
 
 namespace AquaTwinAPI.Domain.AquaView;
 
@@ -30,7 +24,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             "statistics:" + CreateStatisticsCacheKey(request),
             _snapshot.RunRevision,
             () => CalculateStatistics(request),
-            valid: ValidStatisticsCore)
+            validate: ValidStatisticsCore)
             ?? CalculateStatistics(request));
         return CreateStatisticsResult(request, core);
     }
@@ -109,7 +103,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             var persisted = _statisticsDiskCache?.TryRead<StatisticsCore>(
                 "statistics:" + key,
                 _snapshot.RunRevision,
-                valid: ValidStatisticsCore);
+                validate: ValidStatisticsCore);
             if (persisted is not null)
             {
                 outcome[key] = persisted;
@@ -128,7 +122,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                 "statistics:" + key,
                 _snapshot.RunRevision,
                 () => core,
-                valid: ValidStatisticsCore) ?? core;
+                validate: ValidStatisticsCore) ?? core;
             StatisticsCache.TryAdd(key, result);
             outcome[key] = result;
         }
@@ -380,9 +374,9 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             throw new MapDisplayRequestException("Map Display statistics frame does not match the current run and timestep.");
         }
 
-        // Assets are keyed by FeatureKey; a repeated object type and feature index makes
-        // ToDictionary throw.
-        return frame.Assets.ToDictionary(item => FeatureKey(item.ObjectTypeId, item.FeatureIndex), item => item, StringComparer.Ordinal);
+        // Assets are keyed by their asset key, as the layer values look them up; a repeated
+        // object type and asset id makes ToDictionary throw.
+        return frame.Assets.ToDictionary(item => AssetKey(frame, item), item => item, StringComparer.Ordinal);
     }
 
     private void ReportStatisticsProgress(int completed, int total)

@@ -30,7 +30,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                     Math.Round(sorted[0], 2, MidpointRounding.AwayFromZero),
                     Math.Round(sorted[^1], 2, MidpointRounding.AwayFromZero))
             ];
-        var solver = new xy();
+        var solver = new OptimalBreaks();
             solver.length = sorted.Count;
             solver.sums = new double[solver.length + 1];
             solver.squares = new double[solver.length + 1];
@@ -41,19 +41,19 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             solver.sums[index + 1] = solver.sums[index] + sorted[index];
             solver.squares[index + 1] = solver.squares[index] + sorted[index] * sorted[index];
         }
-            solver.costs = Enumerable.Range(0, count).Select(solver.fni).ToArray();
-            solver.backtrack = Enumerable.Range(0, count).Select(solver.fnj).ToArray();
+            solver.costs = Enumerable.Range(0, count).Select(solver.InfiniteRow).ToArray();
+            solver.backtrack = Enumerable.Range(0, count).Select(solver.UnsetRow).ToArray();
         for (var right = 0;
              right < solver.length;
              right++)
-            solver.costs[0][right] = solver.fnh(0, right);
+            solver.costs[0][right] = solver.SegmentCost(0, right);
         for (var current = 1;
              current < count;
              current++)
         {
-            var xzInstance = new xz { currentCluster = current };
+            var xzInstance = new ClusterState { currentCluster = current };
 
-            solver.fnk(
+            solver.Solve(
                 current,
                 solver.length - 1,
                 current,

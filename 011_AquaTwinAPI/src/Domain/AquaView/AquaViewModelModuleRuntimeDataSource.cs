@@ -1,5 +1,4 @@
 using AquaTwinAPI.Clients.AquaView;
-using AquaTwinAPI.Domain.Assets;
 using CyneTra.Application;
 using CyneTra.Core.Info;
 using CyneTra.AquaView.Contracts.HostViewer;
@@ -304,6 +303,10 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
             ? request => service.GetDigitalTwinPropertiesFromRun(request, runModel)
             : request => service.GetDigitalTwinProperties(request with { IncludeOutputSummary = false });
     }
+
+    // This source serves no Water UDF reads.
+    public AquaViewReadResult ReadWaterUdf(AquaViewReadRequest request) =>
+        AquaViewReadResult.NotSupported(request.CapabilityId);
 
     public AquaViewReadResult ReadMapDisplay(AquaViewReadRequest request)
     {

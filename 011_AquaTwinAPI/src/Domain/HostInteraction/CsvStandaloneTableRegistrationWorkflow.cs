@@ -1,7 +1,6 @@
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.Clients.AquaView;
-using AquaView.Independent.Legacy.Csv.Compatibility;
 using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.AssetModule.Domain.Standalone.Csv;
 using CyneTra.AssetModule.Domain.Standalone.Editors;

@@ -476,7 +476,7 @@ public static class HostSelectionPresetArguments
         // example, {"presetId":""} reports arguments.presetId, and {"id":" "} reports
         // arguments.id.
         var field = arguments.TryGetProperty("id", out _) ? "id" : "presetId";
-        return ArgumentReader.String(arguments, field, "arguments", requiredNonBlank: true);
+        return ArgumentReader.String(arguments, field, "arguments", required: true);
     }
 
     public static ArgumentValidationError? ValidateOptions(

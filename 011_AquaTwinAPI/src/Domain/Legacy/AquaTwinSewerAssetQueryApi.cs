@@ -1,4 +1,3 @@
-using AquaTwinAPI.Domain.Query;
 using CyneTra.Application;
 
 namespace AquaTwinAPI.Domain.Legacy

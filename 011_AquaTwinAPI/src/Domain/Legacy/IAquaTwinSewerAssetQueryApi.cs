@@ -1,12 +1,5 @@
 using System.Text.Json.Serialization;
-using CyneTra.Application.Domain.Services.CloudWork;
-using CyneTra.AssetModule.Domain;
-using CyneTra.AssetModule.Domain.Services;
-using CyneTra.ModelModule.Domain;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using RALNELIA.AquaTwin.ModelPostprocessors;
 
 namespace AquaTwinAPI.Domain.Legacy;
 

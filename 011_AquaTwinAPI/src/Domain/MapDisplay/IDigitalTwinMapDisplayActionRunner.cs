@@ -2,10 +2,7 @@ using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.Clients.AquaView;
-using AquaView.Independent.Legacy.Csv.Compatibility;
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.AssetModule.Domain.Standalone.Csv;
-using CyneTra.ModelModule.Domain;
 
 namespace AquaTwinAPI.Domain.MapDisplay;
 

@@ -1,8 +1,4 @@
 using System.Text.Json;
-using CyveVel.Agent.Domain.Legacy.Features.Scenario;
-using CyveVel.Agent.Domain.Services.Scenario;
-using CyneTra.ModelModule.Domain.Recipe;
-using Microsoft.Extensions.DependencyInjection;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;

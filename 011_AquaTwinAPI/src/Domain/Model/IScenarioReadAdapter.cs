@@ -1,7 +1,4 @@
 using System.Threading;
-using CyveVel.Agent.Domain.Services.Scenario;
-using Microsoft.Extensions.DependencyInjection;
-using CyneTra.ModelModule.Domain.Scenario;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.Read;
 

@@ -1,8 +1,5 @@
 using System.Text.Json;
 using System.Threading;
-using CyveVel.Agent.Domain.Services.Scenario;
-using CyneTra.ModelModule.Domain.Remote;
-using CyneTra.ModelModule.Domain.Scenario;
 using Unity;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.Read;

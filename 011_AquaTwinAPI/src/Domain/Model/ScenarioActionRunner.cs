@@ -1,7 +1,4 @@
 using System.Text.Json;
-using CyveVel.Agent.Domain.Services.Scenario;
-using Microsoft.Extensions.DependencyInjection;
-using CyneTra.ModelModule.Domain.Scenario;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;

@@ -1,7 +1,4 @@
 using System.Text.Json;
-using CyveVel.Agent.Domain.Services.Scenario;
-using CyneTra.ModelModule.Domain.Remote;
-using CyneTra.ModelModule.Domain.Scenario;
 using Unity;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;

@@ -1,8 +1,6 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
-using CyneTra.Application.Domain.Services.RemoteModel;
-using CyneTra.ModelModule.Domain.Remote;
 
 namespace AquaTwinAPI.Domain.Model;
 

@@ -1,11 +1,5 @@
 using System.Text.Json;
 using System.Threading;
-using CyveVel.Agent.Domain.Legacy.Features.Scenario;
-using CyveVel.Agent.Domain.Services.Scenario;
-using CyveVel.Agent.Tools.ErrorHandling.DigitalTwinErrorPayloads;
-using CyneTra.ModelModule.Domain.Remote;
-using CyneTra.ModelModule.Domain.Scenario;
-using Microsoft.Extensions.DependencyInjection;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;

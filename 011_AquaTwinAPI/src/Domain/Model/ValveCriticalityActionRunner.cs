@@ -1,7 +1,6 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
-using CyneTra.Application.Domain.Services.RemoteModel;
 
 namespace AquaTwinAPI.Domain.Model;
 

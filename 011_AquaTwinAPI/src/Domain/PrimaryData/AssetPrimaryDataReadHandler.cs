@@ -9,7 +9,7 @@ namespace AquaTwinAPI.Domain.PrimaryData;
 /// service requests. Arguments are validated in stages so each capability asks only for what it
 /// needs.
 /// </summary>
-public sealed class AssetPrimaryDataReadHandler : IReadHandler
+public sealed class AssetPrimaryDataReadHandler : IReadHandler, IStreamingReadHandler
 {
     public const string RegistryStatusCapabilityId = "asset.registryStatus.read";
     public const string PropertyMetadataCapabilityId = "asset.propertyMetadata.read";
@@ -42,6 +42,13 @@ public sealed class AssetPrimaryDataReadHandler : IReadHandler
             string.Equals(capabilityId, ProfileCapabilityId, StringComparison.Ordinal);
     }
 
+    /// <summary>
+    /// Streams saved water outputs row by row for exports; any other request returns null, so the
+    /// caller pages through Read instead.
+    /// </summary>
+    public ReadResult OpenRows(ReadRequest request) =>
+        WaterModelOutputReadSession.IsSavedOutputRequest(request) ? WaterModelOutputReadSession.Open(request) : null;
+
     public ReadResult Read(ReadRequest request)
     {
         // A null capability id becomes empty, which matches nothing and yields NotSupported
@@ -50,6 +57,13 @@ public sealed class AssetPrimaryDataReadHandler : IReadHandler
         if (!CanHandle(capabilityId))
         {
             return ReadResult.NotSupported(capabilityId);
+        }
+
+        // Saved water outputs come from the scenario's output files, a page at a time.
+        if (string.Equals(capabilityId, DigitalTwinRowsCapabilityId, StringComparison.Ordinal)
+            && DigitalTwinRowsArguments.IsSaved(request.Arguments))
+        {
+            return WaterModelOutputReadSession.ReadPage(request);
         }
 
         // Every later lookup calls TryGetProperty, which throws on a non-object element, so this

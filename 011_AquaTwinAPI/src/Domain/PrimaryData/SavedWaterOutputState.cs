@@ -1,6 +1,4 @@
 using System.Security.Cryptography;
-using AquaTwinAPI.Modeling.SavedOutput;
-using AquaTwinAPI.Modeling.Simulation;
 
 namespace AquaTwinAPI.Domain.PrimaryData;
 

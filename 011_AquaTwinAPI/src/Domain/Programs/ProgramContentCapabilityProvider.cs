@@ -69,8 +69,8 @@ namespace AquaTwinAPI.Domain.Programs
         };
 
         /// <summary>
-        /// Risk and approval both follow the lane: Action gives ProjectWrite with approval
-        /// required, and anything else gives ReadOnly without approval. Every capability here gets
+        /// Risk and approval both follow the lane: Action gives MutatingAction with approval
+        /// required, and anything else gives VerifiedRead without approval. Every capability here gets
         /// the same licences, host mode, domain and object type.
         /// </summary>
         private static CapabilityInfo Capability(string id, string title, CapabilityLane lane, string description, JsonElement schema,
@@ -80,7 +80,7 @@ namespace AquaTwinAPI.Domain.Programs
                 SchemaVersion = SchemaVersion, CapabilityId = id, DisplayName = title, Description = description, Lane = lane,
                 Domain = { "automation" }, ObjectType = "program", HostMode = { "arcgis" },
                 Licenses = { "Asset", "Asset Pro", "Water", "Water Pro", "Sewer", "Sewer 2D" },
-                Risk = lane == CapabilityLane.Action ? CapabilityRisk.ProjectWrite : CapabilityRisk.ReadOnly,
+                Risk = lane == CapabilityLane.Action ? CapabilityRisk.MutatingAction : CapabilityRisk.VerifiedRead,
                 RequiresApproval = lane == CapabilityLane.Action, Availability = available, ArgumentSchema = schema, Examples = examples.ToList()
             };
         /// <summary>

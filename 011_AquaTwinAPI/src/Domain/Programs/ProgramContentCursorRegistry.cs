@@ -224,7 +224,7 @@ public sealed class ProgramContentCursorRegistry : IDisposable
                         relativePath = scope.RelativePath!,
                         entries = entryPage.Value.Entries.Select(item => new ProgramContentDirectoryEntry(
                             item.RelativePath,
-                            item.Kind switch { Owner.ScriptFileKind.Folder => "folder", Owner.ScriptFileKind.Python => "python", _ => "data" },
+                            item.Kind switch { Owner.ScriptFileKind.Directory => "folder", Owner.ScriptFileKind.Python => "python", _ => "data" },
                             item.Size)).ToArray(),
                         incomplete = moreEntries,
                         nextCursor = moreEntries ? entry.Token : null,

@@ -1,4 +1,3 @@
-using CyneTra.Application.Scripts;
 
 namespace AquaTwinAPI.Domain.Programs;
 

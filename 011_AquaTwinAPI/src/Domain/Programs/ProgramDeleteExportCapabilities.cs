@@ -44,7 +44,7 @@ public static class ProgramStructuralArguments
         if (target == "path")
         {
             if (error is null) error = ProgramContentArguments.String(
-                arguments, "relativePath", required: true, allowEmpty: false, out relativePath);
+                arguments, "relativePath", required: true, emptyAllowed: false, out relativePath);
             // recursive is optional and stays false when omitted. JSON null, strings and numbers
             // are rejected here rather than coerced.
             if (error is null && arguments.TryGetProperty("recursive", out var recursiveElement))
@@ -82,9 +82,9 @@ public static class ProgramStructuralArguments
         // Only the file target reads relativePath; a program export leaves it null.
         var needsPath = target == "file";
         if (needsPath && error is null) error = ProgramContentArguments.String(
-            arguments, "relativePath", required: true, allowEmpty: false, out relativePath);
+            arguments, "relativePath", required: true, emptyAllowed: false, out relativePath);
         if (error is null) error = ProgramContentArguments.String(
-            arguments, "destination", required: true, allowEmpty: false, out destination);
+            arguments, "destination", required: true, emptyAllowed: false, out destination);
         // On Windows, "C:/Exports/x" passes, while drive-relative "C:Exports" and
         // rooted-but-driveless "/Exports" fail. This check only runs once destination has parsed
         // without error, which is what the null-forgiving operator relies on.

@@ -6,7 +6,6 @@ using AquaTwinAPI.ApiSurface.Arguments;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
-using AquaTwinAPI.Infrastructure;
 using CyneTra.Application;
 using CyneTra.AssetModule.ServiceInspection;
 using CyneTra.Core.Common;

@@ -1,20 +1,8 @@
 using System.Text.Json;
-using System.Windows.Threading;
-using CyveVel.Agent.Domain.Legacy.Features.Scenario;
-using CyveVel.Agent.Domain.Legacy.Features.Water.ContourMap.McpArguments;
-using CyveVel.Agent.Domain.Services.Scenario;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.HostInteraction;
 using AquaTwinAPI.ApiSurface.Read;
-using CyneTra.ModelModule.Domain.Remote;
-using CyneTra.ModelModule.Domain.Scenario;
-using RALNELIA.AquaTwin.AssetAnalysis.AssetUpdate;
-using RALNELIA.AquaTwin.AssetAnalysis.ImportOptions;
-using RALNELIA.AquaTwin.AssetAnalysis.McpInteractions;
-using RALNELIA.AquaTwin.AssetAnalysis.Scoring;
-using RALNELIA.AquaTwin.AssetAnalysis.SewerInspection;
-using AssetAnalysisInspectionPreview = RALNELIA.AquaTwin.AssetAnalysis.AssetUpdate.InspectionUpdatePreview;
 
 namespace AquaTwinAPI.Domain.SecondaryData;
 

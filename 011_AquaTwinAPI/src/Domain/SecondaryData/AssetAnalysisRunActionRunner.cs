@@ -2,8 +2,6 @@ using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
-using RALNELIA.AquaTwin.AssetAnalysis.McpInteractions;
-using RALNELIA.AquaTwin.AssetAnalysis.SewerInspection;
 
 namespace AquaTwinAPI.Domain.SecondaryData;
 

@@ -1,15 +1,6 @@
 using System.Text.Json;
-using CyveVel.Agent.Domain.Legacy.Features.Scenario;
-using CyveVel.Agent.Domain.Services.Scenario;
-using CyveVel.Agent.Tools.ErrorHandling.DigitalTwinErrorPayloads;
-using CyneTra.Application.Domain.Services.RemoteModel;
-using CyneTra.ModelModule.Domain.Defaults.Disease;
-using CyneTra.ModelModule.Domain.Remote;
-using CyneTra.ModelModule.Domain.RemoteData;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
-using RALNELIA.AquaTwin.AssetAnalysis.McpInteractions;
-using RALNELIA.AquaTwin.AssetAnalysis.SewerInspection;
 
 namespace AquaTwinAPI.Domain.SecondaryData;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using AquaTwinAPI.ApiSurface.Authorization;
-using RALNELIA.AquaTwin.AssetAnalysis.SewerInspection;
 
 namespace AquaTwinAPI.Domain.SecondaryData;
 

@@ -102,7 +102,7 @@ internal static class UpdateJson
         if (v.ValueKind != JsonValueKind.Array || v.GetArrayLength() > max) throw new ArgumentException($"{name} must be an array with at most {max} items.");
         return v.EnumerateArray().ToArray();
     }
-    public static int Integer(JsonElement json, string name, int fallback, int max)
+    public static int Integer(JsonElement json, string name, int fallback, int max = int.MaxValue)
     {
         if (!json.TryGetProperty(name, out var v)) return fallback;
         // Accepts 0 to max inclusive. An absent property gives fallback, which is not

@@ -47,7 +47,7 @@ public static class SewerInspectionActionArguments
 
         // Absence, or a number that does not fit Int32 such as 3.5, yields false and so selects
         // pipe.
-        return TryGetInt(arguments, "assetTypeId", out var assetTypeId) && assetTypeId == (int)SewerAssetTypes.Junction;
+        return TryGetInt(arguments, "assetTypeId", out var assetTypeId) && assetTypeId == (int)CyneTra.Core.Common.SewerAssetType.Junction;
     }
 
     /// <summary>
@@ -157,7 +157,7 @@ public static class SewerInspectionActionArguments
         {
             ["assetDomain"] = new { description = "Legacy example member; ignored. Native sewer project readiness remains authoritative." },
             ["assetType"] = new { type = new[] { "string", "null" }, description = $"Exact-case optional raw string. A case-insensitive manhole/junction substring selects manhole before assetTypeId; otherwise numeric selection applies. No trimming or fixed asset-name enum." },
-            ["assetTypeId"] = new { description = $"Read only without a manhole/junction assetType substring. Existing TryGetInt32 JSON numeric conversion selects manhole only for native Junction {(int)SewerAssetTypes.Junction}; omission, unsuccessful numeric conversion or other Int32 values select pipe. Explicit nonnumbers, including null, retain their native failure. Decimal/exponent and overflow fallback is not an added integer/range policy." },
+            ["assetTypeId"] = new { description = $"Read only without a manhole/junction assetType substring. Existing TryGetInt32 JSON numeric conversion selects manhole only for native Junction {(int)CyneTra.Core.Common.SewerAssetType.Junction}; omission, unsuccessful numeric conversion or other Int32 values select pipe. Explicit nonnumbers, including null, retain their native failure. Decimal/exponent and overflow fallback is not an added integer/range policy." },
             ["inspectionName"] = inspectionAlias,
             ["datasetId"] = inspectionAlias,
             ["name"] = inspectionAlias,

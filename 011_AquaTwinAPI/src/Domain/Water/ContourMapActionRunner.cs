@@ -1,13 +1,6 @@
 using System.Text.Json;
-using System.Windows.Threading;
-using CyveVel.Agent.Domain.Legacy.Features.Scenario;
-using CyveVel.Agent.Domain.Legacy.Features.Water;
-using CyveVel.Agent.Domain.Legacy.Features.Water.ContourMap.McpArguments;
-using CyveVel.Agent.Domain.Queries.Water.ContourMap;
-using CyveVel.Agent.Domain.Services.Scenario;
 using CyneTra.ModelModule.Domain.Recipe;
 using CyneTra.ModelModule.Domain.Scenario;
-using Microsoft.Extensions.DependencyInjection;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 

@@ -1,9 +1,7 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Arguments;
-using AquaTwinAPI.ApiSurface.Arguments.JsonSchema;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.HostInteraction;
-using CyneTra.AssetModule;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 
