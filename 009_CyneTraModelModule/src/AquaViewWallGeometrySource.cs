@@ -15,13 +15,12 @@ public interface IAquaViewWallGeometrySource
         DataLoader loader);
 
     /// <summary>
-    /// Sources that cannot guarantee a complete read keep this default and throw.
+    /// A strict read: incomplete or invalid wall data throws instead of being skipped.
     /// </summary>
     AquaViewWallSourceGeometryPayload ReadCompleteWallSourceGeometry(
         TwoDModelInfo modelInfo,
         DataLoader loader,
-        System.Threading.CancellationToken cancellationToken = default)
-        => throw new NotSupportedException("This wall source does not support complete export reads.");
+        System.Threading.CancellationToken cancellationToken = default);
 }
 
 public sealed class ArcGisAquaViewWallGeometrySource : IAquaViewWallGeometrySource

@@ -165,7 +165,7 @@ public sealed class FileGdbAquaViewWallGeometrySource : IAquaViewWallGeometrySou
     private static IReadOnlyList<AquaViewWallSourceLineGeometry> ReadAreaWalls(
         Layer layer,
         int idFieldIndex,
-        IReadOnlySet<string> wallIds,
+        ISet<string> wallIds,
         CoordinateTransformation toWgs84,
         Geometry? areaPolygon,
         bool requireComplete,

@@ -17,14 +17,12 @@ using ArcGIS.Core.Data;
 using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Geometry;
 using CyneTra.Core.Common;
-using CyneTra.Core.Design;
 using CyneTra.Application;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Core.Water;
 using System.Collections.Generic;
 using CyneTra.AssetModule;
 using CyneTra.Core.Rehab;
-using CyneTra.Core.Thread;
 using CyneTra.Core.Info;
 
 using CyneTra;

@@ -11,13 +11,9 @@ using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 
-using CyneTra.Core.Generic;
-using CyneTra.Core.Geo;
 using CyneTra.Core.Common;
 using CyneTra.Core.Water;
 using CyneTra.Core.Info;
-using CyneTra.Core.Iwim;
-using CyneTra.Core.Sim;
 using CyneTra.Core.SWMM;
 using CyneTra.Application;
 
@@ -32,7 +28,7 @@ namespace CyneTra.ModelModule
     /// Prism module that moves asset geometry between map layers and the stored network models, in
     /// both directions.
     /// </summary>
-    public class ModelModule : IModule
+    public partial class ModelModule : IModule
     {
         /// <summary>
         /// Writes the map positions of every water asset type back into the loaded water model,

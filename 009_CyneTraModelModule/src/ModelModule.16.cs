@@ -13,8 +13,6 @@ using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 
 using CyneTra.Core.Water;
-using CyneTra.Core.Utilities;
-using CyneTra.Core.Wrapper;
 
 using CyneTra.AssetModule.Utl;
 using CyneTra.AssetModule;
@@ -500,6 +498,26 @@ namespace CyneTra.ModelModule
                     toField = "ToNodeId";
                     if (pFeatrue.FindField(toField) > -1) pFeatrue[toField] = sToID;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Deletes every selected model asset through the asset module's own delete, which asks
+        /// for each asset and removes its feature, attribute record and, for nodes, its links.
+        /// </summary>
+        public static async void DeleteModelFromSelection()
+        {
+            AssetRegInfo pRegInfo = AssetService.GetInstance()?.AssetRegInfo;
+            if (pRegInfo == null) return;
+
+            int nFirst = pRegInfo.IsWater() ? (int)WaterAssetType.Junction : (int)SewerAssetType.Junction;
+            int nLast = pRegInfo.IsWater() ? (int)WaterAssetType.Valve : (int)SewerAssetType.Outlet;
+            for (int nAssetType = nFirst; nAssetType <= nLast; nAssetType++)
+            {
+                List<string> pIDs = await ModelWrapper.GetSelectionIDListAsync(nAssetType);
+                if (pIDs == null) continue;
+                foreach (string sID in pIDs)
+                    await GISTools.DeleteAsset(new AssetInfo() { AssetType = nAssetType, AssetID = sID });
             }
         }
     }

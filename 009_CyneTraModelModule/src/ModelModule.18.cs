@@ -9,13 +9,10 @@ namespace CyneTra.ModelModule
     using CyneTra.AssetModule;
     using CyneTra.Core;
     using CyneTra.Core.Common;
-    using CyneTra.Core.EventAggregator;
     using CyneTra.Core.Info;
     using CyneTra.Core.SWMM;
     using CyneTra.Core.Water;
     using CyneTra.Editor;
-    using CyneTra.Model.Measurement;
-    using CyneTra.Model.Topology;
     using Prism.Events;
     using Prism.Ioc;
     using Prism.Modularity;

@@ -9,7 +9,6 @@ using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
-using CyneTra.Editor.Common;
 using Prism.Ioc;
 using Prism.Modularity;
 using System;

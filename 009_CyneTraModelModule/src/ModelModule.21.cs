@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Prism.Modularity;
 
 namespace CyneTra.ModelModule
 {

@@ -24,7 +24,7 @@ namespace CyneTra.ModelModule
         /// study type. Returns true only when the engine run succeeded, cancelled runs included;
         /// every precondition failure returns false, usually after a message.
         /// </summary>
-        public async Task<bool> RunModel(
+        static async Task<bool> RunWaterModelCore(
             ModelRunTerminalPresentation terminalPresentation = ModelRunTerminalPresentation.NativeInteractive,
             bool bForceFireflowRun = false,
             bool bForceRunSystemCurve = false,
@@ -148,8 +148,8 @@ namespace CyneTra.ModelModule
                         return false;
                     }
 
-                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
-                        pOutageSectionSB: Outage, rMinPressure: rMinPressure);
+                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
+                        pAdditionSection: Outage, rMinPressure: rMinPressure);
                     if (!bSaved)
                     {
                         ServiceModule.ShowMsg($"Could not create INP file '{sInpPath}'.", MessageCategory.Warning);
@@ -169,8 +169,8 @@ namespace CyneTra.ModelModule
                     }
 
                     var sbFRG = GetEarthquakeFRGCurve();
-                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
-                        pOutageSectionSB: sectionSB, pFRGCurveSB: sbFRG, rMinPressure: rMinPressure);
+                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
+                        pAdditionSection: sectionSB, pAdditionCurve: sbFRG, rMinPressure: rMinPressure);
                     if (!bSaved)
                     {
                         ServiceModule.ShowMsg($"Could not create INP file '{sInpPath}'.", MessageCategory.Warning);
@@ -188,8 +188,8 @@ namespace CyneTra.ModelModule
                         dictPipes = modelinfo.GetPipeDictionary();
                     // dictPipes is null when no model was loaded before the run.
                     var sectionSB = ModelModule.GetIsolationControls(dictPipes);
-                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
-                        pIsoControlSectionSB: sectionSB, rMinPressure: rMinPressure, pIsolationInfo: info.IsolationInfo);
+                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
+                        pAdditionControl: sectionSB, rMinPressure: rMinPressure, pIsolationInfo: info.IsolationInfo);
                     if (!bSaved)
                     {
                         ServiceModule.ShowMsg($"Could not create INP file '{sInpPath}'.", MessageCategory.Warning);
@@ -210,8 +210,8 @@ namespace CyneTra.ModelModule
                         return false;
                     }
 
-                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
-                        pOutageSectionSB: pipeBreakSB, rMinPressure: -1);
+                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
+                        pAdditionSection: pipeBreakSB, rMinPressure: -1);
                     if (!bSaved)
                     {
                         ServiceModule.ShowMsg($"Could not create INP file '{sInpPath}'.", MessageCategory.Warning);
@@ -224,7 +224,7 @@ namespace CyneTra.ModelModule
                 else if (bForceFireflowRun && pFFZoneInfo != null && pFFZoneInfo.FireflowOption != null)
                 {
                     /// write fire flow zone information to INP file
-                    if (!AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
+                    if (!AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
                             rMinPressure: rMinPressure, pFFZoneInfo: pFFZoneInfo))
                     {
                         ServiceModule.ShowMsg($"Could not create INP file '{sInpPath}'.", MessageCategory.Warning);
@@ -233,7 +233,7 @@ namespace CyneTra.ModelModule
                 }
                 else if (info.RegenerateInput)
                 {
-                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(isRegenerateInput: true,
+                    var bSaved = AssetService.GetInstance().SaveActiveScenarioData(bRecreateInpFile: true,
                         rMinPressure: rMinPressure);
                     if (!bSaved)
                     {
@@ -245,7 +245,7 @@ namespace CyneTra.ModelModule
                 {
                     // Keeps the existing input file, and the run goes ahead whatever this returns.
                     AssetService.GetInstance()
-                        .SaveActiveScenarioData(isRegenerateInput: false, rMinPressure: -1);
+                        .SaveActiveScenarioData(bRecreateInpFile: false, rMinPressure: -1);
                 }
 
                 var outputPath = "";
@@ -343,7 +343,7 @@ namespace CyneTra.ModelModule
 
                     {
                         var modelFile = "";
-                        var assetDataPath = AssetService.GetInstance().GetAssetDataPath(createIfNotExist: true);
+                        var assetDataPath = AssetService.GetInstance().GetAssetDataPath(bAutoCreate: true);
                         if (string.IsNullOrEmpty(scenario) || scenario.ToUpper() == "BASE")
                         {
                             modelFile = assetDataPath + "\\Base.run";
@@ -365,7 +365,7 @@ namespace CyneTra.ModelModule
                         modelinfo!.WKid = sr;
                     }
                     AssetService.GetInstance()
-                        .SaveActiveScenarioData(isRegenerateInput: false, rMinPressure: -1);
+                        .SaveActiveScenarioData(bRecreateInpFile: false, rMinPressure: -1);
                     // A cancelled run still reaches this branch and still returns true; only the
                     // message differs.
                     if (!bSilenceRun)

@@ -9,28 +9,8 @@ using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
 using CyneTra.Editor;
 using CyneTra.Editor.SWMM;
-using CyneTra.Editor.SWMM.Start;
 using CyneTra.Editor.Water;
-using CyneTra.Editor.Water.Start;
-using CyneTra.ModelModule.CreatePipe;
-using CyneTra.ModelModule.DemandPatternCompute;
-using CyneTra.ModelModule.Driver;
-using CyneTra.ModelModule.FireflowReport;
-using CyneTra.ModelModule.Fit;
-using CyneTra.ModelModule.PipeBreakAnalysis;
-using CyneTra.ModelModule.RunModel;
-using CyneTra.ModelModule.ScenarioModule;
-using CyneTra.ModelModule.SimilarPipe;
-using CyneTra.ModelModule.SimpleControl;
-using CyneTra.ModelModule.SurgeAnalysis;
 using CyneTra.ModelModule.TemperatureModel;
-using CyneTra.ModelModule.TwoDModel;
-using CyneTra.ModelModule.ValvePrioritization;
-using CyneTra.ModelModule.WaterQuality;
-using CyneTra.ModelModule.WaterQualityReport;
-using CyneTra.ModelModule.WDNCalculation;
-using CyneTra.ModelModule.WDNLayerManagement;
-using CyneTra.ModelModule.WDNUtils;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Core;
@@ -47,7 +27,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Unity;
-using Translation;
 using Unity;
 
 namespace CyneTra.ModelModule
@@ -56,6 +35,15 @@ namespace CyneTra.ModelModule
     {
         private static bool m_bRunning = false;
         private IUnityContainer m_pContainer;
+
+        /// <summary>
+        /// Reports the shared flag read by other parts of the program. It is static, so it reflects
+        /// all module instances.
+        /// </summary>
+        public static Boolean IsModelRunning
+        {
+            get { return m_bRunning; }
+        }
         public void Initialize()
         {
         }

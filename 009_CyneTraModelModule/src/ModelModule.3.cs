@@ -9,12 +9,9 @@ using System.Windows;
 using Unity;
 using CyneTra.Core;
 using CyneTra.Core.Common;
-using CyneTra.Core.GIS;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
-using CyneTra.Core.TimeSeries;
 using CyneTra.Core.Water;
-using CyneTra.Core.GIS.Geodatabase;
 using CyneTra.Application;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Contracts;
@@ -23,7 +20,6 @@ using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Editing;
 using System.Net.Sockets;
-using System.Reflection.PortableExecutable;
 using CyneTra.AssetModule;
 
 namespace CyneTra.ModelModule

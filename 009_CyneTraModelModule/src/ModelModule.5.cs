@@ -7,6 +7,8 @@ using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
+using Pump = CyneTra.Core.Water.Pump;
+using Junction = CyneTra.Core.Water.Junction;
 using CyneTra.Core.Utl;
 using COMMON = CyneTra.Core.Common;
 using CyneTra.Core.SWMM;
@@ -14,7 +16,6 @@ using System.Windows.Forms;
 using System.IO;
 using CyneTra.AssetModule;
 using ArcGIS.Core.Geometry;
-using CyneTra.Core.Plant;
 
 namespace CyneTra.ModelModule
 {

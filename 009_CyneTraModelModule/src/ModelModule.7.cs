@@ -25,9 +25,7 @@ using OSGeo.GDAL;
 using OSGeo.OGR;
 using OSGeo.OSR;
 using CyneTra.AssetModule;
-using CyneTra.AssetModule.Layout;
 using CyneTra.Application;
-using CyneTra.Application.GeoProcess;
 using Newtonsoft.Json;
 using CyneTra.AssetModule.Surge;
 

@@ -1,9 +1,9 @@
 using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.XtraGrid.Views.Layout.ViewInfo;
-using CyneTra.AssetModule.Wizard;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
+using Junction = CyneTra.Core.Water.Junction;
 using CyneTra.Editor.SWMM;
 using CyneTra.ModelModule.SWMM;
 using Newtonsoft.Json;
@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using Triangle;
 using static System.Windows.Forms.LinkLabel;
 
 namespace CyneTra.ModelModule

@@ -2,6 +2,7 @@ using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Mapping;
+using Map = ArcGIS.Desktop.Mapping.Map;
 using CyneTra.Application;
 using CyneTra.AssetModule;
 using CyneTra.Core.Common;

@@ -16,7 +16,7 @@ internal sealed class RunOptionSection
 {
     public Func<WaterModelInfo, object> Get { get; }
     public IReadOnlyList<RunOptionField> Fields { get; }
-    public RunOptionSection(Func<WaterModelInfo, object> get, RunOptionField[] fields)
+    public RunOptionSection(Func<WaterModelInfo, object> get, params RunOptionField[] fields)
     { Get = get; Fields = Array.AsReadOnly(fields); }
 }
 

@@ -4,12 +4,14 @@ public enum TerrainBaselineStatus
 {
     NotApplicable,
     Missing,
+    Unavailable = Missing,
     Available
 }
 
 public enum TerrainCacheStatus
 {
     Valid,
+    ReusableCache = Valid,
     Missing,
     VersionMismatch,
     ElevationLayerChanged,

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ModelModule.Runtime;
 
 namespace CyneTra.ModelModule;
 

@@ -69,14 +69,23 @@ internal sealed class TwinBuilderInpSourceLease : ITwinBuilderInpSourceLease
         lock (_gate)
         {
             // A repeated call succeeds and reports that the lease was already released.
-            if (_released) return TwinBuilderInpSourceCleanupResult.Success(alreadyReleased: true);
+            if (_released) return TwinBuilderInpSourceCleanupResult.Success(alreadyClean: true);
             // The released flag is set only after Dispose succeeds, so a failed release can be
             // retried.
             try { _stream?.Dispose(); _stream = null; _released = true;
-                return TwinBuilderInpSourceCleanupResult.Success(alreadyReleased: false); }
+                return TwinBuilderInpSourceCleanupResult.Success(alreadyClean: false); }
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
             { return TwinBuilderInpSourceCleanupResult.Failure(
                 "The approved Twin Builder INP source lease could not be released; cleanup remains pending."); }
         }
     }
+}
+
+/// <summary>A held, immutable capture of the approved INP source that the execution plan reads.</summary>
+internal interface ITwinBuilderInpSourceLease
+{
+    string SourcePath { get; }
+    long LengthBytes { get; }
+    string Sha256 { get; }
+    TwinBuilderInpSourceCleanupResult Release();
 }

@@ -220,3 +220,22 @@ internal sealed class TwinBuilderTargetPrecondition
         return value.Trim();
     }
 }
+
+/// <summary>Where the approved target map stands: kept, not yet created (absent), being created or created.</summary>
+internal enum TwinBuilderTargetMapPhase
+{
+    NotCreated,
+    Absent = NotCreated,
+    Retained,
+    Creating,
+    Created
+}
+
+/// <summary>Where a target's mutation stands.</summary>
+internal enum TwinBuilderTargetMutationPhase
+{
+    NotStarted,
+    Active,
+    PlannedTransitionAccepted,
+    Completed
+}

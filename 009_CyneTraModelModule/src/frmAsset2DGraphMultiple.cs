@@ -8,7 +8,6 @@ using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
-using CyneTra.Core.WinCtrl;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework;
 using System.Windows.Input;
+using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
 using CyneTra.Core.Info;
 using CyneTra.AquaView.Contracts;
 

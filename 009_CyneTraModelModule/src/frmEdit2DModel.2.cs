@@ -1,10 +1,10 @@
+using System.Windows.Forms;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using CyneTra.AquaView.Contracts;
-using System.DirectoryServices;
 using Prism.Events;
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;
@@ -12,15 +12,11 @@ using CyneTra.AssetModule.Utl;
 using CyneTra.AssetModule;
 using ArcGIS.Core.Internal.CIM;
 using CyneTra.Application;
-using CyneTra.Application.ViewModel;
 using System.CodeDom;
-using CyneTra.AquaView.Contracts.CardGroup;
 using CyneTra.Editor.SWMM;
 using ArcGIS.Core.Data.Exceptions;
 using ArcGIS.Core.Internal.Geometry;
 using ArcGIS.Desktop.Core.FeatureClasses;
-using CyneTra.AquaView.Contracts.TwoDModel;
-using static ArcGIS.Desktop.Internal.Framework.SchemeAlgorithmTypes;
 
 namespace CyneTra.ModelModule;
 

@@ -20,7 +20,6 @@ using CyneTra.Core.Info;
 using CyneTra.AssetModule;
 using CyneTra.Core.Common;
 using CyneTra.Application;
-using CyneTra.Core.SWMMModel;
 using CyneTra.Core.SWMM;
 using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Editing.Events;
@@ -31,9 +30,7 @@ using ArcGIS.Desktop.Editing;
 using CyneTra.Core;
 using ArcGIS.Core.Data.DDL;
 using ArcGIS.Desktop.Internal.Catalog.Views;
-using CyneTra.Core.SWMM.Post;
 using static System.Resources.ResXFileRef;
-using CyneTra.Core.Model;
 
 namespace CyneTra.ModelModule
 {

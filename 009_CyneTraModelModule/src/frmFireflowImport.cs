@@ -10,11 +10,9 @@ using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 
-using CyneTra.Core.ETest;
 using CyneTra.Core.Water;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Info;
-using CyneTra.Core.Hydraulic;
 using CyneTra.Core.Common;
 using CyneTra.Application;
 using AssetModule = CyneTra.AssetModule.AssetModule;

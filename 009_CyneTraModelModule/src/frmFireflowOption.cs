@@ -23,7 +23,6 @@ using CyneTra.AssetModule;
 using System.Text.Json;
 using System.ComponentModel;
 using CyneTra.Editor;
-using CyneTra.Core.GIS;
 using WFW = System.Windows.Forms;
 namespace CyneTra.ModelModule
 {

@@ -2,9 +2,7 @@ using System;
 using System.Windows.Forms;
 using CyneTra.Application;
 using CyneTra.AssetModule;
-using CyneTra.Core.Core;
 using CyneTra.Core.Info;
-using CyneTra.Core.Layers;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 

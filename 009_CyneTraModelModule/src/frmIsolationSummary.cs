@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using CyneTra.Application;
 using CyneTra.AssetModule;
-using CyneTra.Core.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;

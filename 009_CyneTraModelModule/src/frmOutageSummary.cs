@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyneTra.Application;
-using CyneTra.Application.Common;
 using CyneTra.AssetModule;
 using CyneTra.Core;
 using CyneTra.Core.Common;

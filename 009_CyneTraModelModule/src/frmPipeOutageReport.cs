@@ -20,18 +20,12 @@ using ArcGIS.Desktop.Mapping.Events;
 using ArcGIS.Core.Geometry;
 using CyneTra.AssetModule.Report;
 using CyneTra.AssetModule;
-using CyneTra.AssetModule.Common;
-using CyneTra.AssetModule.Survey;
 using CyneTra.Core.Survey;
-using CyneTra.Core.Pipe;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
-using CyneTra.Core.Tank;
 using CyneTra.Core.Water;
 using CyneTra.Core.Utl;
-using CyneTra.Core.Wastewater;
 using CyneTra.Application;
-using CyneTra.Application.Util;
 using CyneTra.Core;
 
 

@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Mapping;
 using Newtonsoft.Json;
 using System.Security.AccessControl;
 
-using CyneTra.IO.Base;
 
 namespace CyneTra.ModelModule
 {

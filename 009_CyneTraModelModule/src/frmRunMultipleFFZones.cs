@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using CyneTra.Core.Geodatabase;
 using CyneTra.Core.Info;
 using CyneTra.Core.Water;
 using CyneTra.Application;

@@ -8,13 +8,10 @@ using System.Windows;
 using System.Windows.Forms;
 using CyneTra.Application;
 using CyneTra.AssetModule;
-using CyneTra.Core.Io;
 using CyneTra.Editor;
 using CyneTra.Core.Water;
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;
-using CyneTra.Core.Swmm;
-using CyneTra.Core.Swmm.Utilities;
 
 namespace CyneTra.ModelModule
 {
@@ -240,7 +237,7 @@ namespace CyneTra.ModelModule
                         }
                         else
                         {
-                            Task<bool> bResult = ModelModule.RunWaterModel(false, false, false, 0, true, ProgressStatusInfo: ModelService.GetInstance().ProgressStatusInfo);
+                            Task<bool> bResult = ModelModule.RunWaterModel(false, false, false, 0, true, pProgressStatusInfo: ModelService.GetInstance().ProgressStatusInfo);
                             while (!bResult.Wait(100))
                             {
                                 System.Windows.Forms.Application.DoEvents();
@@ -249,7 +246,7 @@ namespace CyneTra.ModelModule
                     }
                     else
                     {
-                        Task<bool> bResult = ModelModule.RunSWMMModel(0, true, ProgressStatusInfo: ModelService.GetInstance().ProgressStatusInfo);
+                        Task<bool> bResult = ModelModule.RunSWMMModel(0, true, pProgressStatusInfo: ModelService.GetInstance().ProgressStatusInfo);
                         while (!bResult.Wait(100))
                         {
                             System.Windows.Forms.Application.DoEvents();

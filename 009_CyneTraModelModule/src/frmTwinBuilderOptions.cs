@@ -1,6 +1,5 @@
 #region 
 
-using CyneTra.Core.Entities;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.AssetModule;

@@ -32,7 +32,6 @@ using CyneTra.AssetModule;
 using CyneTra.Application;
 using CyneTra.AssetModule.Utl;
 using CyneTra.Editor;
-using CyneTra.Core.Model.Utl;
 using System.Windows.Interop;
 using TelraTec.Model;
 

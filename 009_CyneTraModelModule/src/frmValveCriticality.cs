@@ -285,9 +285,7 @@ namespace CyneTra.ModelModule
                         m_pRegInfo,
                         m_pDataInfo?.BreakConsequenceOption ?? new CyneTra.Core.Water.OptionBreakConsequence(),
                         default,
-                        checkPreflight: false,
-                        assignCriticalityBandOnCompletion: false,
-                        throwIfCancellationRequested: () => CheckRunCancellation(worker, e),
+                        checkCancellation: () => CheckRunCancellation(worker, e),
                         reportProgress: (completed, total, message) =>
                             ReportRunProgress(worker, progress, completed, total, message))
                     .GetAwaiter().GetResult();

@@ -15,11 +15,9 @@ namespace CyneTra.ModelModule
     using CyneTra.AssetModule.Utl;
     using CyneTra.Core.Common;
     using CyneTra.Core.Info;
-    using CyneTra.Core.ModelData;
     using CyneTra.Core.Survey;
     using CyneTra.Core.Utl;
     using CyneTra.Core.Water;
-    using CyneTra.Core.Wks;
     using System;
     using System.Collections;
     using System.Collections.Generic;

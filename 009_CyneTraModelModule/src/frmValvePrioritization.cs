@@ -27,12 +27,9 @@ using Pipe = CyneTra.Core.Water.Pipe;
 using Map = CyneTra.Core.GraphTree.Map;
 
 using CyneTra.AquaView.Contracts;
-using CyneTra.Core.APIProService;
 using CyneTra.Core.Common;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.Info;
-using CyneTra.Core.SMDA;
-using CyneTra.Core.SMDA.Utl;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using CyneTra.Application;

@@ -24,7 +24,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
 using CyneTra.Application;
-using CyneTra.Core.Plugin.SWMM;
 using Map = ArcGIS.Desktop.Mapping.Map;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MouseButton = System.Windows.Input.MouseButton;

@@ -469,3 +469,34 @@ namespace CyneTra.ModelModule.SWMM
         }
     }
 }
+
+namespace CyneTra.ModelModule.SWMM
+{
+    /// <summary>What MDBWaterImport.ConvertToEpanetInp wrote: the counts per section and its warnings.</summary>
+    public sealed class MDBWaterImportResult
+    {
+        public MDBWaterImportResult(string mdbPath, string inpPath)
+        {
+            MdbPath = mdbPath;
+            InpPath = inpPath;
+        }
+
+        public string MdbPath { get; }
+        public string InpPath { get; }
+        public bool Completed { get; set; }
+        public int JunctionCount { get; set; }
+        public int ReservoirCount { get; set; }
+        public int TankCount { get; set; }
+        public int DemandCount { get; set; }
+        public int PipeCount { get; set; }
+        public int PumpCount { get; set; }
+        public int ValveCount { get; set; }
+        public int CvValveCount { get; set; }
+        public int RegulatorCount { get; set; }
+        public int PatternCount { get; set; }
+        public int PumpCurveCount { get; set; }
+        public int TankCurveCount { get; set; }
+        public int UnsupportedControlCount { get; set; }
+        public List<string> Warnings { get; } = new List<string>();
+    }
+}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using CyneTra.Editor;
 using CyneTra.Editor.SWMM;
+using StringHandling = CyneTra.Core.Utl.StringHandling;
 using CyneTra.AssetModule;
 using ArcGIS.Desktop.Core.Geoprocessing;
 

@@ -9,9 +9,7 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 
 using CyneTra.AssetModule;
-using CyneTra.AssetModule.Info;
 using CyneTra.Application;
-using CyneTra.Core.SwmmModel;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Info;
 

@@ -2,7 +2,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraTab;
 using CyneTra.AssetModule;
 using CyneTra.Core.Common;
-using CyneTra.Core.IO;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
 using CyneTra.Editor.SWMM;

@@ -9,7 +9,6 @@ using CyneTra.AssetModule;
 using CyneTra.Core.Common;
 using CyneTra.Core.GraphTree;
 using CyneTra.Core.Info;
-using CyneTra.Core.IO;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Utl;
 using Newtonsoft.Json;
