@@ -1,6 +1,9 @@
 using System;
 using System.Runtime.CompilerServices;
 
+[assembly: InternalsVisibleTo("AquaTwinAPI")]
+[assembly: InternalsVisibleTo("CyneTra.ArcGISProUI")]
+
 namespace CyveVel.Agent.Contracts;
 
 /// <summary>

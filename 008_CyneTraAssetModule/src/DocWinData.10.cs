@@ -18,6 +18,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 using Application = CyneTra.Application;
 
 namespace CyneTra.AssetModule

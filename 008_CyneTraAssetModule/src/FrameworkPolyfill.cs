@@ -31,4 +31,45 @@ internal static class FrameworkPolyfill
         /// <summary>Neither NaN nor infinite.</summary>
         public static bool IsFinite(float f) => !float.IsNaN(f) && !float.IsInfinity(f);
     }
+
+    extension(Enum)
+    {
+        /// <summary>Parses a name or number of the enum type; false, with a null result, when it is none.</summary>
+        public static bool TryParse(Type enumType, string value, out object result) => TryParse(enumType, value, false, out result);
+
+        /// <summary>Parses a name or number of the enum type; false, with a null result, when it is none.</summary>
+        public static bool TryParse(Type enumType, string value, bool ignoreCase, out object result)
+        {
+            result = null;
+            if (string.IsNullOrWhiteSpace(value)) return false;
+            try
+            {
+                result = Enum.Parse(enumType, value, ignoreCase);
+                return true;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
+        }
+    }
+
+    extension(System.Windows.Forms.FolderBrowserDialog dialog)
+    {
+        /// <summary>
+        /// Whether the description is the dialog's title. The .NET Framework dialog has no such
+        /// option and always shows the description inside the dialog, so the value is only kept.
+        /// </summary>
+        public bool UseDescriptionForTitle
+        {
+            get => UseDescriptionForTitleValues.TryGetValue(dialog, out var value) && (bool)value;
+            set { UseDescriptionForTitleValues.Remove(dialog); UseDescriptionForTitleValues.Add(dialog, value); }
+        }
+    }
+
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<System.Windows.Forms.FolderBrowserDialog, object> UseDescriptionForTitleValues = new();
 }

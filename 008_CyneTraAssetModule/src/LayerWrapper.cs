@@ -2548,14 +2548,14 @@ namespace CyneTra.AssetModule
         /// <param name="pFeatureLayer"></param>
         /// <param name="sIDField"></param>
         /// <returns></returns>
-        public static Task<List<(long SelId,string AssetId)>> GetAssetSelectionList(FeatureLayer pFeatureLayer, 
+        public static Task<List<(long ObjectID, string AssetID)>> GetAssetSelectionList(FeatureLayer pFeatureLayer, 
             string sIDField,bool bAllAssets=false)
         {
             return QueuedTask.Run(async () =>
             {
 
-                List<(long SelId, string AssetId)> selectionIDList = new 
-                    List<(long SelId, string AssetId)>();
+                List<(long ObjectID, string AssetID)> selectionIDList = new 
+                    List<(long ObjectID, string AssetID)>();
                 // Returns an empty list when the ID field is missing or nothing is selected. Rows
                 // with an empty ID are left out.
                 var nFldIndex = await FindFieldAsync(pFeatureLayer, sIDField);

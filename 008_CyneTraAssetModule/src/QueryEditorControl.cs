@@ -151,7 +151,7 @@ namespace CyneTra.AssetModule
             if (DesignMode || m_bAdvancedMessageFilterInstalled)
                 return;
 
-            Application.AddMessageFilter(this);
+            System.Windows.Forms.Application.AddMessageFilter(this);
             m_bAdvancedMessageFilterInstalled = true;
         }
 
@@ -161,7 +161,7 @@ namespace CyneTra.AssetModule
             if (!m_bAdvancedMessageFilterInstalled)
                 return;
 
-            Application.RemoveMessageFilter(this);
+            System.Windows.Forms.Application.RemoveMessageFilter(this);
             m_bAdvancedMessageFilterInstalled = false;
         }
 

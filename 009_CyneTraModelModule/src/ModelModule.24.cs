@@ -233,6 +233,33 @@ namespace CyneTra.ModelModule
             frm.ShowDialog();
         }
 
+        /// <summary>
+        /// The exchange tree's "Export to Geodatabase": the digital twin written into a file
+        /// geodatabase the user names, in the active map's spatial reference.
+        /// </summary>
+        public static async void LuanchExportCenter()
+        {
+            if (AssetService.GetInstance() == null) return;
+            AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
+            if (pRegInfo == null) return;
+
+            string sPath;
+            using (SaveFileDialog dlg = new SaveFileDialog { Title = "Export to Geodatabase", Filter = "File Geodatabase (*.gdb)|*.gdb" })
+            {
+                if (dlg.ShowDialog() != DialogResult.OK) return;
+                sPath = dlg.FileName;
+            }
+
+            SpatialReference pSpatialRef = MapView.Active?.Map?.SpatialReference;
+            if (!await GISTools.CreateExportGeodatabase(sPath, pSpatialRef, false, false, false, false, false, false, true))
+            {
+                ServiceModule.ShowMsg("Could not create the export geodatabase.", MessageCategory.Error);
+                return;
+            }
+            if (await GISTools.ExportToGeodatabase(sPath, false, false, false, false, false, false, true))
+                ServiceModule.ShowMsg("The digital twin has been exported to " + sPath, MessageCategory.Normal);
+        }
+
         public static void LuanchCalculateGeometry()
         {
             if (AssetService.GetInstance() == null) return;

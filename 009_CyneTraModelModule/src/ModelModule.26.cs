@@ -300,6 +300,7 @@ namespace CyneTra.ModelModule
                         case ModelCmdType.ImportMultipleScenario:
                             ImportMultipleScenarios();
                             break;
+                        case ModelCmdType.OpenExchangeCenter:
                         case ModelCmdType.LuanchExportCenter:
                             LuanchExportCenter();
                             break;

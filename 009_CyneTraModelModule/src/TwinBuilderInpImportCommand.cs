@@ -581,3 +581,15 @@ public sealed class TwinBuilderInpInputRequiredException : InvalidOperationExcep
 
     public string InputName { get; }
 }
+
+/// <summary>
+/// The notice shown when the INP import is refused for want of a licence: the refusal's own
+/// message, or a general one when it carries none.
+/// </summary>
+internal static class TwinBuilderInpCreateget
+{
+    internal static string GetLicenseExceptionMessage(System.ComponentModel.LicenseException exception) =>
+        string.IsNullOrWhiteSpace(exception?.Message)
+            ? "Twin Builder INP import requires an AquaTwin license."
+            : exception!.Message;
+}

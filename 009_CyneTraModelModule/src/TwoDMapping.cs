@@ -321,19 +321,19 @@ namespace CyneTra.ModelModule
                     // With a template symbol, each break takes the template with its fill colour
                     // replaced, so the mesh outline settings carry into every class. Cells at or
                     // below rMinDepth get no fill and show only their outline.
-                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(null, SimpleFillStyle.Null).MakeSymbolReference() : pDefaultSymRef.SetSymbolColor(null),
+                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(null, SimpleFillStyle.Null).MakeSymbolReference() : MappingTool.SetSymbolColor(pDefaultSymRef, null),
                     Label = "<= " + rMinDepth.ToString(),
                     UpperBound =  rMinDepth
                 },
                 new CIMClassBreak()
                 {
-                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.CreateRGBColor(173, 216, 230, 100), SimpleFillStyle.Solid).MakeSymbolReference() : pDefaultSymRef.SetSymbolColor(ColorFactory.Instance.CreateRGBColor(173, 216, 230, 100)),
+                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.CreateRGBColor(173, 216, 230, 100), SimpleFillStyle.Solid).MakeSymbolReference() : MappingTool.SetSymbolColor(pDefaultSymRef, ColorFactory.Instance.CreateRGBColor(173, 216, 230, 100)),
                     Label = "<= 1",
                     UpperBound = 1.00
                 },
                 new CIMClassBreak()
                 {
-                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.BlueRGB, SimpleFillStyle.Solid).MakeSymbolReference() : pDefaultSymRef.SetSymbolColor(ColorFactory.Instance.BlueRGB),
+                    Symbol = pDefaultSymRef == null ? SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.BlueRGB, SimpleFillStyle.Solid).MakeSymbolReference() : MappingTool.SetSymbolColor(pDefaultSymRef, ColorFactory.Instance.BlueRGB),
                     Label = "> 1",
                     UpperBound = 9999999.00
                 },

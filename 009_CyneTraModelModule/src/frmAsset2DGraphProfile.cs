@@ -277,6 +277,62 @@ namespace CyneTra.ModelModule
             GraphOptions();
         }
 
+        /// <summary>
+        /// Draws the profile of the current time step: the 2D water along the path (its head, or
+        /// its depth when values are relative), the ground when the options show it, and the 1D
+        /// conduits and manholes the path crosses when the options show 1D. The range given is
+        /// applied to the value axis; otherwise the axis fits the data.
+        /// </summary>
+        private void RefreshChart(bool bSetRange, double rMax, double rMin)
+        {
+            chart.Series.Clear();
+            if (m_pProfileData == null || m_pProfileData.MeshPoints == null || m_pProfileData.MeshPoints.Count < 1) return;
+
+            if (m_pGraphOptions?.ShowProfileGround == true && m_pProfileData.GroundPoints != null && m_pProfileData.GroundPoints.Count > 0)
+                AddProfileSeries("Ground", m_pProfileData.GroundPoints, "Elevation", System.Drawing.Color.SaddleBrown);
+
+            AddProfileSeries(m_bAbsoluteValue ? "2D Water Elevation" : "2D Water Depth", m_pProfileData.MeshPoints,
+                m_bAbsoluteValue ? "Head" : "Depth", System.Drawing.Color.Blue);
+
+            if (m_pGraphOptions?.ShowProfile1D == true && m_pProfileData.ConduitPoints != null && m_pProfileData.ConduitPoints.Count > 0)
+            {
+                AddProfileSeries("Conduit Bottom", m_pProfileData.ConduitPoints, "ConduitLowerElevation", System.Drawing.Color.Black);
+                AddProfileSeries("Conduit Top", m_pProfileData.ConduitPoints, "ConduitUpperElevation", System.Drawing.Color.Black);
+                AddProfileSeries("1D Water Elevation", m_pProfileData.ConduitPoints, "ConduitWaterElevation", System.Drawing.Color.DodgerBlue);
+                if (m_pProfileData.ManholePoints != null && m_pProfileData.ManholePoints.Count > 0)
+                {
+                    Series pManholes = AddProfileSeries("Manhole", m_pProfileData.ManholePoints, "WaterElevation", System.Drawing.Color.DarkGreen, ViewType.Point);
+                    pManholes.LabelsVisibility = DevExpress.Utils.DefaultBoolean.True;
+                    pManholes.Label.TextPattern = "{AssetId}";
+                }
+            }
+
+            XYDiagram pXYDiag = (XYDiagram)chart.Diagram;
+            if (pXYDiag == null) return;
+            pXYDiag.AxisX.Title.Visibility = DevExpress.Utils.DefaultBoolean.True;
+            pXYDiag.AxisX.Title.Text = "Distance (Map Units)";
+            pXYDiag.AxisY.Title.Visibility = DevExpress.Utils.DefaultBoolean.True;
+            pXYDiag.AxisY.Title.Text = m_bAbsoluteValue ? "Elevation" : "Depth";
+            pXYDiag.AxisY.WholeRange.AlwaysShowZeroLevel = chkShowZero.Checked;
+            if (bSetRange)
+                SetMaxMinRange(rMax, rMin);
+            else
+                pXYDiag.AxisY.WholeRange.Auto = true;
+        }
+
+        private Series AddProfileSeries(string sName, object pDataSource, string sValueMember, System.Drawing.Color pColor, ViewType nViewType = ViewType.Line)
+        {
+            Series pSeries = new Series(sName, nViewType);
+            pSeries.DataSource = pDataSource;
+            chart.Series.Add(pSeries);
+            pSeries.ArgumentScaleType = ScaleType.Numerical;
+            pSeries.ArgumentDataMember = "Distance";
+            pSeries.ValueScaleType = ScaleType.Numerical;
+            pSeries.ValueDataMembers.AddRange(new string[] { sValueMember });
+            pSeries.View.Color = pColor;
+            return pSeries;
+        }
+
         private void SetMaxMinRange(double rMax, double rMin)
         {
             XYDiagram pXYDiag = (XYDiagram)chart.Diagram;

@@ -364,7 +364,7 @@ namespace CyneTra.ModelModule {
                 nStatus = RuleActionStatus.Setting;
                 // A SETTING must be numeric or contain PID anywhere, e.g. "PID 0.1 0.1 0.0". Its
                 // text is stored as written and not parsed further.
-                if (!sValue.IsNumeric()) {
+                if (!StringHandling.IsNumeric(sValue)) {
                     if (sValue.ToUpper().IndexOf("PID") < 0) {
                         ServiceModule.ShowMsg("Line " + nLineIndex.ToString() + ": invalid setting '" + sValue + "'.", Core.Common.MessageCategory.Warning);
                         return null;

@@ -1,9 +1,7 @@
-using CyneTra.AssetModule.Frm;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Application;
 using CyneTra.ModelModule;
-using CyneTra.ModelModule.Frm;
 using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Editing;

@@ -3,7 +3,6 @@ using Prism.Unity;
 using System.Windows;
 using System.Windows.Threading;
 using ArcGIS.Desktop.Framework;
-using CyneTra.ModelModule.Frm;
 
 namespace CyneTra.ArcGISProUI
 {

@@ -9,7 +9,6 @@ using ArcGIS.Desktop.Layouts.Events;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Mapping.Events;
 using CyneTra.Application;
-using CyneTra.AssetModule.Frm;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using Newtonsoft.Json;

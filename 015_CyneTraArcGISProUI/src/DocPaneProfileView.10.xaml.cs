@@ -1,6 +1,5 @@
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ModelModule.Viewers;
 using Core = ArcGIS.Core;
 using Geom = ArcGIS.Core.Geometry;
 using Cal = ArcGIS.Desktop.Framework.Threading.Tasks;

@@ -1,6 +1,5 @@
 using CyneTra.Application;
 using CyneTra.AssetModule;
-using CyneTra.AssetModule.Properties;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Editor;

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
-using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.Capabilities.Configuration;
 using AquaTwinAPI.Domain.Model;
@@ -10,31 +9,16 @@ namespace AquaTwinAPI.Tests;
 
 /// <summary>
 /// preview_action and run_action as the action application port hands them to the gateway: the
-/// automation mode decides first, then the handler parses and the host runner prepares.
+/// handler parses and the host runner prepares.
 /// </summary>
 public class ActionGatewayTests
 {
     private const string ImportId = TwinBuilderInpImportActionHandler.CapabilityId;
 
     [Fact]
-    public void ReadOnlyModeDeniesActionsBeforeTheHandler()
-    {
-        var runner = new HostRunner();
-        var gateway = Gateway(AiAutomationMode.ReadOnly, runner);
-
-        var preview = gateway.Preview(new ActionPreviewRequest { CapabilityId = ImportId, Arguments = Json("""{"inpPath":"C:/models/net1.inp"}""") });
-        var run = gateway.Run(new ActionRunRequest { CapabilityId = ImportId, ConfirmationToken = "any", Arguments = Json("""{"inpPath":"C:/models/net1.inp"}""") });
-
-        Assert.Equal("notReady", preview.Outcome);
-        Assert.Contains("automationModeDenied", JsonSerializer.Serialize(preview.Payload));
-        Assert.Equal("notReady", run.Outcome);
-        Assert.Equal(0, runner.Previews);
-    }
-
-    [Fact]
     public void AllowedPreviewIssuesConfirmationTokenForTheHostPreparedImport()
     {
-        var runner = new HostRunner();
+        var runner = new AquaTwinTestHost.ImportRunner();
         var gateway = Gateway(AiAutomationMode.FullAccess, runner);
 
         var preview = gateway.Preview(new ActionPreviewRequest
@@ -60,7 +44,7 @@ public class ActionGatewayTests
     [InlineData("""{"inpPath":"a.inp","extra":1}""", "arguments.extra")]
     public void InvalidImportArgumentsNeverReachTheHost(string arguments, string path)
     {
-        var runner = new HostRunner();
+        var runner = new AquaTwinTestHost.ImportRunner();
         var gateway = Gateway(AiAutomationMode.FullAccess, runner);
 
         var preview = gateway.Preview(new ActionPreviewRequest { CapabilityId = ImportId, Arguments = Json(arguments) });
@@ -73,7 +57,7 @@ public class ActionGatewayTests
     [Fact]
     public void RunWithoutPreviewTokenIsRefused()
     {
-        var runner = new HostRunner();
+        var runner = new AquaTwinTestHost.ImportRunner();
         var gateway = Gateway(AiAutomationMode.FullAccess, runner);
 
         var run = gateway.Run(new ActionRunRequest { CapabilityId = ImportId, ConfirmationToken = "forged", Arguments = Json("""{"inpPath":"a.inp"}""") });
@@ -82,7 +66,7 @@ public class ActionGatewayTests
         Assert.Equal(0, runner.Runs);
     }
 
-    private static ActionGateway Gateway(AiAutomationMode mode, HostRunner runner)
+    private static ActionGateway Gateway(AiAutomationMode mode, AquaTwinTestHost.ImportRunner runner)
     {
         var access = AquaTwinTestHost.Access(mode);
         var catalog = new CapabilityCatalog(AquaTwinTestHost.Providers(), access);
@@ -90,38 +74,4 @@ public class ActionGatewayTests
     }
 
     private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement.Clone();
-
-    /// <summary>
-    /// The host's side of the import: it reports what it would import and counts the calls.
-    /// </summary>
-    private sealed class HostRunner : ITwinBuilderInpImportActionRunner
-    {
-        internal int Previews;
-        internal int Runs;
-        internal TwinBuilderInpImportActionRequest? LastRequest;
-
-        public ActionResult Preview(TwinBuilderInpImportActionRequest request)
-        {
-            Previews++;
-            LastRequest = request;
-            return ActionResult.Success(ImportId, "host", new TwinBuilderInpImportPreview
-            {
-                SourceDisplayPath = request.InpPath,
-                SpatialReferenceMode = request.SpatialReferenceMode,
-                SpatialReferenceWkid = request.SpatialReferenceWkid,
-                EffectivePolicy = request.ExistingTwinPolicy,
-                PreparedExecution = new object()
-            });
-        }
-
-        public ActionResult Run(TwinBuilderInpImportActionRequest request, TwinBuilderInpImportPreview preparedPreview, ExecutionStartAuthorization executionStart, ActionJobContext jobContext)
-        {
-            Runs++;
-            return ActionResult.NotReady(ImportId, "not used");
-        }
-
-        public ActionResult GetStatus(ActionStatusRequest request) => ActionResult.NotSupported(ImportId);
-
-        public ActionResult Cancel(ActionCancelRequest request) => ActionResult.NotSupported(ImportId);
-    }
 }

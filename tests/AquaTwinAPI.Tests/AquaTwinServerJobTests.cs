@@ -10,6 +10,8 @@ namespace AquaTwinAPI.Tests;
 /// </summary>
 public class AquaTwinServerJobTests
 {
+    private const string ImportId = "model.twinBuilder.inp.import";
+
     private static readonly HostProjectContextSnapshot SmallProject =
         HostProjectContextSnapshot.ProjectReady("Small network", "Base", "water");
 
@@ -58,6 +60,60 @@ public class AquaTwinServerJobTests
         Assert.Equal("notReady", opened.GetProperty("outcome").GetString());
         Assert.Equal("hostAdapterNotRegistered", opened.GetProperty("payload").GetProperty("reason").GetString());
         Assert.Equal("notSupported", state.GetProperty("outcome").GetString());
+    }
+
+    [Fact]
+    public async Task ReadDataAnswersFromTheOpenProject()
+    {
+        await using var host = await AquaTwinTestHost.StartAsync(AiAutomationMode.ReadOnly, SmallProject);
+
+        var read = await host.CallToolAsync("read_data", new { capabilityId = "model.twinSets.catalog.read", arguments = new { view = "types" } });
+
+        Assert.Equal("success", read.GetProperty("outcome").GetString());
+        Assert.Equal("Small network", read.GetProperty("payload").GetProperty("projectDisplayName").GetString());
+        Assert.Equal("Base", read.GetProperty("payload").GetProperty("activeScenario").GetString());
+    }
+
+    [Fact]
+    public async Task ReadOnlyModeDeniesPreviewAndRun()
+    {
+        var runner = new AquaTwinTestHost.ImportRunner();
+        await using var host = await AquaTwinTestHost.StartAsync(AiAutomationMode.ReadOnly, SmallProject, runner);
+        var arguments = new { inpPath = "net1.inp" };
+
+        var preview = await host.CallToolAsync("preview_action", new { capabilityId = ImportId, arguments });
+        var run = await host.CallToolAsync("run_action", new { capabilityId = ImportId, confirmationToken = "any", arguments });
+
+        Assert.Equal("notReady", preview.GetProperty("outcome").GetString());
+        Assert.Contains("automationModeDenied", preview.GetRawText());
+        Assert.Equal("notReady", run.GetProperty("outcome").GetString());
+        Assert.Equal(0, runner.Previews + runner.Runs);
+    }
+
+    [Fact]
+    public async Task AllowedPreviewThenRunReachesTheHost()
+    {
+        var runner = new AquaTwinTestHost.ImportRunner();
+        await using var host = await AquaTwinTestHost.StartAsync(AiAutomationMode.FullAccess, SmallProject, runner);
+        var arguments = new { inpPath = "net1.inp" };
+
+        var preview = await host.CallToolAsync("preview_action", new { capabilityId = ImportId, arguments });
+        var token = preview.GetProperty("payload").GetProperty("confirmationToken").GetString();
+        var run = await host.CallToolAsync("run_action", new { capabilityId = ImportId, confirmationToken = token, arguments });
+
+        Assert.Equal("success", preview.GetProperty("outcome").GetString());
+        Assert.Equal("success", run.GetProperty("outcome").GetString());
+        Assert.Equal(1, runner.Runs);
+    }
+
+    [Fact]
+    public async Task MalformedRequestGetsJsonRpcParseError()
+    {
+        await using var host = await AquaTwinTestHost.StartAsync(AiAutomationMode.ReadOnly, SmallProject);
+
+        var answer = await host.PostAsync("{\"jsonrpc\":\"2.0\",\"id\":7,\"method\":");
+
+        Assert.Equal(-32700, answer.GetProperty("error").GetProperty("code").GetInt32());
     }
 
     private static JsonElement Single(JsonElement discovery) =>

@@ -3,12 +3,15 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.AiAccess;
+using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.Capabilities.Configuration;
 using AquaTwinAPI.ApiSurface.HostInteraction;
 using AquaTwinAPI.Domain.AquaView;
 using AquaTwinAPI.Domain.MapDisplay;
+using AquaTwinAPI.ApiSurface.Read;
 using AquaTwinAPI.Domain.Model;
 using AquaTwinAPI.Domain.Water;
 using CyneTra.Mcp.Server;
@@ -60,7 +63,7 @@ internal sealed class AquaTwinTestHost : IAsyncDisposable
 
     internal static AccessOptions Access(AiAutomationMode mode) => new() { AutomationMode = mode, HostKind = HostKind };
 
-    internal static async Task<AquaTwinTestHost> StartAsync(AiAutomationMode mode, HostProjectContextSnapshot project)
+    internal static async Task<AquaTwinTestHost> StartAsync(AiAutomationMode mode, HostProjectContextSnapshot project, ITwinBuilderInpImportActionRunner? importRunner = null)
     {
         ServicePointManager.DefaultConnectionLimit = 100;
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -77,7 +80,9 @@ internal sealed class AquaTwinTestHost : IAsyncDisposable
         var ports = new AquaTwinApplicationPorts(
             new ProjectStatusApplicationPort(new ProjectContext(project), HostKind, "Test host", access),
             new CapabilityApplicationPort(catalog),
-            interactions: new InteractionApplicationPort(interactions, HostKind));
+            new ReadApplicationPort(new ReadGateway([new TwinSetsCatalogReadHandler(new TwinSetsCatalog(project))], HostKind), catalog, HostKind),
+            new ActionApplicationPort(new ActionGateway([new TwinBuilderInpImportActionHandler(importRunner ?? new ImportRunner())], catalog, new ActionJobRegistry(), access)),
+            new InteractionApplicationPort(interactions, HostKind));
         var server = new AquaTwinMcpHttpServer(ports, port);
         var started = await server.TryStartAsync();
         if (!started.IsSuccess)
@@ -162,6 +167,41 @@ internal sealed class AquaTwinTestHost : IAsyncDisposable
             Offset = options.Offset,
             Limit = options.Limit
         };
+    }
+
+    /// <summary>
+    /// The host's side of the .inp import: it reports what it would import, and its run answers
+    /// accepted; the calls are counted.
+    /// </summary>
+    internal sealed class ImportRunner : ITwinBuilderInpImportActionRunner
+    {
+        internal int Previews;
+        internal int Runs;
+        internal TwinBuilderInpImportActionRequest? LastRequest;
+
+        public ActionResult Preview(TwinBuilderInpImportActionRequest request)
+        {
+            Previews++;
+            LastRequest = request;
+            return ActionResult.Success(TwinBuilderInpImportActionHandler.CapabilityId, "host", new TwinBuilderInpImportPreview
+            {
+                SourceDisplayPath = request.InpPath,
+                SpatialReferenceMode = request.SpatialReferenceMode,
+                SpatialReferenceWkid = request.SpatialReferenceWkid,
+                EffectivePolicy = request.ExistingTwinPolicy,
+                PreparedExecution = new object()
+            });
+        }
+
+        public ActionResult Run(TwinBuilderInpImportActionRequest request, TwinBuilderInpImportPreview preparedPreview, ExecutionStartAuthorization executionStart, ActionJobContext jobContext)
+        {
+            Runs++;
+            return ActionResult.Success(TwinBuilderInpImportActionHandler.CapabilityId, "host", new { imported = preparedPreview.SourceDisplayPath });
+        }
+
+        public ActionResult GetStatus(ActionStatusRequest request) => ActionResult.NotSupported(TwinBuilderInpImportActionHandler.CapabilityId);
+
+        public ActionResult Cancel(ActionCancelRequest request) => ActionResult.NotSupported(TwinBuilderInpImportActionHandler.CapabilityId);
     }
 
     /// <summary>

@@ -27,6 +27,11 @@ namespace CyneTra.Core.Info
         public bool ToFix { get; set; } = false;
 
         public object SenderObject { get; set; } = null;
+        /// <summary>
+        /// Set when the work finished but with warnings, WarningSummary telling what they were.
+        /// </summary>
+        public bool CompletedWithWarning { get; set; } = false;
+        public string WarningSummary { get; set; }
 
 
         /// <summary>

@@ -144,6 +144,25 @@ namespace CyneTra.Core.Info
             return pIDs;
         }
 
+        /// <summary>
+        /// The water slots of AssetSelection by name, numbered as WaterAssetType numbers them.
+        /// </summary>
+        public static class enumLayerTypeID
+        {
+            public const int JUNCTION = (int)Common.WaterAssetType.JUNCTION;
+            public const int PUMP = (int)Common.WaterAssetType.PUMP;
+        }
+
+        /// <summary>
+        /// Add an asset to the given type's selection, starting the list when the slot is unset.
+        /// </summary>
+        public void AddAsset(int nAssetType, long nObjectID, string sAssetID)
+        {
+            if (m_pAssetSelection[nAssetType] == null)
+                m_pAssetSelection[nAssetType] = new List<(long, string)>();
+            m_pAssetSelection[nAssetType].Add((nObjectID, sAssetID));
+        }
+
         public bool SaveData(string sFile)
         {
             try

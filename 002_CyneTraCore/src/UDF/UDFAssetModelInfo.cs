@@ -34,10 +34,20 @@ public class UDFHydrant
     }
 }
 
-/// <summary>The project's flushing hydrants by ID; Dirty marks unsaved changes.</summary>
+/// <summary>A pipe's flushing group and the highest velocity allowed in it.</summary>
+public class UDFPipe
+{
+    public string AssetId { get; set; }
+    public string Group { get; set; }
+    public double MaxVel { get; set; }
+}
+
+/// <summary>The project's flushing hydrants by ID and pipe limits; Dirty marks unsaved changes.</summary>
 public class UDFAssetModelInfo
 {
     public Dictionary<string, UDFHydrant> Hydrants { get; set; } = new Dictionary<string, UDFHydrant>();
+
+    public List<UDFPipe> Pipes { get; set; } = new List<UDFPipe>();
 
     [JsonIgnore]
     public bool Dirty { get; set; }
@@ -45,5 +55,17 @@ public class UDFAssetModelInfo
     public List<UDFHydrant> GetHydrantList()
     {
         return Hydrants == null ? new List<UDFHydrant>() : Hydrants.Values.ToList();
+    }
+
+    /// <summary>The pipes by asset ID; a later entry for the same ID wins.</summary>
+    public Dictionary<string, UDFPipe> GetPipeDictionary()
+    {
+        var dict = new Dictionary<string, UDFPipe>();
+        if (Pipes == null) return dict;
+        foreach (var pipe in Pipes)
+        {
+            if (pipe?.AssetId != null) dict[pipe.AssetId] = pipe;
+        }
+        return dict;
     }
 }

@@ -39,3 +39,11 @@ public enum SequenceStatus
     Failed = 3,
     Error = Failed
 }
+
+/// <summary>Whether every flushing hydrant of a sequence has a catch basin near it.</summary>
+public enum CatchbasinAvailability
+{
+    NotChecked = 0,
+    Available = 1,
+    Unavailable = 2
+}

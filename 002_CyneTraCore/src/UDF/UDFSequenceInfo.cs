@@ -114,6 +114,15 @@ namespace CyneTra.Core.UDF
 
         public string Comments { get; set; }
 
+        [ReadOnly(true)]
+        public CatchbasinAvailability CatchBasin { get; set; } = CatchbasinAvailability.NotChecked;
+
+        /// <summary>
+        /// When the sequence was last updated from the field (ISO 8601 UTC text).
+        /// </summary>
+        [ReadOnly(true)]
+        public string FieldLastUpdate { get; set; }
+
         #endregion
         /// <summary>
         /// Grows an older, shorter table to 11 rows and labels rows 8 to 10 without units. Rows

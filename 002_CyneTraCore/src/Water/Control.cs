@@ -32,6 +32,9 @@ public class Control
     /// <summary>Seconds from the start (Timer) or after midnight (TimeOfDay).</summary>
     public int Time { get; set; }
 
+    /// <summary>The comment written on the line before the control's statement.</summary>
+    public string Comments { get; set; }
+
     [JsonIgnore]
     public string LinkDescription { get; set; }
 

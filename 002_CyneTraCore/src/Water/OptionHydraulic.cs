@@ -83,6 +83,10 @@ namespace CyneTra.Core.Water
         [Browsable(false)]
         public virtual Nullable<Single> GlobalRoughness { get; set; }
 
+        /// <summary>The relative convergence tolerance that the run options service reads and sets.</summary>
+        [Browsable(false)]
+        public virtual Single RelTolerance { get; set; }
+
 
         [Category("3: Demand")]
         [DisplayName("Demand Model")]

@@ -1,27 +1,26 @@
 #nullable disable
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace CyneTra.AssetModule
 {
     /// <summary>
-    /// Renames an item and edits its description. A name already in m_pExistingNames (other
-    /// than the item's own) is refused. The result is m_sNewName and m_sDescription.
+    /// Renames an item and edits its description (the name dialog of frmCreateNewName). A name
+    /// already in m_pExistingNames (other than the item's own) is refused. The result is
+    /// m_sNewName and m_sDescription.
     /// </summary>
-    public partial class frmChangeName : Form
+    public class frmChangeName : frmCreateNewName
     {
         string m_sOldName = "";
         string m_sItemLabel = "";
         public HashSet<string> m_pExistingNames = null;
         public string m_sNewName = "";
         public string m_sDescription = "";
-        public bool m_bOK = false;
 
         public frmChangeName()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
+            Text = "Rename";
         }
 
         public bool Init(string sOldName, string sDescription, string sItemLabel)
@@ -37,27 +36,21 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        private void okButton_Click(object sender, EventArgs e)
+        protected override bool Accept(string sName)
         {
-            string sName = (txtName.Text ?? "").Trim();
             if (string.IsNullOrEmpty(sName))
             {
                 MessageBox.Show("Please enter a name.", Text);
-                txtName.Focus();
-                return;
+                return false;
             }
             if (sName != m_sOldName && m_pExistingNames != null && m_pExistingNames.Contains(sName))
             {
                 MessageBox.Show(m_sItemLabel + " " + sName + " already exists.", Text);
-                txtName.Focus();
-                return;
+                return false;
             }
-
             m_sNewName = sName;
             m_sDescription = txtComment.Text;
-            m_bOK = true;
-            DialogResult = DialogResult.OK;
-            Close();
+            return true;
         }
     }
 }

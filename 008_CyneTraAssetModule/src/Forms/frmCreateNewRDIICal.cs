@@ -1,52 +1,26 @@
 #nullable disable
 using CyneTra.Core.Info;
-using System;
-using System.IO;
-using System.Windows.Forms;
 
 namespace CyneTra.AssetModule.RDII
 {
     /// <summary>
-    /// Asks for the name and description of a new or cloned RDII calibration, or of an RDII sensitivity run. Name and Comment are written to the AssetNameInfo on OK.
+    /// Asks for the name and description of a new or cloned RDII calibration, or of an RDII sensitivity run.
+    /// Name and Comment are written to the AssetNameInfo on OK (see frmCreateNewName).
     /// </summary>
-    public partial class frmCreateNewRDIICal : Form
+    public class frmCreateNewRDIICal : CyneTra.AssetModule.frmCreateNewName
     {
-        AssetNameInfo m_pNameInfo = null;
-        public bool m_bOK = false;
-
         public frmCreateNewRDIICal()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
+            Text = "New RDII Calibration";
         }
 
         public bool Init(AssetNameInfo pNameInfo, bool bSensitivity = false)
         {
-            if (pNameInfo == null)
+            if (!base.Init(pNameInfo))
                 return false;
-            m_pNameInfo = pNameInfo;
-            m_bOK = false;
-            txtName.Text = pNameInfo.Name ?? "";
-            txtComment.Text = pNameInfo.Comment ?? "";
             Text = bSensitivity ? "New RDII Sensitivity" : "New RDII Calibration";
             return true;
-        }
-
-        private void okButton_Click(object sender, EventArgs e)
-        {
-            string sName = (txtName.Text ?? "").Trim();
-            // The name names the saved file, so it must be a valid file name.
-            if (string.IsNullOrEmpty(sName) || sName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-            {
-                MessageBox.Show("Please enter a valid name.", Text);
-                txtName.Focus();
-                return;
-            }
-
-            m_pNameInfo.Name = sName;
-            m_pNameInfo.Comment = txtComment.Text;
-            m_bOK = true;
-            DialogResult = DialogResult.OK;
-            Close();
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using FieldInfo = CyneTra.Core.Info.FieldInfo;
 
 namespace CyneTra.AssetModule.Utl
 {

@@ -207,7 +207,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!System.IO.File.Exists(sFile)) return null;
 
             string sMsg = "";
-            DataTable patTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable patTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (patTable == null || patTable.Rows == null) return null;
 
             //  pattern id, Factor
@@ -215,7 +215,7 @@ namespace CyneTra.ModelModule.SWMM
             sFile = System.IO.Path.Combine(sPath, "PATNDATA.DBF");
             if (!System.IO.File.Exists(sFile)) return null;
 
-            DataTable ptnTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable ptnTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (ptnTable == null || ptnTable.Rows == null) return null;
 
             List<Pattern> patList = new List<Pattern>();
@@ -271,14 +271,14 @@ namespace CyneTra.ModelModule.SWMM
             if (!System.IO.File.Exists(sFile)) return null;
 
             string sMsg = "";
-            DataTable curvTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable curvTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (curvTable == null || curvTable.Rows == null) return null;
 
             // Read files
             sFile = System.IO.Path.Combine(sPath, "CUVDATA.DBF");
             if (!System.IO.File.Exists(sFile)) return null;
 
-            DataTable cDataTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable cDataTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (cDataTable == null || cDataTable.Rows == null) return null;
 
             List<Curve> curveList = new List<Curve>();
@@ -331,7 +331,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return null;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
 
             HashSet<string> aSet = new HashSet<string>();
             // Get junctions
@@ -361,7 +361,7 @@ namespace CyneTra.ModelModule.SWMM
             List<Core.SWMM.Junction> pJunctList = null;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
 
             // Get junctions
             if (pTable != null && pTable.Rows != null)
@@ -654,7 +654,7 @@ namespace CyneTra.ModelModule.SWMM
 
             // Get table
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable != null && pTable.Rows != null)
             {
                 int iR = pTable.Rows.Count;
@@ -685,7 +685,7 @@ namespace CyneTra.ModelModule.SWMM
             // Get table
             List<Core.SWMM.Storage> pStrgList = null;
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable != null && pTable.Rows != null)
             {
                 pStrgList = new List<Core.SWMM.Storage>();
@@ -743,7 +743,7 @@ namespace CyneTra.ModelModule.SWMM
             Dictionary<string, CyneTra.Core.Info.ElementInfo> pElmInfos = null;
             if (pInfoTable != null) pElmInfos = pInfoTable.ElmInfos;
 
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable != null && pTable.Rows != null)
             {
                 pCondList = new List<Core.SWMM.Conduit>();
@@ -775,7 +775,7 @@ namespace CyneTra.ModelModule.SWMM
                     bool bIsBoxPipe = false;
                     if (pElmInfos != null && pElmInfos.ContainsKey(sID) && pElmInfos[sID].ElmInfo != null)
                     {
-                        bIsBoxPipe = pElmInfos[sID].ElmInfo.ContainsKey("TYPE") && pElmInfos[sID].ElmInfo["TYPE"] == 1;
+                        bIsBoxPipe = pElmInfos[sID].ElmInfo.ContainsKey("TYPE") && StringHandling.DBObj2Int(pElmInfos[sID].ElmInfo["TYPE"]) == 1;
                     }
                     if (bIsBoxPipe)
                     {
@@ -800,7 +800,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return null;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null || pTable.Rows == null) return null;
 
             // Snapshot taken before the loop; curves added below are not in it.
@@ -906,7 +906,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
 
             if (pTable == null || pTable.Rows == null) return;
@@ -952,7 +952,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
             if (pTable == null || pTable.Rows == null) return;
 
@@ -1019,7 +1019,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
             if (pTable == null || pTable.Rows == null) return;
 
@@ -1061,7 +1061,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!System.IO.File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
             if (pTable == null || pTable.Rows == null) return;
 
@@ -1127,7 +1127,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
 
             // Create infotable 
@@ -1232,7 +1232,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
 
             // Create the infotable 
@@ -1291,7 +1291,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
 
             // Create the infotable 
@@ -1350,7 +1350,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
 
             // Create infotable 
@@ -1589,7 +1589,7 @@ namespace CyneTra.ModelModule.SWMM
             if (!System.IO.File.Exists(sFile)) return;
 
             string sMsg = "";
-            DataTable pTable = DBFUtl.ReadDbf(sFile, out sMsg);
+            DataTable pTable = DBFUtl.ReadDbf(sFile, ref sMsg);
             if (pTable == null) return;
             if (pTable.Rows == null || pTable.Rows.Count < 1) return;
 

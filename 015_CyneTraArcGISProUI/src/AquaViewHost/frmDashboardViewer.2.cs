@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Windows.Forms;
 using AquaTwinAPI;
-using AquaTwinAPI.Events;
 using CyneTra.AquaView.Contracts;
 using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.AquaView.WebHost;

@@ -2,12 +2,7 @@ using CyveVel.Agent.Contracts;
 using CyneTra.Mcp.Server;
 using System.Runtime.ExceptionServices;
 using AquaTwinAPI.ApiSurface.Capabilities.Configuration;
-using AquaTwinAPI.ApiSurface.Capabilities.Features.Assets;
-using AquaTwinAPI.ApiSurface.Capabilities.Profiles;
 using AquaTwinAPI.Domain.SecondaryData;
-using AquaTwinAPI.Integration;
-using AquaTwinAPI.Integration.Assets.Queries;
-using AquaTwinAPI.Integration.Geometry;
 
 namespace CyneTra.ArcGISProUI.Mcp;
 

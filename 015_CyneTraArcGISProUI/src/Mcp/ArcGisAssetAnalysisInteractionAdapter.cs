@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using AquaTwinAPI.ApiSurface.Arguments;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.HostInteraction;
-using AquaTwinAPI.Domain.ObjectData;
 using WinForms = System.Windows.Forms;
 
 namespace CyneTra.ArcGISProUI.Mcp

@@ -1,5 +1,4 @@
 using CyneTra.AssetModule;
-using CyneTra.AssetModule.Adapters;
 using System;
 using System.Threading;
 

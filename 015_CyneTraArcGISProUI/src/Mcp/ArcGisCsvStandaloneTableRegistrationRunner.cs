@@ -3,7 +3,6 @@ using ArcGIS.Desktop.Mapping;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.Domain.HostInteraction;
-using AquaTwinAPI.Domain.Workflows;
 using System.Windows;
 using System.Windows.Threading;
 using AquaTwinAPI.ApiSurface.Authorization;

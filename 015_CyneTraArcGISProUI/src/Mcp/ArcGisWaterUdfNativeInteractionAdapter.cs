@@ -12,7 +12,6 @@ using ArcGIS.Desktop.Framework;
 using AquaTwinAPI.ApiSurface.Arguments;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.HostInteraction;
-using AquaTwinAPI.APIConstants;
 using AquaTwinAPI.Domain.SecondaryData;
 using AquaTwinAPI.Domain.Water;
 using CyneTra.Application;

@@ -1,5 +1,4 @@
 using AquaTwinAPI.ApiSurface;
-using AquaTwinAPI.ApiSurface.Capabilities.Results;
 using CyveVel.Agent.Contracts;
 using System;
 using System.Threading;

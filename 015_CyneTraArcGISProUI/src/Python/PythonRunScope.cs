@@ -1,6 +1,5 @@
 namespace CyneTra.ArcGISProUI.Python;
 
-using CyneTra.AssetModule.Registries;
 
 /// <summary>
 /// Builds checks that a script run's project and model scope has not changed since the run started.

@@ -200,6 +200,11 @@ namespace DevExpress.XtraEditors.Filtering
         public string PropertyName => Node?.PropertyName;
         public ClauseType Operation => Node?.Operation ?? ClauseType.Equals;
     }
+}
+
+namespace DevExpress.XtraEditors
+{
+    using DevExpress.XtraEditors.Filtering;
 
     public class FilterChangedEventArgs : EventArgs
     {
@@ -211,11 +216,6 @@ namespace DevExpress.XtraEditors.Filtering
     public enum FilterChangedAction { RebuildWholeTree, AddNode, RemoveNode, FieldNameChange, OperationChange, ValueChanged, GroupTypeChanged, ClearAll }
 
     public delegate void FilterChangedEventHandler(object sender, FilterChangedEventArgs e);
-}
-
-namespace DevExpress.XtraEditors
-{
-    using DevExpress.XtraEditors.Filtering;
 
     /// <summary>A filter editor: the criteria are shown as text, and the user's text is read back as criteria.</summary>
     public class FilterControl : UserControl

@@ -449,6 +449,19 @@ namespace DevExpress.XtraCharts
     {
     }
 
+    public enum PieSeriesLabelPosition { Inside, Outside, TwoColumns, Radial, Tangent }
+
+    public class PieSeriesLabel : SeriesLabelBase
+    {
+        public new PieSeriesLabelPosition Position { get; set; }
+    }
+
+    /// <summary>Gives the text of an axis label for a value on the axis.</summary>
+    public interface IAxisLabelFormatter
+    {
+        string GetAxisLabelText(object axisValue);
+    }
+
     public abstract class SeriesViewBase
     {
         public Color Color { get; set; } = Color.Empty;
@@ -586,7 +599,7 @@ namespace DevExpress.XtraCharts
         private SeriesViewBase _view;
 
         public Series() : this("", ViewType.Line) { }
-        public Series(string name, ViewType viewType) { Name = name; _view = CreateView(viewType); Points = new SeriesPointCollection(); }
+        public Series(string name, ViewType viewType) { Name = name; _view = CreateView(viewType); Points = new SeriesPointCollection(); if (_view is PieSeriesView) Label = new PieSeriesLabel(); }
 
         public SeriesPointCollection Points { get; }
 

@@ -40,6 +40,7 @@ namespace DevExpress.XtraGrid
             return item;
         }
         public GridGroupSummaryItem Add(SummaryItemType summaryType, string fieldName, Columns.GridColumn showInColumn) => Add(summaryType, fieldName, showInColumn, "");
+        public GridGroupSummaryItem Add(SummaryItemType summaryType, string fieldName) => Add(summaryType, fieldName, null);
     }
 
     public class GridColumnSortInfo

@@ -86,7 +86,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                 true,
                 true,
                 string.Equals(group.Key.FieldName, "Flow", StringComparison.OrdinalIgnoreCase),
-                colorMode: string.Equals(group.Key.FieldName, "Status", StringComparison.OrdinalIgnoreCase) ? "categorical" : "continuous"))
+                ColorMode: string.Equals(group.Key.FieldName, "Status", StringComparison.OrdinalIgnoreCase) ? "categorical" : "continuous"))
             .ToArray();
         // The display name comes from the first asset in each group. Colouring is continuous only
         // when every member is "continuous", compared case-sensitively.
@@ -112,7 +112,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                 true,
                 true,
                 false,
-                colorMode: group.All(item => item.Attribute.SemanticKind == "continuous") ? "continuous" : "categorical"))
+                ColorMode: group.All(item => item.Attribute.SemanticKind == "continuous") ? "continuous" : "categorical"))
             .ToArray();
         // Only the first asset of each object type supplies output fields, so the other assets of
         // that type must share its list. If that first asset has a null list, the type contributes
@@ -145,7 +145,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                     true,
                     true,
                     string.Equals(group.Key.Name, "Flow", StringComparison.Ordinal),
-                    colorMode: string.Equals(group.Key.ValueKind, "boolean", StringComparison.Ordinal) ||
+                    ColorMode: string.Equals(group.Key.ValueKind, "boolean", StringComparison.Ordinal) ||
                                string.Equals(group.Key.ValueKind, "enum", StringComparison.Ordinal) ||
                                string.Equals(group.Key.ValueKind, "text", StringComparison.Ordinal)
                         ? "categorical"

@@ -4,6 +4,7 @@ using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.HostInteraction;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
+using CyneTra.AssetModule;
 
 namespace AquaTwinAPI.Domain.Water;
 

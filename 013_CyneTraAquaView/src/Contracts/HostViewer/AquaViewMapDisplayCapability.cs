@@ -21,7 +21,8 @@ public sealed record AquaViewMapDisplayFieldCapability(
     bool SupportsLabel,
     bool SupportsDirection,
     string? MissingReason = null,
-    string? SemanticKind = null);
+    string? SemanticKind = null,
+    string? ColorMode = null);
 
 /// <summary>
 /// Pairs a source fingerprint with its check time for detecting stale data.

@@ -192,7 +192,7 @@ namespace ArcGIS.Core.Data
 
         public long GetCount(QueryFilter? filter = null) => Rows(filter).Count;
 
-        public RowCursor Search(QueryFilter? filter = null, bool useRecyclingCursor = true) => new(Rows(filter).Select(Wrap).ToList());
+        public RowCursor Search(QueryFilter? filter = null, bool useRecyclingCursor = true) => new(Rows(filter).Select(Wrap).ToList(), Stored);
 
         public RowBuffer CreateRowBuffer() => new(Stored, null);
 
@@ -390,10 +390,12 @@ namespace ArcGIS.Core.Data
     public sealed class RowCursor : IDisposable
     {
         private readonly IReadOnlyList<Row> _rows;
+        private readonly StoredDataset _stored;
         private int _index = -1;
-        internal RowCursor(IReadOnlyList<Row> rows) => _rows = rows;
+        internal RowCursor(IReadOnlyList<Row> rows, StoredDataset stored) { _rows = rows; _stored = stored; }
         public Row Current => _index >= 0 && _index < _rows.Count ? _rows[_index] : null!;
         public bool MoveNext() => ++_index < _rows.Count;
+        public int FindField(string name) => _stored.Fields.FindIndex(field => field.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         public void Dispose() { }
     }
 
@@ -433,7 +435,7 @@ namespace ArcGIS.Core.Data
         public RowCursor Search(QueryFilter? filter = null, bool useRecyclingCursor = true)
         {
             var rows = Table.Rows(filter).Where(row => _ids.Contains((long)row[Table.Stored.ObjectIdField])).Select(Table.Wrap).ToList();
-            return new RowCursor(rows);
+            return new RowCursor(rows, Table.Stored);
         }
         public void Add(IEnumerable<long> ids) { foreach (var id in ids) if (!_ids.Contains(id)) _ids.Add(id); }
         public void Remove(IEnumerable<long> ids) => _ids.RemoveAll(ids.Contains);

@@ -48,6 +48,7 @@ public sealed class SpatialReference
     public bool IsUnknown => Wkid == 0 && Wkt.Length == 0;
     public LinearUnit Unit => LinearUnit.Meters;
     public bool IsEqual(SpatialReference? other) => other is not null && Wkid == other.Wkid && Wkt == other.Wkt;
+    public bool IsEqual(SpatialReference? other, bool forceCheck) => IsEqual(other);
     public static bool AreEqual(SpatialReference? first, SpatialReference? second, bool compareVerticalReference = false, bool compareTolerances = false) => first is null ? second is null : first.IsEqual(second);
     public string ToJson() => Wkid != 0 ? $"{{\"wkid\":{Wkid}}}" : JsonSerializer.Serialize(new { wkt = Wkt });
     public override string ToString() => Name;
