@@ -8,8 +8,6 @@ using Prism.Unity;
 using Unity;
 using Xunit;
 
-// The services are process-wide singletons (GetInstance), so the tests take turns.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CyneTra.Application.Tests;
 

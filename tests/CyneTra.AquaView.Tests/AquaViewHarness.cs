@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Text.Json;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CyneTra.AquaView.Tests;
 

@@ -8,7 +8,6 @@ using ArcGIS.Desktop.Mapping;
 using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CyneTra.ArcGISNative.Tests;
 
