@@ -160,7 +160,7 @@ public static class StringHandling
     }
 
     /// <summary>Reads a date and time in the given format, else in the usual formats; DateTime.MinValue when it can't.</summary>
-    public static DateTime ToDateTime(string sText, string sFormat = null)
+    public static DateTime ToDateTime(this string sText, string sFormat = null)
     {
         string s = sText?.Trim() ?? "";
         if (!string.IsNullOrEmpty(sFormat) && DateTime.TryParseExact(s, sFormat, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime d)) return d;

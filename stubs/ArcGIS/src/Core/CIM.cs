@@ -401,9 +401,9 @@ public class CIMRasterStretchColorizer : CIMRasterColorizer
     public CIMColorRamp? ColorRamp { get; set; }
     public RasterStretchType StretchType { get; set; }
     public bool Invert { get; set; }
-    public double[] GammaValue { get; set; } = Array.Empty<double>();
+    public double GammaValue { get; set; }
     public bool DisplayBackgroundValue { get; set; }
-    public double[] BackgroundValue { get; set; } = Array.Empty<double>();
+    public double BackgroundValue { get; set; }
     public CIMColor? BackgroundColor { get; set; }
 }
 
@@ -489,11 +489,9 @@ public class CIMGeoFeatureLayerBase : CIMBasicFeatureLayer
     public CIMLabelClass[] LabelClasses { get; set; } = Array.Empty<CIMLabelClass>();
 }
 public class CIMFeatureLayer : CIMGeoFeatureLayerBase { }
-public class CIMFeatureTable : CIMObject
+public class CIMFeatureTable : CIMDisplayTable
 {
-    public CIMDataConnection? DataConnection { get; set; }
     public string? DefinitionExpression { get; set; }
-    public string? DisplayField { get; set; }
 }
 public class CIMGroupLayer : CIMBaseLayer
 {

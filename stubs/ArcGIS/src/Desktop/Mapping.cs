@@ -255,6 +255,12 @@ namespace ArcGIS.Desktop.Mapping
         };
     }
 
+    /// <summary>A layer's definition query: the where clause that limits its rows.</summary>
+    public class DefinitionQuery
+    {
+        public string WhereClause { get; set; } = "";
+    }
+
     public class FeatureLayer : BasicFeatureLayer
     {
         internal FeatureLayer(Map map, CIMFeatureLayer definition) : base(map, definition) { }
@@ -264,7 +270,7 @@ namespace ArcGIS.Desktop.Mapping
         public void SetRenderer(CIMRenderer renderer) { Cim.Renderer = (CIMRenderer)CIMObject.Clone(renderer); Map.Changed(); }
         public bool CanSetRenderer(CIMRenderer renderer) => true;
         public SpatialReference? GetSpatialReference() => GetFeatureClass()?.GetDefinition().GetSpatialReference();
-        public string ActiveDefinitionQuery => DefinitionQuery;
+        public DefinitionQuery? ActiveDefinitionQuery => string.IsNullOrEmpty(DefinitionQuery) ? null : new DefinitionQuery { WhereClause = DefinitionQuery };
 
         /// <summary>Builds the CIM renderer a renderer definition describes, from the layer's rows where the definition classifies them.</summary>
         public CIMRenderer CreateRenderer(RendererDefinition definition) => definition.Create(this);
