@@ -1,6 +1,5 @@
 #nullable disable
 using CyneTra.Core.Info;
-using System;
 using System.Windows.Forms;
 
 namespace CyneTra.AssetModule
@@ -9,14 +8,14 @@ namespace CyneTra.AssetModule
     /// Asks for the name and comment under which a graph is saved. They are written to the
     /// GraphInfo given to Init on OK; the caller stores the graph, replacing one of the same name.
     /// </summary>
-    public partial class frmCreateSavedGraph : Form
+    public class frmCreateSavedGraph : frmCreateNewName
     {
         GraphInfo m_pGraphInfo = null;
-        public bool m_bOK = false;
 
         public frmCreateSavedGraph()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
+            Text = "Save Graph";
         }
 
         public bool Init(GraphInfo pGraphInfo)
@@ -30,21 +29,17 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        private void okButton_Click(object sender, EventArgs e)
+        protected override bool Accept(string sName)
         {
-            string sName = (txtName.Text ?? "").Trim();
             if (string.IsNullOrEmpty(sName))
             {
                 MessageBox.Show("Please enter a name for the graph.", Text);
-                txtName.Focus();
-                return;
+                return false;
             }
 
             m_pGraphInfo.Name = sName;
             m_pGraphInfo.Comment = txtComment.Text;
-            m_bOK = true;
-            DialogResult = DialogResult.OK;
-            Close();
+            return true;
         }
     }
 }

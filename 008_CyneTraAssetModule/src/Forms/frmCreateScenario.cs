@@ -1,6 +1,5 @@
 #nullable disable
 using CyneTra.Core.Info;
-using System;
 using System.Windows.Forms;
 
 namespace CyneTra.AssetModule
@@ -10,14 +9,13 @@ namespace CyneTra.AssetModule
     /// They are written to the ScenarioInfo on OK; the caller checks the name against the
     /// existing scenarios.
     /// </summary>
-    public partial class frmCreateScenario : Form
+    public class frmCreateScenario : frmCreateNewName
     {
         ScenarioInfo m_pScenario = null;
-        public bool m_bOK = false;
 
         public frmCreateScenario()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
         }
 
         public bool Init(ScenarioInfo pScenario, string sCopyFrom)
@@ -32,21 +30,17 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        private void okButton_Click(object sender, EventArgs e)
+        protected override bool Accept(string sName)
         {
-            string sName = (txtName.Text ?? "").Trim();
             if (string.IsNullOrEmpty(sName))
             {
                 MessageBox.Show("Please enter a scenario name.", Text);
-                txtName.Focus();
-                return;
+                return false;
             }
 
             m_pScenario.Name = sName;
             m_pScenario.Comment = txtComment.Text;
-            m_bOK = true;
-            DialogResult = DialogResult.OK;
-            Close();
+            return true;
         }
     }
 }

@@ -1,6 +1,5 @@
 #nullable disable
 using CyneTra.Core.Info;
-using System;
 using System.IO;
 using System.Windows.Forms;
 
@@ -10,14 +9,14 @@ namespace CyneTra.AssetModule
     /// Asks for the name and comment under which the current map selection is saved. The name
     /// becomes the saved selection's file name; the caller replaces a selection of that name.
     /// </summary>
-    public partial class frmCreateSelection : Form
+    public class frmCreateSelection : frmCreateNewName
     {
         SelectionInfo m_pSelection = null;
-        public bool m_bOK = false;
 
         public frmCreateSelection()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
+            Text = "Save Selection";
         }
 
         public bool Init(SelectionInfo pSelection)
@@ -31,21 +30,17 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        private void okButton_Click(object sender, EventArgs e)
+        protected override bool Accept(string sName)
         {
-            string sName = (txtName.Text ?? "").Trim();
             if (string.IsNullOrEmpty(sName) || sName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 MessageBox.Show("Please enter a valid name.", Text);
-                txtName.Focus();
-                return;
+                return false;
             }
 
             m_pSelection.Name = sName;
             m_pSelection.Comment = txtComment.Text;
-            m_bOK = true;
-            DialogResult = DialogResult.OK;
-            Close();
+            return true;
         }
     }
 }

@@ -1,20 +1,18 @@
 #nullable disable
-using System;
-using System.Windows.Forms;
-
 namespace CyneTra.AssetModule
 {
     /// <summary>
     /// Edits a free-text note. m_bSave tells whether the user saved; the text is m_sNote.
     /// </summary>
-    public partial class frmNote : Form
+    public class frmNote : frmCreateNewName
     {
         public string m_sNote = "";
         public bool m_bSave = false;
 
         public frmNote()
         {
-            InitializeComponent();
+            m_bAnalysisName = false;
+            Text = "Note";
             label1.Visible = false;
             txtName.Visible = false;
             label2.Text = "Note:";
@@ -29,12 +27,11 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        private void okButton_Click(object sender, EventArgs e)
+        protected override bool Accept(string sName)
         {
             m_sNote = txtComment.Text;
             m_bSave = true;
-            DialogResult = DialogResult.OK;
-            Close();
+            return true;
         }
     }
 }
