@@ -24,6 +24,11 @@ internal static class BclPolyfills
         public static DateTime UnixEpoch => new(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
     }
 
+    extension(Task task)
+    {
+        public bool IsCompletedSuccessfully => task.Status == TaskStatus.RanToCompletion;
+    }
+
     extension(Environment)
     {
         /// <summary>Milliseconds on the monotonic high-resolution clock.</summary>
@@ -80,5 +85,15 @@ internal static class BclPolyfills
 
             return builder.Append(text, start, text.Length - start).ToString();
         }
+    }
+}
+
+// A second class: two static extension properties of one name would clash in one class.
+[Microsoft.CodeAnalysis.Embedded]
+internal static class BclDateTimeOffsetPolyfills
+{
+    extension(DateTimeOffset)
+    {
+        public static DateTimeOffset UnixEpoch => new(1970, 1, 1, 0, 0, 0, TimeSpan.Zero);
     }
 }

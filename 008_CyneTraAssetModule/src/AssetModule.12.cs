@@ -228,7 +228,7 @@ namespace CyneTra.AssetModule
             }
 
             frmCreateProgressStatus statusForm = frmCreateProgressStatus.GetInstance();
-            StatusInfo pStatusInfo = statusForm?.StatusInfo;
+            ProgressStatusInfo pStatusInfo = statusForm?.StatusInfo;
             if (!ReportProgress("Fetching asset list...", false)) return null;
             List<string> assetList = await GetAssetListAsync(assetlayer, nAssetIDField, "", true, false);            
             if (assetList.Count < 1)

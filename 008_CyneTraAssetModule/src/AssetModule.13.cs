@@ -493,7 +493,7 @@ namespace CyneTra.AssetModule
         public static async Task<List<RehabAssetInfo>> GetRehabAssetInfoList(FeatureLayer assetlayer, int nAssetIDField, string sQuery="", bool bPopulateGeometry = false, bool bForceSelection = false)
         {
             List<RehabAssetInfo> pList = new List<RehabAssetInfo>();
-            RegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
+            AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
             if (pRegInfo == null) return pList;
 
             int nAssetType = pRegInfo.GetActiveAssetType();
@@ -534,17 +534,17 @@ namespace CyneTra.AssetModule
 
                         pInfo = new RehabAssetInfo();
                         
-                        if (nAssetIDField > -1) pInfo.AssetId =sID;
+                        if (nAssetIDField > -1) pInfo.AssetID =sID;
                         
-                        if (nAssetType == 0) pInfo.PipeLength = pRow.find_field_value_as_double("PipeLength",0);
-                        else pInfo.PipeLength = pRow.find_field_value_as_double("Diameter",0);
+                        if (nAssetType == 0) pInfo.Length = pRow.find_field_value_as_double("PipeLength",0);
+                        else pInfo.Length = pRow.find_field_value_as_double("Diameter",0);
                         
                         // Node asset types take only a manhole type. Other types take size,
                         // material and diameter.
                         if (!bIsNode)
                         {
                             pInfo.PipeSize = StringHandling.DBObj2Str((string)pRow.find_field_value("PIPESIZE", "0"));
-                            pInfo.PipeMetrial = StringHandling.DBObj2Str((string)pRow.find_field_value("PIPEMATERIAL", "0"));
+                            pInfo.Material = StringHandling.DBObj2Str((string)pRow.find_field_value("PIPEMATERIAL", "0"));
                             
                             pInfo.Diameter = pRow.find_field_value_as_double("Diameter",0);
                         }
@@ -556,12 +556,14 @@ namespace CyneTra.AssetModule
                         
                         if (bPopulateGeometry)
                         {
-                            pInfo.Geometry = new CyneTra.Core.Geo.Feature();
-                            int nGeomFld = assetlayer.FindField(CyneTra.Core.Utl.Constants.Field_ShapeArea);
-                            Geometry pFullGeom = pRow[nGeomFld] as Geometry;
-                            if (pFullGeom != null)
+                            Geometry pFullGeom = (pRow as Feature)?.GetShape();
+                            if (pFullGeom is Multipart pPart)
                             {
-                                pInfo.Geometry = pFullGeom;
+                                pInfo.Points = pPart.Points.ToList();
+                            }
+                            else if (pFullGeom is MapPoint pPoint)
+                            {
+                                pInfo.Points = new List<MapPoint> { pPoint };
                             }
                         }
                         

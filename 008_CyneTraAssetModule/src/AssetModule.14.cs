@@ -802,8 +802,8 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Fill external-file rehabilitation decision traces by reading only selected candidate/query fields.
-        /// This avoids sending candidate-only records back through QueryRecoard after Rehab has selected the rule.
+        /// Fill external-layer rehabilitation decision traces by reading the query field of the
+        /// selected assets from the external feature layer.
         /// </summary>
         static async Task<Dictionary<string, RehabDecisionTrace>> GetExternalLayerDecisionTraces(
             ProcessInfo process, List<RehabAssetInfo> pAssetInfoList)
@@ -826,68 +826,17 @@ namespace CyneTra.AssetModule
                 return pTraceDict;
             }
 
-            // The class-level nAssetType picks the dataset, and every type other than manhole is
-            // read as pipe records.
-            int nAssetTypeArg = (int)(nAssetType == (int)AssetType.Manhole ? AssetType.Manhole : AssetType.Pipe);
-            await QueuedTask.Run(() =>
-            {
-                if (nAssetType == (int)AssetType.Manhole)
-                {
-                    Dataset pDataset = Data.Provider.GSS.Sewer.ManholeDataset.GetInstance();
-                    SimpleDataSource pSource = pDataset?.Source as SimpleDataSource;
-                    var pRecords = pSource == null
-                        ? new List<IManholeRecord>()
-                        : pSource.LoadOnly(nAssetTypeArg, bReadOnly: true)
-                            .Cast<IManholeRecord>()
-                            .ToList();
-                    int nIDField = FieldHelper.MatchManholeIdField(pSource, pRecords);
-
-                    foreach (var pRecord in pRecords)
-                    {
-                        string sID = ToSafeString(pRecord.GetFieldValueSafe(nIDField));
-                        if (string.IsNullOrWhiteSpace(sID) || !pTraceDict.ContainsKey(sID)) continue;
-
-                        var pTrace = pTraceDict[sID];
-                        // The query field is read by its stored index FieldIndex1, not by name.
-                        // Every record with a selected ID is applied, not only the first.
-                        object value = pRecord.GetFieldValueSafe(pQueryInfo.FieldIndex1);
-                        PopulateQueryDecisionTraceFromValue(pTrace, value, pQueryInfo);
-                    }
-
-                    pDataset.Close();
-                }
-                else
-                {
-                    Dataset pDataset = Data.Provider.GSS.Sewer.PipeDataset.GetInstance();
-                    SimpleDataSource pSource = pDataset?.Source as SimpleDataSource;
-                    var pRecords = pSource == null
-                        ? new List<IPipeRecord>()
-                        : pSource.LoadOnly(nAssetTypeArg, bReadOnly: true)
-                            .Cast<IPipeRecord>()
-                            .ToList();
-                    int nIDField = FieldHelper.MatchPipeIdField(pSource, pRecords);
-
-                    foreach (var pRecord in pRecords)
-                    {
-                        string sID = ToSafeString(pRecord.GetFieldValueSafe(nIDField));
-                        if (string.IsNullOrWhiteSpace(sID) || !pTraceDict.ContainsKey(sID)) continue;
-
-                        var pTrace = pTraceDict[sID];
-                        object value = pRecord.GetFieldValueSafe(pQueryInfo.FieldIndex1);
-                        PopulateQueryDecisionTraceFromValue(pTrace, value, pQueryInfo);
-                    }
-
-                    pDataset.Close();
-                }
-            }
-            );
-
-            return pTraceDict;
+            // The external layer is the map's feature layer named by the query (group layers
+            // included), its assets keyed by the query's ID field.
+            FeatureLayer extlayer = MapView.Active?.Map?.FindLayers(pQueryInfo.LayerName ?? "", true).OfType<FeatureLayer>().FirstOrDefault();
+            if (extlayer == null || string.IsNullOrEmpty(pQueryInfo.IDField)) return pTraceDict;
+            int nIDFld = await LayerWrapper.FindFieldAsync(extlayer, pQueryInfo.IDField);
+            return await GetFeatureLayerDecisionTraces(process, extlayer, nIDFld, pAssetInfoList);
         }
 
         /// <summary>
-        /// Fill external-table rehabilitation decision traces by reading only selected candidate/query fields.
-        /// This preserves the original external table behavior while capturing copy-paste query evidence.
+        /// Fill external-table rehabilitation decision traces by reading the query field of the
+        /// selected assets from the external standalone table.
         /// </summary>
         static async Task<Dictionary<string, RehabDecisionTrace>> GetExternalTableDecisionTraces(
             ProcessInfo process, List<RehabAssetInfo> pAssetInfoList)
@@ -898,77 +847,12 @@ namespace CyneTra.AssetModule
             QueryInfo pQueryInfo = process.QueryInfo;
             if (string.IsNullOrWhiteSpace(pQueryInfo.Field1)) return pTraceDict;
 
-            int nAssetTypeArg = (int)(nAssetType == (int)AssetType.Manhole ? AssetType.Manhole : AssetType.Pipe);
-            await QueuedTask.Run(async () =>
-            {
-                if (nAssetType == (int)AssetType.Manhole)
-                {
-                    var pTestRows = await GetManholeTestRows();
-                    if (pTestRows == null) return;
-
-                    HashSet<string> pReplacedAssets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                    while (pTestRows.MoveNext())
-                    {
-                        ManholeTestRow current = pTestRows.Current;
-                        if (current == null) continue;
-                        // A Replace query looks only at rows whose Action_pipeService carries the
-                        // replace marker; every other query looks only at rows without it.
-                        bool isReplace = CyneTra.Data.Manager.EditingCore.TestService.IsReplaceMarker(current.Action_pipeService);
-                        if (pQueryInfo.DetailTableType == DetailTableType.Replace && !isReplace) continue;
-                        if (pQueryInfo.DetailTableType != DetailTableType.Replace && isReplace) continue;
-                        string sID = current.AssetID;
-                        if (string.IsNullOrWhiteSpace(sID) || !pTraceDict.ContainsKey(sID)) continue;
-
-                        var pTrace = pTraceDict[sID];
-                        // For Replace, only the first marked row per asset is used, and the value
-                        // recorded is the asset ID itself rather than a field value. Other detail
-                        // types apply the field at FieldIndex1 from every matching row.
-                        if (pQueryInfo.DetailTableType == DetailTableType.Replace)
-                        {
-                            if (pReplacedAssets.Contains(sID)) continue;
-                            pReplacedAssets.Add(sID);
-                        }
-                        object value = pQueryInfo.DetailTableType == DetailTableType.Replace
-                            ? sID
-                            : current.GetInspectionFieldValueAtIndex(pQueryInfo.FieldIndex1);
-                        PopulateQueryDecisionTraceFromValue(pTrace, value, pQueryInfo);
-                    }
-
-                    pTestRows.Close();
-                }
-                else
-                {
-                    var pTestRows = await GetPipeTestRows();
-                    if (pTestRows == null) return;
-
-                    HashSet<string> pReplacedAssets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                    while (pTestRows.MoveNext())
-                    {
-                        PipeTestRow current = pTestRows.Current;
-                        if (current == null) continue;
-                        bool isReplace = CyneTra.Data.Manager.EditingCore.TestService.IsReplaceMarker(current.Action_pipeService);
-                        if (pQueryInfo.DetailTableType == DetailTableType.Replace && !isReplace) continue;
-                        if (pQueryInfo.DetailTableType != DetailTableType.Replace && isReplace) continue;
-                        string sID = current.AssetID;
-                        if (string.IsNullOrWhiteSpace(sID) || !pTraceDict.ContainsKey(sID)) continue;
-
-                        var pTrace = pTraceDict[sID];
-                        if (pQueryInfo.DetailTableType == DetailTableType.Replace)
-                        {
-                            if (pReplacedAssets.Contains(sID)) continue;
-                            pReplacedAssets.Add(sID);
-                        }
-                        object value = pQueryInfo.DetailTableType == DetailTableType.Replace
-                            ? sID
-                            : current.GetInspectionFieldValueAtIndex(pQueryInfo.FieldIndex1);
-                        PopulateQueryDecisionTraceFromValue(pTrace, value, pQueryInfo);
-                    }
-
-                    pTestRows.Close();
-                }
-            });
-
-            return pTraceDict;
+            // The external table is the map's standalone table named by the query, its assets keyed
+            // by the query's ID field.
+            StandaloneTable table = MapView.Active?.Map?.FindStandaloneTables(pQueryInfo.LayerName ?? "").FirstOrDefault();
+            if (table == null || string.IsNullOrEmpty(pQueryInfo.IDField)) return pTraceDict;
+            int nIDFld = await LayerWrapper.FindFieldAsync(table, pQueryInfo.IDField);
+            return await GetStandaloneTableDecisionTraces(process, table, nIDFld, pAssetInfoList);
         }
 
         /// <summary>

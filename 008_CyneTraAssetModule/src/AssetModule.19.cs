@@ -694,7 +694,7 @@ namespace CyneTra.AssetModule
         /// resolved through their output section.
         /// </summary>
         public static List<Dictionary<string, float>> ReadOutputTSData(string sScenario,
-            int nAssetType, string sID, float rLength, float rElevation,
+            int nAssetType, string sID, float rLength = 0, float rElevation = 0,
             bool bReadMultiTrace = false, double rMaxDepth = 0, int nFlowPrecision = 2, int nOutputPrecision = 2)
         {
             string outPath = AssetService.GetInstance().GetModelOutputPath(sScenario, "", true);

@@ -72,6 +72,41 @@ namespace CyneTra.AssetModule
             frmAssetPFI frm = new frmAssetPFI();
             frm.ShowDialog();
         }
+        /// <summary>
+        /// Shows the anomaly detection output (anomaly_detection_modelresult.json) as a table.
+        /// A missing output is reported by AssetService and nothing opens.
+        /// </summary>
+        public static void LaunchAnomalyDetectionReport()
+        {
+            var pResults = AssetService.GetInstance().GetAnomalyDetectionResult();
+            if (pResults == null)
+                return;
+
+            var frm = new Report.frmGraphDataReport();
+            if (frm.Init("Report - Anomaly Detection", pResults))
+                frm.ShowDialog();
+        }
+
+        /// <summary>
+        /// Shows the timeseries forecast output (timeseries_forecast_modelresult.json), one row
+        /// per forecast step.
+        /// </summary>
+        public static void LaunchTSForecastReport()
+        {
+            List<float> pValues = AssetService.GetInstance().GetTSForecastResult();
+            if (pValues == null)
+                return;
+
+            var pTable = new System.Data.DataTable();
+            pTable.Columns.Add("Step", typeof(int));
+            pTable.Columns.Add("Forecast", typeof(float));
+            for (int i = 0; i < pValues.Count; i++)
+                pTable.Rows.Add(i + 1, pValues[i]);
+
+            var frm = new Report.frmGraphDataReport();
+            if (frm.Init("Report - Timeseries Forecast", pTable))
+                frm.ShowDialog();
+        }
         public static void CalulatePFI(MLAppType nAppType)
         {
             LaunchCommandLineApp(nAppType, "PFI");

@@ -343,7 +343,7 @@ namespace CyneTra.AssetModule
             {
                 int nAssetType = -1;
                 if (pRegInfo.IsWater())
-                    nAssetType = bIsPipe ? (int)Water.LID.WaterAssetType.Pipe : (int)Water.LID.WaterAssetType.Junction;
+                    nAssetType = bIsPipe ? (int)WaterAssetType.Pipe : (int)WaterAssetType.Junction;
                 else
                     nAssetType = bIsPipe ? (int)SewerAssetType.Conduit : (int)SewerAssetType.Inlet;
                 string sIDField = pRegInfo.GetAssetIDField(nAssetType);
@@ -613,8 +613,8 @@ namespace CyneTra.AssetModule
             if (pHydrantSet.Count < 1 && pPressureSet.Count < 1)
                 return;
 
-            string sAssetLayer = pRegInfo.GetLayerName((int)Water.LID.WaterAssetType.Junction);
-            string sField = pRegInfo.LayerMappingInfo((int)Water.LID.WaterAssetType.Junction).IDField;
+            string sAssetLayer = pRegInfo.GetLayerName((int)WaterAssetType.Junction);
+            string sField = pRegInfo.LayerMappingInfo((int)WaterAssetType.Junction).IDField;
             if (string.IsNullOrEmpty(sAssetLayer))
             {
                 ServiceModule.ShowMsg("Junction layer is empty.", MessageCategory.Error);
@@ -683,7 +683,7 @@ namespace CyneTra.AssetModule
                         continue;
 
                     // Bounds come from the model junction coordinates, not from the feature shape.
-                    MapPoint pAssetPt = pJunction.XY();
+                    MapPoint pAssetPt = MapPointBuilderEx.CreateMapPoint(pJunction.X, pJunction.Y);
                     if (bFirstAsset)
                     {
                         rMinX = pAssetPt.X;
@@ -854,7 +854,7 @@ namespace CyneTra.AssetModule
             m_pSWMMLinkages = new Dictionary<string, IDisposable>();
 
             Dictionary<string, Core.SWMM.Conduit> pConduitDict = pModelInfo.GetPipeDictionary();            
-            Dictionary<string, Core.SWMM.Node> pNodeDict = pModelInfo.GetNodeDictionary();
+            Dictionary<string, Core.GraphTree.Node> pNodeDict = pModelInfo.GetNodeDictionary();
 
             await QueuedTask.Run(async () =>
             {
@@ -886,18 +886,18 @@ namespace CyneTra.AssetModule
                     if (pAssetPt == null)
                         continue;
 
-                    string sFromID = pAsset.FromNode;
-                    string sToID = pAsset.ToNode;
+                    string sFromID = pAsset.FromNodeId;
+                    string sToID = pAsset.ToNodeId;
                     // A conduit is skipped unless both its end nodes exist in the model node
                     // dictionary.
                     if (!pNodeDict.ContainsKey(sFromID) || !pNodeDict.ContainsKey(sToID))
                         continue;
 
-                    Core.SWMM.Node pFrom = pNodeDict[sFromID];
-                    Core.SWMM.Node pTo = pNodeDict[sToID];
+                    Core.GraphTree.Node pFrom = pNodeDict[sFromID];
+                    Core.GraphTree.Node pTo = pNodeDict[sToID];
 
-                    MapPoint pStartPoint = pFrom.XY();
-                    MapPoint pEndPoint = pTo.XY();
+                    MapPoint pStartPoint = MapPointBuilderEx.CreateMapPoint(pFrom.Point.X, pFrom.Point.Y);
+                    MapPoint pEndPoint = MapPointBuilderEx.CreateMapPoint(pTo.Point.X, pTo.Point.Y);
                     if (pStartPoint == null || pEndPoint == null)
                         continue;
 

@@ -344,7 +344,7 @@ namespace CyneTra.AssetModule
                     {
 						continue;
 					}
-					if(pPipe.Status == LinkStatus.Open)
+					if(pPipe.Status == LinkStatus.Open.ToString())
                     {
 						continue;
 					}
@@ -455,7 +455,7 @@ namespace CyneTra.AssetModule
 					{
 						continue;
 					}
-					if (pPipe.InLineMeter == null || pPipe.InLineMeter.IsValid() == false)
+					if (!pPipe.Meter)
 					{
 						continue;
 					}
@@ -735,7 +735,7 @@ namespace CyneTra.AssetModule
 						continue;
 					}
 
-					m_pSWMMLinkages.Add(sAssetID, mapView.AddOverlay(pGeo, MappingTool.GetSurgeDeviceSymbol(pSurgeTankDict[sAssetID].SurgeTankType)));
+					m_pSWMMLinkages.Add(sAssetID, mapView.AddOverlay(pGeo, MappingTool.GetSurgeDeviceSymbol(pSurgeTankDict[sAssetID].Type)));
 				}
 			});
 		}

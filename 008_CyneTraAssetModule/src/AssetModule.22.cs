@@ -104,7 +104,7 @@ namespace CyneTra.AssetModule
                 return;
             }
 
-            int nAssetIDFld = await pAssetLayer.FindFieldAsync(sField);
+            int nAssetIDFld = await LayerWrapper.FindFieldAsync(pAssetLayer, sField);
             if (nAssetIDFld < 0)
             {
                 ServiceModule.ShowMsg("Could not find " + nLinkType.ToString() + " ID field '" + sField + "'.", MessageCategory.Warning);
@@ -118,7 +118,7 @@ namespace CyneTra.AssetModule
             long nCount = 0;
             RowCursor pAssetCursor = null;
 
-            pAssetCursor = await pAssetLayer.Search();
+            pAssetCursor = await LayerWrapper.Search(pAssetLayer);
             if (pAssetCursor == null) return;
 
             //Create symbol
@@ -132,7 +132,7 @@ namespace CyneTra.AssetModule
                 while (pAssetCursor.MoveNext())
                 {
                     Row pRow = (Row)pAssetCursor.Current;
-                    object obj = pRow.GetValue(nAssetIDFld);
+                    object obj = pRow[nAssetIDFld];
 
                     nCount++;
 
@@ -243,7 +243,7 @@ namespace CyneTra.AssetModule
                 return;
             }
 
-            int nAssetIDFld = await pAssetLayer.FindFieldAsync(sField);
+            int nAssetIDFld = await LayerWrapper.FindFieldAsync(pAssetLayer, sField);
             if (nAssetIDFld < 0)
             {
                 ServiceModule.ShowMsg("Could not find " + nAssetType.ToString() + " ID field '" + sField + "'.", MessageCategory.Warning);
@@ -257,7 +257,7 @@ namespace CyneTra.AssetModule
             long nCount = 0;
             RowCursor pAssetCursor = null;
 
-            pAssetCursor = await pAssetLayer.Search();
+            pAssetCursor = await LayerWrapper.Search(pAssetLayer);
             if (pAssetCursor == null) return;
 
             Int32 nIDType = pRegInfo.GetIDType(nAssetType);
@@ -271,7 +271,7 @@ namespace CyneTra.AssetModule
                 while (pAssetCursor.MoveNext())
                 {
                     Row pRow = pAssetCursor.Current;
-                    object obj = pRow.GetValue(nAssetIDFld);
+                    object obj = pRow[nAssetIDFld];
 
                     nCount++;
 
@@ -405,7 +405,7 @@ namespace CyneTra.AssetModule
                 {
                     if (entry.Points != null && entry.Points.Count > 0)
                     {
-                        Polygon pPolygon = PolygonBuilderEx.CreatePolygon(entry.Points.GetMapPoints());
+                        Polygon pPolygon = PolygonBuilderEx.CreatePolygon(GISTools.GetMapPoints(entry.Points));
                         if (pPolygon != null)
                         {
                             return GeometryEngine.Instance.Centroid(pPolygon);
@@ -523,7 +523,7 @@ namespace CyneTra.AssetModule
             }
 
             int nAssetIDFld = -1;
-            nAssetIDFld = await pDemandLayer.FindFieldAsync(sField);
+            nAssetIDFld = await LayerWrapper.FindFieldAsync(pDemandLayer, sField);
             if (nAssetIDFld < 0)
             {
                 ServiceModule.ShowMsg("Could not find asset ID field '" + sField + "' in meter layer.", MessageCategory.Warning);
@@ -547,13 +547,13 @@ namespace CyneTra.AssetModule
                 }
 
                 // New replaces the meter layer's current selection with the meters found.
-                Selection pSelection = await pDemandLayer.Select(pSearchGeo, "", SelectionCombinationMethod.New, SpatialRelationship.Intersects);
+                Selection pSelection = await LayerWrapper.Select(pDemandLayer, pSearchGeo, "", SelectionCombinationMethod.New, SpatialRelationship.Intersects);
                 if (pSelection == null) return false;
                 // When no meter intersects, the method returns false before drawing, so existing
                 // graphics stay.
                 if (pSelection.GetCount() < 1) return false;
 
-                HashSet<long> pIDList = await pDemandLayer.GetSelectionObjectIDs();
+                HashSet<long> pIDList = await LayerWrapper.GetSelectionObjectIDs(pDemandLayer);
                 if (pIDList == null || pIDList.Count < 1) return false;
 
                 RowCursor pFeatureCursor = await LayerWrapper.Search(pSelection, true);
@@ -713,7 +713,7 @@ namespace CyneTra.AssetModule
                 double rDist1 = rDist - rLinePartDist;
                 if (rDist1 >= 0)
                 {
-                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rDist1, rDist)[0]);
+                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rDist1, rDist)[1]);
                     m_pGraphics.Add(mapView.AddOverlay(line_poly, pSymRef));
                 }
             }, TaskCreationOptions.None);

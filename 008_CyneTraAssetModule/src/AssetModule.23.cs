@@ -116,16 +116,16 @@ namespace CyneTra.AssetModule
                     if (!pPipeDict.ContainsKey(PipeID)) continue;
                     Pipe pPipe = pPipeDict[PipeID];
 
-                    if (pJntDict.ContainsKey(pPipe.FNODE))
+                    if (pJntDict.ContainsKey(pPipe.FromNodeId))
                     {
-                        Junction pJnt = pJntDict[pPipe.FNODE];
+                        Junction pJnt = pJntDict[pPipe.FromNodeId];
                         Coordinate pt = new Coordinate(pJnt.X, pJnt.Y);
                         ptList.Add(pt);
                     }
 
-                    if (pJntDict.ContainsKey(pPipe.TNODE))
+                    if (pJntDict.ContainsKey(pPipe.ToNodeId))
                     {
-                        Junction pJnt = pJntDict[pPipe.TNODE];
+                        Junction pJnt = pJntDict[pPipe.ToNodeId];
                         Coordinate pt = new Coordinate(pJnt.X, pJnt.Y);
                         ptList.Add(pt);
                     }
@@ -153,9 +153,9 @@ namespace CyneTra.AssetModule
                 {
                     ptList1.Add(new Coordinate2D(ptArray[i].X, ptArray[i].Y));
                 }
-                // The polygon is built in the project's spatial reference, not the map's, so
-                // junction X/Y must already be in that reference.
-                SpatialReference space = ((IProjectInfo)ProjectService.GetInstance().GetProject()).GetSpatialReference();
+                // The polygon is built in the active map's spatial reference, so junction X/Y must
+                // already be in that reference.
+                SpatialReference space = mapView.Map.SpatialReference;
                 ArcGIS.Core.Geometry.Polygon pPoly = PolygonBuilderEx.CreatePolygon(ptList1, space);
                
                 CIMPolygonSymbol pSym = SymbolFactory.Instance.DefaultPolygonSymbol;
@@ -545,7 +545,7 @@ namespace CyneTra.AssetModule
                     await QueuedTask.Run(() =>
                     {
                         if (layer != null)
-                            _ = pMap.RemoveLayer(layer);
+                            pMap.RemoveLayer(layer);
                     });
 
                     _ = await GISTools.DeleteFeatureClassAsync(sPath, sLayer);

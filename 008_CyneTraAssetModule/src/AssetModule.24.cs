@@ -39,7 +39,7 @@ namespace CyneTra.AssetModule
 
             string sPipeIDField = pRegInfo.GetPipeAssetIDField();
 
-            Feature pPipeFeature = await SelectAssetByID(AssetTypeEnum.Pipe, sAssetId, false, false);
+            Feature pPipeFeature = await SelectAssetByID(AssetType.Pipe, sAssetId, false, false);
             if (pPipeFeature == null)
             {
                 ServiceModule.ShowMsg("Could not locate pipe '" + sAssetId + "'.", MessageCategory.Warning);
@@ -64,7 +64,7 @@ namespace CyneTra.AssetModule
                     SelectionInfo pSelInfo = AssetService.GetInstance().GetSelectionInfo(pRegInfo.IsolationClosablePipes);
                     if (pSelInfo != null)
                     {
-                        pClosablePipeSet = pSelInfo.GetAssetIDs(AssetTypeEnum.Pipe);
+                        pClosablePipeSet = pSelInfo.GetAssetIDs(AssetType.Pipe);
                         if (pClosablePipeSet != null && pClosablePipeSet.Count < 1) pClosablePipeSet = null;
                     }
                 }
@@ -585,7 +585,7 @@ namespace CyneTra.AssetModule
             if (pFFZoneInfo.FireflowOption == null) pFFZoneInfo.FireflowOption = new FireflowOption();
 
             // Awaited before the export so the image is taken after this call completes.
-            if (pRegInfo.OnePageInfo.AutoZoom) await DocWinProperty.Instance.ReadAssetData(AssetTypeEnum.Hydrant, sAssetID, true, true);
+            if (pRegInfo.OnePageInfo.AutoZoom) await DocWinProperty.Instance.ReadAssetData((int)CyneTra.Core.Common.WaterAssetType.Hydrant, sAssetID, true, true);
             // Map.png in the project folder is overwritten by every report.
             string sImageFile = System.IO.Path.Combine(sPrjLoc, "Map.png");
             double rHeight = 730;

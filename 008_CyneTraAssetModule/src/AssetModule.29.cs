@@ -60,7 +60,7 @@ namespace CyneTra.AssetModule
                 // geodatabase access on that thread.
                 await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(async () =>
                 {
-                    pAssetInfo = await getAssetInfoAsyc(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
+                    pAssetInfo = await SelectElementAsync(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
                 });
                 return pAssetInfo;
             }
@@ -68,8 +68,8 @@ namespace CyneTra.AssetModule
             {
                 AssetRegInfo? pRegInfo = AssetService.GetInstance().AssetRegInfo;
                 long nAssetCount = 0;
-                ModelInfo? pModelInfo = null;
-                SWMMModelInfo? pSWMMModelInfo = null;
+                CyneTra.Core.Water.WaterModelInfo? pModelInfo = null;
+                CyneTra.Core.SWMM.SWMMModelInfo? pSWMMModelInfo = null;
 
                 // Without registration info the count check is skipped and the search still runs.
                 if (pRegInfo != null)
@@ -105,7 +105,7 @@ namespace CyneTra.AssetModule
 
                 AssetInfo? pAssetInfo = await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(async () =>
                 {
-                    return await getAssetInfoAsyc(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
+                    return await SelectElementAsync(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
                 });
                 return pAssetInfo;
             }

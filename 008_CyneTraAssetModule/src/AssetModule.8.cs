@@ -76,7 +76,7 @@ namespace CyneTra.AssetModule
             // asset for the type, replacing any sIDField passed in.
             if (string.IsNullOrEmpty(sLayerName))
             {
-                BasicAsset pAsset = CyneTra.Application.AssetService.GetInstance().GetBasicAsset(nAssetType);
+                CyneTra.Core.Info.LayerMappingInfo pAsset = CyneTra.Application.AssetService.GetInstance().AssetRegInfo?.LayerMappingInfo(nAssetType);
                 if (pAsset == null)
                     return null;
                 sLayerName = pAsset.LayerName;
@@ -106,9 +106,10 @@ namespace CyneTra.AssetModule
                 CyneTra.Core.Info.AssetInfo pAssetInfo = await LayerWrapper.SelectFeature(flay, pSearchGeo, nSpatilRelate, sWhereClause, bZoom, bFlash, bReadAttributes, sIDField, bReadID, rSrearchDistance);
                 if (pAssetInfo == null)
                 {
-                  ServiceModule.ShowMsg(string.Format("Could not find {0} near selected location!", ElementTypes.GetName(nAssetType)), MessageCategory.Error, null);
+                  ServiceModule.ShowMsg(string.Format("Could not find {0} near selected location!", AssetService.GetInstance().AssetRegInfo?.GetAssetTypeName(nAssetType)), MessageCategory.Error, null);
                   return null;
                 }
+                pAssetInfo.AssetType = nAssetType;
                 return pAssetInfo;
             }
 
@@ -303,7 +304,7 @@ namespace CyneTra.AssetModule
                 System.Windows.Forms.MessageBox.Show("Could not open asset data.");
                 return null;
             }
-            ArcGIS.Core.Data.TableDefinition pAssetDefinition = await CyneTra.LayerWrapper.GetDefinition(assetlayer);
+            ArcGIS.Core.Data.TableDefinition pAssetDefinition = await LayerWrapper.GetDefinition(assetlayer);
             List<CyneTra.Core.ML.MLModelInput> pMLList = CyneTra.Application.AssetService.GetInstance().GetFailurePredictionModelData();
             ArcGIS.Core.Data.RowCursor pAssetCursor = null;
             if (pGeometry == null)
@@ -313,7 +314,7 @@ namespace CyneTra.AssetModule
             else
             {
                 // "1=1" matches every row, leaving the spatial filter as the only condition.
-                pAssetCursor = await CyneTra.LayerWrapper.Search(assetlayer, pGeometry, "1=1", ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                pAssetCursor = await LayerWrapper.Search(assetlayer, pGeometry, "1=1", ArcGIS.Core.Data.SpatialRelationship.Intersects);
 
 
                 List<CyneTra.Core.ML.MLModelInput> pMLPredictList = new List<CyneTra.Core.ML.MLModelInput>();
@@ -445,9 +446,9 @@ namespace CyneTra.AssetModule
                 CyneTra.Core.Info.AssetRegInfo pAssetReginfo = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
                 string sIDField = pAssetReginfo.GetActiveAssetIDField();
 
-                ArcGIS.Core.Data.TableDefinition pAssetDefinition = await CyneTra.LayerWrapper.GetDefinition(pAssetLayer);
+                ArcGIS.Core.Data.TableDefinition pAssetDefinition = await LayerWrapper.GetDefinition(pAssetLayer);
 
-                ArcGIS.Core.Data.RowCursor pAssetCursor = await CyneTra.LayerWrapper.Search(pAssetLayer);
+                ArcGIS.Core.Data.RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
 
                 return await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
                 {

@@ -404,7 +404,7 @@ namespace CyneTra.AssetModule
 
                     // Derived attributes exist only for pipes and manholes. Other asset types fall
                     // to the break and return false.
-                    if(nAssetType == (int)AssetType.Pipe)
+                    if(nAssetType == (int)AssetType.Conduit)
                     {
                         List<Inspection> pIspList = AssetService.GetInstance().GetPipeInspectionData(true);
                         // Without inspection data the method returns false and Classes are not
@@ -446,7 +446,7 @@ namespace CyneTra.AssetModule
             double rDist = rDistance;
             bool bFound = false;
 
-            RowCursor pCursor = await pSpatialLayer.Search(pAssetGeo, rDistance);
+            RowCursor pCursor = await LayerWrapper.Search(pSpatialLayer, pAssetGeo, rDistance);
             await QueuedTask.Run(() =>
             {
                 while (pCursor.MoveNext())
@@ -494,10 +494,10 @@ namespace CyneTra.AssetModule
             // the whole layer is searched.
             if (pSelection != null && nSelectionCount > 0)
             {
-                pCursor = await pSelection.Search(pGeometry, rDistance);
+                pCursor = await LayerWrapper.Search(pSelection, pGeometry, rDistance);
             }
             else {
-                pCursor = await pAssetLayer.Search(pGeometry, rDistance);
+                pCursor = await LayerWrapper.Search(pAssetLayer, pGeometry, rDistance);
             }
 
             // A null cursor returns false and leaves the dictionary untouched.
@@ -585,10 +585,10 @@ namespace CyneTra.AssetModule
 
             if (pSelection != null && nSelectionCount > 0)
             {
-                pCursor = await pSelection.Search(pGeometry, "", SpatialRelationship.Intersects);
+                pCursor = await LayerWrapper.Search(pSelection, pGeometry, "", SpatialRelationship.Intersects);
             }
             else {
-                pCursor = await pAssetLayer.Search(pGeometry, "", SpatialRelationship.Intersects);
+                pCursor = await LayerWrapper.Search(pAssetLayer, pGeometry, "", SpatialRelationship.Intersects);
             }
 
             if (pCursor == null) return false;

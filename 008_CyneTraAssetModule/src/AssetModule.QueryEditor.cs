@@ -268,9 +268,9 @@ namespace CyneTra.AssetModule
             {
                 case DataSourceType.Layer:
                 case DataSourceType.ExternalLayer:
-                    return await GetLayerFieldsAsync();
+                    return await GetAssetFields();
                 case DataSourceType.ExternalTable:
-                    return await GetTableFieldsAsync();
+                    return await GetTableFields();
                 case DataSourceType.Risk:
                     return new string[] { "LOF", "TotalLOF", "COF", "RiskScore", "NormalizedRisk", "RiskLevel", "LOFLevel", "COFLevel" };
                 case DataSourceType.Inspection:
@@ -418,6 +418,16 @@ namespace CyneTra.AssetModule
                 DisplayText = LoadAllValuesText,
                 IsLoadAllValues = true
             };
+        }
+
+        private async Task<QueryValueCandidateResult> GetArcGisFieldValueListAsync(string sField, bool bLoadAllValues = false)
+        {
+            object pSource = GetArcGisValidationSource();
+            if (pSource is FeatureLayer pLayer)
+                return await GetArcGisLayerValuesAsync(pLayer, FindArcGisField(await LayerWrapper.GetFields(pLayer), sField), bLoadAllValues);
+            if (pSource is StandaloneTable pTable)
+                return await GetArcGisTableValuesAsync(pTable, FindArcGisField(await LayerWrapper.GetFields(pTable), sField), bLoadAllValues);
+            return null;
         }
 
         private async Task<QueryValueCandidateResult> GetFieldValueListAsync(string sField, bool bLoadAllValues = false)

@@ -625,6 +625,56 @@ namespace CyneTra.AssetModule
 		}
 
 		/// <summary>
+		/// Opens the draft rehab window of an inspection for the asset type (pipe or manhole), or
+		/// brings forward the one already open for that name and type.
+		/// </summary>
+		private static void ShowDraftRehab(string sName, int nAssetType)
+		{
+			var pExistingForm = System.Windows.Forms.Application.OpenForms.OfType<frmPipeDraftRehab>().FirstOrDefault(p => IsPipeDraftRehabForm(p, nAssetType, sName));
+			if (pExistingForm != null && !pExistingForm.IsDisposed)
+			{
+				ActivateOpenForm(pExistingForm);
+				return;
+			}
+
+			frmPipeDraftRehab pFrm = new frmPipeDraftRehab();
+			if (pFrm.Init(sName, nAssetType))
+				pFrm.Show();
+		}
+
+		/// <summary>
+		/// Opens the pipe score window of an inspection, or brings forward the one already open
+		/// for that name.
+		/// </summary>
+		public static void ShowPipeScore(string sName)
+		{
+			var pExistingForm = System.Windows.Forms.Application.OpenForms.OfType<frmPipeScore>().FirstOrDefault(p => IsPipeScoreForm(p, sName));
+			if (pExistingForm != null && !pExistingForm.IsDisposed)
+			{
+				ActivateOpenForm(pExistingForm);
+				return;
+			}
+
+			frmPipeScore pFrm = new frmPipeScore();
+			if (pFrm.Init(sName))
+				pFrm.Show();
+		}
+
+		public static void ShowManholeScore(string sName)
+		{
+			var pExistingForm = System.Windows.Forms.Application.OpenForms.OfType<frmManholeScore>().FirstOrDefault(p => IsManholeScoreForm(p, sName));
+			if (pExistingForm != null && !pExistingForm.IsDisposed)
+			{
+				ActivateOpenForm(pExistingForm);
+				return;
+			}
+
+			frmManholeScore pFrm = new frmManholeScore();
+			if (pFrm.Init(sName))
+				pFrm.Show();
+		}
+
+		/// <summary>
 		/// Only junction and pipe sewer types do anything; other types return silently. If no
 		/// analysis is active, a new one is created instead of opening an editor.
 		/// </summary>

@@ -86,6 +86,8 @@ namespace CyneTra.AssetModule
 
         public double Length { get; set; }
 
+        public double Roughness { get; set; }
+
         /// <summary>
         /// Offsets are kept per end, so the conduit's upper and lower elevations can differ from
         /// the node inverts at each end.

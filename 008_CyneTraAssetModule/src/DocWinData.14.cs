@@ -460,7 +460,7 @@ namespace CyneTra.AssetModule
             CyneTra.Core.Info.AssetRegInfo reg = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
             // Pipe is the fallback. When the registry is missing or the active type is anything
             // but Manhole, the pipe draft opens.
-            if (reg != null && reg.SewerActiveAssetType == CyneTra.Core.Sewer.SewerAssetType.Manhole)
+            if (reg != null && reg.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
                 AssetModule.ShowManholeDraftRehab(strRehabID);
             else
                 AssetModule.ShowPipeDraftRehab(strRehabID);
@@ -484,7 +484,7 @@ namespace CyneTra.AssetModule
             CyneTra.Core.Info.AssetRegInfo reg = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
             // The score window opens only when pipes are the active sewer asset type; otherwise
             // the click does nothing and shows no message.
-            if (reg != null && reg.SewerActiveAssetType == CyneTra.Core.Sewer.SewerAssetType.Pipe)
+            if (reg != null && reg.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.PIPE)
                 AssetModule.ShowPipeScore(strRehabID);
         }
 
@@ -505,7 +505,7 @@ namespace CyneTra.AssetModule
 
             CyneTra.Core.Info.AssetRegInfo reg = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
             // Manhole scores open only when manholes are active; other types are silently ignored.
-            if (reg != null && reg.SewerActiveAssetType == CyneTra.Core.Sewer.SewerAssetType.Manhole)
+            if (reg != null && reg.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
                 AssetModule.ShowManholeScore(strRehabID);
         }
 

@@ -469,7 +469,7 @@ namespace CyneTra.AssetModule
                 cmbAssetType.Items.Clear();
                 if (pAssetRegInfo.IsWater())
                 {
-                    for (WaterAssetType nType = WaterAssetType.PIPE; nType <= WaterAssetType.FACILITY; nType++)
+                    for (WaterAssetType nType = WaterAssetType.Junction; nType <= WaterAssetType.Pipe; nType++)
                     {
                         cmbAssetType.Items.Add(nType.ToString());
                     }
@@ -477,7 +477,7 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    for (SewerAssetType nType = SewerAssetType.PIPE; nType <= SewerAssetType.FACILITY; nType++)
+                    for (SewerAssetType nType = SewerAssetType.Junction; nType <= SewerAssetType.Raingage; nType++)
                     {
                         cmbAssetType.Items.Add(nType.ToString());
                     }

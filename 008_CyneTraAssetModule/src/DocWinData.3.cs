@@ -43,7 +43,7 @@ namespace CyneTra.AssetModule
             // type is passed through unchanged.
             if (regInfoForDefectCodes != null && !regInfoForDefectCodes.IsWater())
             {
-                string activeAssetType = regInfoForDefectCodes.GetActiveAssetType();
+                int activeAssetType = regInfoForDefectCodes.GetActiveAssetType();
                 AddDefectCodeStandardNodes(tnDefectCode, activeAssetType);
             }
 

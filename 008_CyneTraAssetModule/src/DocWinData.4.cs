@@ -638,11 +638,11 @@ namespace CyneTra.AssetModule
                 case "AssetInspection":
                     // Only manhole and pipe inspections open an editor. For any other active sewer
                     // asset type nothing opens, but the project is still marked dirty.
-                    if(regAsset.SewerActiveAssetType == AssetType.Manhole)
+                    if(regAsset.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
                     {
                         AssetModule.EditManholeInspection(strName);
                     }
-                    else if (regAsset.SewerActiveAssetType == AssetType.Pipe)
+                    else if (regAsset.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.PIPE)
                     {
                         AssetModule.EditPipeInspection(strName, -1, "");
                         // Pipe inspection edits also clear the cached risk data; manhole edits do

@@ -489,7 +489,7 @@ namespace CyneTra.AssetModule
                         else
                             pRehabInfo.RehabProcesses = (ProcessInfo.GetSewerDecisionTreeSeed("FacilityID"));
                     }
-                    frmAssetDecisionTree frmRehab = new frmAssetDecisionTree();
+                    Rehab.frmAssetDecisionTree frmRehab = new Rehab.frmAssetDecisionTree();
                     if (!frmRehab.Init(pRehabInfo, true, -1))
                         return;
                     // The decision tree form is modeless, so this method returns right after

@@ -37,7 +37,7 @@ namespace CyneTra.AssetModule
             if (pRegInfo.IsNode(nAssetType)) return false;
 
             ServiceModule.ShowMsg("Please select an upstream node.", MessageCategory.Error);
-            string sID = AssetModule.GetLiveSelectAsset();
+            string sID = AssetModule.GetLiveSelectAsset(null, AssetIDType.Node);
             if (string.IsNullOrEmpty(sID)) return false;
 
             object pAsset = GetActiveAsset();
@@ -73,7 +73,7 @@ namespace CyneTra.AssetModule
             if (pRegInfo.IsNode(nAssetType)) return false;
 
             ServiceModule.ShowMsg("Please select a downstream node.", MessageCategory.Error);
-            string sID = AssetModule.GetLiveSelectAsset();
+            string sID = AssetModule.GetLiveSelectAsset(null, AssetIDType.Node);
             if (string.IsNullOrEmpty(sID)) return false;
 
 

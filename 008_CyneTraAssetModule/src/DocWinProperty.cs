@@ -180,7 +180,7 @@ namespace CyneTra.AssetModule
         /// Reads the attributes, sets Condition tab visibility from whether an inspection is given,
         /// then builds the pipe info before showing the inspection.
         /// </summary>
-        public async Task<bool> ReadAssetData(Feature pFeature, Inspection? pIsp)
+        public async Task<bool> ReadAssetData(Feature pFeature, Inspection? pIsp = null)
         {
             await ReadAssetAttributes(pFeature);
             tabPageCondition.PageVisible = (pIsp != null);
@@ -608,7 +608,7 @@ namespace CyneTra.AssetModule
             // Conditions are sorted before the pipe is drawn.
             pIsp.SortConditions();
             // A null pipe info is replaced by an empty one before drawing.
-            ServiceModule.DrawInspection(new HoloViewInfo(pIsp, pFaultViewPipe ?? new FaultViewPipe(), true, 0, showInHoloSphere: false));
+            ServiceModule.DrawInspection(new HoloViewInfo(pIsp, pFaultViewPipe ?? new FaultViewPipe(), true, 0, pPlayView: false));
             if (bActivateTab) tab.SelectedTabPage = tabPageCondition;
         }
         /// <summary>

@@ -57,14 +57,14 @@ namespace CyneTra.AssetModule
             {
                 // The combo index is what GetInfoTable receives later, so items must follow enum
                 // order. The loop assumes the enum values are contiguous.
-                for (WaterAssetType eType = WaterAssetType.wsJunction; eType <= WaterAssetType.wsPump; eType++)
+                for (WaterAssetType eType = WaterAssetType.Junction; eType <= WaterAssetType.Pipe; eType++)
                 {
                     cmbAssetType.Items.Add(eType.ToString());
                 }
             }
             else
             {
-                for (SewerAssetType eType = SewerAssetType.ssJunction; eType <= SewerAssetType.ssControl; eType++)
+                for (SewerAssetType eType = SewerAssetType.Junction; eType <= SewerAssetType.Raingage; eType++)
                 {
                     cmbAssetType.Items.Add(eType.ToString());
                 }

@@ -129,14 +129,14 @@ namespace CyneTra.AssetModule
 			{
 				// Names are added in enum order, so a combo position is the index passed to
 				// GetInfoTable and held in m_nAssetType.
-				for (WaterAssetType watertype = WaterAssetType.Pipes; (int)watertype <= 5; watertype++)
+				for (WaterAssetType watertype = WaterAssetType.Junction; (int)watertype <= 5; watertype++)
 				{
 					cmbAssetType.Items.Add(watertype.ToString());
 				}
 			}
 			else
 			{
-				for (SewerAssetType sewertype = SewerAssetType.Gravity_Main; (int)sewertype <= 10; sewertype++)
+				for (SewerAssetType sewertype = SewerAssetType.Junction; (int)sewertype <= 10; sewertype++)
 				{
 					cmbAssetType.Items.Add(sewertype.ToString());
 				}

@@ -1,3 +1,4 @@
+using CyneTra.AssetModule.Water;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Events;
 using ArcGIS.Desktop.Editing;

@@ -58,7 +58,7 @@ namespace CyneTra.AssetModule
 
 			// The ID field comes from the layer mapping of the active asset type, and its values
 			// must match the keys of the risk dictionary exactly as strings.
-			int nAssetIDField = await pAssetLayer.FindFieldAsync(regInfo.LayerMappingInfo(regInfo.GetActiveAssetType()).IDField);
+			int nAssetIDField = await QueuedTask.Run(() => pAssetLayer.GetFeatureClass().GetDefinition().FindField(regInfo.LayerMappingInfo(regInfo.GetActiveAssetType()).IDField));
 
 			if (nAssetIDField < 0)
 			{
@@ -69,20 +69,20 @@ namespace CyneTra.AssetModule
 			RowCursor pAssetCursor = null;
 			if (bApplySelection)
 			{
-				var pSelection = await pAssetLayer.GetSelection();
+				var pSelection = await QueuedTask.Run(() => pAssetLayer.GetSelection());
 
 				if (pSelection == null)
 					return false;
 
-				if (await pSelection.GetCount() < 1)
+				if (await QueuedTask.Run(() => pSelection.GetCount()) < 1)
 					return false;
 
 				// The second argument asks for a recycling cursor, so Current is reused on each
 				// MoveNext. Each feature is used only before the cursor advances.
-				pAssetCursor = await pSelection.Search(null, true);
+				pAssetCursor = await QueuedTask.Run(() => pSelection.Search(null, true));
 			}
 			else
-				pAssetCursor = await pAssetLayer.Search();
+				pAssetCursor = await QueuedTask.Run(() => pAssetLayer.Search());
 
 			if (pAssetCursor == null)
 			{
@@ -368,7 +368,7 @@ namespace CyneTra.AssetModule
 				return false;
 			}
 
-			int nAssetIDField = await pAssetLayer.FindFieldAsync(regInfo.LayerMappingInfo(regInfo.GetPipeAssetType()).IDField);
+			int nAssetIDField = await QueuedTask.Run(() => pAssetLayer.GetFeatureClass().GetDefinition().FindField(regInfo.LayerMappingInfo(regInfo.GetPipeAssetType()).IDField));
 
 			if (nAssetIDField < 0)
 			{
@@ -379,18 +379,18 @@ namespace CyneTra.AssetModule
 			RowCursor pAssetCursor = null;
 			if (bApplySelection)
 			{
-				var pSelection = await pAssetLayer.GetSelection();
+				var pSelection = await QueuedTask.Run(() => pAssetLayer.GetSelection());
 
 				if (pSelection == null)
 					return false;
 
-				if (await pSelection.GetCount() < 1)
+				if (await QueuedTask.Run(() => pSelection.GetCount()) < 1)
 					return false;
 
-				pAssetCursor = await pSelection.Search(null, true);
+				pAssetCursor = await QueuedTask.Run(() => pSelection.Search(null, true));
 			}
 			else
-				pAssetCursor = await pAssetLayer.Search();
+				pAssetCursor = await QueuedTask.Run(() => pAssetLayer.Search());
 
 			if (pAssetCursor == null)
 			{
@@ -510,7 +510,7 @@ namespace CyneTra.AssetModule
 				return false;
 			}
 
-			int nAssetIDField = await pAssetLayer.FindFieldAsync(regInfo.LayerMappingInfo(regInfo.GetPipeAssetType()).IDField);
+			int nAssetIDField = await QueuedTask.Run(() => pAssetLayer.GetFeatureClass().GetDefinition().FindField(regInfo.LayerMappingInfo(regInfo.GetPipeAssetType()).IDField));
 
 			if (nAssetIDField < 0)
 			{
@@ -521,18 +521,18 @@ namespace CyneTra.AssetModule
 			RowCursor pAssetCursor = null;
 			if (bApplySelection)
 			{
-				var pSelection = await pAssetLayer.GetSelection();
+				var pSelection = await QueuedTask.Run(() => pAssetLayer.GetSelection());
 
 				if (pSelection == null)
 					return false;
 
-				if (await pSelection.GetCount() < 1)
+				if (await QueuedTask.Run(() => pSelection.GetCount()) < 1)
 					return false;
 
-				pAssetCursor = await pSelection.Search(null, true);
+				pAssetCursor = await QueuedTask.Run(() => pSelection.Search(null, true));
 			}
 			else
-				pAssetCursor = await pAssetLayer.Search();
+				pAssetCursor = await QueuedTask.Run(() => pAssetLayer.Search());
 
 			if (pAssetCursor == null)
 			{

@@ -51,7 +51,7 @@ namespace CyneTra.AssetModule
                 // updates only the first match.
                 switch (pAssetInfo.AssetType)
                 {
-                    case (int)WaterNodeType.JUNCTION:
+                    case (int)CyneTra.Core.Common.WaterAssetType.JUNCTION:
                         if (pWaterModel.Junctions != null)
                         {
                             // The model element is matched by AssetId against AssetID, and only X
@@ -68,7 +68,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterNodeType.TANK:
+                    case (int)CyneTra.Core.Common.WaterAssetType.TANK:
                         if (pWaterModel.Tanks != null)
                         {
                             var pAsset = pWaterModel.Tanks.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -82,7 +82,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterNodeType.RESERVOIR:
+                    case (int)CyneTra.Core.Common.WaterAssetType.RESERVOIR:
                         if (pWaterModel.Reservoirs != null)
                         {
                             var pAsset = pWaterModel.Reservoirs.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -253,7 +253,7 @@ namespace CyneTra.AssetModule
                 // the WaterNodeType and WaterLinkType values used here are distinct as ints.
                 switch (nAssetType)
                 {
-                    case (int)WaterNodeType.JUNCTION:
+                    case (int)CyneTra.Core.Common.WaterAssetType.JUNCTION:
                         if (pWaterModel.Junctions != null)
                         {
                             var pAsset = pWaterModel.Junctions.FirstOrDefault(p => p.AssetId == sAssetId);
@@ -264,7 +264,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterNodeType.TANK:
+                    case (int)CyneTra.Core.Common.WaterAssetType.TANK:
                         if (pWaterModel.Tanks != null)
                         {
                             var pAsset = pWaterModel.Tanks.FirstOrDefault(p => p.AssetId == sAssetId);
@@ -275,7 +275,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterNodeType.RESERVOIR:
+                    case (int)CyneTra.Core.Common.WaterAssetType.RESERVOIR:
                         if (pWaterModel.Reservoirs != null)
                         {
                             var pAsset = pWaterModel.Reservoirs.FirstOrDefault(p => p.AssetId == sAssetId);
@@ -286,7 +286,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterLinkType.PUMP:
+                    case (int)CyneTra.Core.Common.WaterAssetType.PUMP:
                         if (pWaterModel.Pumps != null)
                         {
                             var pAsset = pWaterModel.Pumps.FirstOrDefault(p => p.AssetId == sAssetId);
@@ -299,7 +299,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterLinkType.VALVE:
+                    case (int)CyneTra.Core.Common.WaterAssetType.VALVE:
                         if (pWaterModel.Valves != null)
                         {
                             var pAsset = pWaterModel.Valves.FirstOrDefault(p => p.AssetId == sAssetId);
@@ -310,7 +310,7 @@ namespace CyneTra.AssetModule
                         }
 
                         break;
-                    case (int)WaterLinkType.PIPE:
+                    case (int)CyneTra.Core.Common.WaterAssetType.PIPE:
                         if (pWaterModel.Pipes != null)
                         {
                             var pAsset = pWaterModel.Pipes.FirstOrDefault(p => p.AssetId == sAssetId);

@@ -263,14 +263,14 @@ namespace CyneTra.AssetModule
 
         static bool IsAdditionalHeaderType(bool bIsWater, int nAssetType)
         {
-            // The network decides which enum the number is read against, so the same value can
-            // mean a different asset in water and sewer.
+            // The header types of patterns, curves, time series and unit hydrographs; the network
+            // decides which enum the number is read against.
             if (bIsWater)
             {
                 switch (nAssetType)
                 {
-                    case (int)CyneTra.Core.Info.WaterAsset.ProtectionSupply:
-                    case (int)CyneTra.Core.Info.WaterAsset.ProtectionBuilding:
+                    case (int)CyneTra.Core.Common.WaterAssetType.Pattern:
+                    case (int)CyneTra.Core.Common.WaterAssetType.Curve:
                         return true;
                     default: return false;
                 };
@@ -279,9 +279,10 @@ namespace CyneTra.AssetModule
             {
                 switch (nAssetType)
                 {
-                    case (int)CyneTra.Core.Info.SewerAsset.HeadWork:
-                    case (int)CyneTra.Core.Info.SewerAsset.ServicePoint:
-                    case (int)CyneTra.Core.Info.SewerAsset.Building:
+                    case (int)CyneTra.Core.Common.SewerAssetType.Pattern:
+                    case (int)CyneTra.Core.Common.SewerAssetType.Curve:
+                    case (int)CyneTra.Core.Common.SewerAssetType.TSHeader:
+                    case (int)CyneTra.Core.Common.SewerAssetType.UHGroup:
                         return true;
                     default: return false;
                 };

@@ -152,10 +152,10 @@ namespace CyneTra.AssetModule
                 {
                     switch (pImportSettings.AssetType)
                     {
-                        case (int)WaterAssetTypeEnum.Pattern:
+                        case (int)CyneTra.Core.Common.WaterAssetType.Pattern:
                             pDataDict = pWaterModelInfo.GetPatternDictionary();
                             break;
-                        case (int)WaterAssetTypeEnum.Curve:
+                        case (int)CyneTra.Core.Common.WaterAssetType.Curve:
                             pDataDict = pWaterModelInfo.GetCurveDictionary();
                             break;
                     }
@@ -164,16 +164,16 @@ namespace CyneTra.AssetModule
                 {
                     switch (pImportSettings.AssetType)
                     {
-                        case (int)SWMMAssetTypeEnum.Pattern:
+                        case (int)CyneTra.Core.Common.SewerAssetType.Pattern:
                             pDataDict = pSWMMModelInfo.GetPatternDictionary();
                             break;
-                        case (int)SWMMAssetTypeEnum.Curve:
+                        case (int)CyneTra.Core.Common.SewerAssetType.Curve:
                             pDataDict = pSWMMModelInfo.GetCurveDictionary();
                             break;
-                        case (int)SWMMAssetTypeEnum.TimeSeries:
+                        case (int)CyneTra.Core.Common.SewerAssetType.TSHeader:
                             pDataDict = pSWMMModelInfo.GetTimeSeriesDictionary();
                             break;
-                        case (int)SWMMAssetTypeEnum.UHGroup:
+                        case (int)CyneTra.Core.Common.SewerAssetType.UHGroup:
                             pDataDict = pSWMMModelInfo.GetUHGroupDictionary();
                             break;
                     }
@@ -247,7 +247,7 @@ namespace CyneTra.AssetModule
                     {
                         switch (pImportSettings.AssetType)
                         {
-                            case (int)WaterAssetTypeEnum.Pattern:
+                            case (int)CyneTra.Core.Common.WaterAssetType.Pattern:
                                 // When updating, a header row whose ID is not in the model is
                                 // reported and skipped, never created.
                                 if (pImportSettings.UpdateExisting && !bRecExist)
@@ -275,7 +275,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)WaterAssetTypeEnum.PatternValue:
+                            case (int)CyneTra.Core.Common.WaterAssetType.PatDetail:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -294,7 +294,7 @@ namespace CyneTra.AssetModule
                                 }
                                 ((CyneTra.Core.Water.Pattern)pObj).AddPoint(rValue);
                                 break;
-                            case (int)WaterAssetTypeEnum.Curve:
+                            case (int)CyneTra.Core.Common.WaterAssetType.Curve:
                                 if (pImportSettings.UpdateExisting && !bRecExist)
                                 {
                                     ServiceModule.ShowMsg("Curve " + sAssetID + " doesn't exist.", MessageCategory.Information);
@@ -315,7 +315,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)WaterAssetTypeEnum.CurveValue:
+                            case (int)CyneTra.Core.Common.WaterAssetType.CurveDetail:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -345,7 +345,7 @@ namespace CyneTra.AssetModule
                         int nPumpType = 0;
                         switch (pImportSettings.AssetType)
                         {
-                            case (int)SWMMAssetTypeEnum.Pattern:
+                            case (int)CyneTra.Core.Common.SewerAssetType.Pattern:
                                 if (pImportSettings.UpdateExisting && !bRecExist)
                                 {
                                     ServiceModule.ShowMsg("Pattern " + sAssetID + " doesn't exist.", MessageCategory.Information);
@@ -375,7 +375,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)SWMMAssetTypeEnum.PatternValue:
+                            case (int)CyneTra.Core.Common.SewerAssetType.PatDetail:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -392,7 +392,7 @@ namespace CyneTra.AssetModule
                                 }
                                 pPattern.AddPoint(rValue);
                                 break;
-                            case (int)SWMMAssetTypeEnum.Curve:
+                            case (int)CyneTra.Core.Common.SewerAssetType.Curve:
                                 if (pImportSettings.UpdateExisting && !bRecExist)
                                 {
                                     ServiceModule.ShowMsg("Curve " + sAssetID + " doesn't exist.", MessageCategory.Information);
@@ -423,7 +423,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)SWMMAssetTypeEnum.CurveValue:
+                            case (int)CyneTra.Core.Common.SewerAssetType.CurveDetail:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -444,7 +444,7 @@ namespace CyneTra.AssetModule
                                 }
                                 pCurve.AddPoint(rX, rY);
                                 break;
-                            case (int)SWMMAssetTypeEnum.TimeSeries:
+                            case (int)CyneTra.Core.Common.SewerAssetType.TSHeader:
                                 if (pImportSettings.UpdateExisting && !bRecExist)
                                 {
                                     ServiceModule.ShowMsg("Timeseries " + sAssetID + " doesn't exist.", MessageCategory.Information);
@@ -472,7 +472,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)SWMMAssetTypeEnum.TimeseriesValue:
+                            case (int)CyneTra.Core.Common.SewerAssetType.TSDetail:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -526,13 +526,13 @@ namespace CyneTra.AssetModule
                                 // the date empty and unconverted.
                                 if (!string.IsNullOrEmpty(sDate) && sTime.IndexOf("/") < 0)
                                 {
-                                    sDate = StringHandling.ConvertToDate(sDate);
+                                    sDate = StringHandling.ConvertToDate(sDate).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 // Points are appended in cursor order, so the source row order
                                 // becomes the order of the series.
                                 pTimeSeries.AddPoint(sDate, sTime, sValue);
                                 break;
-                            case (int)SWMMAssetTypeEnum.UHGroup:
+                            case (int)CyneTra.Core.Common.SewerAssetType.UHGroup:
                                 if (pImportSettings.UpdateExisting && !bRecExist)
                                 {
                                     ServiceModule.ShowMsg("UH Group " + sAssetID + " doesn't exist.", MessageCategory.Information);
@@ -554,7 +554,7 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 break;
-                            case (int)SWMMAssetTypeEnum.UHValue:
+                            case (int)CyneTra.Core.Common.SewerAssetType.UH:
                                 if (bRecExist)
                                 {
                                     pObj = pDataDict[sAssetID];
@@ -624,7 +624,7 @@ namespace CyneTra.AssetModule
                     // In update mode, header types have no merge step here; the edits made inside
                     // the loop are the whole update. In add mode, only IDs not already in the
                     // model are appended, so an existing record is never duplicated.
-                    if (pImportSettings.AssetType == (int)WaterAssetTypeEnum.Pattern)
+                    if (pImportSettings.AssetType == (int)CyneTra.Core.Common.WaterAssetType.Pattern)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -641,7 +641,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)WaterAssetTypeEnum.PatternValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.WaterAssetType.PatDetail)
                     {
                         if (pWaterModelInfo.Patterns == null)
                             pWaterModelInfo.Patterns = new List<Pattern>();
@@ -667,7 +667,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)WaterAssetTypeEnum.Curve)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.WaterAssetType.Curve)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -682,7 +682,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)WaterAssetTypeEnum.CurveValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.WaterAssetType.CurveDetail)
                     {
                         if (pWaterModelInfo.Curves == null)
                             pWaterModelInfo.Curves = new List<CyneTra.Core.Water.Curve>();
@@ -706,7 +706,7 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.Pattern)
+                    if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.Pattern)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -721,7 +721,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.PatternValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.PatDetail)
                     {
                         if (pSWMMModelInfo.Patterns == null)
                             pSWMMModelInfo.Patterns = new List<CyneTra.Editor.SWMM.Pattern>();
@@ -740,7 +740,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.Curve)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.Curve)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -755,7 +755,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.CurveValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.CurveDetail)
                     {
                         if (pSWMMModelInfo.Curves == null)
                             pSWMMModelInfo.Curves = new List<CyneTra.Editor.SWMM.Curve>();
@@ -776,7 +776,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.TimeSeries)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.TSHeader)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -791,7 +791,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.TimeseriesValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.TSDetail)
                     {
                         if (pSWMMModelInfo.TimeSeries == null)
                             pSWMMModelInfo.TimeSeries = new List<CyneTra.Editor.SWMM.TimeSeries>();
@@ -812,7 +812,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.UHGroup)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.UHGroup)
                     {
                         if (!pImportSettings.UpdateExisting)
                         {
@@ -827,7 +827,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (pImportSettings.AssetType == (int)SWMMAssetTypeEnum.UHValue)
+                    else if (pImportSettings.AssetType == (int)CyneTra.Core.Common.SewerAssetType.UH)
                     {
                         if (pSWMMModelInfo.UHGroups == null)
                             pSWMMModelInfo.UHGroups = new List<CyneTra.Editor.SWMM.UHGroup>();
@@ -881,30 +881,6 @@ namespace CyneTra.AssetModule
     using global::CyneTra.Core.Utl;
     public partial class GISTools
     {
-        /// <summary>
-        /// Returns the geometry length multiplied by LengthScale, rounded to 2 decimals, for
-        /// example 123.4567 map units with a scale of 1 gives 123.46. When automatic length is off
-        /// and not forced, it returns the fixed default of 1000. Any failure, including missing
-        /// registration info, gives 0.
-        /// </summary>
-        public static double GetPipeLength(Geometry pPipeGeo, bool bForceAutoLen = false)
-        {
-            try
-            {
-                double rValue = 1000.00;
-                AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
-                if (!pRegInfo.EditAutoLength && !bForceAutoLen) return rValue;
-
-                rValue = ArcGIS.Core.Geometry.GeometryEngine.Instance.Length(pPipeGeo) * pRegInfo.LengthScale;
-
-                return Math.Round(rValue, 2);
-            }
-            catch
-            {
-                return 0;
-            }
-        }
-
         public static async void GeoBreakHistoryData()
         {
             var frm = new frmGeoBreakHistory();

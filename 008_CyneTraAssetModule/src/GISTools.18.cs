@@ -13,6 +13,8 @@ using CyneTra.Core.Water;
 using CyneTra.Core.Info;
 using System;
 using CyneTra.AssetModule.Utl;
+using Pump = CyneTra.Core.Water.Pump;
+using Junction = CyneTra.Core.Water.Junction;
 
 namespace CyneTra.AssetModule
 {

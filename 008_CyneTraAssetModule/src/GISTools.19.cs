@@ -419,81 +419,46 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns false only when there is no asset info, registry or model. Finding no attached
-        /// links still returns true.
+        /// Deletes the links that start or end at the node: their graphics, their info-table rows
+        /// and their model entries. Returns false when there is no asset info, registry or model,
+        /// or when a link's graphic could not be deleted. Finding no attached links returns true.
         /// </summary>
         private static async Task<bool> DeleteAssociatedLinks(AssetInfo pIDInfo)
         {
             if (pIDInfo == null) return false;
             AssetRegInfo pRegInfo = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
             if (pRegInfo == null) return false;
+            string sNodeID = pIDInfo.AssetID;
             if (pRegInfo.IsWater())
             {
-                HydraulicModelInfo pModelInfo = CyneTra.Application.ModelService.GetInstance().ModelInfo;
+                CyneTra.Core.Water.WaterModelInfo pModelInfo = CyneTra.Application.ModelService.GetInstance().ModelInfo;
                 if (pModelInfo == null) return false;
-                await QueuedTask.Run(async () =>
-                {
-                    // A Last asset deletes pModelInfo.Last instead of searching the conduit layer.
-                    // The lateral step below still runs for it.
-                    if (pIDInfo.AssetType == (int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Last)
-                    {
-                        if (pModelInfo.Last != null) pModelInfo.Last.Delete(); 
-                    }
-                    else if (pIDInfo.AssetType != (int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Conduit)
-                    {
-                        FeatureLayer pLinkLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Conduit));
-                        if (pLinkLayer != null)
-                        {
-                            string sIDFld = pRegInfo.LayerMappingInfo((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Conduit).IDField;
-                            if (!string.IsNullOrEmpty(sIDFld))
-                            {
-                                string sFromIDFld = pRegInfo.LayerMappingInfo((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Conduit).FromIDField;
-                                // The conduit layer and its ID field are passed for both layer and
-                                // both ID arguments. Links are matched on the conduit FromIDField
-                                // as UPSTREAM.
-                                Dictionary<CyneTra.Core.MEPNEXTAPI.GConduit, bool> pRemovedLinks = await pModelInfo.DeleteLinksFromNode(pIDInfo.AssetID, Core.MEPNEXTAPI.VERTEX_POSITION_TYPES.UPSTREAM, pLinkLayer, pLinkLayer, sIDFld, sIDFld, sFromIDFld);
-                            }
-                        }
-                    }
+                bool bPipes = await DeleteLinks(pModelInfo.Pipes, (int)CyneTra.Core.Common.WaterAssetType.Pipe, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+                bool bPumps = await DeleteLinks(pModelInfo.Pumps, (int)CyneTra.Core.Common.WaterAssetType.Pump, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+                bool bValves = await DeleteLinks(pModelInfo.Valves, (int)CyneTra.Core.Common.WaterAssetType.Valve, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+                return bPipes && bPumps && bValves;
+            }
+            SWMMModelInfo pSWMMModelInfo = CyneTra.Application.ModelService.GetInstance().SWMMModelInfo;
+            if (pSWMMModelInfo == null) return false;
+            bool bConduits = await DeleteLinks(pSWMMModelInfo.Conduits, (int)CyneTra.Core.Common.SewerAssetType.Conduit, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+            bool bSWMMPumps = await DeleteLinks(pSWMMModelInfo.Pumps, (int)CyneTra.Core.Common.SewerAssetType.Pump, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+            bool bOrifices = await DeleteLinks(pSWMMModelInfo.Orifices, (int)CyneTra.Core.Common.SewerAssetType.Orifice, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+            bool bWeirs = await DeleteLinks(pSWMMModelInfo.Weirs, (int)CyneTra.Core.Common.SewerAssetType.Weir, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+            bool bOutlets = await DeleteLinks(pSWMMModelInfo.Outlets, (int)CyneTra.Core.Common.SewerAssetType.Outlet, p => p.AssetId, p => p.FromNodeId, p => p.ToNodeId, sNodeID);
+            return bConduits && bSWMMPumps && bOrifices && bWeirs && bOutlets;
+        }
 
-                    // Laterals are searched for every asset type except Lateral itself, matched on
-                    // the lateral FromIDField as DOWNSTREAM.
-                    if (pIDInfo.AssetType != (int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Lateral)
-                    {
-                        FeatureLayer pLinkLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Lateral));
-                        if (pLinkLayer != null)
-                        {
-                            string sIDFld = pRegInfo.LayerMappingInfo((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Lateral).IDField;
-                            if (!string.IsNullOrEmpty(sIDFld))
-                            {
-                                string sFromIDFld = pRegInfo.LayerMappingInfo((int)CyneTra.Core.MEPNEXTAPI.GWaterAssets.Lateral).FromIDField;
-                                Dictionary<CyneTra.Core.MEPNEXTAPI.GLateral, bool> pRemovedLinks = await pModelInfo.DeleteLinksFromNode(pIDInfo.AssetID, Core.MEPNEXTAPI.VERTEX_POSITION_TYPES.DOWNSTREAM, pLinkLayer, pLinkLayer, sIDFld, sIDFld, sFromIDFld);
-                            }
-                        }
-                    }
-                });
-            }
-            else
+        private static async Task<bool> DeleteLinks<T>(List<T> pLinks, int nAssetType, Func<T, string> pID, Func<T, string> pFromID, Func<T, string> pToID, string sNodeID)
+        {
+            if (pLinks == null || string.IsNullOrEmpty(sNodeID)) return true;
+            bool bDeleted = true;
+            foreach (T pLink in pLinks.Where(p => pFromID(p) == sNodeID || pToID(p) == sNodeID).ToList())
             {
-                SWMMModelInfo pModelInfo = CyneTra.Application.ModelService.GetInstance().SWMMModelInfo;
-                if (pModelInfo == null) return false;
-                await QueuedTask.Run(async () =>
-                {
-                    // In the SWMM branch, the link layer and fields come from the deleted asset's
-                    // own type.
-                    FeatureLayer pLinkLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName(pIDInfo.AssetType));
-                    if (pLinkLayer != null)
-                    {
-                        string sIDFld = pRegInfo.LayerMappingInfo(pIDInfo.AssetType).IDField;
-                        if (!string.IsNullOrEmpty(sIDFld))
-                        {
-                            string sFromIDFld = pRegInfo.LayerMappingInfo(pIDInfo.AssetType).FromIDField;
-                            Dictionary<Conduit, bool> pRemovedLinks =await pModelInfo.DeleteLinksFromNode(pIDInfo.AssetID, Core.MEPNEXTAPI.VERTEX_POSITION_TYPES.UPSTREAM, pLinkLayer, pLinkLayer, sIDFld, sIDFld, sFromIDFld);
-                        }
-                    }
-                });
+                if (!await DeleteAssetGraphicAsync(nAssetType, pID(pLink))) bDeleted = false;
+                CyneTra.Application.ModelService.GetInstance().RemoveInfoTableELm(nAssetType, pID(pLink));
+                pLinks.Remove(pLink);
             }
-            return true;
+            return bDeleted;
         }
     }
 }

@@ -1,3 +1,7 @@
+using CoreGeodatabase = ArcGIS.Core.Data.Geodatabase;
+using CoreFeatureClass = ArcGIS.Core.Data.FeatureClass;
+using CoreFeatureClassDefinition = ArcGIS.Core.Data.FeatureClassDefinition;
+using CoreDatastore = ArcGIS.Core.Data.Datastore;
 using System;
 using System.Collections.Generic;
 using System.Linq;

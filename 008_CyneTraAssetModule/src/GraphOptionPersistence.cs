@@ -13,9 +13,12 @@ public static class GraphOptionPersistence
 
     /// <summary>
     /// Returns a copy of <paramref name="current"/> with the chart's actual axis ranges written in and <paramref name="absoluteValues"/> set, ready to save with the
-    /// graph. Null <paramref name="current"/> starts from a new option row.
+    /// graph. Null <paramref name="current"/> starts from a new option row. The option row keeps
+    /// no titles, label positions or series data, so <paramref name="includeTitles"/>,
+    /// <paramref name="allowLabelPositionCapture"/> and <paramref name="captureData"/> change nothing.
     /// </summary>
-    public static GraphOptionInfo Capture(ChartControl? chart, bool absoluteValues, GraphOptionInfo? current, bool includeXRange = true)
+    public static GraphOptionInfo Capture(ChartControl? chart, bool absoluteValues, GraphOptionInfo? current, bool includeXRange = true,
+        bool includeTitles = true, bool allowLabelPositionCapture = false, bool captureData = false)
     {
         var options = current?.Copy() ?? new GraphOptionInfo();
         options.AbsoluteValues = absoluteValues;

@@ -181,7 +181,7 @@ public static partial class GraphWorkspaceService
                 GraphOptionPersistence.ApplyRanges(
                     form,
                     pending.Options,
-                    forceAxisRangeRole: true);
+                    includeXRange: true);
                 pending.Completion.TrySetResult(graph);
             }
             catch (Exception ex)
@@ -202,7 +202,7 @@ public static partial class GraphWorkspaceService
             GraphOptionPersistence.ApplyRanges(
                 form,
                 graphInfo?.Options,
-                forceAxisRangeRole: true);
+                includeXRange: true);
         }
 
         m_workspace.BringToFront();
@@ -219,6 +219,23 @@ public static partial class GraphWorkspaceService
         // Negative time steps are ignored. OpenNewWorkspaceAsync passes -1 to mean "no time step".
         if (timeStep < 0) return;
         CurrentWorkspace?.SetTimeStep(timeStep);
+    }
+
+    /// <summary>
+    /// The graph types the workspace offers as new graphs, in menu order: the common types, then
+    /// the project's own groups (pump operations and 2D for sewer, surge for water).
+    /// </summary>
+    public static IReadOnlyList<GraphType> GetNewGraphTypes(bool isWater) => isWater
+        ? new[] { GraphType.TimeSeries, GraphType.Profile, GraphType.Scatter, GraphType.MultipleGraph,
+            GraphType.SurgeGraph, GraphType.SurgeMultipleGraph, GraphType.SurgeProfile }
+        : new[] { GraphType.TimeSeries, GraphType.Profile, GraphType.Scatter, GraphType.MultipleGraph,
+            GraphType.PumpOperation, GraphType.SewerMultipleGraph, GraphType.SewerProfile };
+
+    /// <summary>Shows the workspace modeless, owned by the host's main window when there is one.</summary>
+    private static void ShowWorkspace(Form workspace, IWin32Window? owner)
+    {
+        if (owner is null) workspace.Show();
+        else workspace.Show(owner);
     }
 
     internal static bool StartsNewGraphProjectSpecificGroup(GraphType graphType)
@@ -864,7 +881,7 @@ public static partial class GraphWorkspaceService
 
         await m_workspace!.RestoreWorkspaceAsync(
             new GraphWorkspaceInfo(),
-            timeStep: -1);
+            -1);
         m_workspace.BringToFront();
         m_workspace.Activate();
         return true;
@@ -1000,7 +1017,7 @@ public static partial class GraphWorkspaceService
         GraphOptionPersistence.ApplyRanges(
             graph.WorkspaceForm,
             graphInfo.Options,
-            forceAxisRangeRole: true);
+            includeXRange: true);
     }
 
     /// <summary>Distinguishes old saved wizard placeholders from restorable charts.</summary>

@@ -415,11 +415,8 @@ namespace CyneTra.AssetModule
 			}
 			catch (HttpRequestException e)
 			{
+				// On .NET Framework the exception carries no status code; its message names it.
 				Console.WriteLine($"Authentication failed: {e.Message}");
-				if (e.StatusCode.HasValue)
-				{
-					Console.WriteLine($"Status Code: {e.StatusCode.Value}");
-				}
 				return false;
 			}
 			catch (Exception e)

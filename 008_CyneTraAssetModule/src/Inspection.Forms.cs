@@ -17,6 +17,47 @@ namespace CyneTra.AssetModule
         private readonly InspectionAssetUpdateWorkflow.ResolutionOptions options;
         public object Replacement { get; private set; }
         public bool ApplyToMatching { get => matching.Checked; }
+
+        public frmInspectionValueResolution(InspectionAssetChange change, InspectionAssetUpdateWorkflow.ResolutionOptions options, int matchingCount)
+        {
+            this.options = options;
+            Text = "Resolve Inspection Value";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MinimizeBox = false;
+            MaximizeBox = false;
+            var layout = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, Padding = new Padding(10), AutoSize = true };
+            layout.Controls.Add(new Label { AutoSize = true, Text = $"Asset {change.Conduit}, field {change.Field}" });
+            layout.Controls.Add(new Label { AutoSize = true, Text = "Inspection value: " + Convert.ToString(change.InspectionValue) });
+            layout.Controls.Add(new Label { AutoSize = true, Text = "Problem: " + change.Description });
+            if (options.MinimumValue != null || options.MaximumValue != null)
+                layout.Controls.Add(new Label { AutoSize = true, Text = $"Allowed range: {options.MinimumValue} to {options.MaximumValue}" });
+            if (options.HasCodedDomain)
+            {
+                choices.Items.AddRange(options.Choices.ToArray());
+                layout.Controls.Add(choices);
+            }
+            else
+            {
+                value.Text = Convert.ToString(change.InspectionValue);
+                layout.Controls.Add(value);
+            }
+            // The count tells how many unresolved entries the value would also go to.
+            matching.Text += $" ({matchingCount})";
+            layout.Controls.Add(matching);
+            var buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Width = 280 };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+            var ok = new Button { Text = "OK" };
+            ok.Click += OnConfirmClick;
+            buttons.Controls.Add(cancel);
+            buttons.Controls.Add(ok);
+            layout.Controls.Add(buttons);
+            Controls.Add(layout);
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            AcceptButton = ok;
+            CancelButton = cancel;
+        }
         private void Confirm()
         {
             try

@@ -530,7 +530,7 @@ namespace CyneTra.AssetModule
             {
                 if (useMessageBox)
                 {
-                    MessageBox.Show(message, title);
+                    ArcGIS.Desktop.Framework.Dialogs.MessageBox.Show(message, title);
                 }
                 else
                 {
@@ -545,7 +545,7 @@ namespace CyneTra.AssetModule
         /// Redraws all defect classes from the given inspections, for the explicit targets, the
         /// current selection, or every pipe. The result carries counts read back from the classes.
         /// </summary>
-        public static async Task<PipeDefectDrawResult> CreatePipeDefectsAsync(string sInspName, List<Inspection> pInspections, ProgressStatusInfo pStatusInfo = null, bool suppressUiMessages = false, bool useSelection = true, IReadOnlyCollection<PipeDefectDrawTarget> explicitTargets = null, bool explicitSelection = false, string explicitAssetIdField = null)
+        public static async Task<PipeDefectDrawResult> CreatePipeDefectsAsync(string sInspName, List<Inspection> pInspections, ProgressStatusInfo pStatusInfo = null, bool suppressUiMessages = false, bool useSelection = true, IReadOnlyCollection<PipeDefectDrawTarget> explicitTargets = null, bool explicitSelection = false, string explicitAssetIdField = null, bool selectNewFeatures = false)
         {
             if (pInspections == null || pInspections.Count < 1)
             {
@@ -1125,6 +1125,13 @@ namespace CyneTra.AssetModule
 
                     // The redraw is not awaited, so success is reported before the map finishes
                     // refreshing.
+                    // The new defects are selected on request, so the user sees what was drawn.
+                    if (selectNewFeatures)
+                    {
+                        pLayer.Select();
+                        pLayerContinous.Select();
+                        pLayerConnection.Select();
+                    }
                     mapView.RedrawAsync(true); // Force redraw
                     drawResult.Success = true;
                     drawResult.Message = "CCTV defect drawing completed.";
@@ -1503,7 +1510,7 @@ namespace CyneTra.AssetModule
                             Editable = true,
                             Label = i.ToString(),
                             Patch = PatchShape.Default,
-                            Symbol = bIsPoint ? MappingTool.GetDefaultPointSymbolRef(cimFillColor, size: 8) : MappingTool.GetDefaultLineSymbolRef(cimFillColor, 2.0),
+                            Symbol = bIsPoint ? MappingTool.GetDefaultPointSymbolRef(cimFillColor, rSize: 8) : MappingTool.GetDefaultLineSymbolRef(cimFillColor, 2.0),
                             Visible = true,
                             Values = new[] { new CIMUniqueValue { FieldValues = new[] { i.ToString() } } }
                         };
@@ -1535,7 +1542,7 @@ namespace CyneTra.AssetModule
             DefectScorePaletteDefaults.GetRgb(score, out byte r, out byte g, out byte b);
             CIMColor cimFillColor = ColorFactory.Instance.CreateRGBColor(r, g, b, 100);
             return isPoint
-                ? MappingTool.GetDefaultPointSymbolRef(cimFillColor, size: 8)
+                ? MappingTool.GetDefaultPointSymbolRef(cimFillColor, rSize: 8)
                 : MappingTool.GetDefaultLineSymbolRef(cimFillColor, 2.0);
         }
 

@@ -51,6 +51,50 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
+        /// The first feature layer of the active map with the given name, group layers included;
+        /// null when there is no active map or no such layer.
+        /// </summary>
+        public static FeatureLayer GetLayerByCustomName(string sName)
+        {
+            if (MapView.Active?.Map == null || string.IsNullOrEmpty(sName)) return null;
+            return MapView.Active.Map.FindLayers(sName, true).OfType<FeatureLayer>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Finds the first feature that has the spatial relation to the geometry (or to a buffer of
+        /// rSearchDistance around it when that is positive) and meets the where clause, makes it
+        /// the layer's selection, and zooms to or flashes it when asked. Its ID (when bReadID) and
+        /// shape come back in an AssetInfo; null when no feature is found.
+        /// </summary>
+        public static async Task<AssetInfo> SelectFeature(FeatureLayer layer, Geometry pGeometry, SpatialRelationship nSpatialRelate,
+            string sWhereClause, bool bZoom, bool bFlash, bool bReadAttributes, string sIDField, bool bReadID, double rSearchDistance)
+        {
+            if (layer == null || pGeometry == null) return null;
+            Geometry pSearchGeo = rSearchDistance > 0 ? GeometryEngine.Instance.Buffer(pGeometry, rSearchDistance) : pGeometry;
+            RowCursor pCursor = await Search(layer, pSearchGeo, sWhereClause ?? "", nSpatialRelate);
+            if (pCursor == null) return null;
+            return await QueuedTask.Run(() =>
+            {
+                if (!pCursor.MoveNext()) return null;
+                Feature pFeature = (Feature)pCursor.Current;
+                if (pFeature == null) return null;
+                AssetInfo pAssetInfo = new AssetInfo();
+                if (bReadID && !string.IsNullOrEmpty(sIDField))
+                {
+                    int nIndex = pFeature.FindField(sIDField);
+                    if (nIndex >= 0) pAssetInfo.AssetID = Convert.ToString(pFeature[nIndex]);
+                }
+                Geometry pShape = pFeature.GetShape();
+                pAssetInfo.SetGeometry(pShape);
+                long nObjectID = pFeature.GetObjectID();
+                layer.Select(new QueryFilter { ObjectIDs = new List<long> { nObjectID } }, SelectionCombinationMethod.New);
+                if (bZoom) AssetModule.ZoomToGeometry(pShape);
+                if (bFlash) MapView.Active?.FlashFeature(layer, nObjectID);
+                return pAssetInfo;
+            });
+        }
+
+        /// <summary>
         /// 根据图层名获得图层
         /// </summary>
         /// <param name="sName"></param>
@@ -1688,7 +1732,7 @@ namespace CyneTra.AssetModule
         /// <param name="sWhereClause"></param>
         /// <param name="sSubFields"></param>
         /// <returns></returns>
-        public static Task<RowCursor> Search(StandaloneTable pStandaloneTale,  string sWhereClause, string sSubFields)
+        public static Task<RowCursor> Search(StandaloneTable pStandaloneTale,  string sWhereClause, string sSubFields = "")
         {
             // An empty where clause returns every row of the table.
             if (string.IsNullOrEmpty(sWhereClause)) return Search(pStandaloneTale);
@@ -1739,7 +1783,7 @@ namespace CyneTra.AssetModule
         /// Any error returns a null cursor instead of throwing.
         /// </summary>
         public static Task<RowCursor> Search(FeatureLayer pFeatureLayer,
-            string sWhereClause, string sSubFields)
+            string sWhereClause, string sSubFields = "")
         {
             if (string.IsNullOrEmpty(sWhereClause))
             {
@@ -1775,7 +1819,7 @@ namespace CyneTra.AssetModule
         }
 
         public static Task<RowCursor> Search(FeatureClass pFeatureClass,
-            string sWhereClause, string sSubFields)
+            string sWhereClause, string sSubFields = "")
         {
             return QueuedTask.Run(() =>
             {
@@ -1802,7 +1846,7 @@ namespace CyneTra.AssetModule
         }
 
         public static Task<RowCursor> Search(ArcGIS.Core.Data.Selection pSelection,
-            string sWhereClause, string sSubFields)
+            string sWhereClause, string sSubFields = "")
         {
             // An empty where clause returns the whole selection with a recycling cursor.
             if (string.IsNullOrEmpty(sWhereClause)) return Search(pSelection, true);
@@ -1889,6 +1933,17 @@ namespace CyneTra.AssetModule
 
             return (Feature)pCurosr.Current;
 
+        }
+
+        /// <summary>
+        /// The first feature that intersects the geometry, or a buffer of rDistance around it when
+        /// rDistance is positive; null when none does.
+        /// </summary>
+        public static async Task<Feature> GetFeature(FeatureLayer pFeatureLayer, Geometry pGeometry, double rDistance = 0)
+        {
+            var pCursor = await Search(pFeatureLayer, pGeometry, rDistance);
+            if (pCursor == null || !pCursor.MoveNext()) return null;
+            return (Feature)pCursor.Current;
         }
 
         /// <summary>
@@ -2133,7 +2188,7 @@ namespace CyneTra.AssetModule
         /// layer's active definition query.
         /// </summary>
         public static Task<long> GetCount(FeatureLayer pFeatureLayer, Geometry pGeometry,
-            string sWhereClause,
+            string sWhereClause = "",
             SpatialRelationship nSpatilRelate = SpatialRelationship.Intersects)
         {
             string sFilter = sWhereClause;

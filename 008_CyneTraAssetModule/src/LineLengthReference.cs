@@ -270,24 +270,24 @@ namespace CyneTra.AssetModule
 
             if (Polyline != null && Polyline.HasCurves)
             {
-                var ret = new List<MapPoint>();
+                var curvePoints = new List<MapPoint>();
                 var d = rDistance - rBuffer;
                 if (d < 0)
                     d = 0;
-                var pt1 = GetPointDefect(d);
+                var curveStart = GetPointDefect(d);
                 // On curved lines an end that cannot be located is left out, so the result can
                 // hold fewer than two points.
-                if (pt1 != null)
-                    ret.Add(pt1);
+                if (curveStart != null)
+                    curvePoints.Add(curveStart);
 
                 d = rDistance + rBuffer;
                 if (d > Polyline.Length)
                     d = Polyline.Length;
 
-                var pt2 = GetPointDefect(d);
-                if (pt2 != null)
-                    ret.Add(pt2);
-                return PolylineBuilderEx.CreatePolyline(ret, Polyline.SpatialReference);
+                var curveEnd = GetPointDefect(d);
+                if (curveEnd != null)
+                    curvePoints.Add(curveEnd);
+                return PolylineBuilderEx.CreatePolyline(curvePoints, Polyline.SpatialReference);
             }
             if (Segments == null || Polyline.Points == null)
                 return null;
@@ -454,7 +454,7 @@ namespace CyneTra.AssetModule
             if (Polyline != null && Polyline.HasCurves)
             {
                 // Sample polyline to build a polyline for defect region
-                var ret = new List<MapPoint>();
+                var curvePoints = new List<MapPoint>();
                 // Curves are sampled in 20 even steps starting at rDistance1. For example, 100 to
                 // 200 gives points at 100, 105, and so on up to 195.
                 double d = rDistance2 - rDistance1;
@@ -464,9 +464,9 @@ namespace CyneTra.AssetModule
                     double d1 = rDistance1 + i * d / steps;
                     var pt = GetPointDefect(d1);
                     if (pt != null)
-                        ret.Add(pt);
+                        curvePoints.Add(pt);
                 }
-                return PolylineBuilderEx.CreatePolyline(ret, Polyline.SpatialReference);
+                return PolylineBuilderEx.CreatePolyline(curvePoints, Polyline.SpatialReference);
             }
             if (Segments == null || Polyline.Points == null)
                 return null;

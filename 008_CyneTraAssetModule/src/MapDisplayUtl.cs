@@ -137,7 +137,7 @@ namespace CyneTra.AssetModule
 
             Core.Water.FlowUnit nFlowUnit = Core.Water.FlowUnit.GPM;
             Core.Water.PressureUnit nPressureUnit = Core.Water.PressureUnit.PSI;
-            SWMM.SWMMFlowUnit nSWMMFlowUnit = SWMM.SWMMFlowUnit.CFS;
+            CyneTra.Core.SWMM.SWMMFlowUnit nSWMMFlowUnit = CyneTra.Core.SWMM.SWMMFlowUnit.CFS;
             SpatialReference pSpatialRef = null;
             AssetRegInfo regInfo = AssetService.GetInstance().AssetRegInfo;
             if (regInfo.IsWater())
@@ -384,7 +384,7 @@ namespace CyneTra.AssetModule
 
                             if (bCreateRender)
                                 await MappingTool.SetGeneratedFieldAliasesAsync(
-                                    sLayer, i == SewerAssetType.Subcatchment ? typeof(SWMM.Subcatchment) : regInfo.IsNode((int)i, false) ? typeof(SWMM.Junction) : typeof(SWMM.Conduit), false, regInfo.IsNode((int)i, false));
+                                    sLayer, i == SewerAssetType.Subcatchment ? typeof(CyneTra.Core.SWMM.Subcatchment) : regInfo.IsNode((int)i, false) ? typeof(CyneTra.Core.SWMM.Junction) : typeof(CyneTra.Core.SWMM.Conduit), false, regInfo.IsNode((int)i, false));
                             // Subcatchment, conduit
                             string sUnit = "";
                             // The sewer loop relies on the SewerAssetType order: Subcatchment is
@@ -522,9 +522,9 @@ namespace CyneTra.AssetModule
                                              : pMapDisplayInfo.NodeField;
                                 if (string.IsNullOrEmpty(savedStyle) && !string.IsNullOrEmpty(field))
                                 {
-                                    Type assetType = isSubcatchment ? typeof(SWMM.Subcatchment)
-                                                                    : isLink ? typeof(SWMM.Conduit)
-                                                                             : typeof(SWMM.Junction);
+                                    Type assetType = isSubcatchment ? typeof(CyneTra.Core.SWMM.Subcatchment)
+                                                                    : isLink ? typeof(CyneTra.Core.SWMM.Conduit)
+                                                                             : typeof(CyneTra.Core.SWMM.Junction);
                                     await MappingTool.SetGeneratedLegendHeadingAsync(sLayer, ExtensionMethod.GetFieldDisplayName(assetType, field));
                                 }
                             }
@@ -2388,6 +2388,46 @@ namespace CyneTra.AssetModule
             }
 
             return true;
+        }
+    }
+    /// <summary>
+    /// Reads the map display's output field names: "Quality (N1)" is the trace of node N1 shown
+    /// in the Quality field, "MSX (A)" or "MSX (A) - Min" the species A shown in the MSX field.
+    /// </summary>
+    public static class MapDisplayFieldExtensions
+    {
+        static string GetBracketed(string sField, string sPrefix)
+        {
+            if (string.IsNullOrEmpty(sField)) return "";
+            string sCompact = sField.Replace(sPrefix + " (", sPrefix + "(");
+            if (!sCompact.StartsWith(sPrefix + "(")) return "";
+            string sRest = sCompact.Substring(sPrefix.Length + 1);
+            int nClose = sRest.IndexOf(')');
+            return nClose < 0 ? sRest.Trim() : (sRest.Substring(0, nClose) + sRest.Substring(nClose + 1)).Trim();
+        }
+
+        /// <summary>The traced node of a quality field, or "" for any other field.</summary>
+        public static string GetTraceNode(this string sField) => GetBracketed(sField, "Quality");
+
+        /// <summary>The species of an MSX field with any " - Min/Max/Avg" summary kept, or "".</summary>
+        public static string GetMSXField(this string sField) => GetBracketed(sField, "MSX");
+
+        /// <summary>The unit of an MSX species in the active MSX model, or "".</summary>
+        public static string GetMSXUnit(this string sSpecies)
+        {
+            if (string.IsNullOrEmpty(sSpecies)) return "";
+            string sName = StringHandling.GetFirstToken(sSpecies, " - ");
+            AssetService pService = AssetService.GetInstance();
+            var pModel = pService?.GetMSXModelInfo(pService.GetActiveMSXModelName());
+            return pModel?.Species?.FirstOrDefault(p => string.Equals(p.AssetId, sName.Trim(), StringComparison.OrdinalIgnoreCase))?.Units ?? "";
+        }
+
+        /// <summary>The output layer field a display field is written to.</summary>
+        public static string GetQualityField(this string sField)
+        {
+            if (GetTraceNode(sField).Length > 0) return "Quality";
+            if (GetMSXField(sField).Length > 0) return "MSX";
+            return sField;
         }
     }
 }

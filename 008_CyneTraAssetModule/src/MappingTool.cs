@@ -5,6 +5,7 @@ using ArcGIS.Core.CIM;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Layouts;
 using System.Reflection;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Info;
@@ -1359,6 +1360,38 @@ namespace CyneTra.AssetModule
          return pFldDesc.Name;
       }
 
+
+      /// <summary>Overlay for links with a flap gate: a thick dark red line.</summary>
+      public static CIMSymbolReference GetFlapGateSymbol()
+      {
+         return SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.CreateRGBColor(139, 0, 0), 4, SimpleLineStyle.Solid).MakeSymbolReference();
+      }
+
+      /// <summary>Overlay for pipes that are not open (check valves): a thick red dashed line.</summary>
+      public static CIMSymbolReference GetCheckValveSymbol()
+      {
+         return SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.RedRGB, 4, SimpleLineStyle.Dash).MakeSymbolReference();
+      }
+
+      /// <summary>Overlay for pipes with an in-line meter: a thick purple line.</summary>
+      public static CIMSymbolReference GetInlineMeterSymbol()
+      {
+         return SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.CreateRGBColor(128, 0, 128), 4, SimpleLineStyle.Solid).MakeSymbolReference();
+      }
+
+      /// <summary>Overlay for empty tanks: a large red square.</summary>
+      public static CIMSymbolReference GetEmptyTankSymbol()
+      {
+         return SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 14, SimpleMarkerStyle.Square).MakeSymbolReference();
+      }
+
+      /// <summary>Overlay for surge devices: a large orange marker, its shape telling the device type.</summary>
+      public static CIMSymbolReference GetSurgeDeviceSymbol(CyneTra.Core.Water.Surge.SurgeTankType nType)
+      {
+         SimpleMarkerStyle[] pStyles = { SimpleMarkerStyle.Square, SimpleMarkerStyle.Circle, SimpleMarkerStyle.Triangle, SimpleMarkerStyle.Diamond, SimpleMarkerStyle.Hexagon, SimpleMarkerStyle.Pentagon, SimpleMarkerStyle.Octagon, SimpleMarkerStyle.Star };
+         int nIndex = Math.Abs((int)nType) % pStyles.Length;
+         return SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.CreateRGBColor(255, 140, 0), 14, pStyles[nIndex]).MakeSymbolReference();
+      }
 
       public static CIMLineSymbol GetFlowDirectionSymbol(bool bForward = true, int nSize = 6)
       {

@@ -1286,7 +1286,7 @@ namespace CyneTra.AssetModule
                 return null;
 
             Type pType = ppAsset.GetType();
-            FieldInfo fieldInfo = pType.GetField(sField, BindingFlags.Public | BindingFlags.Instance);
+            System.Reflection.FieldInfo fieldInfo = pType.GetField(sField, BindingFlags.Public | BindingFlags.Instance);
             if (fieldInfo != null) return fieldInfo.FieldType;
 
             // 如果找不到欄位，改找屬性
@@ -3114,7 +3114,7 @@ namespace CyneTra.AssetModule
                     return;
                 }
 
-                CyneTra.AssetModule.Graph.GraphWorkspaceService.OpenGraph(pForm, null);
+                GraphWorkspaceService.OpenGraph(pForm, null);
             }
             else
             {
@@ -3133,7 +3133,7 @@ namespace CyneTra.AssetModule
                     return;
                 }
 
-                CyneTra.AssetModule.Graph.GraphWorkspaceService.OpenGraph(pForm2, null);
+                GraphWorkspaceService.OpenGraph(pForm2, null);
             }
 
 
@@ -3151,7 +3151,7 @@ namespace CyneTra.AssetModule
             else
                 pRules = ValidateRule.GetSWMMValidationSeeds();
 
-            CyneTra.AssetModule.Water.frmNetworkDataAnalysis pForm = new CyneTra.AssetModule.Water.frmNetworkDataAnalysis();
+            frmNetworkDataAnalysis pForm = new frmNetworkDataAnalysis();
             if (!pForm.Init(pRules))
                 return;
             pForm.ShowDialog();

@@ -74,9 +74,9 @@ namespace CyneTra.AssetModule
                 pList.Items.Clear();
                 if (sMode == "Fields")
                 {
-                    foreach (QueryValueDisplayItem pItem in GetAvailableAdvancedFieldOperands(sField))
+                    foreach (string sFieldItem in GetAvailableAdvancedFieldOperands(sField))
                     {
-                        pList.Items.Add(pItem);
+                        pList.Items.Add(new QueryValueDisplayItem { RawValue = sFieldItem, DisplayText = sFieldItem, IsFieldItem = true });
                     }
                 }
                 else if (pResult != null && pResult.HasValues)

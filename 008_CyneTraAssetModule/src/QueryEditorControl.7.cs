@@ -484,13 +484,13 @@ namespace CyneTra.AssetModule
             // Operation entries are compared by SelectedIndex against ComparisonOperator values,
             // so the operation list must keep the same order as that enum. IsNull and IsNotNull
             // take no value, so both value editors are hidden for them.
-            bool bNoValueOperation = pOperation.SelectedIndex == (int)CyneTra.Core.Info.ComparisonOperator.IsNull
-                || pOperation.SelectedIndex == (int)CyneTra.Core.Info.ComparisonOperator.IsNotNull;
+            bool bNoValueOperation = pOperation.SelectedIndex == (int)CyneTra.Core.Info.CompareFieldOperation.IsNull
+                || pOperation.SelectedIndex == (int)CyneTra.Core.Info.CompareFieldOperation.IsNotNull;
             // The multi-select editor is shown only for In or NotIn and only when it has items.
             // With no items, In and NotIn fall back to the single free-text editor.
             bool bMultiValues = bVisible
-                && (pOperation.SelectedIndex == (int)CyneTra.Core.Info.ComparisonOperator.In
-                    || pOperation.SelectedIndex == (int)CyneTra.Core.Info.ComparisonOperator.NotIn)
+                && (pOperation.SelectedIndex == (int)CyneTra.Core.Info.CompareFieldOperation.In
+                    || pOperation.SelectedIndex == (int)CyneTra.Core.Info.CompareFieldOperation.NotIn)
                 && pMultiValue.Properties.Items.Count > 0;
 
             pSingleValue.Visible = bVisible && !bMultiValues && !bNoValueOperation;

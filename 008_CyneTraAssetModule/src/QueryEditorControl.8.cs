@@ -59,6 +59,21 @@ public partial class QueryEditorControl : UserControl, IMessageFilter
         public bool IsSampleValues { get; set; } = false;
 
         public bool IsCategoricalValues { get; set; } = false;
+
+        public bool HasValues => (Values?.Count ?? 0) > 0 || (DisplayItems?.Count ?? 0) > 0;
+    }
+
+    /// <summary>
+    /// The value rows the popup lists: the load-all entry first for a sampled list, then the
+    /// display items, or each plain value as both raw value and text.
+    /// </summary>
+    private List<QueryValueDisplayItem> GetVisibleAdvancedValueItems(QueryValueCandidateResult pResult)
+    {
+        var pItems = new List<QueryValueDisplayItem>();
+        if (pResult.IsSampleValues) pItems.Add(CreateLoadAllValuesItem());
+        if (pResult.DisplayItems != null && pResult.DisplayItems.Count > 0) pItems.AddRange(pResult.DisplayItems);
+        else pItems.AddRange(pResult.Values.Select(s => new QueryValueDisplayItem { RawValue = s, DisplayText = s }));
+        return pItems;
     }
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Reliability", "CA2007:Consider calling ConfigureAwait on the awaited task", Justification = "Required for WPF dispatcher continuation.")]
@@ -66,7 +81,7 @@ public partial class QueryEditorControl : UserControl, IMessageFilter
     {
         string sLayerName = m_pContext.LayerName;
         string sIDField = m_pContext.IDField;
-        if (m_pContext.DataSourceType == DataSourceType.eAssetLayer)
+        if (m_pContext.DataSourceType is DataSourceType.eAssetLayer or DataSourceType.Layer)
         {
             AssetRegInfo pAssetRegInfo = AssetService.GetInstance().AssetRegInfo;
             sLayerName = pAssetRegInfo.LayerMappingInfo(m_pContext.AssetType).LayerName;

@@ -830,6 +830,8 @@ namespace CyneTra.AssetModule
                             _tcs?.TrySetResult(null);
                         }
                     };
+                    // The chosen asset completes the current pick, read at choice time like above.
+                    _cachedFrm.AssetSelected += pChosen => _tcs?.TrySetResult(pChosen);
                 }
 
                 // When the form cannot show the list, the pick resolves to null at once and the

@@ -25,6 +25,7 @@ public sealed class UDFBatchRunProgress {
     public string SequenceName { get; set; } = string.Empty;
     public int CompletedSequences { get; set; }
     public int TotalSequences { get; set; }
+    public int PercentComplete => TotalSequences < 1 ? 100 : Math.Min(100, 100 * CompletedSequences / TotalSequences);
 }
 
 public sealed class UDFBatchRunResult {

@@ -273,7 +273,7 @@ namespace CyneTra.AssetModule
 
         public static CIMUniqueValueRenderer? GetUDFAssetTypeRender()
         {
-            CIMSymbolReference? pClosedValveSymRef = MappingTool.GetDefaultSymbolRef(true);
+            CIMSymbolReference? pClosedValveSymRef = MappingTool.GetDefaultSymbolRef(true, (int)WaterAssetType.Junction);
             if (pClosedValveSymRef == null)
                 return null;
 
@@ -1071,9 +1071,9 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Zoom to particular sequence
+        /// Zoom to particular sequence; bPrint is set when the map is exported right after the zoom.
         /// </summary>
-        public async static Task<bool> ZoomSequence(CyneTra.Core.UDF.UDFSequenceInfo pSequenceInfo)
+        public async static Task<bool> ZoomSequence(CyneTra.Core.UDF.UDFSequenceInfo pSequenceInfo, bool bPrint = false)
         {
             try
             {

@@ -2619,7 +2619,7 @@ namespace CyneTra.AssetModule
                     var pSelInfo = CyneTra.Application.AssetService.GetInstance().GetSelectionInfo(pUDFOptions.ValveSelection);
                     if (pSelInfo != null)
                     {
-                        pClosableNodeSet = pSelInfo.GetAssetIDs(AssetType.JUNCTION);
+                        pClosableNodeSet = pSelInfo.GetAssetIDs((int)WaterAssetType.JUNCTION);
                         if (pClosableNodeSet != null && pClosableNodeSet.Count < 1) pClosableNodeSet = null;
                     }
                 }

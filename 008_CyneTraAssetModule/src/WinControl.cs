@@ -17,11 +17,18 @@ namespace CyneTra.AssetModule
         /// </summary>
         public static IWin32Window GetMainWindow()
         {
-            System.Windows.Window pMain = System.Windows.Application.Current?.MainWindow;
-            if (pMain == null)
-                return null;
-            nint hWnd = new System.Windows.Interop.WindowInteropHelper(pMain).Handle;
+            // Where WPF is not installed (Mono) there is no host window: the WPF types load only
+            // when MainWindowHandle is compiled, so the missing assembly surfaces here.
+            nint hWnd;
+            try { hWnd = MainWindowHandle(); }
+            catch (System.IO.FileNotFoundException) { return null; }
             return hWnd == 0 ? null : new Win32Window(hWnd);
+        }
+
+        private static nint MainWindowHandle()
+        {
+            System.Windows.Window pMain = System.Windows.Application.Current?.MainWindow;
+            return pMain == null ? 0 : new System.Windows.Interop.WindowInteropHelper(pMain).Handle;
         }
 
         /// <summary>
@@ -34,7 +41,7 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>Selects the matching item; false (and the selection unchanged) when none matches.</summary>
-        public static bool SelectComboItem(ComboBox pCombo, string sValue, string sSeparator = "")
+        public static bool SelectComboItem(this ComboBox pCombo, string sValue, string sSeparator = "")
         {
             int nIndex = GetComboItemIndex(pCombo, sValue, sSeparator);
             if (nIndex < 0)

@@ -121,7 +121,7 @@ namespace CyneTra.AssetModule
             cmbFieldInspection.Items.Clear();
             // Inspection fields are read from the property names of the inspection class for the
             // active asset type; key and link properties are left out because they are not scores.
-            if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)AssetType.Sewer)
+            if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)SURVEYED_ASSET_TYPE.PIPE)
             {
                 Inspection pInspection = new Inspection();
                 var tProperties = pInspection.GetType().GetProperties();
@@ -131,7 +131,7 @@ namespace CyneTra.AssetModule
                     cmbFieldInspection.Items.Add(item.Name);
                 }
             }
-            else if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)AssetType.Manhole)
+            else if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
             {
                 ManholeInspection pInspection = new ManholeInspection();
                 var tProperties = pInspection.GetType().GetProperties();
@@ -145,7 +145,7 @@ namespace CyneTra.AssetModule
             // DCI fields exist only for sewer assets; for other types the combo stays empty and
             // validation for DCI will fail.
             cmbFieldDDM.Items.Clear();
-            if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)AssetType.Sewer)
+            if (!AssetService.GetInstance().AssetRegInfo.IsWater() && assetType == (int)SURVEYED_ASSET_TYPE.PIPE)
             {
                 cmbFieldDDM.Items.Add("DefectCount");
                 cmbFieldDDM.Items.Add("DefectArea");

@@ -283,8 +283,8 @@ namespace CyneTra.AssetModule
         {
             AssetRegInfo regInfo = AssetService.GetInstance().AssetRegInfo;
             int assetType = this.m_nAssetType;
-            bool isWastewaterPipe = !regInfo.IsWater() && assetType == (int)AssetType.WastewaterPipe;
-            bool isWastewaterManhole = !regInfo.IsWater() && assetType == (int)AssetType.WastewaterManhole;
+            bool isWastewaterPipe = !regInfo.IsWater() && assetType == (int)SURVEYED_ASSET_TYPE.PIPE;
+            bool isWastewaterManhole = !regInfo.IsWater() && assetType == (int)SURVEYED_ASSET_TYPE.MANHOLE;
 
             this.cmbDetailTableType.Items.Clear();
             this.cmbDetailTableType.Items.Add(new DetailTableComboItem(DetailTableType.Condition, "Conditions"));

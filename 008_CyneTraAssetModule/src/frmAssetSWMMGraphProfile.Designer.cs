@@ -926,7 +926,7 @@ namespace CyneTra.AssetModule
                             var p2 = diagram.DiagramToPoint(coordinates.NumericalArgument, upper).Point;
                             if (e.Y < Math.Min(p1.Y, p2.Y) - 5 || e.Y > Math.Max(p1.Y, p2.Y) + 5) continue;
                             id = first.AssetId;
-                            assetType = (int)SWMMAsset.Conduit;
+                            assetType = (int)CyneTra.Core.Common.SewerAssetType.Conduit;
                             var link = m_pProfileData.LinkData?.FirstOrDefault(p => p.AssetId == first.AssetId);
                             if (link != null) assetType = link.AssetType;
                             break;

@@ -168,7 +168,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         public GraphInfo CaptureWorkspaceGraphInfo()
         {
-            GraphInfo info = new GraphInfo { GraphType = GraphType.Profile, AssetType = (int)SWMMAsset.Conduit, AssetId = string.Empty };
+            GraphInfo info = new GraphInfo { GraphType = GraphType.Profile, AssetType = (int)SewerAssetType.Conduit, AssetId = string.Empty };
             info.AssetList = lstAssets.Items.Cast<object>()
                 .Select(item => Convert.ToString(item)).Where(id => !string.IsNullOrWhiteSpace(id)).ToList();
             info.StartNode = txtStartNode.Text;
@@ -547,7 +547,7 @@ namespace CyneTra.AssetModule
                 pDataPoint.X = item.X;
                 pDataPoint.Y = item.Y;
 
-                List<Dictionary<string, float>> tsData = AssetModule.ReadOutputTSData(sScenario, item.AssetType, item.AssetId, 0, 0, false, 0, (int)ValueType.Node, (int)NodeValue.TotalHead);
+                List<Dictionary<string, float>> tsData = AssetModule.ReadOutputTSData(sScenario, item.AssetType, item.AssetId, 0, 0, false, 0);
 
                 if (tsData == null || tsData.Count < 1 || tsData.Count <= nTimeStep) continue;
 
@@ -638,6 +638,103 @@ namespace CyneTra.AssetModule
             }
 
             return pResultPts;
+        }
+
+        /// <summary>
+        /// Draws the path: ground (sampled or at the node rims), node inverts, conduit bottoms and
+        /// crowns, the water in the conduits, the HGL of the current scenario and of each other
+        /// checked scenario when HGL is shown, surface water, defects and labels as the options
+        /// say. The range given is applied to the value axis; otherwise the axis fits the data.
+        /// </summary>
+        private void RefreshChart(bool bSetRange, double rMax, double rMin)
+        {
+            chart.Series.Clear();
+            if (m_pProfileData == null || m_pProfileData.NodePoints == null || m_pProfileData.NodePoints.Count < 1) return;
+            GraphOptionInfo pOptions = m_pGraphOptions ?? new GraphOptionInfo();
+            bool bGround = pOptions.ShowProfileGround == true && m_pProfileData.GroundPoints != null && m_pProfileData.GroundPoints.Count > 0;
+
+            if (bGround) AddProfileSeries("Ground", m_pProfileData.GroundPoints, "Elevation", Color.SaddleBrown);
+            AddProfileSeries(bGround ? "Rim" : "Ground", m_pProfileData.NodePoints, "GroundElevation", Color.Sienna);
+            AddProfileSeries("Invert", m_pProfileData.NodePoints, "InvertElevation", Color.Gray);
+            AddProfileSeries("Conduit Bottom", m_pProfileData.LinkPoints, "ConduitLowerElevation", Color.Black);
+            AddProfileSeries("Conduit Top", m_pProfileData.LinkPoints, "ConduitUpperElevation", Color.Black);
+            if (pOptions.ShowProfileDualDrainage == true && m_pProfileData.DualDrainagePoints != null && m_pProfileData.DualDrainagePoints.Count > 0)
+            {
+                AddProfileSeries("Dual Drainage Bottom", m_pProfileData.DualDrainagePoints, "ConduitLowerElevation", Color.DarkGray);
+                AddProfileSeries("Dual Drainage Top", m_pProfileData.DualDrainagePoints, "ConduitUpperElevation", Color.DarkGray);
+            }
+
+            if (chkHGL.Checked)
+            {
+                if (pOptions.ShowProfileHglWaterDepth == true)
+                    AddProfileSeries("Water Level", m_pProfileData.LinkPoints, "ConduitWaterElevation", Color.DodgerBlue);
+                AddProfileSeries("HGL " + m_sScenario, m_pProfileData.NodePoints, "Head", Color.Blue);
+                if (treeScenario.Nodes.Count > 0)
+                {
+                    Color[] pColors = { Color.Red, Color.Green, Color.Orange, Color.Purple, Color.Teal, Color.Magenta };
+                    int nColor = 0;
+                    foreach (TreeNode node in GetAllNodes(treeScenario.Nodes[0]).Where(p => p.Checked && p.ForeColor != SystemColors.GrayText && !string.IsNullOrEmpty(p.Name)))
+                    {
+                        List<NodeDataPoint> pHeads = GetDatapoints(node.Name, m_pProfileData.NodePoints, m_nTimeStep, m_bWorstCase);
+                        if (pHeads.Count > 0) AddProfileSeries("HGL " + node.Name, pHeads, "Head", pColors[nColor++ % pColors.Length]);
+                    }
+                }
+                if (pOptions.ShowProfileSurfaceWater == true)
+                {
+                    List<SurfaceWaterDataPoint> pSurface = bGround ? GetSurfeceDataPoints(m_pProfileData.GroundPoints, m_pProfileData.NodePoints) : GetSurfeceDataPoints(m_pProfileData.NodePoints);
+                    if (pSurface != null) AddProfileSeries("Surface Water", pSurface, "UpperElevation", Color.Cyan);
+                }
+            }
+
+            if (pOptions.ShowProfileDefects == true && m_pProfileData.DefectPoints != null && m_pProfileData.DefectPoints.Count > 0)
+            {
+                Series pDefects = AddProfileSeries("Defects", m_pProfileData.DefectPoints, "Elevation", Color.Red, ViewType.Point);
+                if (pOptions.LabelProfileDefects == true)
+                {
+                    pDefects.LabelsVisibility = DevExpress.Utils.DefaultBoolean.True;
+                    pDefects.Label.TextPattern = "{Defect}";
+                }
+            }
+            if (m_pProfileData.NodePoints.Any(p => !string.IsNullOrEmpty(p.Label)))
+            {
+                Series pNodeLabels = AddProfileSeries("Node Labels", m_pProfileData.NodePoints, "GroundElevation", Color.Sienna, ViewType.Point);
+                pNodeLabels.LabelsVisibility = DevExpress.Utils.DefaultBoolean.True;
+                pNodeLabels.Label.TextPattern = "{Label}";
+                pNodeLabels.ShowInLegend = false;
+            }
+            if (m_pProfileData.LinkLabelPoints != null && m_pProfileData.LinkLabelPoints.Count > 0)
+            {
+                Series pLinkLabels = AddProfileSeries("Link Labels", m_pProfileData.LinkLabelPoints, "Elevation", Color.Black, ViewType.Point);
+                pLinkLabels.LabelsVisibility = DevExpress.Utils.DefaultBoolean.True;
+                pLinkLabels.Label.TextPattern = "{Label}";
+                pLinkLabels.ShowInLegend = false;
+            }
+
+            XYDiagram pXYDiag = (XYDiagram)chart.Diagram;
+            if (pXYDiag == null) return;
+            pXYDiag.AxisX.Title.Visibility = DevExpress.Utils.DefaultBoolean.True;
+            pXYDiag.AxisX.Title.Text = "Distance";
+            pXYDiag.AxisY.Title.Visibility = DevExpress.Utils.DefaultBoolean.True;
+            pXYDiag.AxisY.Title.Text = "Elevation";
+            pXYDiag.AxisY.WholeRange.AlwaysShowZeroLevel = chkShowZero.Checked;
+            if (bSetRange)
+                SetMaxMinRange(rMax, rMin);
+            else
+                pXYDiag.AxisY.WholeRange.Auto = true;
+            RefreshProfileSelection();
+        }
+
+        private Series AddProfileSeries(string sName, object pDataSource, string sValueMember, Color pColor, ViewType nViewType = ViewType.Line)
+        {
+            Series pSeries = new Series(sName, nViewType);
+            pSeries.DataSource = pDataSource;
+            chart.Series.Add(pSeries);
+            pSeries.ArgumentScaleType = ScaleType.Numerical;
+            pSeries.ArgumentDataMember = "Distance";
+            pSeries.ValueScaleType = ScaleType.Numerical;
+            pSeries.ValueDataMembers.AddRange(new string[] { sValueMember });
+            pSeries.View.Color = pColor;
+            return pSeries;
         }
 
         private void chartResults_CustomDrawSeriesPoint(object sender, CustomDrawSeriesPointEventArgs e)
@@ -1182,7 +1279,7 @@ namespace CyneTra.AssetModule
                     return new NodeProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Junction,
+                        AssetType = (int)SewerAssetType.Junction,
                         NetworkIndex = pDta.NetworkIndex,
 
                         InvertElevation = pDta.Elevation,
@@ -1201,7 +1298,7 @@ namespace CyneTra.AssetModule
                     return new NodeProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Outfall,
+                        AssetType = (int)SewerAssetType.Outfall,
                         NetworkIndex = pDta.NetworkIndex,
 
                         InvertElevation = pDta.Elevation,
@@ -1220,7 +1317,7 @@ namespace CyneTra.AssetModule
                     return new NodeProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Divider,
+                        AssetType = (int)SewerAssetType.Divider,
                         NetworkIndex = pDta.NetworkIndex,
 
                         InvertElevation = pDta.Elevation,
@@ -1239,7 +1336,7 @@ namespace CyneTra.AssetModule
                     return new NodeProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Storage,
+                        AssetType = (int)SewerAssetType.Storage,
                         NetworkIndex = pDta.NetworkIndex,
 
                         InvertElevation = pDta.Elevation,
@@ -1310,7 +1407,7 @@ namespace CyneTra.AssetModule
                     LinkProfileData pItem = new LinkProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Conduit,
+                        AssetType = (int)SewerAssetType.Conduit,
                         NetworkIndex = pDta.NetworkIndex,
 
                         XSection = pDta.XSection,
@@ -1367,7 +1464,7 @@ namespace CyneTra.AssetModule
                     return new LinkProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Pump,
+                        AssetType = (int)SewerAssetType.Pump,
                         NetworkIndex = pDta.NetworkIndex,
                         FromId = pDta.FromNodeId,
                         ToId = pDta.ToNodeId,
@@ -1384,7 +1481,7 @@ namespace CyneTra.AssetModule
                     return new LinkProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Orifice,
+                        AssetType = (int)SewerAssetType.Orifice,
                         NetworkIndex = pDta.NetworkIndex,
                         FromId = pDta.FromNodeId,
                         ToId = pDta.ToNodeId,
@@ -1402,7 +1499,7 @@ namespace CyneTra.AssetModule
                     return new LinkProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Weir,
+                        AssetType = (int)SewerAssetType.Weir,
                         NetworkIndex = pDta.NetworkIndex,
 
                         FromId = pDta.FromNodeId,
@@ -1421,7 +1518,7 @@ namespace CyneTra.AssetModule
                     return new LinkProfileData()
                     {
                         AssetId = sID,
-                        AssetType = (int)SWMMAsset.Outlet,
+                        AssetType = (int)SewerAssetType.Outlet,
                         NetworkIndex = pDta.NetworkIndex,
 
                         FromId = pDta.FromNodeId,
@@ -1986,7 +2083,7 @@ namespace CyneTra.AssetModule
 
             GraphInfo pGraphInfo = new GraphInfo();
             pGraphInfo.GraphType = GraphType.Profile;
-            pGraphInfo.AssetType = (int)SWMMAsset.Conduit;
+            pGraphInfo.AssetType = (int)SewerAssetType.Conduit;
             pGraphInfo.AssetId = "";
             pGraphInfo.AssetList = pAssetList;
 

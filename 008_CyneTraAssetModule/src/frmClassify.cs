@@ -637,6 +637,24 @@ namespace CyneTra.AssetModule
         /// </summary>
         private static string ToStringValue(object value) => Convert.ToString(value) ?? string.Empty;
 
+        private static bool ToBoolean(object value)
+        {
+            try
+            {
+                return value switch
+                {
+                    bool boolean => boolean,
+                    string text when bool.TryParse(text, out var parsed) => parsed,
+                    _ => Convert.ToBoolean(value)
+                };
+            }
+            catch (FormatException exception)
+            {
+                ScoringInputDiagnostic.Attach(exception, "wrongType", "value", "Boolean, Boolean text, or a value supported by Convert.ToBoolean", ScoringInputDiagnostic.Describe(value), "Use true/false or Boolean text.");
+                throw;
+            }
+        }
+
         private static int ToInt32(object value)
         {
             try

@@ -207,7 +207,7 @@ namespace CyneTra.AssetModule
                 // Inspection fields come from the public properties of the inspection class, minus
                 // its key columns. They exist only for gravity mains and manholes on non-water
                 // networks.
-                if (nAssetType == (int)AssetApp.Gravity_Main)
+                if (nAssetType == (int)SewerAssetType.Conduit)
                 {
                     Inspection oInspection = new Inspection();
                     System.Collections.Generic.IEnumerable<PropertyInfo> oPropInfos = oInspection.GetType().GetProperties();
@@ -219,7 +219,7 @@ namespace CyneTra.AssetModule
 
                     }
                 }
-                else if (nAssetType == (int)AssetApp.Manhole)
+                else if (nAssetType == (int)SewerAssetType.Manhole)
                 {
                     ManholeInspection oInspection = new ManholeInspection();
                     System.Collections.Generic.IEnumerable<PropertyInfo> oPropInfos = oInspection.GetType().GetProperties();
@@ -235,7 +235,7 @@ namespace CyneTra.AssetModule
             cmbFieldDDM.Items.Clear();
             // DDM fields exist only for gravity mains on non-water networks. For other assets the
             // list is empty, and ValidateInput rejects the DDM type.
-            if(!AssetService.GetInstance().AssetRegInfo.IsWater() && nAssetType == (int)AssetApp.Gravity_Main)
+            if(!AssetService.GetInstance().AssetRegInfo.IsWater() && nAssetType == (int)SewerAssetType.Conduit)
             {
                 cmbFieldDDM.Items.Add("DefectCount");
                 cmbFieldDDM.Items.Add("DefectArea");

@@ -180,7 +180,7 @@ namespace CyneTra.AssetModule
                 // The ML source is offered only for the asset type that has ML predictions. A
                 // stored ML choice falls back to GIS when it is not available for this type.
                 optML.Enabled = nMLAssetType == m_nAssetType;
-                if (m_pRiskInfo.LOFDataSource == DataSource.ML && optML.Enabled)
+                if (m_pRiskInfo.LOFDataSource == 0 && optML.Enabled)
                 {
                     optML.Checked = true;
                 }

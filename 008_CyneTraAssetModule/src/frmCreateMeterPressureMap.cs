@@ -778,7 +778,7 @@ namespace CyneTra.AssetModule
                     }
 
                     //update meter pressure field with classbreaks
-                    var sym = MappingTool.GetDefaultSymbolRef(true);
+                    var sym = MappingTool.GetDefaultSymbolRef(true, (int)WaterAssetType.Junction);
                     CIMClassBreaksRenderer renderer = new CIMClassBreaksRenderer
                     {
                         ClassBreakType = ArcGIS.Core.CIM.ClassBreakType.GraduatedColor,

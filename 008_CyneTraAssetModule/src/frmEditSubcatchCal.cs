@@ -3,6 +3,7 @@ using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using CyneTra.Application;
+using CyneTra.Core.Utl;
 using CyneTra.AssetModule.Telemetry;
 using CyneTra.Core.Calibration;
 using CyneTra.Core.Common;

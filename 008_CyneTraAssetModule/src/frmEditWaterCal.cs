@@ -687,15 +687,15 @@ namespace CyneTra.AssetModule
 			if (RunCalibration())
 			{
 				// DoWork runs on a worker thread, so the chart refresh and messages are sent to
-				// the application dispatcher.
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				// the form's UI thread.
+				Invoke((Action)(() =>
 				{
 					lstAssets_SelectedIndexChanged(null, null);
 				}));
 			}
 			else
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				Invoke((Action)(() =>
 				{
 					ServiceModule.ShowMsg("Calibration run failed.", MessageCategory.Error);
 				}));
@@ -747,17 +747,17 @@ namespace CyneTra.AssetModule
 			}
 
 			// The run is synchronous and its messages are forced silent. When called from a UI
-			// handler, Dispatcher.Invoke runs the refresh immediately on the same thread.
+			// handler, the form's Invoke runs the refresh immediately on the same thread.
 			if (RunCalibration(true))
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				Invoke((Action)(() =>
 				{
 					lstAssets_SelectedIndexChanged(null, null);
 				}));
 			}
 			else
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				Invoke((Action)(() =>
 				{
 					ServiceModule.ShowMsg("Calibration run failed.", MessageCategory.Error);
 				}));
@@ -1057,7 +1057,7 @@ namespace CyneTra.AssetModule
 			List<string> idList = m_pCalibrationInfo.PipeGroups.Where(p => p.Group == sGroup).Select(p => p.AssetId).ToList();
 			if (idList.Count < 1) return;
 			// Replaces the current map selection with the pipes of the double-clicked group.
-			AssetModule.AddAssetListSelection((int)AssetType.Pipe, idList, ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New);
+			AssetModule.AddAssetListSelection((int)WaterAssetType.Pipe, idList, ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New);
 		}
 
 		private void btnOptAdd_Click(object sender, EventArgs e)
@@ -1220,7 +1220,7 @@ namespace CyneTra.AssetModule
 
 			if (RunAutoCalibration())
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				Invoke((Action)(() =>
 				{
 					//update the output & re-run the calibration					
 					m_bInit = true;
@@ -1232,7 +1232,7 @@ namespace CyneTra.AssetModule
 			}
 			else
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+				Invoke((Action)(() =>
 				{
 					ServiceModule.ShowMsg("Calibration run failed.", MessageCategory.Error);
 				}));

@@ -236,79 +236,79 @@ namespace CyneTra.AssetModule
             }
             else
             {                
-                if (m_pGridView.DataSource is List<SWMM.Junction>)
+                if (m_pGridView.DataSource is List<Core.SWMM.Junction>)
                 {
-                    List<SWMM.Junction> pJunctions = (List<SWMM.Junction>)m_pGridView.DataSource;
+                    List<Core.SWMM.Junction> pJunctions = (List<Core.SWMM.Junction>)m_pGridView.DataSource;
                     if (pJunctions.Count < 1)
                         return false;
                     PopulateFieldCombo(pJunctions[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Outfall>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Outfall>)
                 {
-                    List<SWMM.Outfall> pOutfalls = (List<SWMM.Outfall>)m_pGridView.DataSource;
+                    List<Core.SWMM.Outfall> pOutfalls = (List<Core.SWMM.Outfall>)m_pGridView.DataSource;
                     if (pOutfalls.Count < 1)
                         return false;
                     PopulateFieldCombo(pOutfalls[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Divider>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Divider>)
                 {
-                    List<SWMM.Divider> pDividers = (List<SWMM.Divider>)m_pGridView.DataSource;
+                    List<Core.SWMM.Divider> pDividers = (List<Core.SWMM.Divider>)m_pGridView.DataSource;
                     if (pDividers.Count < 1)
                         return false;
                     PopulateFieldCombo(pDividers[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Storage>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Storage>)
                 {
-                    List<SWMM.Storage> pStorages = (List<SWMM.Storage>)m_pGridView.DataSource;
+                    List<Core.SWMM.Storage> pStorages = (List<Core.SWMM.Storage>)m_pGridView.DataSource;
                     if (pStorages.Count < 1)
                         return false;
                     PopulateFieldCombo(pStorages[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Conduit>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Conduit>)
                 {
-                    List<SWMM.Conduit> pConduits = (List<SWMM.Conduit>)m_pGridView.DataSource;
+                    List<Core.SWMM.Conduit> pConduits = (List<Core.SWMM.Conduit>)m_pGridView.DataSource;
                     if (pConduits.Count < 1)
                         return false;
                     PopulateFieldCombo(pConduits[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Pump>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Pump>)
                 {
-                    List<SWMM.Pump> pPumps = (List<SWMM.Pump>)m_pGridView.DataSource;
+                    List<Core.SWMM.Pump> pPumps = (List<Core.SWMM.Pump>)m_pGridView.DataSource;
                     if (pPumps.Count < 1)
                         return false;
                     PopulateFieldCombo(pPumps[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Orifice>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Orifice>)
                 {
-                    List<SWMM.Orifice> pOrifices = (List<SWMM.Orifice>)m_pGridView.DataSource;
+                    List<Core.SWMM.Orifice> pOrifices = (List<Core.SWMM.Orifice>)m_pGridView.DataSource;
                     if (pOrifices.Count < 1)
                         return false;
                     PopulateFieldCombo(pOrifices[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Weir>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Weir>)
                 {
-                    List<SWMM.Weir> pWiers = (List<SWMM.Weir>)m_pGridView.DataSource;
+                    List<Core.SWMM.Weir> pWiers = (List<Core.SWMM.Weir>)m_pGridView.DataSource;
                     if (pWiers.Count < 1)
                         return false;
                     PopulateFieldCombo(pWiers[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Outlet>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Outlet>)
                 {
-                    List<SWMM.Outlet> pOutlets = (List<SWMM.Outlet>)m_pGridView.DataSource;
+                    List<Core.SWMM.Outlet> pOutlets = (List<Core.SWMM.Outlet>)m_pGridView.DataSource;
                     if (pOutlets.Count < 1)
                         return false;
                     PopulateFieldCombo(pOutlets[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Subcatchment>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Subcatchment>)
                 {
-                    List<SWMM.Subcatchment> pSubcatchments = (List<SWMM.Subcatchment>)m_pGridView.DataSource;
+                    List<Core.SWMM.Subcatchment> pSubcatchments = (List<Core.SWMM.Subcatchment>)m_pGridView.DataSource;
                     if (pSubcatchments.Count < 1)
                         return false;
                     PopulateFieldCombo(pSubcatchments[0]);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Raingage>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Raingage>)
                 {
-                    List<SWMM.Raingage> pRaingages = (List<SWMM.Raingage>)m_pGridView.DataSource;
+                    List<Core.SWMM.Raingage> pRaingages = (List<Core.SWMM.Raingage>)m_pGridView.DataSource;
                     if (pRaingages.Count < 1)
                         return false;
                     PopulateFieldCombo(pRaingages[0]);
@@ -673,79 +673,79 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                if (m_pGridView.DataSource is List<SWMM.Junction>)
+                if (m_pGridView.DataSource is List<Core.SWMM.Junction>)
                 {
-                    List<SWMM.Junction> pJunctions = (List<SWMM.Junction>)m_pGridView.DataSource;
+                    List<Core.SWMM.Junction> pJunctions = (List<Core.SWMM.Junction>)m_pGridView.DataSource;
                     if (pJunctions.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Junction>(pJunctions, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Junction>(pJunctions, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Outfall>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Outfall>)
                 {
-                    List<SWMM.Outfall> pOutfalls = (List<SWMM.Outfall>)m_pGridView.DataSource;
+                    List<Core.SWMM.Outfall> pOutfalls = (List<Core.SWMM.Outfall>)m_pGridView.DataSource;
                     if (pOutfalls.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Outfall>(pOutfalls, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Outfall>(pOutfalls, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Divider>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Divider>)
                 {
-                    List<SWMM.Divider> pDividers = (List<SWMM.Divider>)m_pGridView.DataSource;
+                    List<Core.SWMM.Divider> pDividers = (List<Core.SWMM.Divider>)m_pGridView.DataSource;
                     if (pDividers.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Divider>(pDividers, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Divider>(pDividers, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Storage>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Storage>)
                 {
-                    List<SWMM.Storage> pStroages = (List<SWMM.Storage>)m_pGridView.DataSource;
+                    List<Core.SWMM.Storage> pStroages = (List<Core.SWMM.Storage>)m_pGridView.DataSource;
                     if (pStroages.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Storage>(pStroages, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Storage>(pStroages, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Conduit>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Conduit>)
                 {
-                    List<SWMM.Conduit> pConduits = (List<SWMM.Conduit>)m_pGridView.DataSource;
+                    List<Core.SWMM.Conduit> pConduits = (List<Core.SWMM.Conduit>)m_pGridView.DataSource;
                     if (pConduits.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Conduit>(pConduits, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Conduit>(pConduits, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Pump>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Pump>)
                 {
-                    List<SWMM.Pump> pPumps = (List<SWMM.Pump>)m_pGridView.DataSource;
+                    List<Core.SWMM.Pump> pPumps = (List<Core.SWMM.Pump>)m_pGridView.DataSource;
                     if (pPumps.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Pump>(pPumps, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Pump>(pPumps, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Orifice>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Orifice>)
                 {
-                    List<SWMM.Orifice> pOrifices = (List<SWMM.Orifice>)m_pGridView.DataSource;
+                    List<Core.SWMM.Orifice> pOrifices = (List<Core.SWMM.Orifice>)m_pGridView.DataSource;
                     if (pOrifices.Count < 1)
                         return null;
-                    pDataList = ExtensionMethod.GetValueList<SWMM.Orifice>(pOrifices, sFieldName);
+                    pDataList = ExtensionMethod.GetValueList<Core.SWMM.Orifice>(pOrifices, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Weir>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Weir>)
                 {
-                    List<SWMM.Weir> pWeirs = (List<SWMM.Weir>)m_pGridView.DataSource;
+                    List<Core.SWMM.Weir> pWeirs = (List<Core.SWMM.Weir>)m_pGridView.DataSource;
                     if (pWeirs.Count < 1)
                         return null;
                     pDataList = ExtensionMethod.GetValueList(pWeirs, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Outlet>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Outlet>)
                 {
-                    List<SWMM.Outlet> pOutlets = (List<SWMM.Outlet>)m_pGridView.DataSource;
+                    List<Core.SWMM.Outlet> pOutlets = (List<Core.SWMM.Outlet>)m_pGridView.DataSource;
                     if (pOutlets.Count < 1)
                         return null;
                     pDataList = ExtensionMethod.GetValueList(pOutlets, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Subcatchment>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Subcatchment>)
                 {
-                    List<SWMM.Subcatchment> pSubcatchments = (List<SWMM.Subcatchment>)m_pGridView.DataSource;
+                    List<Core.SWMM.Subcatchment> pSubcatchments = (List<Core.SWMM.Subcatchment>)m_pGridView.DataSource;
                     if (pSubcatchments.Count < 1)
                         return null;
                     pDataList = ExtensionMethod.GetValueList(pSubcatchments, sFieldName);
                 }
-                else if (m_pGridView.DataSource is List<SWMM.Raingage>)
+                else if (m_pGridView.DataSource is List<Core.SWMM.Raingage>)
                 {
-                    List<SWMM.Raingage> pRaingages = (List<SWMM.Raingage>)m_pGridView.DataSource;
+                    List<Core.SWMM.Raingage> pRaingages = (List<Core.SWMM.Raingage>)m_pGridView.DataSource;
                     if (pRaingages.Count < 1)
                         return null;
                     pDataList = ExtensionMethod.GetValueList(pRaingages, sFieldName);

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ServiceModule = CyneTra.Application.ServiceModule;
+using CyneTra.Application;
 using System.Data;
 using CyneTra.Core.Common;
 using ArcGIS.Core.Geometry;

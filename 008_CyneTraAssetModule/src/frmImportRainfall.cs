@@ -32,8 +32,7 @@ namespace CyneTra.AssetModule
         {
             InitializeComponent();
 
-            // EPPlus requires a license context before any ExcelPackage is created.
-            ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
+            // EPPlus 4.5 (LGPL), the version the build uses, has no license context to set.
         }
 
         /// <summary>

@@ -725,7 +725,7 @@ namespace CyneTra.AssetModule
                     UseWaitCursor = true;
                     var targets = InspectionAssetUpdatePlan.ResolutionTargets(plan, change, dialog.ApplyToMatching);
                     var results = await workflow.ResolveAsync(targets, dialog.Replacement);
-                    foreach (var result in results) result.Entry.SetResolution(result.Value, result.Status);
+                    foreach (var result in results) result.Change.SetResolution(result.Value, result.Status);
                     RefreshStatusFilter();
                     RefreshPreviewSummary();
                     int invalid = results.Count(r => r.Status.StartsWith("Invalid:"));

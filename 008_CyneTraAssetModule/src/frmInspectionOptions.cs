@@ -553,8 +553,8 @@ namespace CyneTra.AssetModule
                 default:
                     throw ScoringInputDiagnostic.Attach(
                         new InvalidOperationException($"Unknown inspection options element '{elementId}'."),
-                        invalidValue: "unknown",
-                        parameter: "elementId",
+                        code: "unknown",
+                        path: "elementId",
                         expected: "an exact writable Inspection Options element ID",
                         actual: JsonSerializer.Serialize(elementId),
                         hint: "Read the current session elements for supported IDs; title is read-only and short direct-save aliases are not dialog element IDs.");
@@ -602,8 +602,8 @@ namespace CyneTra.AssetModule
             {
                 ScoringInputDiagnostic.Attach(
                     exception,
-                    invalidValue: "invalidValue",
-                    parameter: "value",
+                    code: "invalidValue",
+                    path: "value",
                     expected: "Boolean or parseable Boolean text; numeric primitive zero/nonzero; null means false",
                     actual: ScoringInputDiagnostic.Describe(value),
                     hint: "Use true/false, Boolean text or a numeric primitive. Numeric text such as 1 is not Boolean text.");

@@ -34,10 +34,10 @@ namespace CyneTra.AssetModule
             txtSamplePercent.Text = "0.05";
 
             cmbInspection.Items.Clear();
-            var fileNames = AssetService.GetInstance().GetAssetAnalysisFiles(8);
+            var fileNames = AssetService.GetInstance().GetAssetAnalysisFiles(8, AssetNameType.Inspection);
             if (fileNames != null && fileNames.Length > 0)
             {
-                var active = AssetService.GetInstance().GetActiveAssetAnalysisName(8);
+                var active = AssetService.GetInstance().GetActiveAssetAnalysisName(8, AssetNameType.Inspection);
                 foreach (var file in fileNames)
                 {
                     string name = Path.GetFileNameWithoutExtension(file);

@@ -32,7 +32,7 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
 {
     public System.Collections.Generic.IReadOnlyDictionary<string, object> ReadPacpMdbSemanticState()
     {
-        var standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards(activeOnly: false);
+        var standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards(0);
         // Without an initialised inspection no standard is resolved. The id and revision then fall
         // back to the values stored on the inspection, or to empty and 0.
         var selectedStandard = m_pInspectionInfo == null
@@ -90,11 +90,11 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
                 {
                     throw ScoringInputDiagnostic.Attach(
                         new System.InvalidOperationException("Manhole inspection CSV export requires an output directory."),
-                        reason: "empty",
-                        parameter: "value",
+                        code: "empty",
+                        path: "value",
                         expected: "nonempty output directory",
                         actual: JsonSerializer.Serialize(semanticExportDirectory),
-                        action: "Supply a nonblank absolute path for the CSV export directory.");
+                        hint: "Supply a nonblank absolute path for the CSV export directory.");
                 }
 
                 // Relative paths are rejected because they would resolve against the process
@@ -103,11 +103,11 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
                 {
                     throw ScoringInputDiagnostic.Attach(
                         new System.InvalidOperationException("Manhole inspection CSV export directory must be an absolute path."),
-                        reason: "invalidValue",
-                        parameter: "value",
+                        code: "invalidValue",
+                        path: "value",
                         expected: "absolute directory path",
                         actual: JsonSerializer.Serialize(semanticExportDirectory),
-                        action: "Use an absolute directory path rather than a relative path.");
+                        hint: "Use an absolute directory path rather than a relative path.");
                 }
 
                 // The path is normalised, for example "C:\out\..\csv" becomes "C:\csv". Any
@@ -118,11 +118,11 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
             default:
                 throw ScoringInputDiagnostic.Attach(
                     new System.InvalidOperationException($"Unknown manhole PACP import element '{elementId}'."),
-                    reason: "unknown",
-                    parameter: "elementId",
+                    code: "unknown",
+                    path: "elementId",
                     expected: "mdbPath, mdbPaths, defectCodeStandardId or exportDirectory",
                     actual: JsonSerializer.Serialize(elementId),
-                    action: "Use one of the writable PACP import element IDs: mdbPath, mdbPaths, defectCodeStandardId or exportDirectory.");
+                    hint: "Use one of the writable PACP import element IDs: mdbPath, mdbPaths, defectCodeStandardId or exportDirectory.");
         }
 
         return System.Threading.Tasks.Task.CompletedTask;
@@ -141,7 +141,7 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
         var previousRevision = m_pInspectionInfo.DefectCodeStandardRevision;
         // Inactive standards are included so that an inspection already using one can still be
         // resolved.
-        var standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards(activeOnly: false);
+        var standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards(0);
         try
         {
             ManholeInspectionDefectCodeStandardSelection.Apply(m_pInspectionInfo,
@@ -153,11 +153,11 @@ public partial class frmManholeInspection : System.Windows.Forms.Form
         {
             ScoringInputDiagnostic.Attach(
                 exception,
-                reason: "invalidValue",
-                parameter: "value",
+                code: "invalidValue",
+                path: "value",
                 expected: "an available defect-code standard ID",
                 actual: JsonSerializer.Serialize(failureReason),
-                action: "Select an ID from the current defectCodeStandardId options returned by the interaction state.");
+                hint: "Select an ID from the current defectCodeStandardId options returned by the interaction state.");
             // Rethrows the same exception so the attached diagnostic and the original stack both
             // reach the caller.
             throw;

@@ -258,7 +258,7 @@ namespace CyneTra.AssetModule
             string sID = GetFocusedAssetID();
             if (string.IsNullOrEmpty(sID)) return;
 
-            DocWinProperty.Instance.ReadAssetData((int)AssetCategory.WaterMainPipe, sID, true, true);
+            DocWinProperty.Instance.ReadAssetData((int)WaterAssetType.Pipe, sID, true, true);
         }
 
         private void btnSelect_Click(object sender, EventArgs e)
@@ -343,7 +343,7 @@ namespace CyneTra.AssetModule
                 return;
             }
 
-            string sAssetIDFld = pRegInfo.GetAssetIDField((int)AssetCategory.WaterMainPipe);
+            string sAssetIDFld = pRegInfo.GetAssetIDField((int)WaterAssetType.Pipe);
             if (string.IsNullOrEmpty(sAssetIDFld))
             {
                 ServiceModule.ShowMsg("Pipe Asset ID field is empty.", MessageCategory.Warning);

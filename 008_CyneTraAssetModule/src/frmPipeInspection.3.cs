@@ -416,7 +416,7 @@ namespace CyneTra.AssetModule
             {
                 var completion = await DrawDefectsSemanticAsync();
                 // Both failed and cancelled outcomes are shown as errors.
-                if (completion.Outcome != ProgressWorkOutcome.Completed)
+                if (completion.Outcome != ProgressOperationOutcome.Completed)
                     ServiceModule.ShowMsg(completion.Message, MessageCategory.Error);
             }
             catch (Exception ex)

@@ -83,7 +83,7 @@ namespace CyneTra.AssetModule
                 throw new InvalidOperationException("Could not resolve the inspection's defect code standard.");
             }
 
-            var pCodes = AssetService.GetInstance().GetDefectCodes(AssetFeatureType.Pipe, inspectionInfo.DefectCodeStandardId);
+            var pCodes = AssetService.GetInstance().GetDefectCodes((int)SewerAssetType.Conduit, inspectionInfo.DefectCodeStandardId);
             if (pCodes == null || pCodes.Count < 1)
             {
                 ServiceModule.ShowMsg("Defect table is empty.", MessageCategory.Error);
@@ -267,7 +267,7 @@ namespace CyneTra.AssetModule
                                         // Z is dropped before the shape is assigned. If the
                                         // assignment throws, only this segment is skipped and the
                                         // pipe loop goes on.
-                                        rowBuffer["Shape"] = pPolyline.DisableZAware();
+                                        rowBuffer["Shape"] = GISTools.DisableZAware(pPolyline);
                                     }
                                     catch
                                     {
@@ -373,7 +373,7 @@ namespace CyneTra.AssetModule
                 // Any outcome other than Success, including a cancel, shows the completion message
                 // as an error.
                 var completion = await frm.Completion;
-                if (completion.Outcome != ProgressOperationOutcome.Success)
+                if (completion.Outcome != ProgressOperationOutcome.Completed)
                     ServiceModule.ShowMsg(completion.Message, MessageCategory.Error);
             }
             catch (Exception ex)
@@ -514,7 +514,7 @@ namespace CyneTra.AssetModule
                                     var pPt = GeometryEngine.Instance.QueryPoint(pLine, SegmentExtensionType.NoExtension, rDistance, AsRatioOrLength.AsLength);
                                     if (pPt == null) continue;
 
-                                    rowBuffer[DataField.Shape] = pPt.DisableZAware();
+                                    rowBuffer[DataField.Shape] = GISTools.DisableZAware(pPt);
 
                                     rowBuffer[inspectPropertyName.AssetID] = sAssetId;
 

@@ -6,6 +6,7 @@ using CyneTra.Application;
 using CyneTra.AssetModule.ServiceInspection;
 using CyneTra.Core;
 using CyneTra.Core.Info;
+using CyneTra.Core.Common;
 using CyneTra.Core.Survey;
 
 using System;
@@ -23,7 +24,7 @@ namespace CyneTra.AssetModule
 	{
 		public IReadOnlyDictionary<string, object> ReadPacpMdbSemanticState()
 		{
-			List<DefectCodeStandard> standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards((int)AssetKind.pipe);
+			List<DefectCodeStandard> standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards((int)SewerAssetType.Conduit);
 			DefectCodeStandard selected = m_pInspectionInfo == null ? null : PipeInspectionDefectCodeStandardSelection.Resolve(m_pInspectionInfo, standards);
 			IReadOnlyList<PipeInspectionDefectCodeStandardOption> standardOptions =
 				PipeInspectionDefectCodeStandardSelection.CreateOptions(standards);
@@ -114,7 +115,7 @@ namespace CyneTra.AssetModule
 			// Captured before Apply so the change check below can compare against the old values.
 			string previousStandardId = m_pInspectionInfo.DefectCodeStandardId;
 			int previousRevision = m_pInspectionInfo.DefectCodeStandardRevision;
-			List<DefectCodeStandard> standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards((int)CyneTra.Core.Info.AssetKind.pipe);
+			List<DefectCodeStandard> standards = CyneTra.Application.AssetService.GetInstance().GetDefectCodeStandards((int)SewerAssetType.Conduit);
 			try
 			{
 				PipeInspectionDefectCodeStandardSelection.Apply(

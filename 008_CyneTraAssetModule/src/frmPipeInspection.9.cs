@@ -15,6 +15,7 @@ using CyneTra.Editor;
 using CyneTra.Core;
 using CyneTra.Core.Survey;
 using CyneTra.Core.Utl;
+using CyneTra.Core.Common;
 
 namespace CyneTra.AssetModule
 {
@@ -90,6 +91,10 @@ namespace CyneTra.AssetModule
         private ToolStripButton btnSave;
         private ToolStripMenuItem mnuImportITPipes;
         private ToolStripMenuItem mnuRefreshActiveStatus;
+        private ToolStripDropDownButton btnStandards;
+        private ToolStripMenuItem mnuUpdateHistory;
+        private ToolStripSeparator toolStripSeparator12;
+        private ToolStripSeparator toolStripSeparator13;
 
         private string ClipboardData
         {
@@ -120,6 +125,18 @@ namespace CyneTra.AssetModule
         private bool m_bFormShown = false;
         private bool m_bCopy = false;
         private object m_pActiveDataRow = null; //Select the row from SDE
+        private bool m_bValidationInProgress = false;
+        /// <summary>
+        /// -1 means no initial filter.
+        /// </summary>
+        private long m_nInitialInspectionFilterId = -1;
+        private string m_sInitialPipeIDFilter = string.Empty;
+        private readonly List<string> m_semanticPacpMdbPaths = new List<string>();
+        private string m_semanticCsvExportDirectory = string.Empty;
+        private CyneTra.AssetModule.ServiceInspection.PacpMdbInspectionImportResult m_semanticPacpImportResult;
+        private CyneTra.AssetModule.ServiceInspection.PipeInspectionCsvExportResult m_semanticCsvExportResult;
+
+        public string InspectionInfoName => m_pInspectionInfo?.Name ?? string.Empty;
         private System.ComponentModel.IContainer components = null;
 
         public frmPipeInspection()
@@ -153,10 +170,12 @@ namespace CyneTra.AssetModule
             catch (Exception) { }
         }
 
-        public bool Init(CyneTra.Core.Survey.PipeInspectionInfo pInspectionInfo, long nID = -1, bool bMerge = false, bool bReadOnly = false)
+        public bool Init(CyneTra.Core.Survey.PipeInspectionInfo pInspectionInfo, long nID = -1, bool bMerge = false, bool bReadOnly = false, string sPipeIDFilter = "")
         {
             m_bDirty = false;
             m_bReadOnly = bReadOnly;
+            m_nInitialInspectionFilterId = nID;
+            m_sInitialPipeIDFilter = sPipeIDFilter ?? string.Empty;
             m_bFormShown = false;
 
             if (bMerge)
@@ -190,6 +209,8 @@ namespace CyneTra.AssetModule
             }
 
             bool bRes = ReadData(nID);
+
+            InitializeStandardsDropdown();
             if (bRes)
             {
                 if (m_bReadOnly)
@@ -205,6 +226,92 @@ namespace CyneTra.AssetModule
             btnSave.Enabled = false;
 
             return bRes;
+        }
+
+        private void InitializeStandardsDropdown()
+        {
+            // Cleared first so calling Init again does not duplicate entries.
+            btnStandards.DropDownItems.Clear();
+
+            var standards = AssetService.GetInstance().GetDefectCodeStandards((int)SewerAssetType.Conduit);
+            // The stored Id is matched case-insensitively, falling back to "pacp-v7".
+            var currentStandard = standards.FirstOrDefault(item =>
+                string.Equals(item.Id, m_pInspectionInfo.DefectCodeStandardId, StringComparison.OrdinalIgnoreCase)) ??
+                standards.FirstOrDefault(item => item.Id == "pacp-v7");
+            if (currentStandard != null)
+            {
+                m_pInspectionInfo.DefectCodeStandardId = currentStandard.Id;
+                m_pInspectionInfo.DefectCodeStandardRevision = currentStandard.Revision;
+                btnStandards.Text = "Defect Codes: " + currentStandard.Name;
+            }
+
+            foreach (var standard in standards)
+            {
+                var item = new ToolStripMenuItem(standard.Name);
+                item.Tag = standard.Id;
+                item.Checked = currentStandard?.Id == standard.Id;
+                item.Click += (sender, args) =>
+                {
+                    var selected = standards.First(value => value.Id == item.Tag?.ToString());
+                    m_pInspectionInfo.DefectCodeStandardId = selected.Id;
+                    m_pInspectionInfo.DefectCodeStandardRevision = selected.Revision;
+                    btnStandards.Text = "Defect Codes: " + selected.Name;
+                    foreach (ToolStripMenuItem menuItem in btnStandards.DropDownItems)
+                    {
+                        menuItem.Checked = ReferenceEquals(menuItem, item);
+                    }
+
+                    m_bDirty = true;
+                    btnSave.Enabled = true;
+                };
+                btnStandards.DropDownItems.Add(item);
+            }
+        }
+
+        private string BuildInitialFilterString()
+        {
+            // Zero or negative inspection IDs and an empty pipe ID mean no filter.
+            var pFilters = new List<string>();
+            if (m_nInitialInspectionFilterId > 0)
+                pFilters.Add($"[InspectionID] = {m_nInitialInspectionFilterId}");
+            if (!string.IsNullOrEmpty(m_sInitialPipeIDFilter))
+                pFilters.Add($"[PipeID] = '{m_sInitialPipeIDFilter.Replace("'", "''")}'");
+            return string.Join(" And ", pFilters);
+        }
+
+        private void ApplyInitialFilters()
+        {
+            if (gridMaster == null)
+                return;
+
+            gridMaster.ActiveFilterString = BuildInitialFilterString();
+        }
+
+        private void FocusInspectionRow(long inspectionId)
+        {
+            if (gridMaster == null || inspectionId <= 0)
+                return;
+
+            var handle = gridMaster.LocateByValue("InspectionID", inspectionId);
+            // A negative handle means the row was not found.
+            if (handle < 0)
+                return;
+
+            gridMaster.FocusedRowHandle = handle;
+            gridMaster.MakeRowVisible(handle);
+        }
+
+        public void ApplyExternalInspectionFilter(long inspectionId, string sPipeIDFilter = "")
+        {
+            m_nInitialInspectionFilterId = inspectionId;
+            m_sInitialPipeIDFilter = sPipeIDFilter ?? string.Empty;
+            ApplyInitialFilters();
+            FocusInspectionRow(inspectionId);
+            if (WindowState == FormWindowState.Minimized)
+                WindowState = FormWindowState.Normal;
+
+            BringToFront();
+            Activate();
         }
 
         private bool ReadData(long nID = -1)

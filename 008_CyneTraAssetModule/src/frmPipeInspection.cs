@@ -11,6 +11,7 @@ using CyneTra.Application;
 using CyneTra.AssetModule;
 using CyneTra.AssetModule.ServiceInspection;
 using CyneTra.Core.Info;
+using CyneTra.Core.Common;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
 using System;

@@ -601,11 +601,11 @@ namespace CyneTra.AssetModule
 
             // Opening the property window only makes sense once the conduit was found and selected
             // on the map.
-            Feature pFeature = await AssetModule.SelectAssetByID((int)AssetModule.AssetCategory.Conduit, sAssetID, true,true);
+            Feature pFeature = await AssetModule.SelectAssetByID((int)SewerAssetType.Conduit, sAssetID, true,true);
             if (pFeature != null)
             {
                 //open asset property window
-                await DocWinProperty.Instance.ReadAssetData((int)AssetModule.AssetCategory.Conduit, sAssetID, pFeature, AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)AssetModule.AssetCategory.Conduit).LayerName);
+                await DocWinProperty.Instance.ReadAssetData((int)SewerAssetType.Conduit, sAssetID, pFeature, AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)SewerAssetType.Conduit).LayerName);
             }
         }
 

@@ -32,6 +32,82 @@ namespace CyneTra.AssetModule
             InitializeComponent();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+                components.Dispose();
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// The window's layout: the tool strip (scenario to compare with, locate on map, show
+        /// changes, copy) over the categories tree on the left and the comparison grid.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            imageList1 = new ImageList(components);
+            panel1 = new Panel();
+            tree = new TreeView();
+            toolStrip1 = new ToolStrip();
+            btnCompareWith = new ToolStripDropDownButton();
+            btnTwinAttribute = new ToolStripButton();
+            btnChanges = new ToolStripButton();
+            btnCopy = new ToolStripButton();
+            gridReport = new DevExpress.XtraGrid.GridControl();
+            gridViewReport = new DevExpress.XtraGrid.Views.Grid.GridView();
+            SuspendLayout();
+            imageList1.ColorDepth = ColorDepth.Depth32Bit;
+            imageList1.ImageSize = new System.Drawing.Size(16, 16);
+            // tree
+            tree.Dock = DockStyle.Fill;
+            tree.HideSelection = false;
+            tree.ImageList = imageList1;
+            tree.Name = "tree";
+            tree.AfterSelect += new TreeViewEventHandler(tree_AfterSelect);
+            // panel1
+            panel1.Controls.Add(tree);
+            panel1.Dock = DockStyle.Left;
+            panel1.Name = "panel1";
+            panel1.Width = 260;
+            // toolStrip1
+            btnCompareWith.Name = "btnCompareWith";
+            btnCompareWith.Text = "Compare With";
+            btnCompareWith.DropDownItemClicked += new ToolStripItemClickedEventHandler(btnCompareWith_DropDownItemClicked);
+            btnTwinAttribute.Name = "btnTwinAttribute";
+            btnTwinAttribute.Text = "Locate";
+            btnTwinAttribute.ToolTipText = "Show the selected item on the map";
+            btnTwinAttribute.Click += new EventHandler(btnTwinAttribute_Click);
+            btnChanges.Name = "btnChanges";
+            btnChanges.Text = "Changes";
+            btnChanges.ToolTipText = "Show only the matched records that changed";
+            btnChanges.Click += new EventHandler(btnChanges_Click);
+            btnCopy.Name = "btnCopy";
+            btnCopy.Text = "Copy";
+            toolStrip1.Items.AddRange(new ToolStripItem[] { btnCompareWith, btnTwinAttribute, btnChanges, btnCopy });
+            toolStrip1.Name = "toolStrip1";
+            // gridReport
+            gridReport.Dock = DockStyle.Fill;
+            gridReport.MainView = gridViewReport;
+            gridReport.Name = "gridReport";
+            gridViewReport.GridControl = gridReport;
+            gridViewReport.Name = "gridViewReport";
+            gridViewReport.OptionsBehavior.Editable = false;
+            gridViewReport.RowCellStyle += new DevExpress.XtraGrid.Views.Grid.RowCellStyleEventHandler(gridViewReport_RowCellStyle);
+            // frmScenarioComparison
+            AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            AutoScaleMode = AutoScaleMode.Font;
+            ClientSize = new System.Drawing.Size(1000, 600);
+            Controls.Add(gridReport);
+            Controls.Add(panel1);
+            Controls.Add(toolStrip1);
+            Name = "frmScenarioComparison";
+            StartPosition = FormStartPosition.CenterParent;
+            Text = "Compare Scenario";
+            ResumeLayout(false);
+            PerformLayout();
+        }
+
         /// <summary>
         /// Returns false when there is no active scenario or no model loaded, leaving the drop-down
         /// unfilled.

@@ -1069,7 +1069,7 @@ namespace CyneTra.AssetModule
             if (IsDisposed) throw new InvalidOperationException("Scenario Manager is closed.");
             // The disposed check comes first. Otherwise Invoke on a closed form would fail with a
             // handle error rather than this message.
-            return InvokeRequired ? Invoke(action) : action();
+            return InvokeRequired ? (TResult)Invoke(action) : action();
         }
 
         private void CommitPendingScenarioManagerEdits()

@@ -11,6 +11,7 @@ using CyneTra.Core.Water;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Windows.Forms;
+using Point = System.Drawing.Point;
 
 namespace CyneTra.AssetModule
 {
@@ -127,7 +128,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sSourceNode) || string.IsNullOrEmpty(sStartNode)) return null;
 
             // Get the path from current node
-            Map pGraph = Map.BuildModelMap(pWaterModelInfo, excludedModelLinks: null, excludedModelNodes: null, false);
+            Map pGraph = Map.BuildModelMap(pWaterModelInfo, null, null, false);
             if (pGraph == null) return null;
 
             pGraph.SetStartNode(sStartNode);

@@ -4,6 +4,7 @@ using ArcGIS.Desktop.Mapping;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using CyneTra.Application;
+using CyneTra.Core.Utl;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.UDF;

@@ -142,7 +142,7 @@ namespace CyneTra.ModelModule
             {
                 // Cells with no vertices cannot form a polygon and never match.
                 if (pEntry.Value.Points == null || pEntry.Value.Points.Count < 1) continue;
-                Polygon pPg = PolygonBuilderEx.CreatePolygon((pEntry.Value.Points).GetMapPoints());
+                Polygon pPg = PolygonBuilderEx.CreatePolygon(GISTools.GetMapPoints(pEntry.Value.Points));
 
                 if (pPg == null)
                 {

@@ -1688,7 +1688,7 @@ namespace CyneTra.ModelModule
                     // red unique-value renderer on "ID".
                     if (pDataInfo.PoundInfos.Count > 99)
                     {
-                        int nAssetType = (int)AssetType.WaterPipe;
+                        int nAssetType = (int)WaterAssetType.Pipe;
                         CIMSymbolReference pDefaultSymRef = MappingTool.GetDefaultSymbolRef(true, nAssetType, ColorFactory.Instance.GreenRGB, false, 0, false);
 
                         if (pAssetReginfo.IsolationBasedOn == IsolationBased.Valves)
@@ -1789,7 +1789,7 @@ namespace CyneTra.ModelModule
             string sPipeObjectIDField = await LayerWrapper.GetObjectIDFieldAsync(pAssetLayer);
             if (string.IsNullOrEmpty(sPipeObjectIDField)) return null;
             string sPipeIDField = pRegInfo.GetPipeAssetIDField();
-            Feature feature = await AssetModule.AssetModule.SelectAssetByID((int)AssetType.WaterPipe, sAssetId);
+            Feature feature = await AssetModule.AssetModule.SelectAssetByID((int)WaterAssetType.Pipe, sAssetId);
             if (feature == null)
             {
                 ServiceModule.ShowMsg("Could not locate pipe '" + sAssetId + "'.", MessageCategory.Error);
@@ -1823,7 +1823,7 @@ namespace CyneTra.ModelModule
                     var pSelInfo = AssetService.GetInstance().GetSelectionInfo(pRegInfo.IsolationClosablePipes);
                     if (pSelInfo != null)
                     {
-                        pClosablePipeSet = pSelInfo.GetAssetIDs((int)AssetType.WaterPipe);
+                        pClosablePipeSet = pSelInfo.GetAssetIDs((int)WaterAssetType.Pipe);
                         // An empty selection counts as no closable pipes.
                         if (pClosablePipeSet != null && pClosablePipeSet.Count < 1) pClosablePipeSet = null;
                     }

@@ -241,13 +241,13 @@ namespace CyneTra.ModelModule
                 }
 
             
-                FeatureLayer pJunctionLayer = AssetModule.AssetModule.GetAssetLayer(AssetCategory.Junction);
+                FeatureLayer pJunctionLayer = AssetModule.AssetModule.GetAssetLayer((int)Core.Common.WaterAssetType.Junction);
                 if (pJunctionLayer == null)
                 {
                     ServiceModule.ShowMsg("Could not find the junction/manhole layer.", CyneTra.Core.Common.MessageCategory.Exclamation);
                     return false;
                 }
-                int nJunctionIDField = await LayerWrapper.FindFieldAsync(pJunctionLayer, pRegInfo.LayerMappingInfo(AssetCategory.Junction).IDField);
+                int nJunctionIDField = await LayerWrapper.FindFieldAsync(pJunctionLayer, pRegInfo.LayerMappingInfo((int)Core.Common.WaterAssetType.Junction).IDField);
                 if (nJunctionIDField < 0)
                 {
                     ServiceModule.ShowMsg("Could not find the junction asset ID field.", CyneTra.Core.Common.MessageCategory.Exclamation);

@@ -41,7 +41,7 @@ namespace CyneTra.ModelModule
                 return false;
             }
             CyneTra.Application.ServiceModule.ShowMsg("Retrieving pipe data...", CyneTra.Core.Common.MessageCategory.INFORMATION);
-            List<CyneTra.Core.Rehab.RehabAssetInfo> pAssetList = await CyneTra.AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer, nAssetIDField);
+            List<CyneTra.Core.Rehab.RehabAssetInfo> pAssetList = await CyneTra.AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer, nAssetIDField, "", true);
             // A null or empty asset list aborts before the model is touched.
             if (pAssetList == null || pAssetList.Count < 1)
             {
@@ -119,7 +119,7 @@ namespace CyneTra.ModelModule
                
                 foreach (var pAssetInfo in pAssetList)
                 {
-                    List<MapPoint> pPts = pAssetInfo.Points;
+                    List<MapPoint> pPts = pAssetInfo.Points as List<MapPoint>;
                     // A pipe needs distinct first and last vertices to define its from and to
                     // ends. Shorter vertex lists are skipped without a message.
                     if (pPts.Count < 2) continue;
@@ -302,7 +302,7 @@ namespace CyneTra.ModelModule
                             // Length is rounded to two decimals and stored as float.
                             pPipe.Length = (float)Math.Round(pAssetInfo.Length, 2);
                             pPipe.Diameter = (float)rDiameter;
-                            pPipe.Points = CyneTra.AssetModule.GISTools.GetVertixPoints(pAssetInfo.Points);
+                            pPipe.Points = CyneTra.AssetModule.GISTools.GetVertixPoints(pAssetInfo.Points as List<MapPoint>);
                         }
                         else
                         {
@@ -317,7 +317,7 @@ namespace CyneTra.ModelModule
                                 MinorLoss = 0,
                                 InitialStatus = CyneTra.Core.Common.LinkStatus.OPEN//default
                             };
-                            pipe.Points = CyneTra.AssetModule.GISTools.GetVertixPoints(pAssetInfo.Points);
+                            pipe.Points = CyneTra.AssetModule.GISTools.GetVertixPoints(pAssetInfo.Points as List<MapPoint>);
                             AddPipe(pModelInfo, pipe);
                         }
                     }

@@ -321,9 +321,9 @@ namespace CyneTra.ModelModule
                                         // P12_SPLIT2. If that ID already exists, the next
                                         // generated pipe ID is used instead.
                                         sNewPipeId = sAssetId + "_SPLIT" + nParts.ToString();
-                                        if (ModelWrapper.IsAssetIDDuplicated((int)NetworkProjectAssetType.Pipe, sNewPipeId) == true)
+                                        if (ModelWrapper.IsAssetIDDuplicated((int)Core.Common.WaterAssetType.Pipe, sNewPipeId) == true)
                                         {
-                                            sNewPipeId = ModelWrapper.GetNextID((int)NetworkProjectAssetType.Pipe, true);
+                                            sNewPipeId = ModelWrapper.GetNextID((int)Core.Common.WaterAssetType.Pipe, true);
                                         }
 
                                         // The JSON round trip makes an independent copy of the

@@ -71,7 +71,7 @@ namespace CyneTra.ModelModule
             // FindFieldAsync returns a field index, with a negative value when the field is
             // missing. Reading that index later must fail safely, so it is checked before any
             // feature is read.
-            int nAssetIDField = await pActiveAssetLayer.FindFieldAsync(sPipeIDField);
+            int nAssetIDField = await LayerWrapper.FindFieldAsync(pActiveAssetLayer, sPipeIDField);
             if (nAssetIDField < 0)
             {
                 ServiceModule.ShowMsg("Could not find the pipe asset ID field.", MessageCategory.Warning);
@@ -212,7 +212,7 @@ namespace CyneTra.ModelModule
                 return;
             }
 
-            int nAssetIDField = await pActiveAssetLayer.FindFieldAsync(sPipeIDField);
+            int nAssetIDField = await LayerWrapper.FindFieldAsync(pActiveAssetLayer, sPipeIDField);
             if (nAssetIDField < 0)
             {
                 ServiceModule.ShowMsg("Could not find the pipe asset ID field.", MessageCategory.Warning);
@@ -476,7 +476,7 @@ namespace CyneTra.ModelModule
                 return;
             }
 
-            int nAssetIDField = await pActiveAssetLayer.FindFieldAsync(sPipeIDField);
+            int nAssetIDField = await LayerWrapper.FindFieldAsync(pActiveAssetLayer, sPipeIDField);
             if (nAssetIDField < 0)
             {
                 ServiceModule.ShowMsg("Could not find the pipe asset ID field.", MessageCategory.Warning);
@@ -624,7 +624,7 @@ namespace CyneTra.ModelModule
                 return;
             }
 
-            int nAssetIDField = await pActiveAssetLayer.FindFieldAsync(sPipeIDField);
+            int nAssetIDField = await LayerWrapper.FindFieldAsync(pActiveAssetLayer, sPipeIDField);
             if (nAssetIDField < 0)
             {
                 ServiceModule.ShowMsg("Could not find the pipe asset ID field.", MessageCategory.Warning);

@@ -42,7 +42,7 @@ namespace CyneTra.ModelModule
 
             // Water registrations use the Junction asset type, and any other registration uses the
             // SWMM Node type.
-            int nAssetType = regInfo.IsWater() ? (int)CyneTraAssetType.Junction : (int)SWMMAssetType.Node;
+            int nAssetType = regInfo.IsWater() ? (int)Core.Common.WaterAssetType.Junction : (int)SWMMAssetType.Node;
             FeatureLayer pActiveAssetLayer = AssetModule.AssetModule.GetAssetLayer(nAssetType);
             if (pActiveAssetLayer == null)
             {
@@ -184,7 +184,7 @@ namespace CyneTra.ModelModule
 
             AssetRegInfo regInfo = AssetService.GetInstance().AssetRegInfo;
 
-            int nAssetType = regInfo.IsWater() ? (int)CyneTraAssetType.Junction : (int)SWMMAssetType.Node;
+            int nAssetType = regInfo.IsWater() ? (int)Core.Common.WaterAssetType.Junction : (int)SWMMAssetType.Node;
             FeatureLayer pActiveAssetLayer = AssetModule.AssetModule.GetAssetLayer(nAssetType);
             if (pActiveAssetLayer == null)
             {

@@ -82,7 +82,7 @@ namespace CyneTra.ModelModule
                     {
                         // If any selected link reports a NodePosition of 0 or more, appending is
                         // offered instead of splitting.
-                        if (pSelectAssetList.Any(p => p.NodePosition > -1))
+                        if (pSelectAssetList.Any(p => (int)p.NodePosition > -1))
                         {
                             string sMessage = $"Do you want to append a node to the selected link(s)?";
                             sMessage += Environment.NewLine + Environment.NewLine + "Please select one of the following options.";

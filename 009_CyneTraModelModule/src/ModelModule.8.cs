@@ -332,15 +332,14 @@ namespace CyneTra.ModelModule
                 return;
 
             // For any target other than valves, all category visibility flags are cleared and only
-            // Junction is turned back on before the criticality editor opens. The array is indexed
-            // by the enum value, so it must be longer than Junction's value.
+            // the resilience category is turned back on before the criticality editor opens.
             if (pRegInfo.RunBreakTarget != Core.Water.ResilienceTarget.Valve)
             {
                 for (int i = 0; i < pRegInfo.WaterCategaryVisible.Length; i++)
                 {
                     pRegInfo.WaterCategaryVisible[i] = false;
                 }
-                pRegInfo.WaterCategaryVisible[(int)Core.Common.WaterAssetCategory.Junction] = true;
+                pRegInfo.WaterCategaryVisible[(int)Core.Common.WaterAssetCategory.Resilience] = true;
 
                 // TwinEditor is async void, so this call returns at its first await and this
                 // method does not wait for the editor to close.

@@ -1,6 +1,7 @@
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
+using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
@@ -29,7 +30,7 @@ public sealed class TwinBuilderInpImportPreparationRequest
 
     public Map? TargetMap { get; init; }
 
-    public bool AllowCreateTargetMap { get; init; }
+    public bool AllowCreateTargetMap { get; set; }
 
     public string ExistingTwinPolicy { get; init; } = "unset";
 
@@ -400,6 +401,376 @@ public sealed class TwinBuilderInpPreparedImport : IDisposable
         if (!sourceCleanup.CleanupRequested || !sourceCleanup.Succeeded)
             Plan.CleanupOwnedSource();
     }
+}
+
+/// <summary>
+/// The INP import of Twin Builder, in its three steps: Prepare captures the approval (source bytes,
+/// host state, spatial reference, target map and the files the import will write), BeginAsync
+/// checks the licence and the approval again, opens the network and creates Model.gdb, and
+/// CompleteAsync builds the model features and writes the scenario files.
+/// </summary>
+public sealed class TwinBuilderInpImportCommand
+{
+    public Task<TwinBuilderInpSourceCapture> CaptureSourceAsync(string sourcePath, CancellationToken cancellationToken = default) =>
+        Task.Run(() => new TwinBuilderInpSourceCapture(TwinBuilderInpSourceLease.Capture(sourcePath)), cancellationToken);
+
+    public TwinBuilderInpPreparedImport Prepare(TwinBuilderInpImportPreparationRequest request, TwinBuilderInpSourceCapture capture)
+    {
+        ArgumentNullException.ThrowIfNull(capture);
+        ITwinBuilderInpSourceLease lease = capture.TakeLease();
+        try
+        {
+            return Prepare(request, lease);
+        }
+        catch
+        {
+            lease.Release();
+            throw;
+        }
+    }
+
+    /// <summary>
+    /// A failure leaves the lease with the caller, as TwinBuilderInpExecutionPlan.Create does.
+    /// </summary>
+    internal TwinBuilderInpPreparedImport Prepare(TwinBuilderInpImportPreparationRequest request, ITwinBuilderInpSourceLease lease)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        ArgumentNullException.ThrowIfNull(lease);
+        if (request.ProjectProfile is null || !request.ProjectProfile.IsSupported)
+            throw new InvalidOperationException("Twin Builder INP import supports water, sewer and storm projects only.");
+        if (request.SpatialReference is null)
+            throw new TwinBuilderInpInputRequiredException("spatialReference", "Choose the spatial reference of the INP network.");
+
+        var project = ProjectService.GetInstance();
+        AssetService? asset = AssetService.GetInstance();
+        AssetRegInfo? registration = asset?.AssetRegInfo;
+        string? projectFolder = project?.GetProjectFolder(true);
+        string? inpFolder = asset?.GetAssetDataPath(false);
+        if (registration is null || project is null || asset is null || string.IsNullOrWhiteSpace(projectFolder) || string.IsNullOrWhiteSpace(inpFolder))
+            throw new InvalidOperationException("The active Twin Builder host state is unavailable.");
+        TwinBuilderProjectProfile hostProfile = TwinBuilderProjectProfile.Resolve(registration.AssetCategory);
+        if (!string.Equals(hostProfile.Domain, request.ProjectProfile.Domain, StringComparison.Ordinal))
+            throw new InvalidOperationException("The Twin Builder project profile does not match the active project.");
+
+        projectFolder = Path.GetFullPath(projectFolder);
+        string assetRoot = Path.GetFullPath(inpFolder);
+        string scenarioName = string.IsNullOrWhiteSpace(registration.ActiveScenario) ? "Base" : registration.ActiveScenario.Trim();
+        ScenarioInfo scenario = asset.GetScenarioInfo(scenarioName)
+            ?? throw new InvalidOperationException("The active Twin Builder scenario is unavailable.");
+        string modelGdbPath = Path.Combine(projectFolder, "Model.gdb");
+        bool modelGdbExists = Directory.Exists(modelGdbPath);
+        string policy = string.IsNullOrWhiteSpace(request.ExistingTwinPolicy) ? "unset" : request.ExistingTwinPolicy.Trim();
+        if (modelGdbExists && policy is not ("overwrite" or "append"))
+            throw new TwinBuilderInpInputRequiredException("existingTwinPolicy", "An existing digital twin GeoDatabase was found. Choose overwrite or append.");
+
+        string targetMapMode;
+        string targetMapName;
+        if (request.TargetMap is not null)
+        {
+            targetMapMode = "existingActiveMap";
+            targetMapName = string.IsNullOrWhiteSpace(request.TargetMapName) ? request.TargetMap.Name : request.TargetMapName;
+        }
+        else if (request.AllowCreateTargetMap)
+        {
+            targetMapMode = "createNewMap";
+            targetMapName = string.IsNullOrWhiteSpace(request.TargetMapName) ? "Map" : request.TargetMapName;
+        }
+        else
+        {
+            throw new TwinBuilderInpInputRequiredException("targetMap", "Open a map, or allow Twin Builder to create one.");
+        }
+
+        TwinBuilderSpatialReferenceDescriptor descriptor = CreateSpatialReferenceDescriptor(
+            request.SpatialReferenceMode, request.SpatialReferenceSource, request.SpatialReference);
+        string baseInpPath = Path.Combine(assetRoot, "Base.inp");
+        string scenarioInpPath = Path.GetFullPath(asset.GetModelPath(scenarioName, false));
+        string modelRunPath = Path.GetFullPath(asset.GetModelRunPath(scenarioName, false));
+        IReadOnlyList<TwinBuilderAlternativeDestination> alternatives = CaptureAlternativeDestinations(assetRoot, scenario, request.ProjectProfile.IsWater);
+
+        // Model.gdb is rebuilt by the import, so it is not tracked after its own stage; the files
+        // written later are.
+        var targets = new List<TwinBuilderTargetPrecondition>
+        {
+            TwinBuilderTargetPrecondition.CaptureDirectory("modelGdb", "Model geodatabase", modelGdbPath, "Model.gdb", true, false),
+            TwinBuilderTargetPrecondition.CaptureFile("baseInp", "Base network", baseInpPath, "Base.inp", true)
+        };
+        void AddFileTarget(string id, string role, string path)
+        {
+            if (targets.Any(target => string.Equals(target.Path, Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase))) return;
+            targets.Add(TwinBuilderTargetPrecondition.CaptureFile(id, role, path, Path.GetFileName(path), true));
+        }
+        AddFileTarget("scenarioInp", "Scenario network", scenarioInpPath);
+        AddFileTarget("modelRun", "Scenario model data", modelRunPath);
+        foreach (TwinBuilderAlternativeDestination alternative in alternatives)
+            AddFileTarget("alternative" + alternative.AlternativeType.ToString(System.Globalization.CultureInfo.InvariantCulture), "Alternative data", alternative.Path);
+
+        TwinBuilderAppendTargetApproval<WaterModelInfo>? waterAppend = null;
+        TwinBuilderAppendTargetApproval<SWMMModelInfo>? swmmAppend = null;
+        string appendIdentity = string.Empty, appendFingerprint = string.Empty;
+        if (string.Equals(policy, "append", StringComparison.Ordinal))
+        {
+            if (request.ProjectProfile.IsWater)
+            {
+                WaterModelInfo model = ModelService.GetInstance()?.ModelInfo
+                    ?? throw new InvalidOperationException("No water model is open to append to.");
+                waterAppend = new TwinBuilderAppendTargetApproval<WaterModelInfo>(model, modelGdbPath, WaterFingerprint, model.GetLinkList());
+                appendIdentity = waterAppend.ModelIdentity;
+                appendFingerprint = waterAppend.ApprovedFingerprint;
+            }
+            else
+            {
+                SWMMModelInfo model = ModelService.GetInstance()?.SWMMModelInfo
+                    ?? throw new InvalidOperationException("No sewer/storm model is open to append to.");
+                swmmAppend = new TwinBuilderAppendTargetApproval<SWMMModelInfo>(model, modelGdbPath, SwmmFingerprint);
+                appendIdentity = swmmAppend.ModelIdentity;
+                appendFingerprint = swmmAppend.ApprovedFingerprint;
+            }
+        }
+
+        var mutations = new List<string>
+        {
+            (modelGdbExists ? (policy == "append" ? "Append to" : "Overwrite") : "Create") + " Model.gdb",
+            "Write Base.inp and the scenario network files",
+            "Save the scenario model data"
+        };
+        if (targetMapMode == "createNewMap") mutations.Insert(0, "Create map '" + targetMapName + "'");
+        var approval = new TwinBuilderInpExecutionPlanApproval
+        {
+            SourcePath = request.SourcePath,
+            SourceDisplayPath = string.IsNullOrWhiteSpace(request.SourceDisplayPath) ? Path.GetFileName(request.SourcePath) : request.SourceDisplayPath,
+            OwnerInteractionId = string.IsNullOrWhiteSpace(request.OwnerId) ? "twinBuilder" : request.OwnerId,
+            ProjectKey = "project:" + ShortHash(project.GetProjectKey() ?? projectFolder),
+            ProjectName = Path.GetFileName(projectFolder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)),
+            ProjectFolder = projectFolder,
+            Scenario = scenarioName,
+            Domain = request.ProjectProfile.Domain,
+            IsWater = request.ProjectProfile.IsWater,
+            SpatialReference = descriptor,
+            TargetMapMode = targetMapMode,
+            TargetMapName = targetMapName,
+            TargetMapIdentity = request.TargetMapIdentity,
+            ExistingTwinPolicy = policy,
+            ModelGdbPath = modelGdbPath,
+            ModelOutputPath = Path.GetFullPath(asset.GetModelOutputPath(scenarioName, "", false)),
+            ModelReportPath = Path.GetFullPath(asset.GetModelReportPath(scenarioName, false)),
+            ModelRunPath = modelRunPath,
+            BaseInpPath = baseInpPath,
+            ScenarioInpPath = scenarioInpPath,
+            AlternativeDestinations = alternatives,
+            TargetPreconditions = targets,
+            AppendTargetIdentity = appendIdentity,
+            AppendTargetFingerprint = appendFingerprint,
+            ExpectedMutations = mutations,
+            ExpectedArtifacts = targets.Select(target => target.DisplayPath).ToArray(),
+            RollbackAvailable = false,
+            RollbackMessage = "The import writes Model.gdb and the scenario files in place; restore them from a backup to undo it."
+        };
+        TwinBuilderInpExecutionPlan plan = TwinBuilderInpExecutionPlan.Create(approval, lease);
+        return new TwinBuilderInpPreparedImport(plan, request,
+            new TwinBuilderApprovedSpatialReference<SpatialReference>(request.SpatialReference, descriptor),
+            request.TargetMap, asset, registration, scenario, waterAppend, swmmAppend);
+    }
+
+    /// <summary>
+    /// Checks the licence and the approval, then opens the INP network in the model service, creates
+    /// the target map when the plan says so and creates Model.gdb. Throws LicenseException when the
+    /// project's licence does not cover the import.
+    /// </summary>
+    public async Task<TwinBuilderInpImportBeginResult> BeginAsync(TwinBuilderInpPreparedImport prepared, CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(prepared);
+        TwinBuilderProjectProfile profile = TwinBuilderProjectProfile.Resolve(prepared.Registration.AssetCategory);
+        if (!profile.IsLicenseEligible(AssetModule.AssetModule.IsWaterLicenseEligible(), AssetModule.AssetModule.IsSewerLicenseEligible()))
+            throw new System.ComponentModel.LicenseException(typeof(TwinBuilderInpImportCommand));
+        cancellationToken.ThrowIfCancellationRequested();
+        if (!prepared.TryValidateCurrent(false, out string reason))
+            throw new InvalidOperationException(reason);
+
+        var warnings = new List<string>();
+        prepared.Plan.MarkExecutionStarted();
+        prepared.MutationProgress.MarkMutationMayHaveBegun();
+        if (!prepared.Plan.BeginTargetMutation(prepared.Plan.ModelGdbPath, out reason))
+            throw new InvalidOperationException(reason);
+        bool append = string.Equals(prepared.Plan.ExistingTwinPolicy, "append", StringComparison.Ordinal);
+        HashSet<string>? existingLinks = null;
+        if (append)
+        {
+            if (!prepared.TryValidateAppendTarget(out IReadOnlyCollection<string> linkIds, out reason))
+                throw new InvalidOperationException(reason);
+            prepared.Plan.MarkAppendTargetMutationStarted();
+            if (prepared.Plan.IsWater) existingLinks = new HashSet<string>(linkIds);
+        }
+
+        string sourcePath = prepared.Plan.GetApprovedSourcePath();
+        string errorMessage = "";
+        if (!ModelService.GetInstance().OpenInpFile(prepared.Plan.IsWater, append, sourcePath, prepared.Plan.ModelOutputPath, ref errorMessage))
+            throw new InvalidOperationException("Could not open the inp file '" + prepared.SourceDisplayPath + "'. " + errorMessage);
+        if (!string.IsNullOrEmpty(errorMessage)) warnings.Add(errorMessage);
+        if (prepared.Plan.IsWater) ModelModule.ReadVertixSection(sourcePath, existingLinks);
+
+        SpatialReference spatialReference = prepared.SpatialReference;
+        Map? map = prepared.TargetMap;
+        if (string.Equals(prepared.Plan.TargetMapMode, "createNewMap", StringComparison.Ordinal))
+        {
+            prepared.BeginTargetMapCreation(MapView.Active?.Map);
+            map = await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
+            {
+                Map created = MapFactory.Instance.CreateMap(prepared.ActiveMapName, ArcGIS.Core.CIM.MapType.Map, ArcGIS.Core.CIM.MapViewingMode.Map, Basemap.ProjectDefault);
+                created.SetSpatialReference(spatialReference);
+                ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(created);
+                return created;
+            });
+            prepared.CompleteTargetMapCreation(map);
+            prepared.MutationProgress.MarkTargetMapCreated();
+        }
+        if (!await ModelModule.CreateNewDatabaseAsync(spatialReference, map, true, true))
+            throw new InvalidOperationException("Could not create the digital twin GeoDatabase '" + prepared.Plan.ModelGdbPath + "'.");
+        return new TwinBuilderInpImportBeginResult(warnings);
+    }
+
+    /// <summary>
+    /// Writes the import log once, after the progress operation has started.
+    /// </summary>
+    public void RecordImportStarted(TwinBuilderInpPreparedImport prepared)
+    {
+        ArgumentNullException.ThrowIfNull(prepared);
+        if (prepared.TryMarkImportLogRecorded())
+            Logger.AddLog(LogArea.Model, LogAction.Import, "INP File", "", "Import inp file " + prepared.SourceDisplayPath);
+    }
+
+    /// <summary>
+    /// Builds the model features into Model.gdb, then writes Base.inp, the scenario network and its
+    /// model data, and ends the plan's execution. Runs on the progress worker.
+    /// </summary>
+    public async Task<TwinBuilderInpImportExecutionResult> CompleteAsync(
+        TwinBuilderInpPreparedImport prepared,
+        ProgressStatusInfo progress,
+        Action? fillSummary,
+        CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(prepared);
+        TwinBuilderInpExecutionPlan plan = prepared.Plan;
+        string Progress() => progress?.Message ?? string.Empty;
+        bool Cancelled() => cancellationToken.IsCancellationRequested || progress?.Canceled == true || progress?.Worker?.CancellationPending == true;
+        try
+        {
+            if (!prepared.TryValidateCurrent(true, out string reason))
+                return TwinBuilderInpImportExecutionResult.Failed(prepared, reason, Progress());
+            if (!await ModelModule.CreateModelFeatures(prepared.TargetMap, true, false, progress, -1))
+            {
+                return Cancelled()
+                    ? TwinBuilderInpImportExecutionResult.Cancelled(prepared, "The digital twin creation was cancelled.", Progress())
+                    : TwinBuilderInpImportExecutionResult.Failed(prepared, "The model features could not be created in Model.gdb.", Progress());
+            }
+            plan.CompleteTargetMutation(plan.ModelGdbPath);
+            prepared.MutationProgress.MarkModelGdbUpdated();
+            if (Cancelled())
+                return TwinBuilderInpImportExecutionResult.Cancelled(prepared, "The digital twin creation was cancelled.", Progress());
+
+            var filePaths = new List<string> { plan.BaseInpPath, plan.ScenarioInpPath, plan.ModelRunPath };
+            filePaths.AddRange(plan.ApprovedAlternativeDestinations.Select(destination => destination.Path));
+            if (!plan.BeginTargetMutations(filePaths, out reason))
+                return TwinBuilderInpImportExecutionResult.Failed(prepared, reason, Progress());
+            string sourcePath = plan.GetApprovedSourcePath();
+            File.Copy(sourcePath, plan.BaseInpPath, true);
+            if (!string.Equals(plan.ScenarioInpPath, plan.BaseInpPath, StringComparison.OrdinalIgnoreCase))
+                File.Copy(sourcePath, plan.ScenarioInpPath, true);
+            IReadOnlyDictionary<int, string> alternativeFiles = plan.ApprovedAlternativeDestinations
+                .ToDictionary(destination => destination.AlternativeType, destination => destination.Path);
+            ModelService modelService = ModelService.GetInstance();
+            bool saved;
+            IReadOnlyDictionary<string, int> counts;
+            if (plan.IsWater)
+            {
+                WaterModelInfo model = modelService.ModelInfo;
+                model.WKid = plan.SpatialReferenceWkid;
+                saved = prepared.Asset.SaveScenarioDataToApprovedTargets(prepared.Scenario, model, plan.ModelRunPath, alternativeFiles);
+                counts = new Dictionary<string, int>
+                {
+                    ["junctions"] = model.Junctions?.Count() ?? 0,
+                    ["reservoirs"] = model.Reservoirs?.Count() ?? 0,
+                    ["tanks"] = model.Tanks?.Count() ?? 0,
+                    ["pipes"] = model.Pipes?.Count() ?? 0,
+                    ["pumps"] = model.Pumps?.Count() ?? 0,
+                    ["valves"] = model.Valves?.Count() ?? 0
+                };
+            }
+            else
+            {
+                SWMMModelInfo model = modelService.SWMMModelInfo;
+                model.WKid = plan.SpatialReferenceWkid;
+                saved = prepared.Asset.SaveScenarioDataToApprovedTargets(prepared.Scenario, model, plan.ModelRunPath, alternativeFiles);
+                counts = new Dictionary<string, int>
+                {
+                    ["junctions"] = model.Junctions?.Count() ?? 0,
+                    ["outfalls"] = model.Outfalls?.Count() ?? 0,
+                    ["storages"] = model.Storages?.Count() ?? 0,
+                    ["conduits"] = model.Conduits?.Count() ?? 0,
+                    ["pumps"] = model.Pumps?.Count() ?? 0,
+                    ["subcatchments"] = model.Subcatchments?.Count() ?? 0
+                };
+            }
+            if (!saved)
+                return TwinBuilderInpImportExecutionResult.Failed(prepared, "The scenario model data could not be saved.", Progress());
+            prepared.Registration.ModelPath = "Base.inp";
+            foreach (string path in filePaths) plan.CompleteTargetMutationIfActive(path);
+            prepared.MutationProgress.MarkScenarioFilesUpdated();
+            fillSummary?.Invoke();
+            return TwinBuilderInpImportExecutionResult.Completed(prepared, counts, Progress());
+        }
+        catch (Exception ex)
+        {
+            return TwinBuilderInpImportExecutionResult.Failed(prepared, "The digital twin creation failed. " + ex.Message, Progress());
+        }
+        finally
+        {
+            TwinBuilderInpSourceCleanupResult cleanup = plan.MarkExecutionCompleted();
+            if (!cleanup.CleanupRequested || !cleanup.Succeeded) plan.CleanupOwnedSource();
+        }
+    }
+
+    internal static string ShortHash(string value) =>
+        Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(value ?? string.Empty)))
+            .Substring(0, 16).ToLowerInvariant();
+
+    internal static TwinBuilderSpatialReferenceDescriptor CreateSpatialReferenceDescriptor(string mode, string source, SpatialReference spatialReference)
+    {
+        ArgumentNullException.ThrowIfNull(spatialReference);
+        return TwinBuilderSpatialReferenceDescriptor.Create(
+            mode, source, spatialReference.Name, spatialReference.Wkid, spatialReference.Unit?.Name ?? string.Empty,
+            spatialReference.VcsWkid, string.Empty, spatialReference.ToJson());
+    }
+
+    /// <summary>
+    /// The alternative files the scenario's model data is saved to, in alternative-type order.
+    /// </summary>
+    internal static IReadOnlyList<TwinBuilderAlternativeDestination> CaptureAlternativeDestinations(string assetRoot, ScenarioInfo scenario, bool isWater)
+    {
+        var destinations = new List<TwinBuilderAlternativeDestination>();
+        AssetService asset = AssetService.GetInstance();
+        if (scenario?.AlternativeInfo is null || asset is null) return destinations;
+        int first = isWater ? (int)WaterAlternativeType.Pipe : (int)SewerAlternativeType.Pipe;
+        int last = isWater ? (int)WaterAlternativeType.Status : (int)SewerAlternativeType.Parameter;
+        for (int type = first; type <= last && type < scenario.AlternativeInfo.Length; type++)
+        {
+            string name = scenario.AlternativeInfo[type]?.Name;
+            if (!string.IsNullOrWhiteSpace(name))
+                destinations.Add(new TwinBuilderAlternativeDestination(type, Path.GetFullPath(asset.GetAlternativeFile(type, name))));
+        }
+        if (scenario.ApplyDemand && !string.IsNullOrWhiteSpace(scenario.DemandSetID))
+        {
+            int demandType = isWater ? (int)WaterAlternativeType.Demand : (int)SewerAlternativeType.Demand;
+            destinations.RemoveAll(destination => destination.AlternativeType == demandType);
+            destinations.Add(new TwinBuilderAlternativeDestination(demandType, Path.GetFullPath(asset.GetAlternativeFile(demandType, scenario.DemandSetID))));
+        }
+        return destinations;
+    }
+
+    private static string WaterFingerprint(WaterModelInfo model) =>
+        ShortHash(string.Join("|", model.GetLinkList().OrderBy(id => id, StringComparer.Ordinal)));
+
+    private static string SwmmFingerprint(SWMMModelInfo model) =>
+        ShortHash(string.Join("|", (model.Conduits ?? Enumerable.Empty<CyneTra.Core.SWMM.Conduit>()).Select(conduit => conduit.AssetId).OrderBy(id => id, StringComparer.Ordinal)));
 }
 
 public sealed record TwinBuilderInpImportBeginResult(IReadOnlyList<string> Warnings);

@@ -387,7 +387,7 @@ namespace CyneTra.ModelModule
 
                 // The user traces the profile line, and a null result means the trace was
                 // cancelled.
-                object pGeometry = AssetModule.AssetModule.GetLiveSelectLine();
+                object pGeometry = AssetModule.AssetModule.GetLiveSelectLine(null);
                 if (pGeometry == null) return;
 
                 pPolyline = (Polyline)pGeometry;
@@ -1931,10 +1931,10 @@ namespace CyneTra.ModelModule
             // list. IDs that are not in the layer are dropped.
             var pObjectIDList = pAssetSelection
                 .Join(pAssetIDList, 
-                      up => up.Assetid, 
+                      up => up.AssetID, 
                       id => id, 
                       (up, id) => up)
-                .Select(p => p.Objectid)
+                .Select(p => p.ObjectID)
                 .ToList();
 
             if (pObjectIDList == null || pObjectIDList.Count < 1) return false;

@@ -120,7 +120,7 @@ public static class ValveCriticalityExecutionService
                 if (!File.Exists(inpFile)) throw new InvalidOperationException("Could not export the Valve Criticality model.");
                 CheckCancellation(cancellationToken, checkCancellation);
                 string errorMessage = string.Empty;
-                if (!ModelService.GetInstance().RunValveCriticality(inpFile, result, pipeElevations, out errorMessage,
+                if (!ModelService.GetInstance().RunValveCriticality(inpFile, result, pipeElevations, ref errorMessage,
                     string.Empty, headless, cancellationToken, checkCancellation, reportProgress))
                     throw new ValveCriticalityExecutionException("simulationFailed", errorMessage);
                 CheckCancellation(cancellationToken, checkCancellation);

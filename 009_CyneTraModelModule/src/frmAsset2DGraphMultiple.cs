@@ -438,7 +438,7 @@ namespace CyneTra.ModelModule
                     if (pCompareDatapoints == null || pCompareDatapoints.Count < 1) continue;
                     // With several cells, each pair gets its own random colour. The compare line
                     // copies that colour and is dashed, so a pair reads as one cell.
-                    if (lstAssets.Items.Count > 1) pSeries.View.Color = CyneTra.AssetModule.WinControl.GetRandomColor();
+                    if (lstAssets.Items.Count > 1) pSeries.View.Color = CyneTra.AssetModule.MappingTool.GetRandomColor();
                     var pCompareSeries_ = new Series(sMeshID + " - " + sCompareParameter, ViewType.ScatterLine);
                     pCompareSeries_.DataSource = pCompareDatapoints;
                     chart.Series.Add(pCompareSeries_);

@@ -174,7 +174,7 @@ namespace CyneTra.ModelModule
             // object, not just this combo.
             if (pAssetRegInfo.InforTableEnable == true)
             {
-                InfoTable pTable = Application.ModelService.GetInstance().GetInfoTable((int)ModelTable.JUNCTIONS);
+                InfoTable pTable = Application.ModelService.GetInstance().GetInfoTable((int)Core.Common.WaterAssetType.Junction);
                 if (pTable != null)
                 {
                     if (pTable.TableInfo == null)
@@ -258,7 +258,7 @@ namespace CyneTra.ModelModule
 
             if (pAssetRegInfo.InforTableEnable == true)
             {
-                InfoTable pTable = Application.ModelService.GetInstance().GetInfoTable((int)ModelTable.PIPES);
+                InfoTable pTable = Application.ModelService.GetInstance().GetInfoTable((int)Core.Common.WaterAssetType.Pipe);
                 if (pTable != null)
                 {
                     if (pTable.TableInfo == null)
@@ -823,7 +823,7 @@ namespace CyneTra.ModelModule
         {
             // F1 reaches this handler even with a child control focused, because KeyPreview is
             // enabled on the form.
-            if (e.KeyCode == Keys.F1) AssetModule.AssetModule.ShowHelp(this, (int)IDH.IDH_CREATE_MAPDISPLAY);
+            if (e.KeyCode == Keys.F1) AssetModule.AssetModule.ShowHelp(this, CyneTra.Application.HelpUtils.HelpList.CreateMapDisplay);
         }
 
         private void btnSave_Click(object sender, EventArgs e)

@@ -277,7 +277,7 @@ namespace CyneTra.ModelModule
             {
                 cmbTime.SelectedIndex = (int)m_nTimeStep;
             }
-            DEMStringConverter.DEMLayerList = GetDEMList();
+            CyneTra.Editor.DEMStringConverter.DEMLayerList = GetDEMList();
 
             return true;
         }

@@ -1054,7 +1054,7 @@ namespace CyneTra.ModelModule
 
         private void frmFireflowOption_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == System.Windows.Forms.Keys.F1) AssetModule.AssetModule.ShowHelp(this, HelperDocument.FireflowSurvey);
+            if (e.KeyCode == System.Windows.Forms.Keys.F1) AssetModule.AssetModule.ShowHelp(this, CyneTra.Application.HelpUtils.HelpList.FireflowSurvey);
         }
 
         private void chkApplyLateral_CheckedChanged(object sender, EventArgs e)

@@ -59,7 +59,7 @@ namespace CyneTra.ModelModule
                 SelectionInfo inputSelInfo = AssetService.GetInstance().GetSelectionInfo(outageInfo.PumpSelectionID);
                 if (inputSelInfo != null)
                 {
-                    HashSet<string> layerEleIds = inputSelInfo.GetAssetIDs(GNFeatType.EN_Pumps);
+                    HashSet<string> layerEleIds = inputSelInfo.GetAssetIDs((int)WaterAssetType.Pump);
                     if (layerEleIds != null)
                     { numPumps = layerEleIds.Count; }
                 }
@@ -82,7 +82,7 @@ namespace CyneTra.ModelModule
                 SelectionInfo inputSelInfo1 = AssetService.GetInstance().GetSelectionInfo(outageInfo.NodeSelectionID);
                 if (inputSelInfo1 != null)
                 {
-                    HashSet<string> layerEleIds = inputSelInfo1.GetAssetIDs(GNFeatType.EN_Junctions);
+                    HashSet<string> layerEleIds = inputSelInfo1.GetAssetIDs((int)WaterAssetType.Junction);
                     if (layerEleIds != null)
                     {
                         numNodes = layerEleIds.Count;

@@ -213,7 +213,7 @@ namespace CyneTra.ModelModule {
             pFieldDisplay[1].Caption = "Total Supply (" + (bUSUnit ? "Mgal" : "m3") + ")";
             pFieldDisplay[3].Caption = "Pre-Outage Water Level (" + (bUSUnit ? "ft" : "m") + ")";
             pFieldDisplay[4].Caption = "Post-Outage Water Level (" + (bUSUnit ? "ft" : "m") + ")";
-            if (!await m_pFrm.Init(DetailReportType.T_EMPTY_TANK, pList, pFieldDisplay, 1)) {
+            if (!await m_pFrm.Init(DetailReportType.PipeOutageTankResult, pList, pFieldDisplay, 1)) {
                 return;
             }
             m_pFrm.Text = "Tank Outage Report - Pipe " + pRec.AssetID;

@@ -576,7 +576,7 @@ namespace CyneTra.ModelModule
                 {
                     pAssetRegInfo.WaterCategaryVisible[k] = false;
                 }
-                pAssetRegInfo.WaterCategaryVisible[(int)ComponentCategory.PIPES] = true;
+                pAssetRegInfo.WaterCategaryVisible[(int)Core.Common.WaterAssetCategory.Resilience] = true;
                 ModelModule.TwinEditor(5, null);
             }
             else

@@ -103,7 +103,7 @@ namespace CyneTra.ModelModule
 
             // Flow units ordered before LPS in the enum are treated as US customary. LPS and later
             // units are treated as metric.
-            if (pModelInfo.OptionHydraulic.FlowUnit < CyneTra.Core.Water.FlowUnits.LPS)
+            if (pModelInfo.OptionHydraulic.FlowUnit < CyneTra.Core.Water.FlowUnit.LPS)
             {
                 lblVelocityUnit.Text = "ft/s";
                 lblHeadlossUnit.Text = "ft/1000ft";
@@ -525,9 +525,9 @@ namespace CyneTra.ModelModule
                 //switch to pipe criticality analysis
                 for (int i = 0; i < pRegInfo.WaterCategaryVisible.Length; i++)
                     pRegInfo.WaterCategaryVisible[i] = false;
-                pRegInfo.WaterCategaryVisible[(int)WaterOption.ResilienceRun] = true;
+                pRegInfo.WaterCategaryVisible[(int)Core.Common.WaterAssetCategory.Resilience] = true;
 
-                ModelModule.TwinEditor((int)ModelOption.ViewWater);
+                ModelModule.TwinEditor((int)Core.Common.WaterAssetType.Pipe);
             }
             else
             {

@@ -550,7 +550,7 @@ namespace CyneTra.ModelModule
         {
             // KeyPreview is on, so F1 reaches the form even while a grid cell or text box has
             // focus.
-            if (e.KeyCode == Keys.F1) AssetModule.AssetModule.ShowHelp(this, (int)enumSWMMAsset.Pattern);
+            if (e.KeyCode == Keys.F1) AssetModule.AssetModule.ShowHelp(this, (int)Core.Common.SewerAssetType.Pattern);
         }
 
         private void txtTag_TextChanged(object sender, EventArgs e)

@@ -180,7 +180,7 @@ namespace CyneTra.ModelModule
             {
                 if ((pFeatureLayer != null) && !string.IsNullOrEmpty(sIDField))
                 {
-                    pSelectionFilter = await pFeatureLayer.GetSelectionIDList(sIDField);
+                    pSelectionFilter = await LayerWrapper.GetSelectionIDList(pFeatureLayer, sIDField);
                 }
             }
             // This counts ids in the map selection, not matched rows, and stays 0 when all records
@@ -860,7 +860,7 @@ namespace CyneTra.ModelModule
             List<string> pSelectionFilter;
             if ((pFeatureLayer != null) && !string.IsNullOrEmpty(sIDField))
             {
-                pSelectionFilter = await pFeatureLayer.GetSelectionIDList(sIDField);
+                pSelectionFilter = await LayerWrapper.GetSelectionIDList(pFeatureLayer, sIDField);
             }
 
             cmbParameter.Items.Clear();

@@ -291,7 +291,7 @@ namespace CyneTra.ModelModule
                     .GetAwaiter().GetResult();
                 // The run's result replaces any earlier results. Marking the form dirty makes
                 // closing ask whether to save them.
-                m_pDataInfo = result.Info;
+                m_pDataInfo = result.Result;
                 m_bDirty = true;
 
                 var formStatus = frmCreateProgressStatus.GetInstance()?.StatusInfo;

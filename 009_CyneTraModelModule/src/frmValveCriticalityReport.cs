@@ -164,8 +164,8 @@ namespace CyneTra.ModelModule
 
             List<string> pSelectionFilter = null;
 
-            FeatureLayer pFeatureLayer = AssetModule.GetAssetLayer(AssetTypeEnum.Pipe);
-            string sIDField = AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(AssetTypeEnum.Pipe).IDField;
+            FeatureLayer pFeatureLayer = AssetModule.GetAssetLayer((int)Core.Common.WaterAssetType.Pipe);
+            string sIDField = AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)Core.Common.WaterAssetType.Pipe).IDField;
 
             if (bSelectedOnly)
             {
@@ -474,7 +474,7 @@ namespace CyneTra.ModelModule
                     return;
                 }
 
-                Feature pFeature = await AssetModule.SelectAssetByID(AssetTypeEnum.Pipe,
+                Feature pFeature = await AssetModule.SelectAssetByID((int)Core.Common.WaterAssetType.Pipe,
                                                                      (string)pRec["Pipe ID"],
                                                                      true, true);
                 if (pFeature != null)

@@ -133,8 +133,8 @@ namespace CyneTra.ModelModule
             var pList = m_pDataInfo.GetPipeConsequenceList();
             var pSelectionFilter = new List<string>();
 
-            var pFeatureLayer = CyneTra.AssetModule.AssetModule.GetAssetLayer((int)AssetLayerTypes.Pipe);
-            var sIDField = CyneTra.Application.AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)AssetLayerTypes.Pipe).IDField;
+            var pFeatureLayer = CyneTra.AssetModule.AssetModule.GetAssetLayer((int)Core.Common.WaterAssetType.Pipe);
+            var sIDField = CyneTra.Application.AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)Core.Common.WaterAssetType.Pipe).IDField;
 
             if (bSelectedOnly == true)
             {
@@ -251,7 +251,7 @@ namespace CyneTra.ModelModule
                     return;
                 }
 
-                var pFeature = await CyneTra.AssetModule.AssetModule.SelectAssetByID((int)AssetLayerTypes.Pipe, pRec.AssetID, true, true);
+                var pFeature = await CyneTra.AssetModule.AssetModule.SelectAssetByID((int)Core.Common.WaterAssetType.Pipe, pRec.AssetID, true, true);
 
                 if (pFeature != null)
                 {
@@ -307,9 +307,9 @@ namespace CyneTra.ModelModule
         private void btnCopy_Click(object sender, EventArgs e)
         {
             if (tabControl1.SelectedIndex == 0)
-                WinControl.CopyGridView(gridViewValve);
+                WinControl.CopyGridView(gridViewValve, false);
             else
-                WinControl.CopyGridView(gridViewPipe);
+                WinControl.CopyGridView(gridViewPipe, false);
         }
 
         private void gridViewReport_CellValueChanged(object sender, CellValueChangedEventArgs e)

@@ -110,6 +110,7 @@ namespace CyneTra.Core.Common
         SUBCATCHMENT = Subcatchment,
         Subcatchment = 9,
         SubCatchment = Subcatchment,
+        Sewershed = Subcatchment,
         RAINGAGE = Raingage,
         Raingage = 10,
         RainGage = Raingage,
@@ -347,6 +348,10 @@ namespace CyneTra.Core.Common
     }
 
 
+    /// <summary>
+    /// 0 to 10 are the positions of the type list in the COF/LOF dialog, which stores the
+    /// position as the type; the other names of those types are aliases of them.
+    /// </summary>
     public enum COFType
     {
         Attribute,
@@ -366,7 +371,7 @@ namespace CyneTra.Core.Common
         SavedQuery,
         Saved_Query = SavedQuery,
         PeakCOFLOF = 10,
-        ASSET = 11,
+        ASSET = Attribute,
         ActiveAssetDerivedAttribute = 12,
         AttributeBase = 13,
         CARefFault = 14,
@@ -384,39 +389,39 @@ namespace CyneTra.Core.Common
         Crosscity = 26,
         CrossingLayer = 27,
         Dci = DCI,
-        DCI = 28,
-        DT = 29,
-        EVENT = 30,
-        EXTERNAL_FEATURE = 31,
-        EXTERNAL_LINE = 32,
-        EXTERNAL_POINT = 33,
-        ExteralTable = 34,
-        External = 35,
+        DCI = DDM,
+        DT = DigitalTwin,
+        EVENT = Selection,
+        EXTERNAL_FEATURE = Proximity,
+        EXTERNAL_LINE = ExternalLayer,
+        EXTERNAL_POINT = Crossing,
+        ExteralTable = ExternalTable,
+        External = ExternalLayer,
         ExternalLayerAttribute = 36,
         ExternalTableAttribute = 37,
-        Extra = 38,
-        FAULTVIEW = 39,
+        Extra = ExternalTable,
+        FAULTVIEW = DDM,
         FaultForecast = 40,
         Hydraulic = 41,
         Layer = 42,
         LofCOF = 43,
         MediaFile = 44,
         ModelExpression = 45,
-        ModelValue = 46,
+        ModelValue = DigitalTwin,
         Numeric = 47,
         Other = 48,
-        PeakCOF = 49,
-        Peaks = 50,
+        PeakCOF = PeakCOFLOF,
+        Peaks = PeakCOFLOF,
         Physics = 51,
         ProximityToLayer = 52,
-        Query = 53,
-        SIMULATION = 54,
+        Query = SavedQuery,
+        SIMULATION = SavedQuery,
         SameLayerAttribute = 55,
-        SavedSelection = 56,
+        SavedSelection = Selection,
         Saved_Selection = SavedSelection,
         Service = 57,
         SimulationResult = 58,
-        WATER = 59
+        WATER = DigitalTwin
     }
 
     public enum EditType
@@ -498,6 +503,10 @@ namespace CyneTra.Core.Common
         ACTIVE = 4,
         Active = ACTIVE
     }
+    /// <summary>
+    /// 0 to 4 are the five risk bands, lowest first (the risk index casts the band to this type);
+    /// VeryLow and VeryHigh are other names of the lowest and highest band.
+    /// </summary>
     public enum RiskLevel
     {
         Negligible,
@@ -509,8 +518,8 @@ namespace CyneTra.Core.Common
         Excluded = 5,
         None = 6,
         Red = 7,
-        VeryHigh = 8,
-        VeryLow = 9
+        VeryHigh = Extreme,
+        VeryLow = Negligible
     }
 
 

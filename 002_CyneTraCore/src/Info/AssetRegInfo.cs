@@ -180,6 +180,13 @@ namespace CyneTra.Core.Info
         public UnitInfo[] SWMMUnitInfos { get; set; } = null;
 
         /// <summary>
+        /// Grows by one each time the registration is saved, so readers keyed on it notice edits
+        /// made in place and saved.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnoreAttribute]
+        public long ContextRevision { get; private set; }
+
+        /// <summary>
         /// Surge graph entries
         /// </summary>
 
@@ -2145,6 +2152,7 @@ namespace CyneTra.Core.Info
             // A write failure throws out of this method. The true below is returned only when the
             // write succeeded, and never reports a failure.
             System.IO.File.WriteAllText(sFile, json);
+            ContextRevision++;
             return true;
         }
 

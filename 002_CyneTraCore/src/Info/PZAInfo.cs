@@ -32,6 +32,8 @@ namespace CyneTra.Core.Info
         public double BufferDistance {get;set;} = 200;
         public int TimeStep { get; set; }
         public bool SaveDescription { get; set; } = false;
+        /// <summary>When set, saving the zones also writes each asset's zone into the info tables.</summary>
+        public bool InfoTableUpdate { get; set; } = false;
         public List<ZoneInfo> Zones { get; set; }
 
         /// <summary>

@@ -33,6 +33,23 @@ namespace CyneTra.Core.Info
         public bool CompletedWithWarning { get; set; } = false;
         public string WarningSummary { get; set; }
 
+        /// <summary>Whether a stop was asked for (the same as Canceled).</summary>
+        public bool IsCancel => Canceled;
+
+        /// <summary>Set when the status line was written by hand rather than by a counted step.</summary>
+        public bool UserEdited { get; set; }
+
+        /// <summary>Puts the text on the dialog's status line; it shows on the next refresh.</summary>
+        public void UpdateContent(string sContent)
+        {
+            Status = sContent;
+        }
+
+        public void ClearUserEdited()
+        {
+            UserEdited = false;
+        }
+
 
         /// <summary>
         /// Only the title is set here; the worker and its event args must be given before the

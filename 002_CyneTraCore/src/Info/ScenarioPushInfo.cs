@@ -45,5 +45,10 @@ namespace CyneTra.Core.Info
         /// Apply selection rule.
         /// </summary>
         public bool ApplySelection { get; set; } = false;
+
+        /// <summary>
+        /// Update non-network data (patterns, curves, etc).
+        /// </summary>
+        public bool UpdateNonAsset { get; set; } = false;
     }
 }

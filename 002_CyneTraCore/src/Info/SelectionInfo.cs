@@ -59,7 +59,7 @@ namespace CyneTra.Core.Info
         /// </summary>
         /// <param name="nAssetType"></param>
         /// <returns></returns>
-        public List<(long, string)> GetAssetSelection(int nAssetType)
+        public List<(long objectId, string assetId)> GetAssetSelection(int nAssetType)
         {
             // No bounds check; a type past the array length throws, and an unset slot returns
             // null.

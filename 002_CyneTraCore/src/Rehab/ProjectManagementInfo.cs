@@ -407,5 +407,7 @@ namespace CyneTra.Core.Rehab
         /// </summary>
         public double Depth { get; set; }
         public object Points { get; set; }      
+        public string PipeSize { get; set; }
+        public string ManholeType { get; set; }
     }
 }

@@ -269,13 +269,14 @@ public enum SWMMFlowUnit
 /// <summary>
 /// CONDUIT is explicitly 0, and the remaining members follow as 1 to 4.
 /// </summary>
+/// <summary>Link kinds by their sewer asset type number, so they share a switch with SWMMNodeType.</summary>
 public enum SWMMLinkType
 {
-    CONDUIT = 0,
-    PUMP,
-    ORIFICE,
-    WEIR,
-    OUTLET
+    CONDUIT = CyneTra.Core.Common.SewerAssetType.Conduit,
+    PUMP = CyneTra.Core.Common.SewerAssetType.Pump,
+    ORIFICE = CyneTra.Core.Common.SewerAssetType.Orifice,
+    WEIR = CyneTra.Core.Common.SewerAssetType.Weir,
+    OUTLET = CyneTra.Core.Common.SewerAssetType.Outlet
 }
 /// <summary>
 /// JUNCTION is explicitly 0, so OUTFALL is 1, STORAGE is 2 and DIVIDER is 3.
@@ -370,4 +371,20 @@ public enum SWMMOutputSectionType { Subcatchment, Node, Link, Pollutant, System,
  eNode = 8,
  ePollutant = 9,
  eSubCatchment = 10
+}
+
+/// <summary>Depth units of a sewer depth series: feet or meters.</summary>
+public enum DepthUnits
+{
+    Feet = 0,
+    Meters = 1
+}
+
+/// <summary>
+/// Positions of a conduit's summary values (its text-file columns), as Conduit.GetSummaryValue
+/// reads them; 7 is the slope.
+/// </summary>
+public static class ConduitTextFileColumn
+{
+    public const int Slope = 7;
 }

@@ -36,6 +36,77 @@ namespace CyneTra.Core.SWMM
             }
         }
 
+        /// <summary>
+        /// Writes the assets of one list whose IDs are in the selection, in model order. With no
+        /// selection, or for a part that is not an asset list, an empty file is written.
+        /// </summary>
+        public bool SaveAlternative(SewerAlternativeType nType, List<string> pSelectionFilter, string sFile)
+        {
+            try
+            {
+                string sJson = "";
+                if (pSelectionFilter != null && pSelectionFilter.Count > 0 && GetAlternative(nType) is IList pItems && pItems.Count > 0)
+                {
+                    var pIDProperty = pItems.GetType().IsGenericType ? pItems.GetType().GetGenericArguments()[0].GetProperty("AssetId") : null;
+                    if (pIDProperty != null)
+                    {
+                        var pIDs = new HashSet<string>(pSelectionFilter);
+                        var pSelected = pItems.Cast<object>().Where(p => p != null && pIDs.Contains(pIDProperty.GetValue(p) as string)).ToList();
+                        sJson = JsonConvert.SerializeObject(pSelected, Formatting.None);
+                    }
+                }
+                File.WriteAllText(sFile, sJson);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Merges the assets of sFile1 into those of sFile2 and writes the result to sFile2: an
+        /// asset of sFile1 replaces the one with its ID or is added. An empty sFile2, or a part that
+        /// is not an asset list, takes sFile1's text as it is; an empty sFile1 fails.
+        /// </summary>
+        public bool MregeAlternatives(SewerAlternativeType nType, string sFile1, string sFile2)
+        {
+            try
+            {
+                if (!File.Exists(sFile1)) return false;
+                string sJson1 = File.ReadAllText(sFile1);
+                if (string.IsNullOrEmpty(sJson1)) return false;
+                string sJson2 = File.ReadAllText(sFile2);
+
+                string sResult = sJson1;
+                if (!string.IsNullOrEmpty(sJson2) && nType != SewerAlternativeType.Inflow)
+                {
+                    var pFirst = new SWMMModelInfo();
+                    var pSecond = new SWMMModelInfo();
+                    if (pFirst.ReadAlternative(nType, sFile1) && pSecond.ReadAlternative(nType, sFile2)
+                        && pFirst.GetAlternative(nType) is IList pList1 && pSecond.GetAlternative(nType) is IList pList2
+                        && pList1.GetType().IsGenericType && pList1.GetType().GetGenericArguments()[0].GetProperty("AssetId") is { } pIDProperty)
+                    {
+                        if (pList1.Count < 1) return false;
+                        if (pList2.Count > 0)
+                        {
+                            // ToDictionary throws on a repeated ID in sFile2, which fails the merge.
+                            var pMerged = pList2.Cast<object>().ToDictionary(p => (string)pIDProperty.GetValue(p));
+                            foreach (var pItem in pList1) pMerged[(string)pIDProperty.GetValue(pItem)] = pItem;
+                            sResult = JsonConvert.SerializeObject(pMerged.Values.ToList(), Formatting.None);
+                        }
+                    }
+                }
+
+                File.WriteAllText(sFile2, sResult);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         /// <summary>Replaces one part of the model with the JSON that SaveAlternative wrote.</summary>
         public bool ReadAlternative(SewerAlternativeType nType, string sFile)
         {

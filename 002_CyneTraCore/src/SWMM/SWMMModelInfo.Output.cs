@@ -258,6 +258,22 @@ namespace CyneTra.Core.SWMM
         }
 
         /// <summary>
+        /// Reads the run summaries of the report that sits beside the output file. The summaries
+        /// are taken from the binary output file of the same name (.out), as ReadOutputSummary
+        /// computes them; a missing report fails with a message.
+        /// </summary>
+        public bool ReadAdditionReport(string sRpt2File, int nFlowPrecision, int nOutputPrecision, ref string sErrMessage, UnitInfo[] pUnitInfos = null)
+        {
+            sErrMessage = "";
+            if (!File.Exists(sRpt2File))
+            {
+                sErrMessage = "Output file doesn't exist.";
+                return false;
+            }
+            return ReadOutputSummary(Path.ChangeExtension(sRpt2File, ".out"), ref sErrMessage, nFlowPrecision, nOutputPrecision, pUnitInfos);
+        }
+
+        /// <summary>
         /// Walks every reporting period of the output file and fills each asset's Summary with its
         /// run statistics (the slots the asset classes read): averages, maxima and the dates they
         /// occurred, inflow and flood volumes, and for conduits the slope and full-flow capacity.

@@ -98,6 +98,9 @@ namespace CyneTra.Core.Survey
 		public double Cost { get; set; }
         [NotMapped]
         public DefectCodeQCError QCCheck { get; set; }
+        /// <summary>Length a continuous defect covers, set on its finish row by Inspection.PopulateConditionLengths.</summary>
+        [NotMapped, JsonIgnore]
+        public double Length { get; set; }
 
         #endregion
 

@@ -60,6 +60,26 @@ namespace CyneTra.Core.Survey
         public string WallExteriorRehabMethod { get; set; }
         public string WallInteriorRehabMethod { get; set; }
 
+        /// <summary>
+        /// The repair for a manhole component, by its MACP code (B, C, CME, CMI, COE, COI, WE, WI,
+        /// ignoring case); any other or blank code gives RehabMethod.
+        /// </summary>
+        public string GetRehabMethod(string sComponentID)
+        {
+            switch ((sComponentID ?? "").Trim().ToUpperInvariant())
+            {
+                case "B": return BenchRehabMethod;
+                case "C": return ChannelRehabMethod;
+                case "CME": return ChimneyExteriorRehabMethod;
+                case "CMI": return ChimneyInteriorRehabMethod;
+                case "COE": return ConeExteriorRehabMethod;
+                case "COI": return ConeInteriorRehabMethod;
+                case "WE": return WallExteriorRehabMethod;
+                case "WI": return WallInteriorRehabMethod;
+                default: return RehabMethod;
+            }
+        }
+
         #region Clock Position Score
 
         /// <summary>

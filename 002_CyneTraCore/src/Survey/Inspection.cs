@@ -661,6 +661,22 @@ namespace CyneTra.Core.Survey
         /// </summary>
         /// <param name="pFinishCondition">finish defect</param>
         /// <returns>the matching start defect, or null</returns>
+        /// <summary>
+        /// Sets Length on every condition: a continuous defect's finish row gets the distance from
+        /// its start row, every other row 0.
+        /// </summary>
+        public void PopulateConditionLengths()
+        {
+            if (Conditions == null) return;
+            foreach (Condition pCondition in Conditions)
+            {
+                pCondition.Length = 0;
+                if (string.IsNullOrEmpty(pCondition.Continuous) || pCondition.Continuous.ToUpper().IndexOf("F") < 0) continue;
+                Condition pStart = GetStartContinuos(pCondition);
+                if (pStart != null) pCondition.Length = Math.Abs(pCondition.Distance - pStart.Distance);
+            }
+        }
+
         public Condition GetStartContinuos(Condition pFinishCondition)
         {
             // Pairs a continuous finish row with its start row by replacing every "F" in the

@@ -1,13 +1,16 @@
 namespace CyneTra.Core.Survey;
 
 /// <summary>
-/// Node_IDs is 0, so it is the default pipe identification.
+/// Node_IDs is 0, so it is the default pipe identification. The code also names the node option
+/// NodeReference, UpMH_DownMH and empty (matched by its up- and downstream manholes), and the
+/// segment option PipeSegmentReference.
 /// </summary>
 public enum PipeIDOption
 {
     Node_IDs,
+    Pipe_Segment_Reference,
     PipeSegmentReference = Pipe_Segment_Reference,
-    Pipe_Segment_Reference = 1,
-    NodeReference = 2,
-    UpMH_DownMH = 3
+    NodeReference = Node_IDs,
+    UpMH_DownMH = Node_IDs,
+    empty = Node_IDs
 }

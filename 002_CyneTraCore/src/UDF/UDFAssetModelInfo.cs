@@ -14,19 +14,19 @@ public class UDFHydrant
     public string PipeID { get; set; }
     public double X { get; set; }
     public double Y { get; set; }
-    public double Elevation { get; set; }
-    public double Length { get; set; }
-    public double Diameter { get; set; }
-    public double Roughness { get; set; } = 130;
-    public double MinorLoss { get; set; }
-    public double EmitterCoeff { get; set; }
+    public float Elevation { get; set; }
+    public float Length { get; set; }
+    public float Diameter { get; set; }
+    public float Roughness { get; set; } = 130;
+    public float MinorLoss { get; set; }
+    public float EmitterCoeff { get; set; }
 
     public UDFHydrant()
     {
     }
 
     /// <summary>A hydrant with the given emitter coefficient and a 6 in, 10 ft lateral (150 mm, 3 m in SI units).</summary>
-    public UDFHydrant(double rEmitterCoeff, bool bUSUnit = true)
+    public UDFHydrant(float rEmitterCoeff, bool bUSUnit = true)
     {
         EmitterCoeff = rEmitterCoeff;
         Diameter = bUSUnit ? 6 : 150;
@@ -42,12 +42,24 @@ public class UDFPipe
     public double MaxVel { get; set; }
 }
 
+/// <summary>The highest velocity allowed in the pipes of one pipe group.</summary>
+public class UDFVelocityConstraint
+{
+    public string Group { get; set; }
+    public double MaxVel { get; set; }
+}
+
 /// <summary>The project's flushing hydrants by ID and pipe limits; Dirty marks unsaved changes.</summary>
 public class UDFAssetModelInfo
 {
     public Dictionary<string, UDFHydrant> Hydrants { get; set; } = new Dictionary<string, UDFHydrant>();
 
     public List<UDFPipe> Pipes { get; set; } = new List<UDFPipe>();
+
+    /// <summary>The pipe layer's field that holds each pipe's group.</summary>
+    public string PipeGroupField { get; set; }
+
+    public List<UDFVelocityConstraint> VelocityConstraints { get; set; } = new List<UDFVelocityConstraint>();
 
     [JsonIgnore]
     public bool Dirty { get; set; }
@@ -65,6 +77,18 @@ public class UDFAssetModelInfo
         foreach (var pipe in Pipes)
         {
             if (pipe?.AssetId != null) dict[pipe.AssetId] = pipe;
+        }
+        return dict;
+    }
+
+    /// <summary>The velocity constraints by group; a later entry for the same group wins.</summary>
+    public Dictionary<string, UDFVelocityConstraint> GetGroupDictionary()
+    {
+        var dict = new Dictionary<string, UDFVelocityConstraint>();
+        if (VelocityConstraints == null) return dict;
+        foreach (var constraint in VelocityConstraints)
+        {
+            if (constraint?.Group != null) dict[constraint.Group] = constraint;
         }
         return dict;
     }

@@ -33,7 +33,7 @@ public class UDFOptions
     public string CatchbasinLayer { get; set; }
     public double CatchbasinDistance { get; set; } = 50;
 
-    public double DefaultEmitterCoeff { get; set; } = 100;
+    public float DefaultEmitterCoeff { get; set; } = 100;
     public double OrificeFlowCoeff { get; set; } = 0.9;
 
     public bool LabelHydrant { get; set; }

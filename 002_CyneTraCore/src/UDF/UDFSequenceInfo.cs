@@ -75,6 +75,12 @@ namespace CyneTra.Core.UDF
 
         public string SecondaryHydrant { get; set; }
 
+        /// <summary>Scales the primary hydrant's emitter coefficient.</summary>
+        public float PrimaryMultiplier { get; set; } = 1.0f;
+
+        /// <summary>Scales the secondary hydrant's emitter coefficient.</summary>
+        public float SecondaryMultiplier { get; set; } = 1.0f;
+
         [ReadOnly(true)]
         public string Message { get; set; }
 

@@ -70,7 +70,7 @@ namespace CyneTra.Core.Utl
         /// </summary>
         /// <param name="propertyInfo"></param>
         /// <returns></returns>
-        public static bool IsFieldReadonly(PropertyInfo propertyInfo)
+        public static bool IsFieldReadonly(this PropertyInfo propertyInfo)
         {
             try
             {
@@ -91,7 +91,7 @@ namespace CyneTra.Core.Utl
         /// </summary>
         /// <param name="propertyInfo"></param>
         /// <returns></returns>
-        public static bool IsFieldBrowsable(PropertyInfo propertyInfo)
+        public static bool IsFieldBrowsable(this PropertyInfo propertyInfo)
         {
             try
             {
@@ -114,7 +114,7 @@ namespace CyneTra.Core.Utl
         /// </summary>
         /// <param name="property"></param>
         /// <returns></returns>
-        public static string GetFieldDisplayName(PropertyInfo property)
+        public static string GetFieldDisplayName(this PropertyInfo property)
         {
             // Lookup order is DisplayName, then Display.Name, then the property name itself, so
             // DisplayName wins when both are present.
@@ -130,6 +130,25 @@ namespace CyneTra.Core.Utl
                 return displayAttribute.Name;
             }
             return property.Name;
+        }
+
+        /// <summary>
+        /// The display name of the asset type's property that a map field is named after; a field
+        /// with no such property keeps its own name.
+        /// </summary>
+        public static string GetFieldDisplayName(this Type pAssetType, string sField)
+        {
+            PropertyInfo property = string.IsNullOrEmpty(sField) ? null : pAssetType?.GetProperty(sField);
+            return property == null ? sField : property.GetFieldDisplayName();
+        }
+
+        /// <summary>
+        /// The display name of a water output map field: node fields are read from the junction,
+        /// link fields from the pipe.
+        /// </summary>
+        public static string GetWaterMapFieldDisplayName(bool bIsNode, string sField)
+        {
+            return GetFieldDisplayName(bIsNode ? typeof(CyneTra.Core.Water.Junction) : typeof(CyneTra.Core.Water.Pipe), sField);
         }
 
         /// <summary>
@@ -1186,6 +1205,21 @@ namespace CyneTra.Core.Utl
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Queries the records on their own fields (an inspection record carries its asset's
+        /// attributes, which joinAsset names) and, with joinObservation, also keeps a record when
+        /// one of its observation rows (its public Conditions list) passes the query. Null when
+        /// the query has no first field.
+        /// </summary>
+        public static List<T> QueryList<T>(this IList<T> source, QueryInfo pQuery, bool joinAsset, bool joinObservation, bool bActiveCheck = false)
+        {
+            List<T> reslist = QueryList(source, pQuery, bActiveCheck);
+            if (reslist == null || !joinObservation)
+                return reslist;
+            List<T> childlist = QueryChildTableList(source, "Conditions", pQuery, bActiveCheck) ?? new List<T>();
+            return source.Where(x => reslist.Contains(x) || childlist.Contains(x)).ToList();
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ public static class ModelUtl
     /// Seconds of a model time: "H:MM", "H:MM:SS", decimal hours ("1.5"), and clock times with AM
     /// or PM ("1:30 PM" gives 48600). Text that can't be read gives 0.
     /// </summary>
-    public static int GetSeconds(string sTime)
+    public static int GetSeconds(this string sTime)
     {
         if (string.IsNullOrWhiteSpace(sTime)) return 0;
         string s = sTime.Trim().ToUpperInvariant();

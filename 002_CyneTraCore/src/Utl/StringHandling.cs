@@ -276,6 +276,12 @@ public static class StringHandling
         return Math.Round(rValue, Math.Max(0, Math.Min(15, nDecimals)));
     }
 
+    /// <summary>A missing value stays missing; a value is rounded as above.</summary>
+    public static double? Round(this double? rValue, int nDecimals)
+    {
+        return rValue.HasValue ? rValue.Value.Round(nDecimals) : null;
+    }
+
     /// <summary>The number at the start of an output text such as "12.5 ft" (0 when there is none).</summary>
     public static double GetStringOutputValue(this string sValue)
     {

@@ -45,6 +45,13 @@ public class Curve
         Values = Values == null ? new[] { pPoint } : Values.Concat(new[] { pPoint }).ToArray();
     }
 
+    /// <summary>Orders the points by X; points of equal X keep their order.</summary>
+    public void SortPoints()
+    {
+        if (Values == null || Values.Length == 0) return;
+        Values = Values.OrderBy(p => p[0]).ToArray();
+    }
+
     public override string ToString()
     {
         return ID;

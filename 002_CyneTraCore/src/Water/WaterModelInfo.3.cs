@@ -22,7 +22,7 @@ namespace CyneTra.Core.Water
         /// <param name="pInfoTable">属性表定义</param>
         /// <param name="pUnitInfos">单位定义</param>
         /// <returns>资产属性对象</returns>
-        public object GetModelElmInfo(WaterAssetType nAssetType, string sAssetID, int nTimeStep, InfoTable pInfoTable = null, UnitInfo[] pUnitInfos = null)
+        public object GetModelElmInfo(WaterAssetType nAssetType, string sAssetID, int nTimeStep = 0, InfoTable pInfoTable = null, UnitInfo[] pUnitInfos = null)
         {
             // These defaults apply only when no hydraulic options are loaded. Otherwise the
             // model's own flow and pressure units are used.
@@ -319,6 +319,25 @@ namespace CyneTra.Core.Water
                 sDescription = sDescription.Trim();
 
             return sDescription;
+        }
+
+        /// <summary>
+        /// The non-empty asset IDs of one asset type (junction, tank, reservoir, pipe, pump or
+        /// valve); other types give an empty set.
+        /// </summary>
+        public HashSet<string> GetIDSet(Common.WaterAssetType enType)
+        {
+            IEnumerable<string> ids = enType switch
+            {
+                Common.WaterAssetType.Junction => Junctions?.Select(p => p.AssetId),
+                Common.WaterAssetType.Tank => Tanks?.Select(p => p.AssetId),
+                Common.WaterAssetType.Reservoir => Reservoirs?.Select(p => p.AssetId),
+                Common.WaterAssetType.Pipe => Pipes?.Select(p => p.AssetId),
+                Common.WaterAssetType.Pump => Pumps?.Select(p => p.AssetId),
+                Common.WaterAssetType.Valve => Valves?.Select(p => p.AssetId),
+                _ => null
+            };
+            return new HashSet<string>((ids ?? Enumerable.Empty<string>()).Where(id => !string.IsNullOrEmpty(id)));
         }
 
         /// <summary>

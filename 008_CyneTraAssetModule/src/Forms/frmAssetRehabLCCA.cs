@@ -38,7 +38,7 @@ namespace CyneTra.AssetModule
             txtInterest.Text = (pLCCAInfo.InterestRate * 100).ToString(CultureInfo.InvariantCulture);
             txtDiscount.Text = (pLCCAInfo.DiscountRate * 100).ToString(CultureInfo.InvariantCulture);
             cmbRiskSource.Items.Clear();
-            cmbRiskSource.Items.AddRange(new object[] { "Likelihood of failure (risk analysis)", "ML/AI failure prediction" });
+            cmbRiskSource.Items.AddRange(new object[] { "ML/AI failure prediction", "Likelihood of failure (risk analysis)" });
             cmbRiskSource.SelectedIndex = Math.Max(0, Math.Min(cmbRiskSource.Items.Count - 1, pLCCAInfo.LCCARiskDataSource));
             cmbRiskRehab.Items.Clear();
             foreach (LCCARiskRehabOption nOption in Enum.GetValues(typeof(LCCARiskRehabOption)))

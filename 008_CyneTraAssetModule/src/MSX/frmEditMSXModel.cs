@@ -652,7 +652,7 @@ namespace CyneTra.AssetModule.MSX
                 // The batch file is copied, and a data path passed on, only when a compiler is
                 // selected and the batch file exists under the application's Bin folder. Otherwise
                 // sDataPath stays empty for both the export and the run.
-                if ((m_pModelInfo.Options != null) && (m_pModelInfo.Options.Compiler != EnumMSXCompiler.NONE))
+                if ((m_pModelInfo.Options != null) && (m_pModelInfo.Options.Compiler != MsxCompiler.NONE))
                 {
                     string sPath = AssetService.GetInstance().GetMSXDataPath(true);
 

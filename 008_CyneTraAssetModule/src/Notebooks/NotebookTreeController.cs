@@ -20,7 +20,7 @@ internal sealed partial class NotebookTreeController : IDisposable {
         this.tree = tree; this.library = library; this.captureContext = captureContext;
         // The caller's ShowNodeToolTips value is saved so Dispose can restore it.
         previousShowNodeToolTips = tree.ShowNodeToolTips; tree.ShowNodeToolTips = true;
-        this.dialogs = dialogs ?? new NotebookDialogs(); this.nativeHost = nativeHost ?? (() => NotebookNativeHost.Current); this.examplePicker = examplePicker;
+        this.dialogs = dialogs ?? new NotebookDialogs(); this.nativeHost = nativeHost ?? (() => NotebookNativeHost.Current); this.examplePicker = examplePicker ?? (owner => NotebookExampleGallery.Pick(owner, ScriptExampleContext.Capture(captureContext(), captureContext)));
         this.showMessage = showMessage ?? (message => ServiceModule.ShowMsg(message, MessageCategory.Exception, null));
         this.openFolder = openFolder ?? (path => { var info = new ProcessStartInfo { FileName = path, UseShellExecute = true }; Process.Start(info)?.Dispose(); });
         menu.Opening += MenuOpening; tree.MouseDown += MouseDown; tree.NodeMouseDoubleClick += DoubleClick; tree.AfterSelect += AfterSelect; tree.Disposed += TreeDisposed;

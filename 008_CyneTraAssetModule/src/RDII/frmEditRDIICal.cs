@@ -9,6 +9,7 @@ using ArcGIS.Core.Geometry;
 using CyneTra.Core.Info;
 using CyneTra.Core.Common;
 using CyneTra.Application;
+using CyneTra.Core.Utl;
 using CyneTra.Editor;
 using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Data.Exceptions;
@@ -215,6 +216,12 @@ namespace CyneTra.AssetModule.RDII
             return true;
         }
 
+        /// <summary>Writes the edited info where this editor keeps it.</summary>
+        protected virtual void SaveInfo(RDIICalibrationInfo pInfo)
+        {
+            AssetService.GetInstance().SaveRDIICalibrationInfo(pInfo);
+        }
+
         /// <summary>
         /// Yes saves to the database and sets m_bOK. No closes without saving. Cancel keeps the
         /// form open.
@@ -226,7 +233,7 @@ namespace CyneTra.AssetModule.RDII
             {
                 if (!SaveData()) e.Cancel = true;
 
-                AssetService.GetInstance().SaveRDIICalibrationInfo(m_pCalibrationInfo);
+                SaveInfo(m_pCalibrationInfo);
                 m_bOK = true;
             }
             else if (dialogResult == DialogResult.Cancel)

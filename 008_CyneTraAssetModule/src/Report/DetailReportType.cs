@@ -14,6 +14,7 @@ namespace CyneTra.AssetModule.Report
         RULResult,
         LOFResult,
         COFResult,
-        PipeOutageTankResult
+        PipeOutageTankResult,
+        Default
     }
 }

@@ -666,9 +666,9 @@ namespace CyneTra.AssetModule.Report
             // The map reset always targets the pipe type for water or sewer, whatever asset type
             // this report shows.
             if (AssetService.GetInstance().AssetRegInfo.IsWater())
-                MappingTool.ResetMapAsync((int)AssetType.aWaterPipe);
+                MappingTool.ResetMapAsync((int)WaterAssetType.Pipe);
             else
-                MappingTool.ResetMapAsync((int)AssetType.aSewerPipe);
+                MappingTool.ResetMapAsync((int)SewerAssetType.Conduit);
         }
 
         private async void btnDrawCOFLOF_Click(object sender, EventArgs e)

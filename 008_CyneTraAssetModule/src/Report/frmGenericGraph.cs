@@ -135,7 +135,7 @@ namespace CyneTra.AssetModule.Report
         {
             // Colours are chosen by argument text, so renaming a category in
             // GetFireflowSummaryArray needs the same change here.
-            string sCategory = e.SeriesPoint.Argument;
+            string sCategory = Convert.ToString(e.SeriesPoint.Argument);
             if (e.SeriesDrawOptions is PieDrawOptions pieSeriesDrawOptions)
             {
                 switch (sCategory)

@@ -1105,6 +1105,9 @@ namespace CyneTra.AssetModule.Report
             ApplyProjectGridColumnSettings(gridViewData);
         }
 
+        private static bool IsWeightedRiskSelected() =>
+            AssetModule.GetProjectApplyRiskWeighting(AssetService.GetInstance().GetProjectManagementInfo());
+
         /// <summary>
         /// With weighted risk selected, the risk columns show 3 decimals and "Avg" captions.
         /// Customer count columns are renamed for water networks and hidden otherwise.

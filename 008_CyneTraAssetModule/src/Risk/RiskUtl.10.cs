@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using CyneTra.AssetModule.Utl;
 
 namespace CyneTra.AssetModule.Risk
 {
@@ -176,6 +177,62 @@ namespace CyneTra.AssetModule.Risk
                 }
             }
         }
+
+        /// <summary>
+        /// A tool event checks the worker: a pending cancel cancels the running tool through its
+        /// token, and progress events move the status bar.
+        /// </summary>
+        private static void HandleGeoprocessingEvent(BackgroundWorker worker, DoWorkEventArgs e, CancellationTokenSource cancellation, string eventName, object eventArgs)
+        {
+            if (IsCancellationPending(worker, e))
+            {
+                if (!cancellation.IsCancellationRequested)
+                    cancellation.Cancel();
+                return;
+            }
+            if (eventName == "OnProgressPos" && eventArgs is int nPercent)
+                ReportProgress(worker, frmCreateProgressStatus.GetInstance()?.StatusInfo?.Message, 25 + nPercent * 65 / 100);
+        }
+
+        /// <summary>
+        /// Reads the Generate Near Table output: each row's IN_FID is mapped to its asset ID and its
+        /// NEAR_FID to the joined value, and NEAR_DIST is converted from the asset layer's unit to
+        /// the system unit. Rows whose target is outside the scope are skipped.
+        /// </summary>
+        private static List<(string, double, object)> ReadProximityMatches(string geodatabasePath,
+                                                                            string tableName,
+                                                                            Dictionary<long, string> assetIdsByObjectId,
+                                                                            Dictionary<long, object> joinValuesByObjectId,
+                                                                            bool fieldBased,
+                                                                            SpatialAnalysisContext context,
+                                                                            AssetUnitType systemUnitType)
+        {
+            var matches = new List<(string, double, object)>();
+            using var geodatabase = new ArcGIS.Core.Data.Geodatabase(new ArcGIS.Core.Data.FileGeodatabaseConnectionPath(new Uri(geodatabasePath)));
+            using var table = geodatabase.OpenDataset<ArcGIS.Core.Data.Table>(tableName);
+            using var definition = table.GetDefinition();
+            int nInField = definition.FindField("IN_FID");
+            int nNearField = definition.FindField("NEAR_FID");
+            int nDistanceField = definition.FindField("NEAR_DIST");
+            if (nInField < 0 || nNearField < 0 || nDistanceField < 0)
+                throw new InvalidOperationException("The Proximity near table '" + tableName + "' lacks IN_FID, NEAR_FID or NEAR_DIST.");
+            using var cursor = table.Search();
+            while (cursor.MoveNext())
+            {
+                using var row = cursor.Current;
+                long nTargetId = Convert.ToInt64(row[nInField], CultureInfo.InvariantCulture);
+                if (!assetIdsByObjectId.TryGetValue(nTargetId, out string assetId))
+                    continue;
+                object value = null;
+                if (fieldBased)
+                    joinValuesByObjectId?.TryGetValue(Convert.ToInt64(row[nNearField], CultureInfo.InvariantCulture), out value);
+                double rDistance = ConvertProximityDistanceToSystemUnit(Convert.ToDouble(row[nDistanceField], CultureInfo.InvariantCulture),
+                                                                        context.AssetScope.TargetMetersPerUnit,
+                                                                        systemUnitType);
+                matches.Add((assetId, rDistance, value));
+            }
+            return matches;
+        }
     }
 
     public sealed class ScoringInputDiagnostic
@@ -334,7 +391,7 @@ namespace CyneTra.AssetModule.Risk
                                 pProximityDictionary[sAssetID].Count++;
                                 if(pProximityDictionary[sAssetID].FeatureValue == null)
                                     pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
-                                pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                                ((List<dynamic>)pProximityDictionary[sAssetID].FeatureValue).Add(pFieldValue);
                             }
                             else
                             {
@@ -342,7 +399,7 @@ namespace CyneTra.AssetModule.Risk
                                 pProximityDictionary[sAssetID].Count = 1;
                                 pProximityDictionary[sAssetID].Distance = rCurrentDistance;
                                 pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
-                                pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                                ((List<dynamic>)pProximityDictionary[sAssetID].FeatureValue).Add(pFieldValue);
                             }
                         }
                         else
@@ -435,14 +492,14 @@ namespace CyneTra.AssetModule.Risk
                             pProximityDictionary[sAssetID].Count++;
                             if (pProximityDictionary[sAssetID].FeatureValue == null)
                                 pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
-                            pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                            ((List<dynamic>)pProximityDictionary[sAssetID].FeatureValue).Add(pFieldValue);
                         }
                         else
                         {
                             pProximityDictionary[sAssetID] = new SpatialFeature();
                             pProximityDictionary[sAssetID].Count = 1;                            
                             pProximityDictionary[sAssetID].FeatureValue = new List<dynamic>();
-                            pProximityDictionary[sAssetID].FeatureValue.Add(pFieldValue);
+                            ((List<dynamic>)pProximityDictionary[sAssetID].FeatureValue).Add(pFieldValue);
                         }
                     }
                     else

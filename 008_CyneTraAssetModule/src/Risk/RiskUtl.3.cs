@@ -23,7 +23,7 @@ namespace CyneTra.AssetModule.Risk
                 else
                 {
                     //속성값에 대한 COF 값을 얻어오기 위해 COFItemInfo 의 GetUniqueValueCOF 호출
-                    if (pCOFItemInfo.UniqueValue) return (pCOFItemInfo.GetUniqueValueCOF(Convert.ToString(oValue)) * pCOFItemInfo.Weight);
+                    if (pCOFItemInfo.UniqueValue) return (GetUniqueValueCOF(pCOFItemInfo, Convert.ToString(oValue)) * pCOFItemInfo.Weight);
                     //속성값이 구간별 속성인 경우는 GetClassBreakCOF 호출
                     else if (oValue == null) return GetClassBreakCOF(pCOFItemInfo, 0d) * pCOFItemInfo.Weight;
                     else return (GetClassBreakCOF(pCOFItemInfo, oValue) * pCOFItemInfo.Weight);

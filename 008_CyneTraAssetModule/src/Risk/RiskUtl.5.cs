@@ -15,6 +15,7 @@ using ArcGIS.Desktop.Core.Geoprocessing;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using DevExpress.XtraGrid.Views.Layout.Drawing;
+using CyneTra.Application;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
 using CyneTra.Core.Utl;
@@ -128,113 +129,47 @@ namespace CyneTra.AssetModule.Risk
 		}
 
 		/// <summary>
-		/// Builds the inputs for crossing and proximity analysis. It throws before any
-		/// geoprocessing when the project spatial file is missing.
+		/// Finds the item's layer in the active map and counts its features that pass the item's
+		/// where clause, keeping their values by ObjectID when the item scores a field. It throws
+		/// when the layer or the field cannot be found.
 		/// </summary>
 		private static async Task<SpatialAnalysisContext> PrepareSpatialAnalysisContextAsync(AssetScopeSnapshot assetScope, COFItemInfo item, string operationName)
 		{
-			return await QueuedTask.Run(async delegate
+			FeatureLayer joinLayer = MapView.Active?.Map?.FindLayers(item.LayerName, true).OfType<FeatureLayer>().FirstOrDefault();
+			if (joinLayer == null)
 			{
-				GISRiskInfoWithSpatialRef spatialInfo = item.GISRisk ?? MakeDefaultGisInfo();
-				if (item.ProjectGISLayer == null || string.IsNullOrWhiteSpace(item.ProjectGISLayer.Filename) || !File.Exists(item.ProjectGISLayer.Filename))
+				throw new InvalidOperationException("Could not find layer '" + item.LayerName + "' for the " + operationName + " calculation.");
+			}
+			string whereClause = GetSpatialReferenceWhereClause(item.WhereClause);
+			return await QueuedTask.Run(delegate
+			{
+				SpatialAnalysisContext context = new SpatialAnalysisContext
 				{
-					throw new InvalidOperationException("Assign an input spatial file (*.shp or *.gdb file path) before executing Exposure, Consequence of spill, FMECA, or Total COF (raw) analysis.");
-				}
-				Field field = spatialInfo.Fields.FirstOrDefault((Field existingField) => string.Equals(existingField.Name, item.AssetIDField, StringComparison.OrdinalIgnoreCase));
-				string assetIdField = item.AssetIDField;
-				// An integer asset-ID field is swapped for the ObjectID field, and the field is
-				// dropped so it is not passed as an input attribute.
-				if (field != null && (field.FieldType == FieldType.Integer || field.FieldType == FieldType.SmallInteger || field.FieldType == FieldType.BigInteger))
-				{
-					assetIdField = assetScope.ObjectIdField;
-					field = null;
-				}
-				List<RiskAnalysisDataInfo> inputDataSources = new List<RiskAnalysisDataInfo>
-				{
-					new RiskAnalysisDataInfo
-					{
-						DataSource = assetScope.TargetSource,
-						Fields = ((field != null) ? new List<Field> { field } : new List<Field>())
-					}
+					AssetScope = assetScope,
+					JoinLayer = joinLayer,
+					JoinSource = GetLayerSource(joinLayer),
+					JoinWhereClause = whereClause,
+					RequiresFilteredJoin = whereClause.Length > 0,
+					JoinValuesByObjectId = new Dictionary<long, object>()
 				};
-				// Related classes are added only when the risk datasource is a different path from
-				// the target, compared as full paths and ignoring case. Otherwise the target would
-				// be read twice.
-				if (!string.IsNullOrWhiteSpace(spatialInfo.DataSource) && inputDataSources.All((RiskAnalysisDataInfo dataInfo) => !string.Equals(Path.GetFullPath(dataInfo.DataSource), Path.GetFullPath(spatialInfo.DataSource), StringComparison.OrdinalIgnoreCase)))
+				using FeatureClass featureClass = joinLayer.GetFeatureClass();
+				using FeatureClassDefinition featureClassDefinition = featureClass.GetDefinition();
+				int fieldIndex = string.IsNullOrWhiteSpace(item.FieldName) ? -1 : featureClassDefinition.FindField(item.FieldName);
+				if (!string.IsNullOrWhiteSpace(item.FieldName) && fieldIndex < 0)
 				{
-					FileGeodatabaseConnectionPath fileGeodatabaseConnectionPath = new FileGeodatabaseConnectionPath(new Uri(spatialInfo.DataSource));
-					using Geodatabase gdb = new Geodatabase(fileGeodatabaseConnectionPath);
-					// The relationship class is opened by the datasource's file name without
-					// extension. OriginClassName must equal the project feature class name
-					// exactly, including case.
-					List<string> relatedClassNames = (from Row row in from row in gdb.OpenDataset<RelationshipClass>(Path.GetFileNameWithoutExtension(spatialInfo.DataSource))
-							.GetRows()
-							where row["OriginClassName"].ToString() == item.ProjectGISLayer.FeatureClassName
-							select row
-						select row["DestinationClassName"].ToString()).ToList();
-					foreach (string relatedClassName in relatedClassNames)
+					throw new InvalidOperationException("Could not find field '" + item.FieldName + "' in layer '" + item.LayerName + "'.");
+				}
+				using RowCursor rowCursor = featureClass.Search(new QueryFilter { WhereClause = whereClause }, false);
+				while (rowCursor.MoveNext())
+				{
+					using Row row = rowCursor.Current;
+					context.JoinCount++;
+					if (fieldIndex > -1)
 					{
-						inputDataSources.Add(new RiskAnalysisDataInfo
-						{
-							DataSource = spatialInfo.DataSource,
-							Fields = spatialInfo.Fields.Where((Field riskField) => string.Equals(riskField.Name, relatedClassName, StringComparison.OrdinalIgnoreCase)).ToList()
-						});
+						context.JoinValuesByObjectId[row.GetObjectID()] = row[fieldIndex];
 					}
 				}
-				string targetClassPath = string.Empty;
-				Envelope bufferExtent = null;
-				Dictionary<string, Geometry> matchedInputAssetIds = null;
-				int extentRect = await AssetModule.GetActiveMapView().GetExtentRectAsync();
-				// The default tolerance scales with the map view's extent and adds 2. For linear
-				// analysis with a known unit size, the tolerance is instead converted to the
-				// target's map units and rounded up. For example, a tolerance of 10 and an extent
-				// value of 5 give 52, while a tolerance of 10 with 0.3048 metres per unit gives
-				// ceil(32.8) = 33.
-				int nProxim = item.ProjimityTolerance * extentRect + 2;
-				if (item.Linear == 1 && assetScope.TargetMetersPerUnit > 0.0)
-				{
-					nProxim = (int)Math.Ceiling((double)item.ProjimityTolerance / assetScope.TargetMetersPerUnit);
-				}
-				// Non-linear analysis writes the scoped geometries to a temporary class and
-				// buffers around it. Linear analysis reads the target source directly, so it has
-				// no buffer extent, and the matched-ID map stays null.
-				if (item.Linear != 1)
-				{
-					Dictionary<string, Geometry> targetGeometryByAssetId = MakeTargetGeometryByAssetId(assetIdField, assetScope);
-					// An empty geometry map would give an empty buffer, so this stops here with
-					// the field and scope in the message.
-					if (targetGeometryByAssetId.Count == 0)
-					{
-						throw new InvalidOperationException("Asset ID field '" + assetIdField + "' did not resolve to any geometries in " + operationName + " scope '" + assetScope.Scope.ToString() + "'.");
-					}
-					targetClassPath = WriteAssetGeometriesToTemporaryFile(targetGeometryByAssetId, "Asset");
-					bufferExtent = MakeBufferExtent(targetClassPath, nProxim, operationName);
-					matchedInputAssetIds = MapGeometriesToAssetIDs(inputDataSources, nProxim, bufferExtent, targetGeometryByAssetId);
-				}
-				else
-				{
-					targetClassPath = assetScope.TargetSource;
-				}
-				ArcGISExtent extent = await Task.Run(() => MapEnergyPipeline.GetLyrExtent(item.ProjectGISLayer.Filename, item.ProjectGISLayer.FeatureClassName, item.GISRisk.GeoDB));
-				return new SpatialAnalysisContext
-				{
-					SpatialInfo = spatialInfo,
-					InputDataSources = inputDataSources,
-					TargetClassPath = targetClassPath,
-					AssetIDField = assetIdField,
-					BufferExtent = bufferExtent,
-					ProjectSpatialRef = item.ProjectGISLayer.GetSpatialRef(),
-					ProjectSpatialRefBuffer = item.ProjectGISLayer.GetSpatialRefBuffer(),
-					ColumnNameAndTypesForOutput = item.GISRisk.Fields.Select((Field riskField) => new Column(riskField.Name, riskField.FieldType.ToString())).ToList(),
-					LayerExtent = extent,
-					LinearColors = spatialInfo.Colors,
-					UseLinear = item.Linear == 1,
-					TargetMetersPerUnit = assetScope.TargetMetersPerUnit,
-					AllowedTargetAssetIds = assetScope.AssetIdsByObjectId.Values.Where((string assetId) => !string.IsNullOrWhiteSpace(assetId)).Distinct(StringComparer.OrdinalIgnoreCase).ToList(),
-					MatchedInputAssetIdsByTarget = matchedInputAssetIds,
-					UseMatchedInputAssetIds = (matchedInputAssetIds != null),
-					ProximityTolerance = item.ProjimityTolerance
-				};
+				return context;
 			});
 		}
 
@@ -355,101 +290,73 @@ namespace CyneTra.AssetModule.Risk
 		}
 
 		/// <summary>
-		/// Each operator is analysed as a single pass. Crossings are then scored qualitatively,
-		/// with the asset-ID field keying the result.
+		/// Walks the features of the item's layer that pass its where clause and counts, for each
+		/// asset, the features that cross it; with a value field their values are collected instead.
+		/// Results are keyed by asset ID.
 		/// </summary>
 		private static async Task<Dictionary<string, SpatialFeature>> GetCrossingAssetsBatchedAsync(BackgroundWorker worker, DoWorkEventArgs e, AssetScopeSnapshot assetScope, string assetIdField, COFItemInfo item)
 		{
-			worker?.ReportProgress(0, "Preparing asset scope for intersection...");
-			SpatialAnalysisContext preparedContext = await PrepareSpatialAnalysisContextAsync(assetScope, item, "intersection");
-			worker?.ReportProgress(0, "Preparing intersection operators...");
-			await MapEnergyPipeline.LoadESOperators(new OperationInputs
+			ReportProgress(worker, "Preparing asset scope for intersection...", 0);
+			SpatialAnalysisContext context = await PrepareSpatialAnalysisContextAsync(assetScope, item, "intersection");
+			Dictionary<string, SpatialFeature> results = new Dictionary<string, SpatialFeature>(StringComparer.OrdinalIgnoreCase);
+			if (context.AssetScope.Count < 1L || context.JoinCount < 1L || IsCancellationPending(worker, e))
 			{
-				DataSources = preparedContext.InputDataSources,
-				UserDataSource = preparedContext.TargetClassPath,
-				UserDataSourceSpatialRef = preparedContext.ProjectSpatialRef,
-				OutputColumns = preparedContext.ColumnNameAndTypesForOutput,
-				DataSourceBufferExtent = preparedContext.BufferExtent,
-				UserDataSourceSpatialRefBufferExtent = preparedContext.ProjectSpatialRefBuffer,
-				LayerExtent = preparedContext.LayerExtent,
-				UtilityType = preparedContext.SpatialInfo.EnergyPipelineTypeString
-			});
-			Dictionary<string, SpatialFeature> results = new Dictionary<string, SpatialFeature>();
-			foreach (KeyValuePair<string, SFBOperator> esOperator in MapEnergyPipeline.ESOperators)
-			{
-				esOperator.Value.pEnergyOut = await MapEnergyPipeline.SpatialAnalysis(preparedContext.SpatialInfo.EnergyPipelineTypeInt, esOperator.Value, null, new List<Column>(), single: true);
+				return results;
 			}
-			results = PTCSpatialOperations.ProcessCrossings(MapEnergyPipeline.ESOperators, MapEnergyPipeline.OutputColumns, preparedContext.LinearColors, isQualitative: true, preparedContext.UseLinear, worker, assetIdField);
-			worker?.ReportProgress(0, $"Processed {results.Count} assets for intersection");
+			FeatureLayer assetLayer = MapView.Active?.Map?.GetLayersAsFlattenedList().OfType<FeatureLayer>()
+				.FirstOrDefault((FeatureLayer layer) => string.Equals(GetLayerSource(layer), assetScope.TargetSource, StringComparison.OrdinalIgnoreCase));
+			if (assetLayer == null)
+			{
+				throw new InvalidOperationException("Could not find the asset layer '" + assetScope.TargetSource + "' in the active map.");
+			}
+			bool fieldBased = !string.IsNullOrWhiteSpace(item.FieldName);
+			int assetIdFieldIndex = -1;
+			List<(Geometry, object)> crossingFeatures = await QueuedTask.Run(delegate
+			{
+				using (FeatureClass assetClass = assetLayer.GetFeatureClass())
+				{
+					assetIdFieldIndex = assetClass.GetDefinition().FindField(assetIdField);
+				}
+				List<(Geometry, object)> features = new List<(Geometry, object)>();
+				using FeatureClass featureClass = context.JoinLayer.GetFeatureClass();
+				using RowCursor rowCursor = featureClass.Search(new QueryFilter { WhereClause = context.JoinWhereClause }, false);
+				while (rowCursor.MoveNext())
+				{
+					using Feature feature = (Feature)rowCursor.Current;
+					context.JoinValuesByObjectId.TryGetValue(feature.GetObjectID(), out object value);
+					features.Add((feature.GetShape(), value));
+				}
+				return features;
+			});
+			if (assetIdFieldIndex < 0)
+			{
+				throw new InvalidOperationException("Could not find asset ID field '" + assetIdField + "'.");
+			}
+			try
+			{
+				for (int i = 0; i < crossingFeatures.Count; i++)
+				{
+					if (IsCancellationPending(worker, e))
+					{
+						return results;
+					}
+					ReportProgress(worker, "Calculating intersections for " + item.Name + "...", 100 * (i + 1) / crossingFeatures.Count);
+					await GetCrossingAssetAsync(results, crossingFeatures[i].Item1, assetLayer, assetIdFieldIndex, fieldBased, crossingFeatures[i].Item2);
+				}
+			}
+			finally
+			{
+				ResetProgress(worker);
+			}
 			return results;
 		}
 
 		/// <summary>
-		/// Each operator is run against each input source. When matched IDs exist, only inputs that
-		/// IsDifferentAsset accepts are analysed.
+		/// Proximity runs through Generate Near Table over the scoped assets and the item's layer.
 		/// </summary>
 		private static async Task<Dictionary<string, SpatialFeature>> GetProximityAssetsBatchedAsync(BackgroundWorker worker, DoWorkEventArgs e, AssetScopeSnapshot assetScope, string assetIdField, COFItemInfo item)
 		{
-			worker?.ReportProgress(0, "Checking for nearby assets...");
-			SpatialAnalysisContext preparedContext = await PrepareSpatialAnalysisContextAsync(assetScope, item, "proximity");
-			worker?.ReportProgress(0, "Preparing proximity operators...");
-			await MapEnergyPipeline.LoadESOperators(new OperationInputs
-			{
-				DataSources = preparedContext.InputDataSources,
-				UserDataSource = preparedContext.TargetClassPath,
-				UserDataSourceSpatialRef = preparedContext.ProjectSpatialRef,
-				OutputColumns = preparedContext.ColumnNameAndTypesForOutput,
-				DataSourceBufferExtent = preparedContext.BufferExtent,
-				UserDataSourceSpatialRefBufferExtent = preparedContext.ProjectSpatialRefBuffer,
-				LayerExtent = preparedContext.LayerExtent,
-				UtilityType = preparedContext.SpatialInfo.EnergyPipelineTypeString
-			});
-			Dictionary<string, SpatialFeature> results = new Dictionary<string, SpatialFeature>();
-			foreach (KeyValuePair<string, SFBOperator> esOperator in MapEnergyPipeline.ESOperators)
-			{
-				foreach (RiskAnalysisDataInfo dataSource in preparedContext.InputDataSources)
-				{
-					if (preparedContext.UseMatchedInputAssetIds && !IsDifferentAsset(esOperator.Value.Cluster.InputFeature.Item1, preparedContext.MatchedInputAssetIdsByTarget))
-					{
-						continue;
-					}
-					IEnumerable<Tuple<List<LineSegment>, List<string>>> source = esOperator.Value.MakeSpatialQuery(MapEnergyPipeline.MakeSpatialQuery(dataSource.DataSource));
-					if (preparedContext.UseLinear)
-					{
-						// The linear window runs from the start of two years back to the start of
-						// the previous day.
-						Interval buffInterval = new Interval(Day.GetStart(Days.PastYears(2)), Day.GetStart(Days.PreviousDay(DateTime.Now)));
-						Days.TryGetDays(out var allDays);
-						// The matrix has one row per day plus 8 more, and one column per operator.
-						Matrix2D finalMatrix = new Matrix2D(allDays.Count + 8, MapEnergyPipeline.ESOperators.Count);
-						List<string> names = source.Select((Tuple<List<LineSegment>, List<string>> tuple) => (tuple.Item2[0]?.ToString()) ?? preparedContext.SpatialInfo.EnergyPipelineTypeString).ToList();
-						await esOperator.Value.ComputeIntermediateLinear(source.ToList(), LineStatus.Total, buffInterval, Days.GetRecentDays(DateTime.Now), allDays, CyneTra.Core.Analysis.Functions.SummaryFunction, Days.GetTestPressures().ToList(), Days.GetOperatingPressures().ToList(), 2.0, 1.0, null, 0, 0, finalMatrix, esOperator.Key);
-						string json = Matrix2D.ToJSONProximPrecomputed(finalMatrix);
-						esOperator.Value.pEnergyOut = await MapEnergyPipeline.SpatialAnalysis(preparedContext.SpatialInfo.EnergyPipelineTypeInt, esOperator.Value, json, names, single: false);
-					}
-					else
-					{
-						// This branch runs only when Linear is not 1, which is the case where the
-						// matched target map is built during preparation. The count below reads
-						// that map.
-						var (nNumPoints, _) = await esOperator.Value.CheckFeatureCount(preparedContext.SpatialInfo.EnergyPipelineTypeInt, Functions.NumPointsFunction, MapEnergyPipeline.UTMMetric);
-						esOperator.Value.pEnergyOut = await MapEnergyPipeline.SpatialAnalysis(preparedContext.SpatialInfo.EnergyPipelineTypeInt, esOperator.Value, null, new List<Column>());
-						List<FeatureInfo> multipointSegments = new List<FeatureInfo>();
-						List<double> assetCounts = new List<double>() { preparedContext.MatchedInputAssetIdsByTarget.Count };
-						List<FeatureInfo> featureInfos = multipointSegments;
-						List<string> segmentNames = new List<string>() { string.Empty };
-						var (pLineOutput, _) = await esOperator.Value.ComputeIntermediate(nNumPoints, multipointSegments, assetCounts, Days.GetTestPressures().ToList(), Days.GetOperatingPressures().ToList(), out string _, preparedContext.SpatialInfo.EnergyPipelineTypeString, null, new List<Column>(), Days.PastDays(2), dataSource.DataSource, dataSource.Fields, featureInfos, segmentNames);
-						// The proximity features are appended to the analysis output rather than
-						// replacing it.
-						esOperator.Value.pEnergyOut.FeatureCollection.Features.AddRange(pLineOutput.FeatureCollection.Features);
-						await esOperator.Value.ComputeEndAttributes(dataSource.Fields.Select((Field field) => field.Name));
-					}
-				}
-			}
-			// Unlike crossings, proximity results are scored non-qualitatively.
-			results = PTCSpatialOperations.ProcessCrossings(MapEnergyPipeline.ESOperators, MapEnergyPipeline.OutputColumns, preparedContext.LinearColors, isQualitative: false, preparedContext.UseLinear, worker, assetIdField);
-			worker?.ReportProgress(0, $"Processed {results.Count} assets for proximity");
-			return results;
+			return await CalculateProximityAsync(worker, e, assetScope, assetIdField, item);
 		}
 
 		/// <summary>

@@ -333,13 +333,13 @@ namespace CyneTra.AssetModule.Risk
                                             if (pLOFCOFItem.UniqueValue) { pRiskResult.Value = Convert.ToString(pRow[pLOFCOFItem.FieldIndex]); }
                                             else
                                             {
-                                                double rValue = pRow[pLOFCOFItem.FieldIndex].DBObj2Dbl(true);
+                                                double rValue = pRow[pLOFCOFItem.FieldIndex].DBObj2Dbl();
                                                 pRiskResult.Value = rValue;
                                                 // Age is the registry reference year minus the
                                                 // install year: reference year Y and install year
                                                 // Y−39 give 39. An install year after Y would go
                                                 // negative, so it is clamped to 0.
-                                                if (bCalculateAgeValue) { pRiskResult.Value = nCurrentYear - rValue; if (pRiskResult.Value < 0) pRiskResult.Value = 0; } // check for data errors...
+                                                if (bCalculateAgeValue) { pRiskResult.Value = nCurrentYear - rValue; if ((double)pRiskResult.Value < 0) pRiskResult.Value = 0; } // check for data errors...
                                             }
                                         }
                                     }

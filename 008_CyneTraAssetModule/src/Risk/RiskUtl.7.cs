@@ -234,7 +234,7 @@ namespace CyneTra.AssetModule.Risk
             if (info == null)
                 return null;
 
-            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOFModel : AssetNameType.COFModel);
+            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOF : AssetNameType.COF);
             if (files == null || files.Length < 1)
                 return null;
 
@@ -450,7 +450,7 @@ namespace CyneTra.AssetModule.Risk
             if (nAssetType < 0)
                 nAssetType = info.GetActiveAssetType();
 
-            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOFModel : AssetNameType.COFModel);
+            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOF : AssetNameType.COF);
             if (files == null || files.Length < 1)
                 return null;
 
@@ -506,7 +506,7 @@ namespace CyneTra.AssetModule.Risk
                 return null;
 
             // List all files in working directory..
-            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOFModel : AssetNameType.COFModel);
+            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOF : AssetNameType.COF);
             if (files == null || files.Length < 1)
                 return null;
 
@@ -581,7 +581,7 @@ namespace CyneTra.AssetModule.Risk
             if (nAssetType < 0)
                 nAssetType = pAssetRegInfo.GetActiveAssetType();
 
-            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOFModel : AssetNameType.COFModel);
+            string[] files = AssetService.GetInstance().GetAssetAnalysisFiles(nAssetType, bIsLOF ? AssetNameType.LOF : AssetNameType.COF);
             if (files == null || files.Length < 1)
                 return;
 

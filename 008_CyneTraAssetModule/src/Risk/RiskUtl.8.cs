@@ -46,6 +46,7 @@ namespace CyneTra.AssetModule.Risk
         private sealed class SpatialAnalysisContext
         {
             public AssetScopeSnapshot AssetScope { get; set; }
+            public FeatureLayer JoinLayer { get; set; }
             public string JoinSource { get; set; }
             public string JoinWhereClause { get; set; }
             public bool RequiresFilteredJoin { get; set; }

@@ -197,12 +197,12 @@ namespace CyneTra.AssetModule.Risk
             {
                 try
                 {
-                    pLoadResult = AssetService.GetInstance().GetRiskInfoWithStatus(sName);
+                    pLoadResult = new RiskGroupingLoadResult { RiskInfo = AssetService.GetInstance().GetRiskInfo(sName) };
                 }
                 catch (Exception ex)
                 {
                     pLoadException = ex;
-                    Logger.Error(ex.Message);
+                    Logger.AddLog(LogArea.Asset, LogAction.Edit, "Risk", sName, ex.Message);
                 }
             };
 

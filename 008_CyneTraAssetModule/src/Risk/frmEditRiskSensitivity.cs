@@ -3,6 +3,7 @@ using CyneTra.Application;
 using CyneTra.Core;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
+using CyneTra.Core.Utl;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -288,7 +289,7 @@ namespace CyneTra.AssetModule.Risk
 
             lstRisks.Items.Clear();
 
-            string[] sAnalysisNames = AssetService.GetInstance().GetAssetAnalysisFiles(t, Core.Info.AssetNameType.PShortName);
+            string[] sAnalysisNames = AssetService.GetInstance().GetAssetAnalysisFiles(t, Core.Info.AssetNameType.Risk);
             if (sAnalysisNames != null && sAnalysisNames.Length > 0)
             {
                 foreach (var v in sAnalysisNames)

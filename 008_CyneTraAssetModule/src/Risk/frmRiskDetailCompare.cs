@@ -272,9 +272,9 @@ namespace CyneTra.AssetModule.Risk
             // Index 1 is the "Original" tab, so its grid is copied. Any other tab copies the
             // adjusted grid.
             if (tabControl1.SelectedIndex == 1)
-                WinControl.CopyGridView(this.gridViewReport);
+                WinControl.CopyGridView(this.gridViewReport, false);
             else
-                WinControl.CopyGridView(this.gridViewReportAdjust);
+                WinControl.CopyGridView(this.gridViewReportAdjust, false);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using CyneTra.Editor.SWMM;
 using CyneTra.Application;
+using CyneTra.Core.Utl;
 using CyneTra.Core.Common;
 using CyneTra.Core.Water;
 
@@ -253,7 +254,7 @@ namespace CyneTra.AssetModule.SWMM
             if (!bNull)
             {
                 if (m_pValue.RDII == null)
-                    m_pValue.RDII = new RDII();
+                    m_pValue.RDII = new CyneTra.Editor.SWMM.RDII();
 
                 m_pValue.RDII.UHgroup = strID;
                 m_pValue.RDII.SewerArea = StringHandling.Str2Dbl(txtArea.Text, 0.0);

@@ -13,6 +13,7 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Common;
+using CyneTra.Core.Rehab;
 using System.Linq;
 using CyneTra.Editor;
 using System.Data.OleDb;

@@ -14,6 +14,8 @@ using System.Windows.Forms;
 using ArcGIS.Core.Data.Raster;
 using ArcGIS.Core.Geometry;
 using CyneTra.Core.Water;
+using Curve = CyneTra.Editor.SWMM.Curve;
+using CurveType = CyneTra.Editor.SWMM.CurveType;
 
 namespace CyneTra.AssetModule.SWMM
 {

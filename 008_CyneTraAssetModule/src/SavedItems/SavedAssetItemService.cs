@@ -187,7 +187,8 @@ public sealed class SavedAssetItemService : ISavedAssetItemService
                 query.UseExpression,
                 query.Expression,
                 query.Comment,
-                true))
+                true,
+                ""))
             .OrderBy(item => item.Parent, StringComparer.OrdinalIgnoreCase)
             .ThenBy(item => item.Name, StringComparer.OrdinalIgnoreCase)
             .ToList();
@@ -454,9 +455,9 @@ public sealed class SavedAssetItemService : ISavedAssetItemService
 
         // When the layer holds the same asset id more than once, the first object id read is kept.
         return assetIds
-            .Where(item => requestedIds.Contains(item.assetId))
-            .GroupBy(item => item.assetId, StringComparer.Ordinal)
-            .ToDictionary(group => group.Key, group => group.First().objectId, StringComparer.Ordinal);
+            .Where(item => requestedIds.Contains(item.AssetID))
+            .GroupBy(item => item.AssetID, StringComparer.Ordinal)
+            .ToDictionary(group => group.Key, group => group.First().ObjectID, StringComparer.Ordinal);
     }
 
     /// <summary>

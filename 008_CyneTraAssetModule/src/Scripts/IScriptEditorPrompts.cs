@@ -134,9 +134,9 @@ namespace CyneTra.AssetModule.Scripts
                     // Buttons are at least 75x23 at 96 DPI, scaled up with the DPI. At 144 DPI
                     // that is ceil(112.5) = 113 by ceil(34.5) = 35.
                     int rowHeight = Math.Max(Math.Max(yesSize.Height, noSize.Height),
-                        (int)Math.Ceiling(23d * dialog.DeviceDpi / 96));
+                        (int)Math.Ceiling(23d * ScriptDpi.Of(dialog) / 96));
                     int buttonWidth = Math.Max(Math.Max(yesSize.Width, noSize.Width),
-                        (int)Math.Ceiling(75d * dialog.DeviceDpi / 96));
+                        (int)Math.Ceiling(75d * ScriptDpi.Of(dialog) / 96));
                     no.Size = yes.Size = new Size(buttonWidth, rowHeight);
                     int actionsHeight = actions.GetPreferredSize(new Size(maximumWidth, 0)).Height;
                     int screenHeight = Screen.FromControl(dialog).WorkingArea.Height;
@@ -163,7 +163,7 @@ namespace CyneTra.AssetModule.Scripts
             message.FontChanged += (_, __) => ResizeDialog();
             yes.FontChanged += (_, __) => ResizeDialog();
             no.FontChanged += (_, __) => ResizeDialog();
-            messagePane.DpiChangedAfterParent += (_, __) => ResizeDialog();
+            ScriptDpi.Subscribe(messagePane, "DpiChangedAfterParent", (_, __) => ResizeDialog());
             // Resizes again once the final font and DPI apply, then starts focus on the
             // non-destructive choice.
             dialog.Shown += (_, __) => { ResizeDialog(); no.Focus(); };

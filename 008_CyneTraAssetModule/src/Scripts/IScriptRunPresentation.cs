@@ -3,9 +3,9 @@ namespace CyneTra.AssetModule.Scripts
     /// <summary>
     /// Starting is 0, so a default state reads as Starting, not Unknown.
     /// </summary>
-    internal enum ScriptRunState { Starting, Running, Stopping, Completed, Canceled, Failed, Unknown }
+    internal enum ScriptRunState { Starting, Running, Stopping, Succeeded, Canceled, Failed, Unknown, NotStarted, Queued }
 
-    internal enum ScriptRuntimePromptKind { Value, Eof, Stop }
+    internal enum ScriptRuntimePromptKind { Value, Eof, Stop, Dismiss }
 
     /// <summary>
     /// IsDisposed and Disposed let callers stop updating a closed view.

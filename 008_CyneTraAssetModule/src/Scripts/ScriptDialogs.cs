@@ -208,3 +208,30 @@ internal sealed class ScriptNameDialog : DevExpress.XtraEditors.XtraForm
         Shown += (_, _) => { name.Focus(); name.SelectAll(); };
     }
 }
+
+/// <summary>Asks before a file or folder of a program is moved or renamed; OK confirms.</summary>
+internal sealed class ScriptPathChangeDialog : Form
+{
+    internal ScriptPathChangeDialog(string program, string source, string destination, bool folder, bool moving)
+    {
+        string kind = folder ? "folder" : "file", verb = moving ? "Move" : "Rename";
+        Text = verb + " " + kind; AccessibleName = Text;
+        FormBorderStyle = FormBorderStyle.FixedDialog;
+        StartPosition = FormStartPosition.CenterParent;
+        MinimizeBox = MaximizeBox = false; ShowInTaskbar = false;
+        AutoSize = true; AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        ScriptUiStyle.Apply(this);
+        var message = new Label
+        {
+            AutoSize = true, MaximumSize = new System.Drawing.Size(480, 0), UseMnemonic = false, Dock = DockStyle.Top,
+            Padding = new Padding(12),
+            Text = $"{verb} the {kind} in '{program}'?\n\nFrom: {source}\nTo: {destination}\n\nOpen editors of the affected files follow the change."
+        };
+        message.AccessibleName = message.Text;
+        var ok = new Button { Text = verb, DialogResult = DialogResult.OK };
+        var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+        Controls.Add(message);
+        Controls.Add(ScriptUiStyle.CreateActions(cancel, ok));
+        AcceptButton = ok; CancelButton = cancel;
+    }
+}

@@ -116,7 +116,7 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
         // global run lease have no change event here.
         foreach(var topMenu in new[]{fileMenu,editMenu,viewMenu,runMenu})topMenu.DropDownOpening+=(_,_)=>UpdateCommandAvailability();
         HandleCreated+=(_,_)=>RefreshCommandImages();
-        DpiChanged+=(_,_)=>RefreshCommandImages();
+        ScriptDpi.Subscribe(this,"DpiChanged",(_,_)=>RefreshCommandImages());
         SystemColorsChanged+=(_,_)=>RefreshCommandImages();
         // This first call runs before the handle exists; HandleCreated repeats it with the real
         // DeviceDpi.
@@ -135,7 +135,7 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
     /// DPI below 96 counts as 96, so images never shrink. Example: 16 at 144 DPI gives 24. The old
     /// image is disposed only after it is replaced.
     /// </summary>
-    private void RefreshCommandImages() { if(EditorUnavailable)return; int baseDpi=Math.Max(96,DeviceDpi); foreach(var image in commandImages){int size=Math.Max(1,(int)Math.Round(image.Size*baseDpi/96.0));var old=image.Item.Image;image.Item.Image=ScriptCommandImages.Create(image.Command,size,ScriptUiStyle.CommandColor);old?.Dispose();} }
+    private void RefreshCommandImages() { if(EditorUnavailable)return; int baseDpi=Math.Max(96,ScriptDpi.Of(this)); foreach(var image in commandImages){int size=Math.Max(1,(int)Math.Round(image.Size*baseDpi/96.0));var old=image.Item.Image;image.Item.Image=ScriptCommandImages.Create(image.Command,size,ScriptUiStyle.CommandColor);old?.Dispose();} }
     private void DisposeCommandImages() { foreach(var image in commandImages){var old=image.Item.Image;image.Item.Image=null;old?.Dispose();} commandImages.Clear(); }
     /// <summary>
     /// The member list stays valid only while it is the same control, still member access, the
@@ -936,7 +936,7 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
         replaceLabel.Visible=replaceText.Visible=replaceActions.Visible=false;
         // A font or DPI change forgets the cached mode so the table is rebuilt.
         searchPanel.FontChanged+=(_,_)=>{searchContinuationRows=null;LayoutSearchBar();};
-        DpiChanged+=(_,_)=>{searchContinuationRows=null;LayoutSearchBar();};
+        ScriptDpi.Subscribe(this,"DpiChanged",(_,_)=>{searchContinuationRows=null;LayoutSearchBar();});
         LayoutSearchBar();
     }
     private bool layingOutSearch;
@@ -944,7 +944,7 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
     /// <summary>
     /// Example: 4 at 120 DPI gives 5.
     /// </summary>
-    private int ScaleLogical(int logical) => Math.Max(1,(int)Math.Round(logical * Math.Max(96,DeviceDpi) / 96.0));
+    private int ScaleLogical(int logical) => Math.Max(1,(int)Math.Round(logical * Math.Max(96,ScriptDpi.Of(this)) / 96.0));
     private void PlaceInSearchPanel(Control control,int column,int row,int span = 1) { searchPanel.SetColumnSpan(control,span);searchPanel.SetCellPosition(control,new TableLayoutPanelCellPosition(column,row)); }
     private void LayoutSearchBar() {
         if(layingOutSearch||disposingEditorControls||searchPanel.IsDisposed)return;layingOutSearch=true;
@@ -1001,7 +1001,7 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
         var keywords="False None True and as assert async await break class continue def del elif else except finally for from global if import in is lambda nonlocal not or pass raise return try while with yield".Split(' ',StringSplitOptions.RemoveEmptyEntries);
         // Only names longer than the prefix, in ordinal order, at most 128. An empty prefix lists
         // all names.
-        string[] suggestions=System.Text.RegularExpressions.Regex.Matches(((System.Windows.Forms.Control)editor).Text,"[A-Za-z_][A-Za-z_0-9]*").Select(m=>m.Value).Concat(keywords).Where(w=>w.Length>prefix.Length&&w.StartsWith(prefix,StringComparison.Ordinal)).Distinct(StringComparer.Ordinal).OrderBy(w=>w,StringComparer.Ordinal).Take(128).ToArray();
+        string[] suggestions=System.Text.RegularExpressions.Regex.Matches(((System.Windows.Forms.Control)editor).Text,"[A-Za-z_][A-Za-z_0-9]*").Cast<System.Text.RegularExpressions.Match>().Select(m=>m.Value).Concat(keywords).Where(w=>w.Length>prefix.Length&&w.StartsWith(prefix,StringComparison.Ordinal)).Distinct(StringComparer.Ordinal).OrderBy(w=>w,StringComparer.Ordinal).Take(128).ToArray();
         editor.AutoCCancelAtStart=true;
         if(suggestions.Length>0)editor.AutoCShow(prefix.Length,string.Join("\n",suggestions));
     }
@@ -1148,6 +1148,18 @@ internal sealed partial class ScriptEditorForm : Form, IProjectBoundScriptEditor
             }
             return names.SetEquals(restored);
         } catch(XmlException) { return false; }
+    }
+    /// <summary>
+    /// Saves the open files, their view positions and the pane layouts, so RestoreWorkspace can
+    /// bring them back the next time this script opens.
+    /// </summary>
+    private bool SaveWorkspace() {
+        var files=fileTabs.Where(t=>t.Binding.IsValid).Select(t=>new ScriptEditorFileState(t.Binding.RelativePath,Math.Max(0,t.Control.CurrentPosition),Math.Max(0,t.Control.FirstVisibleLine),Math.Max(0,t.Control.XOffset))).ToArray();
+        var layout=new WorkspaceLayout(workspaceSplit.SplitterDistance,SaveXml(stream=>tabs.View.SaveLayoutToXml(stream)),SaveXml(descriptionDock.SaveLayoutToStream),runPanes.SaveLayout());
+        string? active=activeTab!=null&&files.Any(f=>f.RelativePath==activeTab.Binding.RelativePath)?activeTab.Binding.RelativePath:null;
+        var saved=library.SaveEditorWorkspace(context,scriptId,new ScriptEditorWorkspace(1,files,active,lastWorkspaceFocus,WorkspaceFormat,JsonSerializer.Serialize(layout)));
+        if(!saved.Succeeded){prompts.ShowError(this,"The editor layout could not be saved: "+saved.Message);return false;}
+        return true;
     }
     /// <summary>
     /// Returns false when nothing was restored, and the constructor then applies the default

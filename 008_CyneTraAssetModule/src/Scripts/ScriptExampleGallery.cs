@@ -231,7 +231,7 @@ internal sealed class ScriptExampleGallery : Form
         root.Layout += (_, _) => UpdateHeight();
         search.FontChanged += (_, _) => UpdateHeight();
         clear.FontChanged += (_, _) => UpdateHeight();
-        search.DpiChangedAfterParent += (_, _) => UpdateHeight();
+        ScriptDpi.Subscribe(search, "DpiChangedAfterParent", (_, _) => UpdateHeight());
         Shown += (_, _) => UpdateHeight();
         UpdateHeight();
         root.Controls.Add(searchRow, 0, 1);
@@ -610,9 +610,9 @@ internal sealed class ScriptExampleGallery : Form
         /// These sizes are given at 96 DPI and scaled. At 144 DPI the inset is 18, the gap 12 and
         /// the icon 42 px, and each is never below 1.
         /// </summary>
-        private int Inset => Math.Max(1, (int)Math.Round(12 * DeviceDpi / 96F));
-        private int Gap => Math.Max(1, (int)Math.Round(8 * DeviceDpi / 96F));
-        private int IconSize => Math.Max(1, (int)Math.Round(28 * DeviceDpi / 96F));
+        private int Inset => Math.Max(1, (int)Math.Round(12 * ScriptDpi.Of(this) / 96F));
+        private int Gap => Math.Max(1, (int)Math.Round(8 * ScriptDpi.Of(this) / 96F));
+        private int IconSize => Math.Max(1, (int)Math.Round(28 * ScriptDpi.Of(this) / 96F));
         private const TextFormatFlags TextFlags = TextFormatFlags.Left | TextFormatFlags.WordBreak |
             TextFormatFlags.NoPrefix;
 
@@ -658,8 +658,8 @@ internal sealed class ScriptExampleGallery : Form
             var command = example.Effect == ScriptExampleEffect.ExportProgram ? "ExportProgram" : "Program";
             using var icon = ScriptCommandImages.Create(command, IconSize, ForeColor);
             e.Graphics.DrawImageUnscaled(icon, Inset, Inset);
-            TextRenderer.DrawText(e.Graphics, example.Title, titleFont, new(textLeft, Inset, width, titleHeight), ForeColor, TextFlags);
-            TextRenderer.DrawText(e.Graphics, example.Description, Font, new(textLeft, Inset + titleHeight + Gap, width,
+            TextRenderer.DrawText(e.Graphics, example.Title, titleFont, new Rectangle(textLeft, Inset, width, titleHeight), ForeColor, TextFlags);
+            TextRenderer.DrawText(e.Graphics, example.Description, Font, new Rectangle(textLeft, Inset + titleHeight + Gap, width,
                 descriptionHeight), ForeColor, TextFlags);
             var effectSize = TextRenderer.MeasureText(example.EffectLabel, Font);
             var effect = new Rectangle(textLeft, Inset + titleHeight + Gap + descriptionHeight + Gap,
@@ -677,6 +677,8 @@ internal sealed class ScriptExampleGallery : Form
     {
         private bool composing;
         internal event EventHandler? QueryChanged;
+        /// <summary>Grey hint drawn while the box is empty and unfocused.</summary>
+        internal string PlaceholderText { get; set; } = "";
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
@@ -693,6 +695,12 @@ internal sealed class ScriptExampleGallery : Form
             // then reported after base returns.
             var end = message.Msg == 0x010E;
             base.WndProc(ref message);
+            // WM_PAINT: the hint is drawn over the empty box.
+            if (message.Msg == 0x000F && TextLength == 0 && !Focused && PlaceholderText.Length > 0)
+            {
+                using var g = CreateGraphics();
+                TextRenderer.DrawText(g, PlaceholderText, Font, ClientRectangle, SystemColors.GrayText, BackColor, TextFormatFlags.Left | TextFormatFlags.Top);
+            }
             if (end)
             {
                 // The flag is cleared only after base processing, then the final text is reported

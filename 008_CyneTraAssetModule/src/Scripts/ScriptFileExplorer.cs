@@ -47,4 +47,20 @@ internal static partial class ScriptFileExplorer
             or InvalidOperationException or COMException)
         { showError("Unable to open script location: " + e.Message); }
     }
+
+    /// <summary>
+    /// Opens the file's folder in the system file browser with the file selected. A shell failure
+    /// is raised as a COMException, which Open reports.
+    /// </summary>
+    private static void RevealFile(string path)
+    {
+        int hr = SHParseDisplayName(path, 0, out nint item, 0, out _);
+        if (hr < 0) Marshal.ThrowExceptionForHR(hr);
+        try
+        {
+            hr = SHOpenFolderAndSelectItems(item, 0, 0, 0);
+            if (hr < 0) Marshal.ThrowExceptionForHR(hr);
+        }
+        finally { Marshal.FreeCoTaskMem(item); }
+    }
 }

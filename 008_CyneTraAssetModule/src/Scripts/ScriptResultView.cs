@@ -37,6 +37,52 @@ internal sealed class ScriptResultView : UserControl
     internal Task? PendingProjection { get; private set; }
     internal string? ProjectionFailureDiagnostic { get; private set; }
 
+    /// <summary>
+    /// payloadIsCurrent tells whether the result shown still belongs to the presented run; pages
+    /// and values are only loaded while it does.
+    /// </summary>
+    internal ScriptResultView(Func<bool> payloadIsCurrent)
+    {
+        this.payloadIsCurrent = payloadIsCurrent;
+        uiThreadId = Environment.CurrentManagedThreadId;
+        lifetime = new CancellationTokenSource();
+        states = new List<NodeState>();
+        Dock = DockStyle.Fill; AccessibleName = "Script result";
+        tree = new DevExpress.XtraTreeList.TreeList { Dock = DockStyle.Fill, AccessibleName = "Result fields" };
+        tree.OptionsBehavior.Editable = false;
+        fieldColumn = tree.Columns.AddVisible("Field");
+        valueColumn = tree.Columns.AddVisible("Value");
+        tree.BeforeExpand += BeforeExpand_;
+        tree.FocusedNodeChanged += FocusedNodeChanged_;
+        tree.MouseDown += TreeMouseDown_;
+        tree.KeyDown += TreeKeyDown_;
+        selected = ScriptUiStyle.CreateReadOnlyText("Selected value", false);
+        selected.Visible = false;
+        selectedWrap = new CheckBox { Text = "Wrap", AutoSize = true, Visible = false, AccessibleName = "Wrap selected value" };
+        selectedWrap.CheckedChanged += (_, _) => selected.WordWrap = selectedWrap.Checked;
+        raw = ScriptUiStyle.CreateReadOnlyText("Raw result", false);
+        notice = new Label { Dock = DockStyle.Top, AutoSize = true, UseMnemonic = false, AccessibleName = "Result notice", Padding = new Padding(4) };
+        more = new Button { Text = "Load more", AutoSize = true, Enabled = false, AccessibleName = "Load more fields" };
+        more.Click += More_;
+        viewValue = new Button { Text = "View value", AutoSize = true, Enabled = false, AccessibleName = "View value" };
+        viewValue.Click += ViewValue_;
+        viewValue.FontChanged += FitViewValue_;
+        FitViewValue();
+        var actions = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, WrapContents = false };
+        actions.Controls.AddRange(new Control[] { viewValue, more, selectedWrap });
+        var structured = new TabPage("Structured") { AccessibleName = "Structured result" };
+        structured.Controls.Add(selected);
+        structured.Controls.Add(tree);
+        structured.Controls.Add(actions);
+        var rawPage = new TabPage("Raw") { AccessibleName = "Raw result JSON" };
+        rawPage.Controls.Add(raw);
+        var pages = new TabControl { Dock = DockStyle.Fill };
+        pages.TabPages.Add(structured);
+        pages.TabPages.Add(rawPage);
+        Controls.Add(pages);
+        Controls.Add(notice);
+    }
+
     internal void SetResult(JsonElement? value, bool retained, string? absentMessage = null)
     {
         // Clearing first invalidates pages that are still loading for the previous result.

@@ -81,7 +81,7 @@ internal sealed class ScriptRunAccordion : Panel {
     /// <summary>
     /// Converts 96-DPI units to device pixels; at 144 DPI, 16 becomes 24.
     /// </summary>
-    private int Pixels(int logical) => (int)Math.Round(logical * DeviceDpi / 96d);
+    private int Pixels(int logical) => (int)Math.Round(logical * ScriptDpi.Of(this) / 96d);
 
     protected override void Dispose(bool disposing) {
         // The content's event holds a reference to this panel, so it is detached here.

@@ -110,7 +110,7 @@ namespace CyneTra.AssetModule.Scripts
         if (DispatchClaimed) Parent?.RequestStop();
       }
       public void Dispose() {
-        ParentStopRegistration.Unregister();
+        ParentStopRegistration.Dispose();
         stop.Dispose();
       }
     }
@@ -625,10 +625,15 @@ namespace CyneTra.AssetModule.Scripts
     /// returned; the text already appended is kept.
     /// </summary>
     private static bool AppendBoundedUtf8(StringBuilder builder, string value, ref int bytesUsed) {
-      foreach (var rune in value.EnumerateRunes()) {
-        if (bytesUsed + rune.Utf8SequenceLength > MaximumErrorBytes) return false;
+      for (int i = 0; i < value.Length; i++) {
+        // One rune: a surrogate pair, or one UTF-16 unit (a lone surrogate counts as U+FFFD).
+        int units = char.IsHighSurrogate(value[i]) && i + 1 < value.Length && char.IsLowSurrogate(value[i + 1]) ? 2 : 1;
+        string rune = char.IsSurrogate(value[i]) && units == 1 ? "\uFFFD" : value.Substring(i, units);
+        int length = units == 2 ? 4 : rune[0] < 0x80 ? 1 : rune[0] < 0x800 ? 2 : 3;
+        if (bytesUsed + length > MaximumErrorBytes) return false;
         builder.Append(rune);
-        bytesUsed += rune.Utf8SequenceLength;
+        bytesUsed += length;
+        i += units - 1;
       }
       return true;
     }

@@ -58,7 +58,7 @@ internal static class ScriptRunForms
         // Stop.
         if (owner.InvokeRequired)
         {
-            try { return await owner.Invoke(() => RequestRuntimeInputAsync(owner, prompt, token, resolve)); }
+            try { return await (Task<ScriptRuntimePromptAnswer>)owner.Invoke(new Func<Task<ScriptRuntimePromptAnswer>>(() => RequestRuntimeInputAsync(owner, prompt, token, resolve))); }
             catch (InvalidOperationException) when (owner.IsDisposed || owner.Disposing)
             {
                 return new ScriptRuntimePromptAnswer(ScriptRuntimePromptKind.Stop, null);
@@ -483,7 +483,7 @@ internal static class ScriptRunForms
             {
                 if (pendingOrder == null || e.Index < 0 || e.Index >= editor.Properties.Items.Count) return;
                 string value = (string)editor.Properties.Items[e.Index].Value!;
-                if (e.State == CheckState.Checked)
+                if (e.NewValue == CheckState.Checked)
                 {
                     if (!pendingOrder.Contains(value)) pendingOrder.Add(value);
                 }

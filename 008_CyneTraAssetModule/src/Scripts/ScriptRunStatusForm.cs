@@ -99,7 +99,7 @@ namespace CyneTra.AssetModule.Scripts
             Controls.Add(heading);
             Controls.Add(footer);
             SizeChanged += (_, _) => SyncFramePadding();
-            DpiChanged += (_, _) => { RefreshStateIcon(); SyncFramePadding(); };
+            ScriptDpi.Subscribe(this, "DpiChanged", (_, _) => { RefreshStateIcon(); SyncFramePadding(); });
             // Replaces the fixed paddings set in CreateStateHeading and CreateFooter with
             // DPI-scaled ones before the first show.
             SyncFramePadding();
@@ -125,7 +125,7 @@ namespace CyneTra.AssetModule.Scripts
             };
 
             // Scales 96-DPI pixel values to the current DPI, for example 12 becomes 18 at 144 DPI.
-            int Logical(int value) => (int)Math.Round(value * DeviceDpi / 96.0);
+            int Logical(int value) => (int)Math.Round(value * ScriptDpi.Of(this) / 96.0);
 
             void SyncFramePadding()
             {
@@ -263,7 +263,7 @@ namespace CyneTra.AssetModule.Scripts
             if (IsDisposed || stateIcon.IsDisposed) return;
             // 20 logical pixels, for example 30 at 144 DPI. The image is built from the state
             // text, so it is also rebuilt on DPI and system colour changes.
-            int iconSize = Math.Max(1, (int)Math.Round(20.0 * DeviceDpi / 96.0));
+            int iconSize = Math.Max(1, (int)Math.Round(20.0 * ScriptDpi.Of(this) / 96.0));
             var oldImage = stateIcon.Image;
             stateIcon.Size = new Size(iconSize, iconSize);
             stateIcon.Image = ScriptUiStyle.CreateRunStateImage(state.Text, iconSize);

@@ -116,12 +116,7 @@ internal static partial class ScriptRunnerSession
                 var pipeName = $"AquaTwin.ScriptRun.{run.RunId}";
                 // Single instance and current user only, so no second client can take the run's
                 // pipe name.
-                await using var pipe = new NamedPipeServerStream(
-                    pipeName,
-                    PipeDirection.InOut,
-                    1,
-                    PipeTransmissionMode.Byte,
-                    PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
+                using var pipe = CreateCurrentUserPipe(pipeName);
                 using var relayStop = new CancellationTokenSource();
                 // The relay starts waiting for a connection before the dispatch is queued, so the
                 // runner can connect as soon as it learns the pipe name.
@@ -214,6 +209,84 @@ internal static partial class ScriptRunnerSession
                     return new ScriptRunnerExecution(null, null, exception) { InlineCompleted = !run.DispatchClaimed };
                 }
             });
+
+    /// <summary>
+    /// A single-instance asynchronous pipe that only the current user may open, so no second
+    /// client can take the run's pipe name.
+    /// </summary>
+    private static NamedPipeServerStream CreateCurrentUserPipe(string pipeName)
+    {
+        var security = new PipeSecurity();
+        security.AddAccessRule(new PipeAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User,
+            PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+        return new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte,
+            PipeOptions.Asynchronous, 0, 0, security);
+    }
+
+    /// <summary>
+    /// Runs a root program: the runner tool of the packaged toolbox is started on the
+    /// geoprocessing executor with the validated saved main, and talks back over the run's pipe
+    /// (ready, input prompts, logs, terminal result). A relay protocol failure while the executor
+    /// runs asks the run to stop.
+    /// </summary>
+    private static async Task<ScriptRunnerExecution> RunCoreAsync(
+        string toolboxPath,
+        ScriptExecutionSource source,
+        string? inputsJson,
+        string runId,
+        CancellationToken stopToken,
+        Action<Task<IGPResult>> executorStarted,
+        Func<string, CancellationToken, Task<ScriptRuntimePromptAnswer>> requestInput,
+        Action protocolFailure,
+        ScriptApiRunBinding? api,
+        Action<ScriptRunnerLog>? logReceived)
+    {
+        var pipeName = $"AquaTwin.ScriptRun.{runId}";
+        using var pipe = CreateCurrentUserPipe(pipeName);
+        using var relayStop = new CancellationTokenSource();
+        var relay = RelayAsync(pipe, runId, requestInput, relayStop.Token, stopToken, api, logReceived);
+        void CancelRelay()
+        {
+            try
+            {
+                relayStop.Cancel();
+                pipe.Dispose();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+        _ = relay.ContinueWith(t => { if (!relayStop.IsCancellationRequested) protocolFailure(); },
+            CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.Default);
+        Task<IGPResult> executor;
+        try
+        {
+            executor = source.DispatchValidated((programRoot, sourcePath) => Geoprocessing.ExecuteToolAsync(
+                Path.Combine(toolboxPath, "RunScript"),
+                Geoprocessing.MakeValueArray(sourcePath, source.ExpectedSha256, inputsJson ?? "", runId, pipeName, programRoot),
+                null, stopToken, null, GPExecuteToolFlags.GPThread));
+        }
+        catch (Exception exception)
+        {
+            CancelRelay();
+            try { await relay.ConfigureAwait(false); } catch (Exception) { }
+            return new ScriptRunnerExecution(null, null, exception);
+        }
+        executorStarted(executor);
+        IGPResult? result = null;
+        Exception? error = null;
+        try { result = await executor.ConfigureAwait(false); }
+        catch (Exception exception) { error = exception; }
+        // The runner is gone once its executor ends: a terminal message it wrote is still read,
+        // then the relay is torn down so it cannot wait for a connection forever.
+        await Task.WhenAny(relay, Task.Delay(TimeSpan.FromSeconds(2))).ConfigureAwait(false);
+        CancelRelay();
+        ScriptRunnerPayload? payload = null;
+        try { payload = await relay.ConfigureAwait(false); }
+        catch (Exception exception) when (!relay.IsCanceled) { error ??= exception is OperationCanceledException ? null : exception; }
+        catch (Exception) { }
+        return new ScriptRunnerExecution(result, payload, error);
+    }
 
     internal static T DispatchValidated<T>(ScriptExecutionSource source, Func<string, string, T> dispatch) =>
         source.DispatchValidated(dispatch);

@@ -94,7 +94,7 @@ static class ScriptTextViewport
         var horizontal = live ? ScrollPosition(text, 0).Position : 0;
         var visible = live && text.Visible;
         // Redraw is off during the swap, and finally restores it even on the early return.
-        if (visible) SendMessage(text.Handle, WmSetRedraw, nint.Zero, nint.Zero);
+        if (visible) SendMessage(text.Handle, WmSetRedraw, IntPtr.Zero, IntPtr.Zero);
         try
         {
             // Text that only grows gets just the new suffix appended.
@@ -103,13 +103,13 @@ static class ScriptTextViewport
             if (!live) return;
             ScrollToLine(text, firstLine);
             if (!text.WordWrap) ScrollToHorizontal(text, horizontal);
-            if (atBottom) SendMessage(text.Handle, WmVScroll, (nint)SbBottom, nint.Zero);
+            if (atBottom) SendMessage(text.Handle, WmVScroll, (nint)SbBottom, IntPtr.Zero);
         }
         finally
         {
             if (visible)
             {
-                SendMessage(text.Handle, WmSetRedraw, new nint(1), nint.Zero);
+                SendMessage(text.Handle, WmSetRedraw, new IntPtr(1), IntPtr.Zero);
                 text.Invalidate();
             }
         }
@@ -125,24 +125,24 @@ static class ScriptTextViewport
         // fallback.
         if (pixels <= ushort.MaxValue)
         {
-            SendMessage(text.Handle, WmHScroll, new nint((pixels << 16) | 4), nint.Zero);
+            SendMessage(text.Handle, WmHScroll, new IntPtr((pixels << 16) | 4), IntPtr.Zero);
             return;
         }
         // Going to the left edge and then one character gives the pixel width of a step. At 7 px
         // per step, 70000 px is 10000 steps with remainder 0.
-        SendMessage(text.Handle, WmHScroll, (nint)6, nint.Zero);
-        SendMessage(text.Handle, EmLineScroll, (nint)1, nint.Zero);
+        SendMessage(text.Handle, WmHScroll, (nint)6, IntPtr.Zero);
+        SendMessage(text.Handle, EmLineScroll, (nint)1, IntPtr.Zero);
         var step = Math.Max(1, HorizontalPosition(text));
-        SendMessage(text.Handle, WmHScroll, new nint(((pixels % step) << 16) | 4), nint.Zero);
-        SendMessage(text.Handle, EmLineScroll, (nint)(pixels / step), nint.Zero);
+        SendMessage(text.Handle, WmHScroll, new IntPtr(((pixels % step) << 16) | 4), IntPtr.Zero);
+        SendMessage(text.Handle, EmLineScroll, (nint)(pixels / step), IntPtr.Zero);
     }
 
-    internal static int FirstVisibleLine(System.Windows.Forms.TextBox text) => (int)SendMessage(text.Handle, EmGetFirstVisibleLine, nint.Zero, nint.Zero);
+    internal static int FirstVisibleLine(System.Windows.Forms.TextBox text) => (int)SendMessage(text.Handle, EmGetFirstVisibleLine, IntPtr.Zero, IntPtr.Zero);
 
     /// <summary>
     /// EM_LINESCROLL is relative, so this scrolls by the difference from the current first line.
     /// </summary>
-    static void ScrollToLine(System.Windows.Forms.TextBox text, int line) => SendMessage(text.Handle, EmLineScroll, nint.Zero, (nint)(line - FirstVisibleLine(text)));
+    static void ScrollToLine(System.Windows.Forms.TextBox text, int line) => SendMessage(text.Handle, EmLineScroll, IntPtr.Zero, (nint)(line - FirstVisibleLine(text)));
 
     internal static bool IsAtBottom(System.Windows.Forms.TextBox text)
     {

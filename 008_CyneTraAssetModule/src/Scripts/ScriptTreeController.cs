@@ -77,7 +77,7 @@ internal sealed partial class ScriptTreeController : IDisposable
         {
             previousImages = tree.ImageList;
             tree.HandleCreated += RefreshEditorPresentation;
-            tree.DpiChangedAfterParent += RefreshEditorPresentation;
+            ScriptDpi.Subscribe(tree, "DpiChangedAfterParent", RefreshEditorPresentation);
             tree.SystemColorsChanged += RefreshEditorPresentation;
             tree.FontChanged += RefreshEditorPresentation;
             RefreshEditorPresentation();
@@ -306,7 +306,7 @@ internal sealed partial class ScriptTreeController : IDisposable
         if (singleProgramId is null || disposed || tree.IsDisposed || tree.Disposing) return;
         // The icon side scales from 16 px at 96 DPI, for example 20 at 120 DPI and 24 at 144 DPI.
         // Lower DPI is clamped to 16.
-        int size = Math.Max(1, (int)Math.Round(16.0 * Math.Max(96, tree.DeviceDpi) / 96));
+        int size = Math.Max(1, (int)Math.Round(16.0 * Math.Max(96, ScriptDpi.Of(tree)) / 96));
         var images = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(size, size) };
 
         var artwork = new Dictionary<string, Bitmap>(StringComparer.Ordinal);
@@ -1093,7 +1093,7 @@ internal sealed partial class ScriptTreeController : IDisposable
         tree.DragDrop -= Tree_DragDrop; tree.QueryContinueDrag -= Tree_QueryContinueDrag;
         ClearPendingMove();
         tree.HandleCreated -= RefreshEditorPresentation;
-        tree.DpiChangedAfterParent -= RefreshEditorPresentation;
+        ScriptDpi.Unsubscribe(tree, "DpiChangedAfterParent", RefreshEditorPresentation);
         tree.SystemColorsChanged -= RefreshEditorPresentation;
         tree.FontChanged -= RefreshEditorPresentation;
         menu.Opening -= Menu_Opening; menu.Dispose();
@@ -1108,5 +1108,154 @@ internal sealed partial class ScriptTreeController : IDisposable
             editorArtwork.Clear();
             rootBoldFont?.Dispose(); rootBoldFont = null;
         }
+    }
+}
+
+/// <summary>The script tree's menu and gesture commands, each run against the node it was chosen on.</summary>
+internal sealed partial class ScriptTreeController
+{
+    private void Execute(string command, TreeNode node, ScriptNodeBinding binding)
+    {
+        if (disposed || permanentlyInvalidated) return;
+        if (binding.Context is not { } context || !context.Matches(library.CaptureContext()))
+        {
+            ScriptEditorForm.RevalidateOpen(library.CaptureContext());
+            dialogs.ShowError(tree, "The project changed or closed. Refresh Scripts and try again.");
+            return;
+        }
+        string id = binding.ScriptId;
+        switch (command)
+        {
+            case "New":
+            {
+                var created = dialogs.PromptNewScript(tree, "New script");
+                if (created is null) return;
+                var definition = library.Create(context, created.Value.name, created.Value.description);
+                if (!definition.Succeeded) { dialogs.ShowError(tree, definition.Message); return; }
+                Refresh(definition.Value.ScriptId);
+                root?.Expand();
+                break;
+            }
+            case "Script Examples": CreateFromExample(context); break;
+            case "Import": ImportProgram(context, null!); break;
+            case "Refresh": Refresh(id); break;
+            case "Run": RunProgram(context, id); break;
+            case "View last run": ScriptRunCoordinator.Instance.ShowLatest(context, id, ResolveRunOwner()!); break;
+            case "Edit": Edit(context, id, binding.RelativePath); break;
+            case "Rename":
+            {
+                if (binding.RelativePath is null)
+                {
+                    string? name = dialogs.PromptName(tree, "Rename script", node.Text);
+                    if (name is null || name == node.Text) return;
+                    var renamed = library.Rename(context, id, name);
+                    if (!renamed.Succeeded) { dialogs.ShowError(tree, renamed.Message); return; }
+                    foreach (var editor in OpenEditorsOf(context, id)) editor.Text = renamed.Value.Name;
+                    Refresh(id);
+                }
+                else
+                {
+                    string leaf = binding.RelativePath[(binding.RelativePath.LastIndexOf('/') + 1)..];
+                    string? name = dialogs.PromptName(tree, "Rename " + (binding.IsFolder ? "folder" : "file"), leaf);
+                    if (name is null || name == leaf) return;
+                    string parent = ParentPath(binding.RelativePath);
+                    var prepared = library.PrepareEditorMutation(context, id, binding.RelativePath);
+                    if (!prepared.Succeeded) { dialogs.ShowError(tree, prepared.Message); return; }
+                    long revision = treeRevision;
+                    ConfirmPathChange(binding, prepared.Value, parent.Length == 0 ? name : parent + "/" + name, false,
+                        () => IsCurrentNode(node, binding, revision));
+                }
+                break;
+            }
+            case "Delete":
+            {
+                if (!dialogs.ConfirmDelete(tree, node.Text)) return;
+                long revision = treeRevision;
+                var deleted = ScriptEditorForm.Mutate(library, context, id, binding.RelativePath ?? "", null,
+                    binding.RelativePath is null, tree, null, () => IsCurrentNode(node, binding, revision));
+                if (!deleted.Succeeded) { ScriptEditorForm.RevalidateOpen(library.CaptureContext()); dialogs.ShowError(tree, deleted.Message); return; }
+                Refresh(binding.RelativePath is null ? null : id);
+                break;
+            }
+            case "Duplicate":
+            {
+                var copy = library.Duplicate(context, id);
+                if (!copy.Succeeded) { dialogs.ShowError(tree, copy.Message); return; }
+                Refresh(singleProgramId is null ? copy.Value.ScriptId : id);
+                ScriptProgramRefresh.NotifyChanged(context, copy.Value.ScriptId);
+                break;
+            }
+            case "Export": ExportProgram(context, id); break;
+            case "Export all files": ExportProgram(context, id, binding.RelativePath); break;
+            case "Export file": ExportFile(binding); break;
+            case "Open in File Explorer":
+                ScriptFileExplorer.Open(library, context, id, binding.RelativePath!, message => dialogs.ShowError(tree, message), openInFileExplorer);
+                break;
+            case "New File":
+            case "New Folder":
+            {
+                bool folder = command == "New Folder";
+                string? name = dialogs.PromptName(tree, command, folder ? "folder" : "module.py");
+                if (name is null) return;
+                string parent = binding.IsFolder ? binding.RelativePath! : ParentPath(binding.RelativePath ?? "");
+                string relative = parent.Length == 0 ? name : parent + "/" + name;
+                ScriptResult<bool> made = folder ? library.CreateFolder(context, id, relative) : library.CreateFile(context, id, relative, "");
+                if (!made.Succeeded) { dialogs.ShowError(tree, made.Message); return; }
+                Refresh(id);
+                if (!folder) Edit(context, id, relative);
+                break;
+            }
+            case "Move item":
+            {
+                IDataObject? data = CreateMoveData(node);
+                if (data is null) return;
+                keyboardMoveData = data;
+                previousAccessibleDescription = tree.AccessibleDescription;
+                tree.AccessibleDescription = "Moving " + binding.RelativePath + ". Choose Move here on the destination folder, or Cancel move.";
+                break;
+            }
+            case "Move here": DropMove(keyboardMoveData, node); break;
+        }
+    }
+
+    private System.Collections.Generic.IEnumerable<Form> OpenEditorsOf(ScriptProjectContext context, string id)
+    {
+        foreach (var form in openEditors.ToArray())
+            if (!form.IsDisposed && (form is not ScriptEditorForm editor || editor.IsBoundTo(context) && editor.ScriptId == id))
+                yield return form;
+    }
+
+    /// <summary>
+    /// Opens the program's editor, or brings the open one forward, and shows the given file in it.
+    /// Inside an editor the file opens in that editor.
+    /// </summary>
+    private void Edit(ScriptProjectContext context, string id, string? relativePath)
+    {
+        if (tree.FindForm() is ScriptEditorForm host && host.ScriptId == id)
+        {
+            if (relativePath is not null && !host.OpenFile(relativePath)) dialogs.ShowError(tree, "The file could not be opened.");
+            return;
+        }
+        Form? form = ScriptEditorForm.FindOpen(context, id);
+        if (form is null)
+        {
+            var document = library.Read(context, id);
+            if (!document.Succeeded) { dialogs.ShowError(tree, document.Message); return; }
+            form = editorFactory(context, document.Value);
+            if (form is not ScriptEditorForm)
+            {
+                // Other editors hold the program closed to structural changes while they are open.
+                var registration = library.RegisterOpenEditor(context, id);
+                if (!registration.Succeeded) { form.Dispose(); dialogs.ShowError(tree, registration.Message); return; }
+                editorRegistrations[form] = registration.Value;
+            }
+            openEditors.Add(form);
+            form.FormClosed += Editor_FormClosed;
+            IWin32Window? owner = editorOwner?.Invoke();
+            if (owner is null) form.Show(); else form.Show(owner);
+        }
+        else form.Activate();
+        if (form is ScriptEditorForm editor && relativePath is not null && !IsMain(relativePath) && !editor.OpenFile(relativePath))
+            dialogs.ShowError(tree, "The file could not be opened.");
     }
 }

@@ -2000,8 +2000,8 @@ public sealed class AssetDataService : IAssetDataService
             var modelPath = assetService.GetModelPath(scenarioName);
             if (File.Exists(modelPath))
             {
-                var modelOutputPath = assetService.GetModelOutputPath(scenarioName, createIfNotExist: false);
-                modelInfo = modelService?.GetEPANETModelInfo(modelPath, modelOutputPath, isReadFile: false, isReadOutput: true, showProgress: true);
+                var modelOutputPath = assetService.GetModelOutputPath(scenarioName, bAutoCreate: false);
+                modelInfo = modelService?.GetEPANETModelInfo(modelPath, modelOutputPath, bSkipENOpen: false, bSkipAddOnData: true, bCreateNew: true);
             }
         }
 
@@ -2596,10 +2596,8 @@ public sealed class AssetDataService : IAssetDataService
                 continue;
             }
 
-            var updatedRow = new Dictionary<string, object>(row, StringComparer.OrdinalIgnoreCase)
-            {
-                ["assetId"] = assetIdValue
-            };
+            var updatedRow = row.ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.OrdinalIgnoreCase);
+            updatedRow["assetId"] = assetIdValue;
             updatedRows.Add(updatedRow);
         }
 

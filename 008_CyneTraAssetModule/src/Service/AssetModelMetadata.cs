@@ -130,7 +130,13 @@ public sealed record AssetFieldMetadata(
     bool Visible,
     string Unit,
     string Source,
-    bool CanProject = true);
+    bool CanProject = true)
+{
+    public AssetFieldMetadata(string name, string displayName, string category, bool visible, string unit = null, string source = null)
+        : this(name, displayName, category, visible, unit, source, true)
+    {
+    }
+}
 
 /// <summary>
 /// Record equality compares the Fields list by reference, so two sections with equal contents in

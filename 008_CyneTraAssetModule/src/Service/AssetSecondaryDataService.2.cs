@@ -294,7 +294,7 @@ namespace CyneTra.AssetModule.Service
         /// </summary>
         private List<IReadOnlyDictionary<string, object>> InspectionRows(string? assetId, string? datasetId, bool activeOnly, int maxSourceRows)
         {
-            IEnumerable<Inspection> inspections = string.IsNullOrWhiteSpace(assetId)
+            IEnumerable<CyneTra.Core.Survey.Inspection> inspections = string.IsNullOrWhiteSpace(assetId)
                 ? _source.GetInspections(datasetId, maxSourceRows)
                 : new[] { _source.GetInspectionByAssetId(assetId!, datasetId) }.Where(item => item is not null)!;
 

@@ -41,7 +41,7 @@ public sealed partial class AssetSecondaryDataService : IAssetSecondaryDataServi
         // Named entries above are added first, so reflection only fills in properties they don't
         // already cover. The comparer is case-insensitive, so a property differing only in case is
         // not added twice.
-        foreach (PropertyInfo property in typeof(Inspection).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+        foreach (PropertyInfo property in typeof(CyneTra.Core.Survey.Inspection).GetProperties(BindingFlags.Public | BindingFlags.Instance))
         {
             // Explicit entries keep their raw values. Only reflected extras go through
             // NormalizeValue.
@@ -256,7 +256,7 @@ public sealed partial class AssetSecondaryDataService : IAssetSecondaryDataServi
             IReadOnlyDictionary<string, object> definitionRow = item == null ? null : ToLofCofDefinitionRow(item);
             var row = definitionRow == null
                 ? new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
-                : new Dictionary<string, object>(definitionRow, StringComparer.OrdinalIgnoreCase);
+                : definitionRow.ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.OrdinalIgnoreCase);
             // These assignments overwrite any same-named keys copied from the definition.
             // DatasetId therefore takes the name as listed, which can differ in case from the
             // item's name.
@@ -280,15 +280,13 @@ public sealed partial class AssetSecondaryDataService : IAssetSecondaryDataServi
 
     private static IReadOnlyDictionary<string, object> ToRiskAssetBuildUpRow(RiskResult risk, RiskInfo riskInfo, string selectedBy)
     {
-        // Starts from a copy of the full risk row. The initializer assigns through the indexer, so
-        // these keys overwrite any same-named key from that copy.
-        var row = new Dictionary<string, object>(ToRiskRow(risk), StringComparer.OrdinalIgnoreCase)
-        {
-            ["DatasetId"] = riskInfo.Name,
-            ["RiskSelectedBy"] = selectedBy,
-            ["LOFSelectedBy"] = "inferredFromRisk",
-            ["COFSelectedBy"] = "inferredFromRisk"
-        };
+        // Starts from a copy of the full risk row. The indexer assignments below overwrite any
+        // same-named key from that copy.
+        var row = ToRiskRow(risk).ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.OrdinalIgnoreCase);
+        row["DatasetId"] = riskInfo.Name;
+        row["RiskSelectedBy"] = selectedBy;
+        row["LOFSelectedBy"] = "inferredFromRisk";
+        row["COFSelectedBy"] = "inferredFromRisk";
         // At most 40 LOF and 60 COF components are listed. Names beyond the cap are dropped, e.g.
         // 45 LOF names give LOF1 to LOF40.
         AddRiskBuildUpValues(row, risk, "LOF", riskInfo.LOFList, 40);

@@ -263,7 +263,7 @@ internal static class AssetSecondaryDatasetCatalog
     /// The first character is upper-cased, and a space goes before each later capital, so
     /// "recordsTable" becomes "Records Table".
     /// </summary>
-    private static string ToDisplay(string value)
+    internal static string ToDisplay(string value)
     {
         if (string.IsNullOrWhiteSpace(value)) return string.Empty;
         var chars = new List<char> { char.ToUpperInvariant(value[0]) };

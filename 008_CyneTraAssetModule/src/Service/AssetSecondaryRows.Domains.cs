@@ -433,9 +433,9 @@ internal static partial class AssetSecondaryRows
                     item.ServAvail, item.ImpactedDmd, item.ImpactedJunctions, item.ImpactedPopulation,
                     "WaterModelInfo.Pipes"))
                 .ToList();
-            // withValveFields: false must match the null passed above, so the field list and the
+            // includeAssociatedId: false must match the null passed above, so the field list and the
             // row keys agree.
-            read = new AssetSecondaryRowsRead(descriptor.SourceName, CriticalityResultFields(descriptor.SourceName, "pipeResult", withValveFields: false), rows);
+            read = new AssetSecondaryRowsRead(descriptor.SourceName, CriticalityResultFields(descriptor.SourceName, "pipeResult", includeAssociatedId: false), rows);
             return true;
         }
 
@@ -443,7 +443,7 @@ internal static partial class AssetSecondaryRows
         {
             // Valve rows are read for the asset registry's active scenario only.
             var rows = ReadValveResilienceRows(assetService, assetService.AssetRegInfo.ActiveScenario, descriptor, datasetId, table);
-            read = new AssetSecondaryRowsRead(descriptor.SourceName, CriticalityResultFields(descriptor.SourceName, "valveResult", withValveFields: true), rows);
+            read = new AssetSecondaryRowsRead(descriptor.SourceName, CriticalityResultFields(descriptor.SourceName, "valveResult", includeAssociatedId: true), rows);
             return true;
         }
 

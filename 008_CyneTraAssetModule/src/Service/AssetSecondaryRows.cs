@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 
 namespace CyneTra.AssetModule.Service;
 
@@ -459,8 +463,8 @@ internal static partial class AssetSecondaryRows
             fields = table switch
             {
                 "configuration" => CriticalityConfigurationFields(sourceName),
-                "pipeResult" => CriticalityResultFields(sourceName, "pipeResult", valve: false),
-                "valveResult" => CriticalityResultFields(sourceName, "valveResult", valve: true),
+                "pipeResult" => CriticalityResultFields(sourceName, "pipeResult", includeAssociatedId: false),
+                "valveResult" => CriticalityResultFields(sourceName, "valveResult", includeAssociatedId: true),
                 _ => fields,
             };
             return fields.Count > 0;
@@ -597,5 +601,195 @@ internal static partial class AssetSecondaryRows
         // asking for a table other than records, unless a later IsDataset check accepts that
         // descriptor.
         return false;
+    }
+
+    private static bool IsDataset(AssetSecondaryDatasetDescriptor descriptor, string datasetType) =>
+        string.Equals(descriptor?.DatasetType, datasetType, StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// Keys keep the order they are given in and are looked up ignoring case.
+    /// </summary>
+    private static IReadOnlyDictionary<string, object> Row(params (string Key, object Value)[] values)
+    {
+        var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        foreach (var (key, value) in values)
+            row[key] = value;
+        return row;
+    }
+
+    private static AssetFieldMetadata Field(string name, string displayName, string category, string source) =>
+        new(name, displayName, category, true, null, source);
+
+    /// <summary>
+    /// One visible field per key, captioned from the key name, in the given order.
+    /// </summary>
+    private static List<AssetFieldMetadata> PropertyFields(string source, string category, params string[] names) =>
+        (names ?? Array.Empty<string>()).Select(name => Field(name, ToDisplay(name), category, source)).ToList();
+
+    private static string ToDisplay(string value) => AssetSecondaryDatasetCatalog.ToDisplay(value);
+
+    /// <summary>
+    /// Public instance properties only; a null source or an unknown name gives null.
+    /// </summary>
+    private static object GetPropertyValue(object source, string propertyName) =>
+        source?.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance)?.GetValue(source);
+
+    /// <summary>
+    /// Enums are shown through their type converter, so described enums give their description.
+    /// </summary>
+    private static object DisplayValue(object value) =>
+        value is Enum ? TypeDescriptor.GetConverter(value.GetType()).ConvertToString(value) : value;
+
+    /// <summary>
+    /// The request's dataset id wins; a dataset without a default id needs one.
+    /// </summary>
+    private static bool RequireDatasetId(AssetSecondaryRowsRequest request, AssetSecondaryDatasetDescriptor descriptor, string label,
+        out string datasetId, out string reason)
+    {
+        datasetId = string.IsNullOrWhiteSpace(request?.DatasetId) ? descriptor.DefaultDatasetId : request.DatasetId.Trim();
+        reason = string.IsNullOrWhiteSpace(datasetId) ? label + " secondary reads require datasetId." : null;
+        return reason == null;
+    }
+
+    private static IReadOnlyDictionary<string, object> NamedLayerRow(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        int index, string name, string description, string layer, string source) =>
+        Row(("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("seq", index + 1),
+            ("name", name), ("description", description), ("layer", layer), ("source", source));
+
+    /// <summary>
+    /// The asset id is the mesh index of the mesh table, counted across all areas in area order.
+    /// </summary>
+    private static bool TryResolveTwoDMesh(CyneTra.Core.Info.TwoDModelInfo modelInfo, string assetId, out long meshIndex,
+        out int areaSeq, out int meshSeq, out double elevation, out string reason)
+    {
+        meshIndex = -1; areaSeq = 0; meshSeq = 0; elevation = 0d; reason = null;
+        if (!long.TryParse(assetId?.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var requested) || requested < 0)
+        {
+            reason = "2D Modeling result rows require assetId set to a mesh index.";
+            return false;
+        }
+
+        long index = 0;
+        var areas = modelInfo.TwoDAreas ?? new List<CyneTra.Core.Info.TwoDAreaInfo>();
+        for (var a = 0; a < areas.Count; a++)
+        {
+            var meshes = areas[a].Meshes ?? new List<CyneTra.Core.Info.MeshRecord>();
+            if (requested < index + meshes.Count)
+            {
+                meshIndex = requested;
+                areaSeq = a + 1;
+                meshSeq = (int)(requested - index) + 1;
+                elevation = meshes[meshSeq - 1].Z;
+                return true;
+            }
+            index += meshes.Count;
+        }
+
+        reason = $"2D mesh index '{assetId}' is not in the model ({index} meshes).";
+        return false;
+    }
+
+    private static readonly string[] FireFlowRecordKeys =
+    {
+        "datasetType", "datasetId", "table", "assetId", "staticPressure", "demand", "fireflowDemand", "residualPressure",
+        "availableFireFlow", "satisfyRequire", "fireFlowPercent", "safetyRating", "criticalJunction", "criticalPressure",
+        "criticalPipe", "criticalVelocity", "maxFireFlow", "maxFireFlowCriticalPressure", "maxFireFlowCriticalVelocity",
+        "minPressureTime", "maxVelocityTime", "limitingValue", "limitExceeded", "source"
+    };
+
+    private static List<AssetFieldMetadata> FireFlowRecordFields(string source, string table) => PropertyFields(source, table, FireFlowRecordKeys);
+
+    private static IReadOnlyDictionary<string, object> FireFlowRecordRow(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        CyneTra.Core.Info.FireflowRecord item) =>
+        Row(("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("assetId", item.AssetId),
+            ("staticPressure", item.StaticPressure), ("demand", item.Demand), ("fireflowDemand", item.FireflowDemand),
+            ("residualPressure", item.ResPress), ("availableFireFlow", item.FireAvailableFlow), ("satisfyRequire", item.SatisfyRequire),
+            ("fireFlowPercent", item.FFPercent), ("safetyRating", item.FireSaftyRating), ("criticalJunction", item.CJnt),
+            ("criticalPressure", item.CPress), ("criticalPipe", item.CPipe), ("criticalVelocity", item.CVel), ("maxFireFlow", item.MFFlow),
+            ("maxFireFlowCriticalPressure", item.MaxFFCPress), ("maxFireFlowCriticalVelocity", item.MaxFFCVel),
+            ("minPressureTime", item.MinPressTime), ("maxVelocityTime", item.MaxVelTime), ("limitingValue", item.LimitingValue),
+            ("limitExceeded", item.LimitExceeded), ("source", "FireflowZoneInfo.FireflowRecords"));
+
+    /// <summary>
+    /// The series column is there only for tables that hold more than one curve.
+    /// </summary>
+    private static List<AssetFieldMetadata> CurvePointFields(string source, string table, string valueName, bool withSeries) =>
+        PropertyFields(source, table, withSeries
+            ? new[] { "datasetType", "datasetId", "table", "series", "seq", "flow", valueName, "source" }
+            : new[] { "datasetType", "datasetId", "table", "seq", "flow", valueName, "source" });
+
+    private static List<IReadOnlyDictionary<string, object>> CurvePointRows(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        string series, List<CyneTra.Core.Common.CurvePoint> points, string valueName, string source) =>
+        (points ?? new List<CyneTra.Core.Common.CurvePoint>()).Select((point, index) =>
+        {
+            var values = new List<(string, object)> { ("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table) };
+            if (series != null)
+                values.Add(("series", series));
+            values.AddRange(new (string, object)[] { ("seq", index + 1), ("flow", point.X), (valueName, point.Y), ("source", source) });
+            return Row(values.ToArray());
+        }).ToList();
+
+    private static IEnumerable<IReadOnlyDictionary<string, object>> CustomerRows(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        string poundId, string impactType, Dictionary<string, CyneTra.Core.Info.CustomerCount> customers, string source) =>
+        (customers ?? new Dictionary<string, CyneTra.Core.Info.CustomerCount>()).Select(item => Row(
+            ("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("poundId", poundId), ("impactType", impactType),
+            ("customerType", item.Value?.CustomerType ?? item.Key), ("count", item.Value?.Count ?? 0), ("source", source)));
+
+    /// <summary>
+    /// One row per value of each time step, seq counting the steps from 1.
+    /// </summary>
+    private static IEnumerable<IReadOnlyDictionary<string, object>> SeriesRows(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        int groupNo, string hydrantRole, string assetId, List<Dictionary<string, float>> series, string source) =>
+        (series ?? new List<Dictionary<string, float>>()).SelectMany((step, index) => (step ?? new Dictionary<string, float>()).Select(value => Row(
+            ("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("groupNo", groupNo), ("hydrantRole", hydrantRole),
+            ("assetId", assetId), ("seq", index + 1), ("parameter", value.Key), ("value", value.Value), ("source", source))));
+
+    /// <summary>
+    /// RTKValues hold three rows of three: R1..R3, T1..T3, K1..K3.
+    /// </summary>
+    private static string RdiiParameterName(int index) =>
+        index < 9 ? "RTK"[index / 3].ToString() + (index % 3 + 1) : "Parameter" + (index + 1);
+
+    /// <summary>
+    /// associatedId is written only for valve rows, in step with CriticalityResultFields.
+    /// </summary>
+    private static IReadOnlyDictionary<string, object> CriticalityResultRow(AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table,
+        string assetId, string associatedId, bool? serviceDisrupted, double? resilience, int? lowPressureNodes, double lowPressureNodePercent,
+        double lowPressureDemand, int? highVelocityPipes, double highVelocityPipePercent, int? highHeadlossPipes, double highHeadlossPipePercent,
+        double waterServiceAvailability, double impactedDemand, int impactedJunctions, int impactedPopulation, string source)
+    {
+        var values = new List<(string, object)> { ("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("assetId", assetId) };
+        if (associatedId != null)
+            values.Add(("associatedId", associatedId));
+        values.AddRange(new (string, object)[]
+        {
+            ("serviceDisrupted", serviceDisrupted), ("resilience", resilience), ("lowPressureNodes", lowPressureNodes),
+            ("lowPressureNodePercent", lowPressureNodePercent), ("lowPressureDemand", lowPressureDemand), ("highVelocityPipes", highVelocityPipes),
+            ("highVelocityPipePercent", highVelocityPipePercent), ("highHeadlossPipes", highHeadlossPipes), ("highHeadlossPipePercent", highHeadlossPipePercent),
+            ("waterServiceAvailability", waterServiceAvailability), ("impactedDemand", impactedDemand), ("impactedJunctions", impactedJunctions),
+            ("impactedPopulation", impactedPopulation), ("source", source)
+        });
+        return Row(values.ToArray());
+    }
+
+    /// <summary>
+    /// Valve break results of a scenario, as saved by the valve resilience run.
+    /// </summary>
+    private static List<IReadOnlyDictionary<string, object>> ReadValveResilienceRows(CyneTra.Application.AssetService assetService, string scenario,
+        AssetSecondaryDatasetDescriptor descriptor, string datasetId, string table) =>
+        (CyneTra.Core.Water.ResilienceData.ReadData(assetService.GetModelValveResiliencePath(scenario)) ?? new List<CyneTra.Core.Water.ResilienceData>())
+            .Select(item => CriticalityResultRow(descriptor, datasetId, table, item.AssetId, item.AssociatedID ?? string.Empty,
+                item.ServiceDisrupted, item.Resilience, item.LowPressureNode, item.PerLowPresNode, item.LowPresDmd, item.HighVelocityPipe,
+                item.PerHighVelPipe, item.HighHeadlossPipe, item.PerHighLossPipe, item.ServAvail, item.ImpactedDmd, item.ImpactedJunctions,
+                item.ImpactedPopulation, "ValveResilienceResults.json"))
+            .ToList();
+
+    private sealed partial class MsxRows
+    {
+        public AssetSecondaryDatasetDescriptor descriptor;
+
+        public string datasetId;
+
+        public string table;
     }
 }

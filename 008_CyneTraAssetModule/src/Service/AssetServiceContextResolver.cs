@@ -23,6 +23,9 @@ internal sealed record AssetServiceContextResolution(
 
 internal static class AssetServiceContextResolver
 {
+    internal const string WaterDomain = "water";
+    internal const string SewerDomain = "sewer";
+
     private static readonly IReadOnlyDictionary<string, int> WaterAssetTypeAliases =
         new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
         {
@@ -58,7 +61,7 @@ internal static class AssetServiceContextResolver
     public static AssetServiceContextResolution Resolve(
         string assetDomain,
         string assetType,
-        bool defaultToActiveAssetType,
+        bool defaultToActiveAssetType = false,
         string assetTypeFailureReason = null)
     {
         AssetService assetService = AssetService.GetInstance();

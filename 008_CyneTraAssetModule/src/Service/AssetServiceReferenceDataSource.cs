@@ -22,8 +22,8 @@ internal sealed class AssetServiceReferenceDataSource : IAssetReferenceDataSourc
             AssetServiceContextResolver.Resolve(
                 assetDomain,
                 assetType,
-                allowActiveAssetTypeDefault: true,
-                messageWhenUnresolved: "Asset type must resolve to an active AquaTwin asset type.");
+                defaultToActiveAssetType: true,
+                assetTypeFailureReason: "Asset type must resolve to an active AquaTwin asset type.");
 
         return new AssetReferenceSourceContext(
             readiness.Ready,

@@ -213,7 +213,7 @@ namespace CyneTra.AssetModule.Service
         public IReadOnlyList<FieldDisplayInfo> GetInspectionFields(string datasetId)
         {
             var service = AssetService.GetInstance();
-            var registryFields = service?.AssetRegInfo?.PipeInspFldInfos ?? Inspection.GetDefaultFieldInfos();
+            var registryFields = service?.AssetRegInfo?.PipeInspFldInfos ?? CyneTra.Core.Survey.Inspection.GetDefaultFieldInfos();
             var layoutFields = GetInspectionLayoutFields(service, datasetId, registryFields);
 
             // An empty layout result covers both a missing layout file and an unreadable one, so
@@ -237,13 +237,13 @@ namespace CyneTra.AssetModule.Service
             return info?.Inspections?
                 .Where(item => item.PipeID == assetId)
                 .Take(Math.Max(0, maxRows))
-                .ToList() ?? new List<Inspection>();
+                .ToList() ?? new List<CyneTra.Core.Survey.Inspection>();
         }
 
         public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspections(string datasetId, int maxRows)
         {
             var info = GetPipeInspectionInfo(datasetId);
-            return info?.Inspections?.Take(Math.Max(0, maxRows)).ToList() ?? new List<Inspection>();
+            return info?.Inspections?.Take(Math.Max(0, maxRows)).ToList() ?? new List<CyneTra.Core.Survey.Inspection>();
         }
 
         public IReadOnlyList<ManholeInspection> GetManholeInspections(string datasetId, int maxRows)
@@ -523,7 +523,7 @@ namespace CyneTra.AssetModule.Service
             {
                 // When several fields share a name, ignoring case, the first one is kept, so
                 // duplicate field names do not make ToDictionary throw.
-                var defaultByName = Inspection.GetDefaultFieldInfos()
+                var defaultByName = CyneTra.Core.Survey.Inspection.GetDefaultFieldInfos()
                     .Where(field => !string.IsNullOrWhiteSpace(field.Name))
                     .GroupBy(field => field.Name, StringComparer.OrdinalIgnoreCase)
                     .ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);

@@ -2,6 +2,7 @@ using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
 using OSGeo.OGR;
+using CyneTra.AssetModule.Infrastructure;
 
 namespace CyneTra.AssetModule.Service;
 
@@ -22,7 +23,7 @@ internal static class FileGdbDataSourceHelper
     {
         // A missing service instance or a blank folder yields an empty path, which callers treat
         // as "project not initialized".
-        var projectFolder = CyneTra.Application.ProjectService.GetInstance()?.GetProjectFolder(updateFromMap: false);
+        var projectFolder = CyneTra.Application.ProjectService.GetInstance()?.GetProjectFolder(false);
         return string.IsNullOrWhiteSpace(projectFolder)
             ? string.Empty
             : Path.Combine(projectFolder, "Model.gdb");
@@ -237,7 +238,7 @@ internal static class FileGdbDataSourceHelper
 
         // An exact FindLayers match is tried first. Only then is the flattened layer list searched
         // by name, ignoring case.
-        return map.FindLayers(layerName, includeSublayers: true)
+        return map.FindLayers(layerName, recursive: true)
                    .OfType<FeatureLayer>()
                    .FirstOrDefault()
                ?? map.GetLayersAsFlattenedList()
@@ -290,7 +291,7 @@ internal static class FileGdbDataSourceHelper
             AddDistinctDirectory(roots, Directory.GetParent(gdbParent ?? string.Empty)?.FullName);
         }
 
-        AddDistinctDirectory(roots, CyneTra.Application.ProjectService.GetInstance()?.GetProjectFolder(updateFromMap: false));
+        AddDistinctDirectory(roots, CyneTra.Application.ProjectService.GetInstance()?.GetProjectFolder(false));
 
         foreach (var root in roots)
         {

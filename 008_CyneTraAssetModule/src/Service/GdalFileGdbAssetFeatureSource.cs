@@ -67,8 +67,8 @@ public sealed class GdalFileGdbAssetFeatureSource : IAssetFeatureSource
                 var fieldDefinition = definition.GetFieldDefn(i);
                 fields.Add(new AssetFeatureField(
                     Name: fieldDefinition.GetName(),
-                    Alias: null,
-                    IsSystemManaged: false));
+                    AliasName: null,
+                    IsGeometry: false));
             }
 
             // A layer with zero fields is reported as not ready rather than as an empty schema.

@@ -117,7 +117,7 @@ namespace CyneTra.AssetModule.Service
 
         public IReadOnlyList<FieldDisplayInfo> GetInspectionFields(string datasetId)
         {
-            return Inspection.GetDefaultFieldInfos();
+            return CyneTra.Core.Survey.Inspection.GetDefaultFieldInfos();
         }
 
         public CyneTra.Core.Survey.Inspection GetInspectionByAssetId(string assetId, string datasetId)
@@ -133,7 +133,7 @@ namespace CyneTra.AssetModule.Service
             return info?.Inspections?
                 .Where(item => string.Equals(item.PipeID, assetId, StringComparison.OrdinalIgnoreCase))
                 .Take(Math.Max(0, maxRows))
-                .ToList() ?? new List<Inspection>();
+                .ToList() ?? new List<CyneTra.Core.Survey.Inspection>();
         }
 
         public IReadOnlyList<CyneTra.Core.Survey.Inspection> GetInspections(string datasetId, int maxRows)
@@ -141,7 +141,7 @@ namespace CyneTra.AssetModule.Service
             var info = GetInspectionInfo(datasetId);
             return info?.Inspections?
                 .Take(Math.Max(0, maxRows))
-                .ToList() ?? new List<Inspection>();
+                .ToList() ?? new List<CyneTra.Core.Survey.Inspection>();
         }
 
         public IReadOnlyList<ManholeInspection> GetManholeInspections(string datasetId, int maxRows)
@@ -299,7 +299,7 @@ namespace CyneTra.AssetModule.Service
                 parsed.Name = Path.GetFileNameWithoutExtension(file);
                 // A file without an inspections list still yields a usable, empty dataset, and the
                 // count in the log line cannot fail.
-                parsed.Inspections ??= new List<Inspection>();
+                parsed.Inspections ??= new List<CyneTra.Core.Survey.Inspection>();
                 _inspectionInfo = parsed;
                 LogSource("inspection dataset loaded datasetId=" + parsed.Name +
                           " inspections=" + parsed.Inspections.Count +

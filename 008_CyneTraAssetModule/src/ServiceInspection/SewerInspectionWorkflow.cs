@@ -348,7 +348,7 @@ namespace CyneTra.AssetModule.ServiceInspection
             if (string.IsNullOrWhiteSpace(inspectionName))
                 return string.Empty;
 
-            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, autoCreate: true);
+            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, bAutoCreate: true);
             if (string.IsNullOrWhiteSpace(root))
                 return string.Empty;
 
@@ -363,7 +363,7 @@ namespace CyneTra.AssetModule.ServiceInspection
             if (string.IsNullOrWhiteSpace(inspectionName))
                 return string.Empty;
 
-            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, autoCreate: true);
+            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, bAutoCreate: true);
             if (string.IsNullOrWhiteSpace(root))
                 return string.Empty;
 
@@ -378,7 +378,7 @@ namespace CyneTra.AssetModule.ServiceInspection
             if (string.IsNullOrWhiteSpace(inspectionName))
                 return string.Empty;
 
-            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, autoCreate: true);
+            string root = AssetService.GetInstance().GetAssetDataPath(assetTypeId, bAutoCreate: true);
             if (string.IsNullOrWhiteSpace(root))
                 return string.Empty;
 

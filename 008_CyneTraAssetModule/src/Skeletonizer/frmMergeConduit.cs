@@ -486,7 +486,7 @@ using Junction = CyneTra.Core.SWMM.Junction;
                 ServiceModule.ShowMsg($"Could not find the pipe asset ID field.", MessageCategory.Alarm);
                 return 0;
             }
-            int nJntAssetType = m_pAssetRegInfo.IsWater() ? (int)WaterAssetType.Junction : (int)ELDAssetType.Junction;
+            int nJntAssetType = m_pAssetRegInfo.IsWater() ? (int)WaterAssetType.Junction : (int)SewerAssetType.Junction;
             FeatureLayer pJunctionAssetLayer = AssetModule.GetAssetLayer(nJntAssetType);
             if (pJunctionAssetLayer == null)
             {
@@ -602,9 +602,9 @@ using Junction = CyneTra.Core.SWMM.Junction;
                 else
                 {
                     List<string> pAssetList = pMergedLinks.ToList();
-                    AssetModule.AddAssetListSelection((int)ELDAssetType.Conduit,pAssetList, SelectionCombinationMethod.New);
+                    AssetModule.AddAssetListSelection((int)SewerAssetType.Conduit,pAssetList, SelectionCombinationMethod.New);
                     List<string> pNodeList = pMergedNodes.ToList();
-                    AssetModule.AddAssetListSelection((int)ELDAssetType.Junction, pNodeList, SelectionCombinationMethod.New);
+                    AssetModule.AddAssetListSelection((int)SewerAssetType.Junction, pNodeList, SelectionCombinationMethod.New);
                 }
             }
             return nPipeCount;

@@ -220,7 +220,7 @@ namespace CyneTra.AssetModule.Skeletonizer
                     int nUpstreamCount = pNode.Connections.Count;
                     if (nUpstreamCount < 2)
                         break;
-                    if (pNode.Connections.Any(p => p.AssetType != (int)AssetType.Conduit))
+                    if (pNode.Connections.Any(p => p.AssetType != (int)SewerAssetType.Conduit))
                         break;
                     // More than one outgoing conduit means flow splits here, so the walk stops.
                     if (pNode.Connections.Count(p => p.Direction == 1) > 1)
@@ -400,7 +400,7 @@ namespace CyneTra.AssetModule.Skeletonizer
 
             // Water models keep their junctions under the Junction asset type, while other models
             // use Node.
-            int nJntAssetType = m_pAssetRegInfo.IsWater() ? (int)AssetType.Junction : (int)AssetType.Node;
+            int nJntAssetType = m_pAssetRegInfo.IsWater() ? (int)WaterAssetType.Junction : (int)SewerAssetType.Junction;
             FeatureLayer pJunctionAssetLayer = AssetModule.GetAssetLayer(nJntAssetType);
             if (pJunctionAssetLayer == null)
             {
@@ -494,7 +494,7 @@ namespace CyneTra.AssetModule.Skeletonizer
                 else
                 {
                     List<string> pAssetList = pReducedLinks.ToList();
-                    AssetModule.AddAssetListSelection((int)AssetType.Conduit, pAssetList);
+                    AssetModule.AddAssetListSelection((int)SewerAssetType.Conduit, pAssetList);
                 }
             }
 
@@ -542,7 +542,7 @@ namespace CyneTra.AssetModule.Skeletonizer
                 // result.
                 while (!pResult.Wait(100))
                 {
-                    Application.DoEvents();
+                    System.Windows.Forms.Application.DoEvents();
                 }
 
                 int nComputed = await pResult;

@@ -1,3 +1,4 @@
+using CyneTra.Core.Info;
 using System.Collections.Generic;
 
 namespace CyneTra.AssetModule.Surge
@@ -40,7 +41,7 @@ namespace CyneTra.AssetModule.Surge
                 {
                     // Node-type assets (junctions, tanks) report demand under the "Flow" key, so
                     // the lookup name is swapped before indexing.
-                    if (paramName == "Demand" && (AssetType == (int)WntrLib.Asset.Type.Junction || AssetType == (int)WntrLib.Asset.Type.Tank))
+                    if (paramName == "Demand" && (AssetType == (int)AssetIDType.JUNCTION || AssetType == (int)AssetIDType.TANK))
                     {
                         paramName = "Flow";
                     }

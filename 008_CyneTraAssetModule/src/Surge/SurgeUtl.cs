@@ -17,11 +17,11 @@ namespace CyneTra.AssetModule.Surge
 
         /// <summary>
         /// Returns null when asset registration info is absent, when the results file is missing,
-        /// or when reading fails; only the last two tell the user.
+        /// or when reading fails; only the last two tell the user, and only when bShowErrMsg is set.
         /// </summary>
         public static List<Dictionary<string, float>> ReadSurgeOutputTSData(string sScenario,
             int nAssetType, string sAssetID, float rDiameter, float rElevation, ref double rTimeStep, ref double rStartTime,
-            FlowUnit nFlowUnit, PressureUnit nPressUnit, int nFlowPrecision = 2, int nOutputPrecision = 2)
+            FlowUnit nFlowUnit, PressureUnit nPressUnit, int nFlowPrecision = 2, int nOutputPrecision = 2, bool bShowErrMsg = true)
         {
             var assetRegInfo = AssetService.GetInstance().AssetRegInfo;
             if (assetRegInfo == null) return null;
@@ -33,7 +33,7 @@ namespace CyneTra.AssetModule.Surge
             sOutputPath = sOutputPath.Replace(".out", ".surgeout");
             if (!System.IO.File.Exists(sOutputPath))
             {
-                ServiceModule.ShowMsg("Could not find the output file.", MessageCategory.Error);
+                if (bShowErrMsg) ServiceModule.ShowMsg("Could not find the output file.", MessageCategory.Error);
                 return null;
             }
 
@@ -45,7 +45,7 @@ namespace CyneTra.AssetModule.Surge
                 ref trTSResult, ref sErrMessage, ref rTimeStep, ref rStartTime, nFlowUnit, nPressUnit,
                 nFlowPrecision, nOutputPrecision, assetRegInfo.WaterUnitInfos))
             {
-                ServiceModule.ShowMsg(sErrMessage, MessageCategory.Error);
+                if (bShowErrMsg) ServiceModule.ShowMsg(sErrMessage, MessageCategory.Error);
                 return null;
             }
 
@@ -58,7 +58,7 @@ namespace CyneTra.AssetModule.Surge
         /// </summary>
         public static List<Dictionary<string, float>> ReadSurgeTankOutputTSData(string sScenario,
             string sAssetID, ref double rTimeStep, ref double rStartTime,
-            FlowUnit nFlowUnit, int nFlowPrecision = 2, int nOutputPrecision = 2)
+            FlowUnit nFlowUnit, int nFlowPrecision = 2, int nOutputPrecision = 2, bool bShowErrMsg = true)
         {
             var assetRegInfo = AssetService.GetInstance().AssetRegInfo;
             if (assetRegInfo == null) return null;
@@ -68,7 +68,7 @@ namespace CyneTra.AssetModule.Surge
             sOutputPath = sOutputPath.Replace(".out", ".surgeout");
             if (!System.IO.File.Exists(sOutputPath))
             {
-                ServiceModule.ShowMsg("Could not find the output file.", MessageCategory.Error);
+                if (bShowErrMsg) ServiceModule.ShowMsg("Could not find the output file.", MessageCategory.Error);
                 return null;
             }
 
@@ -78,7 +78,7 @@ namespace CyneTra.AssetModule.Surge
                 ref trTSResult, ref sErrMessage, ref rTimeStep, ref rStartTime, nFlowUnit, 
                 nFlowPrecision, nOutputPrecision, assetRegInfo.WaterUnitInfos))
             {
-                ServiceModule.ShowMsg(sErrMessage, MessageCategory.Error);
+                if (bShowErrMsg) ServiceModule.ShowMsg(sErrMessage, MessageCategory.Error);
                 return null;
             }
 
@@ -103,6 +103,41 @@ namespace CyneTra.AssetModule.Surge
 
             return ModelService.GetInstance().ReadSurgeOutputTimeInfo(sOutputPath, ref nStartTime, ref rStepTime, 
                 ref nTotalStep, ref sErrMessage);
+        }
+
+        /// <summary>
+        /// The named pump file from the project's pump-file folder, else the built-in pump file
+        /// of that ID; null when neither exists.
+        /// </summary>
+        public static SurgePumpFile GetPumpFile(string sName)
+        {
+            if (string.IsNullOrEmpty(sName)) return null;
+            var pFile = SurgePumpFile.ReadData(AssetService.GetInstance().GetSurgePumpFileDataPath(false), sName);
+            return pFile ?? SurgePumpFile.GetSeeds().Find(p => string.Equals(p.ID, sName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Writes each built-in pump file that the project's pump-file folder lacks, so the surge
+        /// engine finds every pump file the operation changes can name. False when the folder
+        /// cannot be made or a file cannot be written.
+        /// </summary>
+        public static bool CreatePumpFiles()
+        {
+            try
+            {
+                string sPath = AssetService.GetInstance().GetSurgePumpFileDataPath(true);
+                if (string.IsNullOrEmpty(sPath)) return false;
+                foreach (SurgePumpFile pFile in SurgePumpFile.GetSeeds())
+                {
+                    if (!System.IO.File.Exists(System.IO.Path.Combine(sPath, pFile.ID + ".txt"))) pFile.SaveData(sPath);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg("Could not create the pump files. " + ex.Message, MessageCategory.Error);
+                return false;
+            }
         }
 
         /// <summary>

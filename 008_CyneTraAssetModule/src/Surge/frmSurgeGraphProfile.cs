@@ -231,7 +231,7 @@ namespace CyneTra.AssetModule.Surge
             return new GraphInfo
             {
                 GraphType = GraphType.SURGE_PROFILE,
-                AssetType = AssetIDType.JUNCTION,
+                AssetType = (int)AssetIDType.JUNCTION,
                 AssetId = string.Empty,
                 AssetList = lstAssets.Items.Cast<object>()
                     .Select(item => Convert.ToString(item))
@@ -2146,7 +2146,7 @@ namespace CyneTra.AssetModule.Surge
 
             var pGraphInfo = new GraphInfo();
             pGraphInfo.GraphType = GraphType.SURGE_PROFILE;
-            pGraphInfo.AssetType = AssetIDType.JUNCTION;
+            pGraphInfo.AssetType = (int)AssetIDType.JUNCTION;
             pGraphInfo.AssetId = "";
             pGraphInfo.AssetList = pAssetList;
             pGraphInfo.Parameter = cmbParameter.Text; // store text instead of value

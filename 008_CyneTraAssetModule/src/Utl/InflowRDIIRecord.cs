@@ -17,7 +17,7 @@ namespace CyneTra.AssetModule.Utl
 
         public InflowRDIIRecord()
         {
-            var y = new InflowRDIIRecord("", new RDII());
+            var y = new InflowRDIIRecord("", new CyneTra.Editor.SWMM.RDII());
         }
         /// <summary>
         /// Copies Descript, UHgroup and SewerArea from pRec into this record. pRec must not be

@@ -155,13 +155,13 @@ namespace CyneTra.AssetModule.Utl
             Dictionary<string, Pipe> pPipeDict = new Dictionary<string, Pipe>();
 
             // Mapping Info
-            LayerMappingInfo pJunctionMappingInfo = pRegInfo.LayerMappingInfo(RegNdx.Junction);
+            LayerMappingInfo pJunctionMappingInfo = pRegInfo.LayerMappingInfo((int)WaterAssetType.Junction);
 
             // PipeSize Field
             string sPipeSizeFld = pRegInfo.GetPipeSizeIDField();
 
             // Search for Elements
-            for (int ni = (int)RegNdx.Pump; ni <= (int)RegNdx.Pipe; ni++)
+            for (int ni = (int)WaterAssetType.Pump; ni <= (int)WaterAssetType.Pipe; ni++)
             {
                 CheckCancellation(cancellationToken, checkCancellation);
 
@@ -184,7 +184,7 @@ namespace CyneTra.AssetModule.Utl
 
                 // PipeSize Field
                 int nDiameterFld = -1;
-                if (!string.IsNullOrEmpty(sPipeSizeFld) && ni == (int)RegNdx.Pipe)
+                if (!string.IsNullOrEmpty(sPipeSizeFld) && ni == (int)WaterAssetType.Pipe)
                 {
                     nDiameterFld = await LayerWrapper.FindFieldAsync(pLayer, sPipeSizeFld);
                 }
@@ -221,13 +221,13 @@ namespace CyneTra.AssetModule.Utl
                                     // first feature per ID within each element type wins.
                                     switch (ni)
                                     {
-                                        case (int)RegNdx.Pump:
+                                        case (int)WaterAssetType.Pump:
                                             if (pPumpDict.ContainsKey(sFID)) continue;
                                             break;
-                                        case (int)RegNdx.Valve:
+                                        case (int)WaterAssetType.Valve:
                                             if (pValveDict.ContainsKey(sFID)) continue;
                                             break;
-                                        default: // RegNdx.Pipe
+                                        default: // (int)WaterAssetType.Pipe
                                             if (pPipeDict.ContainsKey(sFID)) continue;
                                             // Diameter is read only on the pipe layer and only
                                             // when the pipe size field exists. Otherwise it stays
@@ -255,7 +255,7 @@ namespace CyneTra.AssetModule.Utl
                                     {
                                         // Create a junction
                                         string sNewID = GetNextJunctionID(pNodeDict, pJunctionMappingInfo, cancellationToken, checkCancellation);
-                                        pStart = new AssetNode(sNewID, (int)RegNdx.Junction, pPoints[0].X, pPoints[0].Y);
+                                        pStart = new AssetNode(sNewID, (int)WaterAssetType.Junction, pPoints[0].X, pPoints[0].Y);
 
                                         // Create a node and add it to the list
                                         rtree.Insert(new SpatialPoint(pStart)); // save it
@@ -270,7 +270,7 @@ namespace CyneTra.AssetModule.Utl
                                     // point with no line touching it is left out of the model. Any
                                     // type other than tank or reservoir, including new junctions,
                                     // is stored as a junction.
-                                    if (pStart.AssetType == (int)RegNdx.Tank)
+                                    if (pStart.AssetType == (int)WaterAssetType.Tank)
                                     {
                                         if (!pTankDict.ContainsKey(sStart)) pTankDict[sStart] = new Tank()
                                         {
@@ -279,7 +279,7 @@ namespace CyneTra.AssetModule.Utl
                                             Y = (double)pStart.Point.Y
                                         };
                                     }
-                                    else if (pStart.AssetType == (int)RegNdx.Reservoir)
+                                    else if (pStart.AssetType == (int)WaterAssetType.Reservoir)
                                     {
                                         if (!pResDict.ContainsKey(sStart)) pResDict[sStart] = new Reservoir()
                                         {
@@ -306,7 +306,7 @@ namespace CyneTra.AssetModule.Utl
                                     {
                                         // Create a junction
                                         string sNewID = GetNextJunctionID(pNodeDict, pJunctionMappingInfo, cancellationToken, checkCancellation);
-                                        pEnd = new AssetNode(sNewID, (int)RegNdx.Junction, pPoints[pPoints.Count - 1].X, pPoints[pPoints.Count - 1].Y);
+                                        pEnd = new AssetNode(sNewID, (int)WaterAssetType.Junction, pPoints[pPoints.Count - 1].X, pPoints[pPoints.Count - 1].Y);
 
                                         // Create a node and add it to the list
                                         rtree.Insert(new SpatialPoint(pEnd)); // Save it
@@ -315,7 +315,7 @@ namespace CyneTra.AssetModule.Utl
 
                                     // Save it to the proper dictionary
                                     string sEnd = pEnd.AssetId;
-                                    if (pEnd.AssetType == (int)RegNdx.Tank)
+                                    if (pEnd.AssetType == (int)WaterAssetType.Tank)
                                     {
                                         if (!pTankDict.ContainsKey(sEnd)) pTankDict[sEnd] = new Tank()
                                         {
@@ -324,7 +324,7 @@ namespace CyneTra.AssetModule.Utl
                                             Y = (double)pEnd.Point.Y
                                         };
                                     }
-                                    else if (pEnd.AssetType == (int)RegNdx.Reservoir)
+                                    else if (pEnd.AssetType == (int)WaterAssetType.Reservoir)
                                     {
                                         if (!pResDict.ContainsKey(sEnd)) pResDict[sEnd] = new Reservoir()
                                         {
@@ -347,7 +347,7 @@ namespace CyneTra.AssetModule.Utl
 
                                     switch (ni)
                                     {
-                                        case (int)RegNdx.Pump:
+                                        case (int)WaterAssetType.Pump:
                                             Pump pPump = new Pump()
                                             {
                                                 AssetId = sFID,
@@ -357,7 +357,7 @@ namespace CyneTra.AssetModule.Utl
                                             };
                                             pPumpDict[sFID] = pPump;
                                             break;
-                                        case (int)RegNdx.Valve:
+                                        case (int)WaterAssetType.Valve:
                                             Valve pValve = new Valve()
                                             {
                                                 AssetId = sFID,
@@ -367,7 +367,7 @@ namespace CyneTra.AssetModule.Utl
                                             };
                                             pValveDict[sFID] = pValve;
                                             break;
-                                        default: // RegNdx.Pipe
+                                        default: // (int)WaterAssetType.Pipe
                                             // Physical Values
                                             float rLength = (float)(ArcGIS.Core.Geometry.GeometryEngine.Instance.Length(shape) * rLengScale);
                                             // The fallback applies before rounding, so a positive

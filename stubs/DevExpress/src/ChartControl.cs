@@ -283,7 +283,7 @@ namespace DevExpress.XtraCharts
                     var pointColor = point.Color.IsEmpty ? color : point.Color;
                     if (CustomDrawSeriesPoint != null)
                     {
-                        DrawOptions options = s.View is BarSeriesView ? new BarDrawOptions() : s.View is LineSeriesView ? new LineDrawOptions() : s.View is PointSeriesView ? new PointDrawOptions() : new DrawOptions();
+                        DrawOptions options = s.View is BarSeriesView ? new BarDrawOptions() : s.View is LineSeriesView ? new LineDrawOptions() : s.View is PointSeriesView ? new PointDrawOptions() : s.View is PieSeriesView ? new PieDrawOptions() : new DrawOptions();
                         options.Color = pointColor;
                         var args = new CustomDrawSeriesPointEventArgs(s, point, options, options.Clone());
                         CustomDrawSeriesPoint(this, args);
@@ -338,7 +338,7 @@ namespace DevExpress.XtraCharts
                     foreach (var pair in list)
                     {
                         var point = (SeriesPoint)pair.Tag;
-                        var pointLabel = new TextObj(PatternText(s.Label.TextPattern ?? "{V}", point.Argument, pair.Y, s.Name), pair.X, pair.Y, CoordType.AxisXYScale, AlignH.Center, AlignV.Bottom);
+                        var pointLabel = new TextObj(RowPatternText(PatternText(s.Label.TextPattern ?? "{V}", point.Argument, pair.Y, s.Name), point.Tag), pair.X, pair.Y, CoordType.AxisXYScale, AlignH.Center, AlignV.Bottom);
                         pointLabel.FontSpec.Border.IsVisible = false;
                         pointLabel.FontSpec.Fill.IsVisible = false;
                         pointLabel.FontSpec.Size = 8;
@@ -464,6 +464,10 @@ namespace DevExpress.XtraCharts
                 object item = m.Groups[1].Value == "A" ? argument : m.Groups[1].Value == "V" ? value : seriesName;
                 return m.Groups[2].Success ? string.Format("{0:" + m.Groups[2].Value + "}", item) : item is double d ? d.ToString("G6") : Convert.ToString(item);
             });
+
+        /// <summary>Fills the {Member} placeholders of a bound point's label with its data row's values.</summary>
+        private static string RowPatternText(string text, object row) => row == null ? text
+            : System.Text.RegularExpressions.Regex.Replace(text, @"\{([A-Za-z_]\w+)\}", m => Convert.ToString(DevExpress.XtraCharts.Series.Field(row, m.Groups[1].Value)) ?? m.Value);
 
         private static SymbolType SymbolFor(PointSeriesView view)
         {

@@ -218,6 +218,12 @@ namespace DevExpress.XtraEditors
     public delegate void FilterChangedEventHandler(object sender, FilterChangedEventArgs e);
 
     /// <summary>A filter editor: the criteria are shown as text, and the user's text is read back as criteria.</summary>
+    /// <summary>Layout figures of a FilterControl: the height of one condition row.</summary>
+    public class FilterControlViewInfo
+    {
+        public int NodeHeight { get; set; }
+    }
+
     public class FilterControl : UserControl
     {
         private readonly TextBox _text = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
@@ -239,7 +245,7 @@ namespace DevExpress.XtraEditors
         public bool ShowOperandTypeIcon { get; set; }
         public bool ShowGroupCommandsIcon { get; set; }
         public BaseEdit ActiveEditor => null;
-        public object FilterViewInfo => null;
+        public FilterControlViewInfo FilterViewInfo => new FilterControlViewInfo { NodeHeight = _text.Font.Height + 8 };
         public Node RootNode => NodeBuilder.Build(_criteria, null);
 
         public event PopupMenuShowingEventHandler PopupMenuShowing;

@@ -12,6 +12,8 @@ namespace DevExpress.XtraEditors.Controls
 {
     public enum TextEditStyles { Standard, DisableTextEditor, HideTextEditor }
 
+    public enum PictureSizeMode { Clip, Stretch, Zoom, StretchHorizontal, StretchVertical, Squeeze }
+
     public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
 
     public enum ButtonPredefines { Glyph, Close, Right, Left, Up, Down, Ellipsis, Combo, Plus, Minus, Delete, OK, Search, Clear, Redo, Undo }
@@ -308,6 +310,12 @@ namespace DevExpress.XtraEditors.Repository
         internal void RaiseQueryPopUp(object editor, CancelEventArgs e) => QueryPopUp?.Invoke(editor, e);
     }
 
+    public class RepositoryItemPopupContainerEdit : RepositoryItemPopupBase
+    {
+        public PopupContainerControl PopupControl { get; set; }
+        public bool ShowPopupCloseButton { get; set; }
+    }
+
     public class RepositoryItemComboBox : RepositoryItemPopupBase
     {
         public RepositoryItemComboBox() { Items.Changed += (s, e) => Changed(); }
@@ -328,7 +336,8 @@ namespace DevExpress.XtraEditors.Repository
         public object DataSource { get; set; }
         public string DisplayMember { get; set; } = "";
         public string ValueMember { get; set; } = "";
-        public Type EditValueType { get; set; }
+        /// <summary>CSV makes the edit value a separated string of the checked values; List makes it a List&lt;object&gt; of them.</summary>
+        public EditValueTypeCollection EditValueType { get; set; } = EditValueTypeCollection.CSV;
 
         internal string GetCheckedDisplayText()
             => string.Join(SeparatorChar + " ", Items.Where(i => i.CheckState == CheckState.Checked).Select(i => i.ToString()));
@@ -449,7 +458,7 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemPictureEdit : RepositoryItem
     {
-        public PictureBoxSizeMode SizeMode { get; set; }
+        public PictureSizeMode SizeMode { get; set; }
     }
 
     public class RepositoryItemTrackBar : RepositoryItem

@@ -569,7 +569,7 @@ namespace DevExpress.XtraCharts
 
     public class ValueDataMemberCollection : List<string>
     {
-        public void AddRange(string[] members) => base.AddRange(members);
+        public void AddRange(params string[] members) => base.AddRange(members);
     }
 
     public class SeriesBase
@@ -579,7 +579,7 @@ namespace DevExpress.XtraCharts
         public object DataSource { get; set; }
         public string ArgumentDataMember { get; set; } = "";
         public ValueDataMemberCollection ValueDataMembers { get; } = new ValueDataMemberCollection();
-        public string[] ValueDataMembersSerializable { get => ValueDataMembers.ToArray(); set { ValueDataMembers.Clear(); if (value != null) ValueDataMembers.AddRange(value); } }
+        public string ValueDataMembersSerializable { get => string.Join(";", ValueDataMembers); set { ValueDataMembers.Clear(); if (!string.IsNullOrEmpty(value)) ValueDataMembers.AddRange(value.Split(';')); } }
         public ScaleType ArgumentScaleType { get; set; } = ScaleType.Auto;
         public ScaleType ValueScaleType { get; set; } = ScaleType.Numerical;
         public DefaultBoolean LabelsVisibility { get; set; } = DefaultBoolean.Default;
@@ -666,7 +666,7 @@ namespace DevExpress.XtraCharts
             }
         }
 
-        private static object Field(object row, string member)
+        internal static object Field(object row, string member)
         {
             switch (row)
             {
@@ -724,6 +724,10 @@ namespace DevExpress.XtraCharts
     }
 
     public class BarDrawOptions : DrawOptions
+    {
+    }
+
+    public class PieDrawOptions : DrawOptions
     {
     }
 

@@ -11,6 +11,9 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraEditors
 {
+    /// <summary>The kind of edit value a CheckedComboBoxEdit keeps.</summary>
+    public enum EditValueTypeCollection { CSV, List }
+
     public class XtraForm : Form
     {
         public XtraForm() { }
@@ -433,8 +436,9 @@ namespace DevExpress.XtraEditors
 
         private void UpdateFromChecks()
         {
-            string text = string.Join(Properties.SeparatorChar + " ", Properties.Items.Where(i => i.CheckState == CheckState.Checked).Select(i => Convert.ToString(i.Value)));
-            OnInnerValueChanged(text);
+            var checkedValues = Properties.Items.Where(i => i.CheckState == CheckState.Checked).Select(i => i.Value);
+            if (Properties.EditValueType == EditValueTypeCollection.List) OnInnerValueChanged(checkedValues.ToList());
+            else OnInnerValueChanged(string.Join(Properties.SeparatorChar + " ", checkedValues.Select(Convert.ToString)));
             _box.Text = Properties.GetCheckedDisplayText();
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -481,6 +485,41 @@ namespace DevExpress.XtraEditors
             dropDown.Closed += (s, e) => RaiseClosed(true);
             dropDown.Show(this, new Point(0, Height));
         }
+    }
+
+    /// <summary>The panel a PopupContainerEdit shows as its drop-down; OwnerEdit is the editor that opened it.</summary>
+    public class PopupContainerControl : Panel
+    {
+        public PopupContainerEdit OwnerEdit { get; internal set; }
+    }
+
+    /// <summary>A text editor whose drop-down shows the PopupControl of its settings.</summary>
+    public class PopupContainerEdit : TextEdit
+    {
+        private ToolStripDropDown _dropDown;
+
+        public PopupContainerEdit() : this(new RepositoryItemPopupContainerEdit()) { }
+        public PopupContainerEdit(RepositoryItemPopupContainerEdit properties) : base(properties) { TextBox.Click += (s, e) => ShowPopup(); }
+
+        public new RepositoryItemPopupContainerEdit Properties => (RepositoryItemPopupContainerEdit)PropertiesCore;
+        public bool IsPopupOpen => _dropDown != null && _dropDown.Visible;
+
+        public override void ShowPopup()
+        {
+            var popup = Properties.PopupControl;
+            if (ReadOnly || popup == null) return;
+            var args = new CancelEventArgs();
+            Properties.RaiseQueryPopUp(this, args);
+            if (args.Cancel) return;
+            popup.OwnerEdit = this;
+            var host = new ToolStripControlHost(popup) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = popup.Size };
+            _dropDown = new ToolStripDropDown { Padding = Padding.Empty };
+            _dropDown.Items.Add(host);
+            _dropDown.Closed += (s, e) => { _dropDown.Items.Clear(); _dropDown = null; };
+            _dropDown.Show(this, new Point(0, Height));
+        }
+
+        public override void ClosePopup() => _dropDown?.Close();
     }
 
     /// <summary>A drop-down that lists the rows of its data source; EditValue is the ValueMember of the chosen row.</summary>

@@ -285,6 +285,16 @@ namespace DevExpress.XtraGrid.Views.Base
             RefreshData();
         }
 
+        /// <summary>Builds the columns from the item properties of the given list, without binding it.</summary>
+        public void PopulateColumns(object dataSource)
+        {
+            var bound = _properties;
+            var list = ToList(dataSource, null);
+            _properties = list == null ? null : ListBindingHelper.GetListItemProperties(list);
+            PopulateColumns();
+            if (_list != null) _properties = bound;
+        }
+
         public void PopulateColumns()
         {
             BeginUpdate();

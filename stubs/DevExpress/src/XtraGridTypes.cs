@@ -70,6 +70,12 @@ namespace DevExpress.XtraGrid
     public class GridLevelNodeCollection : System.Collections.ObjectModel.Collection<GridLevelNode>
     {
         public void AddRange(GridLevelNode[] nodes) { foreach (var n in nodes) Add(n); }
+        public GridLevelNode Add(string relationName, BaseView template)
+        {
+            var node = new GridLevelNode { RelationName = relationName, LevelTemplate = template };
+            Add(node);
+            return node;
+        }
     }
 
     public class GridLevelTree : GridLevelNode

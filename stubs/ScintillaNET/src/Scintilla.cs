@@ -85,6 +85,7 @@ namespace ScintillaNET
         /// <summary>Index of the first line shown; setting it scrolls that line into view.</summary>
         public int FirstVisibleLine
         {
+            get => GetLineFromCharIndex(GetCharIndexFromPosition(new System.Drawing.Point(1, 1)));
             set
             {
                 if (value < 0 || value >= Lines.Count) return;
@@ -98,6 +99,7 @@ namespace ScintillaNET
         /// <summary>The text box scrolls horizontally to the caret itself; the offset is not kept.</summary>
         public int XOffset
         {
+            get => 0;
             set { }
         }
 

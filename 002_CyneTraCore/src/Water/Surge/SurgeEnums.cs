@@ -74,9 +74,3 @@ public enum ValveOperationType
     Gate = 0,
     PCV = 1
 }
-
-public enum WaveSpeed
-{
-    Auto = 0,
-    User = 1
-}

@@ -24,6 +24,9 @@ namespace CyneTra.Core.Water.Surge
 
         public WaveSpeed WaveSpeedCalculator { get; set; }
 
+        /// <summary>The folder of the pump files written for the last export; empty when none were.</summary>
+        public string PumpFileLocation { get; set; } = "";
+
 
 
         /// <summary>
@@ -57,7 +60,7 @@ namespace CyneTra.Core.Water.Surge
         /// until 10, drops to 0.1 by 11, stays there until 900, rises back to 1 by 1500 and then
         /// holds at 1 to 5000.
         /// </summary>
-        public Curve GetNewOperationChangeCurve()
+        public static Curve GetNewOperationChangeCurve()
         {
             Curve curve = new Curve();
             curve.Type = WaterCurveType.Operation;
@@ -312,6 +315,26 @@ namespace CyneTra.Core.Water.Surge
         public ValveChangeType ValveChangeType { get; set; } = ValveChangeType.Stem;
         [Browsable(false)]
         public string PCVCurve { get; set; }
+        [Browsable(false)]
+        public string CVOpenCurve { get; set; }
+        [Browsable(false)]
+        public string CVCloseCurve { get; set; }
+        [Browsable(false)]
+        public bool UsePumpFile { get; set; } = false;
+        [Browsable(false)]
+        public string PumpFile { get; set; }
+        [Browsable(false)]
+        public bool Ratchet { get; set; } = false;
+        [Browsable(false)]
+        public double Efficiency { get; set; } = 80;
+        [Browsable(false)]
+        public double RatedHead { get; set; } = 250;
+        [Browsable(false)]
+        public double RatedFlow { get; set; } = 2000;
+        [Browsable(false)]
+        public double RatedSpeed { get; set; } = 1200;
+        [Browsable(false)]
+        public double Inertia { get; set; } = 87.06;
 
 
         /// <summary>
@@ -334,6 +357,16 @@ namespace CyneTra.Core.Water.Surge
                 op.CVDiameter = CVDiameter;
                 op.CVCoeff = CVCoeff;
                 op.CVTime = CVTime;
+                op.CVOpenCurve = CVOpenCurve;
+                op.CVCloseCurve = CVCloseCurve;
+                op.UsePumpFile = UsePumpFile;
+                op.PumpFile = PumpFile;
+                op.Ratchet = Ratchet;
+                op.Efficiency = Efficiency;
+                op.RatedHead = RatedHead;
+                op.RatedFlow = RatedFlow;
+                op.RatedSpeed = RatedSpeed;
+                op.Inertia = Inertia;
                 return op;
             }
             else if (nType == SurgeOperationChangeType.Valve)

@@ -55,14 +55,14 @@ public class BaseStringConverter : StringConverter
     }
 }
 
-/// <summary>Ground elevation layer names: the host fills Layers.</summary>
+/// <summary>Ground elevation layer names: the host fills DEMLayerList.</summary>
 public class DEMStringConverter : BaseStringConverter
 {
-    public static List<string> Layers { get; set; } = new List<string>();
+    public static List<string> DEMLayerList { get; set; } = new List<string>();
 
     protected override List<string> GetValues(ITypeDescriptorContext context)
     {
-        return Layers;
+        return DEMLayerList;
     }
 }
 

@@ -71,7 +71,7 @@ public static class EditorComboData
     }
 
     /// <summary>The IDs of a kind without blanks, after a blank entry (bBlank) and sFirst when given.</summary>
-    public static string[] GetComboValueArray(ComboDataType nType, bool bBlank, string sFirst)
+    public static string[] GetComboValueArray(ComboDataType nType, bool bBlank, string sFirst = "")
     {
         List<string> pList = new List<string>();
         if (bBlank) pList.Add("");

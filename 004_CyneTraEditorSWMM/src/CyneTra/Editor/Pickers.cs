@@ -20,10 +20,17 @@ public abstract class NodePickerBase : UITypeEditor
 
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
     {
-        EditorCmdInfo info = new EditorCmdInfo { EditorCmdType = CmdType, DataObject = value as string };
-        if (EditorCallback.GetInstance().InvokeEditorCmd(info)) return info.DataObject as string;
+        MapAssetPicker pPicker = new MapAssetPicker { AssetID = value as string };
+        EditorCmdInfo info = new EditorCmdInfo { EditorCmdType = CmdType, DataObject = pPicker };
+        if (EditorCallback.GetInstance().InvokeEditorCmd(info)) return pPicker.AssetID;
         return value;
     }
+}
+
+/// <summary>The asset ID a map pick edits: handed to the host, which sets the picked ID.</summary>
+public class MapAssetPicker
+{
+    public string AssetID { get; set; }
 }
 
 public class UpstreamPicker : NodePickerBase

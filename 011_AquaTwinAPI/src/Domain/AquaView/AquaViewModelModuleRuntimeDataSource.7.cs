@@ -6,28 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using AquaTwinAPI.Clients.AquaView;
-using CyneTra.AssetModule.Editors.Layer;
 using CyneTra.AssetModule.Service;
 using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.Application;
-using CyneTra.Application.Environment;
 using CyneTra.Core;
 using CyneTra.Core.Info;
-using CyneTra.ModelModule.Example;
-using CyneTra.ModelModule.HydraulicProfile.LookbackData;
-using CyneTra.ModelModule.HydraulicProfile.LookbackData.Subsurface;
-using CyneTra.ModelModule.Networks;
-using CyneTra.ModelModule.WaterQualityProfile;
-using CyneTra.ModelModule.WaterQualityProfile.Interface;
-using CyneTra.ModelModule.WaterRunSettings;
-using CyneTra.ModelModule.WaterRunSettings.MVC.View.Program;
-using CyneTra.ModelModule.WaterSensor;
-using CyneTra.ModelModule.WaterService.Configuration;
-using CyneTra.ModelModule.WaterService.RValveIntervention;
-using CyneTra.ModelModule.WaterService.Water;
-using CyneTra.ModelModule.WaterService.WaterCondition;
-using CyneTra.ModelModule.WaterService.WaterCondition.Utilitys;
-using CyneTra.ModelModule.WaterService.WaterCondition.View;
 
 namespace AquaTwinAPI.Domain.AquaView;
 

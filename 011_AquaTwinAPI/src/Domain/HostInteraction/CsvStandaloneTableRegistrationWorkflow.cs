@@ -2,9 +2,6 @@ using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.Clients.AquaView;
 using CyneTra.AquaView.Contracts.HostViewer;
-using CyneTra.AssetModule.Domain.Standalone.Csv;
-using CyneTra.AssetModule.Domain.Standalone.Editors;
-using CsvTableSchema = CyneTra.AssetModule.Domain.Standalone.Csv.CsvTableSchema;
 
 namespace AquaTwinAPI.Domain.HostInteraction;
 

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Capabilities;
-using CyneTra.ModelModule.ViewModels.Workspace;
 using WindowView = System.Windows.Window;
 using PresentationApplication = System.Windows.Application;
 

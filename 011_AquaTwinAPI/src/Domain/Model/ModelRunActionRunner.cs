@@ -2,9 +2,6 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
-using CyneTra.Application.Domain;
-using CyneTra.Application.Domain.Services.RemoteModel;
-using FinalRemoteRecipe = CyneTra.ModelModule.Domain.Remote.RemoteRecipe;
 
 namespace AquaTwinAPI.Domain.Model;
 

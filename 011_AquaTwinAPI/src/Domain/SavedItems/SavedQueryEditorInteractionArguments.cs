@@ -4,7 +4,6 @@ using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Arguments;
 using AquaTwinAPI.ApiSurface.HostInteraction;
 using AquaTwinAPI.Domain.Water;
-using CyneTra.AssetModule.Modules.SavedItems;
 
 namespace AquaTwinAPI.Domain.SavedItems;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.Domain.HostInteraction;
-using CyneTra.AssetModule.Modules.SavedItems;
 
 namespace AquaTwinAPI.Domain.SavedItems;
 

@@ -1,6 +1,4 @@
 using System.Text.Json;
-using CyneTra.ModelModule.Domain.Recipe;
-using CyneTra.ModelModule.Domain.Scenario;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 

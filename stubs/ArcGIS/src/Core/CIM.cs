@@ -125,7 +125,7 @@ public enum ClassificationMethod { Manual, EqualInterval, DefinedInterval, Quant
 public enum ClassBreakType { GraduatedColor, GraduatedSymbol, UnclassedColor }
 public enum ExpressionReturnType { Default, Numeric, String }
 public enum VisualVariableInfoType { None, Random, Expression }
-public enum RotationType { Geographic, Arithmetic }
+public enum SymbolRotationType { Geographic, Arithmetic }
 
 // Colors
 public abstract class CIMColor : CIMObject
@@ -363,7 +363,7 @@ public class CIMRotationVisualVariable : CIMVisualVariable
     public CIMVisualVariableInfo? VisualVariableInfoX { get; set; }
     public CIMVisualVariableInfo? VisualVariableInfoY { get; set; }
     public CIMVisualVariableInfo? VisualVariableInfoZ { get; set; }
-    public RotationType RotationTypeZ { get; set; }
+    public SymbolRotationType RotationTypeZ { get; set; }
     public bool NormalToSurface { get; set; }
 }
 public class CIMVisualVariableInfo : CIMObject

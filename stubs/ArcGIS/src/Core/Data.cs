@@ -628,9 +628,10 @@ namespace ArcGIS.Core.Data
         };
     }
 
-    public abstract class Domain
+    public abstract class Domain : IDisposable
     {
         public abstract string GetName();
+        public void Dispose() { }
     }
     public sealed class CodedValueDomain : Domain
     {

@@ -47,6 +47,8 @@ public sealed class SpatialReference
     public bool IsProjected => !IsGeographic && Wkid != 0;
     public bool IsUnknown => Wkid == 0 && Wkt.Length == 0;
     public LinearUnit Unit => LinearUnit.Meters;
+    /// <summary>Vertical coordinate systems are not kept by this stand-in.</summary>
+    public int VcsWkid => 0;
     public bool IsEqual(SpatialReference? other) => other is not null && Wkid == other.Wkid && Wkt == other.Wkt;
     public bool IsEqual(SpatialReference? other, bool forceCheck) => IsEqual(other);
     public static bool AreEqual(SpatialReference? first, SpatialReference? second, bool compareVerticalReference = false, bool compareTolerances = false) => first is null ? second is null : first.IsEqual(second);
@@ -180,6 +182,7 @@ public sealed class Multipoint : Geometry
 {
     internal Multipoint(IEnumerable<MapPoint> points, SpatialReference? spatialReference) : base(spatialReference) => Points = new ReadOnlyPointCollection(points.ToList());
     public ReadOnlyPointCollection Points { get; }
+    public IReadOnlyList<Coordinate2D> Copy2DCoordinatesToList() => Points.Select(point => new Coordinate2D(point.X, point.Y)).ToList();
     public override GeometryType GeometryType => GeometryType.Multipoint;
     public override bool IsEmpty => Points.Count == 0;
     public override int PointCount => Points.Count;
@@ -202,11 +205,27 @@ public sealed class LineSegment : Segment
     public override double Length => Math.Sqrt(Math.Pow(EndPoint.X - StartPoint.X, 2) + Math.Pow(EndPoint.Y - StartPoint.Y, 2));
 }
 
-/// <summary>Arc segment; the geometries here are built of straight segments only, so none is ever produced.</summary>
+public enum ArcOrientation { ArcClockwise, ArcCounterClockwise }
+
+/// <summary>Arc segment, kept as the short straight pieces between its densified vertices.</summary>
 public sealed class EllipticArcSegment : Segment
 {
-    private EllipticArcSegment(MapPoint start, MapPoint end) : base(start, end) { }
-    public override double Length => 0;
+    internal EllipticArcSegment(IReadOnlyList<MapPoint> vertices) : base(vertices[0], vertices[vertices.Count - 1]) => Vertices = vertices;
+    internal IReadOnlyList<MapPoint> Vertices { get; }
+    public override double Length => Vertices.Zip(Vertices.Skip(1), (a, b) => Math.Sqrt(Math.Pow(b.X - a.X, 2) + Math.Pow(b.Y - a.Y, 2))).Sum();
+}
+
+public static class EllipticArcBuilderEx
+{
+    /// <summary>A full circle starting east of the centre, densified to 72 pieces.</summary>
+    public static EllipticArcSegment CreateCircle(Coordinate2D centerPt, double radius, ArcOrientation orientation, SpatialReference? spatialReference = null)
+    {
+        const int nPieces = 72;
+        double sign = orientation == ArcOrientation.ArcClockwise ? -1 : 1;
+        var vertices = Enumerable.Range(0, nPieces + 1).Select(i => i == nPieces ? 0 : sign * 2 * Math.PI * i / nPieces)
+            .Select(angle => MapPointBuilderEx.CreateMapPoint(centerPt.X + radius * Math.Cos(angle), centerPt.Y + radius * Math.Sin(angle), spatialReference)).ToList();
+        return new EllipticArcSegment(vertices);
+    }
 }
 
 public sealed class ReadOnlyPointCollection : ReadOnlyCollection<MapPoint>
@@ -315,7 +334,9 @@ public sealed class PolylineBuilderEx
     public static Polyline CreatePolyline(IEnumerable<Segment> segments, SpatialReference? spatialReference = null)
     {
         var list = segments.ToList();
-        return CreatePolyline(list.Take(1).Select(segment => segment.StartPoint).Concat(list.Select(segment => segment.EndPoint)), spatialReference ?? list.FirstOrDefault()?.StartPoint.SpatialReference);
+        var points = list.Take(1).Select(segment => segment.StartPoint)
+            .Concat(list.SelectMany(segment => segment is EllipticArcSegment arc ? arc.Vertices.Skip(1) : new[] { segment.EndPoint }));
+        return CreatePolyline(points, spatialReference ?? list.FirstOrDefault()?.StartPoint.SpatialReference);
     }
     public static Polyline CreatePolyline(Segment segment, SpatialReference? spatialReference = null) => CreatePolyline(new[] { segment }, spatialReference);
     /// <summary>The outline of a polygon (or a copy of a line) as a line.</summary>

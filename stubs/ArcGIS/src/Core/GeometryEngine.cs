@@ -99,6 +99,11 @@ public sealed class GeometryEngine
     public bool Equals(Geometry first, Geometry second) => ToNts(first).EqualsTopologically(Same(first, second));
 
     public Geometry Buffer(Geometry geometry, double distance) => FromNts(ToNts(geometry).Buffer(distance), geometry.SpatialReference, GeometryType.Polygon);
+    public Geometry Buffer(IEnumerable<Geometry> geometries, double distance)
+    {
+        var list = geometries.ToList();
+        return FromNts(NetTopologySuite.Operation.Union.UnaryUnionOp.Union(list.Select(g => ToNts(g).Buffer(distance)).ToList()), list.FirstOrDefault()?.SpatialReference, GeometryType.Polygon);
+    }
     public Geometry Union(Geometry first, Geometry second) => FromNts(ToNts(first).Union(Same(first, second)), first.SpatialReference, first.GeometryType);
     public Geometry Union(IEnumerable<Geometry> geometries)
     {
@@ -122,6 +127,8 @@ public sealed class GeometryEngine
     public MapPoint Centroid(Geometry geometry) => geometry.IsEmpty ? MapPointBuilderEx.CreateMapPoint(double.NaN, double.NaN, geometry.SpatialReference) : (MapPoint)FromNts(ToNts(geometry).Centroid, geometry.SpatialReference);
     public MapPoint LabelPoint(Geometry geometry) => (MapPoint)FromNts(ToNts(geometry).InteriorPoint, geometry.SpatialReference);
     public Geometry DensifyByDeviation(Geometry geometry, double deviation) => geometry;
+    public Geometry Generalize(Geometry geometry, double maxDeviation, bool removeDegenerateParts = false, bool preserveCurves = false) =>
+        FromNts(NetTopologySuite.Simplify.DouglasPeuckerSimplifier.Simplify(ToNts(geometry), maxDeviation), geometry.SpatialReference, geometry.GeometryType);
     public Geometry DensifyByLength(Geometry geometry, double length) => FromNts(NetTopologySuite.Densify.Densifier.Densify(ToNts(geometry), length), geometry.SpatialReference);
     public Geometry ImportFromJSON(JSONImportFlags flags, string json) => GeometryJson.Read(json);
 
@@ -203,10 +210,11 @@ public sealed class GeometryEngine
     public Multipart SplitAtPoint(Multipart geometry, MapPoint point, bool projectOnto, bool createPart, out bool splitOccurred) =>
         SplitAtPoint(geometry, point, projectOnto, createPart, out splitOccurred, out _, out _);
 
-    public MapPoint NearestPoint(Geometry geometry, MapPoint point)
+    public ProximityResult NearestPoint(Geometry geometry, MapPoint point)
     {
         var nearest = NetTopologySuite.Operation.Distance.DistanceOp.NearestPoints(ToNts(geometry), Same(geometry, point))[0];
-        return MapPointBuilderEx.CreateMapPoint(nearest.X, nearest.Y, geometry.SpatialReference);
+        var result = MapPointBuilderEx.CreateMapPoint(nearest.X, nearest.Y, geometry.SpatialReference);
+        return new ProximityResult(result, Math.Sqrt((result.X - point.X) * (result.X - point.X) + (result.Y - point.Y) * (result.Y - point.Y)));
     }
 
     public MapPoint? MovePointAlongLine(Polyline line, double distance, bool asRatio, double offset, SegmentExtensionType extension) =>
@@ -228,4 +236,12 @@ public sealed class GeometryEngine
     }
 
     private static string Kind(SpatialReference reference) => reference.Wkid switch { 4326 or 4269 => "geographic", 3857 => "mercator", _ => reference.Name };
+}
+
+/// <summary>The point of a geometry nearest to a given point, and its distance from it.</summary>
+public sealed class ProximityResult
+{
+    internal ProximityResult(MapPoint point, double distance) { Point = point; Distance = distance; }
+    public MapPoint Point { get; }
+    public double Distance { get; }
 }

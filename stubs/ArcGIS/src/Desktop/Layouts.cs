@@ -140,6 +140,8 @@ namespace ArcGIS.Desktop.Layouts
     {
         public string OutputFileName { get; set; } = "";
         public double Resolution { get; set; } = 96;
+        public double Height { get; set; }
+        public double Width { get; set; }
         public bool ValidateOutputFilePath() => Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(OutputFileName)));
     }
     public sealed class PDFFormat : ExportFormat { }

@@ -686,6 +686,7 @@ namespace ArcGIS.Desktop.Mapping
         public CIMColor GreyRGB => CreateRGBColor(130, 130, 130);
         public CIMColor YellowRGB => CreateRGBColor(255, 255, 0);
         public CIMColor CreateColor(System.Windows.Media.Color color) => CreateRGBColor(color.R, color.G, color.B, color.A * 100.0 / 255);
+        public CIMColor CreateColor(System.Drawing.Color color) => CreateRGBColor(color.R, color.G, color.B, color.A * 100.0 / 255);
     }
 
     public sealed class SymbolFactory

@@ -60,6 +60,15 @@ public class Transect
         Values = Values == null ? new[] { pRow } : Values.Concat(new[] { pRow }).ToArray();
     }
 
+    /// <summary>
+    /// The full depth of the section: its highest elevation less its lowest; 0 with no points.
+    /// </summary>
+    public double GetMaxDepth()
+    {
+        float[] pElevations = (Values ?? new float[0][]).Where(p => p != null && p.Length > 1).Select(p => p[1]).ToArray();
+        return pElevations.Length < 1 ? 0 : pElevations.Max() - pElevations.Min();
+    }
+
     public override string ToString()
     {
         return AssetId;
@@ -120,6 +129,53 @@ public class UHGroup
     public override string ToString()
     {
         return AssetId;
+    }
+}
+
+/// <summary>One unit hydrograph of a group as a flat row, with the group's id and rain gage.</summary>
+public class UHDataRec
+{
+    public string AssetId { get; set; }
+    public string Raingage { get; set; }
+    public UHMonth Month { get; set; }
+    public UHTerm Term { get; set; }
+    public double R { get; set; }
+    public double T { get; set; }
+    public double K { get; set; }
+    public double Dmax { get; set; }
+    public double Drec { get; set; }
+    public double D0 { get; set; }
+
+    /// <summary>Groups in order, each group's hydrographs in order; null groups give an empty list.</summary>
+    public static List<UHDataRec> GetList(List<UHGroup> groups)
+    {
+        return (groups ?? new List<UHGroup>())
+            .Where(group => group != null)
+            .SelectMany(group => (group.UHs ?? new List<UnitHydrograph>()).Select(uh => new UHDataRec
+            {
+                AssetId = group.AssetId, Raingage = group.Raingage, Month = uh.Month, Term = uh.Term,
+                R = uh.R, T = uh.T, K = uh.K, Dmax = uh.Dmax, Drec = uh.Drec, D0 = uh.D0
+            }))
+            .ToList();
+    }
+
+    /// <summary>
+    /// Rebuilds every group's hydrographs (and rain gage) from the edited rows, in row order; a
+    /// group with no rows ends up with none, and rows whose id matches no group are dropped. A
+    /// null or empty group list is left untouched.
+    /// </summary>
+    public static void SaveData(List<UHGroup> groups, List<UHDataRec> rows)
+    {
+        if (groups == null || groups.Count < 1) return;
+        foreach (var group in groups.Where(group => group != null))
+        {
+            var own = (rows ?? new List<UHDataRec>()).Where(row => row != null && row.AssetId == group.AssetId).ToList();
+            group.UHs = own.Select(row => new UnitHydrograph
+            {
+                Month = row.Month, Term = row.Term, R = row.R, T = row.T, K = row.K, Dmax = row.Dmax, Drec = row.Drec, D0 = row.D0
+            }).ToList();
+            if (own.Count > 0) group.Raingage = own[0].Raingage;
+        }
     }
 }
 

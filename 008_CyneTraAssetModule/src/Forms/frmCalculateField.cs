@@ -6,9 +6,9 @@ using ArcGIS.Desktop.Mapping;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 
-namespace CyneTra.ModelModule
+namespace CyneTra.AssetModule
 {
-    internal partial class frmCalculateField : Form
+    public partial class frmCalculateField : Form
     {
         private CalculateFieldInfo m_pCalculateFieldInfo = null;
 

@@ -1,4 +1,4 @@
-namespace CyneTra.ModelModule
+namespace CyneTra.AssetModule
 {
     partial class frmCalculateField
     {

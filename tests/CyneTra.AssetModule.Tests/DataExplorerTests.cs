@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CyneTra.Application;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+/// <summary>The Data Explorer pane opened on a project folder the test makes.</summary>
+[Collection("AssetModule")]
+public class DataExplorerTests
+{
+    [Fact]
+    public void TheDataExplorerListsTheWaterAnalysesOfTheActiveAssetType()
+    {
+        TreeView tree = OpenOnProject(AssetCategory.Water, (int)WaterAssetType.Pipe,
+            (AssetNameType.Risk, "Plan1"), (AssetNameType.LOF, "Age"));
+
+        Assert.Equal("Plan1 (Active)", tree.Nodes["AssetRisk"].Nodes["AssetRiskPlan1"].Text);
+        Assert.Equal("Age", tree.Nodes["AssetLOF"].Nodes["AssetLOFAge"].Text);
+    }
+
+    [Fact]
+    public void TheDataExplorerListsTheInspectionsOfTheActiveSewerConduits()
+    {
+        TreeView tree = OpenOnProject(AssetCategory.Sewer, (int)SewerAssetType.Conduit, (AssetNameType.Inspection, "CCTV2024"));
+
+        Assert.Equal("CCTV2024 (Active)", tree.Nodes["AssetInspection"].Nodes["AssetInspectionCCTV2024"].Text);
+    }
+
+    /// <summary>Writes one analysis file per name for the active asset type, then opens the pane's asset tree.</summary>
+    private static TreeView OpenOnProject(AssetCategory category, int activeAssetType, params (AssetNameType Type, string Name)[] analyses)
+    {
+        TestBootstrapper.Start();
+        string folder = Path.Combine(Path.GetTempPath(), "cynetra-docwin-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string key = Path.Combine(folder, "Site.aprx");
+        ProjectService.GetInstance().SetProjectKey(key);
+        ProjectService.GetInstance().SetProjectPath(folder + "\\Site");
+        AssetService assets = AssetService.GetInstance();
+        Assert.True(assets.InitializeAssetRegInfo(key + ".ATD"));
+        assets.AssetRegInfo.AssetCategory = category;
+        if (category == AssetCategory.Water) assets.AssetRegInfo.WaterActiveAssetType = activeAssetType;
+        else assets.AssetRegInfo.SewerActiveAssetType = activeAssetType;
+        foreach (var (type, name) in analyses)
+            File.WriteAllText(Path.Combine(assets.GetAssetDataPath(activeAssetType, type), name + ".json"), "{}");
+
+        DocWinData pane = DocWinData.Instance;
+        pane.UpdateWindow();
+        return (TreeView)pane.Controls.Find("treeViewData", true).Single();
+    }
+}
+
+/// <summary>The property window of the same project.</summary>
+[Collection("AssetModule")]
+public class PropertyWindowTests
+{
+    [Fact]
+    public void TheOptionsButtonOfASewerProjectOpensItsOptionsOverEverySewerAssetType()
+    {
+        TestBootstrapper.Start();
+        // The model module creates the model service in the add-in.
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        AssetService.GetInstance().AssetRegInfo = new AssetRegInfo { AssetCategory = AssetCategory.Sewer,
+            AssetDataPath = Path.Combine(Path.GetTempPath(), "cynetra-docwin-" + Guid.NewGuid().ToString("N")) };
+        DocWinProperty pane = DocWinProperty.Instance;
+        // The dock pane hosts the window in the add-in; the pane outlives this host.
+        using var host = new Form();
+        host.Controls.Add(pane);
+        host.FormClosing += (s, e) => host.Controls.Remove(pane);
+        host.Show();
+        ToolStripItem options = AllControls(pane).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).First(i => i.Name == "btnOptions");
+
+        int nAssetTypes = -1;
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DocWinPropertySWMMOptions");
+            if (form == null) return;
+            timer.Stop();
+            nAssetTypes = AllControls(form).OfType<ToolStrip>().SelectMany(s2 => s2.Items.OfType<ToolStripComboBox>()).Single(c => c.Name == "cmbAssetType").Items.Count;
+            form.Close();
+        };
+        timer.Start();
+        options.PerformClick();
+        for (int i = 0; i < 200 && nAssetTypes < 0; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+        host.Close();
+        Assert.Equal((int)SewerAssetType.Raingage + 1, nAssetTypes);
+    }
+
+    private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent) =>
+        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+}
