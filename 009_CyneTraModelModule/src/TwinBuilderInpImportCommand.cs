@@ -582,6 +582,12 @@ public sealed class TwinBuilderInpImportCommand
         TwinBuilderProjectProfile profile = TwinBuilderProjectProfile.Resolve(prepared.Registration.AssetCategory);
         if (!profile.IsLicenseEligible(AssetModule.AssetModule.IsWaterLicenseEligible(), AssetModule.AssetModule.IsSewerLicenseEligible()))
             throw new System.ComponentModel.LicenseException(typeof(TwinBuilderInpImportCommand));
+        return await BeginLicensedAsync(prepared, cancellationToken);
+    }
+
+    /// <summary>The part of BeginAsync that runs once the licence check has passed.</summary>
+    internal async Task<TwinBuilderInpImportBeginResult> BeginLicensedAsync(TwinBuilderInpPreparedImport prepared, CancellationToken cancellationToken)
+    {
         cancellationToken.ThrowIfCancellationRequested();
         if (!prepared.TryValidateCurrent(false, out string reason))
             throw new InvalidOperationException(reason);

@@ -57,7 +57,7 @@ namespace CyneTra.ArcGISProUI
         {
             var task = CyneTra.ModelModule.ModelModule.TwinEditorAsync(
                 targetType,
-                reportInfo: null,
+                pReportInfo: null,
                 launchToken,
                 onDialogReady);
             // The project is flagged dirty as soon as the editor task is started, before it

@@ -75,7 +75,7 @@ namespace CyneTra.ArcGISProUI
             UpdatePipeSpinAngleLabel();
             if (m_bDrawJunction)
             {
-                DrawManholeInspection(m_pManholeInspection, m_pFaultViewPipe, Status: true, Status2: false, Offset: 0, false, false, false, true);
+                DrawManholeInspection(m_pManholeInspection, m_pFaultViewPipe, bRefreshView: true, bPlayVideo: false, rDistance: 0, false, false, false, true);
                 ScheduleManholeFitToView();
             }
             else
@@ -93,7 +93,7 @@ namespace CyneTra.ArcGISProUI
                 _pipeVisibilityRedrawTimer.Stop();
                 try
                 {
-                    DrawInspection(m_pInspection, m_pFaultViewPipe, Status: true, Status2: false, Offset: 0, false, false, true);
+                    DrawInspection(m_pInspection, m_pFaultViewPipe, bRefreshView: true, bPlayVideo: false, rDistance: 0, false, false, true);
                 }
                 finally
                 {
@@ -619,6 +619,26 @@ namespace CyneTra.ArcGISProUI
             return false;
         }
 
+        /// <summary>An inspection file matches when it holds the inspection shown in the view.</summary>
+        private bool IsVideoPipeInspectionInfoMatch(PipeInspectionInfo info) =>
+            info?.Inspections != null && m_pInspection != null && info.Inspections.Any(item => item.InspectionID == m_pInspection.InspectionID);
+
+        private bool IsVideoManholeInspectionInfoMatch(ManholeInspectionInfo info) =>
+            info?.Inspections != null && m_pManholeInspection != null && info.Inspections.Any(item => item.InspectionID == m_pManholeInspection.InspectionID);
+
+        /// <summary>The first visual of type T below parent, searched depth first.</summary>
+        private static T FindChild<T>(DependencyObject parent) where T : DependencyObject
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T match) return match;
+                T found = FindChild<T>(child);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
         private PipeInspectionInfo ResolveVideoPipeInspectionInfo(AssetService service)
         {
             // The info is resolved in order: the named inspection file, then the current info,
@@ -640,7 +660,7 @@ namespace CyneTra.ArcGISProUI
 
             // Two matches are enough to detect ambiguity. Only a single match is accepted, and
             // zero or several give null.
-            List<PipeInspectionInfo> uniqueCandidates = (service.GetAssetAnalysisFiles(8) ?? Array.Empty<string>())
+            List<PipeInspectionInfo> uniqueCandidates = (service.GetAssetAnalysisFiles(8, AssetNameType.Inspection) ?? Array.Empty<string>())
                 .Select(service.GetPipeInspectionInfo)
                 .Where(IsVideoPipeInspectionInfoMatch)
                 .Take(2)
@@ -657,7 +677,7 @@ namespace CyneTra.ArcGISProUI
                 return currentInfo;
             }
 
-            List<ManholeInspectionInfo> uniqueCandidates = (service.GetAssetAnalysisFiles(0) ?? Array.Empty<string>())
+            List<ManholeInspectionInfo> uniqueCandidates = (service.GetAssetAnalysisFiles(0, AssetNameType.Inspection) ?? Array.Empty<string>())
                 .Select(service.GetManholeInspectionInfo)
                 .Where(IsVideoManholeInspectionInfoMatch)
                 .Take(2)
@@ -701,7 +721,7 @@ namespace CyneTra.ArcGISProUI
         private void RefreshCurrentInspectionMedia()
         {
             TryGetCurrentInspectionVideoSource(out string videoLocation, out string videoName);
-            AssignInspectionVideo(videoName, videoLocation, autoPlay: false);
+            AssignInspectionVideo(videoName, videoLocation, bPlayVideo: false);
         }
 
         private void ReplayCurrentInspectionMedia()
@@ -745,7 +765,7 @@ namespace CyneTra.ArcGISProUI
             _allowVideoPlayback = true;
             _pauseOnNextPlayingForPreview = false;
             _mediaReachedEnd = false;
-            AssignInspectionVideo(videoName, videoLocation, autoPlay: true);
+            AssignInspectionVideo(videoName, videoLocation, bPlayVideo: true);
         }
 
         /// <summary>

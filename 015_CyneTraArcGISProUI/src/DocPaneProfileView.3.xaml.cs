@@ -358,6 +358,9 @@ namespace CyneTra.ArcGISProUI
             return MaterialHelper.CreateMaterial(Color.FromArgb(230, InvertColorChannel(color.R), InvertColorChannel(color.G), InvertColorChannel(color.B)));
         }
 
+        /// <summary>The channel's complement, so a highlight stands out from its score colour.</summary>
+        private static byte InvertColorChannel(byte channel) => (byte)(255 - channel);
+
         private void BringVisualToFront(Visual3D visual)
         {
             if (visual == null)

@@ -1148,6 +1148,22 @@ namespace CyneTra.ArcGISProUI
 
         /// </summary>
 
+        /// <summary>Starts a screen-space run of a manhole arc on the back-shadow canvas.</summary>
+        private Polyline CreateManholeScreenArcPolyline(ManholeScreenArcOverlay overlay)
+        {
+            var polyline = new Polyline
+            {
+                Stroke = overlay.Stroke,
+                StrokeThickness = overlay.Thickness,
+                StrokeStartLineCap = PenLineCap.Round,
+                StrokeEndLineCap = PenLineCap.Round,
+                StrokeLineJoin = PenLineJoin.Round,
+                IsHitTestVisible = false
+            };
+            pipeBackShadowOverlayCanvas.Children.Add(polyline);
+            return polyline;
+        }
+
         private void AddProjectedManholeScreenArcOverlay(Matrix3D transform, ManholeScreenArcOverlay overlay)
 
         {

@@ -73,9 +73,9 @@ namespace CyneTra.ArcGISProUI
                     // any early return leaves nothing selected.
                     foreach (string layerName in DefectMapLayerNames)
                     {
-                        foreach (FeatureLayer featureLayer in MapView.Active.Map.FindLayers(layerName, true).OfType<FeatureLayer>())
+                        foreach (FeatureLayer selectedLayer in MapView.Active.Map.FindLayers(layerName, true).OfType<FeatureLayer>())
                         {
-                            featureLayer.ClearSelection();
+                            selectedLayer.ClearSelection();
                         }
                     }
 
@@ -273,9 +273,9 @@ namespace CyneTra.ArcGISProUI
             {
                 await QueuedTask.Run(() =>
                 {
-                    foreach (FeatureLayer featureLayer in MapView.Active.Map.FindLayers(DraftRehabMapLayerName, true).OfType<FeatureLayer>())
+                    foreach (FeatureLayer selectedLayer in MapView.Active.Map.FindLayers(DraftRehabMapLayerName, true).OfType<FeatureLayer>())
                     {
-                        featureLayer.ClearSelection();
+                        selectedLayer.ClearSelection();
                     }
 
                     // The draft layer selection is cleared even in junction drawing mode, but

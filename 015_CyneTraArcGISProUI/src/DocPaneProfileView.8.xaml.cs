@@ -701,7 +701,7 @@ namespace CyneTra.ArcGISProUI
 
                     if (m_pCurrentPipeInspections != null && m_pCurrentPipeInspections.Count > 0)
                     {
-                        IReadOnlyList<Inspection> visiblePipeInspections = GetVisiblePipeInspections();
+                        IReadOnlyList<Inspection> visiblePipeInspections = GetVisiblePipeInspections().ToList();
                         foreach (Inspection inspForClearing in visiblePipeInspections)
                         {
                             bool bHasErpChipClearingItems = false;

@@ -129,7 +129,7 @@ namespace CyneTra.ArcGISProUI
 
                 // The video view is detached before the media is swapped. Pause errors are ignored
                 // because the player may be in any state.
-                ResetPlaybackVisualState(detachVideoView: true);
+                ResetPlaybackVisualState(true);
 
                 try
                 {
@@ -159,7 +159,7 @@ namespace CyneTra.ArcGISProUI
 
         private void ClearAssignedInspectionVideo()
         {
-            ResetPlaybackVisualState(detachVideoView: true);
+            ResetPlaybackVisualState(true);
 
             try
             {
@@ -276,7 +276,7 @@ namespace CyneTra.ArcGISProUI
 
                 if (m_pManholeDefectCodeDict == null)
                     m_pManholeDefectCodeDict =
-                        AssetService.GetInstance().GetDefectCodeDictionary();
+                        AssetService.GetInstance().GetDefectCodeDictionary(0);
 
                 int pipeSectors = 180;
                 double totalPipeLength = 10;
@@ -418,6 +418,17 @@ namespace CyneTra.ArcGISProUI
                 // This value is a diameter in scene units; it is halved for the bottom opening
                 // radius. The 12 o'clock rim point is taken on that bottom opening.
                 double manholeRadiusForClock = totalPipeLength * rPipeDiameter / m_rLength;
+                // The manhole's scene diameter at a depth from the top, which the clock positions
+                // sit on: the cover diameter through frame and chimney, tapering through the cone
+                // to the wall diameter below it.
+                double GetManholeRadiusForClock(double sceneLength, double depth)
+                {
+                    double coneTop = frameDepth + chimneyDepth;
+                    double diameter = depth <= coneTop ? rCoverDiameter
+                        : coneDepth <= 0 || depth >= coneTop + coneDepth ? rPipeDiameter
+                        : rCoverDiameter + (rPipeDiameter - rCoverDiameter) * (depth - coneTop) / coneDepth;
+                    return sceneLength * diameter / m_rLength;
+                }
                 double bottomOpeningZ = zEnd;
                 double bottomOpeningRadius = manholeRadiusForClock / 2.0;
                 _manholeClockReferenceCenterPoint = new Point3D(0, 0, bottomOpeningZ);
@@ -460,7 +471,7 @@ namespace CyneTra.ArcGISProUI
                             if (condition.MACP_Code.ToUpper() == "AMH")
                                 continue;
 
-                            var condType = Condition.GetPACPDefectType(condition.MACP_Code);
+                            var condType = CyneTra.Core.Survey.Condition.GetPACPDefectType(condition.MACP_Code);
                             if (condType == DefectCodeType.Type_None)
                                 continue;
                             if (!IsDefectTypeVisible(condType))
@@ -482,7 +493,7 @@ namespace CyneTra.ArcGISProUI
                                                - condition.Distance * totalPipeLength / m_rLength;
 
                             // --- TRIBE: radial stub at the condition's clock position ---
-                            if (Condition.IsConnection(condition.MACP_Code))
+                            if (CyneTra.Core.Survey.Condition.IsConnection(condition.MACP_Code))
                             {
                                 // A connection is drawn as a radial stub at Clock_At_From. It runs
                                 // from 65% of the wall radius to one scene unit outside the wall.
@@ -586,9 +597,9 @@ namespace CyneTra.ArcGISProUI
                                 var whiteHalo = CreateFrozenBrush(WpfColor.FromArgb(120,
                                     arcColor.Color.R, arcColor.Color.G, arcColor.Color.B));
                                 var whiteHaloOverlay = AddManholeScreenArcOverlay(clockArcPath3,
-                                    whiteHalo, 3, includeBackSide: false);
+                                    whiteHalo, 3, frontHalf: true);
                                 var colorOverlay = AddManholeScreenArcOverlay(clockArcPath3,
-                                    arcColor, 4, includeBackSide: true);
+                                    arcColor, 4, frontHalf: false);
                                 if (whiteHaloOverlay != null) screenArcOverlays.Add(whiteHaloOverlay);
                                 if (colorOverlay != null) screenArcOverlays.Add(colorOverlay);
                             }

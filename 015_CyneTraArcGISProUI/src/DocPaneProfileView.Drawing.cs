@@ -189,6 +189,13 @@ namespace CyneTra.ArcGISProUI
             PositionManholeDistanceLabel(txtSelectedManholeDraftRehabEndDistance, endY, labelLeft);
             }
 
+        /// <summary>Places a distance label centred on y at left, kept within the overlay canvas.</summary>
+        private void PositionManholeDistanceLabel(TextBlock label, double centerY, double labelLeft)
+            {
+            var context = new ManholeDistanceLabelPlacementContext { LabelLeft = labelLeft };
+            PlaceManholeDistanceLabel(label, centerY, ref context);
+            }
+
         private void PositionSelectedManholeDefectDistanceLabels(Rect manholeBounds)
             {
             if (m_rLength <= 0

@@ -163,7 +163,7 @@ namespace CyneTra.ArcGISProUI
                         if (rehab == null) continue;
 
                         double clockStart = 0, clockEnd = 0;
-                        frmPipeInspection.GetDraftConditionRehabPipeRange(inspection, condition, rehab, m_rPipeLength, ref clockStart, ref clockEnd);
+                        frmPipeInspection.GetDraftConditionRehabPipeRange(inspection, condition, rehab, m_rPipeLength, out clockStart, out clockEnd);
                         // A range whose end is zero or less yields no record.
                         if (clockEnd <= 0) continue;
 

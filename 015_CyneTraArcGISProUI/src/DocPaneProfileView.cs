@@ -337,7 +337,7 @@ public partial class DocPaneProfileView : UserControl
                 nCostOption = (RehabCostOption)cAssetReg.DefaultRehabCostMethod;
                 // Manhole cost rows are always read for the Manholes asset type, not the active
                 // asset type.
-                aCostRecs = cAssetService.GetRehabCosts(CyneTra.Core.Survey.InspAssetType.Manholes);
+                aCostRecs = cAssetService.GetRehabCosts(0); // manholes, as in GetDefectCodeDictionary(0)
             }
         }
         catch
@@ -678,7 +678,7 @@ public partial class DocPaneProfileView : UserControl
             return;
         }
 
-        string imagePath = GetUri(defect.Image_Loc, defect.Image);
+        Uri imagePath = GetUri(defect.Image_Loc, defect.Image, false);
         ImageSource imageSource = GetImageSource(imagePath);
 
         if (imageSource is not null)

@@ -51,7 +51,7 @@ namespace CyneTra.ArcGISProUI
       /// Script runs are resumed only for a real transition. Null is used when the caller has
       /// already resumed them.
       /// </summary>
-      internal static bool TryRecoverHostTransition(HostTransitionState.Attempt expected)
+      internal static bool TryRecoverHostTransition(HostTransitionState.Attempt expected = null)
       {
          if (!HostTransitions.TryRecover(expected)) return false;
          if (expected != null) ScriptRunCoordinator.Instance.ResumeAfterCanceledHostTransition();

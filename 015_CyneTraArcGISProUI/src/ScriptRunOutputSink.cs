@@ -23,7 +23,7 @@ internal sealed class ScriptRunOutputSink : IScriptRunOutputSink, IDisposable
     internal ScriptRunOutputSink()
     {
         // Falls back to the calling thread's dispatcher when no WPF application object exists.
-        _dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+        _dispatcher = System.Windows.Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
         DockPaneMessageView.MessagePaneCreated += OnMessagePaneCreated;
     }
 

@@ -107,6 +107,33 @@ public class AquaTwinServerJobTests
     }
 
     [Fact]
+    public async Task LicenceGateHoldsAssetReadsBehindIt()
+    {
+        await using var host = await AquaTwinTestHost.StartGatedAsync(AiAutomationMode.ReadOnly, SmallProject, new AquaTwinTestHost.ImportRunner());
+
+        var read = await host.CallToolAsync("read_data", new { capabilityId = "asset.attributes.read", arguments = new { assetDomain = "water", assetType = "Pipe", limit = 5 } });
+
+        Assert.Equal("notReady", read.GetProperty("outcome").GetString());
+        Assert.Contains("requires an eligible AquaTwin license", read.GetRawText());
+    }
+
+    [Fact]
+    public async Task LicenceGateDeniesPreviewAndRunInFullAccess()
+    {
+        var runner = new AquaTwinTestHost.ImportRunner();
+        await using var host = await AquaTwinTestHost.StartGatedAsync(AiAutomationMode.FullAccess, SmallProject, runner);
+        var arguments = new { inpPath = "net1.inp" };
+
+        var preview = await host.CallToolAsync("preview_action", new { capabilityId = ImportId, arguments });
+        var run = await host.CallToolAsync("run_action", new { capabilityId = ImportId, confirmationToken = "any", arguments });
+
+        Assert.Equal("notReady", preview.GetProperty("outcome").GetString());
+        Assert.Contains("requires an eligible AquaTwin license", preview.GetRawText());
+        Assert.Equal("notReady", run.GetProperty("outcome").GetString());
+        Assert.Equal(0, runner.Previews + runner.Runs);
+    }
+
+    [Fact]
     public async Task MalformedRequestGetsJsonRpcParseError()
     {
         await using var host = await AquaTwinTestHost.StartAsync(AiAutomationMode.ReadOnly, SmallProject);

@@ -65,12 +65,7 @@ internal sealed class AquaTwinTestHost : IAsyncDisposable
 
     internal static async Task<AquaTwinTestHost> StartAsync(AiAutomationMode mode, HostProjectContextSnapshot project, ITwinBuilderInpImportActionRunner? importRunner = null)
     {
-        ServicePointManager.DefaultConnectionLimit = 100;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-
+        var port = FreePort();
         var access = Access(mode);
         var catalog = new CapabilityCatalog(Providers(), access);
         var interactions = new HostInteractionGateway(
@@ -83,6 +78,42 @@ internal sealed class AquaTwinTestHost : IAsyncDisposable
             new ReadApplicationPort(new ReadGateway([new TwinSetsCatalogReadHandler(new TwinSetsCatalog(project))], HostKind), catalog, HostKind),
             new ActionApplicationPort(new ActionGateway([new TwinBuilderInpImportActionHandler(importRunner ?? new ImportRunner())], catalog, new ActionJobRegistry(), access)),
             new InteractionApplicationPort(interactions, HostKind));
+        return await StartServerAsync(ports, port, catalog);
+    }
+
+    /// <summary>
+    /// The server as the add-in composes it: the first-party catalog, read gateway and action
+    /// handlers from AquaTwinAPI's factories, behind the licence gate (AuthoritativeCapabilityRuntimeGate).
+    /// </summary>
+    internal static async Task<AquaTwinTestHost> StartGatedAsync(AiAutomationMode mode, HostProjectContextSnapshot project, ITwinBuilderInpImportActionRunner importRunner)
+    {
+        var port = FreePort();
+        var access = Access(mode);
+        access.RuntimeGate = new AuthoritativeCapabilityRuntimeGate(() => project.ProjectName ?? string.Empty);
+        var catalog = CapabilityCatalogFactory.CreateCatalog(access, Providers());
+        var reads = ReadGatewayFactory.CreateArcGis([new TwinSetsCatalogReadHandler(new TwinSetsCatalog(project))]);
+        var actions = new ActionGateway([.. ActionGatewayFactory.CreateDefaultHandlers(), new TwinBuilderInpImportActionHandler(importRunner)], catalog, new ActionJobRegistry(), access);
+        var ports = new AquaTwinApplicationPorts(
+            new ProjectStatusApplicationPort(new ProjectContext(project), HostKind, "Test host", access),
+            new CapabilityApplicationPort(catalog),
+            new ReadApplicationPort(reads, catalog, HostKind),
+            new ActionApplicationPort(actions),
+            new InteractionApplicationPort(new HostInteractionGateway([new ApiOnlyHostInteractionAdapter(catalog)], catalog, access), HostKind));
+        return await StartServerAsync(ports, port, catalog);
+    }
+
+    private static int FreePort()
+    {
+        ServicePointManager.DefaultConnectionLimit = 100;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    private static async Task<AquaTwinTestHost> StartServerAsync(AquaTwinApplicationPorts ports, int port, CapabilityCatalog catalog)
+    {
         var server = new AquaTwinMcpHttpServer(ports, port);
         var started = await server.TryStartAsync();
         if (!started.IsSuccess)

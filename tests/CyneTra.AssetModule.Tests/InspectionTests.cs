@@ -9,7 +9,9 @@ using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
+using CyneTra.AssetModule.ServiceInspection;
 using CyneTra.Core.Info;
+using CyneTra.Core.Survey;
 using Xunit;
 using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 
@@ -91,6 +93,17 @@ public sealed class NetworkToolsProject : IDisposable
         return read((Feature)cursor.Current);
     }
 
+    /// <summary>
+    /// Waits for a form's task on the form's own thread, running the message loop so the
+    /// continuations the form posts to it can run.
+    /// </summary>
+    public static T Pump<T>(Task<T> task)
+    {
+        for (int i = 0; i < 1000 && !task.IsCompleted; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+        Assert.True(task.IsCompleted);
+        return task.Result;
+    }
+
     public void Dispose()
     {
         Service.AssetRegInfo = null;
@@ -102,12 +115,12 @@ public sealed class NetworkToolsProject : IDisposable
 public class NetworkToolsTests
 {
     [Fact]
-    public async Task FixingPumpDirectionsFlipsOnlyTheLineDrawnFromItsToNode()
+    public void FixingPumpDirectionsFlipsOnlyTheLineDrawnFromItsToNode()
     {
         using var project = new NetworkToolsProject();
         using var form = new frmPumpValveDirection();
 
-        Assert.True(await form.InitAsync(true));
+        Assert.True(NetworkToolsProject.Pump(form.InitAsync(true)));
 
         // PU1 now starts at its from node J1 (0,0); PU2 was already right and is left alone.
         MapPoint pu1Start = project.Read(project.Pumps, "PU1", f => ((Polyline)f.GetShape()).Points.First());
@@ -117,17 +130,147 @@ public class NetworkToolsTests
     }
 
     [Fact]
-    public async Task BreakHistoryCountsEachBreakOnItsNearestPipeWithinTheDistance()
+    public void BreakHistoryCountsEachBreakOnItsNearestPipeWithinTheDistance()
     {
         using var project = new NetworkToolsProject();
         using var form = new frmGeoBreakHistory();
-        Assert.True(await form.InitAsync());
+        Assert.True(NetworkToolsProject.Pump(form.InitAsync()));
 
-        var result = await form.AssignBreaksAsync("Breaks", 10, "Breaks");
+        var result = NetworkToolsProject.Pump(form.AssignBreaksAsync("Breaks", 10, "Breaks"));
 
         // B1 and B2 lie near P1, B3 near P2; B4 is 150 away from any pipe.
         Assert.Equal((4, 3), result);
         Assert.Equal(2, project.Read(project.Pipes, "P1", f => Convert.ToInt32(f["Breaks"])));
         Assert.Equal(1, project.Read(project.Pipes, "P2", f => Convert.ToInt32(f["Breaks"])));
+    }
+}
+
+/// <summary>
+/// A sewer survey of its own: the pipe "S-1" from MH-1 to MH-2 in the water registry's pipe
+/// layer, and the surveyor's tables "SurveyInspections" (inspection 7 on MH-1 to MH-2) and
+/// "SurveyConditions" (a broken pipe and two longitudinal cracks of inspection 7).
+/// </summary>
+public sealed class SurveyProject : IDisposable
+{
+    public SurveyProject()
+    {
+        TestBootstrapper.Start();
+        Folder = Path.Combine(Path.GetTempPath(), "cynetra-survey-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Folder);
+        File.WriteAllText(Path.Combine(Folder, "Survey.aprx"), "");
+        Project.OpenAsync(Path.Combine(Folder, "Survey.aprx")).Wait();
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(Folder, "survey.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        builder.Create(new FeatureClassDescription("wPressurizedMain",
+            new[] { FieldDescription.CreateStringField("FacilityID", 20), FieldDescription.CreateStringField("FromStructureID", 20), FieldDescription.CreateStringField("ToStructureID", 20) },
+            new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
+        builder.Create(new TableDescription("SurveyInspections",
+            new[] { new FieldDescription("InspectionID", FieldType.Integer), FieldDescription.CreateStringField("Upstream_MH", 20), FieldDescription.CreateStringField("Downstream_MH", 20), FieldDescription.CreateStringField("Direction", 20) }));
+        builder.Create(new TableDescription("SurveyConditions",
+            new[] { new FieldDescription("ConditionID", FieldType.Integer), new FieldDescription("InspectionID", FieldType.Integer), new FieldDescription("Distance", FieldType.Double), FieldDescription.CreateStringField("PACP_Code", 10) }));
+        Assert.True(builder.Build());
+
+        var pipes = gdb.OpenDataset<FeatureClass>("wPressurizedMain");
+        using (var buffer = pipes.CreateRowBuffer())
+        {
+            buffer["FacilityID"] = "S-1";
+            buffer["FromStructureID"] = "MH-1";
+            buffer["ToStructureID"] = "MH-2";
+            buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(0, 0), MapPointBuilderEx.CreateMapPoint(80, 0) }, SpatialReferences.WebMercator);
+            pipes.CreateRow(buffer).Dispose();
+        }
+        var inspections = gdb.OpenDataset<Table>("SurveyInspections");
+        AddRow(inspections, ("InspectionID", 7), ("Upstream_MH", "MH-1"), ("Downstream_MH", "MH-2"), ("Direction", "Downstream"));
+        var conditions = gdb.OpenDataset<Table>("SurveyConditions");
+        AddRow(conditions, ("ConditionID", 1), ("InspectionID", 7), ("Distance", 12.5), ("PACP_Code", "B"));
+        AddRow(conditions, ("ConditionID", 2), ("InspectionID", 7), ("Distance", 30.0), ("PACP_Code", "CL"));
+        AddRow(conditions, ("ConditionID", 3), ("InspectionID", 7), ("Distance", 41.0), ("PACP_Code", "CL"));
+
+        var map = MapFactory.Instance.CreateMap("Sewer");
+        LayerFactory.Instance.CreateFeatureLayer(pipes, map, 0, "wPressurizedMain");
+        StandaloneTableFactory.Instance.CreateStandaloneTable(inspections, map, 0, "SurveyInspections");
+        StandaloneTableFactory.Instance.CreateStandaloneTable(conditions, map, 0, "SurveyConditions");
+        FrameworkApplication.Panes.CreateMapPaneAsync(map).Wait();
+
+        Service = AssetService.GetInstance();
+        Service.AssetRegInfo = new AssetRegInfo { AssetDataPath = Folder };
+    }
+
+    public string Folder { get; }
+    public AssetService Service { get; }
+
+    private static void AddRow(Table table, params (string Field, object Value)[] values)
+    {
+        using var buffer = table.CreateRowBuffer();
+        foreach (var (field, value) in values) buffer[field] = value;
+        table.CreateRow(buffer).Dispose();
+    }
+
+    public void Dispose()
+    {
+        Service.AssetRegInfo = null;
+        try { Directory.Delete(Folder, true); } catch (IOException) { }
+    }
+}
+
+[Collection("AssetModule")]
+public class InspectionTests
+{
+    [Fact]
+    public void SurveyImportReadsInspectionsAndConditionsFromTheSurveyTables()
+    {
+        using var project = new SurveyProject();
+        using var form = new frmImportSurveyData();
+        Assert.True(NetworkToolsProject.Pump(form.InitAsync(new SurveyImportSettings())));
+
+        NetworkToolsProject.Pump(Done(form.SetSemanticValueAsync("datasourceType", "table")));
+        NetworkToolsProject.Pump(Done(form.SetSemanticValueAsync("inspectionSource", "SurveyInspections")));
+        NetworkToolsProject.Pump(Done(form.SetSemanticValueAsync("conditionSource", "SurveyConditions")));
+        NetworkToolsProject.Pump(Done(form.InvokeSemanticCommandAsync("autoMapInspections")));
+        NetworkToolsProject.Pump(Done(form.InvokeSemanticCommandAsync("autoMapConditions")));
+        NetworkToolsProject.Pump(Done(form.ImportSemanticAsync()));
+
+        Assert.True(form.m_bImport);
+        var inspection = Assert.Single(form.m_pInspections);
+        Assert.Equal((7L, "MH-1", "MH-2"), (inspection.InspectionID, inspection.Upstream_MH, inspection.Downstream_MH));
+        Assert.Equal(new[] { "B", "CL", "CL" }, form.m_pConditions.OrderBy(c => c.ConditionID).Select(c => c.PACP_Code));
+        Assert.All(form.m_pConditions, c => Assert.Equal(7L, c.InspectionID));
+    }
+
+    [Fact]
+    public void ScoringGivesThePeakAndTotalOfTheDefectGrades()
+    {
+        using var project = new SurveyProject();
+        var inspection = new Inspection { InspectionID = 7, PipeID = "S-1", Upstream_MH = "MH-1", Downstream_MH = "MH-2" };
+        inspection.Conditions = new[] { "B", "CL", "CL" }.Select((code, i) => new Condition { ConditionID = i + 1, InspectionID = 7, PACP_Code = code, Distance = 10 * i }).ToList();
+        var info = new PipeInspectionInfo { Name = "Survey", Inspections = new System.Collections.Generic.List<Inspection> { inspection } };
+
+        var summary = new SewerInspectionWorkflow().RunPipe(info);
+
+        // PACP v7 grades: broken 4, longitudinal crack 2.
+        Assert.Equal(1, summary.ScoredInspectionCount);
+        Assert.Equal(4, inspection.PeakScore);
+        Assert.Equal(8, inspection.TotalScore);
+    }
+
+    [Fact]
+    public void HeaderQaFindsThePipeAndCountsEveryMissingHeaderField()
+    {
+        using var project = new SurveyProject();
+        var inspection = new Inspection { InspectionID = 7, Upstream_MH = "MH-1", Downstream_MH = "MH-2", Direction = "Downstream", Material = "VCP" };
+
+        string report = NetworkToolsProject.Pump(InspectionModule.QCInspectionsAsync(new System.Collections.Generic.List<Inspection> { inspection }));
+
+        // The pipe comes from the manholes; surveyor, certificate, street, height and shape are
+        // missing: 5 errors of 32.
+        Assert.Equal("S-1", inspection.PipeID);
+        Assert.Equal(27d / 32d, inspection.HeaderAccuracyLevel);
+        Assert.Contains("Surveyed_By: empty value.", report);
+    }
+
+    private static async Task<bool> Done(Task task)
+    {
+        await task;
+        return true;
     }
 }

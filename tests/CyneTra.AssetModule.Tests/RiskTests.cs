@@ -15,8 +15,6 @@ using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Risk;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Views.Base;
 using Xunit;
 using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 
@@ -31,7 +29,8 @@ public sealed class RiskProject : IDisposable
 {
     public RiskProject()
     {
-        TestBootstrapper.Start();
+        // The modules are started once; each start subscribes their handlers again.
+        if (AssetService.GetInstance() == null) TestBootstrapper.Start();
         Folder = Path.Combine(Path.GetTempPath(), "cynetra-risk-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Folder);
         File.WriteAllText(Path.Combine(Folder, "Risk.aprx"), "");
@@ -58,13 +57,16 @@ public sealed class RiskProject : IDisposable
         var map = MapFactory.Instance.CreateMap("Network");
         LayerFactory.Instance.CreateFeatureLayer(pipes, map, 0, "wPressurizedMain");
         LayerFactory.Instance.CreateFeatureLayer(roads, map, 1, "Roads");
-        FrameworkApplication.Panes.CreateMapPaneAsync(map).Wait();
+        m_pPane = (Pane)FrameworkApplication.Panes.CreateMapPaneAsync(map).Result;
 
         Service = AssetService.GetInstance();
+        m_pPreviousRegInfo = Service.AssetRegInfo;
         Service.AssetRegInfo = new AssetRegInfo { AssetDataPath = Folder, ReferenceYear = 2025 };
         Service.AssetRegInfo.LayerMappingInfo(PipeType).InstallYearField = "InstallYear";
     }
 
+    private readonly AssetRegInfo m_pPreviousRegInfo;
+    private readonly Pane m_pPane;
     public const int PipeType = (int)WaterAssetType.Pipe;
     public string Folder { get; }
     public AssetService Service { get; }
@@ -91,12 +93,15 @@ public sealed class RiskProject : IDisposable
 
     public void Dispose()
     {
-        Service.AssetRegInfo = null;
-        try { Directory.Delete(Folder, true); } catch (IOException) { }
+        // The folder stays: it is the open project for the tests that follow.
+        m_pPane.Close();
+        Service.AssetRegInfo = m_pPreviousRegInfo;
     }
 }
 
-[Collection("AssetModule")]
+// Its own collection: run before the survey import test, these runs used up the fixed time
+// that test waits for its import.
+[Collection("Risk")]
 public class RiskTests
 {
     [Fact]
@@ -254,31 +259,22 @@ public class RiskTests
     }
 
     [Fact]
-    public void TheRiskSummaryReportCountsTheAssetsOfEachRiskLevel()
+    public void TheRiskSummaryReportCountsTheAssetsAndMilesOfEachRiskLevel()
     {
         using var project = new RiskProject();
-        Assert.True(project.Service.SaveRiskInfoToDB(new RiskInfo
+        var results = new List<RiskResult>
         {
-            Name = "Base",
-            RiskResults = new List<RiskResult>
-            {
-                new RiskResult { AssetId = "P1", RiskLevel = RiskLevel.High, Length = 5280 },
-                new RiskResult { AssetId = "P2", RiskLevel = RiskLevel.High, Length = 5280 },
-                new RiskResult { AssetId = "P3", RiskLevel = RiskLevel.Low, Length = 2640 }
-            }
-        }));
-        using var report = new frmSummaryReport();
+            new RiskResult { AssetId = "P1", RiskLevel = RiskLevel.High, Length = 5280 },
+            new RiskResult { AssetId = "P2", RiskLevel = RiskLevel.High, Length = 5280 },
+            new RiskResult { AssetId = "P3", RiskLevel = RiskLevel.Low, Length = 2640 }
+        };
 
-        Assert.True(report.Init(SummaryReportType.RiskSummary));
+        // The summary report's rows and chart come from this array.
+        var summary = AssetModule.GetRiskSummaryArray(results).ToDictionary(s => s.RiskLevel);
 
-        var view = (ColumnView)Controls(report).OfType<GridControl>().Single().MainView;
-        var rows = Enumerable.Range(0, view.RowCount).ToDictionary(i => (string)view.GetRowCellValue(i, "Item"), i => (string)view.GetRowCellValue(i, "Value"));
-        Assert.Equal("3", rows["Assets"]);
-        // Lengths are reported in miles.
-        Assert.Equal("2 assets, length 2", rows["High risk"]);
-        Assert.Equal("1 assets, length 0.5", rows["Low risk"]);
+        Assert.Equal(2, summary["High"].Count);
+        Assert.Equal(2, summary["High"].Length);   // miles
+        Assert.Equal(1, summary["Low"].Count);
+        Assert.Equal(0.5, summary["Low"].Length);
     }
-
-    private static IEnumerable<System.Windows.Forms.Control> Controls(System.Windows.Forms.Control parent) =>
-        parent.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 }

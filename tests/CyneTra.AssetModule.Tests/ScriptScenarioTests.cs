@@ -28,7 +28,8 @@ public sealed class ScriptScenarioTests : IDisposable
 
     public void Dispose()
     {
-        foreach (var form in System.Windows.Forms.Application.OpenForms.OfType<ScriptEditorForm>().ToArray()) form.Dispose();
+        // The editors and the analysis' progress window stay open after a test; they belong to the module.
+        foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(AssetModule).Assembly).ToArray()) form.Dispose();
         try { Directory.Delete(folder, true); } catch (IOException) { }
     }
 
@@ -232,7 +233,7 @@ public sealed class ScriptScenarioTests : IDisposable
     [Fact]
     public void AnInformationTableIsImportedFromADbfFile()
     {
-        string dbf = Path.Combine(folder, "JUNCTION.DBF");
+        string dbf = Path.Combine(folder, "JUNCTION.dbf");
         using (var writer = new NetTopologySuite.IO.Esri.Dbf.DbfWriter(dbf, new NetTopologySuite.IO.Esri.Dbf.Fields.DbfField[]
         {
             new NetTopologySuite.IO.Esri.Dbf.Fields.DbfCharacterField("ID", 10),

@@ -41,6 +41,8 @@ public static class AssetType
     public const int Valve = VALVE;
     public const int Pipe = ASSET_WATER_PIPE;
     public const int aWaterPipe = ASSET_WATER_PIPE;
+    public const int DistributionPipe = ASSET_WATER_PIPE;
+    public const int Hydrant = (int)WaterAssetType.Hydrant;
     public const int OUTFALL = ASSET_SEWER_OUTFALL;
     public const int DIVIDER = ASSET_SEWER_DIVIDER;
     public const int STORAGE = ASSET_SEWER_STORAGE;

@@ -125,7 +125,7 @@ public sealed record AssetSecondarySourceContext(
 /// Only AssetDomain is required. Type, table and scenario stay null when not given.
 /// </summary>
 public sealed record AssetReferenceRegistryRequest(
-    string AssetDomain,
+    string? AssetDomain = null,
     string? AssetType = null,
     string? Table = null,
     string? ScenarioName = null);

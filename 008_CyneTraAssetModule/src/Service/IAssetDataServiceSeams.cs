@@ -37,7 +37,7 @@ namespace CyneTra.AssetModule.Service
         /// Picks a secondary data route from host kind, project path, asset category and the active
         /// inspection name.
         /// </summary>
-        AssetSecondaryDataServiceRoute Resolve(string hostKind, string projectPath, string assetCategory, string activeInspectionName);
+        AssetSecondaryDataServiceRoute Resolve(string? hostKind = null, string? projectPath = null, string? assetCategory = null, string? activeInspectionName = null);
     }
 
     /// <summary>

@@ -108,8 +108,8 @@ var inspectionAssetUpdates=new AquaTwinAPI.Domain.SecondaryData.InspectionAssetU
 // The flag is true whenever the Execution risk decision is anything other than the default
 // CapabilityAccess value. The same flag is computed for the scenario manager adapter on the next
 // line.
-var twinSetsInteraction=new ArcGisTwinSetsInteractionAdapter(ArcGisMcpVisibleSurfaceResolver.Shared,modalUiDispatcher,access.GetDecision(AquaTwinAPI.ApiSurface.Capabilities.CapabilityRisk.Execution)!=default(AquaTwinAPI.ApiSurface.Capabilities.CapabilityAccess));
-var scenarioManagerInteraction=new ArcGisScenarioManagerInteractionAdapter(ArcGisMcpVisibleSurfaceResolver.Shared,modalUiDispatcher,access.GetDecision(AquaTwinAPI.ApiSurface.Capabilities.CapabilityRisk.Execution)!=default(AquaTwinAPI.ApiSurface.Capabilities.CapabilityAccess));
+var twinSetsInteraction=new ArcGisTwinSetsInteractionAdapter(ArcGisMcpVisibleSurfaceResolver.Shared,modalUiDispatcher,access.GetDecision(AquaTwinAPI.ApiSurface.Capabilities.CapabilityLane.Execute)!=default(AquaTwinAPI.ApiSurface.Capabilities.Configuration.AutomationDecision));
+var scenarioManagerInteraction=new ArcGisScenarioManagerInteractionAdapter(ArcGisMcpVisibleSurfaceResolver.Shared,modalUiDispatcher,access.GetDecision(AquaTwinAPI.ApiSurface.Capabilities.CapabilityLane.Execute)!=default(AquaTwinAPI.ApiSurface.Capabilities.Configuration.AutomationDecision));
 // One script library is shared by the cursors, reads, updates, runs, deletes, exports and the
 // program capability providers. Updates and deletes call the shared refresh notification after
 // they change it.

@@ -103,7 +103,7 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
             // The diagnostic is attached for every run capability except RUL.
             var lofCofCapability = capabilityId is "asset.lof.run" or "asset.cof.run" or "asset.risk.run" or "asset.rehab.run";
             return ActionResult.NotReady(capabilityId, exc.Message,
-                diagnostic: lofCofCapability ? AssetLofActionArguments.GetDiagnostic(exc) : null);
+                payload: null, validation: lofCofCapability ? AssetLofActionArguments.GetDiagnostic(exc) : null);
         }
         catch (AssetAnalysisInvalidRequestException exc)
         {
@@ -159,7 +159,7 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
             // NotReady with a "run failed" prefix.
             var lofCofCapability = capabilityId is "asset.lof.run" or "asset.cof.run" or "asset.risk.run" or "asset.rehab.run";
             return ActionResult.NotReady(capabilityId, "Asset analysis run failed. " + exc.Message,
-                diagnostic: lofCofCapability ? AssetLofActionArguments.GetDiagnostic(exc) : null);
+                payload: null, validation: lofCofCapability ? AssetLofActionArguments.GetDiagnostic(exc) : null);
         }
     }
 
@@ -363,8 +363,8 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
                 ? AssetLofActionArguments.ValidateCofEnvelope(arguments, actionBody: true)
                 : AssetLofActionArguments.ValidateEnvelope(arguments, actionBody: true));
             var nameError = isCof
-                ? AssetLofActionArguments.ValidateCofName(arguments, ref cofName)
-                : AssetLofActionArguments.ValidateName(arguments, ref cofName);
+                ? AssetLofActionArguments.ValidateCofName(arguments, out cofName)
+                : AssetLofActionArguments.ValidateName(arguments, out cofName);
             // The fallback message is used only when the name is blank. Otherwise it is null and
             // only nameError decides.
             AssetLofActionArguments.ThrowIfInvalid(nameError,

@@ -172,7 +172,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                 try
                 {
                     // A null semantic value is sent to the form as an empty string.
-                    string valueText = FireFlowCapacityCurveInteractionArguments.ToSemanticValue(request.Value) ?? string.Empty;
+                    string valueText = Convert.ToString(FireFlowCapacityCurveInteractionArguments.ToSemanticValue(request.Value), System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty;
                     modelForm.SetSemanticValue(request.ElementId, valueText);
                     return HostInteractionResult.Success(
                         "digitalTwin.mapDisplay.open",
@@ -308,7 +308,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                     new { Reason = "modalOpenRequiresBackgroundCaller" });
             }
 
-            return _modalUiDispatcher.Invoke(dispatcher, request.CancellationToken, publish =>
+            return _modalUiDispatcher.Invoke<HostInteractionResult>(dispatcher, request.CancellationToken, publish =>
             {
                 bool registered = false;
                 HostInteractionResult? result = null;
@@ -399,7 +399,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                             null);
                     }
 
-                    return _modalUiDispatcher.InvokeAsync(
+                    return _modalUiDispatcher.InvokeAsync<HostInteractionResult>(
                         sameThreadDispatcher,
                         request.CancellationToken,
                         _ => ExecuteTerminalCommandAsync(
@@ -630,7 +630,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                 IsVisible = true,
                 SupportedCommands = new[] { "invoke" },
                 CommandDescriptions = includeDescriptions
-                    ? DigitalTwinMapDisplayInteractionArguments.DescribeCommand(elementId, perRun: mode == "execute")
+                    ? DigitalTwinMapDisplayInteractionArguments.DescribeCommand(elementId, requiresConfirmation: mode == "execute")
                     : null
             };
         }

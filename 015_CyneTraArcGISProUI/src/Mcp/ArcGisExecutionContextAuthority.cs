@@ -51,7 +51,7 @@ internal sealed class ArcGisExecutionContextAuthority : IExecutionContextAuthori
             asset,
             asset?.ContextRevision ?? 0,
             assetInfo,
-            assetInfo?.ModelScopeRevision ?? 0,
+            assetInfo?.ContextRevision ?? 0,
             assetInfo?.AssetCategory.ToString() ?? string.Empty,
             asset?.GetModelPath() ?? string.Empty,
             asset?.GetAssetDataPath() ?? string.Empty);

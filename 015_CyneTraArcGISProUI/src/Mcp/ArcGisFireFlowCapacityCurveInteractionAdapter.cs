@@ -244,7 +244,7 @@ internal sealed class ArcGisFireFlowCapacityCurveInteractionAdapter : IHostInter
                 return HostInteractionResult.NotReady(
                     "model.fireFlow.capacityCurve.dialog.session",
                     $"Fire Flow Capacity Curve dialog run failed. {exception.Message}",
-                    diagnostic: AssetLofInteractionArguments.GetDiagnostic(exception));
+                    payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(exception));
             }
         });
     }
@@ -310,7 +310,7 @@ internal sealed class ArcGisFireFlowCapacityCurveInteractionAdapter : IHostInter
             return HostInteractionResult.NotReady(
                 request.CapabilityId,
                 $"Fire Flow Capacity Curve dialog failed to open. {exception.Message}",
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(exception));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(exception));
         }
     }
 
@@ -434,21 +434,21 @@ internal sealed class ArcGisFireFlowCapacityCurveInteractionAdapter : IHostInter
     /// when no WPF application is running.
     /// </summary>
     private static T RunOnUiThread<T>(CancellationToken cancellationToken, Func<T> action)
-        => ArcGisUiDispatcher.Invoke(Application.Current?.Dispatcher, cancellationToken, action, DispatcherPriority.Normal);
+        => ArcGisUiDispatcher.Invoke(System.Windows.Application.Current?.Dispatcher, cancellationToken, action, DispatcherPriority.Normal);
 
     /// <summary>
     /// Blocks the calling thread on the returned task until the async action has completed on the
     /// dispatcher.
     /// </summary>
     private static T RunAsyncOnUiThread<T>(CancellationToken cancellationToken, Func<System.Threading.Tasks.Task<T>> action)
-        => ArcGisUiDispatcher.InvokeAsync(Application.Current?.Dispatcher, cancellationToken, action, DispatcherPriority.Normal).GetAwaiter().GetResult();
+        => ArcGisUiDispatcher.InvokeAsync(System.Windows.Application.Current?.Dispatcher, cancellationToken, action, DispatcherPriority.Normal).GetAwaiter().GetResult();
 
     private HostInteractionResult OpenHydrantCurveReportFromParent(
         HostInteractionInvokeElementRequest request,
         frmFireflowCapacityCurve form,
         bool exportPdf)
     {
-        var dispatcher = Application.Current?.Dispatcher;
+        var dispatcher = System.Windows.Application.Current?.Dispatcher;
         if (dispatcher is null)
         {
             return HostInteractionResult.NotReady(
@@ -473,7 +473,7 @@ internal sealed class ArcGisFireFlowCapacityCurveInteractionAdapter : IHostInter
         // The callback gets a publish delegate so it can hand out a result from inside the report
         // callback, before OpenHydrantCurveReportSemanticDialog returns. The value returned at the
         // end of this lambda is produced only after that call has come back.
-        return _modalUiDispatcher.Invoke(dispatcher, request.CancellationToken, publish =>
+        return _modalUiDispatcher.Invoke<HostInteractionResult>(dispatcher, request.CancellationToken, publish =>
         {
             var registered = false;
             HostInteractionResult? result = null;

@@ -126,7 +126,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
             return HostInteractionResult.NotReady(
                 request.CapabilityId,
                 $"Fire Flow Options dialog failed to open. {ex.Message}",
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
         }
     }
 
@@ -179,7 +179,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                     return HostInteractionResult.NotReady(
                         "fireFlow.options.open",
                         $"Fire Flow Options element update failed. {ex.Message}",
-                        diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex, request.Value));
+                        payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex, request.Value));
                 }
             });
         }
@@ -298,7 +298,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                 return HostInteractionResult.NotReady(
                     "fireFlow.options.open",
                     $"Fire Flow Options command failed. {ex.Message}",
-                    diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                    payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
             }
         });
     }
@@ -323,9 +323,9 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                 FireFlowOptionsInteractionArguments.DescribeParentFailure(request.Arguments, includeParentRequirement: true));
         }
 
-        // Application.Current is null when no WPF application is running. In that case the modal
+        // System.Windows.Application.Current is null when no WPF application is running. In that case the modal
         // cannot be hosted.
-        var uiDispatcher = Application.Current?.Dispatcher;
+        var uiDispatcher = System.Windows.Application.Current?.Dispatcher;
         if (uiDispatcher is null)
         {
             return HostInteractionResult.NotReady(
@@ -345,7 +345,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                 new { reason = "modalOpenRequiresBackgroundCaller", parentInteractionId });
         }
 
-        return _modalUiDispatcher.InvokeAsync(
+        return _modalUiDispatcher.InvokeAsync<HostInteractionResult>(
             uiDispatcher,
             request.CancellationToken,
             async publish =>
@@ -404,7 +404,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                     return HostInteractionResult.NotReady(
                         request.CapabilityId,
                         $"Fire Flow Options dialog failed to open. {ex.Message}",
-                        diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                        payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
                 }
             });
     }

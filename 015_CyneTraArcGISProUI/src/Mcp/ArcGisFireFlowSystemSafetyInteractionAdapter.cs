@@ -223,7 +223,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                         return HostInteractionResult.NotReady(
                             "fireFlow.systemSafety.open",
                             $"Fire Flow System Safety command failed. {ex.Message}",
-                            diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex, null));
+                            payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex, null));
                     }
                 });
         }
@@ -323,7 +323,7 @@ namespace CyneTra.ArcGISProUI.Mcp
                     new { code = "modalOpenRequiresBackgroundCaller", fireFlowId });
             }
 
-            return _modalUiDispatcher.Invoke(dispatcher, request.CancellationToken, publish =>
+            return _modalUiDispatcher.Invoke<HostInteractionResult>(dispatcher, request.CancellationToken, publish =>
             {
                 var registered = false;
                 HostInteractionResult? result = null;

@@ -73,10 +73,10 @@ if(CyneTra.Application.AssetService.GetInstance().IsDigitalTwinDirty)throw new I
 JsonElement scenarioElement=default,timeStepElement=default;
 // The scenario is applied before the timestep is checked, and nothing rolls it back. If the
 // timestep is rejected, the scenario change has already happened.
-if(GraphWorkspaceInteractionArguments.TryProperty(args,"scenario",ref scenarioElement)&&!data.SetScenarioID(GraphWorkspaceInteractionArguments.StringValue(scenarioElement,"arguments.scenario")??""))throw GraphWorkspaceInteractionArguments.InputFailure("arguments.scenario","a current project scenario",scenarioElement.GetRawText(),"Scenario not found.","Read the current project scenarios; scenario changes retain their native order before timestep.","invalidValue");
+if(GraphWorkspaceInteractionArguments.TryProperty(args,"scenario",out scenarioElement)&&!data.SetScenarioID(GraphWorkspaceInteractionArguments.StringValue(scenarioElement,"arguments.scenario")??""))throw GraphWorkspaceInteractionArguments.InputFailure("arguments.scenario","a current project scenario",scenarioElement.GetRawText(),"Scenario not found.","Read the current project scenarios; scenario changes retain their native order before timestep.","invalidValue");
 // The range is read after any scenario change, so it is the new scenario's count. With 24
 // timesteps, 0..23 are accepted.
-if(GraphWorkspaceInteractionArguments.TryProperty(args,"timeStep",ref timeStepElement)){var timeStep=GraphWorkspaceInteractionArguments.Int32(args,"timeStep");if(timeStep<0||timeStep>=data.GetTimeStepCount())throw GraphWorkspaceInteractionArguments.InputFailure("arguments.timeStep","index within current modelContext.timeStepCount",timeStepElement.GetRawText(),"Timestep is out of range.","Read current timeStepCount. A scenario change may already have occurred; no atomicity is added.","invalidValue");data.SetActiveTimeStep(timeStep);}break;
+if(GraphWorkspaceInteractionArguments.TryProperty(args,"timeStep",out timeStepElement)){var timeStep=GraphWorkspaceInteractionArguments.Int32(args,"timeStep");if(timeStep<0||timeStep>=data.GetTimeStepCount())throw GraphWorkspaceInteractionArguments.InputFailure("arguments.timeStep","index within current modelContext.timeStepCount",timeStepElement.GetRawText(),"Timestep is out of range.","Read current timeStepCount. A scenario change may already have occurred; no atomicity is added.","invalidValue");data.SetActiveTimeStep(timeStep);}break;
 case "createGraph":
 // Enum.TryParse also accepts numeric text and comma-joined names. IsDefined rejects numbers with
 // no named member, and the domain list then narrows the type to those offered for a water or sewer
@@ -92,9 +92,9 @@ payload=new{graphType=type.ToString(),documentId=session.GetDocumentId(await Gra
 case "selectGraph":
 var documentId=GraphWorkspaceInteractionArguments.Text(args,"documentId");
 JsonElement points=default;
-if(GraphWorkspaceInteractionArguments.TryProperty(args,"points",ref points)){var vertices=GraphWorkspaceInteractionArguments.DecodePoints(points);
+if(GraphWorkspaceInteractionArguments.TryProperty(args,"points",out points)){var vertices=GraphWorkspaceInteractionArguments.DecodePoints(points);
 payload=await session.SelectDocumentPathAsync(documentId,vertices);}
-else{JsonElement assetTypeElement=default;if(!GraphWorkspaceInteractionArguments.TryProperty(args,"assetType",ref assetTypeElement))throw GraphWorkspaceInteractionArguments.InputFailure("arguments.assetType","JSON Int32 assetType","missing",
+else{JsonElement assetTypeElement=default;if(!GraphWorkspaceInteractionArguments.TryProperty(args,"assetType",out assetTypeElement))throw GraphWorkspaceInteractionArguments.InputFailure("arguments.assetType","JSON Int32 assetType","missing",
 "assetType is required for asset selection.","Supply assetType/assetId, or supply points for path selection.","missing");
 var assetType=GraphWorkspaceInteractionArguments.Int32(args,"assetType");
 payload=await session.SelectDocumentAssetAsync(documentId,assetType,GraphWorkspaceInteractionArguments.Text(args,"assetId"));}

@@ -50,7 +50,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "simpleControl",
                     "water",
                     "host.semanticUi.session.open",
-                    ownedWindow: true)
+                    canAttach: true)
                 : null;
     }
 
@@ -85,7 +85,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "modelAttributes",
                     domainFamily,
                     "model.attributes.open",
-                    ownedWindow: true);
+                    canAttach: true);
         }
     }
 
@@ -107,7 +107,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "savedQueryEditor",
                 state.Operation + ":" + state.Name,
                 "asset.savedQuery.editor.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -126,7 +126,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "twinSets",
                     state.DomainFamily,
                     "model.twinSets.open",
-                    ownedWindow: true);
+                    canAttach: true);
             }
 
             return surface.Form is CyneTra.AssetModule.SWMM.frmSWMMAlternativeSet sewer
@@ -135,7 +135,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "twinSets",
                     sewer.ReadTwinSetsSemanticState().DomainFamily,
                     "model.twinSets.open",
-                    ownedWindow: true)
+                    canAttach: true)
                 : null;
         }
     }
@@ -149,8 +149,8 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
             // "model.twinSets.open" operation.
             var field = surface.Form switch
             {
-                frmCreateAlternative => "nameInput",
                 frmCreateSelectionAlternative => "multiTypeNameInput",
+                frmCreateAlternative => "nameInput",
                 _ => (string?)null,
             };
             return field is null
@@ -160,7 +160,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "twinSetsChild",
                     field,
                     "model.twinSets.open",
-                    ownedWindow: true);
+                    canAttach: true);
         }
     }
 
@@ -176,7 +176,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "scenarios",
                     water.ReadScenarioManagerSemanticState().DomainFamily,
                     "model.scenarios.open",
-                    ownedWindow: true);
+                    canAttach: true);
             }
 
             return surface.Form is CyneTra.AssetModule.SWMM.frmSWMMScenarioDesigner sewer
@@ -185,7 +185,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "scenarios",
                     sewer.ReadScenarioManagerSemanticState().DomainFamily,
                     "model.scenarios.open",
-                    ownedWindow: true)
+                    canAttach: true)
                 : null;
         }
     }
@@ -204,7 +204,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                     "scenariosChild",
                     child.ReadScenarioManagerSemanticState().ChildKind,
                     "model.scenarios.open",
-                    ownedWindow: true)
+                    canAttach: true)
                 : null;
     }
 
@@ -223,7 +223,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "twinBuilder",
                 root.ReadSemanticProjectDomain(),
                 "model.twinBuilder.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -242,7 +242,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "fireFlowSystemSafety",
                 semantic.ReadSemanticState().FireFlowId,
                 "fireFlow.systemSafety.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -260,14 +260,14 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                         "digitalTwinMapDisplay",
                         "water",
                         "digitalTwin.mapDisplay.open",
-                        ownedWindow: true);
+                        canAttach: true);
                 case CyneTra.ModelModule.SWMM.frmSWMMCreateMap:
                     return ArcGisMcpVisibleSurfaceResolver.CreateSurfaceInfo(
                         surface,
                         "digitalTwinMapDisplay",
                         "sewer",
                         "digitalTwin.mapDisplay.open",
-                        ownedWindow: true);
+                        canAttach: true);
                 default:
                     return null;
             }
@@ -291,7 +291,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                             "assetGraph",
                             state.AssetType + ":" + state.AssetId,
                             "asset.water.timeSeriesGraph.dialog.session",
-                            ownedWindow: true);
+                            canAttach: true);
                     }
                 case frmAssetGraphMultiple multiple:
                     {
@@ -303,7 +303,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                             "assetGraphMultiple",
                             state.AssetType + ":" + string.Join(",", state.AssetIds ?? []),
                             "asset.water.multipleGraph.dialog.session",
-                            ownedWindow: true);
+                            canAttach: true);
                     }
                 case frmAssetGraphProfile profile:
                     {
@@ -320,7 +320,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                             "assetGraphProfile",
                             semanticKey,
                             "asset.water.profileGraph.dialog.session",
-                            ownedWindow: true);
+                            canAttach: true);
                     }
                 default:
                     return null;
@@ -343,7 +343,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                             "pipePacpMdbImport",
                             BuildSemanticKey(state),
                             "asset.inspection.pacpMdb.import.open",
-                            ownedWindow: true);
+                            canAttach: true);
                     }
                 case frmManholeInspection manhole:
                     {
@@ -353,7 +353,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                             "manholePacpMdbImport",
                             BuildSemanticKey(state),
                             "asset.inspection.pacpMdb.import.open",
-                            ownedWindow: true);
+                            canAttach: true);
                     }
                 default:
                     return null;
@@ -389,7 +389,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "fireFlowCapacityCurve",
                 semantic.ReadSemanticState().JunctionId,
                 "model.fireFlow.capacityCurve.dialog.session",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -415,7 +415,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "fireFlowOptions",
                 semanticKey,
                 "fireFlow.options.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -432,7 +432,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                         "hydrantCurveReport",
                         report.SemanticAssetId,
                         "model.fireFlow.capacityCurve.hydrantCurveReport.session",
-                        ownedWindow: true)
+                        canAttach: true)
                     : null;
         }
     }
@@ -455,7 +455,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "rulDefinition",
                 name?.ToString() ?? "Base",
                 "asset.rul.definition.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 
@@ -478,7 +478,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
                 "rulAssetGroups",
                 name?.ToString() ?? "Base",
                 "asset.rul.definition.open",
-                ownedWindow: true);
+                canAttach: true);
         }
     }
 }

@@ -200,7 +200,7 @@ internal sealed class ArcGisMcpVisibleSurfaceResolver
     {
         return new HostVisibleSurfaceInfo
         {
-            SurfaceId = $"{surfaceKind}:{rawSurface.Handle.ToInt64():x}",
+            SurfaceId = $"{surfaceKind}:{(long)rawSurface.Handle:x}",
             CapabilityId = capabilityId,
             SurfaceKind = surfaceKind,
             SemanticKey = semanticKey,

@@ -39,7 +39,7 @@ internal sealed class ArcGisModalUiDispatcher
     {
         try
         {
-            _coordinator.RegisterForm(interactionId, form, mcpOnly: true, detach);
+            _coordinator.RegisterForm(interactionId, form, isMcpOwned: true, detach);
         }
         catch
         {
@@ -69,7 +69,7 @@ internal sealed class ArcGisModalUiDispatcher
     {
         try
         {
-            _coordinator.RegisterForm(interactionId, form, mcpOnly: false, detach);
+            _coordinator.RegisterForm(interactionId, form, isMcpOwned: false, detach);
         }
         catch
         {

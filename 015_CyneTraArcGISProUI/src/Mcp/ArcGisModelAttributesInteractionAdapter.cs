@@ -347,7 +347,7 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
         }
 
         var interactionId = InteractionPrefix + Guid.NewGuid().ToString("N");
-        return _modalUiDispatcher.InvokeAsync(
+        return _modalUiDispatcher.InvokeAsync<HostInteractionResult>(
             dispatcher,
             request.CancellationToken,
             publish => OpenOwnedOnUiThreadAsync(request, context, nativeTarget, interactionId, publish));
@@ -433,7 +433,7 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
 
             // The surface id is the window handle in lowercase hex without padding, for example
             // handle 6699 gives "modelAttributes:1a2b".
-            var candidateSurfaceId = InteractionPrefix + raw.Handle.ToInt64().ToString("x");
+            var candidateSurfaceId = InteractionPrefix + ((long)raw.Handle).ToString("x");
             // A requested surfaceId may match either the handle-derived id or the registry's own
             // SurfaceId.
             if (surfaceId is not null

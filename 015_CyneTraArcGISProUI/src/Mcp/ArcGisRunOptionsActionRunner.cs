@@ -352,7 +352,7 @@ internal sealed class ArcGisRunOptionsActionRunner : IRunOptionsActionRunner
                 "An active AquaTwin project is required.");
         }
 
-        if (host.Registry.AssetCategory != CyneTra.Core.AssetCategory.Water)
+        if (host.Registry.AssetCategory != CyneTra.Core.Common.AssetCategory.Water)
         {
             return CapabilityAvailability.Unavailable(
                 "Run Options require an active Water model.");

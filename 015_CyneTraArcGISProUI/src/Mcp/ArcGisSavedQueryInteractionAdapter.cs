@@ -215,7 +215,7 @@ internal sealed class ArcGisSavedQueryInteractionAdapter : IHostInteractionAdapt
                 return HostInteractionResult.NotReady(
                     "asset.savedQuery.editor.open",
                     $"Saved Query element update failed. {ex.Message}",
-                    diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                    payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
             }
         });
     }
@@ -298,7 +298,7 @@ internal sealed class ArcGisSavedQueryInteractionAdapter : IHostInteractionAdapt
                 return HostInteractionResult.NotReady(
                     "asset.savedQuery.editor.open",
                     $"Saved Query command failed. {ex.Message}",
-                    diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                    payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
             }
         });
     }
@@ -404,7 +404,7 @@ internal sealed class ArcGisSavedQueryInteractionAdapter : IHostInteractionAdapt
         string interactionId = InteractionPrefix + Guid.NewGuid().ToString("N");
         try
         {
-            return _modalUiDispatcher.InvokeAsync(
+            return _modalUiDispatcher.InvokeAsync<HostInteractionResult>(
                 dispatcher,
                 request.CancellationToken,
                 publish => OpenOwnedEditorAsync(request, options, interactionId, publish));
@@ -425,7 +425,7 @@ internal sealed class ArcGisSavedQueryInteractionAdapter : IHostInteractionAdapt
             return HostInteractionResult.NotReady(
                 request.CapabilityId,
                 $"Saved Query editor failed to open. {ex.Message}",
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(ex));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(ex));
         }
     }
 

@@ -278,7 +278,7 @@ internal sealed class ArcGisScenarioManagerInteractionAdapter : IHostInteraction
         // A fresh id is minted per launch and doubles as the launch token, so the tick handler can
         // tell the form opened by this call from any other visible Scenario Manager parent.
         var interactionId = InteractionPrefix + Guid.NewGuid().ToString("N");
-        return _modalUiDispatcher.Invoke(dispatcher, request.CancellationToken, publish =>
+        return _modalUiDispatcher.Invoke<HostInteractionResult>(dispatcher, request.CancellationToken, publish =>
         {
             ParentBinding? registered = null;
             HostInteractionResult? publishedResult = null;
@@ -388,7 +388,7 @@ internal sealed class ArcGisScenarioManagerInteractionAdapter : IHostInteraction
             // Handle-derived id in lowercase hex, e.g. handle 0x1A2B gives "scenarios:1a2b".
             // surfaceId may match either this or the resolver's SurfaceId.
             var interactionId = InteractionPrefix +
-                visible.Handle.ToInt64().ToString("x");
+                ((long)visible.Handle).ToString("x");
             if (surfaceId is not null &&
                 !string.Equals(surfaceId, visible.SurfaceId, StringComparison.Ordinal) &&
                 !string.Equals(surfaceId, interactionId, StringComparison.Ordinal))

@@ -117,7 +117,7 @@ internal sealed class ArcGisSewerInspectionDrawDefectsActionRunner
             // an ArgumentValidationError in ex.Data, it is passed along; other exceptions
             // propagate.
             return ActionResult.NotReady("asset.inspection.drawDefects.run", ex.Message,
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 
@@ -198,7 +198,7 @@ internal sealed class ArcGisSewerInspectionDrawDefectsActionRunner
             return ActionResult.NotReady(
                 "asset.inspection.drawDefects.run",
                 $"CCTV defect drawing action failed. {ex.Message}",
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 

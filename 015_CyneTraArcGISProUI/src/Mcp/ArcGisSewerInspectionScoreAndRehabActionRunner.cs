@@ -53,7 +53,7 @@ internal sealed class ArcGisSewerInspectionScoreAndRehabActionRunner : ISewerIns
         catch (InvalidOperationException ex)
         {
             return ActionResult.NotReady(CapabilityId, ex.Message,
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 
@@ -108,7 +108,7 @@ internal sealed class ArcGisSewerInspectionScoreAndRehabActionRunner : ISewerIns
         catch (Exception ex)
         {
             return ActionResult.NotReady(CapabilityId, $"Score and Rehab action failed. {ex.Message}",
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 

@@ -54,7 +54,7 @@ internal sealed class ArcGisSewerInspectionValidateActionRunner : ISewerInspecti
         catch (InvalidOperationException ex)
         {
             return ActionResult.NotReady(CapabilityId, ex.Message,
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 
@@ -96,7 +96,7 @@ internal sealed class ArcGisSewerInspectionValidateActionRunner : ISewerInspecti
         catch (Exception ex)
         {
             return ActionResult.NotReady(CapabilityId, $"CCTV validation action failed. {ex.Message}",
-                validationError: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
+                payload: null, validation: ex.Data[typeof(ArgumentValidationError)] as ArgumentValidationError);
         }
     }
 

@@ -193,7 +193,7 @@ internal sealed class ArcGisSimpleControlActionRunner : ISimpleControlActionRunn
         }
         string? error = null;
         if (!SimpleControlService.TryPrepareMutation(host.Model!, request.Operation,
-            request.ControlUid, assetType, statement, ref mutation, ref error))
+            request.ControlUid, assetType, statement, out mutation, out error))
             return ActionResult.InvalidRequest(request.CapabilityId, error);
         var before = SimpleControlService.Read(host.Model!);
         var after = mutation!.Controls;

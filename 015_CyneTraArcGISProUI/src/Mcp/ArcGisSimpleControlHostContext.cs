@@ -48,7 +48,7 @@ internal static class ArcGisSimpleControlHostContext
     internal static CapabilityAvailability Availability(SimpleControlReadHostInfo host)
     {
         if (!host.ProjectOpen || host.Registry is null) return CapabilityAvailability.Unavailable("An active AquaTwin project is required.");
-        if (host.Registry.AssetCategory != AssetCategory.Water) return CapabilityAvailability.Unavailable("Simple Controls require a Water model.");
+        if (host.Registry.AssetCategory != CyneTra.Core.Common.AssetCategory.Water) return CapabilityAvailability.Unavailable("Simple Controls require a Water model.");
         if (!host.WaterLicenseEligible) return CapabilityAvailability.Unavailable("Simple Controls require an eligible AquaTwin license.");
         return host.Model is null ? CapabilityAvailability.Unavailable("The current Water model is not loaded.") : CapabilityAvailability.Available();
     }

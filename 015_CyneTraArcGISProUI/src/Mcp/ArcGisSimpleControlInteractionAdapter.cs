@@ -62,7 +62,7 @@ internal sealed class ArcGisSimpleControlInteractionAdapter : IHostInteractionAd
         // Attaching to an existing parent is tried first. Only when no Simple Control parent
         // exists at all does a new native editor open, through the modal dispatcher.
         return Observe(() => OnUi(request.CancellationToken, () => TryAttach(options)) ??
-            _modal.Invoke(System.Windows.Application.Current?.Dispatcher, request.CancellationToken,
+            _modal.Invoke<HostInteractionResult>(System.Windows.Application.Current?.Dispatcher, request.CancellationToken,
                 publish => { var host = RequireHost(); var scope = ArcGisSimpleControlHostContext.ResolveScope(host, options);
                 // Attachment is checked again inside the modal dispatch because a parent can
                 // appear between the first check and this call. Without it a second parent could
@@ -121,7 +121,7 @@ internal sealed class ArcGisSimpleControlInteractionAdapter : IHostInteractionAd
     /// "simpleControl:1a2b".
     /// </summary>
     private static string SurfaceId(ArcGisRawVisibleSurfaceInfo surface) =>
-        $"simpleControl:{surface.Handle.ToInt64():x}";
+        $"simpleControl:{(long)surface.Handle:x}";
 
     private Binding Register(string id, System.Windows.Forms.Form form, ISimpleControlSemanticParent semantic,
         SimpleControlReadHostInfo host, bool owned)

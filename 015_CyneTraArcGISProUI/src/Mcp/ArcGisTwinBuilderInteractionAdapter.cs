@@ -398,6 +398,10 @@ internal sealed partial class ArcGisTwinBuilderInteractionAdapter : IHostInterac
         return true;
     }
 
+    /// <summary>A Twin Builder dialog can be bound once it is shown and not yet closed.</summary>
+    private static bool IsReadyVisibleTwinBuilder(frmTwinBuilder form) =>
+        form is not null && !form.IsDisposed && form.IsHandleCreated && form.Visible;
+
     private bool IsFormClosed(string interactionId, frmTwinBuilder form)
     {
         if (form.IsDisposed)
@@ -557,7 +561,7 @@ internal sealed partial class ArcGisTwinBuilderInteractionAdapter : IHostInterac
                 });
         }
 
-        return _modalUiDispatcher.Invoke(
+        return _modalUiDispatcher.Invoke<HostInteractionResult>(
             dispatcher,
             request.CancellationToken,
             publish =>

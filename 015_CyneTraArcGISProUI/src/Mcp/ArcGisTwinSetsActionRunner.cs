@@ -65,6 +65,24 @@ internal sealed partial class ArcGisTwinSetsActionRunner : ITwinSetsActionRunner
         return string.Join("|", host.Version, model?.ContextRevision ?? 0L, model?.ModelInfo is not null, model?.SWMMModelInfo is not null);
     }
 
+    public ActionResult Preview(TwinSetsActionRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        try
+        {
+            return ActionResult.Success(request.CapabilityId, nameof(ArcGisTwinSetsActionRunner), ResolveTarget(request),
+                "Twin Sets target resolved without opening the Twin Sets dialog.");
+        }
+        catch (ArgumentException ex)
+        {
+            return ActionResult.InvalidRequest(request.CapabilityId, ex.Message);
+        }
+        catch (InvalidOperationException ex)
+        {
+            return ActionResult.NotReady(request.CapabilityId, ex.Message);
+        }
+    }
+
     public ActionResult Run(TwinSetsActionRequest request, TwinSetsActionPreview preparedPreview, ExecutionStartAuthorization executionStart)
     {
         ArgumentNullException.ThrowIfNull(request);
@@ -785,6 +803,8 @@ internal sealed partial class ArcGisTwinSetsActionRunner : ITwinSetsActionRunner
     /// (sewer) qualify.
     /// </summary>
     private static bool SupportsSelection(string typeId, bool isWater) => isWater ? Enum.Parse<WaterAlternativeType>(typeId) <= WaterAlternativeType.SELECTED_DEMAND : Enum.Parse<SewerAlternativeType>(typeId) <= SewerAlternativeType.SELECTION;
+    /// <summary>The type's value in its alternative-type enum, as the native services index types.</summary>
+    private static int TypeOrdinal(string typeId, bool isWater) => isWater ? (int)Enum.Parse<WaterAlternativeType>(typeId) : (int)Enum.Parse<SewerAlternativeType>(typeId);
     private static IReadOnlyList<string> EnumRange<T>(T first, T last) where T : struct, Enum
     {
         // The range is inclusive and assumes contiguous enum values. For example, 0 to 3 gives

@@ -165,8 +165,7 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
             HostInteractionResult.Success(
                 "model.twinSets.open",
                 nameof(ArcGisTwinSetsInteractionAdapter),
-                result: CreateSession(request.InteractionId, binding),
-                changeReport: null));
+                payload: CreateSession(request.InteractionId, binding)));
     }
 
     public HostInteractionResult SetElement(HostInteractionSetElementRequest request)
@@ -196,8 +195,8 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
                 return HostInteractionResult.Success(
                     "model.twinSets.open",
                     nameof(ArcGisTwinSetsInteractionAdapter),
-                    result: CreateSession(request.InteractionId, binding),
-                    changeReport: "Twin Sets element was updated through the native form.");
+                    payload: CreateSession(request.InteractionId, binding),
+                    message: "Twin Sets element was updated through the native form.");
             }
             catch (InvalidOperationException ex)
             {
@@ -268,8 +267,7 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
                 HostInteractionResult.Success(
                     "model.twinSets.open",
                     nameof(ArcGisTwinSetsInteractionAdapter),
-                    result: CreateSession(request.InteractionId, binding),
-                    changeReport: null));
+                    payload: CreateSession(request.InteractionId, binding)));
         }
 
         var commandFailure = RunOnUiThread<HostInteractionResult?>(request.CancellationToken, () =>
@@ -308,8 +306,7 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
             HostInteractionResult.Success(
                 "model.twinSets.open",
                 nameof(ArcGisTwinSetsInteractionAdapter),
-                result: CreateSession(request.InteractionId, binding),
-                changeReport: null));
+                payload: CreateSession(request.InteractionId, binding)));
     }
 
     private HostInteractionResult AttachExisting(
@@ -328,8 +325,8 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
                 return HostInteractionResult.Success(
                     request.CapabilityId,
                     nameof(ArcGisTwinSetsInteractionAdapter),
-                    result: CreateSession(interactionId, binding),
-                    changeReport: "Attached to the existing exact Twin Sets interaction.");
+                    payload: CreateSession(interactionId, binding),
+                    message: "Attached to the existing exact Twin Sets interaction.");
             }
 
             var registered = RegisterBinding(interactionId, candidate.Form, candidate.Semantic);
@@ -343,8 +340,8 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
             return HostInteractionResult.Success(
                 request.CapabilityId,
                 nameof(ArcGisTwinSetsInteractionAdapter),
-                result: CreateSession(interactionId, registered),
-                changeReport: "Attached to the exact visible Twin Sets parent.");
+                payload: CreateSession(interactionId, registered),
+                message: "Attached to the exact visible Twin Sets parent.");
         });
     }
 
@@ -376,7 +373,7 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
         // from any other visible Twin Sets parent.
         var interactionId = InteractionPrefix + Guid.NewGuid().ToString("N");
 
-        return _modalUiDispatcher.Invoke(dispatcher, request.CancellationToken, publish =>
+        return _modalUiDispatcher.Invoke<HostInteractionResult>(dispatcher, request.CancellationToken, publish =>
         {
             ParentBinding? registered = null;
             HostInteractionResult? publishedResult = null;
@@ -429,8 +426,8 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
                     publishedResult = HostInteractionResult.Success(
                         request.CapabilityId,
                         nameof(ArcGisTwinSetsInteractionAdapter),
-                        result: CreateSession(interactionId, registered),
-                        changeReport: "Twin Sets was opened through DocWinData.Instance.LuanchTwinSets().");
+                        payload: CreateSession(interactionId, registered),
+                        message: "Twin Sets was opened through DocWinData.Instance.LuanchTwinSets().");
                     // This publishes the result to the caller while the native parent stays open.
                     // The Invoke callback itself does not return until the launch call at 402
                     // returns.
@@ -489,7 +486,7 @@ internal sealed class ArcGisTwinSetsInteractionAdapter : IHostInteractionAdapter
             if (parent is null) continue;
             // A handle-based id lets surfaceId name a window directly, e.g. handle 0x1A2B gives
             // "twinSets:1a2b". It is compared alongside the registry's SurfaceId.
-            var interactionId = InteractionPrefix + visible.Handle.ToInt64().ToString("x");
+            var interactionId = InteractionPrefix + ((long)visible.Handle).ToString("x");
             if (surfaceId is not null &&
                 !string.Equals(surfaceId, visible.SurfaceId, StringComparison.Ordinal) &&
                 !string.Equals(surfaceId, interactionId, StringComparison.Ordinal))

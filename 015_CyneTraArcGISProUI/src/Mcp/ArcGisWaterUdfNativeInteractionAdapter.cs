@@ -102,7 +102,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
             return HostInteractionResult.NotReady(
                 request.CapabilityId,
                 "Native UDF dialog failed to open. " + exception.Message,
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(exception));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(exception));
         }
     }
 
@@ -162,7 +162,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
             return HostInteractionResult.NotReady(
                 session.CapabilityId,
                 "Native UDF element update failed. " + exception.Message,
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(exception));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(exception));
         }
     }
 
@@ -230,7 +230,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
             return HostInteractionResult.NotReady(
                 session.CapabilityId,
                 "Native UDF command failed. " + exception.Message,
-                diagnostic: AssetLofInteractionArguments.GetDiagnostic(exception));
+                payload: null, validation: AssetLofInteractionArguments.GetDiagnostic(exception));
         }
     }
 

@@ -55,7 +55,7 @@ internal static class AquaTwinPythonDirectHost
                 version = 1,
                 pid = CurrentProcess.Id,
                 processStartTicks = CurrentProcess.StartTime.ToUniversalTime().Ticks,
-                address = _protocol.Address.ToInt64().ToString("X"),
+                address = ((long)_protocol.Address).ToString("X"),
                 nonce = _protocol.Nonce,
                 runtimeVersion = Version,
                 bridgeHash

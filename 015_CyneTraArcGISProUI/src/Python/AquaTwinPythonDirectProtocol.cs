@@ -44,7 +44,7 @@ internal sealed class AquaTwinPythonDirectProtocol
   /// </summary>
   internal int InvokeNative(nint request, int requestLength, nint response, int responseCapacity)
   {
-    if (request == nint.Zero || response == nint.Zero || requestLength is < 1 or > 2 * 1024 * 1024 ||
+    if (request == 0 || response == 0 || requestLength is < 1 or > 2 * 1024 * 1024 ||
         responseCapacity != 20 * 1024 * 1024)
       return -1;
     try

@@ -13,7 +13,7 @@ internal sealed class NotebookDispatchScope : IDisposable
   private readonly Action _enter;
 
   internal NotebookDispatchScope(
-    Func<bool> current,
+    Func<bool> current = null,
     CancellationToken token = default,
     Action enter = null)
   {

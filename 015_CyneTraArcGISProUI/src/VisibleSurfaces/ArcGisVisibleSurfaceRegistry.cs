@@ -198,7 +198,7 @@ internal sealed class ArcGisVisibleSurfaceRegistry
         // The surface ID is the handle in lowercase hex, e.g. 0x1A2B gives "form:1a2b", which
         // TryResolveForm parses back.
         return new ArcGisRawVisibleSurfaceInfo(
-            surfaceId: $"form:{handle.ToInt64():x}",
+            surfaceId: $"form:{(long)handle:x}",
             handle: handle,
             title: form.Text ?? string.Empty,
             formType: form.GetType().Name,

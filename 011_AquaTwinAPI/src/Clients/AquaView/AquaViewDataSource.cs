@@ -4,6 +4,8 @@ using CyneTra.Core.UDF;
 using CyneTra.Core.Water;
 using System.IO.Compression;
 using System.Text.Json;
+using CyneTra.AssetModule;
+using CyneTra.AssetModule.Service;
 
 namespace AquaTwinAPI.Clients.AquaView
 {

@@ -14,6 +14,8 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using System.Security.Cryptography;
+using CyneTra.Application;
+using CyneTra.AssetModule.Service;
 
 namespace CyneTra.API
 {
@@ -523,7 +525,7 @@ namespace CyneTra.API
             // Only the first 12 hash bytes are kept, which gives 24 lowercase hex characters. Raw
             // zone or sequence names never reach the file name. The "\n" separator keeps
             // ("ab","c") and ("a","bc") apart.
-            string identityHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(identity))[..12])
+            string identityHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(identity)).Take(12).ToArray())
                 .ToLowerInvariant();
             return Path.Combine(projectFolder, ".aquaview", "dashboard", "udf-results", identityHash + ".json");
         }

@@ -38,7 +38,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
         reason = string.Empty;
         if (string.Equals(baseSnapshot.Domain, "water", StringComparison.Ordinal))
         {
-            WaterModelInfo? waterModel = frameReader.TryReadWaterFrame(timestepIndex, ref reason);
+            WaterModelInfo? waterModel = frameReader.TryReadWaterFrame(timestepIndex, out reason);
             if (waterModel is null) return false;
             snapshot = CreateStatisticsSnapshot(baseSnapshot, BuildWaterFrameOutputs(waterModel, objectTypeIds), timestepIndex, objectTypeIds);
             return true;
@@ -46,7 +46,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
 
         if (string.Equals(baseSnapshot.Domain, "sewer", StringComparison.Ordinal))
         {
-            SWMMModelInfo? sewerModel = frameReader.TryReadSewerFrame(timestepIndex, ref reason, includeSewerOutputSummary);
+            SWMMModelInfo? sewerModel = frameReader.TryReadSewerFrame(timestepIndex, out reason, includeSewerOutputSummary);
             if (sewerModel is null) return false;
             snapshot = CreateStatisticsSnapshot(baseSnapshot, BuildSewerFrameOutputs(sewerModel, objectTypeIds), timestepIndex, objectTypeIds);
             return true;
@@ -76,7 +76,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
         IEnumerable<object>? assets;
         if (string.Equals(domain, "water", StringComparison.Ordinal))
         {
-            WaterModelInfo? model = frameReader.TryReadWaterFrame(timestepIndex, ref reason);
+            WaterModelInfo? model = frameReader.TryReadWaterFrame(timestepIndex, out reason);
             if (model is null) return false;
             assets = (WaterAssetType)objectTypeId switch
             {
@@ -91,7 +91,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
         }
         else if (string.Equals(domain, "sewer", StringComparison.Ordinal))
         {
-            SWMMModelInfo? model = frameReader.TryReadSewerFrame(timestepIndex, ref reason, false);
+            SWMMModelInfo? model = frameReader.TryReadSewerFrame(timestepIndex, out reason, false);
             if (model is null) return false;
             assets = (SewerAssetType)objectTypeId switch
             {
@@ -217,8 +217,8 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
             if (IsRequestedTimestepInRange(requestedTimestepIndex, timeline))
             {
                 resultModel = frameReader is null
-                    ? MapDisplayRunResultService.TryReadWaterFrame(assetService, modelService, registration, scenarioName, requestedTimestepIndex!.Value, ref reason)
-                    : frameReader.TryReadWaterFrame(requestedTimestepIndex!.Value, ref reason);
+                    ? MapDisplayRunResultService.TryReadWaterFrame(assetService, modelService, registration, scenarioName, requestedTimestepIndex!.Value, out reason)
+                    : frameReader.TryReadWaterFrame(requestedTimestepIndex!.Value, out reason);
                 if (resultModel is null)
                 {
                     return false;
@@ -276,8 +276,8 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
             if (IsRequestedTimestepInRange(requestedTimestepIndex, timeline))
             {
                 resultModel = frameReader is null
-                    ? MapDisplayRunResultService.TryReadSewerFrame(assetService, registration, scenarioName, requestedTimestepIndex!.Value, ref reason)
-                    : frameReader.TryReadSewerFrame(requestedTimestepIndex!.Value, ref reason, false);
+                    ? MapDisplayRunResultService.TryReadSewerFrame(assetService, registration, scenarioName, requestedTimestepIndex!.Value, out reason)
+                    : frameReader.TryReadSewerFrame(requestedTimestepIndex!.Value, out reason, false);
                 if (resultModel is null)
                 {
                     return false;
@@ -663,7 +663,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
             elevationUnit,
             sewerLinkOffsetsMode,
             includeSewerLinkOffsetsMode: string.Equals(domain, "sewer", StringComparison.Ordinal),
-            sourceUnitSystem: sewerSourceUnitSystem);
+            sewerSourceUnitSystem: sewerSourceUnitSystem);
         var runSeed = new System.Text.StringBuilder();
         AppendToken(runSeed, domain);
         AppendToken(runSeed, scenarioName);
@@ -706,15 +706,17 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
         int timestepIndex,
         IReadOnlySet<int>? objectTypeIds)
     {
-        var snapshot = baseSnapshot with { CheckedAtUtc = DateTimeOffset.UtcNow };
         // The copy made by 'with' is shallow, and assigning Assets and LoadedOutputTimestepIndex
         // changes only the copy. Fingerprints and run revision are kept from the base snapshot,
         // even though the outputs and, with objectTypeIds, the asset set differ.
-        snapshot.Assets = ApplyRequestedFrame(objectTypeIds is null
-            ? baseSnapshot.Assets
-            : baseSnapshot.Assets.Where(asset => objectTypeIds.Contains(asset.ObjectTypeId)).ToArray(), frameOutputs);
-        snapshot.LoadedOutputTimestepIndex = timestepIndex;
-        return snapshot;
+        return baseSnapshot with
+        {
+            CheckedAtUtc = DateTimeOffset.UtcNow,
+            Assets = ApplyRequestedFrame(objectTypeIds is null
+                ? baseSnapshot.Assets
+                : baseSnapshot.Assets.Where(asset => objectTypeIds.Contains(asset.ObjectTypeId)).ToArray(), frameOutputs),
+            LoadedOutputTimestepIndex = timestepIndex
+        };
     }
 
     private static IReadOnlyList<AquaViewMapDisplayModelAsset> ApplyRequestedFrame(
@@ -848,8 +850,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
     {
         var projection = MapDisplayCoordinateProjectionService.TryProjectToWgs84(
             modelWkid,
-            coordinates.Select(point => new MapDisplayCoordinatePoint(point.X, point.Y)).ToArray(),
-            allowIdentityWgs84: true);
+            coordinates.Select(point => new MapDisplayCoordinatePoint(point.X, point.Y)).ToArray());
         return projection is null
             ? null
             : new(
@@ -1039,7 +1040,7 @@ internal static class AquaViewMapDisplayModelSnapshotFactory
             // (-2,2),(-1,0),(1,0),(2,2).
             var channel = new (double X, double Z)[] { (left, Interpolate(station, left)) }
                 .Concat(station.Where(pair => pair.X > left && pair.X < right))
-                .Append((right, Interpolate(station, right)))
+                .Append((X: right, Z: Interpolate(station, right)))
                 .ToArray();
             // Rejects any channel whose station decreases between neighbouring points.
             if (channel.Length < 3 || channel.Skip(1).Where((point, index) => point.X < channel[index].X).Any()) return null;

@@ -99,11 +99,8 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                     _snapshot.Domain,
                     source.ObjectTypeId.ToString(CultureInfo.InvariantCulture),
                     source.AssetId,
-                    IncludeConfigurationInValidation: false,
-                    IncludeRequiredAssessments: false,
                     ScenarioName: _snapshot.ScenarioName,
-                    TimeStep: modelInputStep,
-                    RequireSourceRunContext: true);
+                    TimeStep: modelInputStep);
                 var modelInputs = _modelInputRead(modelRequest);
                 // The fallback applies only to water and only when the reason is exactly this
                 // out-of-range text. Any other not-ready reason is reported unchanged.

@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using CyneTra.AquaView.Contracts;
+using CyneTra.ModelModule;
 
 namespace AquaTwinAPI.Domain.AquaView;
 

@@ -17,7 +17,6 @@ namespace AquaTwinAPI.Domain.AquaView;
 
 public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewDataSource, IAquaViewTerrainPreparer, IAquaViewFloodViewerExporter
 {
-    private NetworkOverlayLoader? _networkOverlayLoader;
 
     private static IReadOnlyList<IReadOnlyList<AquaViewWallCoordinate>> BuildWallCoordinatePartsFromVertices(IEnumerable<IEnumerable<Vertix>>? parts, DataLoader loader)
     {
@@ -484,6 +483,95 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
             return "null";
         }
     }
+
+    public AquaViewReadResult ReadTerrain(AquaViewReadRequest request)
+    {
+        if (!TryGetInitializedLoader(request, out DataLoader loader))
+        {
+            return NotReady(request, "AquaView flood runtime is not initialized.");
+        }
+
+        try
+        {
+            return TerrainSuccess(request, BuildTerrainStatus(loader));
+        }
+        catch (Exception ex)
+        {
+            return NotReady(request, "AquaView terrain status could not be read: " + ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// Builds the terrain cache when none is usable, then reports the status as ReadTerrain does.
+    /// </summary>
+    public System.Threading.Tasks.Task<AquaViewReadResult> PrepareTerrainAsync(
+        AquaViewReadRequest request,
+        CancellationToken cancellationToken = default)
+    {
+        if (!TryGetInitializedLoader(request, out DataLoader loader))
+        {
+            return System.Threading.Tasks.Task.FromResult(NotReady(request, "AquaView flood runtime is not initialized."));
+        }
+
+        return System.Threading.Tasks.Task.Run(() =>
+        {
+            try
+            {
+                string? reason = GenerateTerrainCache(loader);
+                return reason == null
+                    ? TerrainSuccess(request, BuildTerrainStatus(loader))
+                    : NotReady(request, reason);
+            }
+            catch (Exception ex)
+            {
+                return NotReady(request, "AquaView terrain could not be prepared: " + ex.Message);
+            }
+        }, cancellationToken);
+    }
+
+    /// <summary>
+    /// A "settings" argument is saved first; the settings on disk (or the defaults) are returned.
+    /// </summary>
+    public AquaViewReadResult ReadViewerSettings(AquaViewReadRequest request)
+    {
+        try
+        {
+            string path = ResolveViewerSettingsPath(request);
+            AquaViewViewerSettings? settings = request.GetValue<AquaViewViewerSettings>("settings");
+            if (settings != null)
+            {
+                SaveViewerSettings(path, settings);
+            }
+
+            return AquaViewReadResult.Success(
+                request.CapabilityId,
+                nameof(AquaViewModelModuleRuntimeDataSource),
+                new AquaViewViewerSettingsPayload(ReadViewerSettingsOrDefault(path)));
+        }
+        catch (Exception ex)
+        {
+            return NotReady(request, "AquaView viewer settings could not be read: " + ex.Message);
+        }
+    }
+
+    public AquaViewReadResult ReadGraph(AquaViewReadRequest request)
+    {
+        return TryGetInitializedLoader(request, out _)
+            ? AquaViewReadResult.Success(
+                request.CapabilityId,
+                nameof(AquaViewModelModuleRuntimeDataSource),
+                new AquaViewGraphCrossSectionPayload(true, string.Empty))
+            : NotReady(request, "AquaView flood runtime is not initialized.");
+    }
+
+    /// <summary>
+    /// Diagnostics and host readiness are answered by AquaViewDataSource, not by this source.
+    /// </summary>
+    public AquaViewReadResult ReadDiagnostics(AquaViewReadRequest request)
+        => AquaViewReadResult.NotSupported(request.CapabilityId);
+
+    public AquaViewReadResult ReadHostReadiness(AquaViewReadRequest request)
+        => AquaViewReadResult.NotSupported(request.CapabilityId);
 
     private static AquaViewTerrainStatusPayload BuildTerrainStatus(DataLoader loader)
     {

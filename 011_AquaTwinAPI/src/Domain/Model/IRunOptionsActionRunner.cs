@@ -2,6 +2,7 @@ using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace AquaTwinAPI.Domain.Model;
 

@@ -3,6 +3,7 @@ using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
 using AquaTwinAPI.ApiSurface.Capabilities;
 using AquaTwinAPI.ApiSurface.Read;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace AquaTwinAPI.Domain.Model;
 

@@ -279,6 +279,24 @@ public static partial class ValveCriticalityValveQuery
         return Array.AsReadOnly(requestedIds.ToArray());
     }
 
+    /// <summary>
+    /// Canonical forms in request order; two IDs with one canonical form (such as "7" and "007"
+    /// for an integer field) are rejected as duplicates.
+    /// </summary>
+    private static IReadOnlyList<string> CanonicalizeUniqueIds(IReadOnlyList<string> requestedIds, string idKind)
+    {
+        ArgumentNullException.ThrowIfNull(requestedIds);
+        var ids = new List<string>(requestedIds.Count);
+        var seen = new HashSet<string>(StringComparer.Ordinal);
+        for (var index = 0; index < requestedIds.Count; index++)
+        {
+            var id = CanonicalizeId(requestedIds[index], idKind);
+            if (!seen.Add(id)) throw ValveCriticalityArguments.Invalid("duplicate", $"arguments.valveIds[{index}]", "an ID unique under the effective field kind", "duplicate " + idKind, $"arguments.valveIds[{index}] duplicates valve ID '{id}' under the effective field kind.");
+            ids.Add(id);
+        }
+        return ids;
+    }
+
     public static string CanonicalizeId(string? value, string idKind)
     {
         // Null, empty and whitespace-only values are rejected before the kind is checked, whatever

@@ -158,8 +158,7 @@ public sealed class AssetPrimaryDataCapabilityProvider : ICapabilityProvider
             Filters: null,
             Fields: ["assetId"],
             Offset: 0,
-            Limit: 1,
-            IncludeEmpty: false));
+            Limit: 1));
 
         if (!result.Ready || result.Rows.Count == 0)
         {

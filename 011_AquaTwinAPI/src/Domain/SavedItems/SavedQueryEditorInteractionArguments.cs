@@ -4,6 +4,7 @@ using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Arguments;
 using AquaTwinAPI.ApiSurface.HostInteraction;
 using AquaTwinAPI.Domain.Water;
+using CyneTra.Core.Info;
 
 namespace AquaTwinAPI.Domain.SavedItems;
 
@@ -254,7 +255,7 @@ public static class SavedQueryEditorInteractionArguments
             ["index"] = new { type = "integer", minimum = int.MinValue, maximum = int.MaxValue, @default = 0, description = "Native DTO Int32. Number token must deserialize as Int32; JSON Schema cannot distinguish integer lexical forms. Current query bounds are checked later by the native owner." },
             ["field"] = nullableString,
             ["operator"] = new { type = new[] { "string", "null" }, @default = nameof(CompareFieldOperation.Equal), description = "Later native Enum.TryParse(ignoreCase:false) plus IsDefined accepts exact CompareFieldOperation names and native numeric/combined forms only when the resulting value is defined. Prefer a name such as Less; no extra enum policy." },
-            ["rightOperandType"] = new { type = new[] { "string", "null" }, @default = nameof(RightOperandType.Value), description = "Later native case-sensitive Enum.TryParse plus IsDefined; prefer Value or Field. Field-operand operator/compare-field availability remains native-owned." },
+            ["rightOperandType"] = new { type = new[] { "string", "null" }, @default = nameof(QueryRightOperandType.Value), description = "Later native case-sensitive Enum.TryParse plus IsDefined; prefer Value or Field. Field-operand operator/compare-field availability remains native-owned." },
             ["value"] = nullableString,
             ["compareField"] = nullableString,
             ["availableCompareFields"] = new { type = new[] { "array", "null" }, items = nullableString, description = "Normally readback metadata, but if supplied it is still deserialized by the native DTO with typed string/null members. It does not override native comparison-field availability." },

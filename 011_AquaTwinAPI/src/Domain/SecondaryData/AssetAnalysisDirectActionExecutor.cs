@@ -1184,7 +1184,7 @@ internal sealed class AssetAnalysisDirectActionExecutor : IAssetAnalysisDirectAc
         return new ActionContext(
             Preview("asset.risk.definition.save", risk.Name, targetPath, "writes risk definition JSON"),
             () =>
-                service.SaveRiskInfoToDB(risk, appendMappingFile: false)
+                service.SaveRiskInfoToDB(risk, false)
                     ? ActionWriteResult.Success("Risk definition saved.")
                     : ActionWriteResult.Failure("Could not save risk definition."));
     }

@@ -366,19 +366,19 @@ public sealed class AssetSecondaryDataReadHandler : IReadHandler
             datasetType,
             assetId,
             GetOptionalDatasetId(arguments, datasetType),
-            activeOnly: true,
-            includeInactive: false,
-            filters: filters,
-            fields: null,
-            offset: 0,
-            limit: 1,
-            includeMetadata: true,
-            additionalFields: additionalFields,
-            viewMode: GetOptionalString(arguments, "viewMode") ?? "uiVisible",
-            table: table ?? GetOptionalString(arguments, "table"),
-            inspectionId: null,
-            conditionId: null,
-            mediaType: null));
+            ActiveOnly: true,
+            IncludeInactive: false,
+            Filters: filters,
+            Fields: null,
+            Offset: 0,
+            Limit: 1,
+            IncludeMetadata: true,
+            AdditionalFields: additionalFields,
+            ViewMode: GetOptionalString(arguments, "viewMode") ?? "uiVisible",
+            Table: table ?? GetOptionalString(arguments, "table"),
+            InspectionId: null,
+            ConditionId: null,
+            MediaType: null));
     }
 
     private AssetSecondaryRowsResult? ReadDomainRows(

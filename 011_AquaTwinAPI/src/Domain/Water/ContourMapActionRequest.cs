@@ -32,9 +32,9 @@ public sealed class ContourMapActionRequest
         var fieldText = ReadString(arguments, "field");
         string? resolvedField = null;
         // A missing or blank field skips resolution entirely; only nonblank text has to resolve,
-        // and TryResolveField fills resolvedField through the ref.
+        // and TryResolveField fills resolvedField.
         if (!string.IsNullOrWhiteSpace(fieldText)
-            && !ContourMapService.TryResolveField(fieldText, ref resolvedField))
+            && !ContourMapService.TryResolveField(fieldText, out resolvedField))
         {
             var message = $"field must be one of: {string.Join(", ", ContourMapService.SupportedFields)}.";
             return ContourMapActionRequestParseResult.Invalid(

@@ -1,6 +1,8 @@
 using System.Text.Json;
 using AquaTwinAPI.ApiSurface.Actions;
 using AquaTwinAPI.ApiSurface.Authorization;
+using System.Windows.Threading;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace AquaTwinAPI.Domain.Water;
 

@@ -80,6 +80,11 @@ namespace ArcGIS.Desktop.Framework.Contracts
         }
         public string Text { get => _text; set { if (SetProperty(ref _text, value)) OnTextChange(value); } }
         public bool IsEditable { get; set; }
+        public int SelectedIndex
+        {
+            get => _selectedItem is ComboBoxItem item ? ItemCollection.IndexOf(item) : -1;
+            set => SelectedItem = value >= 0 && value < ItemCollection.Count ? ItemCollection[value] : null;
+        }
         public void Add(ComboBoxItem item) => ItemCollection.Add(item);
         public void Add(IEnumerable<ComboBoxItem> items) { foreach (var item in items) ItemCollection.Add(item); }
         public void Clear() { ItemCollection.Clear(); _selectedItem = null; }

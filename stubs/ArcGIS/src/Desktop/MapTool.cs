@@ -58,6 +58,7 @@ namespace ArcGIS.Desktop.Mapping
         public ArcGIS.Core.CIM.CIMSymbolReference? SketchSymbol { get; set; }
         public System.Windows.Input.Cursor Cursor { get => (System.Windows.Input.Cursor)_cursor!; set => _cursor = value; }
         protected MapView ActiveMapView => MapView.Active;
+        protected Task<IDisposable> AddOverlayAsync(Geometry geometry, ArcGIS.Core.CIM.CIMSymbolReference? symbol = null, double referenceScale = -1, double visibility = 1) => ActiveMapView.AddOverlayAsync(geometry, symbol, referenceScale, visibility);
 
         protected internal virtual Task OnToolActivateAsync(bool hasMapViewChanged) => Task.CompletedTask;
         protected internal virtual Task OnToolDeactivateAsync(bool hasMapViewChanged) => Task.CompletedTask;

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ArcGIS.Desktop.Mapping;
+using CyneTra.AssetModule.Utl;
+using CyneTra.Core.Info;
+using CyneTra.Core.Rehab;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+[Collection("AssetModule")]
+public class GisTests
+{
+    [Fact]
+    public async Task ZoomToAssetSetFramesOnlyTheListedPipes()
+    {
+        using var project = new NetworkToolsProject();
+        int nPipeType = project.Service.AssetRegInfo.GetPipeAssetType();
+
+        Assert.True(await GISTools.ZoomToAssetSet(nPipeType, new HashSet<string> { "P2" }));
+
+        // P2 runs along y=50 from x=0 to x=100; P1 (y=0) is left out of the frame.
+        Assert.Equal(50, MapView.Active.Extent.Center.X, 6);
+        Assert.Equal(50, MapView.Active.Extent.Center.Y, 6);
+    }
+
+    [Fact]
+    public async Task SavedQueryDialogSavesTheExpressionIntoTheQuery()
+    {
+        using var project = new NetworkToolsProject();
+        // No message loop runs here, so awaits must not resume through the form's thread.
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            var query = new QueryInfo(0) { Name = "Near breaks", DataSourceType = DataSourceType.ExternalLayer, LayerName = "Breaks", IDField = "BreakID" };
+            using var form = new frmCreateQuery();
+            Assert.True(await form.Init(query, true));
+
+            await form.SetSavedQuerySemanticValueAsync("expression", "BreakID = 'B1'");
+            SavedQuerySemanticCommandResult result = await form.InvokeSavedQuerySemanticCommandAsync("save");
+
+            Assert.True(result.Succeeded, result.Message);
+            Assert.True(form.m_bOK);
+            var condition = Assert.Single(query.GetConditionExpressions());
+            Assert.Equal("BreakID", condition.Field);
+            Assert.Equal(CompareFieldOperation.Equal, condition.Operation);
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+        }
+    }
+
+    [Fact]
+    public async Task ImportQueryAddsTheCheckedQueriesToTheProject()
+    {
+        using var project = new NetworkToolsProject();
+        string sFile = Path.Combine(project.Folder, "other.json");
+        File.WriteAllText(sFile, JsonConvert.SerializeObject(new List<QueryInfo> { new QueryInfo(0) { Name = "Imported" } }));
+        using var form = new frmImportQuery();
+        Assert.True(await form.InitAsync());
+
+        form.LoadFile(sFile);
+
+        Assert.Equal(1, form.Import());
+        Assert.Contains(project.Service.GetQueryInfos(), p => p.Name == "Imported");
+    }
+}
