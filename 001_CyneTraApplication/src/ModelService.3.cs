@@ -164,8 +164,8 @@ namespace CyneTra.Application
                     pSelInfo = AssetService.GetInstance().GetSelectionInfo(pFFZoneInfo.FireflowOption.SavedSelectionID);
                     if (pSelInfo != null)
                     {
-                        fftHSSet = pSelInfo.GetAssetIDs((int)ObjectType.Junction);
-                        fftPipeSet = pSelInfo.GetAssetIDs((int)ObjectType.Pipe);
+                        fftHSSet = pSelInfo.GetAssetIDs((int)WaterAssetType.Junction);
+                        fftPipeSet = pSelInfo.GetAssetIDs((int)WaterAssetType.Pipe);
                     }
                 }
 

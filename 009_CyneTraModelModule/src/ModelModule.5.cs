@@ -609,8 +609,7 @@ namespace CyneTra.ModelModule
                 string sOutputFile = AssetService.GetInstance().GetModelOutputPath(sScenario,"");
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                 
-                bool bOutage = false;
-                bOutage = ModelService.GetInstance().RunPipeOutage(sInpFile, pPipeOutageInfo, pPipeSelInfo, pNodeSelInfo, pTankSelInfo, ref sErrMsg, sOutputFile);
+                bResult = ModelService.GetInstance().RunPipeOutage(sInpFile, pPipeOutageInfo, pPipeSelInfo, pNodeSelInfo, pTankSelInfo, ref sErrMsg, sOutputFile);
             }
             catch (Exception ex)
             {

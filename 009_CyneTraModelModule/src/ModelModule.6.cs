@@ -35,9 +35,9 @@ namespace CyneTra.ModelModule
 			var bIsWater =  AssetService.GetInstance().AssetRegInfo.IsWater();
 			if (bIsWater)
 			{
-				// The loop steps down through every integer from Wtp to 0, so each asset index in
+				// The loop steps down through every integer from Pipe to 0, so each asset index in
 				// that range is visited once.
-				for (WaterAssetType i = WaterAssetType.Wtp; i >= 0; i--)
+				for (WaterAssetType i = WaterAssetType.Pipe; i >= 0; i--)
 				{
 					FeatureLayer pFtLayer = AssetModule.AssetModule.GetAssetLayer((int)i);
 					if(pFtLayer == null) continue;
@@ -46,7 +46,7 @@ namespace CyneTra.ModelModule
 			}
 			else
 			{
-				for (SewerAssetType i = SewerAssetType.Pumpstation; i >= 0; i--)
+				for (SewerAssetType i = SewerAssetType.Raingage; i >= 0; i--)
 				{
 					FeatureLayer pFtLayer = AssetModule.AssetModule.GetAssetLayer((int)i);
 					if (pFtLayer == null) continue;
@@ -93,7 +93,7 @@ namespace CyneTra.ModelModule
         }
         /// <summary>
         /// Returns false only when no project folder exists. Otherwise it returns true after
-        /// replacing the layers, resetting the map, and zooming to Wtp (water) or ManHole (sewer).
+        /// replacing the layers, resetting the map, and zooming to Pipe (water) or ManHole (sewer).
         /// </summary>
         public static async Task<bool> LoadExistingTwinLayersAsync(Map pMap)
 		{
@@ -110,16 +110,16 @@ namespace CyneTra.ModelModule
    
                 if (bIsWater)
                 {
-                    for (WaterAssetType i = WaterAssetType.Wtp; i >= 0; i--)
+                    for (WaterAssetType i = WaterAssetType.Pipe; i >= 0; i--)
                     {
                         try
                         {
-                            // This gives a path such as <project folder>\Model.gdb\Network\Wtp,
+                            // This gives a path such as <project folder>\Model.gdb\Network\Pipe,
                             // one feature class per enum name.
                             Uri uriFtLayer = new Uri(sProjectFolder + "\\Model.gdb\\Network\\" + i.ToString());
                             // Each layer is inserted at index 0, on top of the ones already added.
-                            // Since the loop runs from Wtp down to 0, the enum value 0 ends up on
-                            // top and Wtp at the bottom.
+                            // Since the loop runs from Pipe down to 0, the enum value 0 ends up on
+                            // top and Pipe at the bottom.
                             LayerFactory.Instance.CreateLayer(uriFtLayer, pMap, 0, "");
                         }
                         catch { }
@@ -130,7 +130,7 @@ namespace CyneTra.ModelModule
 				}
                 else
                 {
-                    for (SewerAssetType i = SewerAssetType.Pumpstation; i >= 0; i--)
+                    for (SewerAssetType i = SewerAssetType.Raingage; i >= 0; i--)
                     {
                         try
                         {
@@ -148,7 +148,7 @@ namespace CyneTra.ModelModule
 
 
             AssetModule.MappingTool.ResetMapAsync(-1);
-            if (bIsWater) AssetModule.MappingTool.ZoomToLayer((int)WaterAssetType.Wtp);
+            if (bIsWater) AssetModule.MappingTool.ZoomToLayer((int)WaterAssetType.Pipe);
 			else AssetModule.MappingTool.ZoomToLayer((int)SewerAssetType.ManHole);
 			return true;
 		}

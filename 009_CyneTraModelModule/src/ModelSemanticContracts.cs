@@ -10,6 +10,7 @@ public interface IModelAttributesSemantic
 {
     bool IsNormalModelAttributesLaunch { get; }
     string ModelAttributesLaunchToken { get; }
+    string ModelAttributesDomain { get; }
     ModelAttributesSemanticState ReadModelAttributesSemanticState();
     Task SetModelAttributesTargetTypeAsync(string targetType);
     void CloseModelAttributesSemantic();

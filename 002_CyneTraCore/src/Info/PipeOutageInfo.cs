@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using CyneTra.Core.Common;
 using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 
@@ -50,7 +51,7 @@ namespace CyneTra.Core.Info
 
             //#Outage Pipe ID		Time	Duration
             //P-1157			    1.00	12
-            HashSet<string>? pipeIDs = pPipeSelInfo.GetAssetIDs((int)AssetIDType.Link);
+            HashSet<string>? pipeIDs = pPipeSelInfo.GetAssetIDs((int)WaterAssetType.Pipe);
             if (pipeIDs != null && pModelInfo.Pipes != null)
             {
                 foreach (Pipe pipe in pModelInfo.Pipes)
@@ -66,7 +67,7 @@ namespace CyneTra.Core.Info
             //J-35828		        20
             HashSet<string>? junctionIDs = null;
             if (pJunctionSelInfo != null)
-                junctionIDs = pJunctionSelInfo.GetAssetIDs((int)AssetIDType.Node);
+                junctionIDs = pJunctionSelInfo.GetAssetIDs((int)WaterAssetType.Junction);
             // With no junction selection, one line applies MinPressure to every junction, e.g.
             // "ALL\t20".
             if (junctionIDs == null || junctionIDs.Count < 1)
@@ -123,7 +124,7 @@ namespace CyneTra.Core.Info
             }
             HashSet<string>? tankIDs = null;
             if (pTankSelInfo != null)
-                tankIDs = pTankSelInfo.GetAssetIDs((int)AssetIDType.Tank);
+                tankIDs = pTankSelInfo.GetAssetIDs((int)WaterAssetType.Tank);
             Dictionary<string, Tank> tankDict = pModelInfo.GetTankDictionary();
             Dictionary<string, OutagePipeInfo> pOutagePipeDict = new Dictionary<string, OutagePipeInfo>();
             try
