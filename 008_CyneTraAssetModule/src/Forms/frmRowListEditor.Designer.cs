@@ -1,7 +1,7 @@
 #nullable disable
 namespace CyneTra.AssetModule.SWMM
 {
-    partial class frmLIDUsage
+    partial class frmRowListEditor
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -74,7 +74,7 @@ namespace CyneTra.AssetModule.SWMM
             this.btnCancel.Text = "&Cancel";
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
-            // frmLIDUsage
+            // frmRowListEditor
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -83,9 +83,9 @@ namespace CyneTra.AssetModule.SWMM
             this.Controls.Add(this.btnDelete);
             this.Controls.Add(this.btnSave);
             this.Controls.Add(this.btnCancel);
-            this.Name = "frmLIDUsage";
+            this.Name = "frmRowListEditor";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "LID Usage";
+            this.Text = "";
             ((System.ComponentModel.ISupportInitialize)(this.gridControl1)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridView1)).EndInit();
             this.ResumeLayout(false);
