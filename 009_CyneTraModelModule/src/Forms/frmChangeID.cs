@@ -13,14 +13,16 @@ namespace CyneTra.ModelModule
     /// an ID, the selected ones or else all. OK renames them in the pounds, pipes and valves of
     /// the result, once every new ID is filled in and no two pounds would share one.
     /// </summary>
-    public partial class frmChangeID : Form
+    public class frmChangeID : frmGridValuesEditor
     {
         private ValveCriticalityInfo m_pDataInfo;
         public bool m_bOK = false;
 
         public frmChangeID()
         {
-            InitializeComponent();
+            Name = "frmChangeID";
+            Text = "Change Pound ID";
+            SetColumns("Current ID", "New ID");
             splitContainer.Panel1Collapsed = true;
             colX.ReadOnly = true;
             gridValues.AllowUserToAddRows = false;
@@ -38,7 +40,7 @@ namespace CyneTra.ModelModule
             return gridValues.Rows.Count > 0;
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
+        protected override void OnOK()
         {
             gridValues.EndEdit();
             var pChanges = new Dictionary<string, string>();
@@ -68,9 +70,5 @@ namespace CyneTra.ModelModule
             Close();
         }
 
-        private void btnCancel_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
     }
 }

@@ -14,7 +14,7 @@ namespace CyneTra.ModelModule.SWMM
     /// depth), and the default d/D for sizes not listed. OK stores them on the registry and
     /// recomputes every conduit's design capacity and remaining capacity from them.
     /// </summary>
-    public partial class frmConduitCapacity : Form
+    public class frmConduitCapacity : frmGridValuesEditor
     {
         private class Settings
         {
@@ -28,7 +28,9 @@ namespace CyneTra.ModelModule.SWMM
 
         public frmConduitCapacity()
         {
-            InitializeComponent();
+            Name = "frmConduitCapacity";
+            Text = "Conduit Capacity";
+            SetColumns("Diameter/Max. Depth", "Design d/D");
         }
 
         public bool Init(AssetRegInfo pRegInfo)
@@ -49,7 +51,7 @@ namespace CyneTra.ModelModule.SWMM
             return true;
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
+        protected override void OnOK()
         {
             if (!GridValues.TryReadPoints(gridValues, out float[][] pPoints)) return;
             var pCapacities = new List<ConduitCapacity>();
@@ -76,9 +78,5 @@ namespace CyneTra.ModelModule.SWMM
             Close();
         }
 
-        private void btnCancel_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
     }
 }

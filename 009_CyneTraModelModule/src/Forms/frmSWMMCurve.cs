@@ -11,7 +11,7 @@ namespace CyneTra.ModelModule.SWMM
     /// table. OK writes them into the caller's object and sets m_bSave; Cancel leaves it as it
     /// was.
     /// </summary>
-    public partial class frmSWMMCurve : Form
+    public class frmSWMMCurve : frmGridValuesEditor
     {
         private Curve m_pValue;
         private Curve m_pEdit;
@@ -19,7 +19,9 @@ namespace CyneTra.ModelModule.SWMM
 
         public frmSWMMCurve()
         {
-            InitializeComponent();
+            Name = "frmSWMMCurve";
+            Text = "Curve";
+            SetColumns("X", "Y");
         }
 
         /// <summary>bNew tells an object that is being created from one that is edited.</summary>
@@ -35,7 +37,7 @@ namespace CyneTra.ModelModule.SWMM
             return true;
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
+        protected override void OnOK()
         {
             if (!GridValues.TryReadPoints(gridValues, out float[][] pPoints)) return;
             if (pPoints.Length < 1)
@@ -54,9 +56,5 @@ namespace CyneTra.ModelModule.SWMM
             Close();
         }
 
-        private void btnCancel_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
     }
 }

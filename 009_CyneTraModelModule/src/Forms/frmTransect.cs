@@ -11,7 +11,7 @@ namespace CyneTra.ModelModule.SWMM
     /// table. OK writes them into the caller's object and sets m_bSave; Cancel leaves it as it
     /// was.
     /// </summary>
-    public partial class frmTransect : Form
+    public class frmTransect : frmGridValuesEditor
     {
         private Transect m_pValue;
         private Transect m_pEdit;
@@ -19,7 +19,9 @@ namespace CyneTra.ModelModule.SWMM
 
         public frmTransect()
         {
-            InitializeComponent();
+            Name = "frmTransect";
+            Text = "Transect";
+            SetColumns("Station", "Elevation");
         }
 
         /// <summary>bNew tells an object that is being created from one that is edited.</summary>
@@ -35,7 +37,7 @@ namespace CyneTra.ModelModule.SWMM
             return true;
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
+        protected override void OnOK()
         {
             if (!GridValues.TryReadPoints(gridValues, out float[][] pPoints)) return;
             if (pPoints.Length < 1)
@@ -51,9 +53,5 @@ namespace CyneTra.ModelModule.SWMM
             Close();
         }
 
-        private void btnCancel_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
     }
 }

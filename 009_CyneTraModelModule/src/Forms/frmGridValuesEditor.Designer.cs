@@ -1,6 +1,6 @@
-namespace CyneTra.ModelModule.SWMM
+namespace CyneTra.ModelModule
 {
-    partial class frmTransect
+    partial class frmGridValuesEditor
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -54,9 +54,9 @@ namespace CyneTra.ModelModule.SWMM
             this.gridValues.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] { this.colX, this.colY });
             this.gridValues.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gridValues.Name = "gridValues";
-            this.colX.HeaderText = "Station";
+            this.colX.HeaderText = "X";
             this.colX.Name = "colX";
-            this.colY.HeaderText = "Elevation";
+            this.colY.HeaderText = "Y";
             this.colY.Name = "colY";
             // 
             // btnOK
@@ -77,7 +77,7 @@ namespace CyneTra.ModelModule.SWMM
             this.btnCancel.Text = "Cancel";
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
-            // frmTransect
+            // frmGridValuesEditor
             // 
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(424, 477);
@@ -85,9 +85,9 @@ namespace CyneTra.ModelModule.SWMM
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.MinimizeBox = false;
-            this.Name = "frmTransect";
+            this.Name = "frmGridValuesEditor";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-            this.Text = "Transect";
+            this.Text = "";
             this.splitContainer.Panel1.ResumeLayout(false);
             this.splitContainer.Panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer)).EndInit();
@@ -98,12 +98,12 @@ namespace CyneTra.ModelModule.SWMM
 
         #endregion
 
-        private System.Windows.Forms.SplitContainer splitContainer;
-        private System.Windows.Forms.PropertyGrid propertyGrid;
-        private System.Windows.Forms.DataGridView gridValues;
-        private System.Windows.Forms.DataGridViewTextBoxColumn colX;
-        private System.Windows.Forms.DataGridViewTextBoxColumn colY;
-        private System.Windows.Forms.Button btnOK;
-        private System.Windows.Forms.Button btnCancel;
+        protected System.Windows.Forms.SplitContainer splitContainer;
+        protected System.Windows.Forms.PropertyGrid propertyGrid;
+        protected System.Windows.Forms.DataGridView gridValues;
+        protected System.Windows.Forms.DataGridViewTextBoxColumn colX;
+        protected System.Windows.Forms.DataGridViewTextBoxColumn colY;
+        protected System.Windows.Forms.Button btnOK;
+        protected System.Windows.Forms.Button btnCancel;
     }
 }
