@@ -44,6 +44,12 @@ namespace CyneTra.Application
         /// are not atomic. It pairs with the Interlocked.Increment in the setter.
         /// </summary>
         public long ContextRevision => Interlocked.Read(ref m_contextRevision);
+        /// <summary>
+        /// Set while a map display simulation is being prepared for a flood viewer export; the
+        /// export clears it after every capture attempt.
+        /// </summary>
+        public bool IsSimulationInProgress { get; private set; }
+        public void SetSimulationInProgress(bool bInProgress) => IsSimulationInProgress = bInProgress;
         public LiveSelectInfo LiveSelectInfo { get; set; }
         
         public bool IsDigitalTwinDirty { get; set; } = false;

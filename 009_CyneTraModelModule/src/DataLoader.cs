@@ -5,9 +5,12 @@ namespace CyneTra.ModelModule;
 /// <summary>
 /// Loads a 2D model's mesh output for AquaView. A loader is made for a model (optionally one
 /// scenario run and its output file) and is told the map's spatial reference before anything
-/// is projected to longitude/latitude.
+/// is projected to longitude/latitude. Initialize then takes the 2D area's mesh records; the
+/// results are read from the 2D output binary the engine writes beside the run's output file
+/// (header: period and mesh counts; per period an 8-byte date and nine floats a mesh; after the
+/// last period four floats a mesh of maxima, the second being the max depth).
 /// </summary>
-public sealed class DataLoader
+public sealed partial class DataLoader
 {
     private SpatialReference? _mapSpatialReference;
 

@@ -55,37 +55,28 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource :
             // the same fields never collide.
             string slot = AquaViewMapDisplayDiskCache.GeometrySlot(
                 staticGeometry, runRequest.StaticFieldIds);
+            // Registered attributes named in the static fields are attached before the build. A
+            // cache hit reports every asset as loaded.
             if (!staticGeometry)
             {
                 payload = cache.GetOrCreate(slot, snapshot.RunRevision,
-                    () => baseEngine.BuildStaticGeometry(
-                        runRequest.StaticFieldIds, staticGeometry,
-                        runRequest.AssetRecordStartIndex, runRequest.AssetRecordCount,
-                        runRequest.MaxCoordinateCount,
-                        new MapDisplayStaticGeometryOptions(
-                            WriteGroupedCoordinateFiles: false,
-                            GeometryEncoding: runRequest.GeometryEncoding,
-                            Detail: runRequest.GeometryDetail)),
-                    _ => { },
-                    unit => unit.FilePath == null || File.Exists(unit.FilePath));
+                    () => BuildStaticAttributeGeometry(snapshot, runRequest, baseEngine),
+                    _ => ReportCachedAssets(request, snapshot),
+                    value => ValidGeometry(value, snapshot));
             }
             else if (runRequest.GeometryEncoding != "map-display-geometry-f64-v1")
             {
                 payload = cache.GetOrCreate(slot, snapshot.RunRevision,
-                    () => baseEngine.BuildStaticGeometry3D(
-                        runRequest.StaticFieldIds, null, runRequest.AssetRecordStartIndex,
-                        runRequest.AssetRecordCount, runRequest.MaxCoordinateCount),
-                    _ => { },
-                    unit => unit is not null);
+                    () => CreateStaticAttributeReader(snapshot, runRequest, baseEngine).BuildGeometry3D(runRequest),
+                    _ => ReportCachedAssets(request, snapshot),
+                    value => ValidGeometry(value, snapshot));
             }
             else
             {
                 // The f64 encoding goes through the packed geometry cache instead of the object
                 // cache.
                 payload = cache.GetOrCreatePackedGeometry(slot, snapshot.RunRevision,
-                    () => baseEngine.BuildStaticGeometry3D(
-                        runRequest.StaticFieldIds, null, runRequest.AssetRecordStartIndex,
-                        runRequest.AssetRecordCount, runRequest.MaxCoordinateCount));
+                    () => ReadOrBuildStaticGeometry3D(request, snapshot, runRequest, baseEngine, cache, slot));
             }
         }
         return AquaTwinAPI.Clients.AquaView.AquaViewReadResult.Success(
@@ -175,27 +166,14 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource :
             AquaViewMapDisplayFrameV1 frame;
             try
             {
-                // The selector counts a layer as direct when a column reader exists and the field
-                // maps to a derived column. The builder still falls back to the frame reader when
-                // the reader is not parallel-safe or the column read returns nothing, so
-                // "directColumns" counts routing decisions.
-                frame = engine.BuildFrameSelective(frameRequest, layer =>
-                {
-                    if (session.ColumnReader is not null
-                        && MapDisplayResultColumns.ResolveDerivedColumn(layer.FieldId) is not null)
-                    { columnLayers++; return true; }
-                    fallbackLayers++; return false;
-                }, (layer, cost) => session.ColumnReader is { IsParallelSafe: true }
-                    && MapDisplayResultColumns.ResolveDerivedColumn(layer.FieldId) is { } column
-                    && session.ColumnReader.TryReadLayerColumn(column.ResultType, column.Column, cost)
-                        is { } layerColumn
-                    ? AquaViewMapDisplaySummaryBuilder.BuildColumnLayer(
-                        layer, layerColumn.Values,
-                        session.RunSummaryModel ?? AquaViewMapDisplaySummaryBuilder.DisplayNull)
-                    : session.LazyReader.Value.BuildLayer(layer),
-                    subgroup => AquaViewMapDisplayModelSnapshotFactory.AttachRegisteredAttributes(
-                        session.Snapshot, new CyneTra.AssetModule.Service.AssetDataService(),
-                        subgroup, includePlanningInspectionRuns: false, forInspectionFieldId: null));
+                // A layer is read from the column reader when the water run supports it, and the
+                // rest through the pinned fallback snapshot; both counts go to the performance map.
+                string fallbackReason = string.Empty;
+                frame = engine.BuildFrameSelective(frameRequest,
+                    layer => SupportsColumnLayer(session, registration, layer),
+                    (layer, step) => ReadColumnLayer(session, registration, layer, step, ref columnLayers),
+                    types => CreateFallbackSnapshot(session, registration, frameRequest, types,
+                        ref fallbackReason, ref fallbackLayers));
             }
             catch (MapDisplayFrameUnavailableException exception)
             {
@@ -240,7 +218,7 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource :
                 CreateMapDisplayPropertyReader(session),
                 session.RunSummaryModel is not null,
                 session.RunSummaryUnavailableReason,
-                baseEngine: session.BaseEngine);
+                preparedEngine: session.BaseEngine);
             CyneTra.AssetModule.Service.AssetDataService service = new();
             AquaViewMapDisplayPropertyCatalogV1 catalog = engine.BuildPropertyCatalog(
                 catalogRequest, objectTypeId => service
@@ -274,7 +252,7 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource :
                 CreateMapDisplayPropertyReader(session),
                 session.RunSummaryModel is not null,
                 session.RunSummaryUnavailableReason,
-                baseEngine: session.BaseEngine);
+                preparedEngine: session.BaseEngine);
         }
         CyneTra.AssetModule.Service.AssetDataService dataService = new();
         using IEnumerator<AquaViewMapDisplayPropertyCatalogAssetV1[]> batches =
@@ -365,7 +343,7 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource :
         int? selectedGroup = null;
         if (!AquaViewMapDisplayModelSnapshotFactory.TryCreate(
             projectFolder, domain, hostKind, selectedGroup, out AquaViewMapDisplayModelSnapshot? snapshot, out reason,
-            includePlanningInspectionRuns: false, assetProgress: assetProgress, skipCache: forceRefresh)
+            includeRegisteredAttributes: false, assetProgress: assetProgress, forceRefreshCache: forceRefresh)
             || snapshot is null) return false;
         // The fallback reader is built on first use and refuses to open if the current token no
         // longer matches the timeline's token. Lazy<T> in its default mode caches a thrown

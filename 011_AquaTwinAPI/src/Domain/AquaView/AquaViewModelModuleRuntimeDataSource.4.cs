@@ -584,8 +584,8 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
         // path, is reported as unavailable.
         string stableStatus = inspected switch
         {
-            TerrainCacheStatus.Ready when hasTerrainPath => "ready",
-            TerrainCacheStatus.Generating when hasTerrainPath => "generating",
+            TerrainCacheStatus.ReusableCache when hasTerrainPath => "ready",
+            TerrainCacheStatus.Building when hasTerrainPath => "generating",
             _ => "unavailable"
         };
         string message = stableStatus switch
@@ -623,7 +623,7 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
         // The existing-cache check comes before the elevation-layer checks, so a ready cache is
         // reused even when no layer is configured now.
         TerrainCacheInspection inspection = loader.InspectTerrainCache(includeValidation: true);
-        if (inspection.Status == TerrainCacheStatus.Ready && inspection.HasUsableTiles)
+        if (inspection.Status == TerrainCacheStatus.ReusableCache && inspection.HasUsableTiles)
         {
             return null;
         }

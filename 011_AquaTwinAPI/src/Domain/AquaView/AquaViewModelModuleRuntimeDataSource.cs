@@ -482,7 +482,7 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
                                 : failure);
                         return stepSnapshot;
                     },
-                readColumn: (layer, step) =>
+                statisticsLayerAtTimestep: (layer, step) =>
                     {
                         // Returns null instead of throwing whenever a column cannot be read
                         // directly.
@@ -509,13 +509,13 @@ public sealed partial class AquaViewModelModuleRuntimeDataSource : IAquaViewData
                             return null;
                         }
                     },
-                diagnosticsBase: session.BaseEngine,
-                diskCache: new AquaViewMapDisplayDiskCache(
+                preparedEngine: session.BaseEngine,
+                statisticsDiskCache: new AquaViewMapDisplayDiskCache(
                     session.ProjectFolder,
                     snapshot.Domain,
                     request.HostKind,
                     snapshot.ScenarioName),
-                assetProgress: statisticsRequest is not null || statisticsBatchRequest is not null
+                statisticsProgress: statisticsRequest is not null || statisticsBatchRequest is not null
                     ? request.MapDisplayAssetProgress
                     : null);
             // An unknown capability throws a request exception and comes back as an invalid

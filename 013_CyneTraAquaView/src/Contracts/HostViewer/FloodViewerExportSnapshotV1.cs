@@ -21,7 +21,48 @@ public sealed record FloodViewerExportSnapshotRequest(
     AquaViewStandaloneTimeline Timeline,
     int OutputPrecision,
     int FlowPrecision,
-    AquaViewStandaloneParameterUnits ParameterUnits);
+    AquaViewStandaloneParameterUnits ParameterUnits,
+    string? ModelDataPath = null,
+    string? InspectionName = null,
+    int TimelineIndex = 0);
+
+/// <summary>
+/// Reads a viewer state and presets from an export request into their portable forms: unknown
+/// members are dropped, the network size scale is kept within 0.4..3, and presets are normalized as
+/// the viewer settings are.
+/// </summary>
+public static class PortableFloodViewerStateNormalizer
+{
+    private static readonly JsonSerializerOptions Options = new() { PropertyNameCaseInsensitive = true };
+
+    public static PortableFloodViewerStateV1 Normalize(JsonElement state)
+    {
+        var normalized = state.ValueKind == JsonValueKind.Object
+            ? JsonSerializer.Deserialize<PortableFloodViewerStateV1>(state.GetRawText(), Options) ?? new()
+            : new PortableFloodViewerStateV1();
+        var scale = normalized.Symbology?.NetworkSizeScale ?? 1.0;
+        return new PortableFloodViewerStateV1
+        {
+            Basemap = string.IsNullOrWhiteSpace(normalized.Basemap) ? "world-street" : normalized.Basemap,
+            DarkMode = normalized.DarkMode,
+            ShowBuildings = normalized.ShowBuildings,
+            ShowWall = normalized.ShowWall,
+            Camera = normalized.Camera,
+            Symbology = new PortableFloodViewerSymbologyV1
+            {
+                NetworkSizeScale = double.IsFinite(scale) ? Math.Min(3, Math.Max(0.4, scale)) : 1.0
+            }
+        };
+    }
+
+    public static List<AquaViewPresetSettings> NormalizePresets(JsonElement presets) =>
+        AquaViewViewerSettings.Normalize(new AquaViewViewerSettings
+        {
+            Presets = presets.ValueKind == JsonValueKind.Array
+                ? JsonSerializer.Deserialize<List<AquaViewPresetSettings>>(presets.GetRawText(), Options) ?? new()
+                : new()
+        }).Presets;
+}
 
 /// <summary>
 /// Missing JSON properties keep these initial values, so Symbology is a default instance rather
