@@ -235,6 +235,22 @@ namespace CyneTra.AssetModule
             }
         }
 
+        /// <summary>
+        /// Writes the report's chart as PDF and returns the full path. With no path given, the
+        /// file goes to the temp folder with a UTC millisecond stamp.
+        /// </summary>
+        public string ExportSemanticPdf(string filePath)
+        {
+            filePath = string.IsNullOrWhiteSpace(filePath)
+                ? Path.Combine(Path.GetTempPath(), "aquatwin-hydrant-curve-report-" + DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + ".pdf")
+                : Path.GetFullPath(filePath);
+            var directory = Path.GetDirectoryName(filePath);
+            if (!string.IsNullOrWhiteSpace(directory))
+                Directory.CreateDirectory(directory);
+            chart.ExportToPdf(filePath);
+            return filePath;
+        }
+
         private static string Quote(string s) => "\"" + (s ?? "").Replace("\"", "\"\"") + "\"";
 
         private void btnClose_Click(object sender, EventArgs e)

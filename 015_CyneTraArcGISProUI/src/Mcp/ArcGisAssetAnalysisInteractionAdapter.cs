@@ -531,7 +531,7 @@ namespace CyneTra.ArcGISProUI.Mcp
 
                 // A null report means the dataset cannot be loaded, and that is reported as not
                 // available.
-                var form = await AssetModule.AssetModule.CreateAssetRiskDetailReportAsync(reportType, null, datasetId, asyncLoading: true)
+                var form = await AssetModule.AssetModule.CreateAssetRiskDetailReportAsync(reportType, null, datasetId)
                     ?? throw new InvalidOperationException($"Result dataset '{datasetId}' is not available.");
                 return AssetAnalysisDialogSession.Create(capabilityId, surfaceKind, form, datasetId);
             }
@@ -577,19 +577,19 @@ namespace CyneTra.ArcGISProUI.Mcp
             switch (capabilityId)
             {
                 case "asset.lof.result.open":
-                    reportType = AssetModule.Report.DetailReportType.LOF_Result;
+                    reportType = AssetModule.Report.DetailReportType.LOFResult;
                     surfaceKind = "lofResult";
                     return true;
                 case "asset.cof.result.open":
-                    reportType = AssetModule.Report.DetailReportType.COF_Result;
+                    reportType = AssetModule.Report.DetailReportType.COFResult;
                     surfaceKind = "cofResult";
                     return true;
                 case "asset.risk.result.open":
-                    reportType = AssetModule.Report.DetailReportType.Risk_Result;
+                    reportType = AssetModule.Report.DetailReportType.RiskResult;
                     surfaceKind = "riskResult";
                     return true;
                 case "asset.rehab.result.open":
-                    reportType = AssetModule.Report.DetailReportType.Rehab_Selection;
+                    reportType = AssetModule.Report.DetailReportType.RehabResult;
                     surfaceKind = "rehabResult";
                     return true;
                 default:

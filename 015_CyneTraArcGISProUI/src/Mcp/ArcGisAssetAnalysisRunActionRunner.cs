@@ -328,7 +328,7 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
         // plan.
         return capabilityId switch
         {
-            "asset.lof.run" or "asset.cof.run" => JsonConvert.DeserializeObject<COFItemInfo>(definitionJson),
+            "asset.lof.run" or "asset.cof.run" => JsonConvert.DeserializeObject<COFItemInfo>(definitionJson) as object,
             "asset.risk.run" => JsonConvert.DeserializeObject<RiskInfo>(definitionJson),
             "asset.rehab.run" => JsonConvert.DeserializeObject<RehabInfo>(definitionJson),
             "asset.rul.run" => JsonConvert.DeserializeObject<RULInfo>(definitionJson),
@@ -360,8 +360,8 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
             // ThrowIfInvalid is applied to the envelope first, so envelope errors take precedence
             // over name errors.
             AssetLofActionArguments.ThrowIfInvalid(isCof
-                ? AssetLofActionArguments.ValidateCofEnvelope(arguments, actionBody: true)
-                : AssetLofActionArguments.ValidateEnvelope(arguments, actionBody: true));
+                ? AssetLofActionArguments.ValidateCofEnvelope(arguments, true)
+                : AssetLofActionArguments.ValidateEnvelope(arguments, true));
             var nameError = isCof
                 ? AssetLofActionArguments.ValidateCofName(arguments, out cofName)
                 : AssetLofActionArguments.ValidateName(arguments, out cofName);
@@ -379,14 +379,14 @@ internal sealed class ArcGisAssetAnalysisRunActionRunner : IAssetAnalysisRunActi
             var nameError = AssetAnalysisNameArguments.ValidateName(
                 arguments,
                 isRisk ? "risk" : "rehab",
-                ref name);
+                out name);
             AssetLofActionArguments.ThrowIfInvalid(nameError,
                 string.IsNullOrWhiteSpace(name)
                     ? (isRisk ? "Risk definition name is required." : "R&R Diagram definition name is required.")
                     : null);
             AssetLofActionArguments.ThrowIfInvalid(isRisk
-                ? AssetRiskActionArguments.ValidateEnvelope(arguments, actionBody: false)
-                : AssetRehabActionArguments.ValidateEnvelope(arguments, actionBody: false));
+                ? AssetRiskActionArguments.ValidateEnvelope(arguments, false)
+                : AssetRehabActionArguments.ValidateEnvelope(arguments, false));
             return name;
         }
 

@@ -121,24 +121,24 @@ internal sealed class ArcGisFireFlowCapacityCurveActionRunner : IFireFlowCapacit
             // ConfigureAwait(true) resumes on the dispatcher context that RunAsyncOnUiThread
             // started on, so CreateResult reads the model on the UI thread.
             var completed = await CyneTra.ModelModule.ModelModule.RunWaterModel(
-                interactive: false,
-                pressurezone: false,
-                fireflowcurve: true,
-                fireflowjunction: 0,
-                fireflownode: true,
-                backndmatrix: true,
-                demandpattern: false,
-                facility: false,
-                tank: false,
-                fire: false,
-                debugcurve: false,
-                gismap: false,
-                emitterFlow: -1,
-                valvePipeInfos: null,
-                pipeshuttervalve: false,
-                fireflowZoneInfo: null,
-                soufireflow: false,
-                progressInfo: null).ConfigureAwait(true);
+                false,
+                false,
+                true,
+                0,
+                true,
+                true,
+                false,
+                false,
+                false,
+                false,
+                false,
+                false,
+                -1,
+                null,
+                false,
+                null,
+                false,
+                null).ConfigureAwait(true);
             if (!completed)
             {
                 return ActionResult.NotReady(

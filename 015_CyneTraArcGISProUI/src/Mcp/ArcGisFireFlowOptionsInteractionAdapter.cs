@@ -107,7 +107,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                 return HostInteractionResult.InvalidRequest(
                     request.CapabilityId,
                     "surfaceId, semanticKey, or parentInteractionId is required to attach or open Fire Flow Options.",
-                    FireFlowOptionsInteractionArguments.DescribeParentFailure(request.Arguments, includeParentRequirement: false));
+                    FireFlowOptionsInteractionArguments.DescribeParentFailure(request.Arguments, invalidReference: false));
             }
 
             // New ids are the prefix followed by a 32-digit hex GUID with no dashes ("N" format).
@@ -216,7 +216,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
                     // The session is captured before closing, so the payload describes the dialog
                     // as it was when the close was requested.
                     var session = CreateSession(request.InteractionId, form);
-                    var saveChanges = FireFlowOptionsInteractionArguments.OptionalBooleanOrDefault(request.Arguments, "saveChanges");
+                    var saveChanges = FireFlowOptionsInteractionArguments.OptionalBooleanOrDefault(request.Arguments, "saveChanges", false);
                     // If the dialog does not report an immediate close, it is polled for up to 2
                     // seconds. A false result means the save is treated as not done.
                     var closed = form.CloseSemanticDialog(saveChanges)
@@ -320,7 +320,7 @@ internal sealed class ArcGisFireFlowOptionsInteractionAdapter : IHostInteraction
             return HostInteractionResult.InvalidRequest(
                 request.CapabilityId,
                 "parentInteractionId must reference an open Fire Flow System Safety dialog.",
-                FireFlowOptionsInteractionArguments.DescribeParentFailure(request.Arguments, includeParentRequirement: true));
+                FireFlowOptionsInteractionArguments.DescribeParentFailure(request.Arguments, invalidReference: true));
         }
 
         // System.Windows.Application.Current is null when no WPF application is running. In that case the modal

@@ -242,11 +242,11 @@ namespace CyneTra.ArcGISProUI.Mcp
                 var attached = RunOnUiThread(
                     request.CancellationToken,
                     () => _surfaceResolver.TryAttachExisting<frmSystemSafety>(
-                        capabilityId: "fireFlow.systemSafety.open",
-                        surfaceKind: "fireFlowSystemSafety",
-                        preferredInteractionId: FireFlowOptionsInteractionArguments.OptionalString(request.Arguments, "surfaceId"),
-                        semanticKey: FireFlowSystemSafetyInteractionArguments.ReadSemanticKey(request.Arguments),
-                        interactionIdPrefix: InteractionPrefix));
+                        "fireFlow.systemSafety.open",
+                        "fireFlowSystemSafety",
+                        FireFlowOptionsInteractionArguments.OptionalString(request.Arguments, "surfaceId"),
+                        FireFlowSystemSafetyInteractionArguments.ReadSemanticKey(request.Arguments),
+                        InteractionPrefix));
 
                 if (attached is not null)
                 {
@@ -330,9 +330,9 @@ namespace CyneTra.ArcGISProUI.Mcp
                 try
                 {
                     ModelModule.ModelModule.OpenFireflowSystemSafetyModal(
-                        fireFlowId: fireFlowId,
-                        createIfMissing: FireFlowSystemSafetyInteractionArguments.ReadCreateIfMissing(request.Arguments),
-                        onOpened: form =>
+                        fireFlowId,
+                        FireFlowSystemSafetyInteractionArguments.ReadCreateIfMissing(request.Arguments),
+                        form =>
                         {
                             _modalUiDispatcher.RegisterMcpOwnedForm(interactionId, form, () => RemoveForm(interactionId));
                             _surfaceResolver.RegisterInteraction(interactionId, form);

@@ -176,7 +176,7 @@ internal sealed class ArcGisInspectionAssetUpdateRunner : IInspectionAssetUpdate
                 var resolved = result.Single();
                 // SetResolution changes the change object in place, so the rows built next, the
                 // summary and the later apply all see the resolved values.
-                resolved.conversion.SetResolution(resolved.resolvedInspectionValue, resolved.updateValue);
+                resolved.Change.SetResolution(resolved.Value, resolved.Status);
             }
             var rowsOut = changes.Select(c => ToRow(c, target.Source, fields)).OrderBy(r => r.Asset, StringComparer.Ordinal).ThenBy(r => r.Inspection).ThenBy(r => r.AssetField, StringComparer.Ordinal).ToArray();
             // Rows with an empty field name are not field updates and are counted separately. For

@@ -90,13 +90,13 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
             // attached, and zero falls through to opening a new dialog.
             if (surfaceId is not null && matches.Count != 1)
             {
-                var failure = ModelAttributesInteractionArguments.DescribeSurfaceFailure(surfaceId, isConflict: false);
+                var failure = ModelAttributesInteractionArguments.DescribeSurfaceFailure(surfaceId, ambiguous: false);
                 return HostInteractionResult.InvalidRequest(request.CapabilityId, failure.Message, failure);
             }
 
             if (surfaceId is null && matches.Count > 1)
             {
-                var failure = ModelAttributesInteractionArguments.DescribeSurfaceFailure(surfaceId, isConflict: true);
+                var failure = ModelAttributesInteractionArguments.DescribeSurfaceFailure(surfaceId, ambiguous: true);
                 return HostInteractionResult.InvalidRequest(request.CapabilityId, failure.Message, failure);
             }
 
@@ -148,7 +148,7 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
 
         if (!string.Equals(request.ElementId, CurrentTargetElement, StringComparison.Ordinal))
         {
-            var failure = ModelAttributesInteractionArguments.DescribeUnknownElement(request.ElementId);
+            var failure = ModelAttributesInteractionArguments.DescribeUnknownElement(request.ElementId, false);
             return HostInteractionResult.InvalidRequest("model.attributes.open", failure.Message, failure);
         }
 
@@ -224,7 +224,7 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
         {
             var failure = ModelAttributesInteractionArguments.DescribeUnknownElement(
                 request.ElementId,
-                commandExpected: true);
+                command: true);
             return HostInteractionResult.InvalidRequest(
                 "model.attributes.open",
                 failure.Message,
@@ -247,7 +247,7 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
             return HostInteractionResult.Success(
                 "model.attributes.open",
                 nameof(ArcGisModelAttributesInteractionAdapter),
-                value: new { interactionId = NormalizeInteractionId(request.InteractionId), state = "closed" },
+                payload: new { interactionId = NormalizeInteractionId(request.InteractionId), state = "closed" },
                 message: "Model Attributes dialog was closed through its native form.");
         }
         catch (OperationCanceledException) when (request.CancellationToken.IsCancellationRequested)

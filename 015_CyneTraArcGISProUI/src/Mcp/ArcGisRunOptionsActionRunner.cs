@@ -128,7 +128,7 @@ internal sealed class ArcGisRunOptionsActionRunner : IRunOptionsActionRunner
             // cancellation and reports it as started with no rollback.
             request.CancellationToken.ThrowIfCancellationRequested();
             if (!executionStart.TryStart(
-                    currentPreview.GetAuthorizationTarget(),
+                    ((AquaTwinAPI.ApiSurface.Authorization.IExecutionAuthorizationTarget)currentPreview).GetAuthorizationTarget(),
                     out string reason))
             {
                 return ActionResult.NotReady(

@@ -136,7 +136,7 @@ internal sealed class ArcGisSewerInspectionDrawDefectsActionRunner
             // executionStart. The drawing below still uses the approved preview's rows and
             // dataset, never the current ones.
             SewerInspectionDrawDefectsActionPreview currentPreview = ResolveTarget(request.Arguments);
-            if (!executionStart.TryStart(currentPreview.GetAuthorizationTarget(), out string error))
+            if (!executionStart.TryStart(((IExecutionAuthorizationTarget)currentPreview).GetAuthorizationTarget(), out string error))
             {
                 // When start is refused, the run returns the stale result and draws nothing.
                 return SewerInspectionExecutionPreparation.Stale(
@@ -208,7 +208,7 @@ internal sealed class ArcGisSewerInspectionDrawDefectsActionRunner
         AssetRegInfo regInfo = assetService.AssetRegInfo;
         // The envelope is validated before the asset kind, map or selection are read, so malformed
         // arguments fail first.
-        SewerInspectionActionArguments.ValidateEnvelope(arguments, requireTargetInspection: true);
+        SewerInspectionActionArguments.ValidateEnvelope(arguments, true);
         SewerInspectionDrawDefectsAssetKind assetKind = ResolveAssetKind(arguments);
         if (assetKind == SewerInspectionDrawDefectsAssetKind.Manhole)
         {

@@ -390,11 +390,11 @@ namespace CyneTra.ArcGISProUI.Mcp
                     // The pipe slot must exist in AssetSelection before pipe IDs are read. Any
                     // failure other than ArgumentException is turned into a single "could not be
                     // read" ArgumentException, so callers see an invalid request.
-                    if (selection?.AssetSelection is null || selection.AssetSelection.Length <= (int)SelectionType.SelType_Pipe)
+                    if (selection?.AssetSelection is null || selection.AssetSelection.Length <= (int)WaterAssetType.Pipe)
                         throw new InvalidOperationException();
                     if (effective.IsolationMethod == ValveIsolationMethod.ByClosablePipes &&
                         selectionName == effective.IsolationClosablePipes &&
-                        (selection.GetAssetIDs((int)SelectionType.SelType_Pipe)?.Count ?? 0) == 0)
+                        (selection.GetAssetIDs((int)WaterAssetType.Pipe)?.Count ?? 0) == 0)
                         throw new ArgumentException($"Closable pipe selection '{selectionName}' is empty.");
                 }
                 catch (ArgumentException)

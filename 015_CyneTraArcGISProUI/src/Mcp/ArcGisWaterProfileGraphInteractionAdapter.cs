@@ -125,7 +125,7 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
                         validationException.Data[typeof(ArgumentValidationError)] =
                             WaterProfileGraphInteractionArguments.DescribeUnknownElement(
                                 request.ElementId,
-                                includeDescriptions: false,
+                                command: false,
                                 unsupportedElementMessage);
                         throw validationException;
                 }
@@ -242,7 +242,7 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
                     unsupportedMessage,
                     WaterProfileGraphInteractionArguments.DescribeUnknownElement(
                         request.ElementId,
-                        includeDescriptions: true,
+                        command: true,
                         unsupportedMessage));
             }
             catch (InvalidOperationException exception)
@@ -431,20 +431,20 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
         {
             ElementId = elementId,
             DisplayName = displayName,
-            ElementType = "semanticUi"
+            ElementType = "semanticUi",
+            // Only checkedAssetIds and parameter are passed as enabled, which matches the element
+            // IDs that SetElement accepts. Enabled elements get "assist" mode, and all others get
+            // read-only "view" mode.
+            Mode = isEnabled ? "assist" : "view",
+            IsEnabled = isEnabled,
+            IsVisible = true,
+            Value = value,
+            // Value schemas and command descriptions are sent only when requested. Open and
+            // GetState ask for them, while update and command responses return the shorter session.
+            SetValueSchema = includeDescriptions
+                ? WaterProfileGraphInteractionArguments.GetValueSchema(elementId)
+                : (JsonElement?)null
         };
-        // Only checkedAssetIds and parameter are passed as enabled, which matches the element IDs
-        // that SetElement accepts. Enabled elements get "assist" mode, and all others get
-        // read-only "view" mode.
-        element.Mode = isEnabled ? "assist" : "view";
-        element.IsEnabled = isEnabled;
-        element.IsVisible = true;
-        element.Value = value;
-        // Value schemas and command descriptions are sent only when requested. Open and GetState
-        // ask for them, while update and command responses return the shorter session.
-        element.SetValueSchema = includeDescriptions
-            ? WaterProfileGraphInteractionArguments.GetValueSchema(elementId)
-            : (JsonElement?)null;
         return element;
     }
 

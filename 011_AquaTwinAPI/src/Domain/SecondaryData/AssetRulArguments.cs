@@ -43,14 +43,14 @@ public static class AssetRulArguments
         };
     }
     public static ArgumentValidationError DescribeRunRoot(JsonElement arguments) => ArgumentReader.WrongType("arguments", "JSON object; omitted arguments use singleton Base", arguments);
-    public static ArgumentValidationError DescribeSelectorFailure(JsonElement arguments, string key, string message, bool invalidValue = false)
+    public static ArgumentValidationError DescribeSelectorFailure(JsonElement arguments, string key, string message, bool schemaConstrained = false)
     {
         // Exact-case lookup; the caller must pass a key present on an object, otherwise
         // GetProperty throws.
         var property = arguments.GetProperty(key);
         return new ArgumentValidationError
         {
-            Code = invalidValue ? "invalidValue" : property.ValueKind != JsonValueKind.String ? "wrongType" : string.IsNullOrWhiteSpace(property.GetString()) ? "empty" : "invalidValue",
+            Code = schemaConstrained ? "invalidValue" : property.ValueKind != JsonValueKind.String ? "wrongType" : string.IsNullOrWhiteSpace(property.GetString()) ? "empty" : "invalidValue",
             Path = ArgumentReader.PropertyPath("arguments", key),
             Expected = key == "semanticKey" ? "omitted/null or a trimmed, case-insensitive Base string" : "omitted/null or a nonblank exact visible-surface ID attachable to RUL",
             Actual = property.GetRawText(), Message = message,

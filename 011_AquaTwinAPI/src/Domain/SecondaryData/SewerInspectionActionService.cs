@@ -635,8 +635,10 @@ public sealed class SewerInspectionDrawDefectsActionPreview :
     public string ProjectName { get; init; } = string.Empty;
     /// <summary>Active scenario from the host environment.</summary>
     public string ActiveScenario { get; init; } = string.Empty;
+    public const string AllPipesScope = "allPipes";
+    public const string SelectedPipesScope = "selectedPipes";
     /// <summary>Defect drawing scope selected by the caller.</summary>
-    public string Scope { get; init; } = "allPipes";
+    public string Scope { get; init; } = AllPipesScope;
     /// <summary>Whether selected pipes should be honored by defect drawing.</summary>
     public bool UseSelection { get; init; } = true;
     /// <summary>Total asset rows visible to the workflow before target resolution.</summary>

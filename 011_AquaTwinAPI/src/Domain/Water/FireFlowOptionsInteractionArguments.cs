@@ -140,6 +140,12 @@ public static class FireFlowOptionsInteractionArguments
     }
 
     /// <summary>
+    /// Settable ids (those DescribeValue knows) are semantic UI elements; the read-only ones
+    /// (title, derived category, notes) are state.
+    /// </summary>
+    public static string ClassifyValue(string elementId) => DescribeValue(elementId) is null ? "state" : "semanticUi";
+
+    /// <summary>
     /// Returns null for ids with no extra description, and callers keep the generic element
     /// description then.
     /// </summary>

@@ -661,10 +661,11 @@ namespace ArcGIS.Core.Data
         public string GetName() => Name;
     }
 
-    public sealed class Join
+    public sealed class Join : IDisposable
     {
         private Join() { }
         public Table GetOriginTable() => throw new InvalidOperationException("The table has no join.");
+        public void Dispose() { }
     }
 
     public sealed class SortDescription
