@@ -65,7 +65,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 // Progress<T> is created here on the UI thread, so each report is posted back to
                 // it. The loading-state task is discarded, so updates are shown in the order they
                 // are posted and are never awaited.
-                var exportProgress = new Progress<DashboardExportProgressUpdate>(update =>
+                IProgress<DashboardExportProgressUpdate> exportProgress = new Progress<DashboardExportProgressUpdate>(update =>
                     _ = SetViewerLoadingStateAsync("buffering", "Exporting dashboard package...", update.Message, update.Percent));
                 await SetViewerLoadingStateAsync("buffering", "Exporting dashboard package...", "Collecting dashboard data", hasDetailedProgress ? 10 : 20).ConfigureAwait(true);
                 // Collection runs on the thread pool to keep the window responsive.
@@ -304,17 +304,10 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 throw new InvalidOperationException("The saved Map Display definition does not contain a supported dynamic result layer for export.");
             }
 
-            // Only layers with no frame field are kept, and only for reservoirs or for the named
-            // pump and valve types. For those types the ObjectType name and the ObjectTypeId must
-            // both match.
-            var propertyOnlyLayers = layerPlan.PropertyLayers.Where(layer =>
-                    layer.FrameFieldName.Length == 0
-                        && (string.Equals(layer.SourceKind, "reservoir", StringComparison.OrdinalIgnoreCase)
-                            || (string.Equals(layer.ObjectType, "Pumps", StringComparison.OrdinalIgnoreCase) && layer.ObjectTypeId == 120)
-                            || (string.Equals(layer.ObjectType, "AIR_VALVES", StringComparison.OrdinalIgnoreCase) && layer.ObjectTypeId == 60
-                                || (string.Equals(layer.ObjectType, "SURGE_VALVES", StringComparison.OrdinalIgnoreCase) && layer.ObjectTypeId == 132))))
-                .ToArray();
-            // Frame layers come first, followed by the property-only layers.
+            // The planner's property layers are every ready dynamic field of the exported object
+            // types; the property frames carry them.
+            var propertyOnlyLayers = layerPlan.PropertyLayers.ToArray();
+            // Frame layers come first, followed by the property layers.
             var exportLayers = layerPlan.FrameLayers.Concat(propertyOnlyLayers).ToArray();
             var frameCount = endIndex - startIndex + 1;
             var catalogRequest = new AquaViewMapDisplayPropertyCatalogRequestV1(
@@ -369,14 +362,17 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                         metadata.Version,
                         metadata.ProjectId,
                         metadata.Domain,
+                        "export-frame",
+                        0,
                         metadata.ScenarioId,
                         metadata.RunId,
                         metadata.RunRevision,
                         metadata.GeometryVersion,
                         startIndex,
-                        endIndex), exportLayers, startIndex, endIndex, frameCount, progress),
+                        metadata.Timesteps[startIndex].TimestampUtc,
+                        Array.Empty<AquaViewMapDisplayLayerRequest>()), exportLayers, startIndex, endIndex, frameCount, progress, layerPlan.FrameLayers.Count, metadata.Timesteps),
                     () => EnumerateMapDisplayExportAssetProperties(catalogRequest),
-                    () => EnumerateMapDisplayExportPropertyFrames(propertyOnlyLayers, startIndex, endIndex),
+                    () => ArcGisMapDisplayOtherLayers.EnumerateExport(definition["otherLayers"] as JsonArray, cancellation),
                     cancellation)
             };
         }

@@ -9,6 +9,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Diagnostics;
 using AquaTwinAPI.Clients.AquaView;
+using AquaTwinAPI.Domain.AquaView;
 using CyneTra.AquaView.Contracts.HostViewer;
 using CyneTra.Core.Water;
 using CyneTra.Core.SWMM;

@@ -47,6 +47,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
             string? initialDashboardId = null)
         {
             _projectType = projectType ?? string.Empty;
+            MapDisplayAutomationProjectPath = projectPath ?? string.Empty;
             _selectedProjectFolder = Directory.Exists(projectPath) ? projectPath : Path.GetDirectoryName(projectPath);
             _projectOpened = !string.IsNullOrWhiteSpace(_selectedProjectFolder) && Directory.Exists(_selectedProjectFolder);
             _mapDisplayAutomationOwned = mapDisplayAutomationOwned;
@@ -61,6 +62,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
             Load += frmDashboardViewer_Load;
             FormClosing += frmDashboardViewer_FormClosing;
             FormClosed += frmDashboardViewer_FormClosed;
+            Disposed += (_, _) => _disposed.TrySetResult(true);
             lock (OpenViewersGate) OpenViewers.Add(this);
         }
 
@@ -116,8 +118,11 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
             catch (Exception ex)
             {
                 LogDashboardDiagnostic("viewer-startup-error", new { error = ex.Message, stack = ex.ToString() });
-                MessageBox.Show(this, "AquaView dashboard could not start: " + ex.Message, "AquaView Dashboard",
-                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MapDisplayAutomationStartupError = "AquaView dashboard could not start: " + ex.Message;
+                // A session that automation owns shows no dialog: its adapter reports the error.
+                if (!_mapDisplayAutomationOwned)
+                    MessageBox.Show(this, MapDisplayAutomationStartupError, "AquaView Dashboard",
+                        MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Close();
             }
         }
@@ -210,6 +215,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
         {
             _webViewReady = false;
             lock (OpenViewersGate) OpenViewers.Remove(this);
+            EndMapDisplayAutomationStyleSession();
             if (webView.CoreWebView2 is not null)
                 webView.CoreWebView2.WebMessageReceived -= CoreWebView2_WebMessageReceived;
             webView.NavigationCompleted -= WebView_NavigationCompleted;

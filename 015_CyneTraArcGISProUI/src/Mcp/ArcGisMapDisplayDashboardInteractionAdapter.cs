@@ -57,7 +57,7 @@ internal sealed class ArcGisMapDisplayDashboardInteractionAdapter : IHostInterac
             bool owned = viewer == null;
             if (owned)
             {
-                ArcGisAquaViewLaunchResult launch = ArcGisAquaViewLauncher.LaunchDashboard(silent: true);
+                ArcGisAquaViewLaunchResult launch = ArcGisAquaViewLauncher.LaunchDashboard(mapDisplayAutomationOwned: true);
                 if (!launch.Opened) return HostInteractionResult.NotReady(Capability, launch.Message);
                 viewer = launch.DashboardViewer;
             }

@@ -297,7 +297,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
         var sequence = zone.Sequences?.FirstOrDefault(item => string.Equals(item.Name, sequenceName, StringComparison.OrdinalIgnoreCase))
             ?? throw OpenNameFailure("UDF sequence '" + sequenceName + "' was not found in '" + zoneName + "'.", "sequenceName", sequenceName);
         var form = new frmUDFSequence();
-        if (!form.Init(zone, sequence, isAdd: false))
+        if (!form.Init(zone, sequence, isNewSequence: false))
             throw new InvalidOperationException("UDF sequence '" + sequenceName + "' could not initialize.");
 
         return new UdfSession(
