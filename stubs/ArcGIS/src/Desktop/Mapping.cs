@@ -176,16 +176,23 @@ namespace ArcGIS.Desktop.Mapping
             return geodatabase.OpenDataset<Table>(name);
         }
 
-        /// <summary>Splits a path such as C:\data\water.gdb\Pipes into the geodatabase and the dataset.</summary>
+        /// <summary>
+        /// Splits a path such as C:\data\water.gdb\Pipes, or C:\data\water.gdb\Network\Pipes for a
+        /// class in a feature dataset, into the geodatabase and the dataset.
+        /// </summary>
         public static Table? Open(Uri source)
         {
             if (source.IsAbsoluteUri && source.Scheme is "http" or "https")
                 throw new NotSupportedException("Web layers need a GIS server, which is not available in this ArcGIS Pro stand-in.");
             var path = System.IO.Path.GetFullPath(source.IsAbsoluteUri ? source.LocalPath : source.OriginalString).TrimEnd('/', '\\');
+            var name = System.IO.Path.GetFileName(path);
             var parent = System.IO.Path.GetDirectoryName(path);
-            if (parent is null || !StoredGeodatabase.Exists(parent, System.IO.Path.GetFileName(path)))
+            if (parent is not null && !StoredGeodatabase.Exists(parent, name) && System.IO.Path.GetDirectoryName(parent) is { } geodatabase
+                && StoredGeodatabase.Exists(geodatabase, name) && string.Equals(StoredGeodatabase.Open(geodatabase, false, false).Datasets[name].FeatureDataset, System.IO.Path.GetFileName(parent), StringComparison.OrdinalIgnoreCase))
+                parent = geodatabase;
+            if (parent is null || !StoredGeodatabase.Exists(parent, name))
                 throw new ArgumentException("The data source was not found: " + source.OriginalString);
-            return Open(new CIMStandardDataConnection { WorkspaceConnectionString = "DATABASE=" + parent, Dataset = System.IO.Path.GetFileName(path) });
+            return Open(new CIMStandardDataConnection { WorkspaceConnectionString = "DATABASE=" + parent, Dataset = name });
         }
     }
 
@@ -552,7 +559,8 @@ namespace ArcGIS.Desktop.Mapping
         public FeatureLayer CreateFeatureLayer(FeatureClass featureClass, ILayerContainerEdit container, int index = 0, string? layerName = null)
         {
             var map = MapOf(container);
-            var layer = new FeatureLayer(map, new CIMFeatureLayer { Name = layerName ?? featureClass.GetName(), FeatureTable = new CIMFeatureTable { DataConnection = LayerDataSource.Connection(featureClass) }});
+            // An empty name, like none, gives the layer the feature class's name.
+            var layer = new FeatureLayer(map, new CIMFeatureLayer { Name = string.IsNullOrEmpty(layerName) ? featureClass.GetName() : layerName, FeatureTable = new CIMFeatureTable { DataConnection = LayerDataSource.Connection(featureClass) }});
             map.Add(layer, container, index);
             return layer;
         }
