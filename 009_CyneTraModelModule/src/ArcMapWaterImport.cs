@@ -1569,6 +1569,31 @@ namespace CyneTra.ModelModule
         }
 
         /// <summary>
+        /// Each table SELSET\&lt;name&gt;.DBF of the source project is one saved selection: its ID
+        /// column lists node and link IDs. Members are resolved against the imported model, and the
+        /// selection is saved under the project's Selection folder, replacing one of the same name.
+        /// </summary>
+        private static void ImportSavedSelections(String directory, WaterImportResult result)
+        {
+            String setDirectory = Path.Combine(directory, "SELSET");
+            if (!Directory.Exists(setDirectory)) return;
+            Dictionary<WaterAssetType, HashSet<String>> assets = FinalAssetIds(result.Model);
+            WaterAssetType[] allowedTypes = { WaterAssetType.JUNCTION, WaterAssetType.TANK, WaterAssetType.RESERVOIR,
+                WaterAssetType.PUMP, WaterAssetType.VALVE, WaterAssetType.PIPE };
+            String savedPath = AssetService.GetInstance().GetSavedSelectionPath(true);
+            foreach (String file in Directory.GetFiles(setDirectory).Where(p => Same(Path.GetExtension(p), ".DBF")).OrderBy(p => p))
+            {
+                String name = Path.GetFileNameWithoutExtension(file);
+                SelectionInfo selection = new SelectionInfo(true) { Name = name };
+                int skipped = AddSelectionMembers(selection, ReadTable(setDirectory, Path.GetFileName(file)), assets, allowedTypes, result.ConvertedPipeOwners);
+                if (skipped > 0) result.Warnings.Add("Saved selection '" + name + "' omitted " + skipped + " ID(s) not found in the model.");
+                if (selection.AssetSelection.All(p => p == null || p.Count == 0)) continue;
+                if (selection.SaveData(Path.Combine(savedPath, name + ".json"))) result.ImportedSelectionCount++;
+                else result.Warnings.Add("Saved selection '" + name + "' could not be written.");
+            }
+        }
+
+        /// <summary>
         /// Junctions are checked first. After that the loop runs over enum values from TANK through
         /// PUMP in their declared order, and an ID found in several of those types is added once
         /// per type. IDs not found anywhere are counted as skipped.
@@ -1736,7 +1761,7 @@ namespace CyneTra.ModelModule
                     QueryEditorContext context = new QueryEditorContext
                     {
                         AssetType = assetType,
-                        FieldType = (Int32)FieldSource.INFO_ELEMENT,
+                        FieldType = 0,
                         DataSourceType = dataSource
                     };
                     // The converted SQL is parsed by the query editor into a builder query. A

@@ -355,6 +355,32 @@ namespace CyneTra.ModelModule.SWMM
 
         // --- 1.2 Saved selections ---
 
+        /// <summary>
+        /// Each table SELSET\&lt;name&gt;.DBF of the source project is one saved selection: its ID
+        /// column lists element IDs, matched against the imported model in GetSWMMAssetIds order.
+        /// The selection is saved under the project's Selection folder, replacing one of the same name.
+        /// </summary>
+        private static void ImportSavedSelections(string directory, SWMMModelInfo model, SWMMProjectItemImportResult result)
+        {
+            string setDirectory = Path.Combine(directory, "SELSET");
+            if (!Directory.Exists(setDirectory)) return;
+            Dictionary<SewerAssetType, HashSet<string>> assetIds = GetSWMMAssetIds(model);
+            string savedPath = AssetService.GetInstance().GetSavedSelectionPath(true);
+            foreach (string file in Directory.GetFiles(setDirectory).Where(p => string.Equals(Path.GetExtension(p), ".DBF", StringComparison.OrdinalIgnoreCase)).OrderBy(p => p))
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                Dictionary<SewerAssetType, HashSet<string>> members = assetIds.Keys.ToDictionary(p => p, p => new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+                int unmatched = AddSelectionMembers(ReadOptionalDbf(setDirectory, Path.GetFileName(file)), assetIds, members, assetIds.Keys);
+                if (unmatched > 0) result.Warnings.Add($"Saved selection '{name}' omitted {unmatched} ID(s) not found in the model.");
+                if (members.Values.All(p => p.Count == 0)) continue;
+                SelectionInfo selection = new SelectionInfo(false) { Name = name };
+                foreach (var pair in members.Where(p => p.Value.Count > 0))
+                    selection.SetAssetSelection((int)pair.Key, pair.Value.Select(id => (-1L, id)).ToList());
+                if (selection.SaveData(Path.Combine(savedPath, name + ".json"))) result.SelectionCount++;
+                else result.Warnings.Add($"Saved selection '{name}' could not be written.");
+            }
+        }
+
         private static int AddSelectionMembers(DataTable table, Dictionary<SewerAssetType, HashSet<string>> assetIds, Dictionary<SewerAssetType, HashSet<string>> members, IEnumerable<SewerAssetType> searchOrder)
         {
             // Returns the number of non-blank IDs that matched no asset.

@@ -56,7 +56,7 @@ internal sealed class ArcGisNotebookNativeHost : INotebookNativeHost
             throw new InvalidOperationException(
                 "Notebook file changes must run on the Pro UI thread.");
         RequireCurrent(context);
-        if (ArcGIS.Desktop.Framework.FrameworkApplication.Panes.Find(NotebookPane).Count != 0)
+        if (ArcGIS.Desktop.Framework.FrameworkApplication.Panes.Find(NotebookPane).Count() != 0)
             throw new InvalidOperationException(
                 "Close all native notebook views first. Save or discard their edits in Pro,"
                 + " then retry this operation.");

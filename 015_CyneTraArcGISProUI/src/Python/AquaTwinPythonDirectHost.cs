@@ -213,7 +213,7 @@ internal sealed class NotebookDirectResult
         Json = json;
         Image = image;
     }
-    internal bool IsPending { get; init; }
+    internal bool IsPending { get; set; }
     internal bool IsContent { get; init; }
     internal ApplicationJsonResult Json { get; }
     internal ApplicationImageAttachment? Image { get; }

@@ -45,6 +45,19 @@ internal sealed class AquaTwinPythonPipeHost
     _ports = ports;
   }
 
+  /// <summary>
+  /// A server pipe that only the current user may open; the framework has no CurrentUserOnly option,
+  /// so the pipe's access list says it.
+  /// </summary>
+  private static NamedPipeServerStream CreateServer(string pipeName, int instances)
+  {
+    var security = new PipeSecurity();
+    security.AddAccessRule(new PipeAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User,
+      PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+    return new NamedPipeServerStream(pipeName, PipeDirection.InOut, instances, PipeTransmissionMode.Byte,
+      PipeOptions.Asynchronous, 0, 0, security);
+  }
+
   internal async Task ServeAsync(string pipeName, CancellationToken cancellationToken)
   {
     // Only the constructors that take actions and receipts can listen here.
@@ -64,9 +77,7 @@ internal sealed class AquaTwinPythonPipeHost
         NamedPipeServerStream? ownedPipe = null;
         try
         {
-          ownedPipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut,
-            concurrentConnections, PipeTransmissionMode.Byte,
-            PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
+          ownedPipe = CreateServer(pipeName, concurrentConnections);
           await ownedPipe.WaitForConnectionAsync(cancellationToken).ConfigureAwait(false);
           var connectionPipe = ownedPipe;
           var connection = Task.Run(async () =>
@@ -144,9 +155,7 @@ internal sealed class AquaTwinPythonPipeHost
   {
     if (_expectedPeer is null) throw new InvalidOperationException("A trusted external process identity is required before listening.");
     cancellationToken.ThrowIfCancellationRequested();
-    using var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut,
-      maxNumberOfServerInstances: 1, PipeTransmissionMode.Byte,
-      PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
+    using var pipe = CreateServer(pipeName, 1);
     await pipe.WaitForConnectionAsync(cancellationToken).ConfigureAwait(false);
     // Cancellation may arrive while waiting for a client, so it is checked again before
     // authorizing.

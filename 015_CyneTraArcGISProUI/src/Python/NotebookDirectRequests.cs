@@ -180,7 +180,7 @@ internal sealed class NotebookDirectRequests
                 request.Operation,
                 request.CapabilityId,
                 request.HostKind,
-                Arguments = Convert.ToBase64String(request.Arguments.Utf8Json.Span),
+                Arguments = Convert.ToBase64String(request.Arguments.Utf8Json.ToArray()),
                 request.Discovery,
                 request.ConfirmationToken,
                 request.ActionId,
@@ -311,7 +311,7 @@ internal sealed class NotebookDirectRequests
                     {
                         request.Operation,
                         request.CapabilityId,
-                        Arguments = Convert.ToBase64String(request.Arguments.Utf8Json.Span),
+                        Arguments = Convert.ToBase64String(request.Arguments.Utf8Json.ToArray()),
                         request.ConfirmationToken,
                         request.ActionId,
                         request.InteractionId,

@@ -1,0 +1,64 @@
+using System.Reflection;
+using CyneTra.Application;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using NetTopologySuite.IO.Esri.Dbf;
+using NetTopologySuite.IO.Esri.Dbf.Fields;
+using Prism.Events;
+using Prism.Unity;
+using Unity;
+using Xunit;
+
+namespace CyneTra.ModelModule.Tests;
+
+/// <summary>
+/// The legacy ArcMap water project import: the network is built from the project's DBF tables and
+/// its saved selection becomes a project selection of the imported assets.
+/// </summary>
+public class ArcMapImportTests
+{
+    static void Table(string file, params string[][] rows)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        var fields = rows[0].Select(name => (DbfField)new DbfCharacterField(name, 20)).ToList();
+        using var writer = new DbfWriter(file, fields);
+        foreach (string[] row in rows.Skip(1))
+            writer.Write(rows[0].Select((name, i) => (name, (object)row[i])).ToDictionary(p => p.name, p => p.Item2));
+    }
+
+    [Fact]
+    public void AnArcMapWaterProjectImportSavesItsSelectionsAgainstTheImportedNetwork()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "arcmap-" + Guid.NewGuid().ToString("N"));
+        string db = Path.Combine(folder, "Old.IWDB");
+        var container = new UnityContainer();
+        container.RegisterSingleton<IEventAggregator, EventAggregator>();
+        new ServiceModule().RegisterTypes(new UnityContainerExtension(container));
+        var events = container.Resolve<IEventAggregator>();
+        ProjectService.GetInstance().SetProjectPath(folder);
+        new AssetService(events).AssetRegInfo = new AssetRegInfo { AssetCategory = AssetCategory.Water, AssetDataPath = folder };
+        new ModelService(events);
+        Table(Path.Combine(db, "NODE.DBF"), new[] { "ID", "X", "Y" }, new[] { "J1", "0", "0" }, new[] { "J2", "100", "0" });
+        Table(Path.Combine(db, "LINK.DBF"), new[] { "ID", "FROM", "TO" }, new[] { "P1", "J1", "J2" });
+        Table(Path.Combine(db, "JUNCTION.DBF"), new[] { "ID" }, new[] { "J1" }, new[] { "J2" });
+        Table(Path.Combine(db, "DEMAND.DBF"), new[] { "ID", "DEMAND1" }, new[] { "J2", "5" });
+        Table(Path.Combine(db, "PIPE.DBF"), new[] { "ID" }, new[] { "P1" });
+        Table(Path.Combine(db, "PIPEHYD.DBF"), new[] { "ID", "LENGTH", "DIAMETER" }, new[] { "P1", "100", "8" });
+        Table(Path.Combine(db, "SELSET", "ZONE1.DBF"), new[] { "ID" }, new[] { "J2" }, new[] { "P1" }, new[] { "GONE" });
+        // The writer names its files .dbf, as does the DBF reader, but the importer looks for
+        // NODE.DBF and the like: one file where names ignore case, two here.
+        foreach (string file in Directory.GetFiles(db, "*.dbf")) File.Copy(file, Path.ChangeExtension(file, ".DBF"));
+        var import = typeof(ArcMapWaterImport);
+        object result = import.GetMethods(BindingFlags.NonPublic | BindingFlags.Static)
+            .Single(m => m.Name == "BuildModel" && m.GetParameters().Length == 1).Invoke(null, new object[] { db })!;
+
+        import.GetMethod("ImportProjectSelectionsAndQueries", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new[] { db, result, null });
+
+        SelectionInfo selection = AssetService.GetInstance().GetSelectionInfo("ZONE1");
+        Assert.Equal(new[] { "J2" }, selection.GetAssetIDs((int)WaterAssetType.Junction));
+        Assert.Equal(new[] { "P1" }, selection.GetAssetIDs((int)WaterAssetType.Pipe));
+        object Property(string name) => result.GetType().GetProperty(name)!.GetValue(result)!;
+        Assert.Equal(1, Property("ImportedSelectionCount"));
+        Assert.Contains("Saved selection 'ZONE1' omitted 1 ID(s) not found in the model.", (List<string>)Property("Warnings"));
+    }
+}
