@@ -172,6 +172,9 @@ namespace ArcGIS.Desktop.Framework
         private static readonly Dictionary<string, Module> Modules = new(StringComparer.Ordinal);
         private static readonly Dictionary<string, Func<PlugIn>> PlugIns = new(StringComparer.Ordinal);
         private static readonly Dictionary<string, PlugInWrapper> Wrappers = new(StringComparer.Ordinal);
+        // DAML conditions by id (the states each needs), and the condition each control names.
+        private static readonly Dictionary<string, XElement> Conditions = new(StringComparer.Ordinal);
+        private static readonly Dictionary<string, string> ControlConditions = new(StringComparer.Ordinal);
 
         public static StateCollection State { get; } = new();
         public static DockPaneManager DockPaneManager { get; } = new();
@@ -200,7 +203,7 @@ namespace ArcGIS.Desktop.Framework
                 if (!PlugIns.TryGetValue(id, out var factory)) return null;
                 var plugIn = factory();
                 plugIn.ID = id;
-                return Wrappers[id] = new PlugInWrapper(plugIn);
+                return Wrappers[id] = new PlugInWrapper(plugIn, ControlConditions.TryGetValue(id, out var condition) ? condition : null);
             }
         }
 
@@ -228,13 +231,19 @@ namespace ArcGIS.Desktop.Framework
                 switch (element.Name.LocalName)
                 {
                     case "button": case "tool": case "comboBox": case "customControl":
-                        lock (Wrappers) PlugIns[id] = () => (PlugIn)Create(Resolve(className));
+                        lock (Wrappers)
+                        {
+                            PlugIns[id] = () => (PlugIn)Create(Resolve(className));
+                            if (element.Attribute("condition")?.Value is { Length: > 0 } condition) ControlConditions[id] = condition;
+                        }
                         break;
                     case "dockPane":
                         DockPaneManager.Registered[id] = () => (DockPane)Create(Resolve(className));
                         break;
                 }
             }
+            foreach (var element in document.Descendants().Where(element => element.Name.LocalName == "insertCondition"))
+                lock (Wrappers) Conditions[element.Attribute("id")!.Value] = element;
             var loaded = new List<Module>();
             foreach (var element in document.Descendants().Where(element => element.Name.LocalName == "insertModule"))
             {
@@ -261,9 +270,29 @@ namespace ArcGIS.Desktop.Framework
             foreach (var module in modules.Where(module => module.CanUnload())) { module.Uninitialize(); lock (Modules) Modules.Remove(module.ID); }
         }
 
+        /// <summary>
+        /// A control with a DAML condition is enabled only while the condition holds: a condition
+        /// id names an insertCondition (its states, and/or/not), any other id is a state.
+        /// </summary>
+        private static bool ConditionHolds(string id)
+        {
+            XElement? condition;
+            lock (Wrappers) Conditions.TryGetValue(id, out condition);
+            return condition is null ? State.Contains(id) : condition.Elements().All(Holds);
+        }
+
+        private static bool Holds(XElement element) => element.Name.LocalName switch
+        {
+            "state" => State.Contains(element.Attribute("id")!.Value),
+            "or" => element.Elements().Any(Holds),
+            "not" => !element.Elements().All(Holds),
+            _ => element.Elements().All(Holds),
+        };
+
         private sealed class PlugInWrapper : IPlugInWrapper
         {
-            public PlugInWrapper(PlugIn plugIn) => PlugIn = plugIn;
+            private readonly string? _condition;
+            public PlugInWrapper(PlugIn plugIn, string? condition = null) { PlugIn = plugIn; _condition = condition; }
             public PlugIn PlugIn { get; }
             public string ID => PlugIn.ID;
             public string Caption { get => PlugIn.Caption; set => PlugIn.Caption = value; }
@@ -272,7 +301,12 @@ namespace ArcGIS.Desktop.Framework
             public bool Checked { get => PlugIn.IsChecked; set => PlugIn.IsChecked = value; }
             public bool IsChecked { get => PlugIn.IsChecked; set => PlugIn.IsChecked = value; }
             public event EventHandler? CanExecuteChanged;
-            public bool CanExecute(object? parameter) { PlugIn.OnUpdate(); return PlugIn.Enabled; }
+            public bool CanExecute(object? parameter)
+            {
+                if (_condition is not null && !ConditionHolds(_condition)) return false;
+                PlugIn.OnUpdate();
+                return PlugIn.Enabled;
+            }
             public void Execute(object? parameter) => PlugIn.Run();
         }
     }

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using CyneTra.Application;
+
+namespace CyneTra.ArcGISProUI.Tests;
+
+/// <summary>
+/// Does what the start (015/example) does: loads the add-in from its Config.daml, opens a project
+/// and clicks controls by DAML id. A timer plays the user: each window a control opens is noted
+/// and closed, so the click returns.
+/// </summary>
+internal static class AddInStart
+{
+    internal const string Prefix = "CyneTra_ArcGISProUI_";
+    private static bool _loaded;
+
+    internal static void Load()
+    {
+        if (_loaded) return;
+        string folder = AppDomain.CurrentDomain.BaseDirectory;
+        Closing(() => FrameworkApplication.LoadAddIn(Path.Combine(folder, "Config.daml"), typeof(Bootstrapper).Assembly));
+        // The engines load from <AppHome>\Bin, the install folder; here the engine stand-ins beside the tests.
+        AppService.GetInstance().SetAppHome(folder.TrimEnd('/', '\\'));
+        AppService.GetInstance().LoadDlls();
+        _loaded = true;
+    }
+
+    /// <summary>A new project folder with its .aprx, opened as the host opens it.</summary>
+    internal static string OpenProject()
+    {
+        Load();
+        string folder = Path.Combine(Path.GetTempPath(), "cynetra-addin-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string aprx = Path.Combine(folder, "Site.aprx");
+        File.WriteAllText(aprx, "");
+        Closing(() => Project.OpenAsync(aprx).GetAwaiter().GetResult());
+        return folder;
+    }
+
+    /// <summary>Clicks the control as on the ribbon; null when it is disabled, else the windows it opened.</summary>
+    internal static List<string> Click(string id)
+    {
+        IPlugInWrapper control = FrameworkApplication.GetPlugInWrapper(Prefix + id)
+            ?? throw new InvalidOperationException(id + " is not declared in Config.daml.");
+        if (!control.CanExecute(null)) return null;
+        return Closing(() => control.Execute(null));
+    }
+
+    /// <summary>Runs the action; every window open while it runs (and left open after) is noted and closed.</summary>
+    internal static List<string> Closing(Action action)
+    {
+        var seen = new List<string>();
+        var before = new HashSet<Form>(System.Windows.Forms.Application.OpenForms.Cast<Form>());
+        void CloseNew()
+        {
+            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => !before.Contains(f)).ToArray())
+            {
+                seen.Add(form.GetType().Name + (form.Text.Length > 0 ? ": " + form.Text : ""));
+                before.Add(form);
+                form.Close();
+            }
+        }
+        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (s, e) => CloseNew();
+        timer.Start();
+        action();
+        System.Windows.Forms.Application.DoEvents();
+        CloseNew();
+        return seen;
+    }
+}
