@@ -30,16 +30,22 @@ internal static class AddInStart
         _loaded = true;
     }
 
-    /// <summary>A new project folder with its .aprx, opened as the host opens it.</summary>
+    private static string _project;
+
+    /// <summary>
+    /// A new project folder with its .aprx, opened as the host opens it; once per run, as closing a
+    /// project needs WPF dispatcher calls that Mono's WindowsBase lacks.
+    /// </summary>
     internal static string OpenProject()
     {
         Load();
+        if (_project != null) return _project;
         string folder = Path.Combine(Path.GetTempPath(), "cynetra-addin-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         string aprx = Path.Combine(folder, "Site.aprx");
         File.WriteAllText(aprx, "");
         Closing(() => Project.OpenAsync(aprx).GetAwaiter().GetResult());
-        return folder;
+        return _project = folder;
     }
 
     /// <summary>Clicks the control as on the ribbon; null when it is disabled, else the windows it opened.</summary>

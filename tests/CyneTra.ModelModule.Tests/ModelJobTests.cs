@@ -16,92 +16,6 @@ namespace CyneTra.ModelModule.Tests;
 /// </summary>
 public class ModelJobTests
 {
-    const string Network = @"[TITLE]
-Two pipes from a reservoir
-
-[JUNCTIONS]
- J1  10    5
- J2  12    3
-
-[RESERVOIRS]
- R1  60
-
-[PIPES]
- P1  R1     J1     1000    300       100
- P2  J1     J2     500     200       100
-
-[VALVES]
-
-[TIMES]
- Duration           2:00
- Hydraulic Timestep 1:00
- Report Timestep    1:00
-
-[OPTIONS]
- Units  LPS
-
-[COORDINATES]
- J1  0    0
- J2  100  0
- R1  -100 0
-
-[END]
-";
-
-    const string SewerNetwork = @"[OPTIONS]
-FLOW_UNITS  CFS
-START_DATE  01/01/2020
-START_TIME  00:00:00
-END_DATE    01/01/2020
-END_TIME    02:00:00
-REPORT_STEP 01:00:00
-
-[JUNCTIONS]
-MH1  100  5  0  0  0
-
-[OUTFALLS]
-OF1  95  FREE  NO
-
-[CONDUITS]
-C1  MH1  OF1  400  0.013  0  0  0  0
-
-[XSECTIONS]
-C1  CIRCULAR  1  0  0  0  1
-
-[COORDINATES]
-MH1  0    0
-OF1  100  0
-";
-
-    /// <summary>A project whose Base.inp holds the network, with the services and engines loaded.</summary>
-    sealed class WaterProject
-    {
-        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "cynetra-model-" + Guid.NewGuid().ToString("N"));
-        public List<MsgInfo> Messages { get; } = new List<MsgInfo>();
-        public string Text => string.Join("; ", Messages.Select(m => m.Description));
-
-        public WaterProject(AssetCategory category = AssetCategory.Water, string network = Network)
-        {
-            Directory.CreateDirectory(Folder);
-            var container = new UnityContainer();
-            container.RegisterSingleton<IEventAggregator, EventAggregator>();
-            new ServiceModule().RegisterTypes(new UnityContainerExtension(container));
-            var events = container.Resolve<IEventAggregator>();
-            events.GetEvent<OnMsgEvent>().Subscribe(m => { lock (Messages) Messages.Add(m); });
-            ProjectService.GetInstance().SetProjectKey(Path.Combine(Folder, "Site.aprx"));
-            ProjectService.GetInstance().SetProjectPath(Folder + "\\Site");
-            new AssetService(events).AssetRegInfo = new AssetRegInfo { AssetCategory = category, AssetDataPath = Folder };
-            new ModelService(events);
-            var app = AppService.GetInstance();
-            app.SetAppHome(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            Assert.True(File.Exists(Path.Combine(app.GetAppHome(), "Bin", "TwinWater.dll")), "Build the engine stand-ins first: stubs/TwinEngines/build.sh");
-            Assert.True(app.HasEngineDllLoaded() || app.LoadDlls());
-            File.WriteAllText(Path.Combine(Folder, "Base.inp"), network);
-        }
-
-        public WaterModelInfo Model => ModelService.GetInstance().ModelInfo;
-    }
-
     [Fact]
     public async Task TheSilentRunCommandRunsTheBaseScenarioAndReadsItsResultsBack()
     {
@@ -134,7 +48,7 @@ OF1  100  0
         Assert.Contains(project.Messages, m => m.Description == "Outage pipe saved selection is empty.");
     }
 
-    static void SaveSelection(WaterProject project, string name, params (WaterAssetType Type, string Id)[] assets)
+    internal static void SaveSelection(WaterProject project, string name, params (WaterAssetType Type, string Id)[] assets)
     {
         var selection = new SelectionInfo(true);
         foreach (var group in assets.GroupBy(a => a.Type))
@@ -169,7 +83,7 @@ OF1  100  0
     [Fact]
     public async Task ASewerRunReadsTheNetworkRunsTheSewerEngineAndKeepsTheModel()
     {
-        var project = new WaterProject(AssetCategory.Sewer, SewerNetwork);
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
         // The sewer twin as an import leaves it: the model read from the project's input file.
         string error = "";
         ModelService.GetInstance().SWMMModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(Path.Combine(project.Folder, "Base.inp"), ref error);

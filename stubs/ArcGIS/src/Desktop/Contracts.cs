@@ -262,12 +262,20 @@ namespace ArcGIS.Desktop.Framework
             catch (System.Reflection.ReflectionTypeLoadException error) { return error.Types.Where(type => type is not null)!; }
         }
 
-        /// <summary>Unloads the modules that allow it, as the host does when it closes.</summary>
+        /// <summary>
+        /// Unloads the modules that allow it, as the host does when it closes: a module whose
+        /// Uninitialize fails is reported and the host closes all the same.
+        /// </summary>
         public static void UnloadAddIns()
         {
             List<Module> modules;
             lock (Modules) modules = Modules.Values.ToList();
-            foreach (var module in modules.Where(module => module.CanUnload())) { module.Uninitialize(); lock (Modules) Modules.Remove(module.ID); }
+            foreach (var module in modules.Where(module => module.CanUnload()))
+            {
+                try { module.Uninitialize(); }
+                catch (Exception error) { Console.Error.WriteLine($"{module.ID} failed to unload: {error.Message}"); }
+                lock (Modules) Modules.Remove(module.ID);
+            }
         }
 
         /// <summary>
