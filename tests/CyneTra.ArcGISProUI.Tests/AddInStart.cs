@@ -75,8 +75,13 @@ internal static class AddInStart
         timer.Tick += (s, e) => CloseNew();
         timer.Start();
         action();
-        System.Windows.Forms.Application.DoEvents();
-        CloseNew();
+        // A click may open its window after it returns (an async handler): wait for it a little.
+        for (var settle = System.Diagnostics.Stopwatch.StartNew(); settle.ElapsedMilliseconds < 500;)
+        {
+            System.Windows.Forms.Application.DoEvents();
+            CloseNew();
+            System.Threading.Thread.Sleep(20);
+        }
         return seen;
     }
 }
