@@ -34,6 +34,10 @@ public class AddInStartTests
     }
 
     [Theory]
+    [InlineData("ButtonsAssetCreateNew", "frmCreateNewGeodatabase")]
+    [InlineData("ButtonsAssetLoadExisting", "MessageBoxForm: Project")]
+    [InlineData("ButtonsAssetOpenProjectConfig", "DialogForm: Open")]
+    [InlineData("ButtonsAssetSaveProjectConfig", "DialogForm: Save As")]
     [InlineData("ButtonsAssetAbout", "frmAboutAquaTwin")]
     [InlineData("ButtonsAssetLicenseMaster", "frmLogin")]
     [InlineData("ButtonsModelTwinBuilder", "frmTwinBuilder")]
