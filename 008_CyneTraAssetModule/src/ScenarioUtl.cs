@@ -231,12 +231,12 @@ namespace CyneTra.AssetModule
                         break;
                     }
 
-                    // The loop walks the enum by numeric value from Base to Pipe, and each value
+                    // The loop walks the enum by numeric value from Junction to Pipe, and each value
                     // is cast to int for alternative names and property lookups. The water types
                     // must stay contiguous in that range. A value added outside it is never
                     // visited, and a value inside it with no case below is passed over without
                     // notice.
-                    for (var i = WaterAlternativeType.Base; i <= WaterAlternativeType.Pipe; i++)
+                    for (var i = WaterAlternativeType.Junction; i <= WaterAlternativeType.Pipe; i++)
                     {
                         // Reset for each asset type so that a selection read for one type is never
                         // applied to another.
@@ -246,9 +246,9 @@ namespace CyneTra.AssetModule
                         // is still processed.
                         switch (i)
                         {
-                            case WaterAlternativeType.Base:
+                            case WaterAlternativeType.Junction:
                                 {
-                                    // Base is skipped only when both its own alternative and the
+                                    // Junctions are skipped only when both its own alternative and the
                                     // alternative read with type 11 match the active scenario. If
                                     // either differs, junctions are pushed. IdenticalDemandTwinSet
                                     // counts two empty names as a match and IdenticalTwinSet does

@@ -52,7 +52,7 @@ public class HydraulicTests
     /// Runs a modal call while a timer plays the user: each step gets the forms open at that
     /// moment and returns true once it has done its part.
     /// </summary>
-    private static void RunModal(Action modal, params Func<Form[], bool>[] steps)
+    internal static void RunModal(Action modal, params Func<Form[], bool>[] steps)
     {
         int next = 0;
         using var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -64,12 +64,15 @@ public class HydraulicTests
             finally { if (next < steps.Length) timer.Start(); }
         };
         timer.Start();
-        modal();
+        // The modal loop leaves its own context on this pooled thread; later tests post to theirs.
+        var context = System.Threading.SynchronizationContext.Current;
+        try { modal(); }
+        finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
         Assert.Equal(steps.Length, next);
     }
 
     /// <summary>Answers the open message box with the button of the given text.</summary>
-    private static Func<Form[], bool> Answer(string button) => forms =>
+    internal static Func<Form[], bool> Answer(string button) => forms =>
     {
         Button yes = forms.SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.Text.Replace("&", "") == button);
         if (yes == null) return false;

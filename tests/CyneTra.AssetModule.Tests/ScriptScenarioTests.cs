@@ -257,4 +257,37 @@ public sealed class ScriptScenarioTests : IDisposable
         Assert.Equal("South", table.ElmInfos["J2"].ElmInfo["CREW"].ToString().Trim());
         Assert.Equal(2021.0, Convert.ToDouble(table.ElmInfos["J1"].ElmInfo["SURVEYYR"]));
     }
+
+    [Fact]
+    public void UpdatingChildScenariosPushesTheActiveScenariosJunctions()
+    {
+        var service = AssetService.GetInstance();
+        service.AssetRegInfo = new CyneTra.Core.Info.AssetRegInfo { AssetDataPath = folder, AssetCategory = CyneTra.Core.Common.AssetCategory.Water };
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+            Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+            Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new CyneTra.Core.Water.WaterModelInfo
+            {
+                Junctions = new() { new CyneTra.Core.Water.Junction { AssetId = "J1", X = 1, Elevation = 7 } }
+            }));
+            if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+            // The active (base) scenario moved J1 and added J2.
+            ModelService.GetInstance().ModelInfo = new CyneTra.Core.Water.WaterModelInfo
+            {
+                Junctions = new() { new CyneTra.Core.Water.Junction { AssetId = "J1", X = 5, Elevation = 7 }, new CyneTra.Core.Water.Junction { AssetId = "J2", X = 9 } }
+            };
+
+            HydraulicTests.RunModal(() => ScenarioUtl.UpdateChildScenarios(false), HydraulicTests.Answer("Yes"));
+
+            var junctions = service.OpenModelInfo("Child").Junctions.ToDictionary(j => j.AssetId);
+            Assert.Equal(new[] { "J1", "J2" }, junctions.Keys.OrderBy(k => k));
+            Assert.Equal(5, junctions["J1"].X);
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
 }

@@ -974,7 +974,7 @@ namespace CyneTra.AssetModule.Risk
             }
 
             // Refresh display grid
-            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            Invoke(new Action(() =>
             {
                 // The data source is reassigned because RiskGroupResults is now a new list. The
                 // captions and formats are reapplied because the Pound ID option and the weighting
@@ -983,7 +983,7 @@ namespace CyneTra.AssetModule.Risk
                 gridViewReport.RefreshData();
                 SetGroupNameCaption();
                 ApplyRiskGroupGridDisplayOptions();
-            });
+            }));
 
             // The form is marked dirty after every run, including one that produced no groups, so
             // closing always asks about saving.

@@ -1332,12 +1332,7 @@ namespace CyneTra.AssetModule.Risk
             if (!SaveData()) return;
 
             if (!RunRisk())
-            {
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                {
-                    ServiceModule.ShowMsg("Risk run failed.", Core.Common.MessageCategory.Critical, null);
-                });
-            }
+                ServiceModule.ShowMsg("Risk run failed.", Core.Common.MessageCategory.Critical, null);
 
             RefreshChart();
         }
@@ -1663,6 +1658,7 @@ namespace CyneTra.AssetModule.Risk
                     v.Score = (float)Math.Round(v.Score, 2);
                 }
             }
+            pItemInfo.Weight = rNewWeight;
             return true;
         }
 
