@@ -181,7 +181,7 @@ namespace CyneTra.Core.Info
         SubcatchmentOutlet = 4159,
         AllNetwork = 8191,
         Raingage = 65536,
-        ALL = 65537,
+        ALL = 131071,
         All = ALL,
         AT_Link = 65538,
         AT_Node = 65539,

@@ -20,9 +20,13 @@ namespace CyneTra.Core.Survey
         /// One static client is shared by every instance. Its default headers are process-wide, so
         /// AuthorizeEndPoints affects all later requests from any instance.
         /// </summary>
-        private static readonly HttpClient httpClient = new HttpClient { BaseAddress = new Uri(BASE_URL) };
+        private static HttpClient httpClient => m_pHttpClient ??= new HttpClient { BaseAddress = new Uri(ServerUrl) };
+        private static HttpClient m_pHttpClient;
 
         private const string BASE_URL = "https://dev-api.itpipes.com";
+
+        /// <summary>The ITpipes server, set before the first request; a test points it at this machine.</summary>
+        public static string ServerUrl { get; set; } = BASE_URL;
 
         private static ITPipesService m_pService;
 
@@ -60,7 +64,7 @@ namespace CyneTra.Core.Survey
                 if (String.IsNullOrEmpty(sAPIKey))
                     return "";
 
-                var url = BASE_URL + "/api/Token";
+                var url = ServerUrl + "/api/Token";
                 var formData = new { APIKey = sAPIKey };
 
                 var json = JsonConvert.SerializeObject(formData);
@@ -358,12 +362,11 @@ namespace CyneTra.Core.Survey
                         Inspection.Length_Surveyed = match.FieldValue.DBObj2Dbl();
                 }
 
-                // The asset dictionary is looked up by InspectionId, so the caller must key it by
-                // the same id for asset details to be applied. Without a match, only the service's
+                // The asset dictionary is keyed by AssetId. Without a match, only the service's
                 // inspection fields fill the record.
-                if (pAssetDict.ContainsKey(pITInsp.InspectionId))
+                if (pAssetDict.ContainsKey(pITInsp.AssetId))
                 {
-                    var pAsset = pAssetDict[pITInsp.InspectionId];
+                    var pAsset = pAssetDict[pITInsp.AssetId];
 
                     Inspection.City = pAsset.City;
                     Inspection.Street = pAsset.Street;
@@ -465,9 +468,9 @@ namespace CyneTra.Core.Survey
                         Inspection.VideoName = pITInsp.Media[0].fileURI;
                 }
 
-                if (pAssetDict.ContainsKey(pITInsp.InspectionId))
+                if (pAssetDict.ContainsKey(pITInsp.AssetId))
                 {
-                    var pAsset = pAssetDict[pITInsp.InspectionId];
+                    var pAsset = pAssetDict[pITInsp.AssetId];
 
                     Inspection.City = pAsset.City;
                     Inspection.Street = pAsset.Street;
