@@ -720,12 +720,13 @@ namespace CyneTra.AssetModule
                     FeatureDatasetToken pFeatDataset = pBuilder.Create(pFeatDesc);
 
                     //供水
-                    for (WaterAssetType type = WaterAssetType.WaterFacility; type >= 0; type--)
+                    // The model's types, junction to pipe, that the twin display writes.
+                    for (WaterAssetType type = WaterAssetType.Pipe; type >= 0; type--)
                     {
                         // Output classes take the enum name plus "_Output", the same suffix the
                         // mesh creator uses for sewer.
                         string sAssetTableName = type.ToString() + "_Output";
-                        if (type <= WaterAssetType.WaterPipe)
+                        if (pAssetInfo.IsNode((int)type, false))
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                                GetWaterModelFields(type,false,true,true),
