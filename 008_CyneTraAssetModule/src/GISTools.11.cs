@@ -750,20 +750,20 @@ namespace CyneTra.AssetModule
                     FeatureDatasetToken pFeatDataset = pBuilder.Create(pFeatDesc);
 
                     //排水
-                    for (SewerAssetType type = SewerAssetType.SewerFacility; type >= 0; type--)
+                    // The model's types, junction to subcatchment, that the twin display writes.
+                    for (SewerAssetType type = SewerAssetType.Subcatchment; type >= 0; type--)
                     {
                         string sAssetTableName = type.ToString() + "_Output";
-                        // The sewer geometry split matches the asset creator: points up to ManHole
-                        // plus SewerFacility, a polygon for SpecialSewerFacility, and polylines
-                        // for the rest.
-                        if (type <= SewerAssetType.ManHole || type == SewerAssetType.SewerFacility)
+                        // Points for the nodes, a polygon for the subcatchment, polylines for the
+                        // links.
+                        if (pAssetInfo.IsNode((int)type, false))
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                                GetSewerModelFields(type,false,true),
                                                                                new ShapeDescription(GeometryType.Point, pSpatialRef));
                             FeatureClassToken pFeatClassTok = pBuilder.Create(new FeatureDatasetDescription(pFeatDataset), pAssetFeatClassDesc);
                         }
-                        else if(type == SewerAssetType.SpecialSewerFacility)
+                        else if(type == SewerAssetType.Subcatchment)
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                GetSewerModelFields(type,false,true),

@@ -24,7 +24,8 @@ public class GraphMapCompareTests
 {
     /// <summary>
     /// A run's output file in the engine's binary layout, with one pipe (network index 1) between
-    /// two junctions, reported hourly from 0; the pipe's flow in each period is given.
+    /// two junctions, reported hourly from 0; the pipe's flow in each period is given, its velocity
+    /// is half the flow, the heads of J1 and J2 are 50 and 40 less the period.
     /// </summary>
     private static void WriteRunOutput(string file, params float[] flows)
     {
@@ -38,8 +39,12 @@ public class GraphMapCompareTests
         foreach (int value in new[] { 0, 3600, 3600 * (flows.Length - 1) }) writer.Write(value);
         for (int i = 0; i < flows.Length; i++)
         {
+            writer.Seek((int)(results + period * i + 4 * junctions), SeekOrigin.Begin);
+            writer.Write(50f);
+            writer.Write(40f - i);
             writer.Seek((int)(results + period * i + 16 * junctions), SeekOrigin.Begin);
             writer.Write(flows[i]);
+            writer.Write(flows[i] / 2);
         }
         File.WriteAllBytes(file, bytes);
     }
@@ -57,14 +62,21 @@ public class GraphMapCompareTests
         WriteRunOutput(service.GetModelOutputPath("Base", ""), 1.5f, 2.5f, 4f);
     }
 
-    [Fact]
-    public void ASavedPipeGraphPlotsThePipesFlowFromTheRunsOutput()
+    /// <summary>A started module with a project of the category over a fresh data folder.</summary>
+    private static AssetService OpenProject(AssetCategory category)
     {
         TestBootstrapper.Start();
         string folder = Path.Combine(Path.GetTempPath(), "cynetra-graph-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         var service = AssetService.GetInstance();
-        service.AssetRegInfo = new AssetRegInfo { AssetDataPath = folder, AssetCategory = AssetCategory.Water };
+        service.AssetRegInfo = new AssetRegInfo { AssetDataPath = folder, AssetCategory = category };
+        return service;
+    }
+
+    [Fact]
+    public void ASavedPipeGraphPlotsThePipesFlowFromTheRunsOutput()
+    {
+        var service = OpenProject(AssetCategory.Water);
         try
         {
             OpenRunModel(service);
@@ -73,10 +85,80 @@ public class GraphMapCompareTests
             // The saved graph, as the data pane opens it.
             Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Time, AssetType = (int)WaterAssetType.Pipe, AssetId = "P1", Parameter = "Flow" }));
 
-            var chart = (DevExpress.XtraCharts.ChartControl)form.Controls.Find("chart", true).Single();
-            var points = ((IEnumerable<TSPoint>)chart.Series[0].DataSource).ToList();
+            var points = Plotted(form);
             Assert.Equal(new[] { 0d, 1d, 2d }, points.Select(p => p.X));
             Assert.Equal(new[] { 1.5d, 2.5d, 4d }, points.Select(p => p.Y));
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    /// <summary>The points of a graph form's first series.</summary>
+    private static List<TSPoint> Plotted(Form form) =>
+        ((IEnumerable<TSPoint>)form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single().Series[0].DataSource).ToList();
+
+    [Fact]
+    public async Task ASavedMultipleGraphPlotsEachListedPipesFlow()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            using var form = new frmAssetGraphMultiple();
+            Assert.True(await form.InitAsync(new GraphInfo { GraphType = GraphType.Multiple, AssetType = (int)WaterAssetType.Pipe, AssetList = new List<string> { "P1" }, Parameter = "Flow" }));
+
+            var points = Plotted(form);
+            Assert.Equal(new[] { 0d, 1d, 2d }, points.Select(p => p.X));
+            Assert.Equal(new[] { 1.5d, 2.5d, 4d }, points.Select(p => p.Y));
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
+    public async Task ASavedProfileGraphPlotsTheHeadAlongThePath()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            using var form = new frmAssetGraphProfile();
+            Assert.True(await form.InitAsync(new GraphInfo { GraphType = GraphType.TimeProfile, AssetList = new List<string> { "J1", "P1", "J2" }, Parameter = "Head" }));
+            // The workspace moves the graph to the second hour.
+            ((IGraphWorkspaceTimeStepAware)form).SetWorkspaceTimeStep(1);
+
+            // Head is drawn over the elevation series.
+            var chart = form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single();
+            var points = ((IEnumerable<AssetProfileData>)chart.Series[1].DataSource).ToList();
+            Assert.Equal(new[] { 0d, 100d }, points.Select(p => p.Distance));
+            Assert.Equal(new[] { 50f, 39f }, points.Select(p => p.ProfileValue));
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
+    public void ASavedScatterGraphPlotsThePipesVelocityAgainstItsFlow()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            using var form = new frmAssetScatterGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Scatter, AssetType = (int)WaterAssetType.Pipe, AssetId = "P1", Parameter = "Flow", CompareParameter = "Velocity" }));
+
+            var points = Plotted(form);
+            Assert.Equal(new[] { 1.5d, 2.5d, 4d }, points.Select(p => p.X));
+            Assert.Equal(new[] { 0.75d, 1.25d, 2d }, points.Select(p => p.Y));
         }
         finally
         {
@@ -152,6 +234,144 @@ public class GraphMapCompareTests
         {
             WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
             ModelService.GetInstance().ModelInfo = null;
+        }
+    }
+
+    [Fact]
+    public async Task ASavedSymbologyStylesThePipeLayerOfANewMap()
+    {
+        using var project = new RiskProject();
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        OpenRunModel(project.Service);
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            Assert.True(await MapDisplayUtl.CreateDigitalTwinMapDisplay(new MapDisplayInfo { LinkField = "Flow" }));
+            FeatureLayer Pipes() => MapView.Active.Map.FindLayers("wPressurizedMain Output", true).OfType<FeatureLayer>().Single();
+            // The user restyles the pipes with one symbol, selects the layer and saves its look as "Plain".
+            await QueuedTask.Run(() => Pipes().SetRenderer(new CIMSimpleRenderer { Label = "Plain pipes" }));
+            MapView.Active.SelectLayers(new[] { Pipes() });
+            HydraulicTests.RunModal(MapDisplayUtl.SaveSymbology, forms =>
+            {
+                var form = forms.OfType<frmCreateSymbology>().SingleOrDefault();
+                if (form == null) return false;
+                form.Controls.Find("cmbName", true).Single().Text = "Plain";
+                form.Controls.Find("okButton", true).OfType<Button>().Single().PerformClick();
+                return true;
+            });
+            string lyrx = Path.Combine(project.Service.GetSavedSymbologyPath(SymbologyType.LinkSymbol), "Plain.lyrx");
+            for (int i = 0; i < 100 && !File.Exists(lyrx); i++) await Task.Delay(50);
+
+            // A new map naming the symbology builds the pipe layer afresh in that look.
+            await QueuedTask.Run(() => MapView.Active.Map.RemoveLayer(Pipes()));
+            Assert.True(await MapDisplayUtl.CreateDigitalTwinMapDisplay(new MapDisplayInfo { LinkField = "Flow", LinkSymbology = "Plain" }));
+
+            var renderer = Assert.IsType<CIMSimpleRenderer>(await QueuedTask.Run(() => Pipes().GetRenderer()));
+            Assert.Equal("Plain pipes", renderer.Label);
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+            ModelService.GetInstance().ModelInfo = null;
+        }
+    }
+
+    /// <summary>
+    /// A SWMM run's output in the engine's binary layout: nodes J1 and J2, conduit C1 whose flow in
+    /// each hourly period is given; every other value, the system's included, is 0.
+    /// </summary>
+    private static void WriteSewerOutput(string file, params float[] flows)
+    {
+        using var writer = new BinaryWriter(File.Create(file));
+        foreach (int value in new[] { 516114522, 51000, 0, 0, 2, 1, 0 }) writer.Write(value);
+        int ids = (int)writer.BaseStream.Position;
+        foreach (string id in new[] { "J1", "J2", "C1" }) { writer.Write(id.Length); writer.Write(System.Text.Encoding.ASCII.GetBytes(id)); }
+        int properties = (int)writer.BaseStream.Position;
+        foreach (int value in new[] { 0, 0, 0 }) writer.Write(value);
+        foreach (int count in new[] { 0, 6, 5, 15 })
+        {
+            writer.Write(count);
+            for (int i = 0; i < count; i++) writer.Write(i);
+        }
+        writer.Write(45444.0);
+        writer.Write(3600);
+        int results = (int)writer.BaseStream.Position;
+        foreach (float flow in flows)
+        {
+            writer.Write(0.0);
+            for (int i = 0; i < 12; i++) writer.Write(0f);
+            writer.Write(flow);
+            for (int i = 0; i < 4 + 15; i++) writer.Write(0f);
+        }
+        foreach (int value in new[] { ids, properties, results, flows.Length, 0, 516114522 }) writer.Write(value);
+    }
+
+    /// <summary>The sewer twin: conduit C1 from J1 to J2, run for three hours, flowing 0.5, 1.5 and 3.</summary>
+    private static void OpenSewerRunModel(AssetService service)
+    {
+        service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new Core.SWMM.SWMMModelInfo { WKid = 3857 };
+        model.Junctions.Add(new Core.SWMM.Junction { AssetId = "J1", NetworkIndex = 0, X = 0, Y = 0 });
+        model.Junctions.Add(new Core.SWMM.Junction { AssetId = "J2", NetworkIndex = 1, X = 100, Y = 0 });
+        model.Conduits.Add(new Core.SWMM.Conduit { AssetId = "C1", NetworkIndex = 0, FromNodeId = "J1", ToNodeId = "J2", Length = 100 });
+        ModelService.GetInstance().SWMMModelInfo = model;
+        WriteSewerOutput(service.GetModelOutputPath("Base", ""), 0.5f, 1.5f, 3f);
+    }
+
+    [Fact]
+    public void ASavedSewerGraphPlotsTheConduitsFlowFromTheRunsOutput()
+    {
+        var service = OpenProject(AssetCategory.Sewer);
+        try
+        {
+            OpenSewerRunModel(service);
+            using var form = new SWMM.frmAssetSWMMGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Time, AssetType = (int)SewerAssetType.Conduit, AssetId = "C1", Parameter = "Flow" }));
+
+            // SWMM reports each period at its end.
+            var points = Plotted(form);
+            Assert.Equal(new[] { 1d, 2d, 3d }, points.Select(p => p.X));
+            Assert.Equal(new[] { 0.5d, 1.5d, 3d }, points.Select(p => p.Y));
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
+    public async Task TheSewerTwinDisplayColoursTheConduitsByTheFlowsOfTheRun()
+    {
+        using var project = new RiskProject();
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        OpenSewerRunModel(project.Service);
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            Assert.True(await MapDisplayUtl.CreateDigitalTwinMapDisplay(new MapDisplayInfo { LinkField = "Flow", ShowCurrentTimeStepOnly = false }));
+
+            string sLayer = project.Service.AssetRegInfo.LayerMappingInfo((int)SewerAssetType.Conduit).LayerName + " Output";
+            var layer = MapView.Active.Map.FindLayers("Twin Display", true).OfType<GroupLayer>().Single()
+                .FindLayers(sLayer, true).OfType<FeatureLayer>().Single();
+            var renderer = Assert.IsType<CIMClassBreaksRenderer>(await QueuedTask.Run(() => layer.GetRenderer()));
+            Assert.Equal("Flow", renderer.Field);
+            var flows = await QueuedTask.Run(() =>
+            {
+                var found = new List<double>();
+                using var cursor = layer.GetFeatureClass().Search();
+                while (cursor.MoveNext()) found.Add(Convert.ToDouble(cursor.Current["Flow"]));
+                return found;
+            });
+            Assert.Equal(new[] { 0.5, 1.5, 3 }, flows.OrderBy(f => f));
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+            ModelService.GetInstance().SWMMModelInfo = null;
         }
     }
 
