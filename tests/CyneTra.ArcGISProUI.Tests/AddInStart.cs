@@ -57,6 +57,33 @@ internal static class AddInStart
         return Closing(() => control.Execute(null));
     }
 
+    /// <summary>The messages the add-in shows from now on (its message pane is WPF, which does not run here).</summary>
+    internal static List<string> Listen()
+    {
+        var shown = new List<string>();
+        ((Prism.Events.IEventAggregator)BaseService.Container.Resolve(typeof(Prism.Events.IEventAggregator), null))
+            .GetEvent<CyneTra.Core.Events.OnMsgEvent>().Subscribe(message => { lock (shown) shown.Add(message.Description); });
+        return shown;
+    }
+
+    /// <summary>The control's own object, which the host keeps behind the control's wrapper.</summary>
+    internal static T PlugIn<T>(string id)
+    {
+        IPlugInWrapper control = FrameworkApplication.GetPlugInWrapper(Prefix + id);
+        return (T)control.GetType().GetProperty("PlugIn").GetValue(control);
+    }
+
+    /// <summary>Keeps the UI thread's messages flowing until the condition holds (false after 10 s).</summary>
+    internal static bool Until(Func<bool> condition)
+    {
+        for (var wait = System.Diagnostics.Stopwatch.StartNew(); wait.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(10))
+        {
+            if (condition()) return true;
+            System.Windows.Forms.Application.DoEvents();
+        }
+        return false;
+    }
+
     /// <summary>Runs the action; every window open while it runs (and left open after) is noted and closed.</summary>
     internal static List<string> Closing(Action action)
     {

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.DDL;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Mapping;
+using CyneTra.Application;
+using CyneTra.Core.Info;
+using Xunit;
+using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
+
+namespace CyneTra.ArcGISProUI.Tests;
+
+/// <summary>
+/// The map tools of the ribbon on a map of the add-in's project: fittings J1 (0,0) and J2 (100,0)
+/// in "wFitting", mains P1 along y=0 and P2 along y=50 in "wPressurizedMain" (the registry's
+/// default water layers). A dragged rectangle around y=0 holds J1, J2 and P1, not P2.
+/// </summary>
+[Collection("AddIn")]
+public class MapToolTests
+{
+    private static Map _map;
+    private static readonly Polygon AroundY0 = PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(-10, -10, 110, 10, SpatialReferences.WebMercator));
+
+    public MapToolTests()
+    {
+        string folder = AddInStart.OpenProject();
+        if (_map != null) { _map.ClearSelection(); return; }
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(folder, "water.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        builder.Create(new FeatureClassDescription("wFitting", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
+        builder.Create(new FeatureClassDescription("wPressurizedMain", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
+        Assert.True(builder.Build());
+        Add(gdb, "wFitting", Point(0, 0), "J1");
+        Add(gdb, "wFitting", Point(100, 0), "J2");
+        Add(gdb, "wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(0, 0), Point(100, 0) }, SpatialReferences.WebMercator), "P1");
+        Add(gdb, "wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(0, 50), Point(100, 50) }, SpatialReferences.WebMercator), "P2");
+        var map = MapFactory.Instance.CreateMap("Tools");
+        foreach (string layer in new[] { "wFitting", "wPressurizedMain" })
+            LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>(layer), map, 0, layer);
+        AddInStart.Closing(() => FrameworkApplication.Panes.CreateMapPaneAsync(map).GetAwaiter().GetResult());
+        _map = map;
+    }
+
+    private static MapPoint Point(double x, double y) => MapPointBuilderEx.CreateMapPoint(x, y, SpatialReferences.WebMercator);
+
+    private static void Add(Geodatabase gdb, string featureClass, Geometry shape, string id)
+    {
+        using var fc = gdb.OpenDataset<FeatureClass>(featureClass);
+        using var buffer = fc.CreateRowBuffer();
+        buffer["FacilityID"] = id;
+        buffer["SHAPE"] = shape;
+        fc.CreateRow(buffer).Dispose();
+    }
+
+    /// <summary>The FacilityIDs selected in a layer, sorted.</summary>
+    private static string Selected(string layer)
+    {
+        using var cursor = _map.FindLayers(layer).OfType<FeatureLayer>().Single().GetSelection().Search();
+        var ids = new System.Collections.Generic.List<string>();
+        while (cursor.MoveNext()) ids.Add(cursor.Current["FacilityID"].ToString());
+        return string.Join(",", ids.OrderBy(id => id));
+    }
+
+    /// <summary>Drags the tool's rectangle on the map, then waits for what it selects.</summary>
+    private static void Drag(string tool, Polygon sketch, Func<bool> done)
+    {
+        var mapTool = AddInStart.PlugIn<MapTool>(tool);
+        Assert.Equal(AddInStart.Prefix + tool, FrameworkApplication.CurrentTool);
+        mapTool.SetCurrentSketchAsync(sketch).Wait();
+        AddInStart.Closing(() => mapTool.FinishSketchAsync());
+        Assert.True(AddInStart.Until(done));
+    }
+
+    /// <summary>The registration lists the layers of the active map, so it opens once a map is.</summary>
+    [Fact]
+    public void TheAssetRegistrationOpensOnTheMap()
+    {
+        Assert.Contains(AddInStart.Click("ButtonsAssetRegister"), opened => opened.StartsWith("frmAssetRegistration"));
+    }
+
+    [Fact]
+    public void TheAddAndRemoveSelectionToolsSelectAndUnselectTheAssetsInsideTheRectangle()
+    {
+        Assert.NotNull(AddInStart.Click("ToolsAssetAddSelection"));
+        Drag("ToolsAssetAddSelection", AroundY0, () => Selected("wPressurizedMain") == "P1");
+        Assert.Equal("J1,J2", Selected("wFitting"));
+
+        Assert.NotNull(AddInStart.Click("ToolsAssetRemoveSelection"));
+        Drag("ToolsAssetRemoveSelection", AroundY0, () => Selected("wPressurizedMain") == "" && Selected("wFitting") == "");
+    }
+
+    [Fact]
+    public void TheLayerSelectionToolSelectsInTheLayerItWasStartedFor()
+    {
+        AssetModule.AssetModule.SetLayerSelection("wPressurizedMain");
+
+        Drag("ToolsAssetAddLayerSelection", AroundY0, () => Selected("wPressurizedMain") == "P1");
+        Assert.Equal("", Selected("wFitting"));
+    }
+
+    [Fact]
+    public void TheSelectToolPicksOneAssetInsideTheRectangle()
+    {
+        Assert.NotNull(AddInStart.Click("ToolsAssetSelect"));
+        var aroundJ1 = PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(-5, -5, 5, 5, SpatialReferences.WebMercator));
+
+        Drag("ToolsAssetSelect", aroundJ1, () => Selected("wFitting") == "J1");
+    }
+
+    [Fact]
+    public void TheLiveSelectToolHandsThePickedAssetToItsCaller()
+    {
+        using var user = new System.Windows.Forms.Timer { Interval = 50 };
+        int ticks = 0;
+        user.Tick += (s, e) =>
+        {
+            if (FrameworkApplication.CurrentTool != AddInStart.Prefix + "ToolsAssetLiveSelect") return;
+            if (++ticks == 1)
+            {
+                var tool = AddInStart.PlugIn<MapTool>("ToolsAssetLiveSelect");
+                tool.SetCurrentSketchAsync(PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(95, -5, 105, 5, SpatialReferences.WebMercator))).Wait();
+                tool.FinishSketchAsync();
+            }
+            // A tool that picks nothing is cancelled after 5 s, so the test fails instead of waiting forever.
+            else if (ticks == 100) AssetModule.AssetModule.CancelLiveSelect();
+        };
+        user.Start();
+
+        Assert.Equal("J2", AssetModule.AssetModule.GetLiveSelectAsset(null, AssetIDType.Junction));
+    }
+}
