@@ -190,8 +190,13 @@ static class Dialogs
         return b != null;
     };
 
-    public static void Press(Form form, string button) =>
-        form.GetType().GetMethod(button + "_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form, new object?[] { null, EventArgs.Empty });
+    /// <summary>Runs the button's click handler, which may stand in a base form.</summary>
+    public static void Press(Form form, string button)
+    {
+        var type = form.GetType();
+        while (type.GetMethod(button + "_Click", BindingFlags.NonPublic | BindingFlags.Instance) == null) type = type.BaseType!;
+        type.GetMethod(button + "_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form, new object?[] { null, EventArgs.Empty });
+    }
 
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public)!.GetValue(owner)!;

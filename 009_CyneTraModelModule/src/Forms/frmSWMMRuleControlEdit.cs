@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using CyneTra.Application;
 using CyneTra.Core.Common;
+using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 
 namespace CyneTra.ModelModule
@@ -34,8 +35,33 @@ namespace CyneTra.ModelModule
             m_pControl = pControl;
             m_bOK = false;
             txtID.Text = pControl.RuleID ?? "";
-            cmbStateType.SelectedIndex = 0;
+            // A statement read from the rule text for editing shows its parts.
+            var nType = pControl.RuleStatementType;
+            cmbStateType.SelectedIndex = nType == RuleStatementType.Condition ? 1 : nType == RuleStatementType.Action ? 2 : nType == RuleStatementType.Priority ? 3 : 0;
+            if (nType == RuleStatementType.Condition)
+            {
+                Fill(pControl.KeyWord, pControl.Condition.DataType, pControl.Condition.AssetID, pControl.Condition.Parameter, pControl.Condition.Value);
+                cmbRelation.SelectedIndex = Math.Max(0, Array.IndexOf(Relations, pControl.Condition.Relation));
+            }
+            else if (nType == RuleStatementType.Action)
+            {
+                bool bStatus = pControl.Action.Status != RuleActionStatus.Setting;
+                Fill(pControl.KeyWord, pControl.Action.LinkType, pControl.Action.LinkID, bStatus ? "STATUS" : "SETTING", bStatus ? pControl.Action.Status.ToString().ToUpper() : pControl.Action.Setting);
+            }
+            else if (nType == RuleStatementType.Priority) txtValue.Text = pControl.Priority.ToString();
             return true;
+        }
+
+        /// <summary>The relations of cmbRelation's items, in their order.</summary>
+        private static readonly CompareFieldOperation[] Relations = { CompareFieldOperation.EqualTo, CompareFieldOperation.NotEqualTo, CompareFieldOperation.LessThan, CompareFieldOperation.LessThanEqualTo, CompareFieldOperation.GreaterThan, CompareFieldOperation.GreaterThanEqualTo };
+
+        private void Fill(string sKeyword, object pObject, string sID, string sAttribute, object pValue)
+        {
+            cmbKeyword.Text = sKeyword;
+            cmbObject.Text = pObject.ToString().ToUpper();
+            txtID.Text = sID ?? "";
+            cmbAttribute.Text = sAttribute;
+            txtValue.Text = Convert.ToString(pValue);
         }
 
         private void cmbStateType_SelectedIndexChanged(object sender, EventArgs e)
