@@ -829,7 +829,8 @@ namespace CyneTra.Core.GraphTree
         /// </summary>
         public HashSet<string> IsolateNodeByLinks(Node pStartNode, HashSet<string> pWaterSourceNodeSet,  Dictionary<string, long> pBoundLinks, HashSet<string> pClosedLinkList, string sExcludedLink = "")
         {
-            if (pStartNode == null) return null;
+            // A start node that is itself a source (a reservoir at the closure's end) is reachable too.
+            if (pStartNode == null || pWaterSourceNodeSet.Contains(pStartNode.Name)) return null;
 
             HashSet<string> pLinkList = new HashSet<string>();
             try
