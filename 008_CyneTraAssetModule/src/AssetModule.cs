@@ -746,7 +746,7 @@ namespace CyneTra.AssetModule
 				return;
 			}
 
-			if (pRegInfo.SewerActiveAssetType != (int)SewerAssetType.Pipe && 
+			if (pRegInfo.SewerActiveAssetType != (int)SewerAssetType.Conduit && 
 				pRegInfo.SewerActiveAssetType != (int)SewerAssetType.Junction)
 			{
 				ServiceModule.ShowMsg("Defect code table is for junction (manhole) or pipe data.");

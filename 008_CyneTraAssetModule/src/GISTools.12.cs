@@ -82,7 +82,7 @@ namespace CyneTra.AssetModule
             if (bIncludeModelingField)
             {
                 PropertyInfo[] pInfo = ModelWrapper.GetPropertyInfo(true, (int)nAssetType);
-                if (lstFields != null)
+                if (lstFields != null && pInfo != null)
                 {
                     foreach (PropertyInfo p in pInfo)
                     {
@@ -231,7 +231,7 @@ namespace CyneTra.AssetModule
             }
 
             PropertyInfo[] pInfo = ModelWrapper.GetPropertyInfo(false, (int)nAssetType);
-            if (lstFields != null)
+            if (lstFields != null && pInfo != null)
             {
                 foreach (PropertyInfo p in pInfo)
                 {

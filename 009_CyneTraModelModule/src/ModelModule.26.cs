@@ -364,9 +364,24 @@ namespace CyneTra.ModelModule
                         case ModelCmdType.GISNetworkCleanupNodeFix:
                             GISNetworkCleanup(GISNetworkCleanupCmd.Overlapping, true);
                             break;
+                        // The Data Explorer's cleanup tools: a search and its fix run the same
+                        // check through GISNetworkCleanup.
+                        case ModelCmdType.SearchPipeSplit:
+                        case ModelCmdType.FixPipeSplit:
+                            GISNetworkCleanup(GISNetworkCleanupCmd.FixIsolatedPipes, pModelCmdInfo.ModelCmdType == ModelCmdType.FixPipeSplit);
+                            break;
+                        case ModelCmdType.SearchVicinityJunction:
+                        case ModelCmdType.MergeVicinityJunction:
+                            GISNetworkCleanup(GISNetworkCleanupCmd.FixVicinityJunctions, pModelCmdInfo.ModelCmdType == ModelCmdType.MergeVicinityJunction);
+                            break;
+                        case ModelCmdType.SearchCrossingPipe:
+                        case ModelCmdType.FixCrossingPipe:
+                            GISNetworkCleanup(GISNetworkCleanupCmd.FixCrossingPipes, pModelCmdInfo.ModelCmdType == ModelCmdType.FixCrossingPipe);
+                            break;
                         case ModelCmdType.SearchParallelPipe:
                             SearchParallelPipe(false);
                             break;
+                        case ModelCmdType.SearchDisconnectedPipe:
                         case ModelCmdType.SearchClosedPipe:
                         {
                             // Disconnected-pipe and disconnected-junction searches have separate
@@ -382,6 +397,7 @@ namespace CyneTra.ModelModule
 
                             break;
                         }
+                        case ModelCmdType.SearchDisconnectedJunction:
                         case ModelCmdType.SearchClosedJunction:
                         {
                             if (AssetService.GetInstance().AssetRegInfo.IsWater())

@@ -91,6 +91,24 @@ public sealed class RiskProject : IDisposable
         Classes = classes.Select(c => new ClassInfo { Breaker = c.Breaker, Score = c.Score, Label = "<=" + c.Breaker }).ToList()
     };
 
+    /// <summary>A rehab decision tree that replaces the pipes larger than 200 and keeps the others.</summary>
+    public static RehabInfo LargePipesReplaced(string name) => new RehabInfo
+    {
+        Name = name,
+        RehabProcesses = new List<ProcessInfo>
+        {
+            new ProcessInfo(PipeType) { ID = "1", Description = "Larger than 200?", TableName = "wPressurizedMain",
+                QueryInfo = new QueryInfo(PipeType) { DataSourceType = DataSourceType.Attribute, Field1 = "Diameter", FieldOperation1 = CompareFieldOperation.Greater, CompareValue1 = 200 } },
+            new ProcessInfo(PipeType) { ID = "2", ParendID = "1", Condition = "Yes", IsAction = true, Description = "Replace", Action = "Replace" },
+            new ProcessInfo(PipeType) { ID = "3", ParendID = "1", Condition = "No", IsAction = true, Description = "Keep", Action = "No Action" }
+        },
+        ConnectorInfos = new List<ConnectorInfo>
+        {
+            new ConnectorInfo("1", "2", "Yes", ""),
+            new ConnectorInfo("1", "3", "No", "")
+        }
+    };
+
     public void Dispose()
     {
         // The folder stays: it is the open project for the tests that follow.
@@ -206,22 +224,7 @@ public class RiskTests
     public void TheRehabDecisionTreeSendsLargePipesToReplacementAndCostsThem()
     {
         using var project = new RiskProject();
-        var rehab = new RehabInfo
-        {
-            Name = "RR",
-            RehabProcesses = new List<ProcessInfo>
-            {
-                new ProcessInfo(RiskProject.PipeType) { ID = "1", Description = "Larger than 200?", TableName = "wPressurizedMain",
-                    QueryInfo = new QueryInfo(RiskProject.PipeType) { DataSourceType = DataSourceType.Attribute, Field1 = "Diameter", FieldOperation1 = CompareFieldOperation.Greater, CompareValue1 = 200 } },
-                new ProcessInfo(RiskProject.PipeType) { ID = "2", ParendID = "1", Condition = "Yes", IsAction = true, Description = "Replace", Action = "Replace" },
-                new ProcessInfo(RiskProject.PipeType) { ID = "3", ParendID = "1", Condition = "No", IsAction = true, Description = "Keep", Action = "No Action" }
-            },
-            ConnectorInfos = new List<ConnectorInfo>
-            {
-                new ConnectorInfo("1", "2", "Yes", ""),
-                new ConnectorInfo("1", "3", "No", "")
-            }
-        };
+        var rehab = RiskProject.LargePipesReplaced("RR");
 
         var run = AssetAnalysisRunService.RunRehab(project.Service, rehab);
 

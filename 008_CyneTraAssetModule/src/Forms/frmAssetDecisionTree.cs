@@ -61,9 +61,9 @@ namespace CyneTra.AssetModule.Rehab
         /// </summary>
         public void ShowModeless()
         {
-            System.Windows.Window pMain = System.Windows.Application.Current?.MainWindow;
-            if (pMain != null)
-                Show(new Win32Window(new System.Windows.Interop.WindowInteropHelper(pMain).Handle));
+            IWin32Window pOwner = WinControl.GetMainWindow();
+            if (pOwner != null)
+                Show(pOwner);
             else
                 Show();
         }
@@ -157,6 +157,13 @@ namespace CyneTra.AssetModule.Rehab
         {
             if (!AssetModule.ValidateRehabDecisionTree(m_pRehabInfo.RehabProcesses, m_pRehabInfo.ConnectorInfos))
                 return;
+            string sMessage = "";
+            // The run starts from the processes no branch leads to, which InitTreeData links up.
+            if (!m_pRehabInfo.InitTreeData(ref sMessage))
+            {
+                ServiceModule.ShowMsg(sMessage, MessageCategory.Error);
+                return;
+            }
             List<RehabPlan> pPlans = AssetModule.RunRehabDecisionTree(m_pRehabInfo, AssetType, true);
             // The result is kept even when empty, so saving stores the latest run.
             m_pRehabInfo.RehabPlans = pPlans;
