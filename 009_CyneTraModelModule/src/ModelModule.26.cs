@@ -274,10 +274,12 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.Launch2DGraph:
+                        case ModelCmdType.Sewer2DMultipleGraph:
                             TwoDModelUtl.Launch2DGraph(pModelCmdInfo.DataObject);
                             break;
 
                         case ModelCmdType.Launch2DProfile:
+                        case ModelCmdType.Sewer2DProfile:
                             TwoDModelUtl.Launch2DProfile(pModelCmdInfo.DataObject);
                             break;
 

@@ -49,12 +49,12 @@ internal static class AddInStart
     }
 
     /// <summary>Clicks the control as on the ribbon; null when it is disabled, else the windows it opened.</summary>
-    internal static List<string> Click(string id)
+    internal static List<string> Click(string id, Func<Form, bool> answer = null)
     {
         IPlugInWrapper control = FrameworkApplication.GetPlugInWrapper(Prefix + id)
             ?? throw new InvalidOperationException(id + " is not declared in Config.daml.");
         if (!control.CanExecute(null)) return null;
-        return Closing(() => control.Execute(null));
+        return Closing(() => control.Execute(null), answer);
     }
 
     /// <summary>The messages the add-in shows from now on (its message pane is WPF, which does not run here).</summary>
@@ -84,8 +84,11 @@ internal static class AddInStart
         return false;
     }
 
-    /// <summary>Runs the action; every window open while it runs (and left open after) is noted and closed.</summary>
-    internal static List<string> Closing(Action action)
+    /// <summary>
+    /// Runs the action; every window open while it runs (and left open after) is noted and closed,
+    /// but for those that the answer fills in and closes itself (it returns true for them).
+    /// </summary>
+    internal static List<string> Closing(Action action, Func<Form, bool> answer = null)
     {
         var seen = new List<string>();
         var before = new HashSet<Form>(System.Windows.Forms.Application.OpenForms.Cast<Form>());
@@ -95,7 +98,7 @@ internal static class AddInStart
             {
                 seen.Add(form.GetType().Name + (form.Text.Length > 0 ? ": " + form.Text : ""));
                 before.Add(form);
-                form.Close();
+                if (answer?.Invoke(form) != true) form.Close();
             }
         }
         using var timer = new System.Windows.Forms.Timer { Interval = 100 };

@@ -16,7 +16,8 @@ namespace CyneTra.ArcGISProUI.Tests;
 /// <summary>
 /// The map tools of the ribbon on a map of the add-in's project: fittings J1 (0,0) and J2 (100,0)
 /// in "wFitting", mains P1 along y=0 and P2 along y=50 in "wPressurizedMain" (the registry's
-/// default water layers). A dragged rectangle around y=0 holds J1, J2 and P1, not P2.
+/// default water layers). A dragged rectangle around y=0 holds J1, J2 and P1, not P2. Meter M1 (0,30)
+/// is in "Meters"; the group "Twin Display" holds the pipes' output layer "wPressurizedMain Output".
 /// </summary>
 [Collection("AddIn")]
 public class MapToolTests
@@ -32,14 +33,18 @@ public class MapToolTests
         var builder = new SchemaBuilder(gdb);
         builder.Create(new FeatureClassDescription("wFitting", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
         builder.Create(new FeatureClassDescription("wPressurizedMain", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
+        builder.Create(new FeatureClassDescription("Meters", new[] { FieldDescription.CreateStringField("FacilityID", 20), FieldDescription.CreateStringField("JunctionID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
         Assert.True(builder.Build());
         Add(gdb, "wFitting", Point(0, 0), "J1");
         Add(gdb, "wFitting", Point(100, 0), "J2");
         Add(gdb, "wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(0, 0), Point(100, 0) }, SpatialReferences.WebMercator), "P1");
         Add(gdb, "wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(0, 50), Point(100, 50) }, SpatialReferences.WebMercator), "P2");
+        Add(gdb, "Meters", Point(0, 30), "M1");
         var map = MapFactory.Instance.CreateMap("Tools");
-        foreach (string layer in new[] { "wFitting", "wPressurizedMain" })
+        foreach (string layer in new[] { "wFitting", "wPressurizedMain", "Meters" })
             LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>(layer), map, 0, layer);
+        var twin = LayerFactory.Instance.CreateGroupLayer(map, 0, "Twin Display");
+        LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("wPressurizedMain"), twin, 0, "wPressurizedMain Output");
         AddInStart.Closing(() => FrameworkApplication.Panes.CreateMapPaneAsync(map).GetAwaiter().GetResult());
         _map = map;
     }
@@ -56,11 +61,15 @@ public class MapToolTests
     }
 
     /// <summary>The FacilityIDs selected in a layer, sorted.</summary>
-    private static string Selected(string layer)
+    private static string Selected(string layer) => Values(layer, "FacilityID", true);
+
+    /// <summary>The values of a field in a layer's selected (or all) features, sorted.</summary>
+    private static string Values(string layer, string field, bool selected)
     {
-        using var cursor = _map.FindLayers(layer).OfType<FeatureLayer>().Single().GetSelection().Search();
+        var featureLayer = _map.FindLayers(layer).OfType<FeatureLayer>().Single();
+        using var cursor = selected ? featureLayer.GetSelection().Search() : featureLayer.GetFeatureClass().Search();
         var ids = new System.Collections.Generic.List<string>();
-        while (cursor.MoveNext()) ids.Add(cursor.Current["FacilityID"].ToString());
+        while (cursor.MoveNext()) ids.Add(cursor.Current[field]?.ToString());
         return string.Join(",", ids.OrderBy(id => id));
     }
 
@@ -71,6 +80,14 @@ public class MapToolTests
         Assert.Equal(AddInStart.Prefix + tool, FrameworkApplication.CurrentTool);
         mapTool.SetCurrentSketchAsync(sketch).Wait();
         AddInStart.Closing(() => mapTool.FinishSketchAsync());
+        Assert.True(AddInStart.Until(done));
+    }
+
+    /// <summary>Picks the tool and clicks the map once at the point, then waits for what it does.</summary>
+    private static void ClickAt(string tool, MapPoint at, Func<bool> done)
+    {
+        Assert.NotNull(AddInStart.Click(tool));
+        _ = AddInStart.PlugIn<MapTool>(tool).RaiseClickAsync(MapView.Active.MapToClient(at));
         Assert.True(AddInStart.Until(done));
     }
 
@@ -130,5 +147,61 @@ public class MapToolTests
         user.Start();
 
         Assert.Equal("J2", AssetModule.AssetModule.GetLiveSelectAsset(null, AssetIDType.Junction));
+    }
+
+    [Fact]
+    public void AClickWithTheSelectToolSelectsTheAssetUnderIt()
+    {
+        ClickAt("ToolsAssetSelect", Point(100, 1), () => Selected("wFitting") == "J2");
+    }
+
+    [Fact]
+    public void AClickWithTheAddAndRemoveSelectionToolsSelectsAndUnselectsTheAssetUnderIt()
+    {
+        ClickAt("ToolsAssetAddSelection", Point(50, 51), () => Selected("wPressurizedMain") == "P2");
+        ClickAt("ToolsAssetRemoveSelection", Point(50, 51), () => Selected("wPressurizedMain") == "");
+    }
+
+    /// <summary>
+    /// The meter settings name the meter layer and its junction field; J1 is the asset the property
+    /// window shows (its grid, which the host's WPF dispatcher fills, is set as it would be).
+    /// A click on M1 writes J1 into the meter's junction field.
+    /// </summary>
+    [Fact]
+    public void TheAssignMeterToolLinksTheClickedMeterToTheActiveAsset()
+    {
+        Assert.True(AssetService.GetInstance().SaveDemandManagementInfo(new DemandManagementInfo { MeterLayer = "Meters", MeterJunctionIDField = "JunctionID" }));
+        var grid = (System.Windows.Forms.PropertyGrid)typeof(AssetModule.DocWinProperty).GetField("propertyGridGeneral", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(AssetModule.DocWinProperty.Instance);
+        grid.SelectedObject = new CyneTra.Core.Utl.CustomClass { new("LayerName", "Layer Name", "(ID)", "wFitting", typeof(string)), new("FacilityID", "FacilityID", "(ID)", "J1", typeof(string)) };
+
+        ClickAt("ToolsAssetAssignMeter", Point(0, 31), () => Values("Meters", "JunctionID", false) == "J1");
+    }
+
+    [Fact]
+    public void ResetMapHidesTheTwinDisplayAndGivesTheAssetLayersTheirDefaultLook()
+    {
+        var fittings = _map.FindLayers("wFitting").OfType<FeatureLayer>().Single();
+        ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => fittings.SetRenderer(new ArcGIS.Core.CIM.CIMUniqueValueRenderer())).Wait();
+
+        Assert.Empty(AddInStart.Click("ButtonsAssetResetMap"));
+        Assert.True(AddInStart.Until(() => !_map.FindLayers("Twin Display").Single().IsVisible));
+        Assert.True(AddInStart.Until(() => ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => fittings.GetRenderer()).Result is ArcGIS.Core.CIM.CIMSimpleRenderer));
+    }
+
+    /// <summary>The user selects the pipes' Twin Display layer and saves its look as "Plain".</summary>
+    [Fact]
+    public void SaveSymbologySavesTheSelectedTwinDisplayLayersLook()
+    {
+        MapView.Active.SelectLayers(_map.FindLayers("wPressurizedMain Output"));
+        string saved = Path.Combine(AssetService.GetInstance().GetSavedSymbologyPath(CyneTra.Core.Info.SymbologyType.LinkSymbol), "Plain");
+
+        Assert.Contains(AddInStart.Click("ButtonsSaveSymbology", form =>
+        {
+            if (form.Name != "frmCreateSymbology") return false;
+            form.Controls.Find("cmbName", true).Single().Text = "Plain";
+            form.Controls.Find("okButton", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+            return true;
+        }), opened => opened.StartsWith("frmCreateSymbology"));
+        Assert.True(AddInStart.Until(() => File.Exists(saved + ".json") && File.Exists(saved + ".lyrx")));
     }
 }

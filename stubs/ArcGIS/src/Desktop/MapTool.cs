@@ -1,7 +1,7 @@
 // Stand-in for the ArcGIS Pro map tool API (ArcGIS.Desktop.Mapping.MapTool and its sketch and
 // mouse event types): a tool keeps its sketch; finishing the sketch hands it to the tool's
-// OnSketchCompleteAsync as the host does. Mouse and key events come from the host's window,
-// which is not here; a host example can raise them through the Raise methods.
+// OnSketchCompleteAsync as the host does, an empty one after a click. Mouse and key events come
+// from the host's window, which is not here; a host example can raise them through the Raise methods.
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Framework.Contracts;
 
@@ -82,17 +82,22 @@ namespace ArcGIS.Desktop.Mapping
         public Task<bool> SetCurrentSketchAsync(Geometry? geometry) { _sketch = geometry; return Task.FromResult(true); }
         public Task<bool> ClearSketchAsync() { _sketch = null; return Task.FromResult(true); }
 
-        /// <summary>Ends the sketch: a non-empty sketch goes to OnSketchCompleteAsync, an empty one cancels.</summary>
+        /// <summary>Ends the sketch: a started sketch goes to OnSketchCompleteAsync (empty after a click without a drag), none cancels.</summary>
         public async Task<bool> FinishSketchAsync()
         {
             var sketch = _sketch;
             _sketch = null;
-            return sketch is null || sketch.IsEmpty ? await OnSketchCanceledAsync() : await OnSketchCompleteAsync(sketch);
+            return sketch is null ? await OnSketchCanceledAsync() : await OnSketchCompleteAsync(sketch);
         }
 
-        /// <summary>Hands a mouse press and release at a view point to the tool, as the host's window does.</summary>
+        /// <summary>
+        /// Hands a mouse press and release at a view point to the tool, as the host's window does. On a sketch
+        /// tool the press starts a sketch that a click leaves empty; a point sketch holds the clicked point.
+        /// </summary>
         public async Task RaiseClickAsync(System.Windows.Point clientPoint, int button = 0)
         {
+            if (IsSketchTool) _sketch ??= SketchType == SketchGeometryType.Point ? MapView.Active.ClientToMap(clientPoint)
+                : PolygonBuilderEx.CreatePolygon(Array.Empty<MapPoint[]>(), MapView.Active.Map.SpatialReference);
             var args = new MapViewMouseButtonEventArgs(MapView.Active, clientPoint, button);
             OnToolMouseDown(args);
             if (args.Handled) await HandleMouseDownAsync(args);
