@@ -529,16 +529,15 @@ namespace CyneTra.AssetModule
                         // reference.
                         FeatureDatasetToken waterFdDatasetToken = schemaBuilder.Create(waterFdDescription);
 
-                        // Decrementing from Valves down to Junctions visits every integer in
-                        // between. The WaterAssetType members in that range must therefore be
-                        // contiguous, and each one gets a class named "<member>_Output".
-                        for (var assetType = WaterAssetType.Valves; assetType >= WaterAssetType.Junctions; assetType--)
+                        // Decrementing from Pipe down to Junction visits every model type, each
+                        // getting a class named "<member>_Output", the names the twin export
+                        // (CreateTwinFeaturesAsync) opens.
+                        for (var assetType = WaterAssetType.Pipe; assetType >= WaterAssetType.Junction; assetType--)
                         {
                             var fcWaterName = assetType.ToString() + "_Output";
-                            // Members ordered before Pipes are treated as nodes and stored as
-                            // points; Pipes and every later member are links stored as polylines.
-                            // Reordering the enum changes the geometry type.
-                            if (assetType < WaterAssetType.Pipes) // Nodes
+                            // Members ordered before Pump are nodes stored as points; pumps,
+                            // valves and pipes are links stored as polylines.
+                            if (assetType < WaterAssetType.Pump) // Nodes
                             {
                                 var fcDescription = new FeatureClassDescription(fcWaterName,
                                 GetWaterModelFields(assetType, false, true, true),
