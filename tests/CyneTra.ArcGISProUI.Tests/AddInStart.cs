@@ -76,6 +76,7 @@ internal static class AddInStart
     /// <summary>Keeps the UI thread's messages flowing until the condition holds (false after 10 s).</summary>
     internal static bool Until(Func<bool> condition)
     {
+        using var ui = UiThread.Own();
         for (var wait = System.Diagnostics.Stopwatch.StartNew(); wait.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(10))
         {
             if (condition()) return true;
@@ -103,6 +104,7 @@ internal static class AddInStart
         }
         using var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += (s, e) => CloseNew();
+        using var ui = UiThread.Own();
         timer.Start();
         action();
         // A click may open its window after it returns (an async handler): wait for it a little.

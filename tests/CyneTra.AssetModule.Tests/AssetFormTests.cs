@@ -27,7 +27,7 @@ public sealed class AssetFormTests : IDisposable
 
     private static T Open<T>() where T : Form => System.Windows.Forms.Application.OpenForms.OfType<T>().Single();
 
-    [Fact(Skip = "Passes alone; after some other test classes under Mono the run's awaits never resume.")]
+    [Fact]
     public void TheDecisionTreeIsRunOnTheAssetsAndSavedWithItsPlans()
     {
         using var project = new RiskProject();
@@ -35,7 +35,7 @@ public sealed class AssetFormTests : IDisposable
 
         // The run waits on this thread's message loop, so its awaits must resume through it.
         var context = System.Threading.SynchronizationContext.Current;
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        using var ui = UiThread.Own();
         try
         {
             AssetModule.EditRehabInfo("RR");

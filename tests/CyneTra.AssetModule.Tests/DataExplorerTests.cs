@@ -75,6 +75,7 @@ public class PropertyWindowTests
         ToolStripItem options = AllControls(pane).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).First(i => i.Name == "btnOptions");
 
         int nAssetTypes = -1;
+        using var ui = UiThread.Own();
         using var timer = new System.Windows.Forms.Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {

@@ -63,6 +63,7 @@ public class HydraulicTests
             try { if (steps[next](System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())) next++; }
             finally { if (next < steps.Length) timer.Start(); }
         };
+        using var ui = UiThread.Own();
         timer.Start();
         // The modal loop leaves its own context on this pooled thread; later tests post to theirs.
         var context = System.Threading.SynchronizationContext.Current;

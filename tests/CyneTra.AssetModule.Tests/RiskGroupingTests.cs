@@ -30,8 +30,6 @@ namespace CyneTra.AssetModule.Tests;
 [Collection("Risk")]
 public class RiskGroupingTests
 {
-    const string OrderDependent = "Passes alone; after some other test classes under Mono its awaited map work never resumes.";
-
     private static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
 
     private static ToolStripItem FindItem(Control root, string name) =>
@@ -69,7 +67,7 @@ public class RiskGroupingTests
         // nothing pumps it: the awaits inside queued work would never resume.
         QueuedTask.Run(() => SynchronizationContext.SetSynchronizationContext(null)).Wait();
         var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        using var ui = UiThread.Own();
         try
         {
             timer.Start();
@@ -119,7 +117,7 @@ public class RiskGroupingTests
 
     private static FeatureLayer Layer(string name) => MapView.Active.Map.FindLayers(name).OfType<FeatureLayer>().Single();
 
-    [Fact(Skip = OrderDependent)]
+    [Fact]
     public void RiskGroupingGroupsTheRiskResultsByTheGroupFieldAndSavesThem()
     {
         using var project = new RiskProject();
@@ -163,7 +161,7 @@ public class RiskGroupingTests
         Assert.Equal(10, groups["PVC"].MaxRisk);
     }
 
-    [Fact(Skip = OrderDependent)]
+    [Fact]
     public void RiskSensitivityAppliesTheAdjustedWeightToTheStoredScores()
     {
         using var project = new RiskProject();
@@ -203,7 +201,7 @@ public class RiskGroupingTests
         Assert.Contains("LOF weighting factors updated: 1", messages);
     }
 
-    [Fact(Skip = OrderDependent)]
+    [Fact]
     public void ConvertingTheSelectedPipeMakesItAValveInTheModelAndTheMap()
     {
         using var project = new RiskProject();
@@ -254,7 +252,7 @@ public class RiskGroupingTests
         finally { ModelService.GetInstance().ModelInfo = null; }
     }
 
-    [Fact(Skip = OrderDependent)]
+    [Fact]
     public void PopulationCoverageCarriesEachJunctionsPopulationDownstreamToTheConduits()
     {
         using var project = new RiskProject();

@@ -112,6 +112,7 @@ OF1  100  0
     /// <summary>Waits, pumping the UI, until a message that starts with the text has come.</summary>
     public bool WaitFor(string text, int ms = 20000)
     {
+        using var ui = UiThread.Own();
         for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
         {
             lock (Messages) if (Messages.Any(m => m.Description.StartsWith(text))) return true;
@@ -153,6 +154,7 @@ static class Dialogs
                     f.BeginInvoke(new Action(f.Close));
             }
         });
+        using var ui = UiThread.Own();
         call();
         while (!player.IsCompleted) { System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
         failure ??= clicked;

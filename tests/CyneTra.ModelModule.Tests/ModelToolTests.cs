@@ -19,21 +19,12 @@ namespace CyneTra.ModelModule.Tests;
 public class ModelToolTests
 {
     /// <summary>
-    /// Run with the whole project these pass about half the time: an awaited step of the search
-    /// or form never resumes once earlier tests have left the host's worker or Mono's WinForms
-    /// context bound to a thread that no longer pumps. Alone (this class) they pass every time.
-    /// </summary>
-    const string Flaky = "Order-dependent under Mono: awaits resume on a thread earlier tests leave unpumped.";
-
-    /// <summary>
     /// The project opened in the host with a map of point or line layers (ASSETID and the named
     /// number fields) in the project's own Model.gdb, filled with the features given.
     /// </summary>
     static Map ShowLayers(WaterProject project, string[] numbers, params (string Layer, string Id, double[] Xs, double[] Values)[] features)
     {
-        // The searches and forms resume on this thread, as on the program's UI thread, and the
-        // host's worker on itself (a form an earlier test made there leaves it a WinForms context).
-        SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+        // The host's worker resumes on itself (a form an earlier test made there leaves it a WinForms context).
         QueuedTask.Run(() => SynchronizationContext.SetSynchronizationContext(null)).Wait();
         File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
         ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
@@ -70,7 +61,7 @@ public class ModelToolTests
         AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(type).IDField = "ASSETID";
     }
 
-    [Fact(Skip = Flaky)]
+    [Fact]
     public void TheCleanupSearchesFindTheParallelPipesAndRefuseAGeodatabaseNotTheTwins()
     {
         // P3 joins the same two junctions as P2.
@@ -94,7 +85,7 @@ public class ModelToolTests
         Assert.Contains(project.Messages, m => m.Description == "This tool can only work in a native digital twin GeoDatabase.");
     }
 
-    [Fact(Skip = Flaky)]
+    [Fact]
     public async Task TheMapDisplayShowsTheChosenJunctionFieldOnAnOutputLayer()
     {
         var project = new WaterProject();
@@ -141,7 +132,7 @@ public class ModelToolTests
         Assert.True(tree.Nodes["TemperatureModel"]!.Nodes.ContainsKey("TemperatureModelSummer"));
     }
 
-    [Fact(Skip = Flaky)]
+    [Fact]
     public void TheSewerDemandAllocationLoadsTheMetersAsDryWeatherFlowOfTheNearestJunction()
     {
         var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
@@ -163,7 +154,7 @@ public class ModelToolTests
         Assert.Equal("USAGE", AssetService.GetInstance().GetDemandManagementInfo().MeterDemandField);
     }
 
-    [Fact(Skip = Flaky)]
+    [Fact]
     public void TheWaterDemandWizardAddsEachMetersUseToItsDesignatedJunction()
     {
         var project = WaterProject.Opened();
