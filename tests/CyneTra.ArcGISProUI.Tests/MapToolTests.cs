@@ -127,26 +127,50 @@ public class MapToolTests
         Drag("ToolsAssetSelect", aroundJ1, () => Selected("wFitting") == "J1");
     }
 
+    /// <summary>
+    /// Asks for a junction as a form does and, once the live select tool is current, lets the user
+    /// work it; the junction handed back. A tool that picks nothing is cancelled after 5 s, so the
+    /// test fails instead of waiting forever.
+    /// </summary>
+    private static string LivePick(Action<MapTool> user)
+    {
+        using var ui = UiThread.Own();
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        int ticks = 0;
+        timer.Tick += (s, e) =>
+        {
+            if (FrameworkApplication.CurrentTool != AddInStart.Prefix + "ToolsAssetLiveSelect") return;
+            if (++ticks == 1) user(AddInStart.PlugIn<MapTool>("ToolsAssetLiveSelect"));
+            else if (ticks == 100) AssetModule.AssetModule.CancelLiveSelect();
+        };
+        timer.Start();
+        return AssetModule.AssetModule.GetLiveSelectAsset(null, AssetIDType.Junction);
+    }
+
     [Fact]
     public void TheLiveSelectToolHandsThePickedAssetToItsCaller()
     {
-        using var user = new System.Windows.Forms.Timer { Interval = 50 };
-        int ticks = 0;
-        user.Tick += (s, e) =>
+        Assert.Equal("J2", LivePick(tool =>
         {
-            if (FrameworkApplication.CurrentTool != AddInStart.Prefix + "ToolsAssetLiveSelect") return;
-            if (++ticks == 1)
-            {
-                var tool = AddInStart.PlugIn<MapTool>("ToolsAssetLiveSelect");
-                tool.SetCurrentSketchAsync(PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(95, -5, 105, 5, SpatialReferences.WebMercator))).Wait();
-                tool.FinishSketchAsync();
-            }
-            // A tool that picks nothing is cancelled after 5 s, so the test fails instead of waiting forever.
-            else if (ticks == 100) AssetModule.AssetModule.CancelLiveSelect();
-        };
-        user.Start();
+            tool.SetCurrentSketchAsync(PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(95, -5, 105, 5, SpatialReferences.WebMercator))).Wait();
+            tool.FinishSketchAsync();
+        }));
+    }
 
-        Assert.Equal("J2", AssetModule.AssetModule.GetLiveSelectAsset(null, AssetIDType.Junction));
+    [Fact]
+    public void AClickWithTheLiveSelectToolHandsTheAssetUnderItToItsCaller()
+    {
+        Assert.Equal("J2", LivePick(tool => tool.RaiseClickAsync(MapView.Active.MapToClient(Point(100, 1)))));
+    }
+
+    /// <summary>Near (100,1) lie J2 and P1; only the layer the tool was started for is selected in.</summary>
+    [Fact]
+    public void AClickWithTheLayerSelectionToolSelectsUnderItInItsLayerOnly()
+    {
+        AssetModule.AssetModule.SetLayerSelection("wFitting");
+
+        ClickAt("ToolsAssetAddLayerSelection", Point(100, 1), () => Selected("wFitting") == "J2");
+        Assert.Equal("", Selected("wPressurizedMain"));
     }
 
     [Fact]
