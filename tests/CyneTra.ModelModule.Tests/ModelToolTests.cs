@@ -29,7 +29,8 @@ public class ModelToolTests
         File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
         ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
         var sr = SpatialReferences.WebMercator;
-        var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Model.gdb"))));
+        // Named as the program names it, in the project's folder.
+        var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(ProjectService.GetInstance().GetProjectFolder() + "\\Model.gdb")));
         var schema = new SchemaBuilder(gdb);
         var fields = new[] { FieldDescription.CreateStringField("ASSETID", 20) }.Concat(numbers.Select(n => new FieldDescription(n, FieldType.Double))).ToArray();
         var layers = features.GroupBy(f => f.Layer).ToList();
@@ -62,12 +63,13 @@ public class ModelToolTests
     }
 
     [Fact]
-    public void TheCleanupSearchesFindTheParallelPipesAndRefuseAGeodatabaseNotTheTwins()
+    public void TheCleanupSearchesFindTheParallelPipesAndMergeAVicinityJunctionInTheTwin()
     {
-        // P3 joins the same two junctions as P2.
-        var project = WaterProject.Opened(network: WaterProject.Network.Replace("[VALVES]", " P3  J2  J1  500  150  100\n[VALVES]"));
-        var map = ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Pipes", "P1", new[] { -100.0, 0 }, new double[0]),
-            ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]), ("Pipes", "P3", new[] { 100.0, 0 }, new double[0]));
+        // P3 joins the same two junctions as P2; J3, on P4 from J2, lies 0.05 from J1.
+        var project = WaterProject.Opened(network: WaterProject.Network.Replace("[VALVES]", " P3  J2  J1  500  150  100\n P4  J3  J2  500  150  100\n[VALVES]")
+            .Replace("[RESERVOIRS]", " J3  14  2\n[RESERVOIRS]").Replace("[END]", " J3  0.05  0\n[END]"));
+        var map = ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J3", new[] { 0.05 }, new double[0]),
+            ("Pipes", "P1", new[] { -100.0, 0 }, new double[0]), ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]), ("Pipes", "P3", new[] { 100.0, 0 }, new double[0]));
         MapLayer((int)WaterAssetType.Junction, "Junctions");
         MapLayer((int)WaterAssetType.Pipe, "Pipes");
 
@@ -78,11 +80,13 @@ public class ModelToolTests
         var pipes = map.FindLayers("Pipes").OfType<FeatureLayer>().Single();
         Assert.True(SpinWait.SpinUntil(() => { System.Windows.Forms.Application.DoEvents(); return QueuedTask.Run(() => pipes.GetSelection().GetCount()).Result == 2; }, 5000));
 
-        // The searches that edit the twin run only on the project's own geodatabase, whose path
-        // the program joins with Windows separators and the host here gives with '/'.
-        Drive(() => ModelModule.RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.SearchVicinityJunction }), Answer("Yes"),
+        Drive(() => ModelModule.RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.MergeVicinityJunction }), Answer("Yes"),
             forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted));
-        Assert.Contains(project.Messages, m => m.Description == "This tool can only work in a native digital twin GeoDatabase.");
+
+        // J3 is merged into J1, which takes over its demand and its pipe.
+        Assert.Contains(project.Messages, m => m.AssetID == "J1" && m.Description == "1 vicinity junction(s) merged.");
+        Assert.Equal(new[] { ("J1", 7f), ("J2", 3f) }, project.Model.Junctions.Select(j => (j.AssetId, j.Demand1)));
+        Assert.Equal(("J1", "J2"), project.Model.Pipes.Where(p => p.AssetId == "P4").Select(p => (p.FromNodeId, p.ToNodeId)).Single());
     }
 
     [Fact]

@@ -165,7 +165,11 @@ namespace ArcGIS.Core.Data
         public IReadOnlyList<T> GetDefinitions<T>() where T : Definition =>
             Store.Datasets.Keys.Select(name => (Definition)OpenDataset<Table>(name).GetDefinition())
                 .Concat(Store.FeatureDatasets.Keys.Select(name => new FeatureDataset(this, name).GetDefinition())).OfType<T>().ToList();
-        public override string GetConnectionString() => "DATABASE=" + Geodatabase.LocalPath(_path);
+        /// <summary>
+        /// The path the geodatabase was named by, as the host gives it back: the program joins its
+        /// paths with the host's backslashes, which a Uri here turns into '/'.
+        /// </summary>
+        public override string GetConnectionString() => "DATABASE=" + (_path.IsAbsoluteUri && System.IO.Path.IsPathRooted(_path.OriginalString) ? _path.OriginalString.TrimEnd('/', '\\') : LocalPath(_path));
 
         public void ApplyEdits(Action action) => action();
     }

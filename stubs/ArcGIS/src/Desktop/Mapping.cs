@@ -160,7 +160,7 @@ namespace ArcGIS.Desktop.Mapping
     {
         public static CIMStandardDataConnection Connection(Dataset dataset) => new()
         {
-            WorkspaceConnectionString = "DATABASE=" + Geodatabase.LocalPath(dataset.GetDatastore().GetPath()),
+            WorkspaceConnectionString = dataset.GetDatastore().GetConnectionString(),
             WorkspaceFactory = WorkspaceFactory.FileGDB,
             Dataset = dataset.GetName(),
             DatasetType = dataset is FeatureClass ? esriDatasetType.esriDTFeatureClass : esriDatasetType.esriDTTable
@@ -172,7 +172,7 @@ namespace ArcGIS.Desktop.Mapping
             var path = text.StartsWith("DATABASE=", StringComparison.OrdinalIgnoreCase) ? text.Substring(9) : text;
             var store = path.StartsWith("memory://", StringComparison.Ordinal) ? path : System.IO.Path.GetFullPath(path).TrimEnd('/', '\\');
             if (!StoredGeodatabase.Exists(store, name)) return null;
-            var geodatabase = store.StartsWith("memory://", StringComparison.Ordinal) ? new Geodatabase(new MemoryConnectionProperties(store.Substring(9))) : new Geodatabase(new Uri(store), StoredGeodatabase.Open(store, false, false));
+            var geodatabase = store.StartsWith("memory://", StringComparison.Ordinal) ? new Geodatabase(new MemoryConnectionProperties(store.Substring(9))) : new Geodatabase(new Uri(System.IO.Path.IsPathRooted(path) ? path : store), StoredGeodatabase.Open(store, false, false));
             return geodatabase.OpenDataset<Table>(name);
         }
 
@@ -546,7 +546,7 @@ namespace ArcGIS.Desktop.Mapping
         public Layer CreateLayer(Uri source, ILayerContainerEdit container, int index = 0, string? layerName = null)
         {
             var ext = System.IO.Path.GetExtension(source.IsAbsoluteUri ? source.LocalPath : source.OriginalString).ToLowerInvariant();
-            if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img")
+            if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img" or ".asc")
             {
                 var raster = new RasterLayer(MapOf(container), layerName ?? System.IO.Path.GetFileNameWithoutExtension(source.LocalPath), source);
                 MapOf(container).Add(raster, container, index);

@@ -1,8 +1,8 @@
 // Stand-in for the ArcGIS Pro renderer definitions (ArcGIS.Desktop.Mapping.*RendererDefinition),
 // the editing API (ArcGIS.Desktop.Editing.EditOperation) and raster datasets
 // (ArcGIS.Core.Data.Raster). Renderer definitions build their CIM renderer from the layer's rows;
-// an edit operation runs its queued edits in order; reading raster cells needs the host's raster
-// engine, which is not here.
+// an edit operation runs its queued edits in order; a raster reads the cells of an ESRI ASCII
+// grid (.asc), other formats need the host's raster engine, which is not here.
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
@@ -188,19 +188,52 @@ namespace ArcGIS.Desktop.Editing
 
 namespace ArcGIS.Core.Data.Raster
 {
-    /// <summary>A raster dataset on disk. Reading its cells needs the host's raster engine, which is not available here.</summary>
+    /// <summary>
+    /// A raster dataset on disk. An ESRI ASCII grid (.asc) is read: its header (ncols, nrows,
+    /// xllcorner or xllcenter, yllcorner or yllcenter, cellsize, NODATA_value) and then its rows
+    /// of cells from the top; its spatial reference is the well-known text of a .prj beside it.
+    /// Other formats need the host's raster engine, which is not available here.
+    /// </summary>
     public sealed class Raster : IDisposable
     {
         private readonly Uri _source;
+        private int _width, _height;
+        private double _left, _bottom, _cellSize;
+        private double[]? _cells;
         internal Raster(Uri source) => _source = source;
-        private NotSupportedException Unavailable() => new($"Reading the raster {_source.LocalPath} needs the ArcGIS Pro raster engine, which is not available in this stand-in.");
-        public int GetWidth() => throw Unavailable();
-        public int GetHeight() => throw Unavailable();
-        public SpatialReference GetSpatialReference() => throw Unavailable();
-        public Envelope GetExtent() => throw Unavailable();
-        public Tuple<int, int> MapToPixel(double x, double y) => throw Unavailable();
-        public Tuple<double, double> PixelToMap(int column, int row) => throw Unavailable();
-        public object GetPixelValue(int band, int column, int row) => throw Unavailable();
+
+        private double[] Cells()
+        {
+            if (_cells is not null) return _cells;
+            if (!string.Equals(System.IO.Path.GetExtension(_source.LocalPath), ".asc", StringComparison.OrdinalIgnoreCase))
+                throw new NotSupportedException($"Reading the raster {_source.LocalPath} needs the ArcGIS Pro raster engine, which is not available in this stand-in.");
+            var tokens = File.ReadAllText(_source.LocalPath).Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            var header = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+            int next = 0;
+            for (; next + 1 < tokens.Length && char.IsLetter(tokens[next][0]); next += 2)
+                header[tokens[next]] = double.Parse(tokens[next + 1], System.Globalization.CultureInfo.InvariantCulture);
+            (_width, _height, _cellSize) = ((int)header["ncols"], (int)header["nrows"], header["cellsize"]);
+            // A grid given by the centre of its lower left cell starts half a cell further down and left.
+            _left = header.TryGetValue("xllcorner", out var x) ? x : header["xllcenter"] - _cellSize / 2;
+            _bottom = header.TryGetValue("yllcorner", out var y) ? y : header["yllcenter"] - _cellSize / 2;
+            return _cells = tokens.Skip(next).Take(_width * _height).Select(t => double.Parse(t, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        public int GetWidth() { Cells(); return _width; }
+        public int GetHeight() { Cells(); return _height; }
+        public SpatialReference GetSpatialReference()
+        {
+            var prj = System.IO.Path.ChangeExtension(_source.LocalPath, ".prj");
+            return File.Exists(prj) ? SpatialReferenceBuilder.CreateSpatialReference(File.ReadAllText(prj).Trim()) : new SpatialReference(0, null);
+        }
+        /// <summary>The column and row of the cell holding the map point, counted from the top left.</summary>
+        public Tuple<int, int> MapToPixel(double x, double y)
+        {
+            Cells();
+            return Tuple.Create((int)Math.Floor((x - _left) / _cellSize), (int)Math.Floor((_bottom + _height * _cellSize - y) / _cellSize));
+        }
+        public object GetPixelValue(int band, int column, int row) =>
+            column >= 0 && column < GetWidth() && row >= 0 && row < GetHeight() ? Cells()[row * _width + column] : throw new ArgumentOutOfRangeException(nameof(column), $"The cell ({column}, {row}) is outside the raster.");
         public void Dispose() { }
     }
 }
