@@ -88,9 +88,11 @@ namespace CyneTra.ModelModule
                 {
                     switch (pModelCmdInfo.ModelCmdType)
                     {
-                        // View and edit share one editor. The third argument is the edit flag:
-                        // false here, true for TwinEditSetEditor.
+                        // View and edit share one editor. The third argument tells a demand
+                        // (water) or inflow (sewer) set: false here, true for TwinEditSetEditor.
                         case ModelCmdType.TwinViewSetEditor:
+                        case ModelCmdType.GetFacility:
+                        case ModelCmdType.EditAltAttribute:
                             TwinSetEditor(pModelCmdInfo.AssetType, pModelCmdInfo.ID, false);
                             break;
 
@@ -99,6 +101,8 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.TwinEditor:
+                        case ModelCmdType.mct_Water_ListAsset:
+                        case ModelCmdType.LoadReport:
                             // Only a ReportInfo payload is handed to the twin editor. Any other
                             // payload, or none, opens the editor without a report.
                             if (pModelCmdInfo.DataObject != null && pModelCmdInfo.DataObject is ReportInfo)
@@ -108,6 +112,7 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.ReportRange:
+                        case ModelCmdType.mct_Water_DTSummaryReport:
                             RangeReport(pModelCmdInfo.AssetType);
                             break;
 
@@ -131,19 +136,47 @@ namespace CyneTra.ModelModule
                             EditTable(EditTableType.HydOption);
                             break;
 
+                        // The Data Explorer's table menus: the controls table, and the header and
+                        // detail tables of patterns and unit hydrographs.
+                        case ModelCmdType.UpdateControlTable:
+                            EditTable(EditTableType.SimpleControlsTimed);
+                            break;
+
+                        case ModelCmdType.ModelCmdModifyPatternMultiplierTable:
+                            EditTable(EditTableType.PatternsHeaders);
+                            break;
+
+                        case ModelCmdType.ModelCmdEditPatterns:
+                            EditTable(EditTableType.PatternsDetails);
+                            break;
+
+                        case ModelCmdType.ModelCmdEditUnitHydrograph:
+                            EditTable(EditTableType.UHHeader);
+                            break;
+
+                        case ModelCmdType.ModelCmdEditUnitHydrographUH:
+                            EditTable(EditTableType.UHDetails);
+                            break;
+
                         case ModelCmdType.Climatology:
+                        case ModelCmdType.mct_Sewer_Climatology:
                             EditClimatology();
                             break;
 
                         case ModelCmdType.DataExchange:
+                        case ModelCmdType.mct_Sewer_InterfaceFiles:
                             EditInterfaceFiles();
                             break;
 
                         case ModelCmdType.TimeEvents:
+                        case ModelCmdType.mct_Sewer_TimeEvents:
                             EditTimeEvents();
                             break;
 
                         case ModelCmdType.Fireflow:
+                        case ModelCmdType.NEW_FIREFLOW:
+                        case ModelCmdType.MODEL_SYSTEMSAFETY:
+                        case ModelCmdType.mct_Water_DTSystemSafety:
                             // An empty or null ID means the user asked for a new fire-flow zone.
                             // Otherwise the existing zone is edited, optionally as a clone.
                             if (string.IsNullOrEmpty(pModelCmdInfo.ID))
@@ -153,14 +186,28 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.FireflowZoneReport:
+                        case ModelCmdType.RunSafetyModel:
                             BatchRunFireflow();
                             break;
 
                         case ModelCmdType.Pattern:
+                        case ModelCmdType.NEW_PATTERN:
+                        case ModelCmdType.EDIT_PATTERN:
+                        case ModelCmdType.mct_Water_DTVRTAttributePattern:
+                        case ModelCmdType.ShowAssetPattern:
+                        case ModelCmdType.EditTimePattern:
                             EditPattern(pModelCmdInfo.ID, pModelCmdInfo.CloneObject, pModelCmdInfo.Tag);
                             break;
 
                         case ModelCmdType.Curve:
+                        case ModelCmdType.NEW_CURVE:
+                        case ModelCmdType.EDIT_CURVE:
+                        case ModelCmdType.mct_Water_DTVRTAttributeCurve:
+                        case ModelCmdType.ShowAssetCurve:
+                        case ModelCmdType.EditCurve:
+                        case ModelCmdType.WaterCurveEdit:
+                        case ModelCmdType.ModifyCurve:
+                        case ModelCmdType.Model_ModifyCurve:
                             // A float[][] payload carries curve points to build a new curve of the
                             // given SubType. The returned ID is written back into the command
                             // object, so the publisher can read the identifier that was actually
@@ -179,58 +226,100 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.Timeseries:
+                        case ModelCmdType.NEW_TIMESERIES:
+                        case ModelCmdType.EDIT_TIMESERIES:
+                        case ModelCmdType.mct_Water_DTVRTAttributeTimeSeries:
+                        case ModelCmdType.ShowAssetTimeSeries:
+                        case ModelCmdType.ModelCmdEditTS:
+                        case ModelCmdType.SWMMOutTimeSeriesEditor:
                             EditTimeseries(pModelCmdInfo.ID, pModelCmdInfo.CloneObject, pModelCmdInfo.Tag);
                             break;
 
                         case ModelCmdType.Street:
+                        case ModelCmdType.NEW_STREET2DD:
+                        case ModelCmdType.EDIT_STREET:
+                        case ModelCmdType.mct_Sewer_SWMMView_Street:
                             EditStreet(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Inlet:
+                        case ModelCmdType.NEW_INLET2DD:
+                        case ModelCmdType.EDIT_INLET:
+                        case ModelCmdType.mct_Sewer_SWMMView_Inlet:
                             EditInlet(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Transect:
+                        case ModelCmdType.NEW_TRANSECT:
+                        case ModelCmdType.EDIT_TRANSECT:
+                        case ModelCmdType.mct_Sewer_SWMMView_Transect:
+                        case ModelCmdType.ShowAssetTransect:
                             EditTransect(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Pollutant:
+                        case ModelCmdType.NEW_POLLUTANT:
+                        case ModelCmdType.EDIT_HYDQUALITYPOLLUTANT:
+                        case ModelCmdType.mct_Sewer_SWMMView_Pollutant:
                             EditPollutant(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Landuse:
+                        case ModelCmdType.NEW_LANDUSE:
+                        case ModelCmdType.EDIT_HYDQUALITYLANDUSE:
+                        case ModelCmdType.mct_Sewer_SWMMView_Landuse:
                             EditLanduse(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Aquifer:
+                        case ModelCmdType.NEW_AQUIFER:
+                        case ModelCmdType.EDIT_HYDLIDAQUIFER:
+                        case ModelCmdType.mct_Sewer_SWMMView_Aquifer:
                             EditAquifer(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.SnowPack:
+                        case ModelCmdType.NEW_SNOWPACK:
+                        case ModelCmdType.EDIT_HYDLIDSNOWPACK:
+                        case ModelCmdType.mct_Sewer_SWMMView_SnowPack:
                             EditSnowPack(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.UHGroup:
+                        case ModelCmdType.NEW_UNITHYDROGRAPH:
+                        case ModelCmdType.EDIT_HYDLIDUNITHYDROGRAPH:
+                        case ModelCmdType.mct_Sewer_SWMMView_UnitHydrograph:
                             EditUH(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.LIDControl:
+                        case ModelCmdType.NEW_LIDCONTROL:
+                        case ModelCmdType.EDIT_HYDLIDCONTROL:
+                        case ModelCmdType.mct_Sewer_SWMMView_LID:
                             EditLIDControl(pModelCmdInfo.ID, pModelCmdInfo.CloneObject);
                             break;
 
                         case ModelCmdType.Conduits:
+                        case ModelCmdType.mct_Sewer_ConduitCapacity:
                             LaunchConduitCapacity();
                             break;
 
                         case ModelCmdType.CalculateInvert:
+                        case ModelCmdType.mct_Sewer_DesignHGL:
                             LaunchDesignHGL();
                             break;
 
+                        case ModelCmdType.mct_Sewer_TractiveForceDesign:
+                            LaunchTractiveForceDesign();
+                            break;
+
                         case ModelCmdType.CurveReport:
+                        case ModelCmdType.mct_Water_HeadCurve:
                             RunSystemCurve();
                             break;
 
                         case ModelCmdType.FFCalculate:
+                        case ModelCmdType.mct_Water_FireflowCapacityCurve:
                             RunFFCapacityCurve();
                             break;
 
@@ -239,6 +328,7 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.ValvePrioritization:
+                        case ModelCmdType.mct_Water_ValvePrioritization:
                             RunValvePrioritization();
                             break;
 
@@ -250,13 +340,18 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.SimultaneousFF:
+                        case ModelCmdType.mct_Water_EPANETSimultaneousFireFlow:
                             RunSimultaneousFF();
                             break;
 
                         case ModelCmdType.GroupElementsFF:
+                        case ModelCmdType.mct_Water_EPANETGroupFireFlow:
                             RunGroupFF();
                             break;
                         case ModelCmdType.TemperatureModel:
+                        case ModelCmdType.NEW_TEMPMODEL:
+                        case ModelCmdType.EDIT_TEMPERATUREMODEL:
+                        case ModelCmdType.mct_Sewer_SWMMTemperature:
                             // As with fire-flow zones, an empty ID creates a new temperature model
                             // and a non-empty ID edits or clones the existing one.
                             if(string.IsNullOrEmpty(pModelCmdInfo.ID))
@@ -266,6 +361,7 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.SWMMOutage:
+                        case ModelCmdType.mct_Water_OutageAnalysis:
                             RunSWMMOutage();
                             break;
 
@@ -284,19 +380,25 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.PipeBreakAnalysis:
+                        case ModelCmdType.mct_Water_PipeBreakAnalysis:
                             RunPipeBreakAnalysis();
                             break;
 
                         case ModelCmdType.SimpleControl:
+                        case ModelCmdType.mct_Water_ListControlSimple:
+                        case ModelCmdType.EditControl:
                             EditSimpleControl(pModelCmdInfo.AssetType, pModelCmdInfo.ID);
                             break;
                         case ModelCmdType.RuleControl:
+                        case ModelCmdType.mct_Water_ListControlRule:
                             EditRuleControl();
                             break;
                         case ModelCmdType.RefreshINPFile:
+                        case ModelCmdType.ExportNetwork:
                             RefectINPFile();
                             break;
                         case ModelCmdType.ImportScenario:
+                        case ModelCmdType.ImportNetwork:
                             ImportDigitalTwinNetworkFile();
                             break;
                         case ModelCmdType.ImportMultipleScenario:
@@ -310,12 +412,14 @@ namespace CyneTra.ModelModule
                             ExportExportSummaryToCsv();
                             break;
                         case ModelCmdType.LuanchDemandManagement:
+                        case ModelCmdType.DynamicDemand:
                             LuanchDemandManagementAsync();
                             break;
                         case ModelCmdType.PopulateConnectivity:
                             PopulateConnectivity();
                             break;
                         case ModelCmdType.StorageCompensation:
+                        case ModelCmdType.CreateStorageCompensation:
                             RunStorageCompensation();
                             break;
                         case ModelCmdType.LuanchElevationManagement:
@@ -325,9 +429,11 @@ namespace CyneTra.ModelModule
                             LuanchCalculateInvert();
                             break;
                         case ModelCmdType.LuanchCalculateGeometry:
+                        case ModelCmdType.CalculateGeometry:
                             LuanchCalculateGeometry();
                             break;
                         case ModelCmdType.UpdateGeometry:
+                        case ModelCmdType.ReflectMapUpdate:
                             // The registered asset type decides which geometry sync runs: the
                             // water network or the SWMM stormwater network.
                             if (AssetService.GetInstance().AssetRegInfo.IsWater())
@@ -341,6 +447,7 @@ namespace CyneTra.ModelModule
                             RedrawMapFromTwin(true, pModelCmdInfo.AssetType, false);
                             break;
                         case ModelCmdType.RedrawAllMap:
+                        case ModelCmdType.RefectModelUpdate:
                             RedrawMapFromTwin(false, -1, false);
                             break;
                         case ModelCmdType.CreateContourMap:

@@ -733,9 +733,9 @@ namespace CyneTra.ModelModule
             if (pRegInfo == null)
                 return;
 
-            // Control results exist only for water models. Descriptions are filled in just before
-            // the table opens so they reflect the current controls.
-            if (nTableType == Core.Common.EditTableType.ControlResult)
+            // The controls table exists only for water models. Descriptions are filled in just
+            // before the table opens so they reflect the current controls.
+            if (nTableType == Core.Common.EditTableType.SimpleControlsTimed)
             {
                 if (!pRegInfo.IsWater())
                     return;
@@ -748,10 +748,10 @@ namespace CyneTra.ModelModule
 
                 EditTable(nTableType, pModelInfo.Controls);
             }
-            else if (nTableType == Core.Common.EditTableType.DemandPattern || nTableType == Core.Common.EditTableType.InflowPattern)
+            else if (nTableType == Core.Common.EditTableType.PatternsHeaders || nTableType == Core.Common.EditTableType.PatternsDetails)
             {
-                // Demand and inflow patterns both open the active network's pattern list; only the
-                // table type passed in differs.
+                // The header and detail tables both open the active network's pattern list; only
+                // the table type passed in differs.
                 if (pRegInfo.IsWater())
                 {
                     WaterModelInfo pModelInfo = Application.ModelService.GetInstance().ModelInfo;
@@ -769,9 +769,9 @@ namespace CyneTra.ModelModule
                     EditTable(nTableType, pModelInfo.Patterns);
                 }
             }
-            else if (nTableType == Core.Common.EditTableType.LIDResult || nTableType == Core.Common.EditTableType.GreenAmpt)
+            else if (nTableType == Core.Common.EditTableType.UHHeader || nTableType == Core.Common.EditTableType.UHDetails)
             {
-                // Both the LID result and Green-Ampt tables open the SWMM UHGroups list.
+                // Both the unit hydrograph header and detail tables open the SWMM UHGroups list.
                 SWMMModelInfo pModelInfo = Application.ModelService.GetInstance().SWMMModelInfo;
                 if (pModelInfo == null || pModelInfo.UHGroups == null)
                     return;

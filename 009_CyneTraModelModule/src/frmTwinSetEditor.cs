@@ -492,17 +492,17 @@ public class frmTwinSetEditor : Form
 
     private void mnuInflowDirect_Click(object sender, EventArgs e)
     {
-        EditTable(EditTableType.InflowDirect);
+        EditTable(EditTableType.InflowsDirect);
     }
 
     private void mnuInflowDWF_Click(object sender, EventArgs e)
     {
-        EditTable(EditTableType.InflowDWF);
+        EditTable(EditTableType.InflowsDWF);
     }
 
     private void mnuInflowRDII_Click(object sender, EventArgs e)
     {
-        EditTable(EditTableType.InflowRDII);
+        EditTable(EditTableType.InflowsRDII);
     }
 
     private void btnBulkEditing_ButtonClick(object sender, EventArgs e)

@@ -9,8 +9,9 @@ using static CyneTra.ModelModule.Tests.Dialogs;
 namespace CyneTra.ModelModule.Tests;
 
 /// <summary>
-/// The two-column value dialogs (curves, transects, conduit capacity, pound IDs) and the rule
-/// statement builder, each opened from its caller and driven to the job it completes.
+/// The two-column value dialogs (curves, transects, conduit capacity, pound IDs), the sewer
+/// pattern and the rule and simple control editors, each opened from its caller and driven to the
+/// job it completes.
 /// </summary>
 public class ModelFormTests
 {
@@ -130,5 +131,52 @@ public class ModelFormTests
             Click("frmSWMMRuleControl", "btnSave", ready: f => Field<RichTextBox>(f, "txtControls").Text.EndsWith("3")));
 
         Assert.Equal("IF NODE MH1 DEPTH > 3", model.RuleBasedControls.Split('\n').Last().Trim());
+    }
+
+    [Fact]
+    public void ANewSewerPatternKeepsTheMultiplierEditedWhenClosedWithSave()
+    {
+        var model = Sewer();
+
+        Drive(() => ModelModule.EditPattern(""), NewId("DWF"), On("frmSWMMPattern", f =>
+            {
+                Field<DevExpress.XtraGrid.Views.Grid.GridView>(f, "gridView").SetRowCellValue(0, "Multiplier", 0.5f);
+                f.BeginInvoke(new Action(f.Close));
+            }), Answer("Yes"));
+
+        float[] values = model.Patterns.Single(p => p.AssetId == "DWF").Values;
+        Assert.Equal((12, 0.5f, 1f), (values.Length, values[0], values[11]));
+    }
+
+    [Fact]
+    public void AWaterRuleStatementBuiltInTheEditorIsSavedIntoTheModel()
+    {
+        var project = WaterProject.Opened();
+
+        Drive(ModelModule.EditRuleControl,
+            Click("frmRuleControl", "btnAdd"),
+            Click("frmRuleControlEdit", edit: f => SetText(f, "txtRuleID", "R1")),
+            Click("frmRuleControl", "btnSave", ready: f => Field<RichTextBox>(f, "txtControls").Text.Length > 0));
+
+        Assert.Equal("RULE R1", project.Model.RuleBasedControls);
+    }
+
+    [Fact]
+    public void ASimpleControlBuiltFromTheDataExplorersListIsAppliedToTheModel()
+    {
+        var project = WaterProject.Opened();
+
+        Drive(() => ModelModule.RunModelCmd(new CyneTra.Core.Water.ModelCmdInfo { ModelCmdType = CyneTra.Core.Water.ModelCmdType.mct_Water_ListControlSimple }),
+            Click("frmSimpleControl", "btnAdd"),
+            Click("frmSimpleControlEdit", edit: f =>
+            {
+                SetText(f, "txtLinkID", "P2");
+                Field<RadioButton>(f, "optTypeTime").Checked = true;
+                SetText(f, "txtTime", "1:00");
+            }),
+            Click("frmSimpleControl", "btnSave", ready: f => Field<TextBoxBase>(f, "txtControls").Text.Contains("P2")), Answer("Yes"));
+
+        var control = project.Model.Controls.Single();
+        Assert.Equal(("P2", CyneTra.Core.Water.ControlType.Time, 0f), (control.AssetId, control.ControlType, control.Setting));
     }
 }

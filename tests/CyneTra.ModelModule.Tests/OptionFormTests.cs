@@ -97,6 +97,67 @@ public class OptionFormTests
     }
 
     [Fact]
+    public void SewerRunOptionsKeepTheIdPrefixAndTakeAZeroLengthScaleAsOne()
+    {
+        WaterProject.Opened(CyneTra.Core.Common.AssetCategory.Sewer, WaterProject.SewerNetwork);
+
+        Drive(ModelModule.LuanchRunOptions, Click("frmSWMMRunOptions", "okButton", f =>
+        {
+            object manholes = Field<Array>(f, "m_IDInfo").GetValue(0)!;
+            manholes.GetType().GetProperty("IDPrefix")!.SetValue(manholes, "MH-");
+            SetText(f, "txtLengthFactor", "0");
+        }));
+
+        AssetRegInfo reg = AssetService.GetInstance().AssetRegInfo;
+        Assert.Equal(("MH-", 1.0), (reg.SewerMappingInfo[0].IDPrefix, reg.LengthScale));
+    }
+
+    [Fact]
+    public void DemandOptionsRefuseAZeroFactorThenKeepWhatWasEntered()
+    {
+        WaterProject.Opened();
+        DemandManagementInfo? info = null;
+
+        Drive(ModelModule.LuanchDemandManagementAsync, Click("frmDemandManagement", "btnOptions", f => info = Field<DemandManagementInfo>(f, "m_pDemandMgrInfo")),
+            On("frmDemandManagementOptions", f =>
+            {
+                object settings = Field<object>(f, "m_pSettings");
+                void Set(string name, double value) => settings.GetType().GetProperty(name)!.SetValue(settings, value);
+                Set("UnitConversionFactor", 0);
+                Set("SearchDistance", 50);
+                Press(f, "btnOK");
+                Assert.True(f.Visible);
+                Set("UnitConversionFactor", 2);
+                Press(f, "btnOK");
+            }));
+
+        Assert.Equal((2.0, 50.0), (info!.UnitConversionFactor, info.SearchDistance));
+    }
+
+    [Fact]
+    public void GroupFireFlowOptionsKeepTheDefaultDemandAndDistance()
+    {
+        var project = WaterProject.Opened();
+
+        Drive(ModelModule.RunGroupFF, Click("frmGroupFireflow", "btnOptions"),
+            Click("frmGroupFireflowOptions", "okButton", f => { SetText(f, "txtDemand", "40"); SetText(f, "txtDistance", "150"); }));
+
+        Assert.Equal((40f, 150f), (project.Model.FireflowOption.DefaultGroupDmd, project.Model.FireflowOption.DefaultGroupDist));
+    }
+
+    [Fact]
+    public void PipeCriticalityAndPipeOutageAreRefusedWithoutALicence()
+    {
+        var project = WaterProject.Opened();
+
+        ModelModule.RunResilence();
+        ModelModule.RunPipeOutage();
+
+        Assert.Contains(project.Messages, m => m.Description == "It requires an AquaTwin Water or Asset license to launch Pipe Criticality.");
+        Assert.Contains(project.Messages, m => m.Description == "It requires an AquaTwin Water or Asset license to launch Valve Criticality.");
+    }
+
+    [Fact]
     public void ValveCriticalityAndItsOptionsAreRefusedWithoutALicence()
     {
         var project = WaterProject.Opened();

@@ -1024,17 +1024,18 @@ public enum RuleActionStatus
     SetTo = 3
 }
 
+// The rule statement editor lists these in value order, System first.
 public enum RuleConditionAssetType
 {
-    Node = 0,
-    Junction = 1,
-    Reservoir = 2,
+    System = 0,
+    Node = 1,
+    Junction = 2,
     Tank = 3,
-    Link = 4,
-    Pipe = 5,
-    Pump = 6,
-    Valve = 7,
-    System = 8,
+    Reservoir = 4,
+    Link = 5,
+    Pipe = 6,
+    Pump = 7,
+    Valve = 8,
     Variable = 9,
     Expression = 10
 }
@@ -1054,15 +1055,15 @@ public enum ConditionAssetType
 
 public enum RuleVariableAssetType
 {
-    Node = 0,
-    Junction = 1,
-    Reservoir = 2,
+    System = 0,
+    Node = 1,
+    Junction = 2,
     Tank = 3,
-    Link = 4,
-    Pipe = 5,
-    Pump = 6,
-    Valve = 7,
-    System = 8,
+    Reservoir = 4,
+    Link = 5,
+    Pipe = 6,
+    Pump = 7,
+    Valve = 8,
     Simulation = 9
 }
 

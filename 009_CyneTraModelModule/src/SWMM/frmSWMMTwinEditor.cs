@@ -1485,22 +1485,22 @@ namespace CyneTra.ModelModule.SWMM
         }
         private void mnuInflowDirect_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_DirectInflow);
+            EditTable(CyneTra.Core.Common.EditTableType.InflowsDirect);
         }
 
         private void mnuInflowDWF_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_DWFInflow);
+            EditTable(CyneTra.Core.Common.EditTableType.InflowsDWF);
         }
 
         private void mnuInflowRDII_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_RDIIInflow);
+            EditTable(CyneTra.Core.Common.EditTableType.InflowsRDII);
         }
 
         private void mnuInfiltration_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_Infiltration);
+            EditTable(CyneTra.Core.Common.EditTableType.Infiltration);
         }
 
         /// <summary>
@@ -1513,12 +1513,12 @@ namespace CyneTra.ModelModule.SWMM
 
         private void mnuGroundwater_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_Groundwater);
+            EditTable(CyneTra.Core.Common.EditTableType.Groundwater);
         }
 
         private void mnuSoilStorage_Click(object sender, EventArgs e)
         {
-            EditTable(CyneTra.Core.Common.EditTableType.Table_SoilStorage);
+            EditTable(CyneTra.Core.Common.EditTableType.SoilStorage);
         }
 
         /// <summary>

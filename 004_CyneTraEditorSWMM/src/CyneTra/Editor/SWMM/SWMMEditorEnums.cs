@@ -94,10 +94,11 @@ public enum PatternFormat
     Hourly = HOURLY,
     WEEKEND = 3,
     WEEKLY = 4,
-    Absolute = INTERVAL,
+    // A new pattern (12 values) and an ArcMap import's patterns are monthly.
+    Absolute = MONTHLY,
     INTERVAL = 5,
     OFFSET = 6,
-    PERMONTH = 7
+    PERMONTH = MONTHLY
 }
 
 public enum CurveType
@@ -132,25 +133,27 @@ public enum PumpCurveType
 
 public enum GrateType
 {
+    P_BAR_50 = 0,
     P_1_BAR = P_BAR_50,
     P_BAR = P_BAR_50,
-    P_BAR_50 = 0,
     P_BAR_50X100 = 1,
     P_BAR_30 = 2,
     CURVED_VANE = 3,
-    GENERIC_VANE = CURVED_VANE,
     TILT_BAR_45 = 4,
     TILT_BAR_30 = 5,
     RETICULINE = 6,
-    GENERIC = 7
+    GENERIC = 7,
+    // The inlet editor lists the grates from P_BAR to GENERIC_VANE, the last of them.
+    GENERIC_VANE = GENERIC
 }
 
+// The inlet editor lists the throat angles from H_V to INCLINED.
 public enum ThroatAngle {
-    INCLINED = 0,
-    INCLINE_0_12 = INCLINED,
+    HORIZONTAL = 0,
+    H_V = HORIZONTAL,
     VERTICAL = 1,
-    HORIZONTAL = 2,
-    H_V = HORIZONTAL
+    INCLINED = 2,
+    INCLINE_0_12 = INCLINED
 }
 
 /// <summary>
