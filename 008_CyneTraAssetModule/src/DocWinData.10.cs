@@ -354,7 +354,7 @@ namespace CyneTra.AssetModule
             else if (node.Parent.Name == "2DModeling")
             {
                 ModelCmdInfo info = new ModelCmdInfo();
-                info.ModelCmdType = ModelCmdType.MODEL_2DMODELING;
+                info.ModelCmdType = ModelCmdType.Launch2DModel;
                 info.ID = id;
                 info.CloneObject = true;
                 CyneTra.Application.ModelService.GetInstance().RunModelCmd(info);
@@ -572,7 +572,7 @@ namespace CyneTra.AssetModule
             else if (node.Parent.Name == "2DModeling")
             {
                 ModelCmdInfo info = new ModelCmdInfo();
-                info.ModelCmdType = ModelCmdType.MODEL_2DMODELING;
+                info.ModelCmdType = ModelCmdType.Launch2DModel;
                 info.ID = id;
                 CyneTra.Application.ModelService.GetInstance().RunModelCmd(info);
             }

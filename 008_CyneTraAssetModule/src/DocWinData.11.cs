@@ -122,7 +122,7 @@ public partial class DocWinData : UserControl, IScenarioActivationHost
         {
             // The 2D modelling wizard is opened with Tag "New" and no ID, unlike the other
             // ModelService commands, which pass an empty ID.
-            ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.LOAD_2D_MODELINGWIZARD, Tag = "New" });
+            ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.Launch2DModel, Tag = "New" });
         }
         else if (sSelectedParent == "ATLive")
         {

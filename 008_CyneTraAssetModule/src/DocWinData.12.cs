@@ -151,7 +151,7 @@ namespace CyneTra.AssetModule
                     treeViewModel.Nodes.Remove(node);
                     // The query runs after the zone is deleted, so the zone set it returns is read
                     // after the deletion.
-                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.QUERY_UDFZONE });
+                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.UDFZones_Updated });
 
                     Logger.AddLog(LogArea.WaterModelerFlushing, LogAction.Delete, "UDF", sID, "Delete a UDF zone.");
                 }

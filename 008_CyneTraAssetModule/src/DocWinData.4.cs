@@ -238,7 +238,7 @@ namespace CyneTra.AssetModule
                             break;
                         }     
                     }               
-                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.ElevationManagement });
+                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.LuanchElevationManagement });
                     break;
 
                 // Water applications are turned away before the licence check, so a water user

@@ -339,7 +339,7 @@ namespace CyneTra.AssetModule
                             }
                         }
 
-                        ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_IsolationAnalysis });
+                        ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.Isolation });
                         break;
                     }
 
@@ -580,7 +580,7 @@ namespace CyneTra.AssetModule
                     // check, and this branch returns without setting IsDigitalTwinDirty.
                     ModelCmdInfo cmdInfo = new ModelCmdInfo()
                     {
-                        ModelCmdType = ModelCmdType.mct_Sewer_SWMM2DModeling,
+                        ModelCmdType = ModelCmdType.Launch2DModel,
                         ID = nd.Text,
                     };
 
@@ -864,7 +864,7 @@ namespace CyneTra.AssetModule
                             // The 2D modeling leaf sends the command without an ID. Children under
                             // a 2DModeling parent are handled earlier and pass their label as the
                             // ID.
-                            if (nd.Nodes.Count == 0) ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Sewer_SWMM2DModeling });
+                            if (nd.Nodes.Count == 0) ModelService.GetInstance().RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.Launch2DModel });
                             break;
                         }
 

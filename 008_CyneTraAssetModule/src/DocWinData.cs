@@ -367,7 +367,7 @@ namespace CyneTra.AssetModule
             // active network type has passed.
             ModelService.GetInstance().RunModelCmd(new ModelCmdInfo()
             {
-                ModelCmdType = ModelCmdType.Graph_Redraw,
+                ModelCmdType = ModelCmdType.RedrawAllMap,
                 AssetType = -1
             });
         }

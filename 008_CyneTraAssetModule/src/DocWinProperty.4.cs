@@ -75,7 +75,7 @@ namespace CyneTra.AssetModule
                     pGraphInfo.MeshList = new List<MeshObject>();
                     pGraphInfo.MeshList.Add(pMesh.GetMeshObject());
 
-                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.Graph, DataObject = pGraphInfo });
+                    ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.Launch2DGraph, DataObject = pGraphInfo });
                 }
                 else
                 {

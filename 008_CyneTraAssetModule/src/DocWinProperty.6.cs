@@ -305,7 +305,7 @@ namespace CyneTra.AssetModule
         return;
 
       ModelCmdInfo pInfo = new ModelCmdInfo();
-      pInfo.ModelCmdType = ModelCmdType.Run2DMultiGraphCmd;
+      pInfo.ModelCmdType = ModelCmdType.Launch2DGraph;
 
       ModelService.GetInstance().RunModelCmd(pInfo);
     }

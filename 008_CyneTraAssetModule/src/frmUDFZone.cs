@@ -545,10 +545,10 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                // A successful edit clears the dirty flag and sends UPDATE_UDFZONE carrying the
+                // A successful edit clears the dirty flag and sends UDFSequences_Updated carrying the
                 // whole zone, with the new sequence's name as the ID.
                 this.m_bDirty = false;
-                CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = CyneTra.Core.Water.ModelCmdType.UPDATE_UDFZONE, DataObject = this.m_pUDFZoneInfo, ID = pSeqInfo.Name });
+                CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = CyneTra.Core.Water.ModelCmdType.UDFSequences_Updated, DataObject = this.m_pUDFZoneInfo, ID = pSeqInfo.Name });
                 grid.RefreshDataSource();
             }
         }
@@ -621,7 +621,7 @@ namespace CyneTra.AssetModule
             else
             {
                 this.m_bDirty = false;
-                CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = CyneTra.Core.Water.ModelCmdType.UPDATE_UDFZONE, DataObject = this.m_pUDFZoneInfo, ID = pSeqInfo.Name });
+                CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = CyneTra.Core.Water.ModelCmdType.UDFSequences_Updated, DataObject = this.m_pUDFZoneInfo, ID = pSeqInfo.Name });
                 this.grid.RefreshDataSource();
             }
         }

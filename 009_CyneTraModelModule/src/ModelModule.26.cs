@@ -225,6 +225,16 @@ namespace CyneTra.ModelModule
                             }
                             break;
 
+                        // The surge model's pump curves: the same contract as Curve, on the pump
+                        // operating curve editor.
+                        case ModelCmdType.Pump:
+                        case ModelCmdType.RenameCurve:
+                            if (pModelCmdInfo.DataObject != null && pModelCmdInfo.DataObject is float[][])
+                                pModelCmdInfo.ID = EditPumpOpCurve(pModelCmdInfo.ID, true, (float[][])pModelCmdInfo.DataObject, pModelCmdInfo.SubType, pModelCmdInfo.Tag);
+                            else
+                                EditPumpOpCurve(pModelCmdInfo.ID, pModelCmdInfo.CloneObject, null, -1, pModelCmdInfo.Tag);
+                            break;
+
                         case ModelCmdType.Timeseries:
                         case ModelCmdType.NEW_TIMESERIES:
                         case ModelCmdType.EDIT_TIMESERIES:
@@ -366,7 +376,8 @@ namespace CyneTra.ModelModule
                             break;
 
                         case ModelCmdType.Launch2DModel:
-                            TwoDModelUtl.Launch2DModel();
+                            // A named model is edited, or cloned; a Tag of "New" starts a new one.
+                            TwoDModelUtl.Launch2DModel(pModelCmdInfo.ID, pModelCmdInfo.CloneObject, string.Equals(pModelCmdInfo.Tag, "New", StringComparison.OrdinalIgnoreCase));
                             break;
 
                         case ModelCmdType.Launch2DGraph:
@@ -448,6 +459,7 @@ namespace CyneTra.ModelModule
                             break;
                         case ModelCmdType.RedrawAllMap:
                         case ModelCmdType.RefectModelUpdate:
+                        case ModelCmdType.R_ImportActiveScenario:
                             RedrawMapFromTwin(false, -1, false);
                             break;
                         case ModelCmdType.CreateContourMap:

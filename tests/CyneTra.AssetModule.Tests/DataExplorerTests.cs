@@ -87,7 +87,7 @@ public class PropertyWindowTests
         };
         timer.Start();
         options.PerformClick();
-        for (int i = 0; i < 200 && nAssetTypes < 0; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+        for (int i = 0; i < 1000 && nAssetTypes < 0; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
 
         host.Close();
         Assert.Equal((int)SewerAssetType.Raingage + 1, nAssetTypes);

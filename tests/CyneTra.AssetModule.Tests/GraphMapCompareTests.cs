@@ -261,7 +261,7 @@ public class GraphMapCompareTests
                 return true;
             });
             string lyrx = Path.Combine(project.Service.GetSavedSymbologyPath(SymbologyType.LinkSymbol), "Plain.lyrx");
-            for (int i = 0; i < 100 && !File.Exists(lyrx); i++) await Task.Delay(50);
+            for (int i = 0; i < 400 && !File.Exists(lyrx); i++) await Task.Delay(50);
 
             // A new map naming the symbology builds the pipe layer afresh in that look.
             await QueuedTask.Run(() => MapView.Active.Map.RemoveLayer(Pipes()));

@@ -94,8 +94,8 @@ public sealed class NetworkToolsProject : IDisposable
     }
 
     /// <summary>
-    /// Waits for a form's task on the form's own thread, running the message loop so the
-    /// continuations the form posts to it can run.
+    /// Waits for a form's task on the form's own thread (the UI thread the test owns), running the
+    /// message loop so the continuations the form posts to it can run.
     /// </summary>
     public static T Pump<T>(Task<T> task)
     {
@@ -118,6 +118,7 @@ public class NetworkToolsTests
     public void FixingPumpDirectionsFlipsOnlyTheLineDrawnFromItsToNode()
     {
         using var project = new NetworkToolsProject();
+        using var ui = UiThread.Own();
         using var form = new frmPumpValveDirection();
 
         Assert.True(NetworkToolsProject.Pump(form.InitAsync(true)));
@@ -133,6 +134,7 @@ public class NetworkToolsTests
     public void BreakHistoryCountsEachBreakOnItsNearestPipeWithinTheDistance()
     {
         using var project = new NetworkToolsProject();
+        using var ui = UiThread.Own();
         using var form = new frmGeoBreakHistory();
         Assert.True(NetworkToolsProject.Pump(form.InitAsync()));
 
@@ -220,6 +222,7 @@ public class InspectionTests
     public void SurveyImportReadsInspectionsAndConditionsFromTheSurveyTables()
     {
         using var project = new SurveyProject();
+        using var ui = UiThread.Own();
         using var form = new frmImportSurveyData();
         Assert.True(NetworkToolsProject.Pump(form.InitAsync(new SurveyImportSettings())));
 
@@ -257,6 +260,7 @@ public class InspectionTests
     public void HeaderQaFindsThePipeAndCountsEveryMissingHeaderField()
     {
         using var project = new SurveyProject();
+        using var ui = UiThread.Own();
         var inspection = new Inspection { InspectionID = 7, Upstream_MH = "MH-1", Downstream_MH = "MH-2", Direction = "Downstream", Material = "VCP" };
 
         string report = NetworkToolsProject.Pump(InspectionModule.QCInspectionsAsync(new System.Collections.Generic.List<Inspection> { inspection }));

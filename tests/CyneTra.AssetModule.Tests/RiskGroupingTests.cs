@@ -18,6 +18,7 @@ using CyneTra.Core.Events;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
 using Xunit;
+using static CyneTra.AssetModule.Tests.AssetFormTests;
 using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 
 namespace CyneTra.AssetModule.Tests;
@@ -43,39 +44,6 @@ public class RiskGroupingTests
         var events = (Prism.Events.IEventAggregator)BaseService.Container.Resolve(typeof(Prism.Events.IEventAggregator), null);
         events.GetEvent<OnMsgEvent>().Subscribe(m => { lock (messages) messages.Add(m.Description); });
         return messages;
-    }
-
-    /// <summary>
-    /// Starts the call, modal or not, and pumps while a timer plays the user: each step gets the
-    /// forms open at that moment and returns true once it has done its part.
-    /// </summary>
-    private static void Drive(Action start, params Func<Form[], bool>[] steps)
-    {
-        int next = 0;
-        var until = DateTime.UtcNow.AddSeconds(60);
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            timer.Stop();
-            Form[] forms = System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray();
-            // Out of time, the forms go, so that a modal call returns and the test fails.
-            if (DateTime.UtcNow > until) { foreach (var form in forms) form.Dispose(); return; }
-            try { if (steps[next](forms)) next++; }
-            finally { if (next < steps.Length) timer.Start(); }
-        };
-        // A form made on the QueuedTask worker by an earlier test leaves its context there, where
-        // nothing pumps it: the awaits inside queued work would never resume.
-        QueuedTask.Run(() => SynchronizationContext.SetSynchronizationContext(null)).Wait();
-        var context = SynchronizationContext.Current;
-        using var ui = UiThread.Own();
-        try
-        {
-            timer.Start();
-            start();
-            while (timer.Enabled) { System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
-        }
-        finally { SynchronizationContext.SetSynchronizationContext(context); }
-        Assert.Equal(steps.Length, next);
     }
 
     /// <summary>Closes the progress dialog once its work has ended, so no worker outlives the test.</summary>

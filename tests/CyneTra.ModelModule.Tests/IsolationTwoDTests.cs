@@ -48,7 +48,8 @@ public class IsolationTwoDTests
         AssetService.GetInstance().AssetRegInfo.IsolationValveLayer = "Valve";
         IsolationInfo? info = null;
 
-        Drive(ModelModule.RunIsolation, On("frmIsolation", f => { info = Field<IsolationInfo>(f, "m_pInfo"); info.TargetPipe = "P2"; Press(f, "btnIsolate"); }),
+        // As the Data Explorer's isolation analysis publishes it.
+        Drive(() => PublishedCommandTests.Publish(new CyneTra.Core.Water.ModelCmdInfo { ModelCmdType = CyneTra.Core.Water.ModelCmdType.Isolation }), On("frmIsolation", f => { info = Field<IsolationInfo>(f, "m_pInfo"); info.TargetPipe = "P2"; Press(f, "btnIsolate"); }),
             On("frmIsolation", f => f.Close(), _ => info!.IsolatedPipes != null));
 
         // The valves are named by their object IDs in the valve layer: V1 is 1, V2 is 2.
@@ -77,7 +78,8 @@ public class IsolationTwoDTests
         File.WriteAllText(grid, "ncols 5\nnrows 2\nxllcorner -150\nyllcorner -50\ncellsize 100\nNODATA_value -9999\n90 91 92 93 94\n55.5 20.123 30.5 40 60\n");
         LayerFactory.Instance.CreateLayer(new Uri(grid), MapView.Active.Map);
 
-        Drive(ModelModule.LuanchElevationManagement, Click("frmElevationManager", edit: f => Field<System.Windows.Forms.CheckBox>(f, "chkOverwrite").Checked = true));
+        // As the Data Explorer's elevation management publishes it.
+        Drive(() => PublishedCommandTests.Publish(new CyneTra.Core.Water.ModelCmdInfo { ModelCmdType = CyneTra.Core.Water.ModelCmdType.LuanchElevationManagement }), Click("frmElevationManager", edit: f => Field<System.Windows.Forms.CheckBox>(f, "chkOverwrite").Checked = true));
 
         Assert.True(project.WaitFor("Elevations of 5 nodes were assigned."), project.Text);
         Assert.Equal(new[] { 20.12f, 30.5f, 40f }, project.Model.Junctions.Select(j => j.Elevation));

@@ -12,8 +12,9 @@ namespace CyneTra.AssetModule
 {
     /// <summary>
     /// Editor of a live (real-time) model: its description, the monitored parameter and
-    /// asset, the simulation duration, the live data items it reads, and the run options (run
-    /// interval, stop on error, hot start). Save stores the model in the project (m_bOK).
+    /// asset, the live data items it reads, and the run options (run interval, stop on error,
+    /// hot start). The durations are run state that is not saved, so they are not shown. Save
+    /// stores the model in the project (m_bOK).
     /// </summary>
     public partial class frmEditLiveModel : DevExpress.XtraEditors.XtraForm
     {
@@ -33,7 +34,7 @@ namespace CyneTra.AssetModule
                 return false;
             m_pModelInfo = pModelInfo;
             m_bOK = false;
-            m_pView = new OptionsPropertyView(pModelInfo, "Description", "Parameter", "AssetID", "Duration");
+            m_pView = new OptionsPropertyView(pModelInfo, "Description", "Parameter", "AssetID");
             propertyGrid1.SelectedObject = m_pView;
             m_pItems = new BindingList<LiveDataItem>((pModelInfo.LiveDataItems ?? new List<LiveDataItem>()).ToList()) { AllowNew = true, AllowRemove = true };
             gridControl1.DataSource = m_pItems;

@@ -1,0 +1,82 @@
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using CyneTra.Application;
+using CyneTra.Core.Common;
+using CyneTra.Core.Events;
+using CyneTra.Core.Water;
+using CyneTra.Editor.SWMM;
+using Xunit;
+using static CyneTra.ModelModule.Tests.Dialogs;
+
+namespace CyneTra.ModelModule.Tests;
+
+/// <summary>
+/// Commands other parts publish through the model service, as they reach the ModelModule
+/// dispatcher, and the cross-section editor a conduit's property opens.
+/// </summary>
+public class PublishedCommandTests
+{
+    static object? wired;
+
+    /// <summary>Publishes the command as the program does, the dispatcher subscribed as the module subscribes it.</summary>
+    public static ModelCmdInfo Publish(ModelCmdInfo command)
+    {
+        var events = ModelService.GetInstance().EventAggregator;
+        if (wired != events) events.GetEvent<OnModelCmdEvent>().Subscribe(ModelModule.RunModelCmd);
+        wired = events;
+        ModelService.GetInstance().RunModelCmd(command);
+        return command;
+    }
+
+    [Fact]
+    public void TheSurgeModelsNewPumpCurveIsMadeFromItsPointsAndItsIdHandedBack()
+    {
+        var project = WaterProject.Opened();
+        project.Model.Curves ??= new();
+        ModelCmdInfo? command = null;
+
+        // As the surge model editor's new-curve button publishes it.
+        Drive(() => command = Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.Pump, ID = "", DataObject = new[] { new[] { 0f, 1f }, new[] { 5f, 0.5f } }, SubType = 4 }),
+            Click("frmCreateAsset", edit: f => SetText(f, "txtID", "PC1")),
+            On("frmSurgePumpOpCurve", f => { Press(f, "btnSave"); f.Close(); }));
+
+        Assert.Equal("PC1", command!.ID);
+        var curve = project.Model.Curves.Single(c => c.ID == "PC1");
+        Assert.Equal(((WaterCurveType)4, 5f, 0.5f), (curve.Type, curve.Values[1][0], curve.Values[1][1]));
+    }
+
+    [Fact]
+    public void AConduitsCrossSectionTakesTheShapeAndSizesEnteredInItsEditor()
+    {
+        var conduit = new CyneTra.Core.SWMM.Conduit { XSection = new XSection { G1 = 1 } };
+        var property = TypeDescriptor.GetProperties(conduit)["XSection"]!;
+        object? edited = null;
+
+        Drive(() => edited = ((UITypeEditor)property.GetEditor(typeof(UITypeEditor))).EditValue(null, new EditorHost(), conduit.XSection),
+            Click("frmXSection", edit: f =>
+            {
+                var shapes = Field<ListView>(f, "listView1");
+                shapes.SelectedItems.Clear();
+                shapes.Items[(int)XsectType.RECT_OPEN].Selected = true;
+                SetText(f, "txtG1", "2.5");
+                SetText(f, "txtG2", "4");
+                SetText(f, "cmbBarrel", "2");
+            }));
+
+        var section = Assert.IsType<XSection>(edited);
+        Assert.Equal((XsectType.RECT_OPEN, 2.5, 4.0, 2), (section.Shape, section.G1, section.G2, section.Barrels));
+        // The conduit's own section changes only when the grid stores the value handed back.
+        Assert.Equal(1, conduit.XSection.G1);
+    }
+
+    /// <summary>What a property grid hands a modal editor: the service that shows its dialog.</summary>
+    sealed class EditorHost : IServiceProvider, IWindowsFormsEditorService
+    {
+        public object? GetService(Type type) => type == typeof(IWindowsFormsEditorService) ? this : null;
+        public DialogResult ShowDialog(Form dialog) => dialog.ShowDialog();
+        public void DropDownControl(System.Windows.Forms.Control control) { }
+        public void CloseDropDown() { }
+    }
+}
