@@ -345,7 +345,7 @@ namespace CyneTra.AssetModule
                 if (pRegInfo.IsWater())
                     nAssetType = bIsPipe ? (int)WaterAssetType.Pipe : (int)WaterAssetType.Junction;
                 else
-                    nAssetType = bIsPipe ? (int)SewerAssetType.Conduit : (int)SewerAssetType.Inlet;
+                    nAssetType = bIsPipe ? (int)SewerAssetType.Conduit : (int)SewerAssetType.Junction;
                 string sIDField = pRegInfo.GetAssetIDField(nAssetType);
                 // Single quotes are doubled for the where clause. For example, O'Brien becomes
                 // 'O''Brien'.

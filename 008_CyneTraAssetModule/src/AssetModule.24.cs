@@ -585,7 +585,7 @@ namespace CyneTra.AssetModule
             if (pFFZoneInfo.FireflowOption == null) pFFZoneInfo.FireflowOption = new FireflowOption();
 
             // Awaited before the export so the image is taken after this call completes.
-            if (pRegInfo.OnePageInfo.AutoZoom) await DocWinProperty.Instance.ReadAssetData((int)CyneTra.Core.Common.WaterAssetType.Hydrant, sAssetID, true, true);
+            if (pRegInfo.OnePageInfo.AutoZoom) await DocWinProperty.Instance.ReadAssetData((int)CyneTra.Core.Common.WaterAssetType.Junction, sAssetID, true, true);
             // Map.png in the project folder is overwritten by every report.
             string sImageFile = System.IO.Path.Combine(sPrjLoc, "Map.png");
             double rHeight = 730;

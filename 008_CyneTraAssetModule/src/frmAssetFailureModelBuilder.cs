@@ -49,8 +49,8 @@ namespace CyneTra.AssetModule
             {
                 if (m_pAssetReginfo.IsWater())
                 {
-                    for (CyneTra.Core.Common.WaterAssetType i = CyneTra.Core.Common.WaterAssetType.Fitting;
-                         i <= CyneTra.Core.Common.WaterAssetType.Pump; ++i)
+                    for (CyneTra.Core.Common.WaterAssetType i = CyneTra.Core.Common.WaterAssetType.Junction;
+                         i <= CyneTra.Core.Common.WaterAssetType.Pipe; ++i)
                     {
                         cmbAssetType.Items.Add(i.ToString());
                     }

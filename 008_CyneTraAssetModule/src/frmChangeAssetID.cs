@@ -62,7 +62,7 @@ namespace CyneTra.AssetModule
                 // Items are added in enum order because SelectedIndex is later cast straight back
                 // to WaterAssetType or SewerAssetType, which requires index 0 to match the first
                 // member's value.
-                for (WaterAssetType i = WaterAssetType.Hydrant; i <= WaterAssetType.Pipe; i++)
+                for (WaterAssetType i = WaterAssetType.Junction; i <= WaterAssetType.Pipe; i++)
                 {
                     cmbAssetType.Items.Add(i.ToString());
                 }
