@@ -13,14 +13,16 @@ using static CyneTra.ModelModule.Tests.Dialogs;
 namespace CyneTra.ModelModule.Tests;
 
 /// <summary>
-/// The network cleanup searches, the map display, the temperature model and the demand
-/// allocation, from their ModelModule entries on the test's small networks shown in a map.
+/// The network cleanup searches, the map display and redraw, the temperature model, the demand
+/// allocation, the connectivity builder and the invert calculation, from their ModelModule
+/// entries on the test's small networks shown in a map.
 /// </summary>
 public class ModelToolTests
 {
     /// <summary>
     /// The project opened in the host with a map of point or line layers (ASSETID and the named
-    /// number fields) in the project's own Model.gdb, filled with the features given.
+    /// number fields, a link's node ID fields as text) in the project's own Model.gdb, filled with
+    /// the features given.
     /// </summary>
     static Map ShowLayers(WaterProject project, string[] numbers, params (string Layer, string Id, double[] Xs, double[] Values)[] features)
     {
@@ -32,7 +34,7 @@ public class ModelToolTests
         // Named as the program names it, in the project's folder.
         var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(ProjectService.GetInstance().GetProjectFolder() + "\\Model.gdb")));
         var schema = new SchemaBuilder(gdb);
-        var fields = new[] { FieldDescription.CreateStringField("ASSETID", 20) }.Concat(numbers.Select(n => new FieldDescription(n, FieldType.Double))).ToArray();
+        var fields = new[] { FieldDescription.CreateStringField("ASSETID", 20) }.Concat(numbers.Select(n => n.EndsWith("NodeId") ? FieldDescription.CreateStringField(n, 20) : new FieldDescription(n, FieldType.Double))).ToArray();
         var layers = features.GroupBy(f => f.Layer).ToList();
         foreach (var layer in layers)
             schema.Create(new FeatureClassDescription(layer.Key, fields, new ShapeDescription(layer.First().Xs.Length > 1 ? GeometryType.Polyline : GeometryType.Point, sr)));
@@ -186,5 +188,65 @@ public class ModelToolTests
         Assert.Equal(5, junctions["J1"].Demand1, 3);
         Assert.Equal(3 + 5 + 2, junctions["J2"].Demand1, 3);
         // The report page and the save prompt go through the WPF dispatcher, which the stand-in lacks.
+    }
+
+    [Fact]
+    public void PopulatingConnectivityFillsALinksEmptyEndsWithTheNodesAtItsLineEnds()
+    {
+        var project = WaterProject.Opened();
+        var pipe = project.Model.Pipes.Single(p => p.AssetId == "P2");
+        pipe.FromNodeId = pipe.ToNodeId = "";
+        ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J2", new[] { 100.0 }, new double[0]),
+            ("Pipes", "P1", new[] { -100.0, 0 }, new double[0]), ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]));
+        MapLayer((int)WaterAssetType.Junction, "Junctions");
+        MapLayer((int)WaterAssetType.Pipe, "Pipes");
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.PopulateConnectivity }),
+            Click("frmPopulateConnectivity", "btnPopulate"),
+            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted));
+
+        // P1, whose ends are set, is left as it is.
+        Assert.Contains(project.Messages, m => m.Description == "Total number of pipes updated: 1");
+        Assert.Equal(("J1", "J2"), (pipe.FromNodeId, pipe.ToNodeId));
+    }
+
+    [Fact]
+    public void CalculatingInvertsTracesUpFromTheOutfallAlongEachConduitsSlope()
+    {
+        // MH1's invert is blank.
+        var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork.Replace("MH1  100", "MH1  0"));
+        ShowLayers(project, new[] { "SLOPE" }, ("Conduits", "C1", new[] { 0.0, 100 }, new[] { 0.01 }));
+        MapLayer((int)SewerAssetType.Conduit, "Conduits");
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.CalculateInvertEntry }),
+            Click("frmCalculateInvert", "btnCalculateInvert", ready: f => Field<System.Windows.Forms.ComboBox>(f, "cmbFlopeField").Text == "SLOPE"),
+            forms => project.Messages.Any(m => m.Description == "Junction inverts have been populated."));
+
+        // OF1 lies at 95 and C1 is 400 long at a slope of 0.01, with the default drop of 0.1.
+        Assert.Equal(99.1, ModelService.GetInstance().SWMMModelInfo.Junctions.Single().Elevation, 6);
+    }
+
+    [Fact]
+    public void RedrawingTheMapRewritesItsLayersFromTheTwin()
+    {
+        var project = WaterProject.Opened();
+        project.Model.Junctions.Single(j => j.AssetId == "J2").X = 150;
+        var map = ShowLayers(project, new[] { "FromNodeId", "ToNodeId" }, ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J2", new[] { 100.0 }, new double[0]),
+            ("Pipes", "P1", new[] { -100.0, 0 }, new double[0]), ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]));
+        MapLayer((int)WaterAssetType.Junction, "Junctions");
+        MapLayer((int)WaterAssetType.Pipe, "Pipes");
+
+        using (UiThread.Own()) PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.RedrawAllMap });
+
+        Assert.True(project.WaitFor("Map redraw completed."), project.Text);
+        var pipes = QueuedTask.Run(() =>
+        {
+            using var rows = map.FindLayers("Pipes").OfType<FeatureLayer>().Single().Search();
+            var links = new List<(string, string, string, double)>();
+            while (rows.MoveNext()) links.Add(((string)rows.Current["AssetID"], (string)rows.Current["FromNodeId"], (string)rows.Current["ToNodeId"], ((Polyline)((Feature)rows.Current).GetShape()).Points.Last().X));
+            return links;
+        }).Result;
+        // J2 has moved in the twin, and P2 ends where it now lies.
+        Assert.Equal(new[] { ("P1", "R1", "J1", 0.0), ("P2", "J1", "J2", 150.0) }, pipes.OrderBy(p => p.Item1));
     }
 }
