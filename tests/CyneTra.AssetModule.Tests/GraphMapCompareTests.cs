@@ -50,7 +50,7 @@ public class GraphMapCompareTests
     }
 
     /// <summary>The twin: pipe P1 from J1 to J2, run for three hours, flowing 1.5, 2.5 and 4.</summary>
-    private static void OpenRunModel(AssetService service)
+    internal static void OpenRunModel(AssetService service)
     {
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
         var model = new WaterModelInfo { WKid = 3857 };
@@ -63,7 +63,7 @@ public class GraphMapCompareTests
     }
 
     /// <summary>A started module with a project of the category over a fresh data folder.</summary>
-    private static AssetService OpenProject(AssetCategory category)
+    internal static AssetService OpenProject(AssetCategory category)
     {
         TestBootstrapper.Start();
         string folder = Path.Combine(Path.GetTempPath(), "cynetra-graph-" + Guid.NewGuid().ToString("N"));

@@ -24,7 +24,7 @@ public class ModelToolTests
     /// number fields, a link's node ID fields as text) in the project's own Model.gdb, filled with
     /// the features given.
     /// </summary>
-    static Map ShowLayers(WaterProject project, string[] numbers, params (string Layer, string Id, double[] Xs, double[] Values)[] features)
+    internal static Map ShowLayers(WaterProject project, string[] numbers, params (string Layer, string Id, double[] Xs, double[] Values)[] features)
     {
         // The host's worker resumes on itself (a form an earlier test made there leaves it a WinForms context).
         QueuedTask.Run(() => SynchronizationContext.SetSynchronizationContext(null)).Wait();
@@ -58,7 +58,7 @@ public class ModelToolTests
         return map;
     }
 
-    static void MapLayer(int type, string layer)
+    internal static void MapLayer(int type, string layer)
     {
         AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(type).LayerName = layer;
         AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(type).IDField = "ASSETID";

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CyneTra.Application;
+using CyneTra.AssetModule.Utl;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using CyneTra.Core.Survey;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+/// <summary>The import and edit dialogs as their callers open them: EU surveys, information tables, saved graphs, query sets and hyperlinks.</summary>
+[Collection("Risk")]
+public sealed class ImportEditFormTests : IDisposable
+{
+    public void Dispose()
+    {
+        foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(AssetModule).Assembly).ToArray()) form.Dispose();
+        if (ModelService.GetInstance() != null) ModelService.GetInstance().InfoTables = null;
+    }
+
+    private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+
+    /// <summary>A form's private control or menu item, as the designer names it.</summary>
+    private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+
+    [Fact]
+    public void EuSurveyFilesAreImportedWithIdsAfterTheInspectionsAlreadyThere()
+    {
+        using var project = new SurveyProject();
+        string file = Path.Combine(project.Folder, "survey.xml");
+        File.WriteAllText(file, "<ZZA><ZB><AAA>S-2</AAA><AAD>MH-2</AAD><AAF>MH-3</AAF><AAK>A</AAK>" +
+            "<ZC><A>BAB</A><I>4.5</I></ZC><ZC><A>BBA</A><I>9</I></ZC></ZB></ZZA>");
+        var info = new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection>
+        {
+            new Inspection { InspectionID = 7, Upstream_MH = "MH-1", Downstream_MH = "MH-2", Conditions = new List<Condition> { new Condition { ConditionID = 3, InspectionID = 7 } } }
+        } };
+        using var form = new frmPipeInspection();
+        Assert.True(form.Init(info));
+
+        AssetFormTests.Drive(Field<ToolStripItem>(form, "mnuImportEUInspection").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmEUInspectionImport>().SingleOrDefault();
+            if (dialog == null) return false;
+            Find<ListBox>(dialog, "lstFiles").Items.Add(file);
+            Find<Button>(dialog, "okButton").PerformClick();
+            return true;
+        });
+
+        var imported = info.Inspections.Single(i => i.InspectionID == 8);
+        Assert.Equal(("MH-2", "MH-3", "Downstream"), (imported.Upstream_MH, imported.Downstream_MH, imported.Direction));
+        Assert.Equal(new[] { (4L, "BAB", 4.5), (5L, "BBA", 9d) }, imported.Conditions.Select(c => (c.ConditionID, c.PACP_Code, c.Distance)));
+    }
+
+    /// <summary>The options of a sewer project's twin, opened on junctions, with the model's information tables.</summary>
+    private static Form OpenSewerOptions(RiskProject project, InfoTables tables)
+    {
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        ModelService.GetInstance().InfoTables = tables;
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        var form = new DocWinPropertySWMMOptions();
+        using (UiThread.Own()) Assert.True(NetworkToolsProject.Pump(form.InitAsync(0, project.Service.AssetRegInfo, new DemandManagementInfo())));
+        form.Show();
+        return form;
+    }
+
+    [Fact]
+    public void ALayersAttributesBecomeInformationFieldsAndValuesOfTheAssetsById()
+    {
+        using var project = new RiskProject();
+        var tables = new InfoTables();
+        using var options = OpenSewerOptions(project, tables);
+
+        AssetFormTests.Drive(Field<ToolStripItem>(options, "mnuImportGIS").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmImportInforTableGIS>().SingleOrDefault();
+            if (dialog == null) return false;
+            Find<ComboBox>(dialog, "cmbLayer").SelectedItem = "wPressurizedMain";
+            return true;
+        }, forms =>
+        {
+            var dialog = forms.OfType<frmImportInforTableGIS>().Single();
+            var id = Find<ComboBox>(dialog, "cmbIDField");
+            if (id.Items.Count == 0) return false;
+            id.SelectedItem = "FacilityID";
+            Find<Button>(dialog, "okButton").PerformClick();
+            return true;
+        }, forms => !forms.OfType<frmImportInforTableGIS>().Any());
+
+        InfoTable table = tables.InfoTable(0);
+        Assert.Contains("InstallYear", table.TableInfo.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { "P1", "P2", "P3" }, table.ElmInfos.Keys.OrderBy(k => k));
+        Assert.Equal(1955, table.ElmInfos["P1"].ElmInfo["InstallYear"]);
+    }
+
+    [Fact]
+    public void TheInformationTableIsEditedAndSavedWithTheProject()
+    {
+        using var project = new RiskProject();
+        var tables = new InfoTables();
+        InfoTable table = tables.InfoTable(0);
+        table.TableInfo = new TableInfo();
+        table.TableInfo.AddField("Owner", typeof(string));
+        table.ElmInfos["J1"] = new ElementInfo { ElmInfo = { ["Owner"] = "City" } };
+        using var options = OpenSewerOptions(project, tables);
+
+        AssetFormTests.Drive(Field<ToolStripItem>(options, "btnTable").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmEditDataTable>().SingleOrDefault();
+            if (dialog == null) return false;
+            ((DataTable)Find<DevExpress.XtraGrid.GridControl>(dialog, "gridControl1").DataSource).Rows[0]["Owner"] = "County";
+            Find<DevExpress.XtraEditors.SimpleButton>(dialog, "btnSave").PerformClick();
+            return true;
+        });
+
+        var saved = InfoTables.ReadData(project.Service.GetInfoTablePath(false));
+        Assert.Equal("County", saved.InfoTable(0).ElmInfos["J1"].ElmInfo["Owner"]);
+    }
+
+    [Fact]
+    public void AGraphIsSavedUnderTheNameGivenAndReplacesOneOfTheSameName()
+    {
+        var service = GraphMapCompareTests.OpenProject(AssetCategory.Water);
+        try
+        {
+            GraphMapCompareTests.OpenRunModel(service);
+            Assert.True(service.SaveGraphInfoToDB(new List<GraphInfo> { new GraphInfo { Name = "Main flow", AssetId = "P9" } }));
+            using var form = new frmAssetGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Time, AssetType = (int)WaterAssetType.Pipe, AssetId = "P1", Parameter = "Flow" }));
+            form.Show();
+
+            AssetFormTests.Drive(Field<ToolStripItem>(form, "btnSave").PerformClick, forms =>
+            {
+                var dialog = forms.OfType<frmCreateSavedGraph>().SingleOrDefault();
+                if (dialog == null) return false;
+                Find<DevExpress.XtraEditors.TextEdit>(dialog, "txtName").Text = "main flow";
+                Find<Button>(dialog, "okButton").PerformClick();
+                return true;
+            });
+
+            var graph = Assert.Single(service.GetGraphInfos());
+            Assert.Equal(("main flow", "P1"), (graph.Name, graph.AssetId));
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
+    public void ANewQuerySetGroupsTheCheckedSavedQueries()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveQueryInfoToDB(new List<QueryInfo> { new QueryInfo(RiskProject.PipeType) { Name = "Old mains" }, new QueryInfo(RiskProject.PipeType) { Name = "Large mains" } }));
+        DocWinData pane = DocWinData.Instance;
+        pane.RefreshSavedSelectionsAndQueries();
+        var tree = Field<TreeView>(pane, "treeViewSelection");
+        tree.SelectedNode = tree.Nodes["SavedQuerySet"];
+        Assert.Equal("SavedQuerySet", tree.SelectedNode?.Name);
+
+        AssetFormTests.Drive(Field<ToolStripItem>(pane, "mnuNewQuery").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmCreateQuerySet>().SingleOrDefault();
+            if (dialog == null) return false;
+            var queries = Find<CheckedListBox>(dialog, "lstQueries");
+            queries.SetItemChecked(queries.Items.IndexOf("Large mains"), true);
+            Find<Button>(dialog, "okButton").PerformClick();
+            return true;
+        });
+
+        var set = Assert.Single(project.Service.GetQuerySetInfos());
+        Assert.Equal("QuerySet1", set.Name);
+        Assert.Equal(new[] { "Large mains" }, set.Queries);
+    }
+
+    [Fact]
+    public void TheHyperlinksOfTheShownAssetAreEditedAndSaved()
+    {
+        using var project = new RiskProject();
+        DocWinProperty pane = DocWinProperty.Instance;
+        using var host = new Form();
+        host.Controls.Add(pane);
+        host.FormClosing += (s, e) => host.Controls.Remove(pane);
+        host.Show();
+        // The general grid as it shows P2: its layer first, then its attributes (filling it goes
+        // through the WPF dispatcher, which Mono lacks).
+        var shown = new Core.Utl.CustomClass();
+        shown.Add(new Core.Utl.CustomProperty("Layer", "Layer", "General", "wPressurizedMain", typeof(string)));
+        shown.Add(new Core.Utl.CustomProperty("FacilityID", "FacilityID", "General", "P2", typeof(string)));
+        Field<PropertyGrid>(pane, "propertyGridGeneral").SelectedObject = shown;
+
+        AssetFormTests.Drive(Field<ToolStripItem>(pane, "mnuEditHyperlink").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmHyperlink>().SingleOrDefault();
+            if (dialog == null) return false;
+            ((BindingList<Hyperlink>)Find<DevExpress.XtraGrid.GridControl>(dialog, "gridControl1").DataSource).Add(new Hyperlink { Path = "http://localhost/p2.pdf", Description = "Drawing" });
+            Find<DevExpress.XtraEditors.SimpleButton>(dialog, "btnSave").PerformClick();
+            return true;
+        });
+        host.Close();
+
+        var links = project.Service.GetHyperlinkInfo().GetAssetHyperLink(RiskProject.PipeType, "P2");
+        Assert.Equal(new[] { "http://localhost/p2.pdf" }, links.Hyperlinks.Select(l => l.Path));
+    }
+}
