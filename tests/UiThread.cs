@@ -21,7 +21,7 @@ static class UiThread
     {
         var previous = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        if (Target != null && !(Target.GetValue(null) is Control current && !current.InvokeRequired))
+        if (Target != null && !(Target.GetValue(null) is Control current && !current.InvokeRequired && current.IsHandleCreated && !current.IsDisposed))
         {
             var control = new Control();
             control.CreateControl();

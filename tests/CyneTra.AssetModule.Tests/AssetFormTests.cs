@@ -236,6 +236,7 @@ public sealed class AssetFormTests : IDisposable
     public void TheIdSearchFindsTheAssetsByIdAndZoomsToTheOneChosen()
     {
         using var project = new RiskProject();
+        DocWinProperty.Instance = null;
         DocWinProperty pane = DocWinProperty.Instance;
         using var host = new Form();
         host.Controls.Add(pane);

@@ -66,6 +66,8 @@ public class PropertyWindowTests
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
         AssetService.GetInstance().AssetRegInfo = new AssetRegInfo { AssetCategory = AssetCategory.Sewer,
             AssetDataPath = Path.Combine(Path.GetTempPath(), "cynetra-docwin-" + Guid.NewGuid().ToString("N")) };
+        // A pane of this thread, which plays the user: one an earlier test made lives on that test's thread.
+        DocWinProperty.Instance = null;
         DocWinProperty pane = DocWinProperty.Instance;
         // The dock pane hosts the window in the add-in; the pane outlives this host.
         using var host = new Form();

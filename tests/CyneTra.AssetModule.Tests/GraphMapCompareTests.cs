@@ -252,7 +252,7 @@ public class GraphMapCompareTests
             // The user restyles the pipes with one symbol, selects the layer and saves its look as "Plain".
             await QueuedTask.Run(() => Pipes().SetRenderer(new CIMSimpleRenderer { Label = "Plain pipes" }));
             MapView.Active.SelectLayers(new[] { Pipes() });
-            HydraulicTests.RunModal(MapDisplayUtl.SaveSymbology, forms =>
+            AssetFormTests.Drive(MapDisplayUtl.SaveSymbology, forms =>
             {
                 var form = forms.OfType<frmCreateSymbology>().SingleOrDefault();
                 if (form == null) return false;

@@ -184,6 +184,7 @@ public sealed class ImportEditFormTests : IDisposable
     public void TheHyperlinksOfTheShownAssetAreEditedAndSaved()
     {
         using var project = new RiskProject();
+        DocWinProperty.Instance = null;
         DocWinProperty pane = DocWinProperty.Instance;
         using var host = new Form();
         host.Controls.Add(pane);

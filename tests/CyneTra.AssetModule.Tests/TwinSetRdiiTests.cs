@@ -26,7 +26,7 @@ public class TwinSetRdiiTests
     private static IEnumerable<Control> AllControls(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
     /// <summary>A started module whose project, of the given kind, keeps its data in a fresh folder.</summary>
-    private static void OpenProject(AssetCategory category)
+    internal static void OpenProject(AssetCategory category)
     {
         TestBootstrapper.Start();
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
@@ -141,6 +141,7 @@ public class TwinSetRdiiTests
             new[] { new[] { 10f, 20f }, new[] { 12f, 18f }, new[] { 15f, 16f } });
         var pipes = (ArcGIS.Desktop.Mapping.FeatureLayer)ArcGIS.Desktop.Mapping.MapView.Active.Map.GetLayersAsFlattenedList().Single(l => l.Name == "wPressurizedMain");
         ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => pipes.Select(new ArcGIS.Core.Data.QueryFilter { WhereClause = "FacilityID IN ('P1', 'P2')" })).Wait();
+        DocWinProperty.Instance = null;
         DocWinProperty pane = DocWinProperty.Instance;
         using var host = new Form();
         host.Controls.Add(pane);
