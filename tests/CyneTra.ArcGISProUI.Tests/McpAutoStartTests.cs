@@ -16,7 +16,7 @@ namespace CyneTra.ArcGISProUI.Tests;
 public class McpAutoStartTests
 {
     private const string Endpoint = CyneTra.Mcp.AquaTwinMcpConstants.Url;
-    private const string Initialize = """{"jsonrpc":"2.0","id":1,"method":"initialize","params":{"protocolVersion":"2025-11-25","capabilities":{},"clientInfo":{"name":"test","version":"1"}}}""";
+    internal const string Initialize = """{"jsonrpc":"2.0","id":1,"method":"initialize","params":{"protocolVersion":"2025-11-25","capabilities":{},"clientInfo":{"name":"test","version":"1"}}}""";
 
     /// <summary>
     /// A project whose settings ask for the agent starts the MCP server when its map view opens,
@@ -121,7 +121,7 @@ public class McpAutoStartTests
         return (tools, status);
     }
 
-    private static Task<HttpResponseMessage> Post(HttpClient client, string session, string json)
+    internal static Task<HttpResponseMessage> Post(HttpClient client, string session, string json)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, Endpoint) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
         request.Headers.Accept.ParseAdd("application/json");
