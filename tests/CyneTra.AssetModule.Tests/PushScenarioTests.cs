@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CyneTra.Application;
+using CyneTra.Core.Water;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+/// <summary>Pushing the active scenario's changes to its scenarios, as the data pane's menu does.</summary>
+[Collection("AssetModule")]
+public sealed class PushScenarioTests : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "cynetra-push-" + Guid.NewGuid().ToString("N"));
+
+    public PushScenarioTests()
+    {
+        TestBootstrapper.Start();
+        Directory.CreateDirectory(folder);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(folder, "Site.aprx"));
+        ProjectService.GetInstance().SetProjectPath(folder + "\\Site");
+        AssetService.GetInstance().AssetRegInfo = new Core.Info.AssetRegInfo { AssetDataPath = folder, AssetCategory = Core.Common.AssetCategory.Water };
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+    }
+
+    public void Dispose()
+    {
+        foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(AssetModule).Assembly).ToArray()) form.Dispose();
+        ModelService.GetInstance().ModelInfo = null;
+        AssetService.GetInstance().AssetRegInfo = null;
+        try { Directory.Delete(folder, true); } catch (IOException) { }
+    }
+
+    [Fact]
+    public void TheBasesMovedJunctionIsPushedToTheCheckedScenario()
+    {
+        var service = AssetService.GetInstance();
+        File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+        Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+        Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new WaterModelInfo { Junctions = new() { new Junction { AssetId = "J1", X = 1 } } }));
+        // The base, the active scenario, moved J1.
+        ModelService.GetInstance().ModelInfo = new WaterModelInfo { Junctions = new() { new Junction { AssetId = "J1", X = 5 } } };
+
+        AssetFormTests.Drive(ScenarioUtl.PushChangeToScenarios, forms =>
+        {
+            var form = forms.OfType<frmPushChangeToScenarios>().SingleOrDefault();
+            if (form == null) return false;
+            form.Controls.Find("treeScenario", true).OfType<TreeView>().Single().Nodes.Find("Child", true).Single().Checked = true;
+            form.Controls.Find("chkUpdateGeometry", true).OfType<CheckBox>().Single().Checked = true;
+            var push = form.Controls.Find("toolStrip2", true).OfType<ToolStrip>().Single().Items["btnPush"];
+            // Posted: clicked inside this step, its confirmation box would wait on a stopped timer.
+            form.BeginInvoke(new Action(push.PerformClick));
+            return true;
+        }, HydraulicTests.Answer("Yes"), forms =>
+        {
+            if (service.OpenModelInfo("Child").Junctions.Single().X != 5) return false;
+            var form = forms.OfType<frmPushChangeToScenarios>().Single();
+            form.BeginInvoke(new Action(form.Close));
+            return true;
+        });
+
+        Assert.Equal(5, service.OpenModelInfo("Child").Junctions.Single().X);
+    }
+}
