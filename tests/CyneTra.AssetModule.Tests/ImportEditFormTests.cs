@@ -58,6 +58,41 @@ public sealed class ImportEditFormTests : IDisposable
         Assert.Equal(new[] { (4L, "BAB", 4.5), (5L, "BBA", 9d) }, imported.Conditions.Select(c => (c.ConditionID, c.PACP_Code, c.Distance)));
     }
 
+    /// <summary>t4 Vault itself is an outside service that no test calls: an import without a token is refused before any call.</summary>
+    [Fact]
+    public void AT4VaultImportWithoutATokenIsRefusedBeforeAnyCallAndImportsNothing()
+    {
+        using var project = new SurveyProject();
+        var info = new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection>() };
+        using var form = new frmPipeInspection();
+        Assert.True(form.Init(info));
+
+        string message = null;
+        AssetFormTests.Drive(Field<ToolStripItem>(form, "mnuImportT4Vault").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmInspectionImport>().SingleOrDefault();
+            if (dialog == null) return false;
+            dialog.BeginInvoke(new Action(Find<Button>(dialog, "btnOK").PerformClick));
+            return true;
+        }, forms =>
+        {
+            var box = forms.SingleOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            if (box == null) return false;
+            message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            box.Close();
+            return true;
+        }, forms =>
+        {
+            // The dialog stays open for a token; cancelling it leaves the inspections as they were.
+            if (forms.Any(f => f.GetType().Name == "MessageBoxForm")) return false;
+            Find<Button>(forms.OfType<frmInspectionImport>().Single(), "btnCancel").PerformClick();
+            return true;
+        });
+
+        Assert.Equal("Please enter the t4 Vault access token.", message);
+        Assert.Empty(info.Inspections);
+    }
+
     /// <summary>The options of a sewer project's twin, opened on junctions, with the model's information tables.</summary>
     private static Form OpenSewerOptions(RiskProject project, InfoTables tables)
     {
