@@ -44,8 +44,7 @@ public class IsolationTwoDTests
     [Fact]
     public void IsolatingAPipeClosesTheValvesOnEitherSideAndCutsOffThePipesBetween()
     {
-        Drawn(Pipes.Append(("Valve", "V1", At(-20))).Append(("Valve", "V2", At(120))).ToArray());
-        AssetService.GetInstance().AssetRegInfo.IsolationValveLayer = "Valve";
+        Valved();
         IsolationInfo? info = null;
 
         // As the Data Explorer's isolation analysis publishes it.
@@ -84,6 +83,14 @@ public class IsolationTwoDTests
         Assert.True(project.WaitFor("Elevations of 5 nodes were assigned."), project.Text);
         Assert.Equal(new[] { 20.12f, 30.5f, 40f }, project.Model.Junctions.Select(j => j.Elevation));
         Assert.Equal("Ground", AssetService.GetInstance().AssetRegInfo.ElevationLayer);
+    }
+
+    /// <summary>The project with the pipes drawn and valves V1 and V2 in the isolation valve layer on either side of P2.</summary>
+    internal static WaterProject Valved()
+    {
+        var project = Drawn(Pipes.Append(("Valve", "V1", At(-20))).Append(("Valve", "V2", At(120))).ToArray());
+        AssetService.GetInstance().AssetRegInfo.IsolationValveLayer = "Valve";
+        return project;
     }
 
     /// <summary>The project with a layer of each name drawn in an active map (ASSETID the features' IDs), Pipe its pipe layer.</summary>

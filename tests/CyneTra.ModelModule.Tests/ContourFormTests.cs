@@ -1,0 +1,39 @@
+using ArcGIS.Core.Data;
+using ArcGIS.Desktop.Mapping;
+using CyneTra.Application;
+using CyneTra.Core.Water;
+using Xunit;
+using static CyneTra.ModelModule.Tests.Dialogs;
+
+namespace CyneTra.ModelModule.Tests;
+
+/// <summary>The contour map form, as the Data Explorer's contour map command opens it.</summary>
+public class ContourFormTests
+{
+    [Fact]
+    public void TheContourFormInterpolatesTheJunctionValuesOfTheFieldChosen()
+    {
+        var project = WaterProject.Opened();
+        File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
+        ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
+        var gdbPath = new FileGeodatabaseConnectionPath(new Uri(ProjectService.GetInstance().GetProjectKey() + ".gdb"));
+        ArcGIS.Core.Data.DDL.SchemaBuilder.CreateGeodatabase(gdbPath).Dispose();
+        var map = MapFactory.Instance.CreateMap("Network");
+        ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(map).Wait();
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.CreateContourMap }),
+            Click("frmCreateContourMap", "btnCreateMap", f => Field<System.Windows.Forms.ComboBox>(f, "cmbNodeField").SelectedItem = "Elevation"),
+            On("frmCreateContourMap", f => f.Close(), _ => project.Text.Contains("Failed to create contour layer")));
+
+        // The stand-in host runs no interpolation: no raster layer comes, and the form says why.
+        Assert.Contains(project.Messages, m => m.Description == "Failed to create contour layer. Error 1");
+        Assert.Empty(map.FindLayers("Contour.tif", true));
+        Assert.Equal("Elevation", AssetService.GetInstance().AssetRegInfo.ContourMapField);
+        // The points handed to it carry the junctions' elevations.
+        using var gdb = new Geodatabase(gdbPath);
+        using var rows = gdb.OpenDataset<FeatureClass>("DataPoints").Search();
+        var values = new List<double>();
+        while (rows.MoveNext()) values.Add(Convert.ToDouble(rows.Current["DataValue"]));
+        Assert.Equal(new[] { 10d, 12d }, values);
+    }
+}
