@@ -21,6 +21,8 @@ static class UiThread
     {
         var previous = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        // The host's WPF application, made on its UI thread as the host starts: its dispatcher posts there.
+        if (System.Windows.Application.Current == null) new System.Windows.Application();
         if (Target != null && !(Target.GetValue(null) is Control current && !current.InvokeRequired && current.IsHandleCreated && !current.IsDisposed))
         {
             var control = new Control();

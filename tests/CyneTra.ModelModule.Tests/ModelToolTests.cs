@@ -182,12 +182,12 @@ public class ModelToolTests
                 var wizard = Field<DevExpress.XtraWizard.WizardControl>(f, "wizardControl1");
                 Assert.True(wizard.SelectNextPage() && wizard.SelectNextPage());
             }, ready: f => Combo(f, "cmbMeterDemandFld").Items.Contains("USAGE")),
-            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted));
+            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted),
+            On("frmDemandManagement", f => f.BeginInvoke(new Action(f.Close))), Answer("Yes"));
 
         var junctions = project.Model.Junctions.ToDictionary(j => j.AssetId);
         Assert.Equal(5, junctions["J1"].Demand1, 3);
         Assert.Equal(3 + 5 + 2, junctions["J2"].Demand1, 3);
-        // The report page and the save prompt go through the WPF dispatcher, which the stand-in lacks.
     }
 
     [Fact]

@@ -1,12 +1,14 @@
-// Plain stand-in for the host's WPF runtime under Mono: no WPF application runs here, so there is no
-// current application and no main window.
+// Plain stand-in for the host's WPF runtime under Mono: as in WPF, the application the host makes is the
+// current one, bound to the dispatcher of the thread that made it; it has no main window.
 using System.Windows.Threading;
 
 namespace System.Windows
 {
     public class Application : DispatcherObject
     {
-        public static Application? Current => null;
+        public Application() => Current = this;
+
+        public static Application? Current { get; private set; }
         public Window? MainWindow { get; set; }
     }
 

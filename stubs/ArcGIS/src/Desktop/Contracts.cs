@@ -217,6 +217,8 @@ namespace ArcGIS.Desktop.Framework
         /// </summary>
         public static IReadOnlyList<Module> LoadAddIn(string configDamlPath, System.Reflection.Assembly addIn)
         {
+            // The host is a WPF application, made on its UI thread before any add-in loads.
+            if (System.Windows.Application.Current == null) new System.Windows.Application();
             var document = XDocument.Load(configDamlPath);
             var defaultNamespace = document.Root?.Attribute("defaultNamespace")?.Value ?? "";
             Type Resolve(string className) =>
