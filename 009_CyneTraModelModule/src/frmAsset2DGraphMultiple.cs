@@ -246,7 +246,7 @@ namespace CyneTra.ModelModule
                 m_pGraphOptions = GraphOptionInfo.FromSavedOrDefaults(null, pAssetReginfo);
             m_nTimeLabelOption = m_pGraphOptions.TimeLabel.Value;
 
-            m_sScenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
+            m_sScenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario ?? "";
             // Parameter comparison is the default mode. m_bInit is set by the callers, so this
             // does not trigger a redraw.
             optCompareParameter.Checked = true;

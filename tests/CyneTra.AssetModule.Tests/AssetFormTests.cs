@@ -94,6 +94,13 @@ public sealed class AssetFormTests : IDisposable
             Find<Button>(form, "btnSave").PerformClick();
         }
         finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
+        // The run shows its plans in the rehab report.
+        Drive(() => { }, forms =>
+        {
+            var report = forms.OfType<Report.frmAssetDetailReport>().SingleOrDefault();
+            report?.Close();
+            return report != null;
+        });
 
         var plans = project.Service.GetRehabInfo(RiskProject.PipeType, "RR").RehabPlans.ToDictionary(p => p.AssetId);
         Assert.Equal("No Action", plans["P1"].Action);

@@ -47,7 +47,7 @@ public class RiskGroupingTests
     }
 
     /// <summary>Closes the progress dialog once its work has ended, so no worker outlives the test.</summary>
-    private static bool CloseFinishedProgress(Form[] forms)
+    internal static bool CloseFinishedProgress(Form[] forms)
     {
         var progress = forms.OfType<frmCreateProgressStatus>().SingleOrDefault();
         if (progress == null || !progress.Completion.IsCompleted) return false;

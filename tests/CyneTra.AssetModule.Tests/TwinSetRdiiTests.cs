@@ -36,7 +36,7 @@ public class TwinSetRdiiTests
     }
 
     /// <summary>The messages the module shows while the call runs.</summary>
-    private static List<string> Messages(Action call)
+    internal static List<string> Messages(Action call)
     {
         var messages = new List<string>();
         bool listening = true;

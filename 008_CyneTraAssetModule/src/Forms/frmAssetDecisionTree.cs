@@ -169,7 +169,7 @@ namespace CyneTra.AssetModule.Rehab
             m_pRehabInfo.RehabPlans = pPlans;
             m_bDirty = true;
             if (pPlans != null && pPlans.Count > 0)
-                AssetModule.AssetRiskDetailReport(DetailReportType.RehabResult, pPlans);
+                AssetModule.AssetRiskDetailReport(DetailReportType.RehabResult, m_pRehabInfo);
         }
 
         private bool Save()

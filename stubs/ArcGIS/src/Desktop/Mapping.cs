@@ -341,9 +341,10 @@ namespace ArcGIS.Desktop.Mapping
         public IEnumerable<RasterColorizerType> GetApplicableColorizers() => new[] { RasterColorizerType.StretchColorizer, RasterColorizerType.ClassifyColorizer };
         public Task<CIMRasterColorizer> CreateColorizerAsync(StretchColorizerDefinition definition) => Task.FromResult<CIMRasterColorizer>(new CIMRasterStretchColorizer { ColorRamp = definition.ColorRamp, StretchType = definition.StretchType });
         public SpatialReference? GetSpatialReference() => GetRaster().GetSpatialReference();
-        internal RasterLayer(Map map, string name, Uri source) : base(map, new CIMRasterLayer { Name = name, DataConnection = new CIMStandardDataConnection { WorkspaceConnectionString = "DATABASE=" + source.LocalPath, DatasetType = esriDatasetType.esriDTRasterDataset } }) => Source = source;
+        internal RasterLayer(Map map, string name, Uri source) : base(map, new CIMRasterLayer { Name = name, DataConnection = new CIMStandardDataConnection { WorkspaceConnectionString = "DATABASE=" + System.IO.Path.GetDirectoryName(source.LocalPath), Dataset = System.IO.Path.GetFileName(source.LocalPath), DatasetType = esriDatasetType.esriDTRasterDataset } }) => Source = source;
         internal Uri Source { get; }
         public override Uri GetPath() => Source;
+        public override CIMDataConnection? GetDataConnection() => ((CIMRasterLayer)Definition).DataConnection;
         public override ConnectionStatus ConnectionStatus => File.Exists(Source.LocalPath) ? ConnectionStatus.Connected : ConnectionStatus.Broken;
     }
 

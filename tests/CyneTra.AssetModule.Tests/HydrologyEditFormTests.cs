@@ -1,0 +1,275 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.DDL;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Mapping;
+using CyneTra.Application;
+using CyneTra.AssetModule.SubcatchmentTool;
+using CyneTra.Core.Common;
+using CyneTra.Core.SWMM;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+/// <summary>The catchment delineation and network editing dialogs as their callers open them.</summary>
+[Collection("Risk")]
+public sealed class HydrologyEditFormTests : IDisposable
+{
+    public void Dispose()
+    {
+        foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(AssetModule).Assembly).ToArray()) form.Dispose();
+    }
+
+    private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+
+    /// <summary>A 2 by 2 elevation grid of 10 m cells on the map, as the layer "dem".</summary>
+    private static void AddDem(RiskProject project)
+    {
+        string dem = Path.Combine(project.Folder, "dem.asc");
+        File.WriteAllText(dem, "ncols 2\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 10\nNODATA_value -9999\n5 4\n3 2\n");
+        LayerFactory.Instance.CreateLayer(new Uri(dem), MapView.Active.Map);
+    }
+
+    [Fact]
+    public void EachDelineationStepKeepsItsRasterAndOutputAndReportsWhyItCouldNotRun()
+    {
+        using var project = new RiskProject();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        AddDem(project);
+        // The stand-in runs no geoprocessing tool, so each run ends on the tool's failure, after
+        // its raster was found; slope and width stop first on a water project.
+        var steps = new (Action Open, string Error)[]
+        {
+            (GPTools.FillSink, "Fill Sinks failed."), (GPTools.FlowDirection, "Flow Direction failed."),
+            (GPTools.FlowAccumulation, "Flow Accumulation failed."), (GPTools.Watershed, "Creating watershed failed."),
+            (GPTools.CalculateSlope, "Subcatchment data is empty."), (GPTools.CalculateWidth, "Subcatchment data is empty.")
+        };
+        foreach (var (open, error, output) in steps.Select((s, i) => (s.Open, s.Error, "out" + i)))
+            AssetFormTests.Drive(open, forms =>
+            {
+                var form = forms.LastOrDefault(f => f.Controls.Find("btnRun", true).Any());
+                if (form == null) return false;
+                Find<TextBox>(form, "txtOutput").Text = output;
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.Last();
+                if (!Find<Control>(form, "lblError").Visible) return false;
+                Assert.Equal(error, Find<Control>(form, "lblError").Text);
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            }, forms => forms.Length == 0);
+
+        var info = project.Service.AssetRegInfo.SubcatchToolInfo;
+        Assert.Equal(("dem", "out0"), (info.ElevationLyr, info.OutputFill));
+        Assert.Equal(("dem", "out1", "dem", "out2"), (info.FilledLyr, info.OutputFlowDirection, info.FlowDirectionLyr, info.OutputFlowAccum));
+        Assert.Equal(("dem", "out3", "out4", "out5"), (info.WatershedFlowDirectionLyr, info.OutputWatershed, info.OutputSlope, info.OutputFlowLength));
+    }
+
+    [Fact]
+    public void TheVolumeCalculatorSumsTheLengthAndVolumeOfTheSelectedPipes()
+    {
+        using var project = new RiskProject();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new Core.Water.WaterModelInfo { Pipes = new() { new Core.Water.Pipe { AssetId = "P1", Diameter = 100, Length = 100 }, new Core.Water.Pipe { AssetId = "P2", Diameter = 200, Length = 500 } } };
+        model.OptionHydraulic.FlowUnit = Core.Water.FlowUnit.LPS;
+        ModelService.GetInstance().ModelInfo = model;
+        var pipes = (FeatureLayer)MapView.Active.Map.GetLayersAsFlattenedList().Single(l => l.Name == "wPressurizedMain");
+        ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => pipes.Select(new ArcGIS.Core.Data.QueryFilter { WhereClause = "FacilityID = 'P2'" })).Wait();
+
+        string summary = null;
+        try
+        {
+            AssetFormTests.Drive(ToolUtl.PipeVolumeCalculator, forms =>
+            {
+                var form = forms.OfType<frmPipeVolumeCalculator>().SingleOrDefault();
+                if (form == null || !Find<RichTextBox>(form, "txtSummary").Text.Contains("Volume")) return false;
+                summary = Find<RichTextBox>(form, "txtSummary").Text;
+                form.Close();
+                return true;
+            });
+        }
+        finally { ModelService.GetInstance().ModelInfo = null; }
+
+        // 500 m of 200 mm pipe: pi x 0.1 x 0.1 x 500 = 15.7 m3.
+        Assert.Contains("Selected Pipes: \t1", summary);
+        Assert.Contains("500 m", summary);
+        Assert.Contains("15.7 m3", summary);
+    }
+
+    /// <summary>
+    /// Turns the project into a sewer one with two subcatchments (S1 from 0,0 to 100,100, S2 east
+    /// of it), junctions J1 and J2 in S1, J3 in S2 and rainfall grid cells G1 and G2 (the west and
+    /// east halves of S1), as layers, mappings and the SWMM twin.
+    /// </summary>
+    private static SWMMModelInfo SewerCatchments(RiskProject project)
+    {
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "sewer.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        foreach (var (name, shape) in new[] { ("Subcatchments", GeometryType.Polygon), ("Junctions", GeometryType.Point), ("RainGrid", GeometryType.Polygon) })
+            builder.Create(new FeatureClassDescription(name, new[] { FieldDescription.CreateStringField("AssetID", 20) }, new ShapeDescription(shape, SpatialReferences.WebMercator)));
+        Assert.True(builder.Build());
+        void Add(string table, string id, Geometry shape)
+        {
+            using var features = gdb.OpenDataset<FeatureClass>(table);
+            using var buffer = features.CreateRowBuffer();
+            buffer["AssetID"] = id;
+            buffer["SHAPE"] = shape;
+            features.CreateRow(buffer).Dispose();
+            if (MapView.Active.Map.FindLayers(table).Count == 0) LayerFactory.Instance.CreateFeatureLayer(features, MapView.Active.Map, 0, table);
+        }
+        Polygon Square(double x, double width = 100) => PolygonBuilderEx.CreatePolygon(new[] { MapPointBuilderEx.CreateMapPoint(x, 0), MapPointBuilderEx.CreateMapPoint(x, 100), MapPointBuilderEx.CreateMapPoint(x + width, 100), MapPointBuilderEx.CreateMapPoint(x + width, 0) }, SpatialReferences.WebMercator);
+        Add("Subcatchments", "S1", Square(0));
+        Add("Subcatchments", "S2", Square(200));
+        Add("RainGrid", "G1", Square(0, 50));
+        Add("RainGrid", "G2", Square(50, 50));
+        foreach (var (id, x) in new[] { ("J1", 20), ("J2", 60), ("J3", 250) }) Add("Junctions", id, MapPointBuilderEx.CreateMapPoint(x, 50, SpatialReferences.WebMercator));
+
+        var regInfo = project.Service.AssetRegInfo;
+        regInfo.AssetCategory = AssetCategory.Sewer;
+        (regInfo.LayerMappingInfo((int)SewerAssetType.Junction).LayerName, regInfo.LayerMappingInfo((int)SewerAssetType.Junction).IDField) = ("Junctions", "AssetID");
+        (regInfo.GetSubcatchmentLayerMappingInfo().LayerName, regInfo.GetSubcatchmentLayerMappingInfo().IDField) = ("Subcatchments", "AssetID");
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        return ModelService.GetInstance().SWMMModelInfo = new SWMMModelInfo
+        {
+            Subcatchments = new() { new Subcatchment { AssetId = "S1" }, new Subcatchment { AssetId = "S2", Outlet = "J9" } },
+            Junctions = new() { new Junction { AssetId = "J1", Elevation = 5, X = 20, Y = 50 }, new Junction { AssetId = "J2", Elevation = 3, X = 60, Y = 50 }, new Junction { AssetId = "J3", Elevation = 1, X = 250, Y = 50 } }
+        };
+    }
+
+    [Fact]
+    public void EachSubcatchmentWithoutAnOutletGetsItsLowestJunction()
+    {
+        using var project = new RiskProject();
+        var model = SewerCatchments(project);
+        string result = null;
+        try
+        {
+            AssetFormTests.Drive(GPTools.AssignOutlet, forms =>
+            {
+                var form = forms.OfType<frmAssignOutlet>().SingleOrDefault();
+                if (form == null) return false;
+                Find<RadioButton>(form, "optLowestInvert").Checked = true;
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmAssignOutlet>().Single();
+                if (!Find<Label>(form, "lblOK").Visible && !Find<Label>(form, "lblError").Visible) return false;
+                result = Find<Label>(form, "lblOK").Text;
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            });
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal("Total number of outlets assigned: 1", result);
+        Assert.Equal(new[] { "J2", "J9" }, model.Subcatchments.Select(s => s.Outlet));
+        Assert.True(project.Service.AssetRegInfo.SubcatchToolInfo.OutletLowestInvert);
+    }
+
+    [Fact]
+    public void PourPointsAreMadeFromTheTwinsNodesBeforeTheyAreSnapped()
+    {
+        using var project = new RiskProject();
+        SewerCatchments(project);
+        AddDem(project);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        try
+        {
+            AssetFormTests.Drive(GPTools.CreatePourPoints, forms =>
+            {
+                var form = forms.OfType<frmSnapOutlet>().SingleOrDefault();
+                if (form == null) return false;
+                Find<TextBox>(form, "txtOutput").Text = "outlets";
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmSnapOutlet>().Single();
+                if (!Find<Label>(form, "lblError").Visible) return false;
+                Assert.Equal("Creating snap outlet failed.", Find<Label>(form, "lblError").Text);
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            });
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        using var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb"))));
+        using var cursor = gdb.OpenDataset<FeatureClass>("PourPoints").Search();
+        var points = new System.Collections.Generic.List<(string, double)>();
+        while (cursor.MoveNext()) points.Add(((string)cursor.Current["AssetId"], ((MapPoint)((Feature)cursor.Current).GetShape()).X));
+        Assert.Equal(new[] { ("J1", 20d), ("J2", 60d), ("J3", 250d) }, points);
+        Assert.Equal(("dem", "outlets"), (project.Service.AssetRegInfo.SubcatchToolInfo.FlowAccumLyr, project.Service.AssetRegInfo.SubcatchToolInfo.OutPourPoint));
+    }
+
+    [Fact]
+    public void TheRadarRainfallImportKeepsItsGridLayerIdFieldAndFile()
+    {
+        using var project = new RiskProject();
+        SewerCatchments(project);
+        string csv = Path.Combine(project.Folder, "radar.csv");
+        File.WriteAllText(csv, "Time,G1,G2\n01/01/2024 00:00,2,4\n01/01/2024 00:15,6,8\n");
+        try
+        {
+            AssetFormTests.Drive(GISTools.ImportRainfallData, forms =>
+            {
+                var form = forms.OfType<frmImportRainfall>().SingleOrDefault();
+                if (form == null) return false;
+                Find<ComboBox>(form, "cmbLayer").SelectedItem = "RainGrid";
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmImportRainfall>().Single();
+                if (Find<ComboBox>(form, "cmbIDField").Items.Count == 0) return false;
+                Find<ComboBox>(form, "cmbIDField").SelectedItem = "AssetID";
+                Find<TextBox>(form, "txtDataource").Text = csv;
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            }, forms => forms.Length == 0);
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal(("RainGrid", "AssetID", csv), (project.Service.AssetRegInfo.RainfallGridLayer, project.Service.AssetRegInfo.RainfallIDField, project.Service.AssetRegInfo.RainfallDatasource));
+    }
+
+    [Fact]
+    public void TheFloodReachWritesEachNodesHeadAsAPointBeforeInterpolatingIt()
+    {
+        using var project = new RiskProject();
+        SewerCatchments(project);
+        AddDem(project);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        // The project's own geodatabase, beside its key.
+        SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb")))).Dispose();
+        try
+        {
+            AssetFormTests.Drive(FloodModelingTools.FloodReach, forms =>
+            {
+                var form = forms.OfType<FloodModeling.frmFloodReach>().SingleOrDefault();
+                if (form == null) return false;
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<FloodModeling.frmFloodReach>().Single();
+                if (!Find<Label>(form, "lblError").Visible) return false;
+                Assert.Equal("Failed to create HGL layer.", Find<Label>(form, "lblError").Text);
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            });
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        using var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb"))));
+        using var cursor = gdb.OpenDataset<FeatureClass>("HGLPoints").Search();
+        var points = new System.Collections.Generic.List<string>();
+        while (cursor.MoveNext()) points.Add((string)cursor.Current["AssetId"]);
+        Assert.Equal(new[] { "J1", "J2", "J3" }, points);
+        Assert.Equal("dem", project.Service.AssetRegInfo.FloodModelingInfo.ElevationLyr);
+    }
+}
