@@ -33,8 +33,30 @@ namespace CyneTra.AssetModule
             AssetService pAssetService = (AssetService)m_pContainer.Resolve(typeof(AssetService), "AssetService");
         }
 
+        /// <summary>The property grid's editors hand their edits to this module's editor tools.</summary>
         public void OnInitialized(IContainerProvider containerProvider)
         {
+            CyneTra.Editor.EditorCallback.GetInstance().Handler = EditValue;
+        }
+
+        private static bool EditValue(CyneTra.Editor.EditorCmdInfo info)
+        {
+            object pValue = info.DataObject;
+            bool bOK = info.EditorCmdType switch
+            {
+                CyneTra.Editor.EditorCmdType.Coverage => EditorTools.EditCoverage(pValue),
+                CyneTra.Editor.EditorCmdType.FlowDirectionTracker => EditorTools.EditFlowDirectionTracker(pValue),
+                CyneTra.Editor.EditorCmdType.IdleFacility => EditorTools.EditIdleFacility(pValue),
+                CyneTra.Editor.EditorCmdType.Inflow => EditorTools.EditInflow(ref pValue),
+                CyneTra.Editor.EditorCmdType.LIDUsage => EditorTools.EditLIDUsage(pValue),
+                CyneTra.Editor.EditorCmdType.Loading => EditorTools.EditLoading(pValue),
+                CyneTra.Editor.EditorCmdType.Pollutant => EditorTools.EditPollutant(pValue),
+                CyneTra.Editor.EditorCmdType.JunctionPicker => EditorTools.PickJunction(pValue),
+                CyneTra.Editor.EditorCmdType.SubcatchOutlet => EditorTools.PickOutlet(pValue),
+                _ => EditorTools.PickNode(pValue),
+            };
+            info.DataObject = pValue;
+            return bOK;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ public sealed class ImportEditFormTests : IDisposable
     private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
     /// <summary>A form's private control or menu item, as the designer names it.</summary>
-    private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+    internal static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
 
     [Fact]
     public void EuSurveyFilesAreImportedWithIdsAfterTheInspectionsAlreadyThere()

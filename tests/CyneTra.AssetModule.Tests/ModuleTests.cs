@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using ArcGIS.Desktop.Framework;
@@ -45,6 +47,32 @@ public class ModuleTests
 
         Assert.NotNull(AssetService.GetInstance());
         Assert.IsType<AssetService>(bootstrapper.Registry.GetContainer().Resolve(typeof(IAssetService), null));
+    }
+
+    /// <summary>A property grid's editor hands its value to the started module, whose form edits it.</summary>
+    [Fact]
+    public void APropertyGridsEditorEditsItsValueInTheModulesForm()
+    {
+        TestBootstrapper.Start();
+        object edited = null;
+        HydraulicTests.RunModal(() => edited = new CyneTra.Editor.Water.IdleFacilityEditor().EditValue(null, new GridService(), new CyneTra.Editor.Water.IdleFacility { P = new() { "P1" } }), forms =>
+        {
+            var form = forms.OfType<Water.frmIdleFacility>().SingleOrDefault();
+            if (form == null) return false;
+            form.Controls.Find("txtPumps", true).Single().Text = "P1, P2";
+            ((System.Windows.Forms.Button)form.Controls.Find("okButton", true).Single()).PerformClick();
+            return true;
+        });
+
+        Assert.Equal(new[] { "P1", "P2" }, ((CyneTra.Editor.Water.IdleFacility)edited).P);
+    }
+
+    private sealed class GridService : IServiceProvider, System.Windows.Forms.Design.IWindowsFormsEditorService
+    {
+        public object GetService(Type serviceType) => this;
+        public void CloseDropDown() { }
+        public void DropDownControl(System.Windows.Forms.Control control) { }
+        public System.Windows.Forms.DialogResult ShowDialog(System.Windows.Forms.Form dialog) => dialog.ShowDialog();
     }
 }
 

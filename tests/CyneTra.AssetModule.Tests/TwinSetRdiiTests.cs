@@ -118,7 +118,7 @@ public class TwinSetRdiiTests
     /// A surge run's output as the surge engine writes it: a header, the names, then per step the
     /// flows, forces and leakages of the links (no nodes or tanks here).
     /// </summary>
-    private static void WriteSurgeOutput(string file, string[] links, float[][] flows)
+    internal static void WriteSurgeOutput(string file, string[] links, float[][] flows)
     {
         using var writer = new BinaryWriter(File.Create(file));
         writer.Write(flows.Length); writer.Write(0); writer.Write(links.Length); writer.Write(0);

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace CyneTra.AssetModule
 {
     /// <summary>
-    /// Water calibration options: valve and roughness limits, the genetic search (population, generations, deviation), steady state and boundary conditions. For a fire flow test calibration the steady-state and boundary options do not apply and are not shown. The options given to Init are changed on OK.
+    /// Water calibration options: valve and roughness limits, the genetic search (population, generations, deviation), steady state and boundary conditions. The options given to Init are changed on OK.
     /// </summary>
     public partial class frmWaterCalOptions : Form
     {
@@ -22,9 +22,7 @@ namespace CyneTra.AssetModule
         {
             if (pOption == null)
                 return false;
-            m_pView = bFireflowTest
-                ? new OptionsPropertyView(pOption, "MaxValveLimit", "MinValveLimit", "MaxRoughness", "MinRoughness", "AutoRun", "AutoCalGeneration", "AutoCalPopulation", "AutoCalDeviation")
-                : new OptionsPropertyView(pOption);
+            m_pView = new OptionsPropertyView(pOption);
             propertyGrid1.SelectedObject = m_pView;
             Text = bFireflowTest ? "Fire Flow Test Calibration Options" : "Calibration Options";
             m_bOK = false;

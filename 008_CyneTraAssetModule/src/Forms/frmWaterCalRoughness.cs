@@ -63,7 +63,9 @@ namespace CyneTra.AssetModule
                 MessageBox.Show("The minimum of group " + pInvalid.Group + " is above its maximum.", Text);
                 return;
             }
-            m_pGroupInfo.RoughnessGroups = m_pEditing;
+            // In place: the calibration's group info is a wrapper over its own lists.
+            m_pGroupInfo.RoughnessGroups.Clear();
+            m_pGroupInfo.RoughnessGroups.AddRange(m_pEditing);
             m_bOK = true;
             DialogResult = DialogResult.OK;
             Close();
