@@ -258,13 +258,15 @@ public sealed class CalibrationUdfFormTests : IDisposable
         }), On<Surge.frmSurgeTank>(form =>
         {
             Find<TextBox>(form, "txtID").Text = "J9";
+            var types = Find<ComboBox>(form, "cmbType");
+            types.SelectedItem = "Closed Tank";
             object tank = Find<PropertyGrid>(form, "propertyGrid1").SelectedObject;
             TypeDescriptor.GetProperties(tank)["TankDiameter"].SetValue(tank, 3.0);
             Find<Button>(form, "btnOK").PerformClick();
         }), Closing<Surge.frmEditSurgeModel>(), HydraulicTests.Answer("Yes"));
 
         var saved = Assert.Single(project.Service.GetSurgeModelInfo("Trip2").SurgeTanks);
-        Assert.Equal(("J9", 3.0), (saved.AssetID, saved.TankDiameter));
+        Assert.Equal(("J9", 3.0, Core.Water.Surge.SurgeTankType.ClosedTank), (saved.AssetID, saved.TankDiameter, saved.Type));
     }
 
     [Fact]

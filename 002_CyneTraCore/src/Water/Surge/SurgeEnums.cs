@@ -2,24 +2,25 @@ namespace CyneTra.Core.Water.Surge;
 
 // Kinds and options of the surge (transient) model.
 
+// The numbers are the order of the surge tank form's type list.
 public enum SurgeTankType
 {
     Open_Tank = OpenTank,
     OpenTank = 0,
     Closed_Tank = ClosedTank,
-    ClosedTank = 1,
+    ClosedTank = 2,
     Bladder_Tank = BladderTank,
-    BladderTank = 2,
-    OneWayTank = 3,
+    BladderTank = 3,
+    OneWayTank = 1,
     One_Way_Tank = OneWayTank,
     AirValve = 4,
     Air_Valve = AirValve,
     AirValve3S = 5,
     Air_Valve_3Stage = AirValve3S,
-    SAV = 6,
-    ESAV = 7,
+    SAV = 7,
+    ESAV = 9,
     HSAV = 8,
-    PRV = 9,
+    PRV = 6,
     RuptureDisk = 10,
     Rupture_Disk = RuptureDisk
 }
