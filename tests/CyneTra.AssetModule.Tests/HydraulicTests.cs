@@ -23,7 +23,7 @@ public class HydraulicTests
 {
     private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
-    private static ToolStripItem FindItem(Form form, string name) =>
+    internal static ToolStripItem FindItem(Form form, string name) =>
         AllControls(form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Name == name);
 
     private static IEnumerable<Control> AllControls(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));

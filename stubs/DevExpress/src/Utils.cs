@@ -29,7 +29,7 @@ namespace DevExpress.Utils
             if (value == null || value is DBNull) return "";
             if (FormatType == FormatType.None || string.IsNullOrEmpty(FormatString)) return Convert.ToString(value);
             if (FormatString.Contains("{")) return string.Format(FormatString, value);
-            return value is IFormattable formattable ? formattable.ToString(FormatString, null) : Convert.ToString(value);
+            return value is IFormattable formattable && !(value is Enum) ? formattable.ToString(FormatString, null) : Convert.ToString(value);
         }
     }
 
