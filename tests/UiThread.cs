@@ -29,6 +29,9 @@ static class UiThread
             control.CreateControl();
             Target.SetValue(null, control);
         }
+        // A quit message left in this thread's queue (posted when a modal form closes after its loop
+        // has ended) would end the next modal loop at once: pumping once here takes it.
+        System.Windows.Forms.Application.DoEvents();
         return new Release(previous);
     }
 

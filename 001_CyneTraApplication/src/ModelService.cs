@@ -271,7 +271,7 @@ namespace CyneTra.Application
                 }
 
                 SWMMErrorCode nErrCode = SWMMEngineAPI.swmm_open(inpFile, sReportFile, sOutFile, this.ProgressRun);
-                if (nErrCode != SWMMErrorCode.NOError)
+                if (nErrCode != SWMMErrorCode.Ok)
                 {
                     // When open fails the engine is not closed, and the report is shown in
                     // Notepad.
@@ -297,7 +297,7 @@ namespace CyneTra.Application
 
                 nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
 
-                if (nErrCode == SWMMErrorCode.NOError)
+                if (nErrCode == SWMMErrorCode.Ok)
                 {
                     nErrCode = SWMMEngineAPI.swmm_solve();
                 }
@@ -306,7 +306,7 @@ namespace CyneTra.Application
                 // only after a successful open.
                 SWMMEngineAPI.swmm_end();
 
-                if (nErrCode != SWMMErrorCode.NOError)
+                if (nErrCode != SWMMErrorCode.Ok)
                 {
                     return false;
                 }

@@ -392,6 +392,7 @@ namespace CyneTra.AssetModule
             bool bCreated = false;
             switch (nNameType)
             {
+                case AssetNameType.Inspection: case AssetNameType.Analysis:
                 case AssetNameType.AssetInspection:
                     // Inspections are created only for sewer networks. Active type 0 opens a
                     // manhole inspection and type 8 opens a pipe inspection. Any other
@@ -429,6 +430,7 @@ namespace CyneTra.AssetModule
                         }
                     }
                     break;
+                case AssetNameType.LOF:
                 case AssetNameType.AssetLOF:
 
                     COFItemInfo pLOFInfo = new COFItemInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
@@ -445,6 +447,7 @@ namespace CyneTra.AssetModule
                             Logger.AddLog(LogArea.Risk, LogAction.Create, "LOF", pNameInfo.Name, "Create new LOF.");
                         }
                     break;
+                case AssetNameType.COF:
                 case AssetNameType.AssetCOF:
                     COFItemInfo pCOFInfo = new COFItemInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                     frmCreateAssetCOFLOF frmCOF = new frmCreateAssetCOFLOF();
@@ -461,6 +464,7 @@ namespace CyneTra.AssetModule
                             Logger.AddLog(LogArea.Risk, LogAction.Create, "COF", pNameInfo.Name, "Create new COF.");
                         }                   
                     break;
+                case AssetNameType.Risk:
                 case AssetNameType.AssetRisk:
                     RiskInfo pRiskInfo = new RiskInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                     frmCreateAssetRisk frmRisk = new frmCreateAssetRisk();
@@ -475,6 +479,7 @@ namespace CyneTra.AssetModule
                         Logger.AddLog(LogArea.Risk, LogAction.Create, "Risk", pNameInfo.Name, "Create new risk.");
                     }
                     break;
+                case AssetNameType.Rehab: case AssetNameType.Rehabilitation:
                 case AssetNameType.AssetRehab:
                     RehabInfo pRehabInfo = new RehabInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                     // The seed depends on the network. Water gets the water decision tree. A sewer
@@ -509,6 +514,7 @@ namespace CyneTra.AssetModule
                     };
                     frmRehab.ShowModeless();
                     break;
+                case AssetNameType.Project:
                 case AssetNameType.AssetProject:
                     ProjectManagementInfo pProjectInfo = new ProjectManagementInfo()
                     {
@@ -526,7 +532,7 @@ namespace CyneTra.AssetModule
 
                     // For example, the name "Phase1" gives "Phase1.json" under the project data
                     // path of the asset type captured when the name was entered.
-                    string sProjectFile = Path.Combine(AssetService.GetInstance().GetAssetDataPath(pNameInfo.AssetType, AssetNameType.AssetProject, true), pNameInfo.Name + ".json");
+                    string sProjectFile = Path.Combine(AssetService.GetInstance().GetAssetDataPath(pNameInfo.AssetType, AssetNameType.ProjectManagement, true), pNameInfo.Name + ".json");
                     if (File.Exists(sProjectFile))
                     {
                         TreeNode pNewNode = treeViewData.Nodes["Project"];

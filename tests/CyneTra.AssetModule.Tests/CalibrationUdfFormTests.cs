@@ -161,17 +161,26 @@ public sealed class CalibrationUdfFormTests : IDisposable
     }
 
     [Fact]
-    public void ANewSubcatchmentCalibrationIsSavedWithTheOptionsSetInItsEditor()
+    public void MovingASliderOfANewSubcatchmentCalibrationRunsTheTwinWithTheChangeAndSavesIt()
     {
         using var project = new RiskProject();
+        HydrologyEditFormTests.SewerCatchments(project);
+        // The host loads the engines from <AppHome>\Bin as it starts.
+        var app = AppService.GetInstance() ?? new AppService(new Prism.Events.EventAggregator());
+        app.SetAppHome(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+        Assert.True(app.HasEngineDllLoaded() || app.LoadDlls());
+        List<string> messages;
+        try
+        {
+            messages = TwinSetRdiiTests.Messages(() => HydraulicTests.RunModal(CalibUtl.CreateNewSubcatchCalibration, Name<frmCreateNewCal>("Storm"),
+                On<frmEditSubcatchCal>(f => Find<DevExpress.XtraEditors.TrackBarControl>(f, "trackWidth").Value = 50), Closing<frmEditSubcatchCal>(), HydraulicTests.Answer("Yes")));
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
 
-        // A slider moved or a new limit runs the calibration, which needs the WPF dispatcher.
-        HydraulicTests.RunModal(CalibUtl.CreateNewSubcatchCalibration, Name<frmCreateNewCal>("Storm"), Press<frmEditSubcatchCal>("btnOptions"),
-            Option<frmCalOptions>("AutoRun", false), Closing<frmEditSubcatchCal>(), HydraulicTests.Answer("Yes"));
-
-        SubcatchCalibrationInfo saved = project.Service.GetSubcatchCalibrationInfo("Storm");
-        Assert.False(saved.AutoRun);
-        Assert.Equal(1, saved.MaxLimit);
+        // The automatic run wrote the results of the exported twin, with widths 50 % up.
+        Assert.Empty(messages);
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(project.Service.GetSubcatchCalibrationDataPath(false), "SubcatchCalibarion.out")));
+        Assert.Equal(0.5, project.Service.GetSubcatchCalibrationInfo("Storm").ParameterChanges[0]);
     }
 
     [Fact]
@@ -280,7 +289,8 @@ public sealed class CalibrationUdfFormTests : IDisposable
 
         try
         {
-            AssetFormTests.Drive(() => OpenSavedGraph("Trip"), forms => (form = GraphWorkspaceService.CurrentWorkspace?.Graphs.OfType<Surge.frmSurgeGraph>().LastOrDefault()) != null);
+            AssetFormTests.Drive(() => OpenSavedGraph("Trip"), forms => (form = GraphWorkspaceService.CurrentWorkspace?.Graphs.OfType<Surge.frmSurgeGraph>().LastOrDefault()) != null
+                && All(form).OfType<DevExpress.XtraCharts.ChartControl>().Any(c => c.Series.Count > 0 && c.Series[0].DataSource != null));
             var chart = All(form).OfType<DevExpress.XtraCharts.ChartControl>().Single();
             Assert.Equal(new[] { 10.0, 12.0 }, ((List<TSPoint>)chart.Series[0].DataSource).Select(p => p.Y));
         }

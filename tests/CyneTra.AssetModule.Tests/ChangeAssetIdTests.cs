@@ -24,7 +24,7 @@ public sealed class ChangeAssetIdTests : IDisposable
 {
     private readonly string folder = Path.Combine(Path.GetTempPath(), "cynetra-changeid-" + Guid.NewGuid().ToString("N"));
     private readonly FeatureClass pipes;
-    private readonly List<string> messages = new();
+    internal readonly List<string> messages = new();
     private readonly Pane pane;
 
     public ChangeAssetIdTests()

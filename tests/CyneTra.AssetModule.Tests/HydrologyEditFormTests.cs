@@ -106,7 +106,7 @@ public sealed class HydrologyEditFormTests : IDisposable
     /// of it), junctions J1 and J2 in S1, J3 in S2 and rainfall grid cells G1 and G2 (the west and
     /// east halves of S1), as layers, mappings and the SWMM twin.
     /// </summary>
-    private static SWMMModelInfo SewerCatchments(RiskProject project)
+    internal static SWMMModelInfo SewerCatchments(RiskProject project)
     {
         using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "sewer.gdb"))));
         var builder = new SchemaBuilder(gdb);
@@ -208,10 +208,10 @@ public sealed class HydrologyEditFormTests : IDisposable
     }
 
     [Fact]
-    public void TheRadarRainfallImportKeepsItsGridLayerIdFieldAndFile()
+    public void TheRadarRainfallImportGivesEachSubcatchmentTheAreaWeightedRainfallOfItsGridCells()
     {
         using var project = new RiskProject();
-        SewerCatchments(project);
+        var model = SewerCatchments(project);
         string csv = Path.Combine(project.Folder, "radar.csv");
         File.WriteAllText(csv, "Time,G1,G2\n01/01/2024 00:00,2,4\n01/01/2024 00:15,6,8\n");
         try
@@ -228,12 +228,25 @@ public sealed class HydrologyEditFormTests : IDisposable
                 if (Find<ComboBox>(form, "cmbIDField").Items.Count == 0) return false;
                 Find<ComboBox>(form, "cmbIDField").SelectedItem = "AssetID";
                 Find<TextBox>(form, "txtDataource").Text = csv;
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmImportRainfall>().Single();
+                if (!Find<TextBox>(form, "lblOK").Visible) return false;
+                Assert.Equal("1 time series imported successfully.", Find<TextBox>(form, "lblOK").Text);
+                forms.OfType<frmCreateProgressStatus>().Single().Close();
                 Find<Button>(form, "btnClose").PerformClick();
                 return true;
             }, forms => forms.Length == 0);
         }
         finally { ModelService.GetInstance().SWMMModelInfo = null; }
 
+        // S1 lies half in G1 and half in G2; S2 in no cell.
+        Assert.Equal(new[] { "RG1", null }, model.Subcatchments.Select(s => s.Raingage));
+        var gage = model.Raingages.Single();
+        Assert.Equal(("TS1", "0:15"), (gage.TimeSeries, gage.Interval));
+        Assert.Equal(new[] { "00:00 3", "00:15 7" }, model.TimeSeries.Single().Values.Select(v => v[1] + " " + v[2]));
         Assert.Equal(("RainGrid", "AssetID", csv), (project.Service.AssetRegInfo.RainfallGridLayer, project.Service.AssetRegInfo.RainfallIDField, project.Service.AssetRegInfo.RainfallDatasource));
     }
 

@@ -163,8 +163,7 @@ namespace CyneTra.AssetModule.Utl
                 string sDBFFile = "";
                 if (pRegInfo.IsWater() && k == 2) sDBFFile = Path.Combine(sFolder, "RES.DBF"); // nodes in water model includes RES info
                 else sDBFFile = Path.Combine(sFolder, pRegInfo.GetAssetTypeName(k) + ".DBF");
-                CommonUtl.ImportDBFInfoTable(pRegInfo.IsWater(), k, pInfoTable, sDBFFile);
-                ++nImported;
+                if (CommonUtl.ImportDBFInfoTable(pRegInfo.IsWater(), k, pInfoTable, sDBFFile)) ++nImported;
             }
 
             //show summary information

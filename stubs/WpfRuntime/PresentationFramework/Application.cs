@@ -19,7 +19,8 @@ namespace System.Windows.Interop
 {
     public sealed class WindowInteropHelper
     {
-        public WindowInteropHelper(Window window) => throw new NotSupportedException("WPF does not run here.");
-        public IntPtr Handle => throw new NotSupportedException("WPF does not run here.");
+        public WindowInteropHelper(Window? window) { }
+        // No WPF window is ever made here, so there is no native handle: dialogs get no owner.
+        public IntPtr Handle => IntPtr.Zero;
     }
 }
