@@ -26,7 +26,7 @@ public sealed class HydrologyEditFormTests : IDisposable
     private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
     /// <summary>A 2 by 2 elevation grid of 10 m cells on the map, as the layer "dem".</summary>
-    private static void AddDem(RiskProject project)
+    internal static void AddDem(RiskProject project)
     {
         string dem = Path.Combine(project.Folder, "dem.asc");
         File.WriteAllText(dem, "ncols 2\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 10\nNODATA_value -9999\n5 4\n3 2\n");

@@ -231,7 +231,7 @@ namespace CyneTra.Core.Info
         SUBCATCHMENTANDNODES = 65583,
         SWMMConduit = 65584,
         SWMMJunction = 65585,
-        SWMMNode = 65586,
+        SWMMNode = Junction | Storage | Outfall | Divider,
         SWMMNodeAndSubcatchment = 65587,
         SWMMPump = 65588,
         SWMMWaterNode = 65589,
