@@ -22,7 +22,7 @@ public sealed class InspectionGraphFormTests : IDisposable
     private static T Field<T>(object owner, string name) => ImportEditFormTests.Field<T>(owner, name);
 
     /// <summary>The survey project as a sewer network whose pipes are the survey's pipe layer.</summary>
-    private static SurveyProject SewerSurvey()
+    internal static SurveyProject SewerSurvey()
     {
         var project = new SurveyProject();
         project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
@@ -137,7 +137,7 @@ public sealed class InspectionGraphFormTests : IDisposable
         Assert.Equal(new[] { (9L, 12.5), (9L, 30d), (9L, 41d) }, imported.Conditions.OrderBy(c => c.ConditionID).Select(c => (c.InspectionID, c.Distance)));
     }
 
-    private static string Material(string id) => ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
+    internal static string Material(string id) => ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
     {
         var pipes = ArcGIS.Desktop.Mapping.MapView.Active.Map.GetLayersAsFlattenedList().OfType<ArcGIS.Desktop.Mapping.FeatureLayer>().Single(l => l.Name == "wPressurizedMain");
         using var cursor = pipes.GetTable().Search(new ArcGIS.Core.Data.QueryFilter { WhereClause = "FacilityID = '" + id + "'" });
