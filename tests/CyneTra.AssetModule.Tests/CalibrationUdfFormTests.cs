@@ -59,7 +59,7 @@ public sealed class CalibrationUdfFormTests : IDisposable
         ((DevExpress.XtraGrid.Views.Grid.GridView)Find<DevExpress.XtraGrid.GridControl>(form, grid).MainView).FocusedRowHandle = 0;
 
     /// <summary>Double-clicks the saved graph in the selection tree.</summary>
-    private static void OpenSavedGraph(string name) =>
+    internal static void OpenSavedGraph(string name) =>
         typeof(DocWinData).GetMethod("treeViewSelection_NodeMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
             .Invoke(DocWinData.Instance, new object[] { null, new TreeNodeMouseClickEventArgs(new TreeNode { Name = "SavedGraph" }.Nodes.Add(name, name), MouseButtons.Left, 2, 0, 0) });
 

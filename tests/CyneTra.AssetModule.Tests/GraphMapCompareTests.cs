@@ -27,7 +27,7 @@ public class GraphMapCompareTests
     /// two junctions, reported hourly from 0; the pipe's flow in each period is given, its velocity
     /// is half the flow, the heads of J1 and J2 are 50 and 40 less the period.
     /// </summary>
-    private static void WriteRunOutput(string file, params float[] flows)
+    internal static void WriteRunOutput(string file, params float[] flows)
     {
         const int junctions = 2, links = 1;
         long results = 884 + 32 * junctions + 32 * links + 12 * links + 4 * junctions + 8 * links + 4;
@@ -281,7 +281,7 @@ public class GraphMapCompareTests
     /// A SWMM run's output in the engine's binary layout: nodes J1 and J2, conduit C1 whose flow in
     /// each hourly period is given; every other value, the system's included, is 0.
     /// </summary>
-    private static void WriteSewerOutput(string file, params float[] flows)
+    internal static void WriteSewerOutput(string file, params float[] flows)
     {
         using var writer = new BinaryWriter(File.Create(file));
         foreach (int value in new[] { 516114522, 51000, 0, 0, 2, 1, 0 }) writer.Write(value);

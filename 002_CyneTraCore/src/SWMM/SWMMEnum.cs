@@ -367,10 +367,10 @@ public enum SWMMSaveFlag
 /// </summary>
 public enum SWMMOutputSectionType { Subcatchment, Node, Link, Pollutant, System, None,
  Outfall = 6,
- eLink = 7,
- eNode = 8,
- ePollutant = 9,
- eSubCatchment = 10
+ eLink = Link,
+ eNode = Node,
+ ePollutant = Pollutant,
+ eSubCatchment = Subcatchment
 }
 
 /// <summary>Depth units of a sewer depth series: feet or meters.</summary>
