@@ -1,4 +1,4 @@
 namespace CyneTra.Core.Survey;
 
-/// <summary>What a defect code standard is for: pipes or manholes, or the water or sewer network as a whole.</summary>
-public enum DefectCodeStandardAssetType { Pipe, Manhole, Water, Sewer }
+/// <summary>What a defect code standard is for: pipes or manholes. The asset service names manholes (asset type 0) Water and pipes Sewer.</summary>
+public enum DefectCodeStandardAssetType { Pipe, Manhole, Water = Manhole, Sewer = Pipe }
