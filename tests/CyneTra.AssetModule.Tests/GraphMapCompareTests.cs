@@ -97,7 +97,7 @@ public class GraphMapCompareTests
     }
 
     /// <summary>The points of a graph form's first series.</summary>
-    private static List<TSPoint> Plotted(Form form) =>
+    internal static List<TSPoint> Plotted(Form form) =>
         ((IEnumerable<TSPoint>)form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single().Series[0].DataSource).ToList();
 
     [Fact]
