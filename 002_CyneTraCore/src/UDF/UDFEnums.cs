@@ -25,7 +25,7 @@ public enum SequencePrintRangeType
     All = 0,
     CurrentSeqOnly = Current,
     Current = 1,
-    SelectedPageOnly = Current,
+    SelectedPageOnly = Range,
     Range = 2
 }
 

@@ -17,7 +17,9 @@ public static class DBFUtl
     {
         try
         {
-            using (DbfReader pReader = new DbfReader(sFile))
+            // The file named is read as it is: the reader given a path opens it under a ".dbf" extension.
+            using (System.IO.FileStream pStream = System.IO.File.OpenRead(sFile))
+            using (DbfReader pReader = new DbfReader(pStream))
             {
                 var pFields = pReader.Fields.ToList();
                 List<object[]> pRows = new List<object[]>();

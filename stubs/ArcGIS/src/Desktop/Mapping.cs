@@ -2,7 +2,8 @@
 // maps and their layer trees, feature layers over the stand-in geodatabase (definition queries,
 // selections, renderers and labels kept in each layer's CIM definition), standalone tables,
 // graphics layers, the layer factories, styles, symbol and color factories, and the map view.
-// Drawing needs the host's renderer: the view keeps its camera and overlays but draws nothing.
+// Drawing needs the host's renderer: the view keeps its camera and overlays but draws nothing;
+// its PNG export writes a plain blank placeholder image of the asked size, not the map.
 using System.Collections.ObjectModel;
 using ArcGIS.Core.CIM;
 using ArcGIS.Core.Data;
@@ -840,7 +841,12 @@ namespace ArcGIS.Desktop.Mapping
         }
         public Task<bool> PanToAsync(Geometry geometry, TimeSpan? duration = null) => Task.FromResult(PanTo(geometry, duration));
         public void Redraw(bool clearCache) { }
-        public void Export(ArcGIS.Desktop.Layouts.ExportFormat format) => throw new NotSupportedException($"Exporting the view of {Map.Name} needs the ArcGIS Pro renderer, which is not available in this stand-in.");
+        public void Export(ArcGIS.Desktop.Layouts.ExportFormat format)
+        {
+            if (format is not ArcGIS.Desktop.Layouts.PNGFormat) throw new NotSupportedException($"Exporting the view of {Map.Name} needs the ArcGIS Pro renderer, which is not available in this stand-in.");
+            using var image = new System.Drawing.Bitmap((int)Math.Max(1, format.Width), (int)Math.Max(1, format.Height));
+            image.Save(format.OutputFileName, System.Drawing.Imaging.ImageFormat.Png);
+        }
         public Task RedrawAsync(bool clearCache) => Task.CompletedTask;
 
         public IReadOnlyList<Layer> GetSelectedLayers() => _selectedLayers.ToList();
