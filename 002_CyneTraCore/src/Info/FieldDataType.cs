@@ -11,7 +11,7 @@ public enum FieldDataType
     Double,
     DateTime,
     Boolean,
-    DATA_TYPE_DATETIME = 5,
-    DATA_TYPE_TXT = 6,
-    Text = 7
+    DATA_TYPE_DATETIME = DateTime,
+    DATA_TYPE_TXT = String,
+    Text = String
 }
