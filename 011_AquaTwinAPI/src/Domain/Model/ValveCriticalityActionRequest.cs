@@ -313,7 +313,7 @@ public sealed class ValveCriticalityOptionOverrides
             ["networkSource"] = registration.IsolationBasedOn.ToString(), ["isolationMethod"] = registration.IsolationMethod.ToString(), ["applyPipeSelection"] = registration.IsolationApplyPipeSelection,
             ["transmissionSelection"] = registration.IsolationTransmSel, ["targetSelection"] = registration.IsolationTargetSel, ["valveLayer"] = registration.IsolationValveLayer,
             ["valveIdField"] = registration.IsolationValveIDFld, ["valveWhereClause"] = registration.IsolationValveWhereClause, ["valveSizeField"] = registration.IsolationValveSizeFld,
-            ["valveSizeCutoff"] = registration.IsolationValveSizeCutoff, ["closablePipeSelection"] = registration.IsolationClosablePipes, ["customerMethod"] = registration.IsolationCustomerSelectMethod.ToString(),
+            ["valveSizeCutoff"] = registration.IsolationValveSizeCutoff, ["closablePipeSelection"] = registration.IsolationClosablePipes, ["customerMethod"] = new[] { "WithinDistance", "LateralLayer", "PipeIDField" }.ElementAtOrDefault((int)registration.IsolationCustomerSelectMethod) ?? registration.IsolationCustomerSelectMethod.ToString(),
             ["customerLayer"] = registration.IsolationCustomerLayer, ["customerSearchDistance"] = registration.IsolationCustomerSearchDistance, ["lateralLayer"] = registration.IsolationLateralLayer,
             ["customerPipeIdField"] = registration.IsolationPipeIDField, ["categorizeCustomers"] = registration.IsolationCustomerCat, ["customerCategoryMethod"] = registration.IsolationCustomerCatMethod,
             ["customerCategoryField"] = registration.IsolationCustomerCatFld, ["time"] = consequence.Time, ["minPressure"] = consequence.MinPressure,
