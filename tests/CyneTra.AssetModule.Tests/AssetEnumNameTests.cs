@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using System.Linq;
+using CyneTra.Application;
+using CyneTra.AssetModule.Service;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using CyneTra.Core.Risk;
+using Xunit;
+
+namespace CyneTra.AssetModule.Tests;
+
+/// <summary>Jobs that save an analysis under one name of its kind and find it under another.</summary>
+[Collection("AssetModule")]
+public class AssetEnumNameTests
+{
+    [Fact]
+    public void ARiskAnalysisSavedIsListedAsARiskDataset()
+    {
+        TestBootstrapper.Start();
+        string folder = Path.Combine(Path.GetTempPath(), "asset-enum-names-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        AssetService.GetInstance().AssetRegInfo = new AssetRegInfo { AssetCategory = AssetCategory.Water, AssetDataPath = folder };
+        Assert.True(AssetService.GetInstance().SaveRiskInfoToDB((int)WaterAssetType.Pipe, new RiskInfo { Name = "Risk2024" }));
+
+        var registry = new AssetSecondaryDataService().GetSecondaryRegistry(new AssetSecondaryRegistryRequest("water", "Pipe", "risk"));
+
+        Assert.True(registry.Ready, registry.Reason);
+        Assert.Equal("Risk2024", Assert.Single(registry.Datasets).DatasetId);
+    }
+}
