@@ -14,11 +14,11 @@ namespace CyneTra.Core.Calibration
     public enum TelemetryDatasourceType
     {
         File, Table, Layer,
-        CSV = 3,
-        CSVFile = 4,
-        FeatureLayer = 5,
-        WaterLayer = 6,
-        WaterTable = 7
+        CSV = File,
+        CSVFile = File,
+        FeatureLayer = Layer,
+        WaterLayer = Layer,
+        WaterTable = Table
     } 
 
     public enum TelemetryDataTarget

@@ -5,17 +5,17 @@ namespace CyneTra.Core.Info;
 /// </summary>
 public enum DetailTableType
 {
-    Conditions,
-    Connections,
-    PipeScore,
-    ManholeScore,
-    Condition = 4,
-    Connection = 5,
-    ManholeConnection = 6,
+    Condition = Conditions,
+    Milestone = Conditions,
+    Conditions = 0,
+    Connection = Connections,
+    ManholeConnection = Connections,
+    Connections = 1,
+    PortableSpecialTable = PipeScore,
+    Score = PipeScore,
+    PipeScore = 2,
+    Replace = ManholeScore,
+    ManholeScore = 3,
     Master = 7,
-    Milestone = 8,
-    PortableSpecialTable = 9,
-    Replace = 10,
-    Score = 11,
-    Standard = 12
+    Standard = Conditions
 }

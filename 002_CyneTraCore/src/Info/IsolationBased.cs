@@ -5,13 +5,13 @@ namespace CyneTra.Core.Info;
 /// </summary>
 public enum IsolationBased
 {
-    DigitalTwin,
-    GISConnectivity,
-    AssetGeometry = 2,
-    EnhancedScopeView = 3,
-    GIS = 4,
-    GISNetwork = 5,
-    Model = 6,
+    Model = DigitalTwin,
+    DigitalTwin = 0,
+    AssetGeometry = GISConnectivity,
+    EnhancedScopeView = GISConnectivity,
+    GISConnectivity = 1,
+    GIS = GISConnectivity,
+    GISNetwork = GISConnectivity,
     On_ValveCount = 7,
     Valves = 8
 }

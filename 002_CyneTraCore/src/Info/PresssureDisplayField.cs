@@ -9,8 +9,8 @@ public enum PresssureDisplayField
     Min,
     Max,
     Avg,
-    AvgPressure = 4,
-    MaxPressure = 5,
-    MinPressure = 6,
-    Pressure = 7
+    AvgPressure = Avg,
+    MaxPressure = Max,
+    MinPressure = Min,
+    Pressure = CurrentTime
 }

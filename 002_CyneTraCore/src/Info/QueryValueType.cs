@@ -12,21 +12,21 @@ namespace CyneTra.Core.Info;
 public enum QueryValueType
 {
     Unknown,
-    String,
-    Number,
+    StringType = String,
+    Text = String,
+    String = 1,
+    Numeric = Number,
+    Number = 2,
     DateTime,
     Datetime = DateTime,
     Date = 4,
     Time,
     Boolean,
-    Bool = 7,
-    BooleanType = 8,
+    Bool = Boolean,
+    BooleanType = Boolean,
     DateOnly = 9,
     Enum = 10,
     None = 11,
-    Numeric = 12,
-    StringType = 13,
-    Text = 14,
     TimeOnly = 15,
     Unspecified = 16
 }

@@ -9,7 +9,7 @@ public enum SpatialRelType
     WithinDistance,
     Within,
     Contains,
-    Buffer = 4,
-    Contain = 5,
-    Intersect = 6
+    Buffer = WithinDistance,
+    Contain = Contains,
+    Intersect = Interect
 }

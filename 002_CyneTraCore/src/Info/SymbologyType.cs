@@ -5,15 +5,15 @@ namespace CyneTra.Core.Info;
 /// </summary>
 public enum SymbologyType
 {
-    Node,
     NODE = Node,
-    Link = 1,
+    NodeSymbol = Node,
+    Node = 0,
     LINK = Link,
+    LinkSymbol = Link,
+    Link = 1,
     Subcatchment = 2,
-    LinkSymbol = 3,
-    NodeSymbol = 4,
     SWMM_Conduit = 5,
     SWMM_Junction = 6,
     SWMM_SubCatchment = 7,
-    SubcatchSymbol = 8
+    SubcatchSymbol = Subcatchment
 }

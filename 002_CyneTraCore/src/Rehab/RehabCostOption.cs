@@ -8,12 +8,12 @@ public enum RehabCostOption
     Each,
     PerSize,
     PerLength,
-    CostEach = 3,
-    CostPerArea = 4,
-    CostPerLength = 5,
-    CostPerSizeByLength = 6,
-    Length = 7,
-    Length_Diameter = 8,
+    CostEach = Each,
+    CostPerArea = PerSize,
+    CostPerLength = PerLength,
+    CostPerSizeByLength = PerSize,
+    Length = PerLength,
+    Length_Diameter = PerSize,
     MAIN_ATTR_CONTENT = 9,
     MAIN_ATTR_SIZE = 10
 }

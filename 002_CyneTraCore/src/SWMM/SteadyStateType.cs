@@ -8,10 +8,10 @@ public enum SteadyStateType
     None,
     Peak_DWF_Pre_Routing,
     Peak_DWF_Post_Routing,
-    Disabled = 3,
-    Full = 4,
-    MaxHGL = 5,
-    MaxVelocity = 6,
-    Peak = 7,
+    Disabled = None,
+    Full = Peak_DWF_Post_Routing,
+    MaxHGL = Peak_DWF_Pre_Routing,
+    MaxVelocity = Peak_DWF_Post_Routing,
+    Peak = Peak_DWF_Pre_Routing,
     SWEEP = 8
 }

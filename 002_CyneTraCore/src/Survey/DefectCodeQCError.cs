@@ -10,8 +10,8 @@ public enum DefectCodeQCError
     Large,
     Medium,
     Small,
-    AccurateCoding = 4,
-    CriticalCodeError = 5,
-    MajorCodeError = 6,
-    MinorCodeError = 7
+    AccurateCoding = NoError,
+    CriticalCodeError = Large,
+    MajorCodeError = Medium,
+    MinorCodeError = Small
 }

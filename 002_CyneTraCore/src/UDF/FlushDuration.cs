@@ -7,8 +7,8 @@ public enum FlushDuration
 {
     Minutes,
     Turnovers,
-    ByMinute = 2,
-    ByTurnover = 3,
-    Minute = 4,
-    TurnOverVolume = 5
+    ByMinute = Minutes,
+    ByTurnover = Turnovers,
+    Minute = Minutes,
+    TurnOverVolume = Turnovers
 }
