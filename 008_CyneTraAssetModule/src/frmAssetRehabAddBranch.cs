@@ -854,8 +854,8 @@ namespace CyneTra.AssetModule
         {
             this.lblDataSource.Visible = !this.chkIsAction.Checked;
             this.cmbDataSource.Visible = !this.chkIsAction.Checked;
-            this.boxQuery.Visible = (!this.chkIsAction.Checked) && (this.cmbDataSource.SelectedIndex != (int)DataSourceType.SpecQuery);
-            this.boxSpecialQuery.Visible = (!this.chkIsAction.Checked) && (this.cmbDataSource.SelectedIndex == (int)DataSourceType.SpecQuery);
+            this.boxQuery.Visible = (!this.chkIsAction.Checked) && (this.cmbDataSource.SelectedIndex != (int)DataSourceType.SpecialQuery);
+            this.boxSpecialQuery.Visible = (!this.chkIsAction.Checked) && (this.cmbDataSource.SelectedIndex == (int)DataSourceType.SpecialQuery);
 
             this.lblAction.Visible = this.chkIsAction.Checked;
             this.cmbAction.Visible = this.chkIsAction.Checked;
