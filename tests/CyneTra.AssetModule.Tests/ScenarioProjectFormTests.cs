@@ -247,6 +247,55 @@ public sealed class ScenarioProjectFormTests : IDisposable
         Assert.True(project.Service.GetRehabInfo(RiskProject.PipeType, "RR").RehabProcesses.Single(p => p.ID == "Reline").IsAction);
     }
 
+    /// <summary>On a sewer network a step can be a special query whose rehab methods are picked in the value builder.</summary>
+    [Fact]
+    public void ASpecialQueryStepKeepsTheRehabMethodsPickedInTheValueBuilder()
+    {
+        using var project = InspectionGraphFormTests.SewerSurvey();
+        string picked = null!;
+
+        AssetFormTests.Drive(() => AssetModule.EditRehabInfo("RR"), forms =>
+        {
+            var form = forms.OfType<Rehab.frmAssetDecisionTree>().SingleOrDefault();
+            if (form == null) return false;
+            form.BeginInvoke(new Action(Find<Button>(form, "btnAdd").PerformClick));
+            return true;
+        }, forms =>
+        {
+            var form = forms.OfType<frmAssetRehabAddBranch>().SingleOrDefault();
+            if (form == null) return false;
+            form.Controls.Find("txtID", true).Single().Text = "Rehabs";
+            Find<DevExpress.XtraEditors.ComboBoxEdit>(form, "cmbDataSource").SelectedIndex = (int)DataSourceType.SpecialQuery;
+            Find<ComboBox>(form, "cmbSQType").SelectedIndex = (int)SpecialQuery.RehabCount;
+            form.BeginInvoke(new Action(Find<Button>(form, "btnSQValueTypeBuilder").PerformClick));
+            return true;
+        }, forms =>
+        {
+            var builder = forms.OfType<frmSpecialQueryValueBuilder>().SingleOrDefault();
+            if (builder == null) return false;
+            Find<CheckedListBox>(builder, "lstValues").SetItemChecked(1, true);
+            Find<Button>(builder, "okButton").PerformClick();
+            return true;
+        }, forms =>
+        {
+            if (forms.OfType<frmSpecialQueryValueBuilder>().Any()) return false;
+            var form = forms.OfType<frmAssetRehabAddBranch>().Single();
+            picked = Find<TextBox>(form, "txtSQValueType").Text;
+            Find<Button>(form, "btnOK").PerformClick();
+            return true;
+        }, forms =>
+        {
+            var form = forms.OfType<Rehab.frmAssetDecisionTree>().Single();
+            Find<Button>(form, "btnSave").PerformClick();
+            form.Close();
+            return true;
+        });
+
+        Assert.Equal("Lining", picked);
+        var query = project.Service.GetRehabInfo(project.Service.AssetRegInfo.GetActiveAssetType(), "RR").RehabProcesses.Single(p => p.ID == "Rehabs").QueryInfo;
+        Assert.Equal((DataSourceType.SpecialQuery, SpecialQuery.RehabCount, "Lining"), (query.DataSourceType, query.SQType, query.SQValueType));
+    }
+
     [Fact]
     public void TheDecisionPathOfAPlanIsShownFromTheRunsReport()
     {
