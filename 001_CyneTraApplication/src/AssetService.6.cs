@@ -596,7 +596,7 @@ namespace CyneTra.Application
         }
 
         /// <summary>
-        /// Maps alternative type to file path for every type from Pipe to Status that has a
+        /// Maps alternative type to file path for every type from Junction to Status (Run) that has a
         /// non-blank name in the scenario. With no AlternativeInfo the map is empty, and saving
         /// then writes nothing and reports true.
         /// </summary>
@@ -608,7 +608,7 @@ namespace CyneTra.Application
                 return alternativeFiles;
             }
 
-            for (int nType = (int)WaterAlternativeType.Pipe;
+            for (int nType = (int)WaterAlternativeType.Junction;
                 nType <= (int)WaterAlternativeType.Status;
                 nType++)
             {
@@ -639,7 +639,7 @@ namespace CyneTra.Application
         }
 
         /// <summary>
-        /// Sewer counterpart of the water target map, covering types Pipe to Parameter, with the
+        /// Sewer counterpart of the water target map, covering types Junction to Run, with the
         /// same length cut-off and demand rule.
         /// </summary>
         private IReadOnlyDictionary<int, string> GetSewerAlternativeTargetPaths(ScenarioInfo pScenarioInfo)
@@ -650,8 +650,8 @@ namespace CyneTra.Application
                 return alternativeFiles;
             }
 
-            for (int nType = (int)SewerAlternativeType.Pipe;
-                nType <= (int)SewerAlternativeType.Parameter;
+            for (int nType = (int)SewerAlternativeType.Junction;
+                nType <= (int)SewerAlternativeType.Run;
                 nType++)
             {
                 if (nType >= pScenarioInfo.AlternativeInfo.Length)
@@ -755,7 +755,7 @@ namespace CyneTra.Application
 
             try
             {
-                for (WaterAlternativeType type = WaterAlternativeType.Pipe; type <= WaterAlternativeType.Status; type++)
+                for (WaterAlternativeType type = WaterAlternativeType.Junction; type <= WaterAlternativeType.Status; type++)
                 {
                     if (pScenarioInfo.AlternativeInfo[(int)type] is null)
                         continue;
@@ -783,7 +783,7 @@ namespace CyneTra.Application
             }
         }
         /// <summary>
-        /// Sewer counterpart: reads types Pipe to Parameter, then demand under the same ApplyDemand
+        /// Sewer counterpart: reads types Junction to Run, then demand under the same ApplyDemand
         /// and DemandSetID rule. Any exception returns false.
         /// </summary>
         public bool ReadAlternativeModelData(SWMMModelInfo pModelInfo, ScenarioInfo pScenarioInfo = null)
@@ -798,7 +798,7 @@ namespace CyneTra.Application
 
             try
             {
-                for (SewerAlternativeType type = SewerAlternativeType.Pipe; type <= SewerAlternativeType.Parameter; type++)
+                for (SewerAlternativeType type = SewerAlternativeType.Junction; type <= SewerAlternativeType.Run; type++)
                 {
                     if (pScenarioInfo.AlternativeInfo[(int)type] is null)
                         continue;

@@ -755,8 +755,8 @@ public sealed class TwinBuilderInpImportCommand
         var destinations = new List<TwinBuilderAlternativeDestination>();
         AssetService asset = AssetService.GetInstance();
         if (scenario?.AlternativeInfo is null || asset is null) return destinations;
-        int first = isWater ? (int)WaterAlternativeType.Pipe : (int)SewerAlternativeType.Pipe;
-        int last = isWater ? (int)WaterAlternativeType.Status : (int)SewerAlternativeType.Parameter;
+        int first = isWater ? (int)WaterAlternativeType.Junction : (int)SewerAlternativeType.Junction;
+        int last = isWater ? (int)WaterAlternativeType.Status : (int)SewerAlternativeType.Run;
         for (int type = first; type <= last && type < scenario.AlternativeInfo.Length; type++)
         {
             string name = scenario.AlternativeInfo[type]?.Name;
