@@ -280,7 +280,7 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    pInspections = AssetService.GetInstance().GetPipeInspectionData(true);
+                    pInspections = AssetService.GetInstance().GetPipeInspectionInfo(cmbInspection.Text)?.Inspections?.Where(p => p.Active).ToList();
                 }
                 if (pInspections == null)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using CyneTra.Core.Common;
+using CyneTra.Core.Info;
 using CyneTra.Core.Survey;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraWizard;
@@ -37,12 +38,16 @@ public sealed class InspectionGraphFormTests : IDisposable
         var inspection = new Inspection { InspectionID = 7, Upstream_MH = "MH-1", Downstream_MH = "MH-2", Direction = "Downstream", Material = "VCP" };
         inspection.Conditions = new[] { "B", "CL" }.Select((code, i) => new Condition { ConditionID = i + 1, InspectionID = 7, PACP_Code = code }).ToList();
         Assert.True(project.Service.SavePipeInspectionInfoToDB(new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection> { inspection } }));
+        // Another set is the active one; the sample comes from the set the user picks.
+        Assert.True(project.Service.SavePipeInspectionInfoToDB(new PipeInspectionInfo { Name = "Autumn", Inspections = new List<Inspection> { new Inspection { InspectionID = 9 } } }));
+        project.Service.AssetRegInfo.SetActiveAssetAnalysis(8, AssetNameType.Inspection, "Autumn");
 
         string header = null, summary = null;
         AssetFormTests.Drive(AssetModule.LuanchInspectionQC, forms =>
         {
             var form = forms.OfType<frmInspectionQA>().SingleOrDefault();
             if (form == null) return false;
+            Field<ComboBox>(form, "cmbInspection").SelectedItem = "Survey";
             Field<RadioButton>(form, "optExisting").Checked = true;
             Field<WizardControl>(form, "wizardControl1").PerformClick(WizardCommandButton.Next);
             return true;
