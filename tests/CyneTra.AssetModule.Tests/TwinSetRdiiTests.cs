@@ -58,6 +58,59 @@ public class TwinSetRdiiTests
         Assert.DoesNotContain(System.Windows.Forms.Application.OpenForms.Cast<Form>(), f => f is frmAlternativeSet);
     }
 
+    [Theory]
+    [InlineData(true, "Pipe")]
+    [InlineData(false, "Conduit")]
+    public void GlobalTwinSetsAreMadeForEachTypeAndListedWhenTheTwinSetsReopen(bool water, string link)
+    {
+        // Every type of the twin sets, Junction to Demand (water) or Inflow (sewer), in order.
+        Type types = water ? typeof(WaterAlternativeType) : typeof(SewerAlternativeType);
+        int count = water ? (int)WaterAlternativeType.Ceiling : (int)SewerAlternativeType.Ceiling;
+        OpenProject(water ? AssetCategory.Water : AssetCategory.Sewer);
+        if (water) ModelService.GetInstance().ModelInfo = new Core.Water.WaterModelInfo { Pipes = new() { new Core.Water.Pipe { AssetId = "P1" } } };
+        else ModelService.GetInstance().SWMMModelInfo = new Core.SWMM.SWMMModelInfo { Conduits = new() { new Core.SWMM.Conduit { AssetId = "C1" } } };
+        Form Open() { Form form = water ? new frmAlternativeSet() : new SWMM.frmSWMMAlternativeSet(); Assert.True(water ? ((frmAlternativeSet)form).Init() : ((SWMM.frmSWMMAlternativeSet)form).Init()); return form; }
+        try
+        {
+            AssetFormTests.Drive(() => Open().ShowDialog(), forms =>
+            {
+                var form = forms.SingleOrDefault(f => f is frmAlternativeSet || f is SWMM.frmSWMMAlternativeSet);
+                if (form == null) return false;
+                var tree = Find<TreeView>(form, "tree");
+                Assert.Equal(Enumerable.Range(0, count), tree.Nodes.Cast<TreeNode>().Select(n => Convert.ToInt32(Enum.Parse(types, n.Name))));
+                Assert.Equal("Run Options", tree.Nodes[Enum.GetName(types, water ? (int)WaterAlternativeType.Run : (int)SewerAlternativeType.Run)].Text);
+                var global = ((ToolStripDropDownItem)FindItem(form, "btnNew")).DropDownItems["mnuCreateGlobal"];
+                form.BeginInvoke(new Action(global.PerformClick));
+                return true;
+            }, forms =>
+            {
+                var name = forms.OfType<frmCreateSelectionAlternative>().SingleOrDefault();
+                if (name == null) return false;
+                Find<DevExpress.XtraEditors.TextEdit>(name, "txtName").Text = "Wet";
+                Find<Button>(name, "okButton").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.Single(f => f is frmAlternativeSet || f is SWMM.frmSWMMAlternativeSet);
+                if (forms.OfType<frmCreateSelectionAlternative>().Any()) return false;
+                Assert.Equal("Wet", Find<TreeView>(form, "tree").Nodes[link].Nodes.Cast<TreeNode>().Single().Text);
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            });
+
+            // The set of the link type holds the model's link, under the link type's folder, and a reopened dialog lists it.
+            string file = AssetService.GetInstance().GetAlternativeFile(water ? (int)WaterAlternativeType.Pipe : (int)SewerAlternativeType.Conduit, "Wet");
+            Assert.Contains(water ? "P1" : "C1", File.ReadAllText(file));
+            using var reopened = Open();
+            Assert.Equal("Wet", Find<TreeView>(reopened, "tree").Nodes[link].Nodes.Cast<TreeNode>().Single().Text);
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            ModelService.GetInstance().SWMMModelInfo = null;
+        }
+    }
+
     [Fact]
     public void ANewRdiiSensitivityIsNamedGivenItsJunctionAndMeasurementsAndSaved()
     {

@@ -86,9 +86,9 @@ namespace CyneTra.AssetModule.SWMM
         /// </summary>
         private bool ReadData()
         {
-            // Walks the enum from Pipe to RKSDirectory inclusive, so it relies on the members in
+            // Walks the enum from Junction to Inflow inclusive, so it relies on the members in
             // that range being contiguous. Types that have no tree node are skipped.
-            for (SewerAlternativeType i = SewerAlternativeType.Pipe; i <= SewerAlternativeType.RKSDirectory; i++)
+            for (SewerAlternativeType i = SewerAlternativeType.Junction; i <= SewerAlternativeType.Inflow; i++)
             {
                 TreeNode typeNode = tree.Nodes[i.ToString()];
                 if (typeNode == null)
@@ -99,7 +99,7 @@ namespace CyneTra.AssetModule.SWMM
                     continue;
                 foreach (string name in names)
                 {
-                    // Child keys take the form "Type_Name", for example "Pipe_Dry".
+                    // Child keys take the form "Type_Name", for example "Conduit_Dry".
                     typeNode.Nodes.Add(i.ToString() + "_" + name, name, imageList1.Images.IndexOfKey("Alternative"), imageList1.Images.IndexOfKey("Alternative"));
                 }
             }
@@ -453,9 +453,9 @@ namespace CyneTra.AssetModule.SWMM
             if (!Enum.TryParse(sType, out SewerAlternativeType nType))
                 return;
 
-            // RKSDirectory opens the set itself, with no asset type. Other types after RatingCurve
-            // have no attribute editor, matching IsAttributesAvailable.
-            if (nType == SewerAlternativeType.RKSDirectory)
+            // Rule opens the set itself, with no asset type. Other types after Curve have no
+            // attribute editor, matching IsAttributesAvailable.
+            if (nType == SewerAlternativeType.Rule)
             {
                 ModelService.GetInstance().RunModelCmd(new ModelCmdInfo()
                 {
@@ -466,7 +466,7 @@ namespace CyneTra.AssetModule.SWMM
             }
             else
             {
-                if (nType > SewerAlternativeType.RatingCurve)
+                if (nType > SewerAlternativeType.Curve)
                     return;
                 ModelService.GetInstance().RunModelCmd(new ModelCmdInfo()
                 {
@@ -555,10 +555,10 @@ namespace CyneTra.AssetModule.SWMM
             string selectedSet = selectedNode?.Parent == null ? "" : selectedNode.Text;
             bool modelReady = _twinSetService.GetSewerModel() != null;
             var mergeTargets = new List<string>();
-            // Merge targets are listed only for a selected set whose type is not MODEL.
+            // Merge targets are listed only for a selected set whose type is not Rule.
             if (!string.IsNullOrEmpty(selectedSet) &&
                 Enum.TryParse(typeId, out SewerAlternativeType selectedSewerType) &&
-                selectedSewerType != SewerAlternativeType.MODEL)
+                selectedSewerType != SewerAlternativeType.Rule)
             {
                 mergeTargets = _twinSetService.GetSewerMergeTargets(selectedSewerType, selectedSet) ?? new List<string>();
             }
@@ -953,14 +953,14 @@ namespace CyneTra.AssetModule.SWMM
         }
 
         /// <summary>
-        /// Relies on enum order: every type up to RatingCurve, plus RKSDirectory. An empty set name
+        /// Relies on enum order: every type up to Curve, plus Rule. An empty set name
         /// means a type node is selected and gives false.
         /// </summary>
         private static bool IsAttributesAvailable(string typeId, string setName)
         {
             return !string.IsNullOrEmpty(setName) &&
                 Enum.TryParse(typeId, out SewerAlternativeType sewerType) &&
-                (sewerType <= SewerAlternativeType.RatingCurve || sewerType == SewerAlternativeType.RKSDirectory);
+                (sewerType <= SewerAlternativeType.Curve || sewerType == SewerAlternativeType.Rule);
         }
     }
 }

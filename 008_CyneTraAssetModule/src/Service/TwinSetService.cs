@@ -59,15 +59,15 @@ public sealed class TwinSetService
         // The loop walks every integer between the two bounds, so it assumes the enumeration has
         // no gaps in that range. An undefined value in between would still be listed, captioned
         // with its number plus "s".
-        for (WaterAlternativeType type = WaterAlternativeType.Range_Extension;
-             (int)type <= (int)WaterAlternativeType.Full_Analysis;
+        for (WaterAlternativeType type = WaterAlternativeType.Junction;
+             (int)type <= (int)WaterAlternativeType.Demand;
              type++)
         {
-            // Every caption except Base_Simulation is the member name with "s" appended, e.g.
-            // Isolation gives "Isolations".
+            // Every caption except Run is the member name with "s" appended, e.g. Pipe gives
+            // "Pipes".
             items.Add(new TwinSetCatalogItem<WaterAlternativeType>(
                 type,
-                type == WaterAlternativeType.Base_Simulation ? "Run Options" : $"{type}s"));
+                type == WaterAlternativeType.Run ? "Run Options" : $"{type}s"));
         }
 
         return items;
@@ -81,15 +81,14 @@ public sealed class TwinSetService
     {
         List<TwinSetCatalogItem<SewerAlternativeType>> items = [];
 
-        // Same contiguous-range assumption as the water catalog, from Envelope_Pipe_Aging to
-        // Full_Analysis.
-        for (SewerAlternativeType type = SewerAlternativeType.Envelope_Pipe_Aging;
-             (int)type <= (int)SewerAlternativeType.Full_Analysis;
+        // Same contiguous-range assumption as the water catalog, from Junction to Inflow.
+        for (SewerAlternativeType type = SewerAlternativeType.Junction;
+             (int)type <= (int)SewerAlternativeType.Inflow;
              type++)
         {
             items.Add(new TwinSetCatalogItem<SewerAlternativeType>(
                 type,
-                type == SewerAlternativeType.Base_Simulation ? "Run Options" : $"{type}s"));
+                type == SewerAlternativeType.Run ? "Run Options" : $"{type}s"));
         }
 
         return items;
@@ -123,9 +122,9 @@ public sealed class TwinSetService
     /// <returns>Noms subsistants; nulle pour le type non nommé ou lorsque la liste est nulle.</returns>
     public List<string>? GetWaterMergeTargets(WaterAlternativeType type, string sourceName)
     {
-        // Run_Ops_Sim gives null without querying the list, so callers must treat null both as "no
-        // merge targets" and as a null list from the operations.
-        return type == WaterAlternativeType.Run_Ops_Sim
+        // Run gives null without querying the list, so callers must treat null both as "no merge
+        // targets" and as a null list from the operations.
+        return type == WaterAlternativeType.Run
             ? null
             : ExcludeSource(_operations.GetAlternativeList(isWater: true, (int)type), sourceName);
     }
@@ -138,8 +137,8 @@ public sealed class TwinSetService
     /// <returns>Noms subsistants; nulle pour le type non nommé ou lorsque la liste est nulle.</returns>
     public List<string>? GetSewerMergeTargets(SewerAlternativeType type, string sourceName)
     {
-        // RunOps_Simulation gives null without querying the list, as Run_Ops_Sim does for water.
-        return type == SewerAlternativeType.RunOps_Simulation
+        // Run gives null without querying the list, as it does for water.
+        return type == SewerAlternativeType.Run
             ? null
             : ExcludeSource(_operations.GetAlternativeList(isWater: false, (int)type), sourceName);
     }
@@ -239,10 +238,10 @@ public sealed class TwinSetService
     {
         List<TwinSetSaveObservation<WaterAlternativeType>> observations = [];
 
-        // The bound stops at Base_Simulation, so later types up to Full_Analysis get no set. Every
-        // type uses the same name, and a failed type does not stop the remaining ones.
-        for (WaterAlternativeType type = WaterAlternativeType.Range_Extension;
-             (int)type <= (int)WaterAlternativeType.Base_Simulation;
+        // The bound stops at Run, so Demand gets no set. Every type uses the same name, and a
+        // failed type does not stop the remaining ones.
+        for (WaterAlternativeType type = WaterAlternativeType.Junction;
+             (int)type <= (int)WaterAlternativeType.Run;
              type++)
         {
             string fileName = _operations.GetAlternativeFile((int)type, name);
@@ -273,8 +272,8 @@ public sealed class TwinSetService
     {
         List<TwinSetSaveObservation<SewerAlternativeType>> observations = [];
 
-        for (SewerAlternativeType type = SewerAlternativeType.Envelope_Pipe_Aging;
-             (int)type <= (int)SewerAlternativeType.Base_Simulation;
+        for (SewerAlternativeType type = SewerAlternativeType.Junction;
+             (int)type <= (int)SewerAlternativeType.Run;
              type++)
         {
             string fileName = _operations.GetAlternativeFile((int)type, name);
@@ -291,7 +290,7 @@ public sealed class TwinSetService
     }
 
     /// <summary>
-    /// Fabrique un ensemble d'eau depuis une sélection pour chaque type jusqu'à l'isolement.
+    /// Fabrique un ensemble d'eau depuis une sélection pour chaque type jusqu'à la conduite.
     /// </summary>
     /// <param name="model">Modèle actif.</param>
     /// <param name="name">Nom de l'ensemble.</param>
@@ -307,9 +306,9 @@ public sealed class TwinSetService
         List<TwinSetSaveObservation<WaterAlternativeType>> observations = [];
 
         // Selections are fetched one type at a time, each awaited just before its own save. Only
-        // types up to Isolation are covered.
-        for (WaterAlternativeType type = WaterAlternativeType.Range_Extension;
-             (int)type <= (int)WaterAlternativeType.Isolation;
+        // the asset layers' types, Junction to Pipe, are covered.
+        for (WaterAlternativeType type = WaterAlternativeType.Junction;
+             (int)type <= (int)WaterAlternativeType.Pipe;
              type++)
         {
             List<string> selection = await getSelection(type);
@@ -327,7 +326,7 @@ public sealed class TwinSetService
     }
 
     /// <summary>
-    /// Fabrique un ensemble d'égout depuis une sélection pour chaque type jusqu'à l'analyse SRES.
+    /// Fabrique un ensemble d'égout depuis une sélection pour chaque type jusqu'au pluviomètre.
     /// </summary>
     /// <param name="model">Modèle actif.</param>
     /// <param name="name">Nom de l'ensemble.</param>
@@ -345,9 +344,10 @@ public sealed class TwinSetService
     {
         List<TwinSetSaveObservation<SewerAlternativeType>> observations = [];
 
-        // Only types up to SRES_Analysis are covered, each selection awaited just before its save.
-        for (SewerAlternativeType type = SewerAlternativeType.Envelope_Pipe_Aging;
-             (int)type <= (int)SewerAlternativeType.SRES_Analysis;
+        // Only the asset layers' types, Junction to Raingage, are covered, each selection awaited
+        // just before its save.
+        for (SewerAlternativeType type = SewerAlternativeType.Junction;
+             (int)type <= (int)SewerAlternativeType.Raingage;
              type++)
         {
             List<string> selection = await getSelection(type);
