@@ -339,6 +339,11 @@ namespace CyneTra.ModelModule
                     return null;
                 }
 
+                // The wizard's own choices prepare the plan that the import requires: the chosen
+                // policy, the captured source, then a state read that prepares and validates it.
+                lock (m_semanticStateGate) m_semanticExistingTwinPolicy = existingTwinPolicy;
+                await EnsureSemanticSourceCaptureReadyAsync(txtEPA.Text.Trim());
+                ReadSemanticState();
                 result = await StartInpImportFromResolvedIntentAsync(modelGdbExists, existingTwinPolicy);
             }
             catch (Exception ex) when (!IsFatalClrException(ex))
@@ -443,7 +448,7 @@ namespace CyneTra.ModelModule
             Exception terminalException = startupException;
             try
             {
-                executionPlan.CompleteTargetMutationIfActive(executionPlan.ModelGdbPath);
+                executionPlan?.CompleteTargetMutationIfActive(executionPlan.ModelGdbPath);
             }
             catch (Exception completionException) when (!IsFatalClrException(completionException))
             {
