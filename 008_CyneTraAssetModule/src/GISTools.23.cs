@@ -782,9 +782,9 @@ namespace CyneTra.AssetModule
                 // Native means that the layer's data source contains the path of Model.gdb in the
                 // project folder.
                 string sNativeGeodbPath = ProjectService.GetInstance().GetProjectFolder(true) + "\\Model.gdb";
-                // The comparison is case-insensitive, by upper-casing both strings, and checks
-                // containment, so a feature class path inside the geodatabase matches.
-                if (sDatasource.ToUpper().IndexOf(sNativeGeodbPath.ToUpper()) < 0)
+                // The comparison is case-insensitive, by upper-casing both strings, takes '/' as
+                // '\\', and checks containment, so a feature class path inside the geodatabase matches.
+                if (sDatasource.Replace('/', '\\').ToUpper().IndexOf(sNativeGeodbPath.Replace('/', '\\').ToUpper()) < 0)
                 {
                     return false;
                 }

@@ -1,0 +1,74 @@
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Mapping;
+using CyneTra.Application;
+using CyneTra.Core.Common;
+using CyneTra.Core.Info;
+using Xunit;
+using static CyneTra.ModelModule.Tests.Dialogs;
+
+namespace CyneTra.ModelModule.Tests;
+
+/// <summary>
+/// The network editing controls of the ribbon (Redraw Network, the Add Node tool, Delete
+/// Selection) on the small water twin, whose Model.gdb and layers the program makes itself.
+/// </summary>
+public class NetworkEditTests
+{
+    /// <summary>The project opened in the host, its twin geodatabase made and its layers added to the map as the twin builder does.</summary>
+    static Map TwinMap(WaterProject project)
+    {
+        // The host's worker resumes on itself (a form an earlier test made there leaves it a WinForms context).
+        QueuedTask.Run(() => SynchronizationContext.SetSynchronizationContext(null)).Wait();
+        File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
+        ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
+        var map = MapFactory.Instance.CreateMap("Network");
+        PaneExtensions.CreateMapPaneAsync(ArcGIS.Desktop.Framework.FrameworkApplication.Panes, map).Wait();
+        Assert.True(Task.Run(() => ModelModule.CreateNewDatabaseAsync(SpatialReferences.WebMercator, map)).Result);
+        return map;
+    }
+
+    /// <summary>The asset IDs in the map's layer of the asset type.</summary>
+    static string[] Ids(Map map, WaterAssetType type) => QueuedTask.Run(() =>
+    {
+        using var rows = Layer(map, type).Search();
+        var ids = new List<string>();
+        while (rows.MoveNext()) ids.Add((string)rows.Current["AssetID"]);
+        return ids.OrderBy(id => id).ToArray();
+    }).Result;
+
+    static FeatureLayer Layer(Map map, WaterAssetType type) =>
+        map.FindLayers(AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)type).LayerName).OfType<FeatureLayer>().Single();
+
+    /// <summary>Keeps the UI thread's messages flowing until the condition holds (false after 10 s).</summary>
+    static bool Until(Func<bool> condition)
+    {
+        using var ui = UiThread.Own();
+        for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end; Thread.Sleep(20))
+        {
+            if (condition()) return true;
+            System.Windows.Forms.Application.DoEvents();
+        }
+        return false;
+    }
+
+    /// <summary>Redraws as the Redraw Network button does, the user confirming.</summary>
+    static void Redraw(WaterProject project)
+    {
+        Drive(() => ModelModule.RedrawMapFromTwin(true, -1, false), Answer("Yes"));
+        Assert.True(project.WaitFor("Map redraw completed."), project.Text);
+    }
+
+    [Fact]
+    public void RedrawNetworkDrawsTheTwinIntoItsOwnGeodatabase()
+    {
+        var project = WaterProject.Opened();
+        var map = TwinMap(project);
+
+        Redraw(project);
+
+        Assert.Equal(new[] { "P1", "P2" }, Ids(map, WaterAssetType.Pipe));
+        Assert.Equal(new[] { "J1", "J2" }, Ids(map, WaterAssetType.Junction));
+    }
+}
