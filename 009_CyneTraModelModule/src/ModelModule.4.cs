@@ -164,6 +164,8 @@ namespace CyneTra.ModelModule
             }
             else
             {
+                // The asset type follows the geometry, as with auto ID; a polygon is a subcatchment.
+                pIDInfo.AssetType = pGeo is Polyline ? pRegInfo.GetPipeAssetType() : pGeo is Polygon ? (int)SewerAssetType.Subcatchment : pRegInfo.GetJunctionAssetType();
                 frmCreateAsset frm = new frmCreateAsset();
                 if (!frm.Init(pIDInfo, pRegInfo.IsWater()))
                 {
@@ -187,6 +189,8 @@ namespace CyneTra.ModelModule
                     return null;
                 }
             }
+            // The model takes a new asset by how its ID was given: by auto ID or in the dialog.
+            if (nIDType != AssetIDType.TempID) pIDInfo.IDType = bAutoID ? AssetIDType.AutoID : AssetIDType.DrawnID;
 
             if (bPipeSplit)
             {
@@ -297,7 +301,7 @@ namespace CyneTra.ModelModule
 
                 // The second segment runs from the new node to the original to-node, gets the next
                 // free pipe ID, and inherits the copied model settings and GIS fields.
-                CyneTra.Core.Info.AssetInfo pNewPipe = await CreateAsset(new CyneTra.Core.Info.AssetInfo(CyneTra.Core.Info.AssetIDType.PIPE) 
+                CyneTra.Core.Info.AssetInfo pNewPipe = await CreateAsset(new CyneTra.Core.Info.AssetInfo(CyneTra.Core.Info.AssetIDType.AutoID) 
                 { AssetType = pSelectAsset.AssetType, AssetID = ModelWrapper.GetNextID(pSelectAsset.AssetType, true) }, pLine2, pIDInfo.AssetID, sToID, 0, false, -1, pSplitPipe, pGISDataFields);
 
                 if (pNewPipe != null)

@@ -71,4 +71,20 @@ public class NetworkEditTests
         Assert.Equal(new[] { "P1", "P2" }, Ids(map, WaterAssetType.Pipe));
         Assert.Equal(new[] { "J1", "J2" }, Ids(map, WaterAssetType.Junction));
     }
+
+    [Fact]
+    public void TheAddNodeToolCreatesTheJunctionNamedInItsDialog()
+    {
+        var project = WaterProject.Opened();
+        var map = TwinMap(project);
+        Redraw(project);
+        var at = MapPointBuilderEx.CreateMapPoint(50, 300, SpatialReferences.WebMercator);
+
+        // As the tool hands on the point the user clicked.
+        Drive(() => ModelModule.CreateAsset(AssetIDType.Junction, at), Click("frmCreateAsset", edit: f => SetText(f, "txtID", "WJ15")));
+
+        Assert.True(Until(() => Ids(map, WaterAssetType.Junction).Contains("WJ15")));
+        var junction = project.Model.Junctions.Single(j => j.AssetId == "WJ15");
+        Assert.Equal((50.0, 300.0), (junction.X, junction.Y));
+    }
 }
