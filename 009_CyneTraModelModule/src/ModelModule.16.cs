@@ -511,7 +511,7 @@ namespace CyneTra.ModelModule
             if (pRegInfo == null) return;
 
             int nFirst = pRegInfo.IsWater() ? (int)WaterAssetType.Junction : (int)SewerAssetType.Junction;
-            int nLast = pRegInfo.IsWater() ? (int)WaterAssetType.Valve : (int)SewerAssetType.Outlet;
+            int nLast = pRegInfo.IsWater() ? (int)WaterAssetType.Pipe : (int)SewerAssetType.Raingage;
             for (int nAssetType = nFirst; nAssetType <= nLast; nAssetType++)
             {
                 List<string> pIDs = await ModelWrapper.GetSelectionIDListAsync(nAssetType);

@@ -87,4 +87,20 @@ public class NetworkEditTests
         var junction = project.Model.Junctions.Single(j => j.AssetId == "WJ15");
         Assert.Equal((50.0, 300.0), (junction.X, junction.Y));
     }
+
+    [Fact]
+    public void DeleteSelectionDeletesTheSelectedPipe()
+    {
+        var project = WaterProject.Opened();
+        var map = TwinMap(project);
+        Redraw(project);
+        var pipes = Layer(map, WaterAssetType.Pipe);
+        QueuedTask.Run(() => pipes.Select(new QueryFilter { WhereClause = "AssetID = 'P2'" })).Wait();
+
+        // As the Delete Selection button calls it; the user confirms the pipe's deletion.
+        Drive(ModelModule.DeleteModelFromSelection, Answer("Yes"));
+
+        Assert.True(Until(() => Ids(map, WaterAssetType.Pipe).SequenceEqual(new[] { "P1" })));
+        Assert.Equal(new[] { "P1" }, project.Model.Pipes.Select(p => p.AssetId));
+    }
 }
