@@ -195,21 +195,19 @@ namespace CyneTra.AssetModule
                 else
                 {
                     //排水
-                    for (SewerAssetType type = SewerAssetType.SewerFacility; type >= 0; type--)
+                    for (SewerAssetType type = SewerAssetType.Raingage; type >= 0; type--)
                     {
                         string sAssetTableName = type.ToString();
-                        // Point classes are the values up to ManHole plus SewerFacility itself.
-                        // SewerFacility is tested here because it is the top of the range and
-                        // would otherwise fall through to the polyline branch.
-                        // SpecialSewerFacility is the only polygon class, and every other value is
-                        // a polyline.
-                        if (type <= SewerAssetType.ManHole || type == SewerAssetType.SewerFacility)
+                        // Point classes are the nodes (Junction to Storage) and the rain gauges.
+                        // Subcatchment is the only polygon class, and every other value is a
+                        // polyline. The mesh is made in each 2D model's own geodatabase.
+                        if (type <= SewerAssetType.Storage || type == SewerAssetType.Raingage)
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                                GetNodeFields(false), new ShapeDescription(GeometryType.Point, pSpatialRef));
                             FeatureClassToken pFeatClassTok = pBuilder.Create(new FeatureDatasetDescription(pFeatDataset), pAssetFeatClassDesc);
                         }
-                        else if (type == SewerAssetType.SpecialSewerFacility)
+                        else if (type == SewerAssetType.Subcatchment)
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                GetNodeFields(false), new ShapeDescription(GeometryType.Polygon, pSpatialRef));
