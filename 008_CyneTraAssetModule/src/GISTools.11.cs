@@ -313,19 +313,19 @@ namespace CyneTra.AssetModule
                         pFeatDataset = pBuilder.Create(pFeatDesc);
 
                         //排水
-                        for (SewerAssetType type = SewerAssetType.SewerFacility; type >= 0; type--)
+                        for (SewerAssetType type = SewerAssetType.Raingage; type >= 0; type--)
                         {
-                            // Each class takes the enum name plus "_Output", e.g. ManHole becomes
-                            // ManHole_Output.
+                            // Each class takes the enum name plus "_Output", e.g. Junction becomes
+                            // Junction_Output; the shapes are those of Model.gdb's classes.
                             string sAssetTableName = type.ToString() + "_Output";
-                            if (type <= SewerAssetType.ManHole || type == SewerAssetType.SewerFacility)
+                            if (type <= SewerAssetType.Storage || type == SewerAssetType.Raingage)
                             {
                                 pFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                                    GetSewerModelFields(type, false, true),
                                                                                    new ShapeDescription(GeometryType.Point, pSpatialRef));
                                 pFeatClassTok = pBuilder.Create(new FeatureDatasetDescription(pFeatDataset), pFeatClassDesc);
                             }
-                            else if (type == SewerAssetType.SpecialSewerFacility)
+                            else if (type == SewerAssetType.Subcatchment)
                             {
                                 pFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                    GetSewerModelFields(type, false, true),
