@@ -504,6 +504,9 @@ namespace CyneTra.ModelModule
             if (m_pModelInfo == null) return false;
             if (!AssetService.GetInstance().Save2DModelInfoToDB(m_pModelInfo)) return false;
 
+            // The saved model is the current scenario's 2D model, as a run of it makes it.
+            SWMMModelInfo pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
+            if (pSWMMModelInfo != null) pSWMMModelInfo.TwoDModel = m_pModelInfo.Name;
             m_bOK = true;
             return true;
         }
