@@ -1022,12 +1022,12 @@ namespace CyneTra.AssetModule
                         }
                     }
 
-                    // The clone path walks the non-network types from Pattern to Event, which
+                    // The clone path walks the non-network types from Pattern to Demand, which
                     // relies on those enum values being contiguous. Every type whose twin sets
                     // differ is replaced wholesale by the active model's objects.
                     if (bClone)
                     {
-                        for (WaterAlternativeType enumType = WaterAlternativeType.Pattern; enumType <= WaterAlternativeType.Event; enumType++)
+                        for (WaterAlternativeType enumType = WaterAlternativeType.Pattern; enumType <= WaterAlternativeType.Demand; enumType++)
                         {
                             if (ScenarioUtl.IdenticalTwinSet((int)enumType, pCurScenario, pScenario))
                                 continue;
@@ -1046,18 +1046,18 @@ namespace CyneTra.AssetModule
                                     pWaterInfo.Controls = pCurWaterInfo.Controls;
                                     bHasPush = true;
                                     break;
-                                case WaterAlternativeType.RuleControl:
+                                case WaterAlternativeType.Rule:
                                     pWaterInfo.RuleBasedControls = pCurWaterInfo.RuleBasedControls;
                                     bHasPush = true;
                                     break;
-                                case WaterAlternativeType.Option:
+                                case WaterAlternativeType.Run:
                                     pWaterInfo.OptionHydraulic = pCurWaterInfo.OptionHydraulic;
                                     pWaterInfo.OptionQuality = pCurWaterInfo.OptionQuality;
                                     pWaterInfo.OptionTime = pCurWaterInfo.OptionTime;
                                     pWaterInfo.OptionEnergy = pCurWaterInfo.OptionEnergy;
                                     bHasPush = true;
                                     break;
-                                case WaterAlternativeType.Event:
+                                case WaterAlternativeType.Demand:
                                     pWaterInfo.Junctions = pCurWaterInfo.Junctions;
                                     bHasPush = true;
                                     break;
@@ -1066,7 +1066,7 @@ namespace CyneTra.AssetModule
                     }
                     else if (m_pDataInfo.UpdateNonAsset)
                     {
-                        for (WaterAlternativeType enumType = WaterAlternativeType.Pattern; enumType <= WaterAlternativeType.Event; enumType++)
+                        for (WaterAlternativeType enumType = WaterAlternativeType.Pattern; enumType <= WaterAlternativeType.Demand; enumType++)
                         {
                             if (ScenarioUtl.IdenticalTwinSet((int)enumType, pCurScenario, pScenario))
                                 continue;
@@ -1153,20 +1153,20 @@ namespace CyneTra.AssetModule
                                     pWaterInfo.Controls = pCurWaterInfo.Controls;
                                     bHasPush = true;
                                     break;
-                                case WaterAlternativeType.RuleControl:
+                                case WaterAlternativeType.Rule:
                                     pWaterInfo.RuleBasedControls = pCurWaterInfo.RuleBasedControls;
                                     bHasPush = true;
                                     break;
-                                case WaterAlternativeType.Option:
+                                case WaterAlternativeType.Run:
                                     pWaterInfo.OptionHydraulic = pCurWaterInfo.OptionHydraulic;
                                     pWaterInfo.OptionQuality = pCurWaterInfo.OptionQuality;
                                     pWaterInfo.OptionTime = pCurWaterInfo.OptionTime;
                                     pWaterInfo.OptionEnergy = pCurWaterInfo.OptionEnergy;
                                     bHasPush = true;
                                     break;
-                                // Events are left untouched by a push. Only the clone path handles
-                                // this type.
-                                case WaterAlternativeType.Event:
+                                // Demands are left untouched by a push. Only the clone path
+                                // handles this type.
+                                case WaterAlternativeType.Demand:
                                     break;
                             }
                         }
@@ -1776,10 +1776,10 @@ namespace CyneTra.AssetModule
 
                     if (bClone)
                     {
-                        // The sewer clone path walks from Raingage to Event, which again relies on
+                        // The sewer clone path walks from Raingage to Inflow, which again relies on
                         // contiguous enum values. Each type whose twin sets differ is replaced by
                         // the active model's object or list.
-                        for (SewerAlternativeType enumType = SewerAlternativeType.Raingage; enumType <= SewerAlternativeType.Event; enumType++)
+                        for (SewerAlternativeType enumType = SewerAlternativeType.Raingage; enumType <= SewerAlternativeType.Inflow; enumType++)
                         {
                             if (ScenarioUtl.IdenticalTwinSet((int)enumType, pCurScenario, pScenario))
                                 continue;
@@ -1798,11 +1798,11 @@ namespace CyneTra.AssetModule
                                     pSewerInfo.Aquifers = pCurSewerInfo.Aquifers;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Snowpack:
+                                case SewerAlternativeType.SnowPack:
                                     pSewerInfo.SnowPacks = pCurSewerInfo.SnowPacks;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Unithydrograph:
+                                case SewerAlternativeType.UH:
                                     pSewerInfo.UHGroups = pCurSewerInfo.UHGroups;
                                     bHasPush = true;
                                     break;
@@ -1814,7 +1814,7 @@ namespace CyneTra.AssetModule
                                     pSewerInfo.Inlets = pCurSewerInfo.Inlets;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Inletusage:
+                                case SewerAlternativeType.Pollutant:
                                     pSewerInfo.Pollutants = pCurSewerInfo.Pollutants;
                                     bHasPush = true;
                                     break;
@@ -1834,19 +1834,19 @@ namespace CyneTra.AssetModule
                                     pSewerInfo.Patterns = pCurSewerInfo.Patterns;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Climatology:
+                                case SewerAlternativeType.Climate:
                                     pSewerInfo.Climatology = pCurSewerInfo.Climatology;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.RuleControl:
+                                case SewerAlternativeType.Rule:
                                     pSewerInfo.RuleBasedControls = pCurSewerInfo.RuleBasedControls;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Option:
+                                case SewerAlternativeType.Run:
                                     pSewerInfo.OptionSimulation = pCurSewerInfo.OptionSimulation;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Event:
+                                case SewerAlternativeType.Inflow:
                                     pSewerInfo.Junctions = pCurSewerInfo.Junctions;
                                     bHasPush = true;
                                     break;
@@ -1858,7 +1858,7 @@ namespace CyneTra.AssetModule
                         // The sewer merge path matches items by AssetId and updates them in place.
                         // Items missing from the target are appended, and target-only items are
                         // kept.
-                        for (SewerAlternativeType enumType = SewerAlternativeType.Raingage; enumType <= SewerAlternativeType.Event; enumType++)
+                        for (SewerAlternativeType enumType = SewerAlternativeType.Raingage; enumType <= SewerAlternativeType.Inflow; enumType++)
                         {
                             if (ScenarioUtl.IdenticalTwinSet((int)enumType, pCurScenario, pScenario))
                                 continue;
@@ -2054,7 +2054,7 @@ namespace CyneTra.AssetModule
                                     }
 
                                     break;
-                                case SewerAlternativeType.Snowpack:
+                                case SewerAlternativeType.SnowPack:
                                     if (pCurSewerInfo.SnowPacks != null && pCurSewerInfo.SnowPacks.Count > 0)
                                     {
                                         if (pSewerInfo.SnowPacks == null)
@@ -2128,7 +2128,7 @@ namespace CyneTra.AssetModule
                                     }
 
                                     break;
-                                case SewerAlternativeType.Unithydrograph:
+                                case SewerAlternativeType.UH:
                                     if (pCurSewerInfo.UHGroups != null && pCurSewerInfo.UHGroups.Count > 0)
                                     {
                                         if (pSewerInfo.UHGroups == null)
@@ -2245,7 +2245,7 @@ namespace CyneTra.AssetModule
                                     }
 
                                     break;
-                                case SewerAlternativeType.Inletusage:
+                                case SewerAlternativeType.Pollutant:
                                     if (pCurSewerInfo.Pollutants != null && pCurSewerInfo.Pollutants.Count > 0)
                                     {
                                         if (pSewerInfo.Pollutants == null)
@@ -2448,22 +2448,22 @@ namespace CyneTra.AssetModule
                                     }
 
                                     break;
-                                case SewerAlternativeType.Climatology:
+                                case SewerAlternativeType.Climate:
                                     // Climatology, rule-based controls and simulation options are
                                     // replaced wholesale by the active model's objects.
                                     pSewerInfo.Climatology = pCurSewerInfo.Climatology;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.RuleControl:
+                                case SewerAlternativeType.Rule:
                                     pSewerInfo.RuleBasedControls = pCurSewerInfo.RuleBasedControls;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Option:
+                                case SewerAlternativeType.Run:
                                     pSewerInfo.OptionSimulation = pCurSewerInfo.OptionSimulation;
                                     bHasPush = true;
                                     break;
-                                case SewerAlternativeType.Event:
-                                    // Events are left untouched by a push, as in the water path.
+                                case SewerAlternativeType.Inflow:
+                                    // Inflows are left untouched by a push, as demands in the water path.
                                     break;
                             }
                         }

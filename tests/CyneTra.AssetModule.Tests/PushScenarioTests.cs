@@ -62,4 +62,50 @@ public sealed class PushScenarioTests : IDisposable
 
         Assert.Equal(5, service.OpenModelInfo("Child").Junctions.Single().X);
     }
+
+    [Fact]
+    public void TheBasesSewerPollutantRulesAndRunOptionsArePushedToTheCheckedScenario()
+    {
+        var service = AssetService.GetInstance();
+        service.AssetRegInfo = new Core.Info.AssetRegInfo { AssetDataPath = folder, AssetCategory = Core.Common.AssetCategory.Sewer };
+        File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+        Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+        Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new Core.SWMM.SWMMModelInfo { Junctions = new() { new Core.SWMM.Junction { AssetId = "J1" } } }));
+        // The base, the active scenario, has a pollutant, a rule and run options of its own.
+        ModelService.GetInstance().SWMMModelInfo = new Core.SWMM.SWMMModelInfo
+        {
+            Junctions = new() { new Core.SWMM.Junction { AssetId = "J1" } },
+            Pollutants = new() { new Editor.SWMM.Pollutant { AssetId = "TSS", Units = "UG/L" } },
+            RuleBasedControls = "RULE R1\nIF NODE J1 DEPTH > 1\nTHEN PUMP P1 STATUS = ON",
+            OptionSimulation = new Core.SWMM.OptionSimulation { OptionGeneral = new Core.SWMM.OptionGeneral { FlowUnit = Core.SWMM.SWMMFlowUnit.LPS } }
+        };
+        try
+        {
+            AssetFormTests.Drive(ScenarioUtl.PushChangeToScenarios, forms =>
+            {
+                var form = forms.OfType<frmPushChangeToScenarios>().SingleOrDefault();
+                if (form == null) return false;
+                form.Controls.Find("treeScenario", true).OfType<TreeView>().Single().Nodes.Find("Child", true).Single().Checked = true;
+                form.Controls.Find("chkUpdateNonAsset", true).OfType<CheckBox>().Single().Checked = true;
+                var push = form.Controls.Find("toolStrip2", true).OfType<ToolStrip>().Single().Items["btnPush"];
+                form.BeginInvoke(new Action(push.PerformClick));
+                return true;
+            }, HydraulicTests.Answer("Yes"), forms =>
+            {
+                if (service.OpenSWMMModelInfo("Child").Pollutants?.Any() != true) return false;
+                var form = forms.OfType<frmPushChangeToScenarios>().Single();
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            });
+
+            var child = service.OpenSWMMModelInfo("Child");
+            Assert.Equal("UG/L", child.Pollutants.Single(p => p.AssetId == "TSS").Units);
+            Assert.Contains("RULE R1", child.RuleBasedControls);
+            Assert.Equal(Core.SWMM.SWMMFlowUnit.LPS, child.OptionSimulation.OptionGeneral.FlowUnit);
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+        }
+    }
 }
