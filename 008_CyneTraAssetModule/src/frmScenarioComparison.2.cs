@@ -403,10 +403,10 @@ namespace CyneTra.AssetModule
                     // The category's children are cleared first. Without this, a rerun would add a
                     // second set of nodes with the same keys.
                     pNodeAlt.Nodes.Clear();
-                    // Energy has no item lists. It always shows five sections with a fixed count
+                    // Run options have no item lists. It always shows five sections with a fixed count
                     // of 1, marked either Identical or Matched, and it gets no Missing or New
                     // entries.
-                    if (eAlternative == WaterAlternativeType.Energy)
+                    if (eAlternative == WaterAlternativeType.Run)
                     {
                         if (bIdentical)
                         {
@@ -438,7 +438,7 @@ namespace CyneTra.AssetModule
                         {
                             pNodeAlt.Nodes.Add(eAlternative.ToString() + "_Matched", "Matched (" + nMatched.ToString() + ")", 2, 2).ForeColor = Color.Blue;
                         }
-                        // Missing and New are added for every category except Energy, even when
+                        // Missing and New are added for every category except Run, even when
                         // their count is 0, so each category keeps the same shape in the tree.
                         pNodeAlt.Nodes.Add(eAlternative.ToString() + "_Missing", "Missing (" + nMissing.ToString() + ")", 2, 2).ForeColor = Color.Red;
                         pNodeAlt.Nodes.Add(eAlternative.ToString() + "_New", "New (" + nNew.ToString() + ")", 2, 2).ForeColor = Color.Orange;

@@ -146,7 +146,7 @@ public partial class frmScenarioComparison : Form
             aRules.Add(new RuleData() { Statements = m_pCurrentModelInfo.RuleBasedControls });
             gridReport.DataSource = aRules;
         }
-        else if (nType == WaterAlternativeType.Option)
+        else if (nType == WaterAlternativeType.Run)
         {
             // The label must match these strings exactly; any other Option label leaves the
             // previous data source bound.

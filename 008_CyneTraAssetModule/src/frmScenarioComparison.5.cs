@@ -198,7 +198,7 @@ namespace CyneTra.AssetModule
                 var unMatched = list1.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched;
             }
-            else if (nType == WaterAlternativeType.RuleBasedControl)
+            else if (nType == WaterAlternativeType.Rule)
             {
                 // Rules are not compared. The grid shows a single row with all of the current
                 // scenario's statements.
@@ -235,7 +235,7 @@ namespace CyneTra.AssetModule
                 gridViewReport.Columns["AssetId"].Caption = m_pCurrentScenarioInfo.Name + " Asset ID";
             }
 
-            if (nType == WaterAlternativeType.RuleBasedControl)
+            if (nType == WaterAlternativeType.Rule)
             {
                 // A read-only memo editor with auto height lets a long block of statements wrap
                 // inside one cell.

@@ -17,10 +17,10 @@ namespace CyneTra.AssetModule
             gridReport.LevelTree.Nodes.Clear();
             DevExpress.XtraGrid.Views.Grid.GridView pCurrentGridView = new DevExpress.XtraGrid.Views.Grid.GridView(gridReport);
 
-            // This check relies on the enum order: every asset type up to and including Pipes gets
-            // a nested "CurrentScenario" level, and settings types after Pipes do not. Reordering
+            // This check relies on the enum order: every asset type up to and including Pipe gets
+            // a nested "CurrentScenario" level, and settings types after Pipe do not. Reordering
             // the enum values changes which categories get the nested view.
-            if (nType <= CyneTra.Core.Info.WaterAlternativeType.Pipes)
+            if (nType <= CyneTra.Core.Info.WaterAlternativeType.Pipe)
             {
                 // The level name must match the CurrentScenario property on the Compare* row
                 // types, because the grid finds the child list through that name.
@@ -28,7 +28,7 @@ namespace CyneTra.AssetModule
                 pCurrentGridView.ViewCaption = "Current Scenario (" + m_pCurrentScenarioInfo.Name + ")";
             }
 
-            if (nType == CyneTra.Core.Info.WaterAlternativeType.Junctions)
+            if (nType == CyneTra.Core.Info.WaterAlternativeType.Junction)
             {
                 var list1 = m_pCurrentModelInfo.Junctions;
                 var list2 = m_pCompareModelInfo.Junctions;
@@ -62,7 +62,7 @@ namespace CyneTra.AssetModule
                 // columns exist before any row is expanded.
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Junction>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Demands)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Demand)
             {
                 List<CyneTra.Core.Water.Demand> list1 = m_pCurrentModelInfo.GetDemandList();
                 List<CyneTra.Core.Water.Demand> list2 = m_pCompareModelInfo.GetDemandList();
@@ -87,7 +87,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listDemands;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Demand>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Tanks)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Tank)
             {
                 List<CyneTra.Core.Water.Tank> list1 = m_pCurrentModelInfo.Tanks;
                 List<CyneTra.Core.Water.Tank> list2 = m_pCompareModelInfo.Tanks;
@@ -112,7 +112,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listTanks;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Tank>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Reservoirs)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Reservoir)
             {
                 List<CyneTra.Core.Water.Reservoir> list1 = m_pCurrentModelInfo.Reservoirs;
                 List<CyneTra.Core.Water.Reservoir> list2 = m_pCompareModelInfo.Reservoirs;
@@ -137,7 +137,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listReservoirs;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Reservoir>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pumps)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pump)
             {
                 List<CyneTra.Core.Water.Pump> list1 = m_pCurrentModelInfo.Pumps;
                 List<CyneTra.Core.Water.Pump> list2 = m_pCompareModelInfo.Pumps;
@@ -162,7 +162,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listPumps;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Pump>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Valves)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Valve)
             {
                 List<CyneTra.Core.Water.Valve> list1 = m_pCurrentModelInfo.Valves;
                 List<CyneTra.Core.Water.Valve> list2 = m_pCompareModelInfo.Valves;
@@ -187,7 +187,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listValves;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Valve>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pipes)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pipe)
             {
                 List<CyneTra.Core.Water.Pipe> list1 = m_pCurrentModelInfo.Pipes;
                 List<CyneTra.Core.Water.Pipe> list2 = m_pCompareModelInfo.Pipes;
@@ -212,7 +212,7 @@ namespace CyneTra.AssetModule
                 gridReport.DataSource = listPipes;
                 pCurrentGridView.PopulateColumns(new List<CyneTra.Core.Water.Pipe>());
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Patterns)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pattern)
             {
                 List<CyneTra.Core.Water.Pattern> list1 = m_pCurrentModelInfo.Patterns;
                 List<CyneTra.Core.Water.Pattern> list2 = m_pCompareModelInfo.Patterns;
@@ -240,7 +240,7 @@ namespace CyneTra.AssetModule
                 // columns are built for a current view here.
                 gridReport.DataSource = listPatterns;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Curves)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Curve)
             {
                 List<CyneTra.Core.Water.Curve> list1 = m_pCurrentModelInfo.Curves;
                 List<CyneTra.Core.Water.Curve> list2 = m_pCompareModelInfo.Curves;
@@ -264,7 +264,7 @@ namespace CyneTra.AssetModule
 
                 gridReport.DataSource = listCurves;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Controls)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Control)
             {
                 List<ControlData> list1 = new List<ControlData>();
                 // A null Controls list on either side gives an empty list, so the join gives no
@@ -302,7 +302,7 @@ namespace CyneTra.AssetModule
 
                 gridReport.DataSource = listControls;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.RuleBased)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Rule)
             {
                 List<CompareRule> listRuleBasedControls = new List<CompareRule>();
 
@@ -312,7 +312,7 @@ namespace CyneTra.AssetModule
 
                 gridReport.DataSource = listRuleBasedControls;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Options)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Run)
             {
                 // sCompareType must equal one of these captions exactly; any other value,
                 // including the default empty string, leaves the datasource as it was.
@@ -422,7 +422,7 @@ namespace CyneTra.AssetModule
                 }
             }
 
-            if (nType <= CyneTra.Core.Info.WaterAlternativeType.Pipes)
+            if (nType <= CyneTra.Core.Info.WaterAlternativeType.Pipe)
             {
                 // Same rule as the parent view: columns from index 3 on that are read-only are
                 // hidden in the nested current-scenario view.
@@ -435,18 +435,18 @@ namespace CyneTra.AssetModule
                 }
             }
 
-            if (nType == CyneTra.Core.Info.WaterAlternativeType.Patterns)
+            if (nType == CyneTra.Core.Info.WaterAlternativeType.Pattern)
             {
                 // Multipliers is turned back on after the read-only hiding loop, which could have
                 // hidden it, so this has to run after that loop.
                 gridViewReport.Columns["Multipliers"].Visible = true;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Curves)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Curve)
             {
                 // CurveData is made visible again for the same reason, after the read-only loop.
                 gridViewReport.Columns["CurveData"].Visible = true;
             }
-            else if (nType == CyneTra.Core.Info.WaterAlternativeType.RuleBased)
+            else if (nType == CyneTra.Core.Info.WaterAlternativeType.Rule)
             {
                 // Two separate read-only memo editors are set up, one for each scenario column,
                 // with auto height so multi-line rule text wraps within the row.

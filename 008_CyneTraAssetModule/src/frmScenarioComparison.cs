@@ -124,15 +124,15 @@ namespace CyneTra.AssetModule
         {
             // initialize tree node here:
             tree.Nodes.Clear();
-            // The loop runs one value past RunOption, so the enum value right after RunOption also
+            // The loop runs one value past Run, so the enum value right after Run (Demand) also
             // gets a node; it relies on the enum values between Junction and that value being
             // contiguous.
-            for (WaterAlternativeType enAlter = WaterAlternativeType.Junction; enAlter <= WaterAlternativeType.RunOption + 1; enAlter++)
+            for (WaterAlternativeType enAlter = WaterAlternativeType.Junction; enAlter <= WaterAlternativeType.Run + 1; enAlter++)
             {
                 string sNode = enAlter.ToString() + "s";
-                // RunOption would otherwise read "RunOptions", so its label is set by hand; every
+                // Run would otherwise read "Runs", so its label is set by hand; every
                 // other type shows its enum name plus "s".
-                if (enAlter == WaterAlternativeType.RunOption)
+                if (enAlter == WaterAlternativeType.Run)
                     sNode = "Run Options";
                 // The node key is the bare enum name, not the display text, so lookups by key must
                 // use WaterAlternativeType.ToString().

@@ -392,4 +392,76 @@ public class GraphMapCompareTests
         }
         finally { AssetService.GetInstance().AssetRegInfo = null; }
     }
+
+    [Theory]
+    [InlineData(true, "Pipe")]
+    [InlineData(false, "Conduit")]
+    public void ComparingScenariosCountsTheMatchedMissingAndNewItemsOfEveryType(bool water, string link)
+    {
+        TestBootstrapper.Start();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        string folder = Path.Combine(Path.GetTempPath(), "cynetra-compare-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(folder, "Site.aprx"));
+        ProjectService.GetInstance().SetProjectPath(folder + "\\Site");
+        var service = AssetService.GetInstance();
+        service.AssetRegInfo = new AssetRegInfo { AssetDataPath = folder, AssetCategory = water ? AssetCategory.Water : AssetCategory.Sewer };
+        File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+        Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+        // The base, the active scenario, has links 1 and 2 and a rule; the child has links 2 and 3.
+        if (water)
+        {
+            // A network as a read .inp gives it: every list present.
+            WaterModelInfo Network(params string[] pipes) => new WaterModelInfo { Junctions = new() { new Junction { AssetId = "J1" } }, Tanks = new(), Reservoirs = new(), Valves = new(), Pumps = new(), Patterns = new(), Curves = new(), Controls = new(),
+                Pipes = pipes.Select(id => new Pipe { AssetId = id }).ToList() };
+            Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), Network("L2", "L3")));
+            ModelService.GetInstance().ModelInfo = Network("L1", "L2");
+            ModelService.GetInstance().ModelInfo.RuleBasedControls = "RULE R1";
+        }
+        else
+        {
+            Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new Core.SWMM.SWMMModelInfo { Conduits = new() { new Core.SWMM.Conduit { AssetId = "L2" }, new Core.SWMM.Conduit { AssetId = "L3" } } }));
+            ModelService.GetInstance().SWMMModelInfo = new Core.SWMM.SWMMModelInfo { Conduits = new() { new Core.SWMM.Conduit { AssetId = "L1" }, new Core.SWMM.Conduit { AssetId = "L2" } }, RuleBasedControls = "RULE R1" };
+        }
+        Form form = null;
+        try
+        {
+            AssetFormTests.Drive(() =>
+            {
+                form = water ? new frmScenarioComparison() : new SWMM.frmSWMMScenarioComparison();
+                Assert.True(water ? ((frmScenarioComparison)form).Init() : ((SWMM.frmSWMMScenarioComparison)form).Init());
+                form.ShowDialog();
+            }, forms =>
+            {
+                if (!form.Visible) return false;
+                var tree = form.Controls.Find("tree", true).OfType<TreeView>().Single();
+                // One node a type, Junction to Demand (water) or to the run options (sewer).
+                Assert.Equal(water ? 12 : 25, tree.Nodes.Count);
+                var compare = (ToolStripDropDownItem)form.Controls.Find("toolStrip1", true).OfType<ToolStrip>().Single().Items["btnCompareWith"];
+                form.BeginInvoke(new Action(compare.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Child").PerformClick));
+                return true;
+            }, forms =>
+            {
+                var tree = form.Controls.Find("tree", true).OfType<TreeView>().Single();
+                if (!form.Text.EndsWith(" with Child")) return false;
+                Assert.Equal(new[] { "Matched (1)", "Missing (1)", "New (1)" }, tree.Nodes[link].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "Matched (0)", "Missing (1)", "New (0)" }, tree.Nodes["Rule"].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                // The run options are compared by section.
+                Assert.Contains(tree.Nodes["Run"].Nodes.Cast<TreeNode>(), n => n.Text.StartsWith("Matched - "));
+                // The matched link is listed with both scenarios' values.
+                tree.SelectedNode = tree.Nodes[link].Nodes[0];
+                var grid = form.Controls.Find("gridReport", true).OfType<DevExpress.XtraGrid.GridControl>().Single();
+                Assert.Single(((System.Collections.IEnumerable)grid.DataSource).Cast<object>());
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            });
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+    }
 }

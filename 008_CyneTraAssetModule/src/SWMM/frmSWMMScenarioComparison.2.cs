@@ -43,7 +43,7 @@ namespace CyneTra.AssetModule.SWMM
             BackgroundWorker pWorker = sender as BackgroundWorker;
 
             // This is the divisor for progress only, not the loop bound. The loop runs from
-            // Junctions to Options in enum order, so percentages follow the enum values.
+            // Junction to Run in enum order, so percentages follow the enum values.
             int nTotal = 26;
 
             // Sets the progress dialog's total and message before the first category, so the first
@@ -51,7 +51,7 @@ namespace CyneTra.AssetModule.SWMM
             frmCreateProgressStatus.GetInstance().StatusInfo.NumberToCompute = nTotal;
             frmCreateProgressStatus.GetInstance().StatusInfo.Message = "Comparing data ...";
 
-            for (SewerAlternativeType eAltType = SewerAlternativeType.Junctions; eAltType <= SewerAlternativeType.Options; eAltType++)
+            for (SewerAlternativeType eAltType = SewerAlternativeType.Junction; eAltType <= SewerAlternativeType.Run; eAltType++)
             {
                 if (pWorker != null)
                 {
@@ -92,7 +92,7 @@ namespace CyneTra.AssetModule.SWMM
                 //keep track of status
                 int nMatched = 0;
                 // The counts are declared inside the loop, so each category starts at zero.
-                // Options and Climatology have no branch below and keep these zeros.
+                // Run and Climate have no branch below and keep these zeros.
                 int nMissing = 0;
                 int nNew = 0;
                 int nIdentical = 0;
@@ -105,7 +105,7 @@ namespace CyneTra.AssetModule.SWMM
                 bool bIdentical = (!string.IsNullOrEmpty(sAltFirst) && (sAltFirst == sAltSecond));
 
                 //read data and compute difference
-                if (eAltType == SewerAlternativeType.Junctions)
+                if (eAltType == SewerAlternativeType.Junction)
                 {
                     // When the alternatives are identical, only the current model is read. Its
                     // item count is reported as identical, a null list counts as zero, and missing
@@ -156,7 +156,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Outfalls)
+                else if (eAltType == SewerAlternativeType.Outfall)
                 {
                     if (bIdentical)
                     {
@@ -195,7 +195,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Dividers)
+                else if (eAltType == SewerAlternativeType.Divider)
                 {
                     if (bIdentical)
                     {
@@ -233,7 +233,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Storages)
+                else if (eAltType == SewerAlternativeType.Storage)
                 {
                     if (bIdentical)
                     {
@@ -271,7 +271,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Pumps)
+                else if (eAltType == SewerAlternativeType.Pump)
                 {
                     if (bIdentical)
                     {
@@ -309,7 +309,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Orifices)
+                else if (eAltType == SewerAlternativeType.Orifice)
                 {
                     if (bIdentical)
                     {
@@ -347,7 +347,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Weirs)
+                else if (eAltType == SewerAlternativeType.Weir)
                 {
                     if (bIdentical)
                     {
@@ -385,7 +385,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Outlets)
+                else if (eAltType == SewerAlternativeType.Outlet)
                 {
                     if (bIdentical)
                     {
@@ -423,7 +423,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Conduits)
+                else if (eAltType == SewerAlternativeType.Conduit)
                 {
                     if (bIdentical)
                     {
@@ -461,7 +461,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Subcatchments)
+                else if (eAltType == SewerAlternativeType.Subcatchment)
                 {
                     if (bIdentical)
                     {
@@ -499,7 +499,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Raingages)
+                else if (eAltType == SewerAlternativeType.Raingage)
                 {
                     if (bIdentical)
                     {
@@ -541,7 +541,7 @@ namespace CyneTra.AssetModule.SWMM
                         nNew = pNew.Count;
                     }
                 }
-                else if (eAltType == SewerAlternativeType.LIDControls)
+                else if (eAltType == SewerAlternativeType.LID)
                 {
                     if (bIdentical)
                     {
@@ -583,7 +583,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Aquifers)
+                else if (eAltType == SewerAlternativeType.Aquifer)
                 {
                     if (bIdentical)
                     {
@@ -624,7 +624,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.SnowPacks)
+                else if (eAltType == SewerAlternativeType.SnowPack)
                 {
                     if (bIdentical)
                     {
@@ -665,7 +665,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.UHGroups)
+                else if (eAltType == SewerAlternativeType.UH)
                 {
                     if (bIdentical)
                     {
@@ -706,7 +706,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Streets)
+                else if (eAltType == SewerAlternativeType.Street)
                 {
                     if (bIdentical)
                     {
@@ -747,7 +747,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Inlets)
+                else if (eAltType == SewerAlternativeType.Inlet)
                 {
                     if (bIdentical)
                     {
@@ -788,7 +788,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Pollutants)
+                else if (eAltType == SewerAlternativeType.Pollutant)
                 {
                     if (bIdentical)
                     {
@@ -829,7 +829,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Landuses)
+                else if (eAltType == SewerAlternativeType.Landuse)
                 {
                     if (bIdentical)
                     {
@@ -911,7 +911,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Patterns)
+                else if (eAltType == SewerAlternativeType.Pattern)
                 {
                     if (bIdentical)
                     {
@@ -952,7 +952,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Curves)
+                else if (eAltType == SewerAlternativeType.Curve)
                 {
                     if (bIdentical)
                     {
@@ -993,7 +993,7 @@ namespace CyneTra.AssetModule.SWMM
                         }
                     }
                 }
-                else if (eAltType == SewerAlternativeType.Rules)
+                else if (eAltType == SewerAlternativeType.Rule)
                 {
                     if (bIdentical)
                     {
@@ -1039,9 +1039,9 @@ namespace CyneTra.AssetModule.SWMM
                     // cleared first so that running the comparison again replaces them.
                     pNodeAlt.Nodes.Clear();
 
-                    // Options and Climatology show fixed sub-entries with a count of 1. The counts
+                    // Run and Climate show fixed sub-entries with a count of 1. The counts
                     // computed above are not used for them.
-                    if (eAltType == SewerAlternativeType.Options)
+                    if (eAltType == SewerAlternativeType.Run)
                     {
                         if (bIdentical)
                         {
@@ -1062,7 +1062,7 @@ namespace CyneTra.AssetModule.SWMM
                             pNodeAlt.Nodes.Add(eAltType.ToString() + "Implicit_Matched", "Matched - Implicit (1)", 2, 2).ForeColor = Color.Blue;
                         }
                     }
-                    else if (eAltType == SewerAlternativeType.Climatology)
+                    else if (eAltType == SewerAlternativeType.Climate)
                     {
                         if (bIdentical)
                         {

@@ -164,7 +164,7 @@ namespace CyneTra.AssetModule.SWMM
                 var pList = m_pCurrentModelInfo.Raingages;
                 gridReport.DataSource = pList;
             }
-            else if (nType == CyneTra.Core.Info.SewerAlternativeType.LIDControl)
+            else if (nType == CyneTra.Core.Info.SewerAlternativeType.LID)
             {
                 var pList = m_pCurrentModelInfo.LIDControls;
                 gridReport.DataSource = pList;
@@ -179,7 +179,7 @@ namespace CyneTra.AssetModule.SWMM
                 var pList = m_pCurrentModelInfo.SnowPacks;
                 gridReport.DataSource = pList;
             }
-            else if (nType == CyneTra.Core.Info.SewerAlternativeType.UHGroup)
+            else if (nType == CyneTra.Core.Info.SewerAlternativeType.UH)
             {
                 var pList = m_pCurrentModelInfo.UHGroups;
                 gridReport.DataSource = pList;
@@ -219,7 +219,7 @@ namespace CyneTra.AssetModule.SWMM
                 var pList = m_pCurrentModelInfo.Curves;
                 gridReport.DataSource = pList;
             }
-            else if (nType == CyneTra.Core.Info.SewerAlternativeType.RuleBasedControl)
+            else if (nType == CyneTra.Core.Info.SewerAlternativeType.Rule)
             {
                 // Rule-based controls are bound as a single row that holds all statements, not one
                 // row per rule.
@@ -227,7 +227,7 @@ namespace CyneTra.AssetModule.SWMM
                 pList.Add(new RuleData() { Statements = m_pCurrentModelInfo.RuleBasedControls });
                 gridReport.DataSource = pList;
             }
-            else if (nType == CyneTra.Core.Info.SewerAlternativeType.Option)
+            else if (nType == CyneTra.Core.Info.SewerAlternativeType.Run)
             {
                 // Option and Climatology are single objects, not lists. Each sub-section is
                 // wrapped in a one-item list so the grid can bind to it. A label that matches none
@@ -265,7 +265,7 @@ namespace CyneTra.AssetModule.SWMM
                     gridReport.DataSource = pList;
                 }
             }
-            else if (nType == CyneTra.Core.Info.SewerAlternativeType.Climatology)
+            else if (nType == CyneTra.Core.Info.SewerAlternativeType.Climate)
             {
                 // The same wrapping applies here: exact label match, and null gives an empty list.
                 if (sCompareType == "Identical - Evaporation")

@@ -29,7 +29,7 @@ namespace CyneTra.AssetModule.SWMM
         /// </summary>
         private void SetNewDatasource(SewerAlternativeType nType)
         {
-            if(nType == SewerAlternativeType.salJunction)
+            if(nType == SewerAlternativeType.Junction)
             {
                 // The direct cast to List<Junction> throws InvalidCastException if the collection
                 // is another kind of IList. The same holds for every branch below.
@@ -49,7 +49,7 @@ namespace CyneTra.AssetModule.SWMM
                 // The grid receives a lazy query, not a list. Its rows reflect whatever the two
                 // lists hold when the grid enumerates it.
                 gridReport.DataSource = additionalJunctions;
-            } else if (nType == SewerAlternativeType.salOutfall)
+            } else if (nType == SewerAlternativeType.Outfall)
             {
                 List<Outfall> pCurrentinfo = (List<Outfall>)this.m_pCurrentModelInfo.Outfalls;
                 List<Outfall> pCompareInfo = (List<Outfall>)this.m_pCompareModelInfo.Outfalls;
@@ -65,7 +65,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Outfall> additionalOutfalls = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalOutfalls;
             }
-            else if (nType == SewerAlternativeType.salDivider)
+            else if (nType == SewerAlternativeType.Divider)
             {
                 List<Divider> pCurrentinfo = (List<Divider>)this.m_pCurrentModelInfo.Dividers;
                 List<Divider> pCompareInfo = (List<Divider>)this.m_pCompareModelInfo.Dividers;
@@ -78,7 +78,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Divider> additionalDividers = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalDividers;
             }
-            else if (nType == SewerAlternativeType.salStorage)
+            else if (nType == SewerAlternativeType.Storage)
             {
                 List<Storage> pCurrentinfo = (List<Storage>)this.m_pCurrentModelInfo.Storages;
                 List<Storage> pCompareInfo = (List<Storage>)this.m_pCompareModelInfo.Storages;
@@ -91,7 +91,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Storage> additionalStorages = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalStorages;
             }
-            else if (nType == SewerAlternativeType.salPump)
+            else if (nType == SewerAlternativeType.Pump)
             {
                 List<Pump> pCurrentinfo = (List<Pump>)this.m_pCurrentModelInfo.Pumps;
                 List<Pump> pCompareInfo = (List<Pump>)this.m_pCompareModelInfo.Pumps;
@@ -104,7 +104,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Pump> additionalPumps = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalPumps;
             }
-            else if (nType == SewerAlternativeType.salOrifice)
+            else if (nType == SewerAlternativeType.Orifice)
             {
                 List<Orifice> pCurrentinfo = (List<Orifice>)this.m_pCurrentModelInfo.Orifices;
                 List<Orifice> pCompareInfo = (List<Orifice>)this.m_pCompareModelInfo.Orifices;
@@ -117,7 +117,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Orifice> additionalOrifices = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalOrifices;
             }
-            else if (nType == SewerAlternativeType.salWeir)
+            else if (nType == SewerAlternativeType.Weir)
             {
                 List<Weir> pCurrentinfo = (List<Weir>)this.m_pCurrentModelInfo.Weirs;
                 List<Weir> pCompareInfo = (List<Weir>)this.m_pCompareModelInfo.Weirs;
@@ -130,7 +130,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Weir> additionalWeirs = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalWeirs;
             }
-            else if (nType == SewerAlternativeType.salOutlet)
+            else if (nType == SewerAlternativeType.Outlet)
             {
                 List<Outlet> pCurrentinfo = (List<Outlet>)this.m_pCurrentModelInfo.Outlets;
                 List<Outlet> pCompareInfo = (List<Outlet>)this.m_pCompareModelInfo.Outlets;
@@ -143,7 +143,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Outlet> additionalOutlets = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalOutlets;
             }
-            else if (nType == SewerAlternativeType.salConduit)
+            else if (nType == SewerAlternativeType.Conduit)
             {
                 List<Conduit> pCurrentinfo = (List<Conduit>)this.m_pCurrentModelInfo.Conduits;
                 List<Conduit> pCompareInfo = (List<Conduit>)this.m_pCompareModelInfo.Conduits;
@@ -156,7 +156,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Conduit> additionalConduits = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalConduits;
             }
-            else if (nType == SewerAlternativeType.salSubcatchment)
+            else if (nType == SewerAlternativeType.Subcatchment)
             {
                 List<Subcatchment> pCurrentinfo = (List<Subcatchment>)this.m_pCurrentModelInfo.Subcatchments;
                 List<Subcatchment> pCompareInfo = (List<Subcatchment>)this.m_pCompareModelInfo.Subcatchments;
@@ -169,7 +169,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Subcatchment> additionalSubcatchments = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalSubcatchments;
             }
-            else if (nType == SewerAlternativeType.salRaingage)
+            else if (nType == SewerAlternativeType.Raingage)
             {
                 List<Raingage> pCurrentinfo = (List<Raingage>)this.m_pCurrentModelInfo.Raingages;
                 List<Raingage> pCompareInfo = (List<Raingage>)this.m_pCompareModelInfo.Raingages;
@@ -182,7 +182,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<Raingage> additionalRaingages = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalRaingages;
             }
-            else if (nType == SewerAlternativeType.salSWMMPattern)
+            else if (nType == SewerAlternativeType.Pattern)
             {
                 List<CyneTra.Editor.SWMM.Pattern> pCurrentinfo = (List<CyneTra.Editor.SWMM.Pattern>)this.m_pCurrentModelInfo.Patterns;
                 List<CyneTra.Editor.SWMM.Pattern> pCompareInfo = (List<CyneTra.Editor.SWMM.Pattern>)this.m_pCompareModelInfo.Patterns;
@@ -195,7 +195,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<CyneTra.Editor.SWMM.Pattern> additionalPatterns = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalPatterns;
             }
-            else if (nType == SewerAlternativeType.salSWMMCurve)
+            else if (nType == SewerAlternativeType.Curve)
             {
                 List<CyneTra.Editor.SWMM.Curve> pCurrentinfo = (List<CyneTra.Editor.SWMM.Curve>)this.m_pCurrentModelInfo.Curves;
                 List<CyneTra.Editor.SWMM.Curve> pCompareInfo = (List<CyneTra.Editor.SWMM.Curve>)this.m_pCompareModelInfo.Curves;
@@ -208,7 +208,7 @@ namespace CyneTra.AssetModule.SWMM
                 IEnumerable<CyneTra.Editor.SWMM.Curve> additionalCurves = pCompareInfo.Where(table2 => !matched.Contains(table2));
                 gridReport.DataSource = additionalCurves;
             }
-            else if(nType == SewerAlternativeType.salRuleBasedControl)
+            else if(nType == SewerAlternativeType.Rule)
             {
                 // Rule-based controls are one block of text, not elements with AssetIds. The whole
                 // compared text is wrapped in a single row, so the grid shows exactly one cell.
@@ -244,7 +244,7 @@ namespace CyneTra.AssetModule.SWMM
                     // model, not the current one.
                     this.gridViewReport.Columns["AssetId"].Caption = this.m_pCompareScenarioInfo.Name + " Asset ID";
                 }
-                if(nType == SewerAlternativeType.salRuleBasedControl)
+                if(nType == SewerAlternativeType.Rule)
                 {
                     // A memo editor lets the multi-line rule text show in full. ReadOnly stops the
                     // text from being edited through the grid.

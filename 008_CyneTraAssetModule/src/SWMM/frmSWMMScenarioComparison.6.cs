@@ -122,7 +122,7 @@ namespace CyneTra.AssetModule.SWMM
                 var missingRows = table1Data.Where(table1 => !matchedRows.Contains(table1));
                 gridReport.DataSource = missingRows;
             }
-            else if (nType == SewerAlternativeType.Control)
+            else if (nType == SewerAlternativeType.Rule)
             {
                 // Control rules are not compared against the other scenario; a single row carries
                 // the current scenario's rule text.
@@ -154,7 +154,7 @@ namespace CyneTra.AssetModule.SWMM
                 gridViewReport.Columns["AssetId"].Caption = m_pCurrentScenarioInfo.Name + " Asset ID";
             }
 
-            if (nType == SewerAlternativeType.Control)
+            if (nType == SewerAlternativeType.Rule)
             {
                 var pMemoEdit = new RepositoryItemMemoEdit();
                 pMemoEdit.ReadOnly = true;

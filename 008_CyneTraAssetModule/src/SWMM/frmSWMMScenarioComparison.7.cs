@@ -276,7 +276,7 @@ namespace CyneTra.AssetModule.SWMM
                 gridReport.DataSource = lstCompareRaingageData;
                 gridViewCurrent.PopulateColumns(new List<Raingage>());
             }
-            else if (nType == SewerAlternativeType.LIDControl)
+            else if (nType == SewerAlternativeType.LID)
             {
                 List<LIDControl> lstCurrentLIDs = m_pCurrentModelInfo.LIDControls;
                 List<LIDControl> lstCompareLIDs = m_pCompareModelInfo.LIDControls;
@@ -335,7 +335,7 @@ namespace CyneTra.AssetModule.SWMM
                 gridReport.DataSource = lstCompareSnowPackData;
                 gridViewCurrent.PopulateColumns(new List<SnowPack>());
             }
-            else if (nType == SewerAlternativeType.UHGroup)
+            else if (nType == SewerAlternativeType.UH)
             {
                 List<UHGroup> lstCurrentUHGroups = m_pCurrentModelInfo.UHGroups;
                 List<UHGroup> lstCompareUHGroups = m_pCompareModelInfo.UHGroups;
@@ -411,7 +411,7 @@ namespace CyneTra.AssetModule.SWMM
                 gridReport.DataSource = lstComparePollutantData;
                 gridViewCurrent.PopulateColumns(new List<Pollutant>());
             }
-            else if (nType == SewerAlternativeType.Landuses)
+            else if (nType == SewerAlternativeType.Landuse)
             {
                 List<Landuse> lstCurrentLanduses = m_pCurrentModelInfo.Landuses;
                 List<Landuse> lstCompareLanduses = m_pCompareModelInfo.Landuses;
@@ -492,7 +492,7 @@ namespace CyneTra.AssetModule.SWMM
                 // CurveData is shown again after the column-hiding loop below.
                 gridReport.DataSource = lstCompareCurveData;
             }
-            else if (nType == SewerAlternativeType.RuleBasedControl)
+            else if (nType == SewerAlternativeType.Rule)
             {
                 // Rules are not paired per asset. A single row holds both whole rule collections,
                 // one per column, and the memo editors set up below display them.
@@ -500,7 +500,7 @@ namespace CyneTra.AssetModule.SWMM
                 lstCompCurveData.Add(new CompareRule() { CurrentScenario = m_pCurrentModelInfo.RuleBasedControls, CompareScenario = m_pCompareModelInfo.RuleBasedControls  });
                 gridReport.DataSource = lstCompCurveData;
             }
-            else if(nType == SewerAlternativeType.OptionSimulation)
+            else if(nType == SewerAlternativeType.Run)
             {
                 // These strings must match the caller's text exactly. Any other value, including
                 // the default empty string, leaves the previous DataSource in place for this type.
@@ -606,7 +606,7 @@ namespace CyneTra.AssetModule.SWMM
                     gridReport.DataSource = lstCompOptions;
                 }
             }    
-            else if (nType == SewerAlternativeType.Climatology)
+            else if (nType == SewerAlternativeType.Climate)
             {
                 // Climatology uses the same exact-string dispatch as simulation options. An
                 // unmatched string keeps the old DataSource.
@@ -718,7 +718,7 @@ namespace CyneTra.AssetModule.SWMM
             {
                 gridViewReport.Columns["CurveData"].Visible = true;
             }
-            else if (nType == SewerAlternativeType.RuleBasedControl)
+            else if (nType == SewerAlternativeType.Rule)
             {
                 // Two separate memo editors, one per column, both read-only. AutoHeight together
                 // with RowAutoHeight lets the one rule row grow to show every line of both

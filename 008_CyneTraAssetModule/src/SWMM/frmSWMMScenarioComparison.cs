@@ -51,17 +51,17 @@ namespace CyneTra.AssetModule.SWMM
         private bool InitControls()
         {
             tree.Nodes.Clear();
-            // Every enum value from Junction through RunOptions becomes a node, so this relies on
+            // Every enum value from Junction through Run becomes a node, so this relies on
             // those values being contiguous and in this order. The node key is the enum name; the
             // text is a plural label.
-            for (SewerAlternativeType pType = SewerAlternativeType.Junction; pType <= SewerAlternativeType.RunOptions; pType++)
+            for (SewerAlternativeType pType = SewerAlternativeType.Junction; pType <= SewerAlternativeType.Run; pType++)
             {
                 string displayName = pType.ToString() + "s";
                 // These two are spelled out because appending "s" to the enum name would not give
                 // a readable label.
                 if (pType == SewerAlternativeType.TimeSeries)
                     displayName = "Time Series";
-                if (pType == SewerAlternativeType.RunOptions)
+                if (pType == SewerAlternativeType.Run)
                     displayName = "Run Options";
                 tree.Nodes.Add(pType.ToString(), displayName, 0, 1);
             }
