@@ -349,6 +349,12 @@ namespace CyneTra.ModelModule
                             await SilenceRunSimulation(pModelCmdInfo.DataObject);
                             break;
 
+                        case ModelCmdType.Model_Run:
+                            // The sewer scenario designer's Run All: a silent run of the scenario
+                            // it made active, with the WKID it fetched.
+                            await RunSWMMModel((int)pModelCmdInfo.DataObject, true);
+                            break;
+
                         case ModelCmdType.SimultaneousFF:
                         case ModelCmdType.mct_Water_EPANETSimultaneousFireFlow:
                             RunSimultaneousFF();

@@ -23,11 +23,17 @@ public class PublishedCommandTests
     /// <summary>Publishes the command as the program does, the dispatcher subscribed as the module subscribes it.</summary>
     public static ModelCmdInfo Publish(ModelCmdInfo command)
     {
+        Wire();
+        ModelService.GetInstance().RunModelCmd(command);
+        return command;
+    }
+
+    /// <summary>The dispatcher subscribed as the module subscribes it, for commands a form publishes.</summary>
+    public static void Wire()
+    {
         var events = ModelService.GetInstance().EventAggregator;
         if (wired != events) events.GetEvent<OnModelCmdEvent>().Subscribe(ModelModule.RunModelCmd);
         wired = events;
-        ModelService.GetInstance().RunModelCmd(command);
-        return command;
     }
 
     [Fact]
@@ -69,6 +75,44 @@ public class PublishedCommandTests
         Assert.Equal((XsectType.RECT_OPEN, 2.5, 4.0, 2), (section.Shape, section.G1, section.G2, section.Barrels));
         // The conduit's own section changes only when the grid stores the value handed back.
         Assert.Equal(1, conduit.XSection.G1);
+    }
+
+    [Fact]
+    public void TheSewerScenarioDesignersRunAllRunsEachScenarioInTurnAndKeepsTheActiveOne()
+    {
+        var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        var service = AssetService.GetInstance();
+        Assert.True(new CyneTra.AssetModule.ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Wet").Success);
+        // The wet scenario's conduit is longer.
+        string error = "";
+        var wet = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(Path.Combine(project.Folder, "Base.inp"), ref error);
+        wet.Conduits.Single().Length = 777;
+        Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Wet"), wet));
+        var active = ModelService.GetInstance().SWMMModelInfo;
+        Wire();
+        bool Ran(string scenario) => project.Messages.Any(m => m.Description.StartsWith("Run ") && m.Description.EndsWith("scenario '" + scenario + "'."));
+
+        string before = service.AssetRegInfo.ActiveScenario;
+        Drive(() =>
+            {
+                var designer = new CyneTra.AssetModule.SWMM.frmSWMMScenarioDesigner();
+                Assert.True(designer.Init(service.GetScenarioInfos()));
+                designer.ShowDialog();
+            },
+            On("frmSWMMScenarioDesigner", f => f.BeginInvoke(new Action(Field<ToolStrip>(f, "toolStrip2").Items["btnRunAll"].PerformClick))),
+            Answer("Yes"),
+            On("frmSWMMScenarioDesigner", f => f.Close(), ready: f => Ran("Wet") && service.AssetRegInfo.ActiveScenario == before));
+
+        // One run after the other: each scenario's run has ended (successful, or failed where the
+        // engine stand-in takes no Windows path) before the next one starts.
+        var runs = project.Messages.Select(m => m.Description).Where(d => d.Contains("scenario '"))
+            .Select(d => (d.StartsWith("Running") ? "start " : "end ") + d.Split('\'')[1]);
+        Assert.Equal(new[] { "start Base", "end Base", "start Wet", "end Wet" }, runs);
+        Assert.Contains("Run was successful on scenario 'Base'.", project.Text);
+        // Each scenario's own twin was written for its run, and the active one is back.
+        Assert.Contains("777", File.ReadAllText(Path.Combine(project.Folder, "Wet", "model.inp")));
+        Assert.DoesNotContain("777", File.ReadAllText(Path.Combine(project.Folder, "Base.inp")));
+        Assert.Same(active, ModelService.GetInstance().SWMMModelInfo);
     }
 
     /// <summary>What a property grid hands a modal editor: the service that shows its dialog.</summary>

@@ -464,8 +464,8 @@ namespace CyneTra.AssetModule.SWMM
 
         /// <summary>
         /// Each scenario is run by switching ActiveScenario to it in turn, in GetAllNodes order
-        /// starting with Base, with one WKID fetched beforehand. The original active scenario is
-        /// restored afterwards, also after an error. The early return inside the try happens only
+        /// starting with Base, with one WKID fetched beforehand. The original active scenario and
+        /// its twin are restored afterwards, also after an error. The early return inside the try happens only
         /// before any switch.
         /// </summary>
         private async void btnRunAll_Click(object sender, EventArgs e)
@@ -488,6 +488,7 @@ namespace CyneTra.AssetModule.SWMM
             }
 
             var sActiveScenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
+            var pActiveModel = ModelService.GetInstance().SWMMModelInfo;
 
             try
             {
@@ -503,8 +504,13 @@ namespace CyneTra.AssetModule.SWMM
                         continue;
 
                     AssetService.GetInstance().AssetRegInfo.ActiveScenario = sScenario;
+                    // The scenario's own twin is run, and its run is finished before the next
+                    // scenario is made active.
+                    ModelService.GetInstance().SWMMModelInfo = AssetService.GetInstance().OpenSWMMModelInfo(sScenario);
 
                     ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.Model_Run, DataObject = nWkid });
+                    while (ModelService.GetInstance().NativeWork.IsBusy)
+                        await Task.Delay(50);
                 }
             }
             catch (Exception ex)
@@ -513,6 +519,7 @@ namespace CyneTra.AssetModule.SWMM
             }
 
             AssetService.GetInstance().AssetRegInfo.ActiveScenario = sActiveScenario;
+            ModelService.GetInstance().SWMMModelInfo = pActiveModel;
         }
 
         private void btnReport_Click(object sender, EventArgs e)
@@ -1317,6 +1324,7 @@ namespace CyneTra.AssetModule.SWMM
         private System.Windows.Forms.ToolStripButton btnMakeCurrent;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripButton btnReport;
+        private System.Windows.Forms.ToolStripButton btnRunAll;
         private DevExpress.XtraTab.XtraTabControl tab;
         private DevExpress.XtraTab.XtraTabPage pageAlternative;
         private DevExpress.XtraTab.XtraTabPage pageOptions;
@@ -1361,6 +1369,7 @@ namespace CyneTra.AssetModule.SWMM
             this.btnEditNote = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.btnReport = new System.Windows.Forms.ToolStripButton();
+            this.btnRunAll = new System.Windows.Forms.ToolStripButton();
             this.tab = new DevExpress.XtraTab.XtraTabControl();
             this.pageAlternative = new DevExpress.XtraTab.XtraTabPage();
             this.grid = new DevExpress.XtraGrid.GridControl();
@@ -1466,7 +1475,8 @@ namespace CyneTra.AssetModule.SWMM
             this.btnRename,
             this.btnEditNote,
             this.toolStripSeparator1,
-            this.btnReport});
+            this.btnReport,
+            this.btnRunAll});
             this.toolStrip2.Location = new System.Drawing.Point(10, 6);
             this.toolStrip2.Name = "toolStrip2";
             this.toolStrip2.Size = new System.Drawing.Size(464, 27);
@@ -1544,6 +1554,12 @@ namespace CyneTra.AssetModule.SWMM
             this.btnReport.Size = new System.Drawing.Size(29, 24);
             this.btnReport.Text = "Status Report";
             this.btnReport.Click += new System.EventHandler(this.btnReport_Click);
+            // 
+            // btnRunAll
+            // 
+            this.btnRunAll.Name = "btnRunAll";
+            this.btnRunAll.Text = "Run All";
+            this.btnRunAll.Click += new System.EventHandler(this.btnRunAll_Click);
             // 
             // tab
             // 
