@@ -590,7 +590,7 @@ namespace CyneTra.AssetModule
         {
             ModelService.GetInstance().RunModelCmd(new ModelCmdInfo()
             {
-                ModelCmdType = force ? ModelCmdType.WATER_MGT_UPATE_PIPE_MAIN_COLOR_FORCE : ModelCmdType.WATER_MGT_UPATE_PIPE_MAIN_COLOR,
+                ModelCmdType = ModelCmdType.RedrawAllMap,
                 AssetType = -1
             });
         }

@@ -255,7 +255,7 @@ namespace CyneTra.AssetModule
                 //run model cmd
                 var cmdInfo = new ModelCmdInfo()
                 {
-                    ModelCmdType = ModelCmdType.RefreshPipeAsset,
+                    ModelCmdType = ModelCmdType.RedrawAllMap,
                     AssetType = -1
                 };
                 ModelService.GetInstance().RunModelCmd(cmdInfo);

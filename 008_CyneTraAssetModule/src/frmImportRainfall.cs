@@ -716,7 +716,7 @@ namespace CyneTra.AssetModule
                         {
                             DocWinData.Instance.UpdateModelTree();
                         }
-                        CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.Update, AssetType = 10 });
+                        CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.RedrawAllMap, AssetType = 10 });
                     }
                 });
             }

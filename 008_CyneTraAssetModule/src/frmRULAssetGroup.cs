@@ -297,7 +297,7 @@ namespace CyneTra.AssetModule
 
             //check the curve list to find the given curve
             Core.Water.ModelCmdInfo pCmd = new Core.Water.ModelCmdInfo();
-            pCmd.ModelCmdType = Core.Water.ModelCmdType.CMD_RUL_CURVE_TABLE;
+            pCmd.ModelCmdType = Core.Water.ModelCmdType.EditCurve;
             pCmd.ID = sCurveID;
 
             Application.ModelService.GetInstance().RunModelCmd(pCmd);

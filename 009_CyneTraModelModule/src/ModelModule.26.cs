@@ -100,6 +100,17 @@ namespace CyneTra.ModelModule
                             TwinSetEditor(pModelCmdInfo.AssetType, pModelCmdInfo.ID, true);
                             break;
 
+                        // A rule twin set (water GetRule, sewer EditAlternative) holds rule text,
+                        // which the rule editor edits.
+                        case ModelCmdType.GetRule:
+                        case ModelCmdType.EditAlternative:
+                            RuleTwinSetEditor(pModelCmdInfo.ID);
+                            break;
+
+                        case ModelCmdType.LocateAsset:
+                            await AssetModule.AssetModule.SelectAssetByID(pModelCmdInfo.AssetType, pModelCmdInfo.ID, true);
+                            break;
+
                         case ModelCmdType.TwinEditor:
                         case ModelCmdType.mct_Water_ListAsset:
                         case ModelCmdType.LoadReport:
@@ -546,6 +557,42 @@ namespace CyneTra.ModelModule
             catch (Exception ex)
             {
                 ServiceModule.ShowMsg(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Opens the rule twin set in the rule editor of the network kind and writes the rules back
+        /// to the set when the editor closes.
+        /// </summary>
+        public static void RuleTwinSetEditor(string sTwinSetID)
+        {
+            AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
+            if (pRegInfo == null || string.IsNullOrEmpty(sTwinSetID))
+                return;
+
+            bool bWater = pRegInfo.IsWater();
+            string sFile = AssetService.GetInstance().GetAlternativeFile(bWater ? (int)WaterAlternativeType.Rule : (int)SewerAlternativeType.Rule, sTwinSetID);
+            if (!System.IO.File.Exists(sFile))
+            {
+                ServiceModule.ShowMsg("Could not locate file " + sFile, MessageCategory.Logic);
+                return;
+            }
+
+            if (bWater)
+            {
+                var pModelInfo = new WaterModelInfo { RuleBasedControls = (string)AlternativeInfo.ReadAlternative(WaterAlternativeType.Rule, sFile) };
+                frmRuleControl frm = new frmRuleControl();
+                if (frm.Init(pModelInfo))
+                    frm.ShowDialog();
+                AlternativeInfo.SaveAlternative(WaterAlternativeType.Rule, pModelInfo.RuleBasedControls ?? "", sFile);
+            }
+            else
+            {
+                var pModelInfo = new SWMMModelInfo { RuleBasedControls = (string)AlternativeInfo.ReadAlternative(SewerAlternativeType.Rule, sFile) };
+                frmSWMMRuleControl frm = new frmSWMMRuleControl();
+                if (frm.Init(pModelInfo))
+                    frm.ShowDialog();
+                AlternativeInfo.SaveAlternative(SewerAlternativeType.Rule, pModelInfo.RuleBasedControls ?? "", sFile);
             }
         }
 

@@ -42,6 +42,7 @@ namespace CyneTra.ArcGISProUI
                             ComboUDFZone.UpdateCombo();
                             break;
                         case ModelCmdType.UDFSequences_Updated:
+                        case ModelCmdType.DeselectUDFSeq:
                             // DataObject must be a UDFZoneInfo or null; anything else throws
                             // InvalidCastException and is reported as an error.
                             ComboUDFSequence.UpdateCombo((CyneTra.Core.UDF.UDFZoneInfo)pModelCmdInfo.DataObject, pModelCmdInfo.ID);

@@ -115,6 +115,66 @@ public class PublishedCommandTests
         Assert.Same(active, ModelService.GetInstance().SWMMModelInfo);
     }
 
+    [Theory]
+    [InlineData(true, "frmAlternativeSet", "frmRuleControl")]
+    [InlineData(false, "frmSWMMAlternativeSet", "frmSWMMRuleControl")]
+    public void ARuleTwinSetsAttributesOpenItsRulesInTheRuleEditorAndKeepTheEdit(bool water, string twinSets, string editor)
+    {
+        var project = water ? WaterProject.Opened() : WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        var service = AssetService.GetInstance();
+        string file = service.GetAlternativeFile(water ? (int)CyneTra.Core.Info.WaterAlternativeType.Rule : (int)CyneTra.Core.Info.SewerAlternativeType.Rule, "Night");
+        File.WriteAllText(file, "RULE R1");
+        Wire();
+
+        Drive(() =>
+            {
+                Form form = water ? new CyneTra.AssetModule.frmAlternativeSet() : new CyneTra.AssetModule.SWMM.frmSWMMAlternativeSet();
+                Assert.True(water ? ((CyneTra.AssetModule.frmAlternativeSet)form).Init() : ((CyneTra.AssetModule.SWMM.frmSWMMAlternativeSet)form).Init());
+                form.ShowDialog();
+            },
+            On(twinSets, f =>
+            {
+                var tree = Field<TreeView>(f, "tree");
+                tree.SelectedNode = tree.Nodes["Rule"].Nodes.Cast<TreeNode>().Single(n => n.Text == "Night");
+                f.BeginInvoke(new Action(Field<ToolStripButton>(f, "btnTwinAttribute").PerformClick));
+            }),
+            On(editor, f =>
+            {
+                Assert.Equal("RULE R1", Field<System.Windows.Forms.Control>(f, "txtControls").Text);
+                SetText(f, "txtControls", "RULE R2");
+                Press(f, "btnSave");
+                f.Close();
+            }),
+            On(twinSets, f => f.Close(), ready: f => File.ReadAllText(file) == "RULE R2"));
+
+        Assert.Equal("RULE R2", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public void TheSewerComparisonsTwinAttributesOpenTheTwinEditorOfTheSelectedType()
+    {
+        var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        Wire();
+
+        Drive(() =>
+            {
+                var form = new CyneTra.AssetModule.SWMM.frmSWMMScenarioComparison();
+                Assert.True(form.Init());
+                form.ShowDialog();
+            },
+            On("frmSWMMScenarioComparison", f =>
+            {
+                var tree = Field<TreeView>(f, "tree");
+                tree.Nodes["Outfall"].Nodes.Add("Outfall_Matched", "Matched (1)");
+                tree.SelectedNode = tree.Nodes["Outfall"].Nodes[0];
+                Field<ToolStripButton>(f, "btnTwinAttribute").PerformClick();
+                f.Close();
+            }));
+
+        // The twin editor, behind its licence, is what the button reaches.
+        Assert.Contains("It requires an AquaTwin Sewer license to launch Twin Editor.", project.Text);
+    }
+
     /// <summary>What a property grid hands a modal editor: the service that shows its dialog.</summary>
     sealed class EditorHost : IServiceProvider, IWindowsFormsEditorService
     {

@@ -17,7 +17,7 @@ namespace CyneTra.AssetModule.SWMM
     {
         /// <summary>
         /// Sends a twin-data request only when a tree node is selected, its text is non-empty, and
-        /// its parent's Name parses to a supported WaterAlternativeType; any other case returns
+        /// its parent's Name parses to a supported SewerAlternativeType; any other case returns
         /// silently.
         /// </summary>
         private void btnTwinAttribute_Click(object sender, EventArgs e)
@@ -34,7 +34,7 @@ namespace CyneTra.AssetModule.SWMM
                 sAssetType = selNode.Parent.Name;
             }
             if (string.IsNullOrEmpty(sAssetType)) return;
-            WaterAlternativeType aType = WaterAlternativeType.Junction;
+            SewerAlternativeType aType = SewerAlternativeType.Junction;
             if (!Enum.TryParse(sAssetType, out aType))
             {
                 return;
@@ -46,7 +46,7 @@ namespace CyneTra.AssetModule.SWMM
                 return;
             }
             ModelCmdInfo cmdInfo = new ModelCmdInfo();
-            cmdInfo.ModelCmdType = ModelCmdType.SwmmMap_GetTwinDigital;
+            cmdInfo.ModelCmdType = ModelCmdType.TwinEditor;
             cmdInfo.AssetType = (int)aType;
             // The selected node's display text is passed as the asset ID.
             cmdInfo.ID = id;

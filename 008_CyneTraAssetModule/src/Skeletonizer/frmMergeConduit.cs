@@ -652,7 +652,7 @@ using Junction = CyneTra.Core.SWMM.Junction;
                         {
                             DocWinData.Instance.UpdateModelTree();
                         }
-                        ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.RefreshModelTree, AssetType = -1 });
+                        ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.RedrawAllMap, AssetType = -1 });
                     }
                 }));
             }

@@ -562,7 +562,7 @@ namespace CyneTra.AssetModule.Skeletonizer
                         {
                             DocWinData.Instance.UpdateModelTree();
                         }
-                        CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.ApplyEdit, AssetType = -1 });
+                        CyneTra.Application.ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.RedrawAllMap, AssetType = -1 });
                     }
                 }));
             }
