@@ -392,7 +392,7 @@ namespace CyneTra.AssetModule
             bool bCreated = false;
             switch (nNameType)
             {
-                case AssetNameType.Inspection: case AssetNameType.Analysis:
+                case AssetNameType.Inspection:
                 case AssetNameType.AssetInspection:
                     // Inspections are created only for sewer networks. Active type 0 opens a
                     // manhole inspection and type 8 opens a pipe inspection. Any other
@@ -479,7 +479,7 @@ namespace CyneTra.AssetModule
                         Logger.AddLog(LogArea.Risk, LogAction.Create, "Risk", pNameInfo.Name, "Create new risk.");
                     }
                     break;
-                case AssetNameType.Rehab: case AssetNameType.Rehabilitation:
+                case AssetNameType.Rehab:
                 case AssetNameType.AssetRehab:
                     RehabInfo pRehabInfo = new RehabInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                     // The seed depends on the network. Water gets the water decision tree. A sewer

@@ -6,6 +6,7 @@ using CyneTra.AssetModule.Service;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Risk;
+using CyneTra.Core.Survey;
 using Xunit;
 
 namespace CyneTra.AssetModule.Tests;
@@ -27,5 +28,44 @@ public class AssetEnumNameTests
 
         Assert.True(registry.Ready, registry.Reason);
         Assert.Equal("Risk2024", Assert.Single(registry.Datasets).DatasetId);
+    }
+
+    [Fact]
+    public void TheInspectionButtonReopensTheActivePipeInspection()
+    {
+        using var project = InspectionGraphFormTests.SewerSurvey();
+        project.Service.AssetRegInfo.SewerActiveAssetType = (int)SewerAssetType.Pipe;
+        Assert.True(project.Service.SavePipeInspectionInfoToDB(new PipeInspectionInfo { Name = "Survey", Inspections = new() }));
+
+        string opened = null;
+        AssetFormTests.Drive(() => AssetModule.LuanchInspectionManager(-1), forms =>
+        {
+            var form = forms.OfType<frmPipeInspection>().SingleOrDefault();
+            if (form == null) return false;
+            opened = form.InspectionInfoName;
+            form.BeginInvoke(new Action(form.Close));
+            return true;
+        });
+
+        Assert.Equal("Survey", opened);
+    }
+
+    [Fact]
+    public void TheRehabButtonReopensTheActiveDecisionTree()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRehabInfoToDB(RiskProject.PipeType, RiskProject.LargePipesReplaced("RR")));
+
+        string opened = null;
+        AssetFormTests.Drive(AssetModule.LaunchRehabDecisionTree, forms =>
+        {
+            var form = forms.OfType<Rehab.frmAssetDecisionTree>().SingleOrDefault();
+            if (form == null) return false;
+            opened = form.RehabName;
+            form.Dispose();
+            return true;
+        });
+
+        Assert.Equal("RR", opened);
     }
 }
