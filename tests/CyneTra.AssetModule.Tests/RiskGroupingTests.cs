@@ -130,6 +130,35 @@ public class RiskGroupingTests
     }
 
     [Fact]
+    public void RiskGroupingByTheFieldChosenInItsOptionsGroupsByThatField()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRiskInfoToDB(new RiskInfo
+        {
+            Name = "Base",
+            RiskResults = new List<RiskResult> { new() { AssetId = "P1", RiskScore = 20 }, new() { AssetId = "P2", RiskScore = 40 }, new() { AssetId = "P3", RiskScore = 10 } },
+            RiskGroupingInfo = new RiskGroupInfo()
+        }));
+        var form = new frmEditRiskGrouping();
+        Assert.True(form.Init(project.Service.GetRiskInfo("Base")));
+
+        Drive(() => form.ShowDialog(), Click<frmEditRiskGrouping>("btnOptions"),
+            forms =>
+            {
+                var options = forms.OfType<frmRiskGroupingOptions>().SingleOrDefault();
+                if (options == null || !Find<ComboBox>(options, "cmbField").Items.Contains("Material")) return false;
+                Find<RadioButton>(options, "optField").Checked = true;
+                Find<ComboBox>(options, "cmbField").SelectedItem = "Material";
+                Find<Button>(options, "okButton").PerformClick();
+                return true;
+            },
+            Click<frmEditRiskGrouping>("btnRun"), CloseFinishedProgress, Close<frmEditRiskGrouping>(), HydraulicTests.Answer("Yes"));
+
+        var groups = project.Service.GetRiskInfo("Base").RiskGroupingInfo.RiskGroupResults;
+        Assert.Equal(new[] { "CI", "DI", "PVC" }, groups.Select(g => g.Name).OrderBy(n => n));
+    }
+
+    [Fact]
     public void RiskSensitivityAppliesTheAdjustedWeightToTheStoredScores()
     {
         using var project = new RiskProject();

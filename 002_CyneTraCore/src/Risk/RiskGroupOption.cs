@@ -6,8 +6,8 @@ namespace CyneTra.Core.Risk;
 public enum RiskGroupOption
 {
     GroupField,
-    PoundId = PoundID,
     PoundID = 1,
-    ByGroupField = 2,
-    ByValveLayerPoundID = 3
+    PoundId = PoundID,
+    ByGroupField = GroupField,
+    ByValveLayerPoundID = PoundID
 }
