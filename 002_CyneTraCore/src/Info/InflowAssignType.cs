@@ -7,5 +7,5 @@ public enum InflowAssignType
 {
     Upstream,
     Downstream,
-    ToUpstream = 2
+    ToUpstream = Upstream
 }
