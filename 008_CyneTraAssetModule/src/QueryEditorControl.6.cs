@@ -58,6 +58,18 @@ namespace CyneTra.AssetModule
                     return CompareFieldOperation.LessThanOrEqual;
                 case CompareFieldOperation.LessThanOrEqual:
                     return CompareFieldOperation.Greater;
+                case CompareFieldOperation.IsNull:
+                    return CompareFieldOperation.IsNotNull;
+                case CompareFieldOperation.IsNotNull:
+                    return CompareFieldOperation.IsNull;
+                case CompareFieldOperation.Contains:
+                    return CompareFieldOperation.DoesNotContain;
+                case CompareFieldOperation.DoesNotContain:
+                    return CompareFieldOperation.Contains;
+                case CompareFieldOperation.ContainsText:
+                    return CompareFieldOperation.DoesNotContainText;
+                case CompareFieldOperation.DoesNotContainText:
+                    return CompareFieldOperation.ContainsText;
                 default:
                     return nOperation;
             }

@@ -90,4 +90,29 @@ public sealed class QueryOperationNameTests
         }
         finally { System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall; }
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task ANegatedConditionBuiltInTheEditorSelectsTheOtherRecords()
+    {
+        using var project = new NetworkToolsProject();
+        bool bAutoInstall = System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall;
+        System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            // Is not null, not any of, not in the list (Between) and does not contain, as the filter control builds them.
+            foreach (var (criteria, selected) in new[] { ("[BreakID] Is Not Null", "B1,B2,B3"), ("Not [BreakID] In ('B1','B2')", "B3"), ("Not Contains([BreakID], 'B1, B2')", "B3"), ("Not Contains([BreakID], 'B2')", "B1,B3") })
+            {
+                var query = new QueryInfo(0) { Name = "Q", DataSourceType = Core.Rehab.DataSourceType.ExternalLayer, LayerName = "Breaks", IDField = "BreakID" };
+                using var form = new frmCreateQuery();
+                Assert.True(await form.Init(query, true));
+                await form.SetSavedQuerySemanticValueAsync("expression", "BreakID = 'B1'");
+                var editor = ImportEditFormTests.Field<QueryEditorControl>(form, "queryEditor");
+                ImportEditFormTests.Field<DevExpress.XtraEditors.FilterControl>(editor, "filterAdvancedQuery").FilterCriteria = DevExpress.Data.Filtering.CriteriaOperator.Parse(criteria);
+                var result = await form.InvokeSavedQuerySemanticCommandAsync("save");
+                Assert.True(result.Succeeded, result.Message);
+                Assert.Equal(selected, string.Join(",", new[] { "B1", "B2", "B3" }.Where(id => query.QueryRecoard(new { BreakID = id }))));
+            }
+        }
+        finally { System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall; }
+    }
 }

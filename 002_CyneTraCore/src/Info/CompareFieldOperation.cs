@@ -6,21 +6,22 @@ namespace CyneTra.Core.Info;
 public enum CompareFieldOperation
 {
     /// <summary>
-    /// Members have no explicit values, so each one's number is its position: Equal is 0 and
-    /// DoesNotContainText is 13. Wherever an operation is stored as a number, inserting or
-    /// reordering members changes the meaning of saved values.
+    /// Equal is 0 and DoesNotContainText is 13, in the order of the lines below; the members moved
+    /// further down keep their numbers, so that Mono's ToString prints their names (see
+    /// AssetEnum.cs). Wherever an operation is stored as a number, renumbering members changes
+    /// the meaning of saved values.
     /// </summary>
     Equal,
     Greater,
-    GreaterEqual,
+    GreaterThanOrEqual = GreaterEqual,
     Less,
-    LessEqual,
-    NotEqual,
-    Contains,
-    IsNull,
-    IsNotNull,
-    DoesNotContain,
-    BeginsWith,
+    LessThanOrEqual = LessEqual,
+    Unequal = NotEqual,
+    In = Contains,
+    IsNone = IsNull,
+    IsNotNone = IsNotNull,
+    NotIn = DoesNotContain,
+    StartWith = BeginsWith,
     EndsWith,
     ContainsText,
     DoesNotContainText,
@@ -28,12 +29,12 @@ public enum CompareFieldOperation
     AboveEqual = 15,
     Below = 16,
     BelowEqual = 17,
-    Between = 18,
+    Between = Contains,
     Contain = 19,
-    ContainsLike = 20,
-    DoesNotLike = 21,
-    EndWith = 22,
-    EndsLike = 23,
+    ContainsLike = ContainsText,
+    DoesNotLike = DoesNotContainText,
+    EndWith = EndsWith,
+    EndsLike = EndsWith,
     EqualOrGreater = GreaterEqual,
     EqualOrGreaterThan = GreaterEqual,
     EqualOrLess = LessEqual,
@@ -43,23 +44,23 @@ public enum CompareFieldOperation
     Exists = 30,
     GreaterThan = Greater,
     GreaterThanEqualTo = 32,
-    GreaterThanOrEqual = GreaterEqual,
+    GreaterEqual = 2,
     GreaterThanOrEqualTo = GreaterEqual,
     HasPortableAnyEqual = 35,
     IS = 36,
-    In = 37,
-    IsNone = IsNull,
-    IsNotNone = IsNotNull,
+    Contains = 6,
+    IsNull = 7,
+    IsNotNull = 8,
     LessThan = Less,
     LessThanEqualTo = 41,
-    LessThanOrEqual = LessEqual,
+    LessEqual = 4,
     LessThanOrEqualTo = LessEqual,
     Like = 44,
-    NotBetween = 45,
+    NotBetween = DoesNotContain,
     NotEqualTo = 46,
     NotEqualToString = 47,
-    NotIn = 48,
-    NotLike = 49,
-    StartWith = 50,
-    Unequal = NotEqual
+    DoesNotContain = 9,
+    NotLike = DoesNotContainText,
+    BeginsWith = 10,
+    NotEqual = 5
 }
