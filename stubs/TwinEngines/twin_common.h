@@ -113,6 +113,17 @@ __attribute__((unused)) static void tw_fixed(FILE *f, const char *s, int width)
     fwrite(buf, 1, (size_t)width, f);
 }
 
+/* The engines take Windows paths, as the real ones do: a backslash in a path they are given is
+ * read as a folder separator. Every file the stand-ins open goes through here. */
+__attribute__((unused)) static FILE *tw_fopen(const char *path, const char *mode)
+{
+    char buf[1024];
+    snprintf(buf, sizeof(buf), "%s", path);
+    for (char *p = buf; *p; p++) if (*p == '\\') *p = '/';
+    return fopen(buf, mode);
+}
+#define fopen tw_fopen
+
 __attribute__((unused)) static void tw_int(FILE *f, int v) { fwrite(&v, 4, 1, f); }
 __attribute__((unused)) static void tw_float(FILE *f, float v) { fwrite(&v, 4, 1, f); }
 
