@@ -64,6 +64,25 @@ namespace CyneTra.AI.Tests
             Assert.True(File.GetLastWriteTimeUtc(model) > DateTime.UtcNow.AddHours(-1), log);
         }
 
+        /// <summary>Continue on a model whose best trainer was SDCA retrains it in a bounded time.</summary>
+        [Fact]
+        public void FailureContinue_OnAnSdcaModel_Finishes()
+        {
+            var folder = TestData.NewFolder();
+            TestData.FailureTraining(folder);
+            Run(MLModelType.FailurePrediction, 0, folder);
+            var best = Path.Combine(folder, "BestModelMetrics.json");
+            File.WriteAllText(best, "{\"ModelName\":\"SdcaLogisticRegressionBinary\"}");
+
+            string log = null;
+            var run = new System.Threading.Thread(() => log = Run(MLModelType.FailurePrediction, 1, folder)) { IsBackground = true };
+            run.Start();
+
+            Assert.True(run.Join(TimeSpan.FromSeconds(120)), "Continue did not finish in 120 s.");
+            Assert.Contains("Average Accuracy", log);
+            Assert.Contains("The model is saved to", log);
+        }
+
         [Fact]
         public void FailurePredict_WritesOneResultPerAssetWithYearlySteps()
         {
@@ -84,6 +103,10 @@ namespace CyneTra.AI.Tests
             Assert.True(results[2].GetProperty(nameof(ModelResult.Prediction)).GetBoolean());
         }
 
+        /// <summary>
+        /// The material and soil columns take three and two slots of the feature vector: each slot
+        /// is named by its own column, so the age is still the age and every slot has its row.
+        /// </summary>
         [Fact]
         public void FailurePfi_RanksTheAgeFirst()
         {
@@ -95,6 +118,10 @@ namespace CyneTra.AI.Tests
             var lines = File.ReadAllLines(Path.Combine(folder, "PFI.csv"));
             Assert.StartsWith("Feature, Model Weight", lines[0]);
             Assert.StartsWith("AssetAge,", lines[1]);
+            var names = lines.Skip(1).Select(line => line.Split(',')[0]).ToList();
+            Assert.Equal(3 + 2 + 18 + 21, names.Count);
+            Assert.Equal(3, names.Count(name => name == "Feature21"));
+            Assert.Equal(new[] { "AssetAge" }.Concat(Enumerable.Range(1, 40).Select(k => "Feature" + k)).OrderBy(n => n), names.Distinct().OrderBy(n => n));
         }
 
         [Fact]

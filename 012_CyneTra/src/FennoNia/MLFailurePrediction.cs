@@ -358,12 +358,14 @@ namespace FennoNia
                                 .Append(mlContext.Transforms.Concatenate("Features", "Feature21", "Feature22", "Feature23", "Feature24", "Feature25", "Feature26", "Feature27", "Feature28", "Feature29", "Feature30", "Feature31", "Feature32", "Feature33", "Feature34", "Feature35", "Feature36", "Feature37", "Feature38", "Feature39", "Feature40", "AssetAge", "Feature1", "Feature2", "Feature3", "Feature4", "Feature5", "Feature6", "Feature7", "Feature8", "Feature9", "Feature10", "Feature11", "Feature12", "Feature13", "Feature14", "Feature15", "Feature16", "Feature17", "Feature18", "Feature19", "Feature20"))
                                             .Append(mlContext.Transforms.NormalizeMinMax("Features"))
                                             .Append(mlContext.BinaryClassification.Trainers.SdcaLogisticRegression());
-            // This must list the columns in the same order as the Concatenate step above, because
-            // report lines are labelled by indexing into it.
-            string[] features = { "Feature21", "Feature22", "Feature23", "Feature24", "Feature25", "Feature26", "Feature27", "Feature28", "Feature29", "Feature30", "Feature31", "Feature32", "Feature33", "Feature34", "Feature35", "Feature36", "Feature37", "Feature38", "Feature39", "Feature40", "AssetAge", "Feature1", "Feature2", "Feature3", "Feature4", "Feature5", "Feature6", "Feature7", "Feature8", "Feature9", "Feature10", "Feature11", "Feature12", "Feature13", "Feature14", "Feature15", "Feature16", "Feature17", "Feature18", "Feature19", "Feature20" };
-
             var lrModel = model.Fit(dataView);
             var transformedData = lrModel.Transform(dataView);
+
+            // One name per slot of the feature vector: one-hot encoding gives a text column one slot
+            // per category, named "<column>.<category>", and each slot is named by its column.
+            VBuffer<ReadOnlyMemory<char>> slotNames = default;
+            transformedData.Schema["Features"].GetSlotNames(ref slotNames);
+            string[] features = slotNames.DenseValues().Select(name => name.ToString().Split('.')[0]).ToArray();
 
             // Retrieve model parameters
             var linearModel = lrModel.LastTransformer;
@@ -385,9 +387,6 @@ namespace FennoNia
             var pfiMetrics = pfi.Select(x => x.AreaUnderRocCurve).ToArray();
             foreach (var i in sortedIndices)
             {
-                // features holds 41 names, so indices 0 to 40 are valid. Higher slot indices are
-                // left out of the log and the CSV.
-                if (i > 40) continue;
                 // 1.96 times the standard error gives the half-width of a normal 95% interval.
                 // Example: a standard error of 0.01 prints as 0.0196.
                 frmMain.Log($"{features[i]}\t{((Microsoft.ML.Trainers.LinearModelParameters)linearModel.Model.SubModel).Weights[i]:0.00}\t{pfiMetrics[i].Mean:G4}\t{1.96 * pfiMetrics[i].StandardError:G4}");
@@ -441,7 +440,8 @@ namespace FennoNia
             }
             else if (sAlgorithm == "SdcaLogisticRegressionBinary")
             {
-                var trainingPipeline = pipeline.Append(mlContext.BinaryClassification.Trainers.SdcaLogisticRegression());
+                var trainingPipeline = pipeline.Append(mlContext.Transforms.NormalizeMinMax("Features"))
+                                               .Append(mlContext.BinaryClassification.Trainers.SdcaLogisticRegression());
                 return trainingPipeline;
             }
             else
