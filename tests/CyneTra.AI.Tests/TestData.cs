@@ -27,14 +27,14 @@ namespace CyneTra.AI.Tests
 
         /// <summary>
         /// Failure rows: an asset fails once it is older than 40 years; the other features are
-        /// unrelated to the age. The text features hold one category each, but for the material
-        /// (Feature21: three) and the soil (Feature22: two).
+        /// unrelated to the age. The material (Feature21) has three categories and the soil
+        /// (Feature22) two; the other text features are empty, as the asset side leaves unused ones.
         /// </summary>
         public static string FailureRow(int i, string id, string assetId, int age) =>
             $"{id},{assetId},{1950 + (i * 7) % 70},{(age > 40 ? "true" : "false")},{age},"
             + string.Join(",", Enumerable.Range(1, 20).Select(k => F((i * k) % 7)))
             + $",{new[] { "PVC", "DI", "CI" }[i % 3]},{(i / 3 % 2 == 0 ? "Clay" : "Sand")}"
-            + string.Concat(Enumerable.Repeat(",X", 18));
+            + new string(',', 18);
 
         static readonly string FailureHeader = "ID,AssetId,InstallYear,Label,AssetAge,"
             + string.Join(",", Enumerable.Range(1, 40).Select(k => "Feature" + k));

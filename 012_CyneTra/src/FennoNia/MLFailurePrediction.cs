@@ -358,14 +358,16 @@ namespace FennoNia
                                 .Append(mlContext.Transforms.Concatenate("Features", "Feature21", "Feature22", "Feature23", "Feature24", "Feature25", "Feature26", "Feature27", "Feature28", "Feature29", "Feature30", "Feature31", "Feature32", "Feature33", "Feature34", "Feature35", "Feature36", "Feature37", "Feature38", "Feature39", "Feature40", "AssetAge", "Feature1", "Feature2", "Feature3", "Feature4", "Feature5", "Feature6", "Feature7", "Feature8", "Feature9", "Feature10", "Feature11", "Feature12", "Feature13", "Feature14", "Feature15", "Feature16", "Feature17", "Feature18", "Feature19", "Feature20"))
                                             .Append(mlContext.Transforms.NormalizeMinMax("Features"))
                                             .Append(mlContext.BinaryClassification.Trainers.SdcaLogisticRegression());
+            // This must list the columns in the same order as the Concatenate step above, because
+            // report lines are labelled by indexing into it.
+            string[] columns = { "Feature21", "Feature22", "Feature23", "Feature24", "Feature25", "Feature26", "Feature27", "Feature28", "Feature29", "Feature30", "Feature31", "Feature32", "Feature33", "Feature34", "Feature35", "Feature36", "Feature37", "Feature38", "Feature39", "Feature40", "AssetAge", "Feature1", "Feature2", "Feature3", "Feature4", "Feature5", "Feature6", "Feature7", "Feature8", "Feature9", "Feature10", "Feature11", "Feature12", "Feature13", "Feature14", "Feature15", "Feature16", "Feature17", "Feature18", "Feature19", "Feature20" };
+
             var lrModel = model.Fit(dataView);
             var transformedData = lrModel.Transform(dataView);
 
-            // One name per slot of the feature vector: one-hot encoding gives a text column one slot
-            // per category, named "<column>.<category>", and each slot is named by its column.
-            VBuffer<ReadOnlyMemory<char>> slotNames = default;
-            transformedData.Schema["Features"].GetSlotNames(ref slotNames);
-            string[] features = slotNames.DenseValues().Select(name => name.ToString().Split('.')[0]).ToArray();
+            // One name per slot of the feature vector, which holds the columns in turn: one-hot
+            // encoding gives a text column one slot per category, each named by its column.
+            string[] features = columns.SelectMany(column => Enumerable.Repeat(column, (transformedData.Schema[column].Type as VectorDataViewType)?.Size ?? 1)).ToArray();
 
             // Retrieve model parameters
             var linearModel = lrModel.LastTransformer;
