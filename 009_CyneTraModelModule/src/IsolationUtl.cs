@@ -1865,7 +1865,7 @@ namespace CyneTra.ModelModule
             {
                 FirstPipeValveInfo pFirstPipeValveInfo = new FirstPipeValveInfo();
                 pFirstPipeValveInfo.ModelInfo = pModelInfo;
-                bool bResult = await IsolateSinglePipeAsync(feature, pAssetLayer, pValveLayer, null,pCustomerList,sPipeIDField,pIsolatedPipeSet,pClosedPipeList,0,pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist,
+                bool bResult = await IsolateSinglePipeAsync(feature, pAssetLayer, pValveLayer, pCustomerayer,pCustomerList,sPipeIDField,pIsolatedPipeSet,pClosedPipeList,0,pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist,
                     pClosablePipeSet, sCustomerPipeIDFld, pRegInfo.IsolationValveWhereClause,pFirstPipeValveInfo);
                 if (bResult)
                 {

@@ -323,6 +323,7 @@ namespace CyneTra.ModelModule
             finally
             {
                 this.UseWaitCursor = false;
+                ModelService.GetInstance().ProgressStatusInfo = null;
             }
         }
 

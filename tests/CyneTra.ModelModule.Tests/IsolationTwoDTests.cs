@@ -54,6 +54,7 @@ public class IsolationTwoDTests
         // The valves are named by their object IDs in the valve layer: V1 is 1, V2 is 2.
         Assert.Equal(new[] { "1", "2" }, info!.ClosedValves.OrderBy(v => v));
         Assert.Equal(new[] { "P1", "P2", "P3" }, info.IsolatedPipes.OrderBy(p => p));
+        Assert.Equal(1, info.IsolatedCustomers);
     }
 
     [Fact]
@@ -85,11 +86,16 @@ public class IsolationTwoDTests
         Assert.Equal("Ground", AssetService.GetInstance().AssetRegInfo.ElevationLayer);
     }
 
-    /// <summary>The project with the pipes drawn and valves V1 and V2 in the isolation valve layer on either side of P2.</summary>
+    /// <summary>
+    /// The project with the pipes drawn, valves V1 and V2 in the isolation valve layer on either side
+    /// of P2 and a customer 5 from P2 in the customer layer, searched within 30.
+    /// </summary>
     internal static WaterProject Valved()
     {
-        var project = Drawn(Pipes.Append(("Valve", "V1", At(-20))).Append(("Valve", "V2", At(120))).ToArray());
-        AssetService.GetInstance().AssetRegInfo.IsolationValveLayer = "Valve";
+        var project = Drawn(Pipes.Append(("Valve", "V1", At(-20))).Append(("Valve", "V2", At(120)))
+            .Append(("Customer", "C1", MapPointBuilderEx.CreateMapPoint(50, 5, SpatialReferences.WebMercator))).ToArray());
+        var regInfo = AssetService.GetInstance().AssetRegInfo;
+        (regInfo.IsolationValveLayer, regInfo.IsolationCustomerLayer, regInfo.IsolationCustomerSearchDistance) = ("Valve", "Customer", 30);
         return project;
     }
 

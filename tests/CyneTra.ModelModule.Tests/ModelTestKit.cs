@@ -109,6 +109,20 @@ OF1  100  0
         return project;
     }
 
+    /// <summary>Signs a user in with a water licence checked out, as the sign-in leaves it; disposing signs out.</summary>
+    public static IDisposable SignIn()
+    {
+        var app = AppService.GetInstance().AppInfo;
+        app.LoginUser = new CyneTra.Core.License.User();
+        app.LoginUser.LicenseCheckOutDetails.Add(new() { ProductId = CyneTra.Core.License.ProductType.Water, ExpirationDateTime = DateTime.Now.AddHours(1) });
+        return new SignedIn(app);
+    }
+
+    sealed class SignedIn(AppInfo app) : IDisposable
+    {
+        public void Dispose() => app.LoginUser = null;
+    }
+
     /// <summary>Waits, pumping the UI, until a message that starts with the text has come.</summary>
     public bool WaitFor(string text, int ms = 20000)
     {

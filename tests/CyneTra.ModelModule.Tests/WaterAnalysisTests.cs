@@ -52,6 +52,20 @@ public class WaterAnalysisTests
     }
 
     [Fact]
+    public void AnOutageRunAfterAValveCriticalityRunGoesOnToItsSummary()
+    {
+        var project = IsolationTwoDTests.Valved();
+        using var user = WaterProject.SignIn();
+        AssetService.GetInstance().AssetRegInfo.IsolationValveIDFld = "ASSETID";
+
+        Drive(ModelModule.RunValveCriticality, Click("frmValveCriticality", "btnRun"), On("frmValveCriticalityReport", f => f.Close()),
+            On("frmValveCriticality", f => f.BeginInvoke(new Action(f.Close))), Answer("No"));
+        Drive(ModelModule.RunOutage, Click("frmOutage", "btnRun"), Answer("OK"), On("frmOutageSummary", f => f.Close()));
+
+        Assert.DoesNotContain(project.Messages, m => m.Description == "Run failed.");
+    }
+
+    [Fact]
     public void AnEarthquakeRunWritesTheQuakeSection()
     {
         var project = WaterProject.Opened();
@@ -137,13 +151,17 @@ public class WaterAnalysisTests
     }
 
     [Fact]
-    public void TheValveResilienceReportListsTheValvesOfTheLastRun()
+    public void AfterAPipeCriticalityRunBySystemValvesItsReportListsTheValvesOfThatRun()
     {
-        var project = WaterProject.Opened();
-        AssetService.GetInstance().AssetRegInfo.RunBreakTarget = ResilienceTarget.Valve;
-        File.WriteAllText(AssetService.GetInstance().GetModelValveResiliencePath("Base"), "[{\"AssetId\":\"V1\"},{\"AssetId\":\"V2\"}]");
+        var project = IsolationTwoDTests.Valved();
+        using var user = WaterProject.SignIn();
+        var regInfo = AssetService.GetInstance().AssetRegInfo;
+        (regInfo.RunBreakValveLayer, regInfo.RunBreakValveIDFld) = ("Valve", "ASSETID");
+        string results = AssetService.GetInstance().GetModelValveResiliencePath("Base");
         string title = "";
 
+        Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
+            On("frmResilence", f => f.Close(), _ => File.Exists(results)));
         Drive(ModelModule.RunPipeCriticalityReport, On("frmValveResilienceReport", f => { title = f.Text; f.Close(); }));
 
         Assert.Equal("Valve Resilience Report (2 valves)", title);
