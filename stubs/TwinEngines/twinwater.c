@@ -4,7 +4,8 @@
  * and set calls from those inputs, steps through the simulation clock, and writes a report and a
  * binary output file in the toolkit's layout whose computed results (demands, heads, pressures,
  * qualities, flows, velocities, head losses) are zeros. Special runs (fire flow, outage, surge,
- * calibration, live) read the network and write a report only. Every entry point that
+ * calibration, live) read the network, write a report and the result files the program reads
+ * after them, their computed values zero too. Every entry point that
  * WaterEngineAPI names is exported. */
 #include "twin_common.h"
 #include <math.h>
@@ -606,8 +607,8 @@ EXPORT int ENepanet(const char *f1, const char *f2, const char *f3, ViewProgCall
     return err;
 }
 
-/* Special runs: the network is read and a report written; the solver's own result files are
- * not produced. */
+/* Special runs: the network is read and a report written, then the result files that the
+ * program reads after each run are written by the functions below. */
 static int special_run(const char *name, const char *inp, const char *rpt, const char *extra)
 {
     int err = open_project(inp, rpt, "");
@@ -621,28 +622,224 @@ static int special_run(const char *name, const char *inp, const char *rpt, const
     ENclose();
     return err;
 }
+
+/* ---------- special runs' result files ---------- */
+/* Each is written for the network given, in the layout the program's reader takes, with every
+ * computed value zero (flows, pressures, levels, volumes, times, counts); an element named as
+ * critical is the first checked one, as all of them tie at zero. */
+
+typedef void (*LineFn)(char **tok, int n, const char *section, void *ctx);
+
+/* Calls fn with the tokens of each line of a file and the "[SECTION]" it stands in, if any. */
+static int each_line(const char *file, LineFn fn, void *ctx)
+{
+    FILE *f = fopen(file, "r");
+    if (!f) return 302;
+    char line[TW_MAXLINE], sec[64] = "", secbuf[64];
+    char *tok[TW_MAXTOK];
+    while (fgets(line, sizeof(line), f))
+    {
+        if (tw_section(line, secbuf, sizeof(secbuf))) { snprintf(sec, sizeof(sec), "%s", secbuf); continue; }
+        int n = tw_tokens(line, tok, TW_MAXTOK, NULL, 0);
+        if (n) fn(tok, n, sec, ctx);
+    }
+    fclose(f);
+    return 0;
+}
+
+typedef struct { FILE *out; int kind; char junction[64], pipe[64]; } ResultCtx;
+
+/* Pipe outage input: "pipe time duration" lines, then "junction pressure" (or "ALL pressure"). */
+static void outage_junction(char **tok, int n, const char *sec, void *c)
+{
+    ResultCtx *x = c; (void)sec;
+    if (n != 2 || x->junction[0]) return;
+    if (tw_equal(tok[0], "ALL"))
+    {
+        for (int i = 0; i < P.nnodes; i++) if (P.nodes[i].type == 0) { tw_copyid(x->junction, P.nodes[i].id, 64); break; }
+    }
+    else if (node_index(tok[0])) tw_copyid(x->junction, tok[0], 64);
+}
+static void outage_pipe(char **tok, int n, const char *sec, void *c)
+{
+    ResultCtx *x = c; (void)sec;
+    if (n < 3 || !link_index(tok[0])) return;
+    for (int i = 0; i < P.nnodes; i++)
+    {
+        if (P.nodes[i].type != 2) continue;
+        fprintf(x->out, "%s\tTankSupplyduringOutage\t%s\t0\n", tok[0], P.nodes[i].id);
+        fprintf(x->out, "%s\tTankEmptyingStartandEndTime\t%s\t0\t0\t0\n", tok[0], P.nodes[i].id);
+        fprintf(x->out, "%s\tTANKLEVEL\t%s\t0\t0\n", tok[0], P.nodes[i].id);
+    }
+    fprintf(x->out, "%s\tLowPressureJunctionNumber\t0\n", tok[0]);
+    if (x->junction[0]) fprintf(x->out, "%s\tMinPressure\t%s\t0\n", tok[0], x->junction);
+}
+static int write_outage(const char *inp, const char *poi, const char *poo)
+{
+    int err = open_project(inp, "", "");
+    FILE *out = err ? NULL : fopen(poo, "w");
+    if (!err && !out) err = 304;
+    if (!err)
+    {
+        ResultCtx x = { out, 0, "", "" };
+        err = each_line(poi, outage_junction, &x);
+        if (!err) err = each_line(poi, outage_pipe, &x);
+        fclose(out);
+    }
+    ENclose();
+    return err;
+}
+
+/* Fire flow input: "node demand pressure" per hydrant, then "id limit JUNCTION|PIPE" checks. */
+enum { FF_STANDARD, FF_EXTENDED, FF_MAX_PRESSURE, FF_MAX_VELOCITY, FF_MAX_BOTH };
+static void fireflow_check(char **tok, int n, const char *sec, void *c)
+{
+    ResultCtx *x = c; (void)sec;
+    if (n < 3) return;
+    if (tw_equal(tok[2], "JUNCTION") && !x->junction[0] && node_index(tok[0])) tw_copyid(x->junction, tok[0], 64);
+    if (tw_equal(tok[2], "PIPE") && !x->pipe[0] && link_index(tok[0])) tw_copyid(x->pipe, tok[0], 64);
+}
+static void fireflow_hydrant(char **tok, int n, const char *sec, void *c)
+{
+    ResultCtx *x = c; (void)sec;
+    if (n != 3 || tw_equal(tok[2], "JUNCTION") || tw_equal(tok[2], "PIPE") || !node_index(tok[0])) return;
+    const char *j = x->junction[0] ? x->junction : "***", *p = x->pipe[0] ? x->pipe : "***";
+    /* static pressure, available flow, then the columns of each run's reader */
+    switch (x->kind)
+    {
+    case FF_STANDARD: fprintf(x->out, "%s\t0\t0\t0\t%s\t0\t%s\t0\n", tok[0], j, p); break;
+    case FF_EXTENDED: fprintf(x->out, "%s\t0\t0\t0\t%s\t0\t0\t%s\t0\t0\t0\n", tok[0], j, p); break;
+    case FF_MAX_PRESSURE: fprintf(x->out, "%s\t0\t0\t%s\t0\t0\t0\t0\t%s\t0\t%s\t0\n", tok[0], j, j, p); break;
+    case FF_MAX_VELOCITY: fprintf(x->out, "%s\t0\t0\t%s\t0\t0\t0\t0\t%s\t0\t%s\t0\n", tok[0], p, p, j); break;
+    default: fprintf(x->out, "%s\t0\t0\t%s\t0\t0\t0\t0\t%s\t0\t0\t0\n", tok[0], j, p); break;
+    }
+}
+static int write_fireflow(int kind, const char *inp, const char *ffi, const char *ffo)
+{
+    int err = open_project(inp, "", "");
+    FILE *out = err ? NULL : fopen(ffo, "w");
+    if (!err && !out) err = 304;
+    if (!err)
+    {
+        ResultCtx x = { out, kind, "", "" };
+        err = each_line(ffi, fireflow_check, &x);
+        if (!err) err = each_line(ffi, fireflow_hydrant, &x);
+        fclose(out);
+    }
+    ENclose();
+    return err;
+}
+
+/* Surge output: step count, node, link and surge device counts, start, end and step times, the
+ * 64-byte names, per step two values a node, three a link and six a device, then the summary of
+ * three values a node and six a link. */
+typedef struct { double start, duration, step; char (*devices)[64]; int ndev, devcap; } SurgeCtx;
+static void surge_input(char **tok, int n, const char *sec, void *c)
+{
+    SurgeCtx *x = c;
+    if (strcmp(sec, "TIMES") == 0 && n > 1 && tw_equal(tok[0], "SURGEDURATION")) x->duration = (double)parse_time(tok + 1, 1);
+    else if (strcmp(sec, "TIMES") == 0 && n > 1 && tw_equal(tok[0], "SURGESTART")) x->start = (double)parse_time(tok + 1, 1);
+    else if (strcmp(sec, "OPTIONS") == 0 && n > 1 && tw_equal(tok[0], "SURGEMAXTIMESTEP")) x->step = atof(tok[1]);
+    else if (strcmp(sec, "SURGEDEVICE") == 0)
+    {
+        x->devices = tw_grow(x->devices, &x->devcap, x->ndev + 1, 64);
+        tw_copyid(x->devices[x->ndev++], tok[0], 64);
+    }
+}
+static int write_surge(const char *inp, const char *out)
+{
+    SurgeCtx x = { 0, 0, 0, NULL, 0, 0 };
+    int err = open_project(inp, "", "");
+    if (!err) err = each_line(inp, surge_input, &x);
+    FILE *f = err ? NULL : fopen(out, "wb");
+    if (!err && !f) err = 304;
+    if (!err)
+    {
+        if (x.step <= 0) x.step = 1;
+        int nsteps = (int)(x.duration / x.step) + 1;
+        tw_int(f, nsteps); tw_int(f, P.nnodes); tw_int(f, P.nlinks); tw_int(f, x.ndev);
+        double times[3] = { x.start, x.start + x.duration, x.step };
+        fwrite(times, sizeof(double), 3, f);
+        for (int i = 0; i < P.nnodes; i++) tw_fixed(f, P.nodes[i].id, 64);
+        for (int i = 0; i < P.nlinks; i++) tw_fixed(f, P.links[i].id, 64);
+        for (int i = 0; i < x.ndev; i++) tw_fixed(f, x.devices[i], 64);
+        long zeros = (long)nsteps * (2L * P.nnodes + 3L * P.nlinks + 6L * x.ndev) + 3L * P.nnodes + 6L * P.nlinks;
+        for (long k = 0; k < zeros; k++) tw_float(f, 0);
+        fclose(f);
+    }
+    free(x.devices);
+    ENclose();
+    return err;
+}
+
+/* Calibration results, beside the report (<report>2): each roughness group of [ROUGHNESS] as
+ * given, and each fire flow test's pressures of [CALFIREFLOWTEST] with the model's at zero. */
+typedef struct { FILE *out; int groups[256], ngroups, ntests; } CalCtx;
+static void calibration_input(char **tok, int n, const char *sec, void *c)
+{
+    CalCtx *x = c;
+    if (strcmp(sec, "ROUGHNESS") == 0 && n >= 3)
+    {
+        int g = atoi(tok[1]);
+        for (int i = 0; i < x->ngroups; i++) if (x->groups[i] == g) return;
+        if (x->ngroups < 256) x->groups[x->ngroups++] = g;
+        fprintf(x->out, "ROUGHNESS_CALIBRATION\t%d\t%s\n", g, tok[2]);
+    }
+    else if (strcmp(sec, "CALFIREFLOWTEST") == 0 && n >= 4)
+    {
+        x->ntests++;
+        for (int i = 4; i + 1 < n; i += 2)
+            if (node_index(tok[i])) fprintf(x->out, "FIREFLOWTESTEPS_OUTPUT\t%d\t%s\t%s\t%s\t0\n", x->ntests, tok[3], tok[i], tok[i + 1]);
+    }
+}
+static int write_calibration(const char *inp, const char *rpt)
+{
+    char rpt2[600];
+    snprintf(rpt2, sizeof(rpt2), "%s2", rpt);
+    int err = open_project(inp, "", "");
+    FILE *f = err ? NULL : fopen(rpt2, "w");
+    if (!err && !f) err = 304;
+    if (!err)
+    {
+        CalCtx x; memset(&x, 0, sizeof(x)); x.out = f;
+        err = each_line(inp, calibration_input, &x);
+        fclose(f);
+    }
+    ENclose();
+    return err;
+}
+
+/* A live run's output is the binary output of a simulation. */
+static int write_live(const char *inp, const char *out)
+{
+    int err = open_project(inp, "", out);
+    if (!err) err = write_output();
+    ENclose();
+    return err;
+}
+
 EXPORT int epanet_fireflowrun(const char *i, const char *r, const char *fi, const char *fo, int flag, ProgressCallbackCancel cb)
-{ (void)fo; (void)flag; progress_cancel(cb, 0, "Fire flow"); int e = special_run("Fire flow", i, r, fi); progress_cancel(cb, 100, "Fire flow"); return e; }
+{ (void)flag; progress_cancel(cb, 0, "Fire flow"); int e = special_run("Fire flow", i, r, fi); if (!e) e = write_fireflow(FF_STANDARD, i, fi, fo); progress_cancel(cb, 100, "Fire flow"); return e; }
 EXPORT int epanet_fireflowrunext(const char *i, const char *r, const char *fi, const char *fo, int flag, ProgressCallbackCancel cb)
-{ (void)fo; (void)flag; progress_cancel(cb, 0, "Fire flow"); int e = special_run("Extended fire flow", i, r, fi); progress_cancel(cb, 100, "Fire flow"); return e; }
+{ (void)flag; progress_cancel(cb, 0, "Fire flow"); int e = special_run("Extended fire flow", i, r, fi); if (!e) e = write_fireflow(FF_EXTENDED, i, fi, fo); progress_cancel(cb, 100, "Fire flow"); return e; }
 EXPORT int epanet_maxfireflowrunp(const char *i, const char *r, const char *fi, const char *fo, int flag, ProgressCallbackCancel cb)
-{ (void)fo; (void)flag; (void)cb; return special_run("Maximum fire flow (pressure)", i, r, fi); }
+{ (void)flag; (void)cb; int e = special_run("Maximum fire flow (pressure)", i, r, fi); return e ? e : write_fireflow(FF_MAX_PRESSURE, i, fi, fo); }
 EXPORT int epanet_maxfireflowrunv(const char *i, const char *r, const char *fi, const char *fo, int flag, ProgressCallbackCancel cb)
-{ (void)fo; (void)flag; (void)cb; return special_run("Maximum fire flow (velocity)", i, r, fi); }
+{ (void)flag; (void)cb; int e = special_run("Maximum fire flow (velocity)", i, r, fi); return e ? e : write_fireflow(FF_MAX_VELOCITY, i, fi, fo); }
 EXPORT int epanet_maxfireflowrunpandv(const char *i, const char *r, const char *fi, const char *fo, int flag, ProgressCallbackCancel cb)
-{ (void)fo; (void)flag; (void)cb; return special_run("Maximum fire flow (pressure and velocity)", i, r, fi); }
+{ (void)flag; (void)cb; int e = special_run("Maximum fire flow (pressure and velocity)", i, r, fi); return e ? e : write_fireflow(FF_MAX_BOTH, i, fi, fo); }
 EXPORT int epanet_outagerun(const char *i, const char *r, const char *pi, const char *po, ProgressCallbackCancel cb)
-{ (void)po; (void)cb; return special_run("Pipe outage", i, r, pi); }
+{ (void)cb; int e = special_run("Pipe outage", i, r, pi); return e ? e : write_outage(i, pi, po); }
 EXPORT int epanet_surgerun(const char *i, const char *r, const char *o, ProgressCallbackCancel cb)
-{ (void)o; (void)cb; return special_run("Surge", i, r, ""); }
+{ (void)cb; int e = special_run("Surge", i, r, ""); return e ? e : write_surge(i, o); }
 EXPORT int epanet_calrun(const char *i, const char *r, const char *o, ProgressCallbackAutoCal cb)
-{ (void)o; (void)cb; return special_run("Calibration", i, r, ""); }
+{ (void)o; (void)cb; int e = special_run("Calibration", i, r, ""); return e ? e : write_calibration(i, r); }
 EXPORT int epanet_calruneps(const char *i, const char *r, const char *o, ProgressCallbackAutoCal cb)
-{ (void)o; (void)cb; return special_run("Calibration (extended period)", i, r, ""); }
+{ (void)o; (void)cb; int e = special_run("Calibration (extended period)", i, r, ""); return e ? e : write_calibration(i, r); }
 EXPORT int epanet_calrunsteady(const char *i, const char *r, const char *o, ProgressCallbackAutoCal cb)
-{ (void)o; (void)cb; return special_run("Calibration (steady state)", i, r, ""); }
+{ (void)o; (void)cb; int e = special_run("Calibration (steady state)", i, r, ""); return e ? e : write_calibration(i, r); }
 EXPORT int epanet_liverun(const char *i, const char *r, const char *o, int append, ProgressCallback cb)
-{ (void)o; (void)append; (void)cb; return special_run("Live run", i, r, ""); }
+{ (void)append; (void)cb; int e = special_run("Live run", i, r, ""); return e ? e : write_live(i, o); }
 
 /* ---------- network data ---------- */
 

@@ -31,19 +31,25 @@ public class ModelJobTests
     }
 
     [Fact]
-    public void APipeOutageWritesTheOutagePipesForTheEngineAndReportsItsOutput()
+    public void APipeOutageRunHandsTheEngineTheSelectedPipesAndItsSavedResultsFillTheReport()
     {
-        var project = new WaterProject();
-        Assert.True(ModelService.GetInstance().OpenEPANET(Path.Combine(project.Folder, "Base.inp")), project.Text);
+        var project = WaterProject.Opened();
+        using var user = WaterProject.SignIn();
         SaveSelection(project, "Out", (WaterAssetType.Pipe, "P2"));
-        string error = "";
+        List<OutagePipeInfo>? rows = null;
 
-        // The engine stand-in computes no outage results, so the run ends at reading them.
-        Assert.False(ModelModule.RunPipeOutage(new PipeOutageInfo { PipeSelectionID = "Out" }, ref error));
+        Dialogs.Drive(ModelModule.RunPipeOutage, Dialogs.Click("frmPipeOutage", "btnRun", f => Dialogs.SetText(f, "cmbPipeSelection", "Out")),
+            Dialogs.On("frmPipeOutage", f => f.BeginInvoke(new Action(f.Close)), f => Dialogs.Field<PipeOutageInfo>(f, "m_pOutageInfo").OutagePipes?.Count > 0),
+            Dialogs.Answer("Yes"));
+        Dialogs.Drive(ModelModule.RunPipeOutageReport, Dialogs.On("frmPipeOutageReport", f => { rows = (List<OutagePipeInfo>)Dialogs.Field<DevExpress.XtraGrid.GridControl>(f, "gridPipe").DataSource; f.Close(); },
+            f => Dialogs.Field<DevExpress.XtraGrid.GridControl>(f, "gridPipe").DataSource != null));
 
         // The engine's outage input holds the selected pipe alone, then the pressure floor for all junctions.
         Assert.Equal(new[] { "P2\t0\t12", "ALL\t20" }, File.ReadAllLines(Path.Combine(project.Folder, "Base.poi")));
-        Assert.Contains(project.Messages, m => m.Description.StartsWith("Unable to read pipe outage output file."));
+        // The engine stand-in's pressures are all zero, so the first junction checked is the critical one.
+        var row = Assert.Single(rows!);
+        Assert.Equal(("P2", "J1", 0.0, 0), (row.AssetID, row.CriticalNodeID, row.CriticalPressure, row.LowPressNode));
+        string error = "";
         Assert.False(ModelModule.RunPipeOutage(new PipeOutageInfo { PipeSelectionID = "None" }, ref error));
         Assert.Contains(project.Messages, m => m.Description == "Outage pipe saved selection is empty.");
     }
@@ -70,14 +76,15 @@ public class ModelJobTests
             FireflowOption = new FireflowOption { ApplySelection = true, SavedSelectionID = "Checks" },
         };
 
-        // The engine stand-in computes no fire flows, so the run ends at reading them.
-        Assert.False(await ModelModule.RunWaterModel(bForceFireflowRun: true, nWKid: 3857, bSilenceRun: true, pFFZoneInfo: zone));
+        Assert.True(await ModelModule.RunWaterModel(bForceFireflowRun: true, nWKid: 3857, bSilenceRun: true, pFFZoneInfo: zone), project.Text);
 
         string[] input = File.ReadAllLines(Path.Combine(project.Folder, "Base.ffi"));
         Assert.StartsWith("J1\t50\t", input[0]);
         Assert.Equal(new[] { "J2" }, input.Where(l => l.EndsWith("\tJUNCTION")).Select(l => l.Split('\t')[0]));
         Assert.Equal(new[] { "P1" }, input.Where(l => l.EndsWith("\tPIPE")).Select(l => l.Split('\t')[0]));
-        Assert.Contains(project.Messages, m => m.Description == "Run failed on Fire Flow Scenario 'Zone A'.");
+        // The engine stand-in's flows and pressures are zero: the hydrant is at high risk, the first checks critical.
+        var result = zone.FireflowRecords.Single();
+        Assert.Equal(("J2", "P1", 0f, "High Risk"), (result.CJnt, result.CPipe, result.FireAvailableFlow, result.FireSaftyRating));
     }
 
     [Fact]

@@ -44,7 +44,8 @@ public class WaterAnalysisTests
     {
         var project = WaterProject.Opened();
 
-        Drive(ModelModule.RunPipeBreakAnalysis, Click("frmBreakAnalysis", "btnRun", f => AddRow(f, new PipeBreakInfo { AssetID = "P9", Size = 2 })),
+        // As the Data Explorer's pipe break analysis item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_PipeBreakAnalysis }), Click("frmBreakAnalysis", "btnRun", f => AddRow(f, new PipeBreakInfo { AssetID = "P9", Size = 2 })),
             Click("frmBreakAnalysis", "btnRun", f => Field<PipeBreakAnalysisInfo>(f, "m_pInfo").PipeBraks[0].AssetID = "P2"), Answer("OK"));
 
         Assert.Contains(project.Messages, m => m.Description == "Could not find pipe 'P9' in the model.");
@@ -80,7 +81,8 @@ public class WaterAnalysisTests
     {
         var project = WaterProject.Opened();
 
-        Drive(ModelModule.RunSimultaneousFF, Click("frmSimultaneousFireflow", "btnRun", f => AddRow(f, new SimuFFDemand { AssetId = "J9", Demand = 30 })),
+        // As the Data Explorer's simultaneous fire flow item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_EPANETSimultaneousFireFlow }), Click("frmSimultaneousFireflow", "btnRun", f => AddRow(f, new SimuFFDemand { AssetId = "J9", Demand = 30 })),
             Click("frmSimultaneousFireflow", "btnRun", f => project.Model.SimuFFDmds[0].AssetId = "J2"), Answer("OK"));
 
         Assert.Contains(project.Messages, m => m.Description == "Could not find junction 'J9'.");
@@ -124,6 +126,21 @@ public class WaterAnalysisTests
     }
 
     [Fact]
+    public void AFireFlowScenarioRunFromTheDataExplorerRatesItsHydrantsAndIsSaved()
+    {
+        var project = WaterProject.Opened();
+        AssetService.GetInstance().SaveFireflowZoneInfo(new FireflowZoneInfo { Name = "North", FireflowOption = new FireflowOption(),
+            FireflowRecords = new List<FireflowRecord> { new FireflowRecord { AssetId = "J2", Demand = 20 } } });
+
+        // As the Data Explorer's fire flow scenario item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_DTSystemSafety, ID = "North" }),
+            Click("frmSystemSafety", "btnRun"), On("frmSystemSafety", f => f.Close(), _ => project.WaitFor("Run was successful on Fire Flow Scenario 'North'.", 100)));
+
+        // The engine stand-in's flows are zero, so the hydrant is at high risk.
+        Assert.Equal("High Risk", AssetService.GetInstance().GetFireflowZoneInfo("North").FireflowRecords.Single().FireSaftyRating);
+    }
+
+    [Fact]
     public void TheFireFlowBatchRunsEveryCheckedZone()
     {
         var project = WaterProject.Opened();
@@ -132,10 +149,11 @@ public class WaterAnalysisTests
                 FireflowRecords = new List<FireflowRecord> { new FireflowRecord { AssetId = "J2", Demand = 20 } } });
 
         Drive(ModelModule.BatchRunFireflow, Click("frmRunMultipleFFZones", "btnRunAll"), Answer("Yes"),
-            On("frmRunMultipleFFZones", f => f.Close(), _ => project.WaitFor("Run failed on Fire Flow Scenario 'South'.", 100)));
+            On("frmRunMultipleFFZones", f => f.Close(), _ => project.WaitFor("Run was successful on Fire Flow Scenario 'South'.", 100)));
 
-        // The engine stand-in computes no fire flows, so each zone's run ends at reading them.
-        Assert.Contains(project.Messages, m => m.Description == "Run failed on Fire Flow Scenario 'North'.");
+        Assert.Contains(project.Messages, m => m.Description == "Run was successful on Fire Flow Scenario 'North'.");
+        // The engine stand-in's flows are zero, so the saved zone's hydrant is at high risk.
+        Assert.Equal("High Risk", AssetService.GetInstance().GetFireflowZoneInfo("North").FireflowRecords.Single().FireSaftyRating);
     }
 
     [Fact]
@@ -184,7 +202,8 @@ public class WaterAnalysisTests
         ModelJobTests.SaveSelection(project, "Closable", (CyneTra.Core.Common.WaterAssetType.Pipe, "P2"));
         string[] items = Array.Empty<string>();
 
-        Drive(ModelModule.RunValvePrioritization, On("frmValvePrioritization", f => { items = Field<ComboBox>(f, "cmbClosablePipes").Items.Cast<string>().ToArray(); f.BeginInvoke(new Action(f.Close)); }));
+        // As the Data Explorer's valve replacement prioritization item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_ValvePrioritization }), On("frmValvePrioritization", f => { items = Field<ComboBox>(f, "cmbClosablePipes").Items.Cast<string>().ToArray(); f.BeginInvoke(new Action(f.Close)); }));
 
         Assert.Equal(new[] { "", "Closable" }, items);
     }
