@@ -44,11 +44,26 @@ public class WaterAnalysisTests
     {
         var project = WaterProject.Opened();
 
-        Drive(ModelModule.RunPipeBreakAnalysis, Click("frmBreakAnalysis", "btnRun", f => AddRow(f, new PipeBreakInfo { AssetID = "P9", Size = 2 })),
+        // As the Data Explorer's pipe break analysis item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_PipeBreakAnalysis }), Click("frmBreakAnalysis", "btnRun", f => AddRow(f, new PipeBreakInfo { AssetID = "P9", Size = 2 })),
             Click("frmBreakAnalysis", "btnRun", f => Field<PipeBreakAnalysisInfo>(f, "m_pInfo").PipeBraks[0].AssetID = "P2"), Answer("OK"));
 
         Assert.Contains(project.Messages, m => m.Description == "Could not find pipe 'P9' in the model.");
         Assert.Matches(@"\[EPSLEAK\]\s+P2\t2\t", Input(project));
+    }
+
+    [Fact]
+    public void AnOutageRunAfterAValveCriticalityRunGoesOnToItsSummary()
+    {
+        var project = IsolationTwoDTests.Valved();
+        using var user = WaterProject.SignIn();
+        AssetService.GetInstance().AssetRegInfo.IsolationValveIDFld = "ASSETID";
+
+        Drive(ModelModule.RunValveCriticality, Click("frmValveCriticality", "btnRun"), On("frmValveCriticalityReport", f => f.Close()),
+            On("frmValveCriticality", f => f.BeginInvoke(new Action(f.Close))), Answer("No"));
+        Drive(ModelModule.RunOutage, Click("frmOutage", "btnRun"), Answer("OK"), On("frmOutageSummary", f => f.Close()));
+
+        Assert.DoesNotContain(project.Messages, m => m.Description == "Run failed.");
     }
 
     [Fact]
@@ -66,7 +81,8 @@ public class WaterAnalysisTests
     {
         var project = WaterProject.Opened();
 
-        Drive(ModelModule.RunSimultaneousFF, Click("frmSimultaneousFireflow", "btnRun", f => AddRow(f, new SimuFFDemand { AssetId = "J9", Demand = 30 })),
+        // As the Data Explorer's simultaneous fire flow item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_EPANETSimultaneousFireFlow }), Click("frmSimultaneousFireflow", "btnRun", f => AddRow(f, new SimuFFDemand { AssetId = "J9", Demand = 30 })),
             Click("frmSimultaneousFireflow", "btnRun", f => project.Model.SimuFFDmds[0].AssetId = "J2"), Answer("OK"));
 
         Assert.Contains(project.Messages, m => m.Description == "Could not find junction 'J9'.");
@@ -110,6 +126,21 @@ public class WaterAnalysisTests
     }
 
     [Fact]
+    public void AFireFlowScenarioRunFromTheDataExplorerRatesItsHydrantsAndIsSaved()
+    {
+        var project = WaterProject.Opened();
+        AssetService.GetInstance().SaveFireflowZoneInfo(new FireflowZoneInfo { Name = "North", FireflowOption = new FireflowOption(),
+            FireflowRecords = new List<FireflowRecord> { new FireflowRecord { AssetId = "J2", Demand = 20 } } });
+
+        // As the Data Explorer's fire flow scenario item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_DTSystemSafety, ID = "North" }),
+            Click("frmSystemSafety", "btnRun"), On("frmSystemSafety", f => f.Close(), _ => project.WaitFor("Run was successful on Fire Flow Scenario 'North'.", 100)));
+
+        // The engine stand-in's flows are zero, so the hydrant is at high risk.
+        Assert.Equal("High Risk", AssetService.GetInstance().GetFireflowZoneInfo("North").FireflowRecords.Single().FireSaftyRating);
+    }
+
+    [Fact]
     public void TheFireFlowBatchRunsEveryCheckedZone()
     {
         var project = WaterProject.Opened();
@@ -118,10 +149,11 @@ public class WaterAnalysisTests
                 FireflowRecords = new List<FireflowRecord> { new FireflowRecord { AssetId = "J2", Demand = 20 } } });
 
         Drive(ModelModule.BatchRunFireflow, Click("frmRunMultipleFFZones", "btnRunAll"), Answer("Yes"),
-            On("frmRunMultipleFFZones", f => f.Close(), _ => project.WaitFor("Run failed on Fire Flow Scenario 'South'.", 100)));
+            On("frmRunMultipleFFZones", f => f.Close(), _ => project.WaitFor("Run was successful on Fire Flow Scenario 'South'.", 100)));
 
-        // The engine stand-in computes no fire flows, so each zone's run ends at reading them.
-        Assert.Contains(project.Messages, m => m.Description == "Run failed on Fire Flow Scenario 'North'.");
+        Assert.Contains(project.Messages, m => m.Description == "Run was successful on Fire Flow Scenario 'North'.");
+        // The engine stand-in's flows are zero, so the saved zone's hydrant is at high risk.
+        Assert.Equal("High Risk", AssetService.GetInstance().GetFireflowZoneInfo("North").FireflowRecords.Single().FireSaftyRating);
     }
 
     [Fact]
@@ -137,13 +169,17 @@ public class WaterAnalysisTests
     }
 
     [Fact]
-    public void TheValveResilienceReportListsTheValvesOfTheLastRun()
+    public void AfterAPipeCriticalityRunBySystemValvesItsReportListsTheValvesOfThatRun()
     {
-        var project = WaterProject.Opened();
-        AssetService.GetInstance().AssetRegInfo.RunBreakTarget = ResilienceTarget.Valve;
-        File.WriteAllText(AssetService.GetInstance().GetModelValveResiliencePath("Base"), "[{\"AssetId\":\"V1\"},{\"AssetId\":\"V2\"}]");
+        var project = IsolationTwoDTests.Valved();
+        using var user = WaterProject.SignIn();
+        var regInfo = AssetService.GetInstance().AssetRegInfo;
+        (regInfo.RunBreakValveLayer, regInfo.RunBreakValveIDFld) = ("Valve", "ASSETID");
+        string results = AssetService.GetInstance().GetModelValveResiliencePath("Base");
         string title = "";
 
+        Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
+            On("frmResilence", f => f.Close(), _ => File.Exists(results)));
         Drive(ModelModule.RunPipeCriticalityReport, On("frmValveResilienceReport", f => { title = f.Text; f.Close(); }));
 
         Assert.Equal("Valve Resilience Report (2 valves)", title);
@@ -166,7 +202,8 @@ public class WaterAnalysisTests
         ModelJobTests.SaveSelection(project, "Closable", (CyneTra.Core.Common.WaterAssetType.Pipe, "P2"));
         string[] items = Array.Empty<string>();
 
-        Drive(ModelModule.RunValvePrioritization, On("frmValvePrioritization", f => { items = Field<ComboBox>(f, "cmbClosablePipes").Items.Cast<string>().ToArray(); f.BeginInvoke(new Action(f.Close)); }));
+        // As the Data Explorer's valve replacement prioritization item publishes it.
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_ValvePrioritization }), On("frmValvePrioritization", f => { items = Field<ComboBox>(f, "cmbClosablePipes").Items.Cast<string>().ToArray(); f.BeginInvoke(new Action(f.Close)); }));
 
         Assert.Equal(new[] { "", "Closable" }, items);
     }
