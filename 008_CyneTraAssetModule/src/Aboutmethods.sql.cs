@@ -328,10 +328,9 @@ namespace CyneTra.AssetModule
                                     if (pPipe.FromNodeId == sNodeId || pPipe.ToNodeId == sNodeId)
                                     {
                                         // The layer and id field are looked up per attached link.
-                                        // A missing layer or field skips only that link. Water
-                                        // pipes are found through the CONDUIT layer mapping.
-                                        ArcGIS.Desktop.Mapping.FeatureLayer pPipeLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName(CyneTra.Core.AssetType.CONDUIT));
-                                        string sField = pRegInfo.LayerMappingInfo(CyneTra.Core.AssetType.CONDUIT).IDField;
+                                        // A missing layer or field skips only that link.
+                                        ArcGIS.Desktop.Mapping.FeatureLayer pPipeLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName(CyneTra.Core.AssetType.ASSET_WATER_PIPE));
+                                        string sField = pRegInfo.LayerMappingInfo(CyneTra.Core.AssetType.ASSET_WATER_PIPE).IDField;
                                         if (null == pPipeLayer || string.IsNullOrEmpty(sField)) continue;
                                         ArcGIS.Core.Data.Feature pFeature = await LayerWrapper.GetFeatureByID(pPipeLayer, sField, pPipe.AssetId);
                                         if (null != pFeature)
@@ -372,8 +371,8 @@ namespace CyneTra.AssetModule
                                 {
                                     if (pPump.FromNodeId == sNodeId || pPump.ToNodeId == sNodeId)
                                     {
-                                        ArcGIS.Desktop.Mapping.FeatureLayer pPumpLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName(CyneTra.Core.AssetType.PUMP));
-                                        string sField = pRegInfo.LayerMappingInfo(CyneTra.Core.AssetType.PUMP).IDField;
+                                        ArcGIS.Desktop.Mapping.FeatureLayer pPumpLayer = LayerWrapper.GetFeatureLayer(pRegInfo.GetLayerName(CyneTra.Core.AssetType.ASSET_WATER_PUMP));
+                                        string sField = pRegInfo.LayerMappingInfo(CyneTra.Core.AssetType.ASSET_WATER_PUMP).IDField;
                                         if (null == pPumpLayer || string.IsNullOrEmpty(sField)) continue;
                                         ArcGIS.Core.Data.Feature pFeature = await LayerWrapper.GetFeatureByID(pPumpLayer, sField, pPump.AssetId);
                                         if (null != pFeature)

@@ -90,12 +90,12 @@ namespace CyneTra.ArcGISProUI
         {
             if (MapView.Active == null) return;
 
-            _ = QueuedTask.Run(() =>
+            await QueuedTask.Run(async () =>
             {
                 if (m_pSelectNodeInfo != null)
                 {
                     MapPoint p = MapView.Active.ClientToMap(e.ClientPoint);
-                    GISTools.MoveNode(m_pSelectNodeInfo, p);
+                    await GISTools.MoveNode(m_pSelectNodeInfo, p);
                     m_pSelectNodeInfo = null;
                 }
                 FinishSketchAsync();

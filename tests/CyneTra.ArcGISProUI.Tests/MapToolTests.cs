@@ -201,6 +201,54 @@ public class MapToolTests
         ClickAt("ToolsAssetAssignMeter", Point(0, 31), () => Values("Meters", "JunctionID", false) == "J1");
     }
 
+    /// <summary>
+    /// A user signed in with a Water licence (the About button refreshes the ribbon's licence states)
+    /// presses on J1 with Move Node and releases at (0,-4): the junction, its main P1's from end and
+    /// the water twin's junction and pipe follow.
+    /// </summary>
+    [Fact]
+    public void MoveNodeMovesTheJunctionAndItsMainsOnAWaterTwin()
+    {
+        var app = AppService.GetInstance().AppInfo;
+        app.LoginUser = new CyneTra.Core.License.User { LicenseCheckOutDetails = { new() { ProductId = CyneTra.Core.License.ProductType.Water, ExpirationDateTime = DateTime.Now.AddDays(1) } } };
+        var model = new CyneTra.Core.Water.WaterModelInfo
+        {
+            Junctions = new() { new CyneTra.Core.Water.Junction { AssetId = "J1" }, new CyneTra.Core.Water.Junction { AssetId = "J2", X = 100 } },
+            Tanks = new(), Reservoirs = new(), Pumps = new(), Valves = new(),
+            Pipes = new() { new CyneTra.Core.Water.Pipe { AssetId = "P1", FromNodeId = "J1", ToNodeId = "J2" } }
+        };
+        ModelService.GetInstance().ModelInfo = model;
+        try
+        {
+            AddInStart.Click("ButtonsAssetAbout");
+            Assert.NotNull(AddInStart.Click("ToolsAssetEditMoveNode"));
+            var tool = AddInStart.PlugIn<MapTool>("ToolsAssetEditMoveNode");
+            void Mouse(string handler, MapPoint at) => typeof(MapTool).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(tool, new object[] { new MapViewMouseButtonEventArgs(MapView.Active, MapView.Active.MapToClient(at), 0) });
+            Mouse("OnToolMouseDown", Point(0, 0));
+            Assert.True(AddInStart.Until(() => tool.GetType().GetField("m_pSelectNodeInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tool) != null));
+            Mouse("OnToolMouseUp", Point(0, -4));
+
+            MapPoint Start(string layer, string id)
+            {
+                using var rows = _map.FindLayers(layer).OfType<FeatureLayer>().Single().Search(new QueryFilter { WhereClause = "FacilityID = '" + id + "'" });
+                rows.MoveNext();
+                var shape = ((Feature)rows.Current).GetShape();
+                return shape as MapPoint ?? ((Polyline)shape).Points[0];
+            }
+            Assert.True(AddInStart.Until(() => Math.Abs(model.Junctions[0].Y + 4) < 0.01));
+            Assert.Equal(-4, Start("wFitting", "J1").Y, 2);
+            Assert.Equal(-4, Start("wPressurizedMain", "P1").Y, 2);
+            Assert.Equal(-4, model.Pipes[0].Points[0].Y, 2);
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            app.LoginUser = null;
+            AddInStart.Click("ButtonsAssetAbout");
+        }
+    }
+
     [Fact]
     public void ResetMapHidesTheTwinDisplayAndGivesTheAssetLayersTheirDefaultLook()
     {
