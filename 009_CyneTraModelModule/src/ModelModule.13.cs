@@ -552,9 +552,9 @@ namespace CyneTra.ModelModule
             }
             else
             {
-                // The loop covers sewer types from DIRECT_RAIN_AREA to JUNCTION inclusive and has
-                // the same dependence on enum order.
-                for (CyneTra.Core.Common.SewerAssetType type = CyneTra.Core.Common.SewerAssetType.DIRECT_RAIN_AREA; type <= CyneTra.Core.Common.SewerAssetType.JUNCTION; type++)
+                // The loop covers sewer types from DIRECT_RAIN_AREA (the subcatchment) down to
+                // JUNCTION inclusive and has the same dependence on enum order.
+                for (CyneTra.Core.Common.SewerAssetType type = CyneTra.Core.Common.SewerAssetType.DIRECT_RAIN_AREA; type >= CyneTra.Core.Common.SewerAssetType.JUNCTION; type--)
                 {
                     String sLayerName = pRegInfo.LayerMappingInfo((int)type).LayerName + " Output";
                     FeatureLayer pLayer = CyneTra.AssetModule.LayerWrapper.GetFeatureLayer(sLayerName);

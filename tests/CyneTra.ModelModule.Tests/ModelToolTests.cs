@@ -249,4 +249,37 @@ public class ModelToolTests
         // J2 has moved in the twin, and P2 ends where it now lies.
         Assert.Equal(new[] { ("P1", "R1", "J1", 0.0), ("P2", "J1", "J2", 150.0) }, pipes.OrderBy(p => p.Item1));
     }
+
+    [Fact]
+    public async Task RefreshMapRewritesTheSewerTwinDisplay()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        string error = "";
+        ModelService.GetInstance().SWMMModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(Path.Combine(project.Folder, "Base.inp"), ref error);
+        Assert.True(await ModelModule.RunSWMMModel(3857, bSilenceRun: true), project.Text);
+        var map = ShowLayers(project, new string[0], ("Junctions", "MH1", new[] { 0.0 }, new double[0]), ("Conduits", "C1", new[] { 0.0, 100 }, new double[0]));
+        MapLayer((int)SewerAssetType.Junction, "Junctions");
+        MapLayer((int)SewerAssetType.Conduit, "Conduits");
+        var display = new MapDisplayInfo { LinkField = "Flow", ShowCurrentTimeStepOnly = false };
+        AssetService.GetInstance().AssetRegInfo.MapDisplayInfo = display;
+        Assert.True(await CyneTra.AssetModule.MapDisplayUtl.CreateDigitalTwinMapDisplay(display));
+        var output = map.FindLayers("Conduits Output", true).OfType<FeatureLayer>().Single();
+        string Ids() => QueuedTask.Run(() =>
+        {
+            using var rows = output.Search();
+            var ids = new List<string>();
+            while (rows.MoveNext()) ids.Add(rows.Current["AssetID"] + "@" + ((Polyline)((Feature)rows.Current).GetShape()).Points.Last().X);
+            return string.Join(",", ids);
+        }).Result;
+        string before = Ids();
+        // The conduit's outfall moves in the twin.
+        ModelService.GetInstance().SWMMModelInfo.Outfalls.Single().X = 150;
+
+        // The ribbon's Refresh Map.
+        ModelModule.RefreshColorMap(false);
+
+        using var ui = UiThread.Own();
+        Assert.True(SpinWait.SpinUntil(() => { System.Windows.Forms.Application.DoEvents(); return Ids() != before; }, 10000), before);
+        Assert.Equal("C1@150", Ids());
+    }
 }
