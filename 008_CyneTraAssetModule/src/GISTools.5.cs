@@ -560,8 +560,8 @@ namespace CyneTra.AssetModule
                         var sewerFdDescription = new FeatureDatasetDescription(sSewerFeatureName, pSpatialRef);
                         FeatureDatasetToken sewerFdDatasetToken = schemaBuilder.Create(sewerFdDescription);
 
-                        // Decrementing from OutletsIASWSWVirtual down to Junctions visits every
-                        // integer in between. The SewerAssetType members in that range must
+                        // Decrementing from OutletsIASWSWVirtual (the rain gage) down to Junctions
+                        // (the junction) visits every integer in between; Outlets is the storage. The SewerAssetType members in that range must
                         // therefore be contiguous, or ToString yields a bare number as a class
                         // name.
                         for (var assetType = SewerAssetType.OutletsIASWSWVirtual; assetType >= SewerAssetType.Junctions; assetType--)

@@ -2,6 +2,7 @@ using System.Windows.Forms;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
+using CyneTra.Core.Common;
 using CyneTra.Core.Water;
 using Xunit;
 using static CyneTra.ModelModule.Tests.Dialogs;
@@ -9,7 +10,7 @@ using static CyneTra.ModelModule.Tests.Dialogs;
 namespace CyneTra.ModelModule.Tests;
 
 /// <summary>
-/// The Data Explorer's exchange tools on the small water project: the export center writes the
+/// The Data Explorer's exchange tools on the small projects: the export center writes the
 /// twin's output classes into a geodatabase the user names, and a digital twin network file
 /// imported becomes the model with its own Model.gdb.
 /// </summary>
@@ -48,6 +49,31 @@ public class ExchangeTests
         using var db = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(gdb)));
         using var junctions = db.OpenDataset<FeatureClass>("Junction_Output");
         Assert.NotNull(junctions);
+    }
+
+    [Fact]
+    public async Task TheExportCenterWritesTheSewerTwinsResultsIntoTheGeodatabaseNamed()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        string error = "";
+        ModelService.GetInstance().SWMMModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(Path.Combine(project.Folder, "Base.inp"), ref error);
+        Assert.True(await ModelModule.RunSWMMModel(3857, bSilenceRun: true), project.Text);
+        string gdb = Path.Combine(project.Folder, "Export.gdb");
+
+        Drive(() => Publish(ModelCmdType.OpenExchangeCenter), ChooseFile(gdb, "Save"));
+
+        Assert.True(project.WaitFor("The digital twin has been exported to"), project.Text);
+        string[] Ids(string name)
+        {
+            using var db = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(gdb)));
+            using var rows = db.OpenDataset<FeatureClass>(name).Search();
+            var ids = new List<string>();
+            while (rows.MoveNext()) ids.Add((string)rows.Current["AssetID"]);
+            return ids.ToArray();
+        }
+        Assert.True(Until(() => Ids("Junction_Output").Length > 0 && Ids("Outfall_Output").Length > 0), project.Text);
+        Assert.Equal(new[] { "MH1" }, Ids("Junction_Output"));
+        Assert.Equal(new[] { "OF1" }, Ids("Outfall_Output"));
     }
 
     [Fact]
