@@ -12,8 +12,8 @@ using Xunit;
 namespace CyneTra.ModelModule.Tests;
 
 /// <summary>
-/// The legacy ArcMap water project import: the network is built from the project's DBF tables and
-/// its saved selection becomes a project selection of the imported assets.
+/// The legacy ArcMap water and sewer project imports: the network is built from the project's DBF
+/// tables and its saved selection becomes a project selection of the imported assets.
 /// </summary>
 public class ArcMapImportTests
 {
@@ -60,5 +60,27 @@ public class ArcMapImportTests
         object Property(string name) => result.GetType().GetProperty(name)!.GetValue(result)!;
         Assert.Equal(1, Property("ImportedSelectionCount"));
         Assert.Contains("Saved selection 'ZONE1' omitted 1 ID(s) not found in the model.", (List<string>)Property("Warnings"));
+    }
+
+    [Fact]
+    public void AnArcMapSewerProjectsRainGageFromAFileIsWrittenAsAFileSource()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        // A new project: no network file yet, and the twin's geodatabase the import asks for.
+        File.Delete(Path.Combine(project.Folder, "Base.inp"));
+        Directory.CreateDirectory(ProjectService.GetInstance().GetProjectFolder(true) + "\\Model.gdb");
+        string db = Path.Combine(project.Folder, "Old.ISDB");
+        Table(Path.Combine(db, "RAINGAGE.dbf"), new[] { "ID", "DESCRIPT", "TAG", "X", "Y", "FORMAT", "INTERVAL", "SCF", "DATA_TYPE", "FILENAME", "STATION", "UNIT", "TIMESERIES" },
+            new[] { "RG1", "", "", "0", "0", "0", "1:00", "1", "1", "rain.dat", "ST1", "0", "" });
+        File.Copy(Path.Combine(db, "RAINGAGE.dbf"), Path.Combine(db, "RAINGAGE.DBF"));
+        string mxd = Path.Combine(project.Folder, "Old.MXD");
+        File.WriteAllText(mxd, "");
+
+        Dialogs.Drive(CyneTra.ModelModule.SWMM.ArcMapSWMMImport.ImportArcMapSWMMProject, ExchangeTests.ChooseFile(mxd, "Open"));
+
+        Assert.True(project.WaitFor("InfoSWMM project import completed."), project.Text);
+        string inp = Path.Combine(project.Folder, "Imported.inp");
+        Assert.True(ModelService.GetInstance().SWMMModelInfo.ExportInpFile(inp, project.Folder));
+        Assert.Matches(@"\nRG1\s+\S+\s+1:00\s+1\s+FILE\s+\S*rain\.dat\S*\s+ST1\s", File.ReadAllText(inp));
     }
 }

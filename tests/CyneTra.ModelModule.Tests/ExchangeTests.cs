@@ -19,7 +19,7 @@ public class ExchangeTests
     static void Publish(ModelCmdType type) => ModelModule.RunModelCmd(new ModelCmdInfo { ModelCmdType = type });
 
     /// <summary>Types the path into the file dialog and presses its button.</summary>
-    static Func<Form[], bool> ChooseFile(string path, string button) => On("DialogForm", f =>
+    internal static Func<Form[], bool> ChooseFile(string path, string button) => On("DialogForm", f =>
     {
         f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
         f.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == button).PerformClick();

@@ -8,6 +8,6 @@ public enum RainDatasource
     TIMESERIES,
     TimeSeries = TIMESERIES,
     FILE = 1,
-    External = 2,
-    RAINDATASTATION = 3
+    External = FILE,
+    RAINDATASTATION = FILE
 }
