@@ -2400,13 +2400,14 @@ public sealed class AssetDataService : IAssetDataService
     }
 
     /// <summary>
-    /// Sewer ids above Gage are left out. Any domain other than water is enumerated as sewer.
+    /// Water ids above Pipe and sewer ids above Gage are left out, and each id comes once (many
+    /// names share one). Any domain other than water is enumerated as sewer.
     /// </summary>
     private static IEnumerable<int> EnumerateAssetTypeIds(string assetDomain)
     {
-        return string.Equals(assetDomain, AssetServiceContextResolver.WaterDomain, StringComparison.OrdinalIgnoreCase)
-            ? Enum.GetValues(typeof(WaterAssetType)).Cast<WaterAssetType>().Select(value => (int)value)
-            : Enum.GetValues(typeof(SewerAssetType)).Cast<SewerAssetType>().Select(value => (int)value).Where(value => value <= (int)SewerAssetType.Gage);
+        return (string.Equals(assetDomain, AssetServiceContextResolver.WaterDomain, StringComparison.OrdinalIgnoreCase)
+            ? Enum.GetValues(typeof(WaterAssetType)).Cast<WaterAssetType>().Select(value => (int)value).Where(value => value <= (int)WaterAssetType.Pipe)
+            : Enum.GetValues(typeof(SewerAssetType)).Cast<SewerAssetType>().Select(value => (int)value).Where(value => value <= (int)SewerAssetType.Gage)).Distinct();
     }
 
     /// <summary>
