@@ -63,7 +63,7 @@ public class ArcMapImportTests
     }
 
     [Fact]
-    public void AnArcMapSewerProjectsRainGageFromAFileIsWrittenAsAFileSource()
+    public void AnArcMapSewerProjectsFileRainGageAndRectangularOrificeAreWrittenInTheirKeywords()
     {
         var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
         // A new project: no network file yet, and the twin's geodatabase the import asks for.
@@ -72,7 +72,9 @@ public class ArcMapImportTests
         string db = Path.Combine(project.Folder, "Old.ISDB");
         Table(Path.Combine(db, "RAINGAGE.dbf"), new[] { "ID", "DESCRIPT", "TAG", "X", "Y", "FORMAT", "INTERVAL", "SCF", "DATA_TYPE", "FILENAME", "STATION", "UNIT", "TIMESERIES" },
             new[] { "RG1", "", "", "0", "0", "0", "1:00", "1", "1", "rain.dat", "ST1", "0", "" });
-        File.Copy(Path.Combine(db, "RAINGAGE.dbf"), Path.Combine(db, "RAINGAGE.DBF"));
+        // A rectangular side orifice.
+        Table(Path.Combine(db, "ORIFHYD.dbf"), new[] { "ID", "TYPE", "SHAPE_TYPE", "HEIGHT", "WIDTH", "CREST_HEIG", "CD", "FLAP_GATE", "TIME_OPEN" }, new[] { "O1", "1", "2", "1", "2", "0", "0.65", "0", "0" });
+        foreach (string file in Directory.GetFiles(db, "*.dbf")) File.Copy(file, Path.ChangeExtension(file, ".DBF"));
         string mxd = Path.Combine(project.Folder, "Old.MXD");
         File.WriteAllText(mxd, "");
 
@@ -82,5 +84,6 @@ public class ArcMapImportTests
         string inp = Path.Combine(project.Folder, "Imported.inp");
         Assert.True(ModelService.GetInstance().SWMMModelInfo.ExportInpFile(inp, project.Folder));
         Assert.Matches(@"\nRG1\s+\S+\s+1:00\s+1\s+FILE\s+\S*rain\.dat\S*\s+ST1\s", File.ReadAllText(inp));
+        Assert.Matches(@"\nO1\s+RECT_CLOSED\s+1\s+2\s", File.ReadAllText(inp));
     }
 }

@@ -5,8 +5,8 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum InertialTerm
 {
-    Keep,
+    NoDamping = Keep,
+    Keep = 0,
     Dampen,
-    Ignore,
-    NoDamping = 3
+    Ignore
 }

@@ -9,7 +9,7 @@ public enum NormalFlowCriterion
     Froude_Number,
     FroudeNumber = Froude_Number,
     Both = 2,
-    None,
-    FlowClassification = 4,
-    Neither = 5
+    Neither = None,
+    None = 3,
+    FlowClassification = 4
 }

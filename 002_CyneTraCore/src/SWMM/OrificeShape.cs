@@ -8,5 +8,5 @@ public enum OrificeShape
     Circular = CIRCULAR,
     CIRCULAR = 0,
     RECT_CLOSED,
-    Rectangular = 2
+    Rectangular = RECT_CLOSED
 }

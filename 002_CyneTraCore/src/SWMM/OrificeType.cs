@@ -5,8 +5,8 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum OrificeType
 {
-    SIDE,
+    Sideway = SIDE,
+    SIDE = 0,
     BOTTOM,
-    Bottom = BOTTOM,
-    Sideway = 2
+    Bottom = BOTTOM
 }

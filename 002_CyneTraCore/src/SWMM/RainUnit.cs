@@ -5,8 +5,8 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum RainUnit
 {
-    IN,
+    INCHES = IN,
+    IN = 0,
     MM,
-    INCHES = 2,
     Inches = INCHES
 }

@@ -12,5 +12,5 @@ public enum RoutingModel
     DYNWAVE = Dynamic_Wave,
     Dynamic_Wave = 2,
     Implicit_FSGI,
-    Implicit = 4
+    Implicit = Implicit_FSGI
 }

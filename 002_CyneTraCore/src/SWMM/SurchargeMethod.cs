@@ -6,8 +6,8 @@ namespace CyneTra.Core.SWMM;
 public enum SurchargeMethod
 {
     Extran,
-    Slot,
+    InferredSlot = Slot,
+    Slot = 1,
     Dynamic_Slot,
-    FreeSurface = 3,
-    InferredSlot = 4
+    FreeSurface = 3
 }
