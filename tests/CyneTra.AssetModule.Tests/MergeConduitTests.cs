@@ -17,7 +17,7 @@ using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 
 namespace CyneTra.AssetModule.Tests;
 
-/// <summary>Merge Conduits (behind the sewer licence check, which refuses here) on a sewer twin whose layers are in the project's own Model.gdb.</summary>
+/// <summary>Merge Conduits (behind the sewer licence check, which refuses here) and the split subcatchment tool's pick on a sewer twin whose layers are in the project's own Model.gdb.</summary>
 [Collection("Risk")]
 public sealed class MergeConduitTests : IDisposable
 {
@@ -71,13 +71,25 @@ OF1  300  0
         var schema = new SchemaBuilder(gdb);
         schema.Create(new FeatureClassDescription("Conduits", new[] { FieldDescription.CreateStringField("ASSETID", 20) }, new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
         schema.Create(new FeatureClassDescription("Junctions", new[] { FieldDescription.CreateStringField("ASSETID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
+        schema.Create(new FeatureClassDescription("Subcatchments", new[] { FieldDescription.CreateStringField("ASSETID", 20) }, new ShapeDescription(GeometryType.Polygon, SpatialReferences.WebMercator)));
         Assert.True(schema.Build());
+        // Manhole MH2 at (100, 0) and subcatchment S1 around it.
+        foreach (var (name, id, shape) in new (string, string, Geometry)[] { ("Junctions", "MH2", MapPointBuilderEx.CreateMapPoint(100, 0, SpatialReferences.WebMercator)),
+            ("Subcatchments", "S1", PolygonBuilderEx.CreatePolygon(EnvelopeBuilderEx.CreateEnvelope(50, -50, 150, 50, SpatialReferences.WebMercator))) })
+        {
+            using var table = gdb.OpenDataset<FeatureClass>(name);
+            using var buffer = table.CreateRowBuffer();
+            buffer["ASSETID"] = id;
+            buffer["SHAPE"] = shape;
+            table.CreateRow(buffer).Dispose();
+        }
         var map = MapFactory.Instance.CreateMap("Network");
         LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("Conduits"), map, 0, "Conduits");
         LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("Junctions"), map, 1, "Junctions");
+        LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("Subcatchments"), map, 2, "Subcatchments");
         pane = (Pane)FrameworkApplication.Panes.CreateMapPaneAsync(map).Result;
         var reg = new AssetRegInfo { AssetCategory = AssetCategory.Sewer, AssetDataPath = folder };
-        foreach (var (type, layer) in new[] { (SewerAssetType.Conduit, "Conduits"), (SewerAssetType.Junction, "Junctions") })
+        foreach (var (type, layer) in new[] { (SewerAssetType.Conduit, "Conduits"), (SewerAssetType.Junction, "Junctions"), (SewerAssetType.Subcatchment, "Subcatchments") })
             (reg.LayerMappingInfo((int)type).LayerName, reg.LayerMappingInfo((int)type).IDField) = (layer, "ASSETID");
         AssetService.GetInstance().AssetRegInfo = reg;
     }
@@ -112,5 +124,14 @@ OF1  300  0
         Assert.Equal(("MH1", "MH3"), model.Conduits.Where(c => c.AssetId == "C1").Select(c => (c.FromNodeId, c.ToNodeId)).Single());
         Assert.NotNull(model.Junctions[0].Inflows?.DWFs?.SingleOrDefault());
         Assert.Null(model.Junctions[1].Inflows);
+    }
+
+    [Fact]
+    public void TheSplitSubcatchmentToolPicksTheSubcatchmentUnderAClickOnItsManhole()
+    {
+        // The tool's pick, as its click makes it.
+        var picked = QueuedTask.Run(() => AssetModule.SelectAsset(AssetIDType.SubCatch, MapPointBuilderEx.CreateMapPoint(100, 0, SpatialReferences.WebMercator), true, true)).Result;
+
+        Assert.Equal("S1", picked?.AssetID);
     }
 }

@@ -240,7 +240,7 @@ namespace CyneTra.Core.Info
         SewerAssetIDTypeMask = 65590,
         StartNode = Node,
         StorageLayer = Storage,
-        SubCatch = 65593,
+        SubCatch = Subcatchment,
         SubcatchmentLayer = Area,
         TankLayer = Tank,
         TempID = 65596,
