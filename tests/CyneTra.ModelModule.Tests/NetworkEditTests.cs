@@ -89,6 +89,21 @@ public class NetworkEditTests
     }
 
     [Fact]
+    public void TheAddLinkToolCreatesThePipeNamedInItsDialogBetweenItsNodes()
+    {
+        var project = WaterProject.Opened();
+        var map = TwinMap(project);
+        Redraw(project);
+        var line = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(-100, 0), MapPointBuilderEx.CreateMapPoint(100, 0) }, SpatialReferences.WebMercator);
+
+        // As the tool hands on the line drawn between the picked nodes.
+        Drive(() => ModelModule.CreateAsset(AssetIDType.FeatureEdge, line, "R1", "J2"), Click("frmCreateAsset", edit: f => SetText(f, "txtID", "WP9")));
+
+        Assert.True(Until(() => Ids(map, WaterAssetType.Pipe).Contains("WP9")));
+        Assert.Equal(("R1", "J2"), project.Model.Pipes.Where(p => p.AssetId == "WP9").Select(p => (p.FromNodeId, p.ToNodeId)).Single());
+    }
+
+    [Fact]
     public void DeleteSelectionDeletesTheSelectedPipe()
     {
         var project = WaterProject.Opened();
