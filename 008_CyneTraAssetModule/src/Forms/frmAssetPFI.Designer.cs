@@ -21,6 +21,7 @@ namespace CyneTra.AssetModule
             this.gridView1 = new DevExpress.XtraGrid.Views.Grid.GridView();
             this.chart = new DevExpress.XtraCharts.ChartControl();
             this.lblStatus = new DevExpress.XtraEditors.LabelControl();
+            this.btnCalculate = new DevExpress.XtraEditors.SimpleButton();
             this.btnRefresh = new DevExpress.XtraEditors.SimpleButton();
             this.btnClose = new DevExpress.XtraEditors.SimpleButton();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).BeginInit();
@@ -77,6 +78,16 @@ namespace CyneTra.AssetModule
             this.lblStatus.Size = new System.Drawing.Size(500, 20);
             this.lblStatus.TabIndex = 1;
             // 
+            // btnCalculate
+            // 
+            this.btnCalculate.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnCalculate.Location = new System.Drawing.Point(476, 502);
+            this.btnCalculate.Name = "btnCalculate";
+            this.btnCalculate.Size = new System.Drawing.Size(100, 30);
+            this.btnCalculate.TabIndex = 4;
+            this.btnCalculate.Text = "C&alculate";
+            this.btnCalculate.Click += new System.EventHandler(this.btnCalculate_Click);
+            // 
             // btnRefresh
             // 
             this.btnRefresh.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
@@ -104,6 +115,7 @@ namespace CyneTra.AssetModule
             this.ClientSize = new System.Drawing.Size(800, 544);
             this.Controls.Add(this.splitContainer1);
             this.Controls.Add(this.lblStatus);
+            this.Controls.Add(this.btnCalculate);
             this.Controls.Add(this.btnRefresh);
             this.Controls.Add(this.btnClose);
             this.Name = "frmAssetPFI";
@@ -125,6 +137,7 @@ namespace CyneTra.AssetModule
         private DevExpress.XtraGrid.Views.Grid.GridView gridView1;
         private DevExpress.XtraCharts.ChartControl chart;
         private DevExpress.XtraEditors.LabelControl lblStatus;
+        private DevExpress.XtraEditors.SimpleButton btnCalculate;
         private DevExpress.XtraEditors.SimpleButton btnRefresh;
         private DevExpress.XtraEditors.SimpleButton btnClose;
     }

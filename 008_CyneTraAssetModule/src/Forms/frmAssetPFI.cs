@@ -53,6 +53,13 @@ namespace CyneTra.AssetModule
             return true;
         }
 
+        /// <summary>Runs the ML tool's PFI calculation on the project's asset data, then shows its result.</summary>
+        private void btnCalculate_Click(object sender, EventArgs e)
+        {
+            AssetModule.CalulatePFI(MLAppType.FailurePrediction);
+            ReadData();
+        }
+
         private void btnRefresh_Click(object sender, EventArgs e)
         {
             ReadData();
