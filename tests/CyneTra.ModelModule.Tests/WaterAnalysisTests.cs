@@ -172,14 +172,14 @@ public class WaterAnalysisTests
     public void AfterAPipeCriticalityRunBySystemValvesItsReportListsTheValvesOfThatRun()
     {
         var project = IsolationTwoDTests.Valved();
-        using var user = WaterProject.SignIn();
         var regInfo = AssetService.GetInstance().AssetRegInfo;
         (regInfo.RunBreakValveLayer, regInfo.RunBreakValveIDFld) = ("Valve", "ASSETID");
         string results = AssetService.GetInstance().GetModelValveResiliencePath("Base");
         string title = "";
 
-        Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
-            On("frmResilence", f => f.Close(), _ => File.Exists(results)));
+        using (WaterProject.SignIn())
+            Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
+                On("frmResilence", f => f.Close(), _ => File.Exists(results)));
         Drive(ModelModule.RunPipeCriticalityReport, On("frmValveResilienceReport", f => { title = f.Text; f.Close(); }));
 
         Assert.Equal("Valve Resilience Report (2 valves)", title);
