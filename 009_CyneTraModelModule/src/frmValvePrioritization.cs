@@ -476,6 +476,7 @@ namespace CyneTra.ModelModule
                 btnReport_Click(null, null);
                 Logger.AddLog(LogArea.WaterModel, LogAction.Edit, "Valve Replacement Prioritization", "", "Run Valve Replacement Prioritization.");
             });
+            ModelService.GetInstance().ProgressStatusInfo = null;
         }
 
         /// <summary>

@@ -67,6 +67,19 @@ public class WaterAnalysisTests
     }
 
     [Fact]
+    public void AnOutageRunAfterAValvePrioritizationRunGoesOnToItsSummary()
+    {
+        var project = IsolationTwoDTests.Valved();
+        AssetService.GetInstance().AssetRegInfo.IsolationValveIDFld = "ASSETID";
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_ValvePrioritization }), Click("frmValvePrioritization", "btnRun"),
+            On("frmValvePrioritizationReport", f => f.Close()), On("frmValvePrioritization", f => f.BeginInvoke(new Action(f.Close))), Answer("No"));
+        Drive(ModelModule.RunOutage, Click("frmOutage", "btnRun"), Answer("OK"), On("frmOutageSummary", f => f.Close()));
+
+        Assert.DoesNotContain(project.Messages, m => m.Description == "Run failed.");
+    }
+
+    [Fact]
     public void AnEarthquakeRunWritesTheQuakeSection()
     {
         var project = WaterProject.Opened();
