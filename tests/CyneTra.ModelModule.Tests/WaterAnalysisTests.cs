@@ -67,6 +67,19 @@ public class WaterAnalysisTests
     }
 
     [Fact]
+    public void AnOutageRunAfterAValvePrioritizationRunGoesOnToItsSummary()
+    {
+        var project = IsolationTwoDTests.Valved();
+        AssetService.GetInstance().AssetRegInfo.IsolationValveIDFld = "ASSETID";
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.mct_Water_ValvePrioritization }), Click("frmValvePrioritization", "btnRun"),
+            On("frmValvePrioritizationReport", f => f.Close()), On("frmValvePrioritization", f => f.BeginInvoke(new Action(f.Close))), Answer("No"));
+        Drive(ModelModule.RunOutage, Click("frmOutage", "btnRun"), Answer("OK"), On("frmOutageSummary", f => f.Close()));
+
+        Assert.DoesNotContain(project.Messages, m => m.Description == "Run failed.");
+    }
+
+    [Fact]
     public void AnEarthquakeRunWritesTheQuakeSection()
     {
         var project = WaterProject.Opened();
@@ -172,14 +185,14 @@ public class WaterAnalysisTests
     public void AfterAPipeCriticalityRunBySystemValvesItsReportListsTheValvesOfThatRun()
     {
         var project = IsolationTwoDTests.Valved();
-        using var user = WaterProject.SignIn();
         var regInfo = AssetService.GetInstance().AssetRegInfo;
         (regInfo.RunBreakValveLayer, regInfo.RunBreakValveIDFld) = ("Valve", "ASSETID");
         string results = AssetService.GetInstance().GetModelValveResiliencePath("Base");
         string title = "";
 
-        Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
-            On("frmResilence", f => f.Close(), _ => File.Exists(results)));
+        using (WaterProject.SignIn())
+            Drive(ModelModule.RunResilence, Click("frmResilence", "btnRun", f => Field<RadioButton>(f, "optValve").Checked = true),
+                On("frmResilence", f => f.Close(), _ => File.Exists(results)));
         Drive(ModelModule.RunPipeCriticalityReport, On("frmValveResilienceReport", f => { title = f.Text; f.Close(); }));
 
         Assert.Equal("Valve Resilience Report (2 valves)", title);
