@@ -268,9 +268,37 @@ static int whole_run(const char *inp, const char *rpt, const char *out, Progress
 }
 EXPORT int swmm_run(const char *inp, const char *rpt, const char *out, ProgressCallbackCancel cb) { return whole_run(inp, rpt, out, cb); }
 EXPORT int swmm_peakrun(const char *inp, const char *rpt, const char *out, ProgressCallbackCancel cb) { return whole_run(inp, rpt, out, cb); }
-/* The 2D surface files need the 2D solver; the 1D output is written as for a normal run. */
+/* The 1D output is written as for a normal run, and beside it (<out>2D) the 2D results of each
+   cell of the mesh (<dir2d>.ele), all zero: per period its date and 9 values a cell, then 4
+   maxima a cell. */
 EXPORT int swmm_2drun(const char *inp, const char *rpt, const char *out, const char *dir2d, int rainonmesh, ProgressCallbackCancel cb)
-{ (void)dir2d; (void)rainonmesh; return whole_run(inp, rpt, out, cb); }
+{
+    (void)rainonmesh;
+    char path[1100];
+    int ncells = 0;
+    snprintf(path, sizeof(path), "%s.ele", dir2d ? dir2d : "");
+    FILE *ele = fopen(path, "r");
+    if (ele) { if (fscanf(ele, "%d", &ncells) != 1) ncells = 0; fclose(ele); }
+    int err = swmm_open(inp, rpt, out, cb);
+    int nper = err ? 0 : periods();
+    double rptstart = S.rptstart, rptstep = S.rptstep;
+    swmm_close();
+    if (!err) err = whole_run(inp, rpt, out, cb);
+    if (err || ncells < 1) return err;
+    snprintf(path, sizeof(path), "%s2D", out);
+    FILE *f = fopen(path, "wb");
+    if (!f) return 0;
+    tw_int(f, nper); tw_int(f, ncells);
+    for (int p = 0; p < nper; p++)
+    {
+        double date = rptstart + (p + 1) * rptstep / 86400.0;
+        fwrite(&date, 8, 1, f);
+        for (int k = 0; k < 9 * ncells; k++) tw_float(f, 0);
+    }
+    for (int k = 0; k < 4 * ncells; k++) tw_float(f, 0);
+    fclose(f);
+    return 0;
+}
 EXPORT int swmm_rdiidataprocessing(const char *inp, const char *rpt, const char *out)
 {
     int err = swmm_open(inp, rpt, out, NULL);

@@ -133,7 +133,7 @@ public enum SWMMErrorCode
     ERR_FILE_SIZE = 103, //Simulation results not complete due to insufficient file size
     // Must always be last
     MAXERRMSG,
-    NOError = 105
+    NOError = Ok
 }
 
 
