@@ -516,6 +516,17 @@ namespace CyneTra.AssetModule
                 }
                 if (pAssetCursor == null) return;
 
+                // The values are read from the fields the register maps for the asset type, and
+                // where none is mapped (or the layer lacks it) from the usual field names.
+                LayerMappingInfo pMapping = pRegInfo.LayerMappingInfo(nAssetType);
+                FeatureClassDefinition pDef = await LayerWrapper.GetFeatureClassDefinition(assetlayer);
+                string Field(params string[] sNames) => sNames.FirstOrDefault(s => !string.IsNullOrEmpty(s) && pDef?.FindField(s) > -1) ?? "";
+                string sMaterialFld = Field(pMapping.MaterialField, "Material");
+                string sSizeFld = Field(pMapping.SizeField, "Diameter", "Size");
+                string sLengthFld = Field(pMapping.LengthField, "Length", "SHAPE_Length", bIsNode ? "" : pDef?.GetLengthField());
+                string sInstallYearFld = Field(pMapping.InstallYearField, "InstallYear", "InstallationYear", "InstallDate");
+                string sDepthFld = Field(pMapping.DepthField, "Depth");
+
                 while (pAssetCursor.MoveNext())
                 {
                    
@@ -536,17 +547,20 @@ namespace CyneTra.AssetModule
                         
                         if (nAssetIDField > -1) pInfo.AssetID =sID;
                         
-                        if (nAssetType == 0) pInfo.Length = pRow.find_field_value_as_double("PipeLength",0);
-                        else pInfo.Length = pRow.find_field_value_as_double("Diameter",0);
+                        pInfo.Length = pRow.find_field_value_as_double(sLengthFld, 0);
+                        // A date field gives its year.
+                        object pInstall = pRow.find_field_value(sInstallYearFld, null);
+                        pInfo.InstallYear = pInstall is DateTime dtInstall ? dtInstall.Year : pInstall.DBObj2Int();
+                        pInfo.Depth = pRow.find_field_value_as_double(sDepthFld, 0);
                         
                         // Node asset types take only a manhole type. Other types take size,
                         // material and diameter.
                         if (!bIsNode)
                         {
                             pInfo.PipeSize = StringHandling.DBObj2Str((string)pRow.find_field_value("PIPESIZE", "0"));
-                            pInfo.Material = StringHandling.DBObj2Str((string)pRow.find_field_value("PIPEMATERIAL", "0"));
+                            pInfo.Material = StringHandling.DBObj2Str(pRow.find_field_value(sMaterialFld, "0"));
                             
-                            pInfo.Diameter = pRow.find_field_value_as_double("Diameter",0);
+                            pInfo.Diameter = pRow.find_field_value_as_double(sSizeFld, 0);
                         }
                         else
                         {

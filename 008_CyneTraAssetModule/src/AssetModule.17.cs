@@ -489,12 +489,12 @@ namespace CyneTra.AssetModule
         private static double GetCostRatio(LCCACostCurve pCurve, int nYear)
         {
             double rRatio = 0;
-            // A zero Eta would divide by zero, so the curve then adds no cost for that year.
-            if (pCurve.Eta == 0) return rRatio;
+            // A zero Eta would divide by zero, and the hazard starts after the location Gamma, so
+            // the curve then adds no cost for that year.
+            if (pCurve.Eta == 0 || nYear <= pCurve.Gamma) return rRatio;
 
             // Three-parameter Weibull hazard rate. With Beta 2, Eta 50, Gamma 0 and year 10 it
-            // gives (2 / 50) * (10 / 50) = 0.008. Math.Pow yields NaN when nYear is below Gamma
-            // and Beta - 1 is not a whole number.
+            // gives (2 / 50) * (10 / 50) = 0.008.
             rRatio = (pCurve.Beta / pCurve.Eta) * Math.Pow((nYear - pCurve.Gamma) / pCurve.Eta, pCurve.Beta - 1);
             return rRatio;
         }

@@ -289,10 +289,7 @@ public sealed class AssetFormTests : IDisposable
         {
             var form = forms.OfType<frmAssetRehabLCCA>().SingleOrDefault();
             if (form == null) return false;
-            Find<TextBox>(form, "txtInterest").Text = "10";
-            var risk = ((List<LCCACostCurve>)Find<DevExpress.XtraGrid.GridControl>(form, "gridControl1").DataSource)[0];
-            risk.Beta = 3;
-            risk.Gamma = 0;
+            Find<TextBox>(form, "txtInterest").Text = "4";
             Find<DevExpress.XtraEditors.SimpleButton>(form, "btnRun").PerformClick();
             return true;
         }, forms =>
@@ -303,9 +300,13 @@ public sealed class AssetFormTests : IDisposable
             return true;
         });
 
-        Assert.Equal(0.1, project.Service.AssetRegInfo.LCCAInfo.InterestRate);
-        // 1000 / 1.1^(age + 1) to replace, plus 100 x 0.06 (age / 50)^2 of risk: lowest at 60.
-        Assert.Equal(new[] { ("P1", 60), ("P2", 60), ("P3", 60) }, project.Service.GetLCCARehabPlanData().Select(p => (p.AssetId, p.ReplaceAge)).OrderBy(p => p.AssetId));
+        Assert.Equal(0.04, project.Service.AssetRegInfo.LCCAInfo.InterestRate);
+        var plans = project.Service.GetLCCARehabPlanData().OrderBy(p => p.AssetId).ToList();
+        Assert.Equal(new[] { ("P1", "CI", 100d, 1955), ("P2", "DI", 100d, 1995), ("P3", "PVC", 100d, 2020) }, plans.Select(p => (p.AssetId, p.Material, p.Length, p.InstallYear)));
+        // 1000 / 1.04^(age + 1) to replace, plus 100 x 0.07 ((age - 3) / 50)^2.5 of risk past the
+        // default curve's 3 years: lowest at 96.
+        Assert.Equal(new[] { (96, 55.3) }, plans.Select(p => (p.ReplaceAge, p.MinOwnershipCost)).Distinct());
+        Assert.All(plans, p => Assert.Equal(p.InstallYear + p.ReplaceAge, p.ReplaceYear));
     }
 
     [Fact]

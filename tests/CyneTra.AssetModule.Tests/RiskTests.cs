@@ -23,7 +23,7 @@ namespace CyneTra.AssetModule.Tests;
 /// <summary>
 /// A water project of its own: three mains in the active map's "wPressurizedMain" layer (the
 /// registry's pipe layer), with the registry's data folder in a temporary folder.
-/// P1: 100 mm, laid 1955; P2: 300 mm, laid 1995; P3: 600 mm, laid 2020; reference year 2025.
+/// P1: 100 mm, laid 1955; P2: 300 mm, laid 1995; P3: 600 mm, laid 2020; each 100 long; reference year 2025.
 /// </summary>
 public sealed class RiskProject : IDisposable
 {
@@ -38,7 +38,7 @@ public sealed class RiskProject : IDisposable
         using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(Folder, "water.gdb"))));
         var builder = new SchemaBuilder(gdb);
         builder.Create(new FeatureClassDescription("wPressurizedMain",
-            new[] { FieldDescription.CreateStringField("FacilityID", 20), new FieldDescription("Diameter", FieldType.Double), new FieldDescription("InstallYear", FieldType.Integer), FieldDescription.CreateStringField("Material", 20) },
+            new[] { FieldDescription.CreateStringField("FacilityID", 20), new FieldDescription("Diameter", FieldType.Double), new FieldDescription("InstallYear", FieldType.Integer), FieldDescription.CreateStringField("Material", 20), new FieldDescription("Length", FieldType.Double) },
             new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
         // A road that crosses P1 only.
         builder.Create(new FeatureClassDescription("Roads", new[] { FieldDescription.CreateStringField("Name", 20) }, new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
@@ -78,6 +78,7 @@ public sealed class RiskProject : IDisposable
         buffer["Diameter"] = diameter;
         buffer["InstallYear"] = installYear;
         buffer["Material"] = material;
+        buffer["Length"] = 100;
         buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(0, y), MapPointBuilderEx.CreateMapPoint(100, y) }, SpatialReferences.WebMercator);
         pipes.CreateRow(buffer).Dispose();
     }
