@@ -165,13 +165,12 @@ namespace CyneTra.AssetModule
                 if (bIsWater)
                 {
                     //供水
-                    for (WaterAssetType type = WaterAssetType.WaterFacility; type >= 0; type--)
+                    for (WaterAssetType type = WaterAssetType.Pipe; type >= 0; type--)
                     {
                         string sAssetTableName = type.ToString();
-                        // Values at or below WaterPipe become point classes and all higher values
-                        // become polyline classes, so moving an enum member across WaterPipe
-                        // changes its geometry.
-                        if (type <= WaterAssetType.WaterPipe)
+                        // The nodes (Junction to Reservoir) become point classes and the links
+                        // (Pump, Valve, Pipe) polyline classes.
+                        if (type <= WaterAssetType.Reservoir)
                         {
                             FeatureClassDescription pAssetFeatClassDesc = new FeatureClassDescription(sAssetTableName,
                                                                                GetWaterModelFields(type,true,false,
