@@ -52,8 +52,14 @@ namespace CyneTra.AssetModule
                 return false;
             }
 
+            // The steps are linked by the tree's connectors; a tree without any links them by
+            // ParendID.
+            bool bConnectors = pConnectorInfos != null && pConnectorInfos.Count > 0;
+            bool IsStart(ProcessInfo s) => bConnectors ? !pConnectorInfos.Any(c => c.ToID == s.ID) : string.IsNullOrEmpty(s.ParendID);
+            bool IsChild(ProcessInfo s, string sParentID) => bConnectors ? pConnectorInfos.Any(c => c.FromID == sParentID && c.ToID == s.ID) : s.ParendID == sParentID;
+
             // validate start point
-            int startPointCount = pList.Count(s => string.IsNullOrEmpty(s.ParendID));
+            int startPointCount = pList.Count(IsStart);
             if(startPointCount < 1)
             {
                 System.Windows.Forms.MessageBox.Show("The decision tree doesn't have a starting point.");
@@ -64,7 +70,7 @@ namespace CyneTra.AssetModule
                 System.Windows.Forms.MessageBox.Show("The decision tree has more than one starting point.");
                 return false;
             }
-            ProcessInfo startProcess = pList.First(s => string.IsNullOrEmpty(s.ParendID));
+            ProcessInfo startProcess = pList.First(IsStart);
             if(startProcess == null)
             {
                 System.Windows.Forms.MessageBox.Show("Could not locate the starting point of the decision tree.");
@@ -73,7 +79,7 @@ namespace CyneTra.AssetModule
             string parendID = startProcess.ID;
             // The start point must have one or two child branches. Deeper branches are checked by
             // IsValidBranch.
-            int branchCount = pList.Count(s => s.ParendID == parendID);
+            int branchCount = pList.Count(s => IsChild(s, parendID));
             if(branchCount < 1)
             {
                 System.Windows.Forms.MessageBox.Show("The starting point doesn't have any braches.");
@@ -84,8 +90,8 @@ namespace CyneTra.AssetModule
                 System.Windows.Forms.MessageBox.Show("The starting point has too many braches.");
                 return false;
             }
-            List<ProcessInfo> pBranches = pList.Where(s => s.ParendID == parendID).ToList();
-            return IsValidBranch(pList, pBranches); 
+            List<ProcessInfo> pBranches = pList.Where(s => IsChild(s, parendID)).ToList();
+            return IsValidBranch(pList, pBranches, IsChild); 
         }
 
         public static bool ValidateRehabDecisionTree(List<ProcessInfo> pList)

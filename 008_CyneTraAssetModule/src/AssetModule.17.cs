@@ -280,15 +280,15 @@ namespace CyneTra.AssetModule
         /// Checks the tree depth first. An action must have no children and a decision must have
         /// exactly two. The first failure shows a message and stops the whole check.
         /// </summary>
-        private static bool IsValidBranch(List<ProcessInfo> pList, List<ProcessInfo> children)
+        private static bool IsValidBranch(List<ProcessInfo> pList, List<ProcessInfo> children, Func<ProcessInfo, string, bool> isChild = null)
         {
             foreach (ProcessInfo item in children)
             {
                 string pID = item.ID;
                 bool bAction = item.IsAction;
-                // Children are found by matching ParendID against this node's ID, scanning the
-                // full list for every node.
-                var pChildren = pList.Where(s => s.ParendID == pID).ToList();
+                // Children are found by matching ParendID against this node's ID (or by the
+                // given link test), scanning the full list for every node.
+                var pChildren = pList.Where(s => isChild?.Invoke(s, pID) ?? s.ParendID == pID).ToList();
                 int nChildren = pChildren.Count();
                 string sTitle = $"{pID} ({item.Description})";
 
@@ -317,7 +317,7 @@ namespace CyneTra.AssetModule
 
                 // Recurses into the children before moving to the next sibling, so a failure deep
                 // in the first branch is reported before later siblings are checked.
-                if (!IsValidBranch(pList, pChildren))
+                if (!IsValidBranch(pList, pChildren, isChild))
                     return false;
             }
             return true;

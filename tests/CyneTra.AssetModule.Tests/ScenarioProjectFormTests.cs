@@ -247,6 +247,84 @@ public sealed class ScenarioProjectFormTests : IDisposable
         Assert.True(project.Service.GetRehabInfo(RiskProject.PipeType, "RR").RehabProcesses.Single(p => p.ID == "Reline").IsAction);
     }
 
+    /// <summary>
+    /// The data tree opens the (empty) tree RR; the user adds the actions Replace (2) and
+    /// No Action (3), then step 1 "Diameter > 200?" on the registered pipe layer with Yes to 2 and
+    /// No to 3, runs the tree and saves the plans.
+    /// </summary>
+    [Fact]
+    public void ATreeBuiltInTheAddBranchDialogRunsToAPlanPerMain()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRehabInfoToDB(RiskProject.PipeType, new RehabInfo { Name = "RR" }));
+        Func<Form[], bool> add = forms =>
+        {
+            var tree = forms.OfType<Rehab.frmAssetDecisionTree>().SingleOrDefault();
+            if (tree == null || forms.OfType<frmAssetRehabAddBranch>().Any()) return false;
+            tree.BeginInvoke(new Action(Find<Button>(tree, "btnAdd").PerformClick));
+            return true;
+        };
+        Func<Form[], bool> Step(string id, Func<frmAssetRehabAddBranch, bool> fill) => forms =>
+        {
+            var form = forms.OfType<frmAssetRehabAddBranch>().SingleOrDefault();
+            if (form == null || !fill(form)) return false;
+            form.Controls.Find("txtID", true).Single().Text = id;
+            Find<Button>(form, "btnOK").PerformClick();
+            return true;
+        };
+        bool Action(frmAssetRehabAddBranch form, string action)
+        {
+            Find<DevExpress.XtraEditors.CheckEdit>(form, "chkIsAction").Checked = true;
+            Find<DevExpress.XtraEditors.ComboBoxEdit>(form, "cmbAction").SelectedItem = action;
+            return true;
+        }
+        string shown = null;
+
+        AssetFormTests.Drive(() => AssetModule.EditRehabInfo("RR"),
+            add, Step("2", form => Action(form, "Replace")),
+            add, Step("3", form => Action(form, "No Action")),
+            add, Step("1", form =>
+            {
+                var filter = Find<DevExpress.XtraEditors.FilterControl>(form, "filterAdvancedQuery");
+                // The registered pipe layer's fields are offered for the Attribute source.
+                var source = Find<DevExpress.XtraEditors.ComboBoxEdit>(form, "cmbDataSource");
+                if (source.SelectedIndex != (int)DataSourceType.Attribute) { source.SelectedIndex = (int)DataSourceType.Attribute; return false; }
+                if (!filter.FilterColumns.Any(c => c.FieldName == "Diameter")) return false;
+                form.Controls.Find("txtDescription", true).Single().Text = "Diameter > 200?";
+                // The field is picked first (which clears the clause's value), then the value typed.
+                foreach (string clause in new[] { "[Diameter] > 0", "[Diameter] > 200" })
+                {
+                    filter.Controls.OfType<TextBox>().Single().Text = clause;
+                    filter.ApplyText();
+                }
+                Find<ComboBox>(form, "cmbYes").Text = "2";
+                Find<ComboBox>(form, "cmbNo").Text = "3";
+                return true;
+            }),
+            forms =>
+            {
+                var tree = forms.OfType<Rehab.frmAssetDecisionTree>().SingleOrDefault();
+                if (tree == null || forms.OfType<frmAssetRehabAddBranch>().Any()) return false;
+                shown = Find<TreeView>(tree, "treeProcesses").Nodes[0].Text;
+                Find<Button>(tree, "btnRun").PerformClick();
+                return true;
+            },
+            forms =>
+            {
+                var report = forms.OfType<Report.frmAssetDetailReport>().SingleOrDefault();
+                if (report == null) return false;
+                report.Close();
+                var tree = forms.OfType<Rehab.frmAssetDecisionTree>().Single();
+                Find<Button>(tree, "btnSave").PerformClick();
+                tree.Close();
+                return true;
+            });
+
+        Assert.Equal("1: Diameter > 200?", shown);
+        var plans = project.Service.GetRehabInfo(RiskProject.PipeType, "RR").RehabPlans;
+        Assert.Equal(new[] { ("P1", "No Action"), ("P2", "Replace"), ("P3", "Replace") }, plans.Select(p => (p.AssetId, p.Action)).OrderBy(p => p.AssetId));
+    }
+
     /// <summary>On a sewer network a step can be a special query whose rehab methods are picked in the value builder.</summary>
     [Fact]
     public void ASpecialQueryStepKeepsTheRehabMethodsPickedInTheValueBuilder()

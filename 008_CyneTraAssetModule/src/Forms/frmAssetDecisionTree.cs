@@ -49,6 +49,8 @@ namespace CyneTra.AssetModule.Rehab
             m_pRehabInfo = pRehabInfo;
             m_pRehabInfo.RehabProcesses ??= new List<ProcessInfo>();
             m_pRehabInfo.ConnectorInfos ??= new List<ConnectorInfo>();
+            // A tree linked by ParendID (the seed trees, older plans) gets its connectors.
+            m_pRehabInfo.PopulateChildConnectors();
             m_bDirty = bNew;
             m_bOK = false;
             Text = "R&R Decision Tree - " + pRehabInfo.Name;
