@@ -175,6 +175,24 @@ public class PublishedCommandTests
         Assert.Contains("It requires an AquaTwin Sewer license to launch Twin Editor.", project.Text);
     }
 
+    [Fact]
+    public void SwitchingScenarioRedrawsTheMapFromTheTwin()
+    {
+        var project = WaterProject.Opened();
+        var service = AssetService.GetInstance();
+        Assert.True(new CyneTra.AssetModule.ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Wet").Success);
+        Assert.True(service.AssetRegInfo.ScenarioAutoMapRedraw);
+        File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
+        ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
+        Wire();
+
+        using (UiThread.Own())
+            new CyneTra.AssetModule.ScenarioService().ActivateScenario("Wet", service.GetScenarioInfo("Wet"), CyneTra.AssetModule.DocWinData.Instance);
+
+        // The redraw from the twin ran: here it finds no native twin geodatabase behind the map.
+        Assert.True(project.WaitFor("This tool can only work in a native digital twin GeoDatabase."), project.Text);
+    }
+
     /// <summary>What a property grid hands a modal editor: the service that shows its dialog.</summary>
     sealed class EditorHost : IServiceProvider, IWindowsFormsEditorService
     {
