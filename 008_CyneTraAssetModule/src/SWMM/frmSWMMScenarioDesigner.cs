@@ -47,7 +47,7 @@ namespace CyneTra.AssetModule.SWMM
         /// The asset type that automation reads and assigns twin sets for. Only names validated in
         /// SetScenarioManagerSemanticValue replace it.
         /// </summary>
-        private string _semanticSelectedAssetTypeId = SewerAlternativeType.Pipe.ToString();
+        private string _semanticSelectedAssetTypeId = SewerAlternativeType.Conduit.ToString();
         private AssetCategory _scenarioManagerAssetCategory = AssetCategory.Sewer;
         public frmSWMMScenarioDesigner()
         {
