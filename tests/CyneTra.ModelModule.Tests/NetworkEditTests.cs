@@ -104,6 +104,33 @@ public class NetworkEditTests
     }
 
     [Fact]
+    public void TheAddNodeToolOnAPipeSplitsItIntoTwoHalves()
+    {
+        var project = WaterProject.Opened();
+        var map = TwinMap(project);
+        Redraw(project);
+        var at = MapPointBuilderEx.CreateMapPoint(40, 0, SpatialReferences.WebMercator);
+
+        // The node dropped on P2 (J1 at 0,0 to J2 at 100,0); the user confirms the split.
+        Drive(() => ModelModule.CreateAsset(AssetIDType.Junction, at), Click("frmConfirmation", "btnYes"), Click("frmCreateAsset", edit: f => SetText(f, "txtID", "WJ15")));
+
+        Assert.True(Until(() => Ids(map, WaterAssetType.Pipe).Length == 3), string.Join(",", Ids(map, WaterAssetType.Pipe)));
+        var shapes = QueuedTask.Run(() =>
+        {
+            using var rows = Layer(map, WaterAssetType.Pipe).Search();
+            var found = new Dictionary<string, (double, double)[]>();
+            while (rows.MoveNext()) found[(string)rows.Current["AssetID"]] = ((Polyline)((Feature)rows.Current).GetShape()).Points.Select(p => (p.X, p.Y)).ToArray();
+            return found;
+        }).Result;
+        var added = project.Model.Pipes.Single(p => p.AssetId != "P1" && p.AssetId != "P2");
+        Assert.Equal(new[] { (0.0, 0.0), (40.0, 0.0) }, shapes["P2"]);
+        Assert.Equal(new[] { (40.0, 0.0), (100.0, 0.0) }, shapes[added.AssetId]);
+        var p2 = project.Model.Pipes.Single(p => p.AssetId == "P2");
+        Assert.Equal(("J1", "WJ15", 40f), (p2.FromNodeId, p2.ToNodeId, p2.Length));
+        Assert.Equal(("WJ15", "J2", 60f), (added.FromNodeId, added.ToNodeId, added.Length));
+    }
+
+    [Fact]
     public void DeleteSelectionDeletesTheSelectedPipe()
     {
         var project = WaterProject.Opened();

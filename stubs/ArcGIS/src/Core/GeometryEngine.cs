@@ -183,7 +183,7 @@ public sealed class GeometryEngine
         return MapPointBuilderEx.CreateMapPoint(nearest.X, nearest.Y, geometry.SpatialReference);
     }
 
-    /// <summary>Splits the part of a line that holds the point into two parts at the point nearest to it.</summary>
+    /// <summary>Splits the part of a line that holds the point into two parts at the point nearest to it; the parts below partIndex run up to the split point.</summary>
     public Multipart SplitAtPoint(Multipart geometry, MapPoint point, bool projectOnto, bool createPart, out bool splitOccurred, out int partIndex, out int segmentIndex)
     {
         splitOccurred = false; partIndex = -1; segmentIndex = -1;
@@ -202,8 +202,10 @@ public sealed class GeometryEngine
         var vertex = projectOnto ? nearest : point;
         var head = parts[partIndex].Take(segmentIndex + 1).Concat(new[] { vertex }).ToList();
         var tail = new[] { vertex }.Concat(parts[partIndex].Skip(segmentIndex + 1)).ToList();
-        if (createPart) { parts[partIndex] = head; parts.Insert(partIndex + 1, tail); }
-        else parts[partIndex] = head.Concat(tail.Skip(1)).ToList();
+        // partIndex and segmentIndex come back naming where the line goes on past the split point:
+        // the new part, or the segment after the new vertex.
+        if (createPart) { parts[partIndex] = head; parts.Insert(++partIndex, tail); segmentIndex = 0; }
+        else { parts[partIndex] = head.Concat(tail.Skip(1)).ToList(); segmentIndex++; }
         splitOccurred = true;
         return geometry is Polygon ? new Polygon(parts, geometry.SpatialReference) : new Polyline(parts, geometry.SpatialReference);
     }
