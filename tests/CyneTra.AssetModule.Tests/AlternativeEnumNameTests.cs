@@ -115,4 +115,27 @@ public sealed class QueryOperationNameTests
         }
         finally { System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall; }
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task TheEditorListsARiskFieldsValuesInNumberOrder()
+    {
+        using var project = new RiskProject();
+        var results = new[] { 10f, 6f, 8.5f }.Select((score, i) => new Core.Risk.RiskResult { AssetId = "P" + (i + 1), RiskScore = score }).ToList();
+        Assert.True(project.Service.SaveRiskInfoToDB(RiskProject.PipeType, new Core.Risk.RiskInfo { Name = "R", RiskResults = results }));
+        bool bAutoInstall = System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall;
+        System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            var query = new QueryInfo(RiskProject.PipeType) { Name = "Q", DataSourceType = Core.Rehab.DataSourceType.Risk, LayerName = "Risk" };
+            using var form = new frmCreateQuery();
+            Assert.True(await form.Init(query, true));
+            var editor = ImportEditFormTests.Field<QueryEditorControl>(form, "queryEditor");
+            ImportEditFormTests.Field<DevExpress.XtraEditors.FilterControl>(editor, "filterAdvancedQuery").FilterCriteria = DevExpress.Data.Filtering.CriteriaOperator.Parse("[RiskScore] > 7");
+            var candidates = ImportEditFormTests.Field<System.Collections.IDictionary>(editor, "m_pAdvancedValueCandidates");
+            for (int i = 0; i < 50 && candidates.Count == 0; i++) await System.Threading.Tasks.Task.Delay(100);
+            var result = candidates.Values.Cast<object>().Single();
+            Assert.Equal("6,8.5,10", string.Join(",", (System.Collections.Generic.List<string>)result.GetType().GetProperty("Values").GetValue(result)));
+        }
+        finally { System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall; }
+    }
 }

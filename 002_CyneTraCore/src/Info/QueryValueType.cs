@@ -6,27 +6,27 @@ namespace CyneTra.Core.Info;
 
 /// <summary>
 /// StringEnumConverter serializes these by name. Unknown is 0, so a value that is never set reads
-/// as Unknown.
+/// as Unknown. None and Unspecified are Unknown too; the line order keeps the printed names under Mono.
 /// </summary>
 [JsonConverter(typeof(StringEnumConverter))]
 public enum QueryValueType
 {
-    Unknown,
+    None = Unknown,
+    Unknown = 0,
+    Unspecified = Unknown,
+    String = 1,
     StringType = String,
     Text = String,
-    String = 1,
-    Numeric = Number,
     Number = 2,
+    Numeric = Number,
     DateTime,
     Datetime = DateTime,
     Date = 4,
     Time,
-    Boolean,
     Bool = Boolean,
+    Boolean = 6,
     BooleanType = Boolean,
     DateOnly = 9,
     Enum = 10,
-    None = 11,
-    TimeOnly = 15,
-    Unspecified = 16
+    TimeOnly = 15
 }
