@@ -160,7 +160,7 @@ namespace CyneTra.AssetModule
 
         private object GetArcGisValidationSource()
         {
-            if (m_pContext.DataSourceType is DataSourceType.Attribute or DataSourceType.Layer)
+            if (m_pContext.DataSourceType == DataSourceType.Layer)
             {
                 return AssetModule.GetAssetLayer(m_pContext.AssetType);
             }
@@ -198,7 +198,7 @@ namespace CyneTra.AssetModule
 
         private bool UsesArcGisSqlValidation()
         {
-            return m_pContext.DataSourceType is DataSourceType.Attribute or DataSourceType.Layer ||
+            return m_pContext.DataSourceType == DataSourceType.Layer ||
                 m_pContext.DataSourceType == DataSourceType.ExternalLayer ||
                 m_pContext.DataSourceType == DataSourceType.ExternalTable;
         }
@@ -266,7 +266,7 @@ namespace CyneTra.AssetModule
             bool bIsJunctionAsset = (regInfo.IsWater()) ? m_pContext.AssetType == 0 : m_pContext.AssetType == 0;
             switch (m_pContext.DataSourceType)
             {
-                case DataSourceType.Attribute or DataSourceType.Layer:
+                case DataSourceType.Layer:
                 case DataSourceType.ExternalLayer:
                     return await GetAssetFields();
                 case DataSourceType.ExternalTable:
@@ -323,9 +323,9 @@ namespace CyneTra.AssetModule
                     break;
                 case DataSourceType.DigitalTwin:
                     return AssetModule.GetDigitalTwinFieldArray(regInfo.IsWater(), regInfo.GetFieldAssetType(m_pContext.AssetType, m_pContext.FieldType), true, false);
-                case DataSourceType.RUL or DataSourceType.RULReady:
+                case DataSourceType.RULReady:
                     return RULResult.GetRULFields();
-                case DataSourceType.InformationTable or DataSourceType.AssetInfoTable:
+                case DataSourceType.AssetInfoTable:
                     InfoTable pInfoTable = Application.ModelService.GetInstance().GetInfoTable(m_pContext.AssetType);
                     return pInfoTable?.GetTableFields();
             }
@@ -435,7 +435,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrWhiteSpace(sField)) return null;
             switch (m_pContext.DataSourceType)
             {
-                case DataSourceType.Attribute or DataSourceType.Layer:
+                case DataSourceType.Layer:
                 case DataSourceType.ExternalLayer:
                 case DataSourceType.ExternalTable:
                     return await GetArcGisFieldValueListAsync(sField, bLoadAllValues);
@@ -445,10 +445,10 @@ namespace CyneTra.AssetModule
                     return GetInspectionFieldValueList(sField, bLoadAllValues);
                 case DataSourceType.DigitalTwin:
                     return GetDigitalTwinFieldValueList(sField, bLoadAllValues);
-                case DataSourceType.RUL or DataSourceType.RULReady:
+                case DataSourceType.RULReady:
                     // Remaining-life values are always offered as text.
                     return GetUniqueValuesFromRecords(Application.AssetService.GetInstance().GetRULResults(), sField, QueryValueType.Text, bLoadAllValues);
-                case DataSourceType.InformationTable or DataSourceType.AssetInfoTable:
+                case DataSourceType.AssetInfoTable:
                     return GetInfoTableFieldValueList(sField, bLoadAllValues);
             }
             return null;

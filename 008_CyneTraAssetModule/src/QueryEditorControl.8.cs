@@ -81,7 +81,7 @@ public partial class QueryEditorControl : UserControl, IMessageFilter
     {
         string sLayerName = m_pContext.LayerName;
         string sIDField = m_pContext.IDField;
-        if (m_pContext.DataSourceType is DataSourceType.Attribute or DataSourceType.eAssetLayer or DataSourceType.Layer)
+        if (m_pContext.DataSourceType == DataSourceType.eAssetLayer)
         {
             AssetRegInfo pAssetRegInfo = AssetService.GetInstance().AssetRegInfo;
             sLayerName = pAssetRegInfo.LayerMappingInfo(m_pContext.AssetType).LayerName;

@@ -1,26 +1,30 @@
 namespace CyneTra.Core.Rehab;
 
 /// <summary>
-/// Values follow declaration order, from Attribute at 0 to InformationTable at 8.
+/// Values follow declaration order, from Attribute at 0 to InformationTable at 8. Layer and eAssetLayer are
+/// Attribute, RULReady RUL and AssetInfoTable InformationTable; the line order keeps the printed names under Mono.
 /// </summary>
 public enum DataSourceType
 {
-    Attribute,
+    Layer = Attribute,
+    Attribute = 0,
+    eAssetLayer = Attribute,
     Risk,
     Inspection,
     DigitalTwin,
-    RUL,
+    RULReady = RUL,
+    RUL = 4,
     ExternalLayer,
     ExternalTable,
     SpecialQuery,
     InformationTable,
-    Asset = ASSET,
+    AssetInfoTable = InformationTable,
     ASSET = 9,
+    Asset = ASSET,
     AquaTwinLayer = 10,
     AquaTwinTable = 11,
     AssetCollection = 12,
     AssetInfo = 13,
-    AssetInfoTable = 14,
     DPD = 15,
     DT = 16,
     Digital = 17,
@@ -36,17 +40,14 @@ public enum DataSourceType
     FindingInspection = 26,
     INFO_WATER = 27,
     InfoTable = 28,
-    Layer = 29,
     LayerOrTable = 30,
     OtherLayer = 31,
     OtherTable = 32,
     QueryLayer = 33,
-    RULReady = 34,
     RiskAssessment = 35,
     RriskView = 36,
     SpecQuery = 37,
     Swmm = 38,
-    eAssetLayer = 39,
     ExTable = 40,
     Existing = 41,
     Table = 42
