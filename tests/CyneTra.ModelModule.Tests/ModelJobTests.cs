@@ -172,6 +172,26 @@ public class ModelJobTests
     }
 
     [Fact]
+    public async Task PipeCriticalityOnASavedSelectionBreaksItsPipesAlone()
+    {
+        var project = new WaterProject();
+        Assert.True(ModelService.GetInstance().OpenEPANET(Path.Combine(project.Folder, "Base.inp")), project.Text);
+        SaveSelection(project, "Mains", (WaterAssetType.Pipe, "P2"));
+        // As the criticality form leaves the registration when pipes in a saved selection are chosen.
+        var registration = AssetService.GetInstance().AssetRegInfo;
+        (registration.RunBreakTarget, registration.RunBreakSelectionID) = (ResilienceTarget.PIPES_IN_SELECTION, "Mains");
+        using var worker = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+        var progress = new ProgressStatusInfo("Pipe Criticality Analysis") { Worker = worker, WorkEventArgs = new System.ComponentModel.DoWorkEventArgs(null) };
+        ModelService.GetInstance().ProgressStatusInfo = progress;
+
+        Assert.True(await ModelModule.RunWaterModel(nWKid: 3857, bSkipMainSim: true, bRunResilence: true, bSkipPopupMsg: true, pProgressStatusInfo: progress), project.Text);
+
+        // Breaking P2 cuts off J2; P1, left out of the selection, is not broken.
+        Assert.Equal(new[] { 0, 1 }, project.Model.Pipes.Select(p => p.ImpactedJunctions));
+        ModelService.GetInstance().ProgressStatusInfo = null;
+    }
+
+    [Fact]
     public async Task TheSummaryExportWritesTheRunResultsToCsvFiles()
     {
         var project = new WaterProject();
