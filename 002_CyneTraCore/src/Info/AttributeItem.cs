@@ -134,10 +134,10 @@ namespace CyneTra.Core.Info
     /// </summary>
     public enum AssetIDType
     {
-        Junction = 1,
         JUNCTION = Junction,
-        Tank = 2,
+        Junction = 1,
         TANK = Tank,
+        Tank = 2,
         Reservoir = 4,
         Storage = 8,
         StorageNode = 14,
@@ -147,8 +147,8 @@ namespace CyneTra.Core.Info
         Node = 63,
         PIPE = Pipe,
         Pipe = 64,
-        PUMP = Pump,
         Pump = 128,
+        PUMP = Pump,
         /// <summary>
         /// Values from 129 upward are plain codes rather than flags, and they overlap the flag bits,
         /// (129 = 128|1), so test these with equality, not masks.
@@ -187,6 +187,7 @@ namespace CyneTra.Core.Info
         All = ALL,
         AT_Link = 65538,
         AT_Node = 65539,
+        LINKSONLY = Link,
         AT_Subcath = 65540,
         AllAsset = 65541,
         AllAssetTypes = 65542,
@@ -207,7 +208,6 @@ namespace CyneTra.Core.Info
         Hydraulic = Node,
         ID_SWMM_PUMP = Pump,
         JunctionLayer = Junction,
-        LINKSONLY = Link,
         Manhole = Junction,
         Mix = 65563,
         Model = 65564,
@@ -256,10 +256,10 @@ namespace CyneTra.Core.Info
         WaterNode = Junction | Tank | Reservoir,
         WaterPipe = Pipe,
         WaterPolygon = Area,
-        WaterPump = Pump,
         WaterValve = Valve,
-        WeirLayer = Weir,
+        WaterPump = Pump,
         second = Junction,
+        WeirLayer = Weir,
         AllRelevant = 65613,
         Unknown = 65614
     }

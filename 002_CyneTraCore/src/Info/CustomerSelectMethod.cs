@@ -15,6 +15,7 @@ public enum CustomerSelectMethod
     ByDistance = 7,
     ByLateral = 8,
     ByPipeIDField = 9,
+    UsePipeAttributeRelationship = 19,
     CONNECTEDTOLATERAL = LateralLayer,
     ConnectedByPipeIDField = PipeIDField,
     ConnectedToValve = LateralLayer,
@@ -25,6 +26,5 @@ public enum CustomerSelectMethod
     SEARCHDISTANCE = WithinDistance,
     SearchDistance = SEARCHDISTANCE,
     UseLateralSpatialRelationship = 18,
-    UsePipeAttributeRelationship = 19,
     UseXYTolerance = 20
 }

@@ -11,7 +11,6 @@ public enum GroupRiskNormMethod
     LowPressureCustomers,
     ByAsset = Count,
     ByIsolatedCustomers = IsolatedCustomers,
-    ByLength = Length,
     ByLowPressureCustomers = LowPressureCustomers,
     IsolateCount = IsolatedCustomers,
     LowPressCount = LowPressureCustomers,
@@ -21,5 +20,6 @@ public enum GroupRiskNormMethod
     NoWeighting = Count,
     None = 14,
     Uncalculated = 15,
-    VelocityStress = 16
+    VelocityStress = 16,
+    ByLength = Length,
 }

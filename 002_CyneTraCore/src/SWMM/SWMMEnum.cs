@@ -9,11 +9,11 @@ namespace CyneTra.Core.SWMM;
 /// </summary>
 public enum SWMMErrorCode
 {
+    OK = Ok,
     // ---------------------------
     // 0. No error or Nothing to report
     // ---------------------------
     Ok = 0,
-    OK = Ok,
     // ---------------------------
     // System errors
     // ---------------------------

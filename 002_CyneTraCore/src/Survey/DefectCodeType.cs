@@ -6,6 +6,7 @@ namespace CyneTra.Core.Survey;
 public enum DefectCodeType
 {
     STRUCTURAL = Structural,
+    Type_None = Undefined,
     Structural = 0,
     OnM,
     Construction,
@@ -15,7 +16,6 @@ public enum DefectCodeType
     MS = Structural,
     OM = OnM,
     Opeational = OnM,
-    Type_None = Undefined,
     eAssetInspected = 10,
     eConstructionFeature = 11,
     eMiscellaneous = 12,

@@ -11,7 +11,7 @@ public enum McpServerStartFailureCategory
     None = 0,
     PortCollision = 1,
     AccessDenied = 2,
-    ListenerFailure = 3,
     LifecycleFailure = 4,
     ListenerUnavailable = ListenerFailure,
+    ListenerFailure = 3,
 }
