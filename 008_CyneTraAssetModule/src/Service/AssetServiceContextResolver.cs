@@ -186,10 +186,23 @@ internal static class AssetServiceContextResolver
     public static bool IsDefinedAssetType(string assetDomain, int assetTypeId)
     {
         // Any domain other than water falls through to the sewer enum, so the caller must check
-        // IsSupportedDomain first.
+        // IsSupportedDomain first. Only types with a slot in the register's layer mappings count.
+        if (assetTypeId < 0 || assetTypeId > GetLastAssetTypeId(assetDomain))
+        {
+            return false;
+        }
+
         return string.Equals(assetDomain, "water", StringComparison.OrdinalIgnoreCase)
             ? Enum.IsDefined(typeof(WaterAssetType), assetTypeId)
             : Enum.IsDefined(typeof(SewerAssetType), assetTypeId);
+    }
+
+    private static int GetLastAssetTypeId(string assetDomain)
+    {
+        // The register holds six water and eleven sewer layer mappings.
+        return string.Equals(assetDomain, "water", StringComparison.OrdinalIgnoreCase)
+            ? 5
+            : 10;
     }
 
     public static string GetAssetTypeEnumName(string assetDomain)
@@ -296,9 +309,7 @@ internal static class AssetServiceContextResolver
     {
         // Candidate ids run from zero to these bounds inclusive; ids found here are not checked
         // against the enum at this point.
-        int lastAssetTypeId = string.Equals(assetDomain, "water", StringComparison.OrdinalIgnoreCase)
-            ? 5
-            : 10;
+        int lastAssetTypeId = GetLastAssetTypeId(assetDomain);
 
         for (int candidateAssetTypeId = 0; candidateAssetTypeId <= lastAssetTypeId; candidateAssetTypeId++)
         {
