@@ -1,15 +1,16 @@
 namespace CyneTra.Core.Info;
 
 /// <summary>
-/// Values follow declaration order, with Interect at 0 as the default relation.
+/// Interect is 0 as the default relation, then WithinDistance, Within and Contains; the line
+/// order keeps Within, Contains and WithinDistance printed under Mono.
 /// </summary>
 public enum SpatialRelType
 {
     Interect,
-    WithinDistance,
+    Buffer = WithinDistance,
     Within,
     Contains,
-    Buffer = WithinDistance,
     Contain = Contains,
-    Intersect = Interect
+    Intersect = Interect,
+    WithinDistance
 }

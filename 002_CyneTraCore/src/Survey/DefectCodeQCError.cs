@@ -2,16 +2,16 @@ namespace CyneTra.Core.Survey;
 
 /// <summary>
 /// NoError is 0, so an unset result means no error. The severities that follow run from Large down
-/// to Small.
+/// to Small. The line order keeps Large, Medium and Small printed under Mono.
 /// </summary>
 public enum DefectCodeQCError
 {
     NoError,
+    CriticalCodeError = Large,
+    MajorCodeError = Medium,
+    AccurateCoding = NoError,
     Large,
     Medium,
     Small,
-    AccurateCoding = NoError,
-    CriticalCodeError = Large,
-    MajorCodeError = Medium,
     MinorCodeError = Small
 }

@@ -1,14 +1,15 @@
 namespace CyneTra.Core.UDF;
 
 /// <summary>
-/// Minutes is 0, so durations are measured in minutes by default.
+/// Minutes is 0, so durations are measured in minutes by default; Turnovers is 1. The line order
+/// keeps Turnovers printed under Mono.
 /// </summary>
 public enum FlushDuration
 {
     Minutes,
-    Turnovers,
     ByMinute = Minutes,
     ByTurnover = Turnovers,
     Minute = Minutes,
+    Turnovers,
     TurnOverVolume = Turnovers
 }
