@@ -696,13 +696,43 @@ namespace ArcGIS.Core.Data
     }
     public enum FileSystemDatastoreType { Shapefile, Raster, Delimited }
 
-    /// <summary>A folder of shapefiles, rasters or text files; reading those formats is the host's work and is not done here.</summary>
+    /// <summary>
+    /// A folder of shapefiles, rasters or text files. A shapefile is read (with NetTopologySuite's
+    /// reader) into a memory table of its fields and shapes; other formats need the host's readers.
+    /// </summary>
     public sealed class FileSystemDatastore : Datastore
     {
         private readonly FileSystemConnectionPath _path;
         public FileSystemDatastore(FileSystemConnectionPath path) => _path = Directory.Exists(path.Path.LocalPath) ? path : throw new GeodatabaseNotFoundOrOpenedException("The folder was not found: " + path.Path.LocalPath);
         public override Uri GetPath() => _path.Path;
-        public T OpenDataset<T>(string name) where T : Dataset => throw new NotSupportedException($"Reading {name} needs the host's file readers, which are not available in this ArcGIS Pro stand-in.");
+        public T OpenDataset<T>(string name) where T : Dataset
+        {
+            var file = System.IO.Path.Combine(_path.Path.LocalPath, System.IO.Path.GetExtension(name).Length == 0 ? name + ".shp" : name);
+            if (_path.Type != FileSystemDatastoreType.Shapefile || !File.Exists(file))
+                throw new NotSupportedException($"Reading {name} needs the host's file readers, which are not available in this ArcGIS Pro stand-in.");
+            var features = NetTopologySuite.IO.Esri.Shapefile.ReadAllFeatures(file);
+            var prj = System.IO.Path.ChangeExtension(file, ".prj");
+            var reference = File.Exists(prj) ? SpatialReferenceBuilder.CreateSpatialReference(File.ReadAllText(prj).Trim()) : null;
+            var shapes = features.Select(feature => GeometryEngine.FromNts(feature.Geometry, reference)).ToList();
+            var type = shapes.FirstOrDefault()?.GeometryType ?? GeometryType.Polygon;
+            var attributes = features.FirstOrDefault()?.Attributes;
+            var fields = (attributes?.GetNames() ?? Array.Empty<string>()).Select(field => new FieldDescription(field, attributes!.GetType(field) switch
+            {
+                var t when t == typeof(string) => FieldType.String, var t when t == typeof(int) || t == typeof(long) => FieldType.Integer, var t when t == typeof(DateTime) => FieldType.Date, _ => FieldType.Double
+            })).ToList();
+            var stored = new StoredDataset(name, fields, new ShapeDescription(type, reference), null);
+            for (var index = 0; index < features.Length; index++)
+            {
+                var row = stored.Rows.NewRow();
+                row[stored.ObjectIdField] = stored.NextId++;
+                row[stored.ShapeField!] = shapes[index];
+                foreach (var field in fields) row[field.Name] = Table.Convert(features[index].Attributes[field.Name], stored.Rows.Columns[field.Name].DataType);
+                stored.Rows.Rows.Add(row);
+            }
+            var geodatabase = new Geodatabase(new MemoryConnectionProperties(file));
+            lock (geodatabase.Store.Datasets) geodatabase.Store.Datasets[name] = stored;
+            return geodatabase.OpenDataset<T>(name);
+        }
     }
     public sealed class UnknownDatastore : Datastore
     {

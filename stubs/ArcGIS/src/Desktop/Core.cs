@@ -1,7 +1,7 @@
 // Stand-in for the ArcGIS Pro project and geoprocessing API (ArcGIS.Desktop.Core,
 // ArcGIS.Desktop.Core.Events, ArcGIS.Desktop.Core.Geoprocessing): the open project with its items
-// (maps, layouts, styles) and events. Geoprocessing tools need the host's engine: every tool call
-// returns a failed result that says the tool did not run here.
+// (maps, layouts, styles) and events. Geoprocessing runs the tools of GeoprocessingTools.cs; any
+// other tool call returns a failed result that says the tool did not run here.
 using System.Collections;
 using System.Globalization;
 using ArcGIS.Core.Data;
@@ -225,11 +225,12 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
             _ => value.ToString() ?? ""
         };
 
-        /// <summary>The host's geoprocessing engine is not here: the tool does not run and the result says so.</summary>
+        /// <summary>Runs one of the tools the stand-in has (GeoprocessingTools.cs); any other tool does not run and the result says so.</summary>
         public static Task<IGPResult> ExecuteToolAsync(string toolPath, IEnumerable<string> values, IEnumerable<KeyValuePair<string, string>>? environments = null,
             CancellationToken? cancellationToken = null, GPToolExecuteEventHandler? callback = null, GPExecuteToolFlags flags = GPExecuteToolFlags.Default)
         {
             var canceled = cancellationToken?.IsCancellationRequested == true;
+            if (!canceled && GeoprocessingTools.Tools.ContainsKey(toolPath)) return Task.FromResult(GeoprocessingTools.Run(toolPath, values.ToList(), callback));
             var message = new GPMessage(GPMessageType.Error, 1,
                 canceled ? $"{toolPath} was cancelled before it started." : $"The geoprocessing tool {toolPath} did not run: geoprocessing is not available in this ArcGIS Pro stand-in.");
             callback?.Invoke("OnMessage", message);

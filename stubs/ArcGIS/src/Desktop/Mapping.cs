@@ -548,7 +548,8 @@ namespace ArcGIS.Desktop.Mapping
         public Layer CreateLayer(Uri source, ILayerContainerEdit container, int index = 0, string? layerName = null)
         {
             var ext = System.IO.Path.GetExtension(source.IsAbsoluteUri ? source.LocalPath : source.OriginalString).ToLowerInvariant();
-            if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img" or ".asc")
+            // A raster written without an extension (the geoprocessing stand-in writes it as a TIFF) is a file, unlike a feature class.
+            if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img" or ".asc" || ext.Length == 0 && source.IsFile && File.Exists(source.LocalPath))
             {
                 var raster = new RasterLayer(MapOf(container), layerName ?? System.IO.Path.GetFileNameWithoutExtension(source.LocalPath), source);
                 MapOf(container).Add(raster, container, index);

@@ -189,10 +189,9 @@ namespace ArcGIS.Desktop.Editing
 namespace ArcGIS.Core.Data.Raster
 {
     /// <summary>
-    /// A raster dataset on disk. An ESRI ASCII grid (.asc) is read: its header (ncols, nrows,
-    /// xllcorner or xllcenter, yllcorner or yllcenter, cellsize, NODATA_value) and then its rows
-    /// of cells from the top; its spatial reference is the well-known text of a .prj beside it.
-    /// Other formats need the host's raster engine, which is not available here.
+    /// A raster dataset on disk: an ESRI ASCII grid (.asc) or a TIFF placed by its world file, read
+    /// as the geoprocessing stand-in writes them (RasterGrid); its spatial reference is the
+    /// well-known text of a .prj beside it. Other formats need the host's raster engine.
     /// </summary>
     public sealed class Raster : IDisposable
     {
@@ -205,18 +204,9 @@ namespace ArcGIS.Core.Data.Raster
         private double[] Cells()
         {
             if (_cells is not null) return _cells;
-            if (!string.Equals(System.IO.Path.GetExtension(_source.LocalPath), ".asc", StringComparison.OrdinalIgnoreCase))
-                throw new NotSupportedException($"Reading the raster {_source.LocalPath} needs the ArcGIS Pro raster engine, which is not available in this stand-in.");
-            var tokens = File.ReadAllText(_source.LocalPath).Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
-            var header = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-            int next = 0;
-            for (; next + 1 < tokens.Length && char.IsLetter(tokens[next][0]); next += 2)
-                header[tokens[next]] = double.Parse(tokens[next + 1], System.Globalization.CultureInfo.InvariantCulture);
-            (_width, _height, _cellSize) = ((int)header["ncols"], (int)header["nrows"], header["cellsize"]);
-            // A grid given by the centre of its lower left cell starts half a cell further down and left.
-            _left = header.TryGetValue("xllcorner", out var x) ? x : header["xllcenter"] - _cellSize / 2;
-            _bottom = header.TryGetValue("yllcorner", out var y) ? y : header["yllcenter"] - _cellSize / 2;
-            return _cells = tokens.Skip(next).Take(_width * _height).Select(t => double.Parse(t, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            var grid = ArcGIS.Desktop.Core.Geoprocessing.RasterGrid.Read(_source.LocalPath);
+            (_width, _height, _cellSize, _left, _bottom) = (grid.Width, grid.Height, grid.CellSize, grid.Left, grid.Bottom);
+            return _cells = grid.Cells;
         }
 
         public int GetWidth() { Cells(); return _width; }
