@@ -28,12 +28,14 @@ public sealed class SubcatchmentWidthTests : IDisposable
     private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
     [Fact]
-    public void TheWidthRunCutsOutEachSubcatchmentWithoutAWidthAndStopsAtTheHostsClipTool()
+    public void TheWidthRunCutsOutEachSubcatchmentWithoutAWidthAndDividesItsAreaByItsLongestFlowPath()
     {
         using var project = new RiskProject();
         var model = HydrologyEditFormTests.SewerCatchments(project);
         model.Subcatchments[0].Width = 5;
-        HydrologyEditFormTests.AddDem(project);
+        // Flow directions from 0 to 300, all east in cells of 50 m.
+        File.WriteAllText(Path.Combine(project.Folder, "flowdir.asc"), "ncols 6\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 50\nNODATA_value -9999\n1 1 1 1 1 1\n1 1 1 1 1 1\n");
+        ArcGIS.Desktop.Mapping.LayerFactory.Instance.CreateLayer(new Uri(Path.Combine(project.Folder, "flowdir.asc")), ArcGIS.Desktop.Mapping.MapView.Active.Map);
         ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
         string result = null;
         List<string> messages;
@@ -44,6 +46,7 @@ public sealed class SubcatchmentWidthTests : IDisposable
                 var form = forms.OfType<frmCalculateWidth>().SingleOrDefault();
                 if (form == null) return false;
                 Find<TextBox>(form, "txtOutput").Text = "flowlen";
+                Find<CheckBox>(form, "chkOverwrite").Checked = false;
                 Find<Button>(form, "btnRun").PerformClick();
                 return true;
             }, forms =>
@@ -58,17 +61,17 @@ public sealed class SubcatchmentWidthTests : IDisposable
         }
         finally { ModelService.GetInstance().SWMMModelInfo = null; }
 
-        // S1 keeps its width (no overwrite); S2 is cut out for the clip, which the stand-in does not run.
-        Assert.Equal("0 width value(s) assigned successfully.", result);
-        Assert.Contains(messages, m => m.StartsWith("Failed to cut subcatchement."));
-        Assert.Equal(new[] { 5d, 0 }, model.Subcatchments.Select(s => s.Width));
+        // S1 keeps its width (no overwrite); S2 is cut out, and its width is its area over its longest flow path: 10000 / 50.
+        Assert.Equal("1 width value(s) assigned successfully.", result);
+        Assert.Empty(messages);
+        Assert.Equal(new[] { 5d, 200 }, model.Subcatchments.Select(s => s.Width));
         using var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb"))));
         using var cursor = gdb.OpenDataset<FeatureClass>("CutRasterPolygon").Search();
         var cuts = new List<(string, double)>();
         while (cursor.MoveNext()) cuts.Add(((string)cursor.Current["AssetId"], ((Polygon)((Feature)cursor.Current).GetShape()).Extent.XMin));
         Assert.Equal(new[] { ("S2", 200d) }, cuts);
         var info = project.Service.AssetRegInfo.SubcatchToolInfo;
-        Assert.Equal(("dem", "flowlen"), (info.FlowDirectionLyr, info.OutputFlowLength));
+        Assert.Equal(("flowdir", "flowlen"), (info.FlowDirectionLyr, info.OutputFlowLength));
     }
 
     /// <summary>

@@ -2,9 +2,9 @@
 // runs), for the tools and parameters the program calls. The vector tools compute their output
 // with NetTopologySuite: Select, Generate Near Table, Delete, Feature To Raster, Raster To
 // Polygon, Zonal Statistics and Clip; Idw interpolates its points; Flow Direction (D8), Flow
-// Accumulation, Basin and Watershed follow the flow from cell to cell. The other raster tools
-// write a plain raster of the input's grid: Fill a copy of its input, Snap Pour Point the points
-// where they lie (not moved), and Flow Length, Slope and the Raster Calculator zeros. Rasters are ESRI ASCII grids
+// Accumulation, Flow Length, Basin and Watershed follow the flow from cell to cell. The other
+// raster tools write a plain raster of the input's grid: Fill a copy of its input, Snap Pour
+// Point the points where they lie (not moved), and Slope and the Raster Calculator zeros. Rasters are ESRI ASCII grids
 // (.asc) or 32-bit float TIFFs (any other name) with a world file (.tfw) and a .prj beside them.
 using System.Globalization;
 using ArcGIS.Core.Data;
@@ -33,7 +33,7 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
             ["Fill_sa"] = v => RasterGrid.Read(v[0]).Write(v[1]),
             ["FlowDirection_sa"] = v => FlowDirection(RasterGrid.Read(v[0])).Write(v[1]),
             ["FlowAccumulation_sa"] = FlowAccumulation,
-            ["FlowLength_sa"] = v => RasterGrid.Read(v[0]).With(_ => 0).Write(v[1]),
+            ["FlowLength_sa"] = FlowLength,
             ["Slope_sa"] = v => RasterGrid.Read(v[0]).With(_ => 0).Write(v[1]),
             ["Basin_sa"] = Basin,
             ["Watershed_sa"] = Watershed,
@@ -243,6 +243,31 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
                 if (directions.Cells[cell] != RasterGrid.NoData)
                     for (int downstream = next[cell], steps = 0; downstream >= 0 && steps < next.Length; downstream = next[downstream], steps++) accumulation.Cells[downstream]++;
             return accumulation.Write(values[1]);
+        }
+
+        /// <summary>
+        /// FlowLength_sa (in_flow_direction_raster, out_raster, direction_measurement): the length
+        /// of the longest flow path into each cell (UPSTREAM), or of the path from it out of the
+        /// raster or into a sink (DOWNSTREAM), a diagonal step being √2 cells long.
+        /// </summary>
+        private static string FlowLength(IReadOnlyList<string> values)
+        {
+            var directions = RasterGrid.Read(values[0]);
+            var next = Downstream(directions);
+            var upstream = values.Count < 3 || !values[2].Equals("DOWNSTREAM", StringComparison.OrdinalIgnoreCase);
+            var length = directions.With(cell => directions.Cells[cell] == RasterGrid.NoData ? RasterGrid.NoData : 0);
+            for (var cell = 0; cell < next.Length; cell++)
+            {
+                if (directions.Cells[cell] == RasterGrid.NoData) continue;
+                var travelled = 0.0;
+                for (int at = cell, steps = 0; next[at] >= 0 && steps < next.Length; at = next[at], steps++)
+                {
+                    travelled += directions.CellSize * ((int)directions.Cells[at] is 2 or 8 or 32 or 128 ? Math.Sqrt(2) : 1);
+                    if (upstream) length.Cells[next[at]] = Math.Max(length.Cells[next[at]], travelled);
+                }
+                if (!upstream) length.Cells[cell] = travelled;
+            }
+            return length.Write(values[1]);
         }
 
         /// <summary>Basin_sa (in_flow_direction_raster, out_raster): the drainage basins, numbered from 1 by the cell where each ends.</summary>
