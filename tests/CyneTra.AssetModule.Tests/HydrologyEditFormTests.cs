@@ -34,17 +34,18 @@ public sealed class HydrologyEditFormTests : IDisposable
     }
 
     [Fact]
-    public void EachDelineationStepKeepsItsRasterAndOutputAndReportsWhyItCouldNotRun()
+    public void EachDelineationStepKeepsItsRasterAndOutputAndRunsOrSaysWhyNot()
     {
         using var project = new RiskProject();
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
         AddDem(project);
-        // The stand-in runs no geoprocessing tool, so each run ends on the tool's failure, after
-        // its raster was found; slope and width stop first on a water project.
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        // Each step runs on the raster found; the watershed's pour points ("dem" in the
+        // geoprocessing folder) are not there, and slope and width stop first on a water project.
         var steps = new (Action Open, string Error)[]
         {
-            (GPTools.FillSink, "Fill Sinks failed."), (GPTools.FlowDirection, "Flow Direction failed."),
-            (GPTools.FlowAccumulation, "Flow Accumulation failed."), (GPTools.Watershed, "Creating watershed failed."),
+            (GPTools.FillSink, "Fill Sinks ran successfully."), (GPTools.FlowDirection, "Flow Direction ran successfully."),
+            (GPTools.FlowAccumulation, "Flow Accumulation ran successfully."), (GPTools.Watershed, "Creating watershed failed."),
             (GPTools.CalculateSlope, "Subcatchment data is empty."), (GPTools.CalculateWidth, "Subcatchment data is empty.")
         };
         foreach (var (open, error, output) in steps.Select((s, i) => (s.Open, s.Error, "out" + i)))
@@ -58,8 +59,9 @@ public sealed class HydrologyEditFormTests : IDisposable
             }, forms =>
             {
                 var form = forms.Last();
-                if (!Find<Control>(form, "lblError").Visible) return false;
-                Assert.Equal(error, Find<Control>(form, "lblError").Text);
+                var label = new[] { "lblOK", "lblError" }.Select(name => Find<Control>(form, name)).FirstOrDefault(l => l.Visible);
+                if (label == null) return false;
+                Assert.Equal(error, label.Text);
                 Find<Button>(form, "btnClose").PerformClick();
                 return true;
             }, forms => forms.Length == 0);
@@ -173,7 +175,7 @@ public sealed class HydrologyEditFormTests : IDisposable
     }
 
     [Fact]
-    public void PourPointsAreMadeFromTheTwinsNodesBeforeTheyAreSnapped()
+    public void PourPointsAreMadeFromTheTwinsNodesAndSnappedOntoTheFlowAccumulationGrid()
     {
         using var project = new RiskProject();
         SewerCatchments(project);
@@ -191,8 +193,8 @@ public sealed class HydrologyEditFormTests : IDisposable
             }, forms =>
             {
                 var form = forms.OfType<frmSnapOutlet>().Single();
-                if (!Find<Label>(form, "lblError").Visible) return false;
-                Assert.Equal("Creating snap outlet failed.", Find<Label>(form, "lblError").Text);
+                if (!Find<Label>(form, "lblOK").Visible && !Find<Label>(form, "lblError").Visible) return false;
+                Assert.Equal("Pour point layer created successfully.", Find<Label>(form, "lblOK").Text);
                 Find<Button>(form, "btnClose").PerformClick();
                 return true;
             });
@@ -204,6 +206,9 @@ public sealed class HydrologyEditFormTests : IDisposable
         var points = new System.Collections.Generic.List<(string, double)>();
         while (cursor.MoveNext()) points.Add(((string)cursor.Current["AssetId"], ((MapPoint)((Feature)cursor.Current).GetShape()).X));
         Assert.Equal(new[] { ("J1", 20d), ("J2", 60d), ("J3", 250d) }, points);
+        // On the 2 by 2 grid of the flow accumulation raster, J1 (20, 50) lies outside, as the others.
+        var outlets = ((RasterLayer)MapView.Active.Map.FindLayers("outlets").Single()).GetRaster();
+        Assert.Equal((2, 2), (outlets.GetWidth(), outlets.GetHeight()));
         Assert.Equal(("dem", "outlets"), (project.Service.AssetRegInfo.SubcatchToolInfo.FlowAccumLyr, project.Service.AssetRegInfo.SubcatchToolInfo.OutPourPoint));
     }
 
@@ -251,7 +256,7 @@ public sealed class HydrologyEditFormTests : IDisposable
     }
 
     [Fact]
-    public void TheFloodReachWritesEachNodesHeadAsAPointBeforeInterpolatingIt()
+    public void TheFloodReachInterpolatesEachNodesHeadIntoTheFloodRaster()
     {
         using var project = new RiskProject();
         SewerCatchments(project);
@@ -270,8 +275,8 @@ public sealed class HydrologyEditFormTests : IDisposable
             }, forms =>
             {
                 var form = forms.OfType<FloodModeling.frmFloodReach>().Single();
-                if (!Find<Label>(form, "lblError").Visible) return false;
-                Assert.Equal("Failed to create HGL layer.", Find<Label>(form, "lblError").Text);
+                if (!Find<Label>(form, "lblOK").Visible && !Find<Label>(form, "lblError").Visible) return false;
+                Assert.Equal("Flood raster created successfully.", Find<Label>(form, "lblOK").Text);
                 Find<Button>(form, "btnClose").PerformClick();
                 return true;
             });
@@ -284,5 +289,8 @@ public sealed class HydrologyEditFormTests : IDisposable
         while (cursor.MoveNext()) points.Add((string)cursor.Current["AssetId"]);
         Assert.Equal(new[] { "J1", "J2", "J3" }, points);
         Assert.Equal("dem", project.Service.AssetRegInfo.FloodModelingInfo.ElevationLyr);
+        // The head surface spans the nodes (x 20 to 250); the flood raster is laid on it.
+        var hgl = ((RasterLayer)MapView.Active.Map.FindLayers("Flood").Single()).GetRaster();
+        Assert.Equal((250, 1), (hgl.GetWidth(), hgl.GetHeight()));
     }
 }
