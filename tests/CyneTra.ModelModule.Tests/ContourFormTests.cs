@@ -11,7 +11,7 @@ namespace CyneTra.ModelModule.Tests;
 public class ContourFormTests
 {
     [Fact]
-    public void TheContourFormInterpolatesTheJunctionValuesOfTheFieldChosen()
+    public void TheContourFormInterpolatesTheJunctionValuesOfTheFieldChosenIntoAContourLayer()
     {
         var project = WaterProject.Opened();
         File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
@@ -23,11 +23,12 @@ public class ContourFormTests
 
         Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.CreateContourMap }),
             Click("frmCreateContourMap", "btnCreateMap", f => Field<System.Windows.Forms.ComboBox>(f, "cmbNodeField").SelectedItem = "Elevation"),
-            On("frmCreateContourMap", f => f.Close(), _ => project.Text.Contains("Failed to create contour layer")));
+            On("frmCreateContourMap", f => f.Close(), _ => map.FindLayers("Contour", true).Any() || project.Text.Contains("Failed to create contour layer")));
 
-        // The stand-in host runs no interpolation: no raster layer comes, and the form says why.
-        Assert.Contains(project.Messages, m => m.Description == "Failed to create contour layer. Error 1");
-        Assert.Empty(map.FindLayers("Contour.tif", true));
+        // The interpolated raster comes onto the map: J1 (0, 0) has elevation 10, J2 (100, 0) 12,
+        // and the grid's first and last cells lie beside them.
+        var contour = ((RasterLayer)map.FindLayers("Contour", true).Single()).GetRaster();
+        Assert.Equal((10d, 12d), (Math.Round((double)contour.GetPixelValue(0, 0, 0), 2), Math.Round((double)contour.GetPixelValue(0, contour.GetWidth() - 1, 0), 2)));
         Assert.Equal("Elevation", AssetService.GetInstance().AssetRegInfo.ContourMapField);
         // The points handed to it carry the junctions' elevations.
         using var gdb = new Geodatabase(gdbPath);

@@ -106,7 +106,7 @@ public class ModelJobTests
     }
 
     [Fact]
-    public async Task AContourMapRequestWritesTheJunctionValuesAndHandsThemToTheInterpolation()
+    public async Task AContourMapRequestInterpolatesTheJunctionValuesIntoAContourRaster()
     {
         var project = new WaterProject();
         Assert.True(ModelService.GetInstance().OpenEPANET(Path.Combine(project.Folder, "Base.inp")), project.Text);
@@ -120,12 +120,12 @@ public class ModelJobTests
 
         var result = await new ContourMap.ContourMapService().CreateAsync(new ContourMap.ContourMapCreateRequest { Field = "Elevation" });
 
-        // The stand-in host runs no geoprocessing tool, so the interpolation reports its failure.
-        Assert.False(result.Success);
-        Assert.Equal("Failed to create contour layer. Error 1", result.FailureReason);
+        Assert.True(result.Success, result.FailureReason);
         Assert.Equal(2, result.ScopeCount);
         Assert.StartsWith("Idw_", result.IdwTool);
         Assert.Equal(Path.Combine(project.Folder, "Contour.tif"), result.OutputRasterPath.Replace('\\', '/'));
+        Assert.True(File.Exists(Path.Combine(project.Folder, "Contour.tif")));
+        Assert.Single(map.FindLayers("Contour", true));
         Assert.Empty(map.FindLayers("DataPoints", true));
         using var gdb = new ArcGIS.Core.Data.Geodatabase(gdbPath);
         using var points = gdb.OpenDataset<ArcGIS.Core.Data.FeatureClass>("DataPoints");

@@ -551,7 +551,7 @@ namespace ArcGIS.Desktop.Mapping
             // A raster written without an extension (the geoprocessing stand-in writes it as a TIFF) is a file, unlike a feature class.
             if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img" or ".asc" || ext.Length == 0 && source.IsFile && File.Exists(source.LocalPath))
             {
-                var raster = new RasterLayer(MapOf(container), layerName ?? System.IO.Path.GetFileNameWithoutExtension(source.LocalPath), source);
+                var raster = new RasterLayer(MapOf(container), string.IsNullOrEmpty(layerName) ? System.IO.Path.GetFileNameWithoutExtension(source.LocalPath) : layerName, source);
                 MapOf(container).Add(raster, container, index);
                 return raster;
             }
