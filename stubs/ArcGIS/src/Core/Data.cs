@@ -1,7 +1,8 @@
 // Stand-in for the ArcGIS Pro SDK geodatabase API (ArcGIS.Core.Data and ArcGIS.Core.Data.DDL):
 // file, mobile and memory geodatabases whose tables and feature classes are kept in memory
 // (System.Data tables evaluate the where-clauses), with rows, buffers, cursors, query and spatial
-// filters, selections, definitions, fields and the schema builder that creates and deletes them.
+// filters, selections, definitions, fields and the schema builder that creates and deletes them;
+// a folder's shapefiles are read into such tables.
 using System.Data;
 using ArcGIS.Core.Data.DDL;
 using ArcGIS.Core.Data.Exceptions;

@@ -4,8 +4,9 @@
 // Polygon, Zonal Statistics and Clip; Idw interpolates its points; Flow Direction (D8), Flow
 // Accumulation, Flow Length, Basin and Watershed follow the flow from cell to cell. The other
 // raster tools write a plain raster of the input's grid: Fill a copy of its input, Snap Pour
-// Point the points where they lie (not moved), and Slope and the Raster Calculator zeros. Rasters are ESRI ASCII grids
-// (.asc) or 32-bit float TIFFs (any other name) with a world file (.tfw) and a .prj beside them.
+// Point the points where they lie (not moved), and Slope and the Raster Calculator zeros.
+// Rasters are ESRI ASCII grids (.asc) or 32-bit float TIFFs (any other name) placed by a world
+// file (.tfw), with a .prj beside them.
 using System.Globalization;
 using ArcGIS.Core.Data;
 using ArcGIS.Core.Data.DDL;
@@ -157,7 +158,7 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
         private static RasterGrid Rasterize(string features, string field, RasterGrid? template, double cellSize)
         {
             var table = OpenTable(features);
-            var rows = table.Rows(null).Where(row => row[table.Stored.ShapeField!] is Geometry { IsEmpty: false }).ToList();
+            var rows = table.Rows(null).Where(row => row[table.Stored.ShapeField!] is Geometry { IsEmpty: false } && row[field] is not DBNull).ToList();
             var grid = template?.With(_ => RasterGrid.NoData) ?? RasterGrid.Over(rows.Select(row => ((Geometry)row[table.Stored.ShapeField!]).Extent), cellSize, table.Stored.Shape?.SpatialReference);
             foreach (var row in rows)
             {
