@@ -84,12 +84,12 @@ public sealed class GeoprocessingJobTests : IDisposable
         var messages = new List<string>();
         try
         {
-            var shown = TwinSetRdiiTests.Messages(() => AssetFormTests.Drive(GPTools.FlowDirection, Run<frmFlowDirection>("flowdir", messages, form => Find<ComboBox>(form, "cmbInput").SelectedItem = "ground")
+            var shown = TwinSetRdiiTests.Messages(() => AssetFormTests.Drive(GPTools.FlowDirection, Run<frmFlowDirection>("flowdir", messages, form => Find<ComboBox>(form, "cmbInput").SelectedItem = "ground.asc")
                 .Append(forms => { Find<Button>(forms.OfType<frmFlowDirection>().Single(), "btnClose").PerformClick(); return true; }).ToArray()));
             Assert.Equal(new string[0], shown);
-            AssetFormTests.Drive(GPTools.Watershed, Run<frmWatershed>("basins", messages, form =>
+            AssetFormTests.Drive(GPTools.Watershed, Run<frmWatershed>("basins.tif", messages, form =>
             {
-                Find<ComboBox>(form, "cmbInput").SelectedItem = "flowdir";
+                Find<ComboBox>(form, "cmbInput").SelectedItem = "flowdir.tif";
                 Find<RadioButton>(form, "optBasin").Checked = true;
             }).Concat(new Func<Form[], bool>[]
             {
@@ -118,5 +118,30 @@ public sealed class GeoprocessingJobTests : IDisposable
             while (cursor.MoveNext()) extents.Add((((ArcGIS.Core.Data.Feature)cursor.Current).GetShape().Extent.XMin, ((ArcGIS.Core.Data.Feature)cursor.Current).GetShape().Extent.XMax));
         }).Wait();
         Assert.Equal(new[] { (0d, 100d), (200d, 300d), (0d, 150d), (150d, 300d) }, extents);
+    }
+
+    /// <summary>
+    /// A ground rising 1 m every 50 m east: each cell's slope is 2 %, less on the grid's edges
+    /// (where a missing neighbour counts as the cell); each subcatchment takes its cells' mean.
+    /// </summary>
+    [Fact]
+    public void EachSubcatchmentsSlopeIsTheMeanSlopeOfItsGroundCells()
+    {
+        using var project = new RiskProject();
+        var model = HydrologyEditFormTests.SewerCatchments(project);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        File.WriteAllText(Path.Combine(project.Folder, "ground.asc"), "ncols 6\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 50\nNODATA_value -9999\n0 1 2 3 4 5\n0 1 2 3 4 5\n");
+        LayerFactory.Instance.CreateLayer(new Uri(Path.Combine(project.Folder, "ground.asc")), MapView.Active.Map);
+        var messages = new List<string>();
+        try
+        {
+            AssetFormTests.Drive(GPTools.CalculateSlope, Run<frmCalculateSlope>("slope", messages, form => Find<ComboBox>(form, "cmbInput").SelectedItem = "ground.asc")
+                .Append(forms => { Find<Button>(forms.OfType<frmCalculateSlope>().Single(), "btnClose").PerformClick(); return true; }).ToArray());
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal(new[] { "2 slope value(s) assigned successfully." }, messages);
+        // S1 (0 to 100) holds an edge cell of 0.79 % and an inner one of 1.5 % in each row; S2 (200 to 300) the same.
+        Assert.Equal(new[] { 1.15, 1.15 }, model.Subcatchments.Select(s => s.Slope));
     }
 }

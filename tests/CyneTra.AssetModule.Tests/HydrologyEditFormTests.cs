@@ -25,7 +25,7 @@ public sealed class HydrologyEditFormTests : IDisposable
 
     private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
-    /// <summary>A 2 by 2 elevation grid of 10 m cells on the map, as the layer "dem".</summary>
+    /// <summary>A 2 by 2 elevation grid of 10 m cells on the map, as the layer "dem.asc".</summary>
     internal static void AddDem(RiskProject project)
     {
         string dem = Path.Combine(project.Folder, "dem.asc");
@@ -40,7 +40,7 @@ public sealed class HydrologyEditFormTests : IDisposable
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
         AddDem(project);
         ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
-        // Each step runs on the raster found; the watershed's pour points ("dem" in the
+        // Each step runs on the raster found; the watershed's pour points ("dem.asc" in the
         // geoprocessing folder) are not there, and slope and width stop first on a water project.
         var steps = new (Action Open, string Error)[]
         {
@@ -67,9 +67,9 @@ public sealed class HydrologyEditFormTests : IDisposable
             }, forms => forms.Length == 0);
 
         var info = project.Service.AssetRegInfo.SubcatchToolInfo;
-        Assert.Equal(("dem", "out0"), (info.ElevationLyr, info.OutputFill));
-        Assert.Equal(("dem", "out1", "dem", "out2"), (info.FilledLyr, info.OutputFlowDirection, info.FlowDirectionLyr, info.OutputFlowAccum));
-        Assert.Equal(("dem", "out3", "out4", "out5"), (info.WatershedFlowDirectionLyr, info.OutputWatershed, info.OutputSlope, info.OutputFlowLength));
+        Assert.Equal(("dem.asc", "out0"), (info.ElevationLyr, info.OutputFill));
+        Assert.Equal(("dem.asc", "out1", "dem.asc", "out2"), (info.FilledLyr, info.OutputFlowDirection, info.FlowDirectionLyr, info.OutputFlowAccum));
+        Assert.Equal(("dem.asc", "out3", "out4", "out5"), (info.WatershedFlowDirectionLyr, info.OutputWatershed, info.OutputSlope, info.OutputFlowLength));
     }
 
     [Fact]
@@ -207,9 +207,9 @@ public sealed class HydrologyEditFormTests : IDisposable
         while (cursor.MoveNext()) points.Add(((string)cursor.Current["AssetId"], ((MapPoint)((Feature)cursor.Current).GetShape()).X));
         Assert.Equal(new[] { ("J1", 20d), ("J2", 60d), ("J3", 250d) }, points);
         // On the 2 by 2 grid of the flow accumulation raster, J1 (20, 50) lies outside, as the others.
-        var outlets = ((RasterLayer)MapView.Active.Map.FindLayers("outlets").Single()).GetRaster();
+        var outlets = ((RasterLayer)MapView.Active.Map.FindLayers("outlets.tif").Single()).GetRaster();
         Assert.Equal((2, 2), (outlets.GetWidth(), outlets.GetHeight()));
-        Assert.Equal(("dem", "outlets"), (project.Service.AssetRegInfo.SubcatchToolInfo.FlowAccumLyr, project.Service.AssetRegInfo.SubcatchToolInfo.OutPourPoint));
+        Assert.Equal(("dem.asc", "outlets"), (project.Service.AssetRegInfo.SubcatchToolInfo.FlowAccumLyr, project.Service.AssetRegInfo.SubcatchToolInfo.OutPourPoint));
     }
 
     [Fact]
@@ -262,8 +262,9 @@ public sealed class HydrologyEditFormTests : IDisposable
         SewerCatchments(project);
         AddDem(project);
         ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
-        // The project's own geodatabase, beside its key.
+        // The project's own geodatabase, beside its key, and the host's color style that the flood layer's ramp comes from.
         SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb")))).Dispose();
+        ArcGIS.Desktop.Core.Project.Current.AddStyle("ArcGIS Colors").AddItem(new ColorRampStyleItem("Bathymetry #5", new ArcGIS.Core.CIM.CIMLinearContinuousColorRamp()));
         try
         {
             AssetFormTests.Drive(FloodModelingTools.FloodReach, forms =>
@@ -288,9 +289,9 @@ public sealed class HydrologyEditFormTests : IDisposable
         var points = new System.Collections.Generic.List<string>();
         while (cursor.MoveNext()) points.Add((string)cursor.Current["AssetId"]);
         Assert.Equal(new[] { "J1", "J2", "J3" }, points);
-        Assert.Equal("dem", project.Service.AssetRegInfo.FloodModelingInfo.ElevationLyr);
+        Assert.Equal("dem.asc", project.Service.AssetRegInfo.FloodModelingInfo.ElevationLyr);
         // The head surface spans the nodes (x 20 to 250); the flood raster is laid on it.
-        var hgl = ((RasterLayer)MapView.Active.Map.FindLayers("Flood").Single()).GetRaster();
+        var hgl = ((RasterLayer)MapView.Active.Map.FindLayers("Flood.tif").Single()).GetRaster();
         Assert.Equal((250, 1), (hgl.GetWidth(), hgl.GetHeight()));
     }
 }

@@ -71,7 +71,7 @@ public sealed class SubcatchmentWidthTests : IDisposable
         while (cursor.MoveNext()) cuts.Add(((string)cursor.Current["AssetId"], ((Polygon)((Feature)cursor.Current).GetShape()).Extent.XMin));
         Assert.Equal(new[] { ("S2", 200d) }, cuts);
         var info = project.Service.AssetRegInfo.SubcatchToolInfo;
-        Assert.Equal(("flowdir", "flowlen"), (info.FlowDirectionLyr, info.OutputFlowLength));
+        Assert.Equal(("flowdir.asc", "flowlen"), (info.FlowDirectionLyr, info.OutputFlowLength));
     }
 
     /// <summary>

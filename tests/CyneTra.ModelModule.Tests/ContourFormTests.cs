@@ -23,11 +23,11 @@ public class ContourFormTests
 
         Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.CreateContourMap }),
             Click("frmCreateContourMap", "btnCreateMap", f => Field<System.Windows.Forms.ComboBox>(f, "cmbNodeField").SelectedItem = "Elevation"),
-            On("frmCreateContourMap", f => f.Close(), _ => map.FindLayers("Contour", true).Any() || project.Text.Contains("Failed to create contour layer")));
+            On("frmCreateContourMap", f => f.Close(), _ => map.FindLayers("Contour.tif", true).Any() || project.Text.Contains("Failed to create contour layer")));
 
         // The interpolated raster comes onto the map: J1 (0, 0) has elevation 10, J2 (100, 0) 12,
         // and the grid's first and last cells lie beside them.
-        var contour = ((RasterLayer)map.FindLayers("Contour", true).Single()).GetRaster();
+        var contour = ((RasterLayer)map.FindLayers("Contour.tif", true).Single()).GetRaster();
         Assert.Equal((10d, 12d), (Math.Round((double)contour.GetPixelValue(0, 0, 0), 2), Math.Round((double)contour.GetPixelValue(0, contour.GetWidth() - 1, 0), 2)));
         Assert.Equal("Elevation", AssetService.GetInstance().AssetRegInfo.ContourMapField);
         // The points handed to it carry the junctions' elevations.

@@ -40,9 +40,9 @@ public class GroupFireflowContourTests
             Result1 = new() { new() { ["Pressure"] = 30 } }, Result2 = new() { new() { ["Pressure"] = 50 } } } }, AssetService.GetInstance().GetModelGroupFFOutputPath("Base"));
 
         Drive(ModelModule.RunGroupFF, On("frmGroupFireflow", f => Field<System.Windows.Forms.ToolStripMenuItem>(f, "mnuContourMinPress").PerformClick()),
-            On("frmGroupFireflow", f => f.Close(), _ => MapView.Active.Map.FindLayers("Contour", true).Any() || project.Messages.Any()));
+            On("frmGroupFireflow", f => f.Close(), _ => MapView.Active.Map.FindLayers("Contour.tif", true).Any() || project.Messages.Any()));
 
-        var contour = ((RasterLayer)MapView.Active.Map.FindLayers("Contour", true).Single()).GetRaster();
+        var contour = ((RasterLayer)MapView.Active.Map.FindLayers("Contour.tif", true).Single()).GetRaster();
         Assert.Equal((30d, 50d), (Math.Round((double)contour.GetPixelValue(0, 0, 0), 2), Math.Round((double)contour.GetPixelValue(0, contour.GetWidth() - 1, 0), 2)));
     }
 }

@@ -83,7 +83,7 @@ public class IsolationTwoDTests
 
         Assert.True(project.WaitFor("Elevations of 5 nodes were assigned."), project.Text);
         Assert.Equal(new[] { 20.12f, 30.5f, 40f }, project.Model.Junctions.Select(j => j.Elevation));
-        Assert.Equal("Ground", AssetService.GetInstance().AssetRegInfo.ElevationLayer);
+        Assert.Equal("Ground.asc", AssetService.GetInstance().AssetRegInfo.ElevationLayer);
     }
 
     /// <summary>

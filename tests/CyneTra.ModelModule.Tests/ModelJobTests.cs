@@ -125,7 +125,7 @@ public class ModelJobTests
         Assert.StartsWith("Idw_", result.IdwTool);
         Assert.Equal(Path.Combine(project.Folder, "Contour.tif"), result.OutputRasterPath.Replace('\\', '/'));
         Assert.True(File.Exists(Path.Combine(project.Folder, "Contour.tif")));
-        Assert.Single(map.FindLayers("Contour", true));
+        Assert.Single(map.FindLayers("Contour.tif", true));
         Assert.Empty(map.FindLayers("DataPoints", true));
         using var gdb = new ArcGIS.Core.Data.Geodatabase(gdbPath);
         using var points = gdb.OpenDataset<ArcGIS.Core.Data.FeatureClass>("DataPoints");

@@ -2,9 +2,9 @@
 // runs), for the tools and parameters the program calls. The vector tools compute their output
 // with NetTopologySuite: Select, Generate Near Table, Delete, Feature To Raster, Raster To
 // Polygon, Zonal Statistics and Clip; Idw interpolates its points; Flow Direction (D8), Flow
-// Accumulation, Flow Length, Basin and Watershed follow the flow from cell to cell. The other
-// raster tools write a plain raster of the input's grid: Fill a copy of its input, Snap Pour
-// Point the points where they lie (not moved), and Slope and the Raster Calculator zeros.
+// Accumulation, Flow Length, Basin and Watershed follow the flow from cell to cell; Slope takes
+// Horn's plane. The other raster tools write a plain raster of the input's grid: Fill a copy of
+// its input, Snap Pour Point the points where they lie (not moved), the Raster Calculator zeros.
 // Rasters are ESRI ASCII grids (.asc) or 32-bit float TIFFs (any other name) placed by a world
 // file (.tfw), with a .prj beside them.
 using System.Globalization;
@@ -35,7 +35,7 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
             ["FlowDirection_sa"] = v => FlowDirection(RasterGrid.Read(v[0])).Write(v[1]),
             ["FlowAccumulation_sa"] = FlowAccumulation,
             ["FlowLength_sa"] = FlowLength,
-            ["Slope_sa"] = v => RasterGrid.Read(v[0]).With(_ => 0).Write(v[1]),
+            ["Slope_sa"] = Slope,
             ["Basin_sa"] = Basin,
             ["Watershed_sa"] = Watershed,
             ["SnapPourPoint_sa"] = v => Rasterize(v[0], v[4], RasterGrid.Read(v[1]), 0).Write(v[2]),
@@ -193,6 +193,27 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
                 grid.Cells[cell] = sum / weights;
             }
             return grid.Write(values[2]);
+        }
+
+        /// <summary>
+        /// Slope_sa (in_raster, out_raster, output_measurement): the rise of each cell's plane by
+        /// Horn's 3 by 3 weights (a neighbour outside the raster or NoData counts as the cell), in
+        /// percent (PERCENT_RISE) or else degrees.
+        /// </summary>
+        private static string Slope(IReadOnlyList<string> values)
+        {
+            var surface = RasterGrid.Read(values[0]);
+            var percent = values.Count > 2 && values[2].Equals("PERCENT_RISE", StringComparison.OrdinalIgnoreCase);
+            return surface.With(cell =>
+            {
+                var (column, row, z) = (cell % surface.Width, cell / surface.Width, surface.Cells[cell]);
+                if (z == RasterGrid.NoData) return RasterGrid.NoData;
+                double At(int dx, int dy) => column + dx is var x && row + dy is var y && x >= 0 && y >= 0 && x < surface.Width && y < surface.Height && surface.Cells[y * surface.Width + x] != RasterGrid.NoData ? surface.Cells[y * surface.Width + x] : z;
+                var east = (At(1, -1) + 2 * At(1, 0) + At(1, 1) - At(-1, -1) - 2 * At(-1, 0) - At(-1, 1)) / (8 * surface.CellSize);
+                var south = (At(-1, 1) + 2 * At(0, 1) + At(1, 1) - At(-1, -1) - 2 * At(0, -1) - At(1, -1)) / (8 * surface.CellSize);
+                var rise = Math.Sqrt(east * east + south * south);
+                return percent ? rise * 100 : Math.Atan(rise) * 180 / Math.PI;
+            }).Write(values[1]);
         }
 
         /// <summary>The D8 codes of the eight neighbours: east, south east, south, south west, west, north west, north, north east.</summary>

@@ -549,9 +549,10 @@ namespace ArcGIS.Desktop.Mapping
         {
             var ext = System.IO.Path.GetExtension(source.IsAbsoluteUri ? source.LocalPath : source.OriginalString).ToLowerInvariant();
             // A raster written without an extension (the geoprocessing stand-in writes it as a TIFF) is a file, unlike a feature class.
+            // A raster layer is named after its file, extension and all, as the host names it (the program looks for "Contour.tif").
             if (ext is ".tif" or ".tiff" or ".png" or ".jpg" or ".img" or ".asc" || ext.Length == 0 && source.IsFile && File.Exists(source.LocalPath))
             {
-                var raster = new RasterLayer(MapOf(container), string.IsNullOrEmpty(layerName) ? System.IO.Path.GetFileNameWithoutExtension(source.LocalPath) : layerName, source);
+                var raster = new RasterLayer(MapOf(container), string.IsNullOrEmpty(layerName) ? System.IO.Path.GetFileName(source.LocalPath) : layerName, source);
                 MapOf(container).Add(raster, container, index);
                 return raster;
             }
