@@ -262,9 +262,8 @@ public sealed class HydrologyEditFormTests : IDisposable
         SewerCatchments(project);
         AddDem(project);
         ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
-        // The project's own geodatabase, beside its key, and the host's color style that the flood layer's ramp comes from.
+        // The project's own geodatabase, beside its key.
         SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb")))).Dispose();
-        ArcGIS.Desktop.Core.Project.Current.AddStyle("ArcGIS Colors").AddItem(new ColorRampStyleItem("Bathymetry #5", new ArcGIS.Core.CIM.CIMLinearContinuousColorRamp()));
         try
         {
             AssetFormTests.Drive(FloodModelingTools.FloodReach, forms =>

@@ -79,6 +79,7 @@ namespace ArcGIS.Desktop.Core
             HomeFolderPath = Directory.Exists(Path) ? Path : System.IO.Path.GetDirectoryName(Path)!;
             DefaultGeodatabasePath = System.IO.Path.Combine(HomeFolderPath, Name + ".gdb");
             DefaultToolboxPath = System.IO.Path.Combine(HomeFolderPath, Name + ".atbx");
+            _items.Add(ArcGIS.Desktop.Mapping.StyleHelper.SystemColors());
         }
 
         public static Project Current { get; private set; } = null!;

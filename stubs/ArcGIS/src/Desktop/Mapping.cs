@@ -664,9 +664,21 @@ namespace ArcGIS.Desktop.Mapping
         internal List<StyleItem> Items { get; } = new();
     }
 
-    /// <summary>Styles of the project and their items; a new project holds no styles.</summary>
+    /// <summary>Styles of the project and their items; a project opens with the host's "ArcGIS Colors"
+    /// system style, holding here only the color ramps the program names, each a plain two-color ramp.</summary>
     public static class StyleHelper
     {
+        internal static StyleProjectItem SystemColors()
+        {
+            var style = new StyleProjectItem("ArcGIS Colors", "ArcGIS Colors");
+            void Ramp(string name, double r1, double g1, double b1, double r2, double g2, double b2, double alpha = 100) =>
+                style.Items.Add(new ColorRampStyleItem(name, new CIMLinearContinuousColorRamp { FromColor = CIMColor.CreateRGBColor(r1, g1, b1, alpha), ToColor = CIMColor.CreateRGBColor(r2, g2, b2, alpha) }));
+            Ramp("Cyan to Purple", 0, 255, 255, 128, 0, 128);
+            Ramp("Bathymetry #5", 190, 230, 255, 0, 40, 120);
+            Ramp("Blues (Continuous)", 240, 245, 255, 10, 80, 160);
+            Ramp("Heat Map 4 - Semitransparent", 0, 0, 255, 255, 0, 0, 60);
+            return style;
+        }
         public static StyleProjectItem AddStyle(this Project project, string nameOrPath)
         {
             var style = new StyleProjectItem(System.IO.Path.GetFileNameWithoutExtension(nameOrPath), nameOrPath);
