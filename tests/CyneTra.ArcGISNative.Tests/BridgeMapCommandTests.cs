@@ -197,8 +197,8 @@ public sealed class BridgeMapCommandTests : IDisposable
         var style = Project.Current.AddStyle("Colors");
         style.AddItem(new ColorRampStyleItem("Blues", new CIMLinearContinuousColorRamp()));
         style.AddItem(new ColorRampStyleItem("Reds", new CIMLinearContinuousColorRamp()));
-        var items = _host.Succeed("list_color_ramps", new { query = "blue" }).GetProperty("items").EnumerateArray().ToList();
-        Assert.Equal("Blues", Assert.Single(items).GetProperty("name").GetString());
+        var items = _host.Succeed("list_color_ramps", new { query = "red" }).GetProperty("items").EnumerateArray().ToList();
+        Assert.Equal("Reds", Assert.Single(items).GetProperty("name").GetString());
         Assert.Equal("CIMLinearContinuousColorRamp", items[0].GetProperty("colorRamp").GetProperty("type").GetString());
     }
 
