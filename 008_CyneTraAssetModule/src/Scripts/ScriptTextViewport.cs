@@ -156,7 +156,8 @@ static class ScriptTextViewport
         // 0x17 asks for range, page, position and track position; bar 0 is horizontal and 1 is
         // vertical.
         var info = new ScrollInfo { Size = (uint)Marshal.SizeOf<ScrollInfo>(), Mask = 0x17 };
-        GetScrollInfo(text.Handle, bar, ref info);
+        // Mono's WinForms has no GetScrollInfo: the text then reads as scrolled to its start.
+        try { GetScrollInfo(text.Handle, bar, ref info); } catch (EntryPointNotFoundException) { }
         return info;
     }
 

@@ -229,6 +229,7 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
         public static Task<IGPResult> ExecuteToolAsync(string toolPath, IEnumerable<string> values, IEnumerable<KeyValuePair<string, string>>? environments = null,
             CancellationToken? cancellationToken = null, GPToolExecuteEventHandler? callback = null, GPExecuteToolFlags flags = GPExecuteToolFlags.Default)
         {
+            if (Path.GetExtension(Path.GetDirectoryName(toolPath)).Equals(".pyt", StringComparison.OrdinalIgnoreCase)) return PythonToolbox.ExecuteAsync(toolPath, values, cancellationToken);
             var canceled = cancellationToken?.IsCancellationRequested == true;
             var message = new GPMessage(GPMessageType.Error, 1,
                 canceled ? $"{toolPath} was cancelled before it started." : $"The geoprocessing tool {toolPath} did not run: geoprocessing is not available in this ArcGIS Pro stand-in.");
