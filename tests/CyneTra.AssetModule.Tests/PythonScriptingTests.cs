@@ -65,8 +65,8 @@ public sealed class PythonScriptingTests
     private const string DemandSum = "demands = [1.5, 2, 2, 2]\nprint(sum(demands))\n";
 
     /// <summary>
-    /// Under Mono the run's pipe, made current-user-only with a PipeSecurity, can't be made: the run
-    /// stops there, and its failure shows in View last run.
+    /// Under Mono the run's pipe, made current-user-only by an access rule for the user's SID, can't be
+    /// made (Mono has no WindowsIdentity.User): the run stops there, and its failure shows in View last run.
     /// </summary>
     [Fact]
     public void RunFromTheProgramMenuIsRecordedUpToTheRunsPipeAndViewLastRunShowsIt()
@@ -85,7 +85,7 @@ public sealed class PythonScriptingTests
             Assert.True(Until(() => ScriptRunCoordinator.Instance.GetLatest(context, id) is not null));
             var outcome = ScriptRunCoordinator.Instance.GetLatest(context, id)!;
             Assert.Equal(ScriptRunState.Failed, outcome.State);
-            Assert.Contains("not supported on this platform", outcome.Error);
+            Assert.Contains("The method or operation is not implemented", outcome.Error);
             var view = MenuItem(tree, root.Nodes[id], "View last run");
             Assert.True(view.Enabled);
             view.PerformClick();
@@ -205,9 +205,10 @@ public sealed class PythonScriptingTests
         controller.AttachRoot();
         tree.SelectedNode = tree.Nodes["NotebookRoot"];
 
-        HydraulicTests.RunModal(() => controller.ExecuteAsync("Notebook Examples…").Wait(), Use("List scenarios"));
+        var picked = Record.Exception(() => HydraulicTests.RunModal(() => controller.ExecuteAsync("Notebook Examples…").Wait(), Use("List scenarios")));
 
         Assert.Empty(messages);
+        Assert.Null(picked);
         Assert.Equal("List scenarios", Assert.Single(library.List(library.CaptureContext()).Value).Name);
         string notebook = File.ReadAllText(Assert.Single(catalog.Opened));
         Assert.Contains("AQUATWIN_NOTEBOOK_SETUP_V1", notebook);

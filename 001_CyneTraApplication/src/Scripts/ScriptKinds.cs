@@ -47,5 +47,7 @@ public enum ScriptExampleEffect
     ChangesData,
     ChangesMapView,
     ExportProgram,
-    Undoable
+    // The notebook gallery's pipe inspection sets this (it selects and zooms): the same effect as
+    // ChangesMapView, whose label the examples read.
+    Undoable = ChangesMapView
 }
