@@ -111,11 +111,11 @@ public sealed class PythonScriptingTests
         var logs = new List<ScriptRunnerLog>();
         using var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(60));
-        // Mono waits for the connection on the calling thread, so the relay starts on its own.
-        var relay = Task.Run(() => ScriptRunnerSession.RelayAsync(pipe, runId, (prompt, token) => throw new InvalidOperationException(prompt), stop.Token, stop.Token, null, logs.Add));
+        var relay = ScriptRunnerSession.RelayAsync(pipe, runId, (prompt, token) => throw new InvalidOperationException(prompt), stop.Token, stop.Token, null, logs.Add);
         var result = Geoprocessing.ExecuteToolAsync(Path.Combine(toolbox, "RunScript"),
             Geoprocessing.MakeValueArray(main, sha256, inputsJson, runId, pipeName, program), null, stop.Token, null, GPExecuteToolFlags.GPThread).Result;
-        // As the run does once its executor ends: the relay gets a moment for the last message.
+        // As the run does once its executor ends: the relay gets a moment for the last message (Mono's
+        // wait for a connection doesn't heed its token).
         if (!relay.Wait(TimeSpan.FromSeconds(10))) pipe.Dispose();
         Assert.True(relay.IsCompleted && relay.Status == TaskStatus.RanToCompletion, string.Join("\n", result.Messages.Select(m => m.Text)));
         return (relay.Result, result, logs);
