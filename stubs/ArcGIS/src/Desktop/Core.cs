@@ -230,6 +230,7 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
         public static Task<IGPResult> ExecuteToolAsync(string toolPath, IEnumerable<string> values, IEnumerable<KeyValuePair<string, string>>? environments = null,
             CancellationToken? cancellationToken = null, GPToolExecuteEventHandler? callback = null, GPExecuteToolFlags flags = GPExecuteToolFlags.Default)
         {
+            if (Path.GetExtension(Path.GetDirectoryName(toolPath)).Equals(".pyt", StringComparison.OrdinalIgnoreCase)) return PythonToolbox.ExecuteAsync(toolPath, values, cancellationToken);
             var canceled = cancellationToken?.IsCancellationRequested == true;
             if (!canceled && GeoprocessingTools.Tools.ContainsKey(toolPath)) return Task.FromResult(GeoprocessingTools.Run(toolPath, values.ToList(), callback));
             var message = new GPMessage(GPMessageType.Error, 1,
