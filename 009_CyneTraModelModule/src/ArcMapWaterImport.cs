@@ -34,7 +34,7 @@ namespace CyneTra.ModelModule
         /// Looks for the database folder next to the chosen file, named after it with an .HNDB or
         /// .IWDB extension. When both exist, .HNDB is used.
         /// </summary>
-        public static void ImportArcMapWaterProject()
+        public static async void ImportArcMapWaterProject()
         {
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Title = "Please select an InfoWater ArcGIS project";
@@ -98,7 +98,7 @@ namespace CyneTra.ModelModule
                 // The active scenario's model becomes the current model before selections and
                 // queries are resolved against it.
                 ModelService.GetInstance().ModelInfo = result.Model;
-                ImportProjectSelectionsAndQueries(iwdbDir, result, infoFieldMappings);
+                await ImportProjectSelectionsAndQueries(iwdbDir, result, infoFieldMappings);
                 if (registry != null) registry.ActiveScenario = result.ActiveScenarioName;
                 // ImportScenarios may add entries to this list, so it is saved afterwards.
                 AssetService.GetInstance().SaveScenarioInfoToDB(scenarios);
@@ -124,9 +124,9 @@ namespace CyneTra.ModelModule
 
         /// <summary>
         /// Imports only the info tables, saved selections, queries and query sets. No network model
-        /// is built.
+        /// is built: the selections are resolved against the loaded twin.
         /// </summary>
-        public static void ImportArcMapWaterQuery()
+        public static async void ImportArcMapWaterQuery()
         {
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Title = "Please select a DBF ArcGIS project";
@@ -165,9 +165,8 @@ namespace CyneTra.ModelModule
                     registry.InforTableEnable = true;
                 }
                 Dictionary<WaterAssetType, Dictionary<String, String>> infoFieldMappings = ImportInfoTables(iwdbDir);
-                WaterImportResult result = new WaterImportResult();
-                ModelService.GetInstance().ModelInfo = result.Model;
-                ImportProjectSelectionsAndQueries(iwdbDir, result, infoFieldMappings);
+                WaterImportResult result = new WaterImportResult { Model = modelInfo };
+                await ImportProjectSelectionsAndQueries(iwdbDir, result, infoFieldMappings);
 
                 StringBuilder report = new StringBuilder();
                 report.Append($" {result.ImportedSelectionCount} saved selections, {result.ImportedQueryCount} saved queries, and {result.ImportedQuerySetCount} query sets were imported.");
@@ -191,7 +190,7 @@ namespace CyneTra.ModelModule
         /// </summary>
         internal sealed class WaterImportResult
         {
-            public WaterModelInfo Model { get; } = new WaterModelInfo();
+            public WaterModelInfo Model { get; init; } = new WaterModelInfo();
             public List<FacilityNode> Facilities { get; } = new List<FacilityNode>();
             public List<String> Warnings { get; } = new List<String>();
             public String ActiveScenarioName { get; set; } = "Base";
@@ -1559,7 +1558,7 @@ namespace CyneTra.ModelModule
         /// Saved selections come first, then queries, then query sets. ImportQuerySets keeps only
         /// members that exist among the saved queries, so the queries must be saved first.
         /// </summary>
-        private static async void ImportProjectSelectionsAndQueries(String directory, WaterImportResult result,
+        private static async Task ImportProjectSelectionsAndQueries(String directory, WaterImportResult result,
             Dictionary<WaterAssetType, Dictionary<String, String>> infoFieldMappings)
         {
             ImportSavedSelections(directory, result);
@@ -1570,8 +1569,9 @@ namespace CyneTra.ModelModule
 
         /// <summary>
         /// Each table SELSET\&lt;name&gt;.DBF of the source project is one saved selection: its ID
-        /// column lists node and link IDs. Members are resolved against the imported model, and the
-        /// selection is saved under the project's Selection folder, replacing one of the same name.
+        /// column lists node and link IDs. Members are resolved against the result's model (the
+        /// imported one, or the loaded twin when only queries are imported), and the selection is
+        /// saved under the project's Selection folder, replacing one of the same name.
         /// </summary>
         private static void ImportSavedSelections(String directory, WaterImportResult result)
         {

@@ -5,12 +5,12 @@ namespace CyneTra.Core.Info;
 
 /// <summary>
 /// StringEnumConverter serializes these by name. Value and Field must keep their spelling for saved
-/// queries to load.
+/// queries to load. Constant is the constant operand, Value; the line order keeps the printed name Value under Mono.
 /// </summary>
 [JsonConverter(typeof(StringEnumConverter))]
 public enum QueryRightOperandType
 {
-    Value,
-    Field,
-    Constant = 2
+    Constant = Value,
+    Value = 0,
+    Field
 }
