@@ -605,7 +605,7 @@ namespace CyneTra.AssetModule
             }
             string sNormalizedField = sField.Trim();
             // Strips a leading "<DataSourceType>:" prefix, ignoring case, plus surrounding
-            // whitespace. For example, "RiskAssessment: Depth" becomes "Depth". Empty and
+            // whitespace. For example, "Risk: Depth" becomes "Depth". Empty and
             // empty-field markers are returned unchanged.
             foreach (DataSourceType nDataSourceType in Enum.GetValues(typeof(DataSourceType)))
             {
