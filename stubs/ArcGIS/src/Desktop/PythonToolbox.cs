@@ -34,6 +34,7 @@ tool.execute(parameters, None)
         {
             var token = cancellationToken ?? CancellationToken.None;
             if (token.IsCancellationRequested) return Result(false, true, new GPMessage(GPMessageType.Error, 1, toolPath + " was cancelled before it started."));
+            if (!File.Exists(Path.GetDirectoryName(toolPath))) return Result(true, false, new GPMessage(GPMessageType.Error, 1, toolPath + ": the toolbox was not found."));
             var info = new ProcessStartInfo("python3")
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true,
