@@ -9,12 +9,12 @@ using CyneTra.Core.Water;
 namespace CyneTra.Core.Calibration
 {
     /// <summary>
-    /// How URL is read: a file, a table or a layer.
+    /// How URL is read: a file, a table or a layer. CSV stands first so Mono prints File.
     /// </summary>
     public enum TelemetryDatasourceType
     {
-        File, Table, Layer,
         CSV = File,
+        File = 0, Table, Layer,
         CSVFile = File,
         FeatureLayer = Layer,
         WaterLayer = Layer,

@@ -255,7 +255,7 @@ namespace CyneTra.Core.Common
 
     public enum EditTableType
     {
-        InflowDirect,
+        Table_DirectInflow = InflowDirect,
         InflowDWF,
         InflowDRII,
         Control = 3,
@@ -282,7 +282,7 @@ namespace CyneTra.Core.Common
         SoilStorage = 26,
         Source = 27,
         Table_DWFInflow = InflowDWF,
-        Table_DirectInflow = InflowDirect,
+        InflowDirect = 0,
         Table_Groundwater = GroundWater,
         InflowsRDII = InflowDRII,
         CURVE = 10,
@@ -509,11 +509,13 @@ namespace CyneTra.Core.Common
     }
     /// <summary>
     /// 0 to 4 are the five risk bands, lowest first (the risk index casts the band to this type);
-    /// VeryLow and VeryHigh are other names of the lowest and highest band.
+    /// VeryLow and VeryHigh are other names of the lowest and highest band; VeryLow stands first so
+    /// Mono prints Negligible.
     /// </summary>
     public enum RiskLevel
     {
-        Negligible,
+        VeryLow = Negligible,
+        Negligible = 0,
         Low,
         Medium,
 
@@ -522,26 +524,25 @@ namespace CyneTra.Core.Common
         Excluded = 5,
         None = 6,
         Red = 7,
-        VeryHigh = Extreme,
-        VeryLow = Negligible
+        VeryHigh = Extreme
     }
 
 
     public enum PredictionHorizon
     {
-        FiveYears,
+        FiveYear = FiveYears,
+        FifteenYear = FifteenYears,
+        TwentyYear = TwentyYears,
+        Year20 = TwentyYears,
+        ThirtyYear = ThirtyYears,
+        FiveYears = 0,
         TenYears,
         FifteenYears,
         TwentyYears,
         ThirtyYears,
-        FifteenYear = FifteenYears,
-        FiveYear = FiveYears,
         TenYear = TenYears,
-        ThirtyYear = ThirtyYears,
-        TwentyYear = TwentyYears,
         Year10 = TenYears,
         Year15 = FifteenYears,
-        Year20 = TwentyYears,
         Year30 = ThirtyYears,
         Year5 = FiveYears
     }

@@ -2,7 +2,7 @@ namespace CyneTra.Core.Info
 {
     public enum CalculateFieldOperation
     {
-        Equal,
+        Replace = Equal,
         Plus,
         Minus,
         multiply = Multiply,
@@ -16,7 +16,7 @@ namespace CyneTra.Core.Info
         BaseDemandMultiplication = BaseMultiply,
         Multiplication = Multiply,
         NA = Equal,
-        Replace = Equal,
+        Equal = 0,
         Scale = 13,
         Substraction = Minus,
         Subtract = 15,

@@ -1,11 +1,12 @@
 namespace CyneTra.Core.Info;
 
 /// <summary>
-/// Values follow declaration order, starting with WithinDistance at 0.
+/// Values follow declaration order, starting with WithinDistance at 0; SEARCHDISTANCE stands first
+/// and WithinDistance further down so Mono prints WithinDistance.
 /// </summary>
 public enum CustomerSelectMethod
 {
-    WithinDistance,
+    SEARCHDISTANCE = WithinDistance,
     LateralLayer,
     PipeIDField,
     ASSOCIATEDPIPEIDFIELD = PipeIDField,
@@ -23,7 +24,7 @@ public enum CustomerSelectMethod
     LateralFeatures = 14,
     PipeAttributes = 15,
     PrivateLateral = LateralLayer,
-    SEARCHDISTANCE = WithinDistance,
+    WithinDistance = 0,
     SearchDistance = SEARCHDISTANCE,
     UseLateralSpatialRelationship = 18,
     UseXYTolerance = 20

@@ -2,11 +2,11 @@ namespace CyneTra.Core.Info;
 
 /// <summary>
 /// Values follow declaration order, from Single at 0 to Scatter at 9. Adding a new kind at the end
-/// keeps existing numbers stable.
+/// keeps existing numbers stable. Time stands first and Single further down so Mono prints Single.
 /// </summary>
 public enum GraphType
 {
-    Single,
+    Time = Single,
     Multiple,
     Profile,
     Surge,
@@ -41,7 +41,7 @@ public enum GraphType
     SurgeDist = 32,
     SurgeGraph = Surge,
     SurgeTime = 35,
-    Time = Single,
+    Single = 0,
     DIGITALTWIN_PUMP_OPERATIONS = PumpOperations,
     SewerProfile = TwoDProfile,
     TimeProfile = Profile,

@@ -1,11 +1,12 @@
 namespace CyneTra.Core.Info;
 
 /// <summary>
-/// Upstream is 0, so it is the default assignment direction.
+/// Upstream is 0, so it is the default assignment direction. ToUpstream stands first so Mono
+/// prints Upstream.
 /// </summary>
 public enum InflowAssignType
 {
-    Upstream,
-    Downstream,
-    ToUpstream = Upstream
+    ToUpstream = Upstream,
+    Upstream = 0,
+    Downstream
 }

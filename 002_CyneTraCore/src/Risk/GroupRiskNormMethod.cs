@@ -1,15 +1,15 @@
 namespace CyneTra.Core.Risk;
 
 /// <summary>
-/// Count is 0, so it is the default normalization.
+/// Count is 0, so it is the default normalization. ByAsset stands first so Mono prints Count.
 /// </summary>
 public enum GroupRiskNormMethod
 {
-    Count,
+    ByAsset = Count,
     Length,
     IsolatedCustomers,
     LowPressureCustomers,
-    ByAsset = Count,
+    Count = 0,
     ByIsolatedCustomers = IsolatedCustomers,
     ByLowPressureCustomers = LowPressureCustomers,
     IsolateCount = IsolatedCustomers,

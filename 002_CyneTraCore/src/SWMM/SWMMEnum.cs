@@ -363,11 +363,11 @@ public enum SWMMSaveFlag
 }
 
 /// <summary>
-/// Subcatchment is 0, so None, at 5, is not the default value.
+/// Subcatchment is 0, so None, at 5, is not the default value. eLink stands before Link so Mono
+/// prints Link.
 /// </summary>
-public enum SWMMOutputSectionType { Subcatchment, Node, Link, Pollutant, System, None,
+public enum SWMMOutputSectionType { Subcatchment, Node, eLink = Link, Link = 2, Pollutant, System, None,
  Outfall = 6,
- eLink = Link,
  eNode = Node,
  ePollutant = Pollutant,
  eSubCatchment = Subcatchment

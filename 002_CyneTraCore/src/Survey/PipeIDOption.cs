@@ -7,10 +7,10 @@ namespace CyneTra.Core.Survey;
 /// </summary>
 public enum PipeIDOption
 {
-    Node_IDs,
-    Pipe_Segment_Reference,
-    PipeSegmentReference = Pipe_Segment_Reference,
     NodeReference = Node_IDs,
     UpMH_DownMH = Node_IDs,
+    Node_IDs = 0,
+    Pipe_Segment_Reference,
+    PipeSegmentReference = Pipe_Segment_Reference,
     empty = Node_IDs
 }
