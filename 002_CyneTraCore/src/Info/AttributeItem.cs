@@ -130,7 +130,8 @@ namespace CyneTra.Core.Info
 
     /// <summary>
     /// These values act as bit flags: group entries are ORs of single types, e.g. Node 63 =
-    /// 1|2|4|8|16|32 and Link 4032 = 64 through 2048. Area and Subcatchment share 4096.
+    /// 1|2|4|8|16|32 and Link 4032 = 64 through 2048. Area and Subcatchment share 4096. Node stands
+    /// after SWMMWaterNode so Mono prints Node.
     /// </summary>
     public enum AssetIDType
     {

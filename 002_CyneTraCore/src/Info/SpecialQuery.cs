@@ -2,7 +2,8 @@ namespace CyneTra.Core.Info;
 
 /// <summary>
 /// Values follow position, from HasSurvey at 0 to ComponentRehabCount at 11. Ceiling is 12, equal
-/// to the number of real queries. New queries must be inserted before Ceiling.
+/// to the number of real queries. New queries must be inserted before Ceiling. PercentDefect (3)
+/// stands after ReplaceLateralDefect so Mono prints PercentDefect.
 /// </summary>
 public enum SpecialQuery
 {
