@@ -130,7 +130,8 @@ namespace CyneTra.Core.Info
 
     /// <summary>
     /// These values act as bit flags: group entries are ORs of single types, e.g. Node 63 =
-    /// 1|2|4|8|16|32 and Link 4032 = 64 through 2048. Area and Subcatchment share 4096.
+    /// 1|2|4|8|16|32 and Link 4032 = 64 through 2048. Area and Subcatchment share 4096. Node stands
+    /// after SWMMWaterNode so Mono prints Node.
     /// </summary>
     public enum AssetIDType
     {
@@ -144,7 +145,7 @@ namespace CyneTra.Core.Info
         Outfall = 16,
         Divider = 32,
         DeviceNode = 48,
-        Node = 63,
+        SWMMWaterNode = Node,
         PIPE = Pipe,
         Pipe = 64,
         Pump = 128,
@@ -236,7 +237,7 @@ namespace CyneTra.Core.Info
         SWMMNode = Junction | Storage | Outfall | Divider,
         SWMMNodeAndSubcatchment = SWMMNode | Area,
         SWMMPump = Pump,
-        SWMMWaterNode = Node,
+        Node = 63,
         SewerAssetIDTypeMask = 65590,
         StartNode = Node,
         StorageLayer = Storage,

@@ -2,7 +2,8 @@ namespace CyneTra.Core.Info;
 
 /// <summary>
 /// Values follow position, from HasSurvey at 0 to ComponentRehabCount at 11. Ceiling is 12, equal
-/// to the number of real queries. New queries must be inserted before Ceiling.
+/// to the number of real queries. New queries must be inserted before Ceiling. PercentDefect (3)
+/// stands after ReplaceLateralDefect so Mono prints PercentDefect.
 /// </summary>
 public enum SpecialQuery
 {
@@ -10,7 +11,7 @@ public enum SpecialQuery
     HasSurvey = 0,
     PercentSurvey,
     DefectCount,
-    PercentDefect,
+    ReplaceLateralDefect = PercentDefect,
     PercentRehab,
     RehabCount100,
     RehabCount,
@@ -63,7 +64,7 @@ public enum SpecialQuery
     Rehab_percent = RehabCount100,
     RepairMHC = ComponentRehabCount,
     ReplaceMHBySize = RehabCount100,
-    ReplaceLateralDefect = PercentDefect,
+    PercentDefect = 3,
     ReplaceMHAtSubtype = PercentRehab,
     ReplaceMHByType = RehabCount,
     ReplaceMHComponentByType = ComponentDefectCount,
