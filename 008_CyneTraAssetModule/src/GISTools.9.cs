@@ -96,9 +96,9 @@ namespace CyneTra.AssetModule
 
                 await QueuedTask.Run(() =>
                 {
-                    // Same downward walk for sewer types, from Orifice to 0. Types ordered after
-                    // Orifice are never visited.
-                    for (SewerAssetType nAssetType = SewerAssetType.Orifice; nAssetType >= 0; nAssetType--)
+                    // Same downward walk for sewer types, from Raingage (the last type given an
+                    // output class) to 0.
+                    for (SewerAssetType nAssetType = SewerAssetType.Raingage; nAssetType >= 0; nAssetType--)
                     {
                         var pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
                         if (pClass == null) continue;

@@ -90,9 +90,9 @@ namespace CyneTra.AssetModule
 
         private bool ReadData()
         {
-            // Loads types 0 through Rule. A value with no tree node is skipped because the keyed
-            // lookup returns null.
-            for (WaterAlternativeType nType = 0; nType <= WaterAlternativeType.Rule; nType++)
+            // Loads every type the tree lists, 0 through Demand. A value with no tree node is
+            // skipped because the keyed lookup returns null.
+            for (WaterAlternativeType nType = 0; nType <= WaterAlternativeType.Demand; nType++)
             {
                 var pType = tree.Nodes[nType.ToString()];
                 if (pType == null)

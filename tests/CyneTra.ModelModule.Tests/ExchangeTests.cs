@@ -54,7 +54,8 @@ public class ExchangeTests
     [Fact]
     public async Task TheExportCenterWritesTheSewerTwinsResultsIntoTheGeodatabaseNamed()
     {
-        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork + "[RAINGAGES]\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\n[SUBCATCHMENTS]\nS1 RG1 MH1 4 25 500 0.5 0\n"
+            + "[SUBAREAS]\nS1 0.01 0.1 0.05 0.05 25 OUTLET\n[INFILTRATION]\nS1 3 0.5 4 7 0\n[TIMESERIES]\nTS1 0:00 1\n[Polygons]\nS1 -10 -10\nS1 10 -10\nS1 10 10\n[SYMBOLS]\nRG1 0 20\n");
         string error = "";
         ModelService.GetInstance().SWMMModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(Path.Combine(project.Folder, "Base.inp"), ref error);
         Assert.True(await ModelModule.RunSWMMModel(3857, bSilenceRun: true), project.Text);
@@ -74,6 +75,8 @@ public class ExchangeTests
         Assert.True(Until(() => Ids("Junction_Output").Length > 0 && Ids("Outfall_Output").Length > 0), project.Text);
         Assert.Equal(new[] { "MH1" }, Ids("Junction_Output"));
         Assert.Equal(new[] { "OF1" }, Ids("Outfall_Output"));
+        Assert.Equal(new[] { "C1" }, Ids("Conduit_Output"));
+        Assert.Equal(new[] { "S1" }, Ids("Subcatchment_Output"));
     }
 
     [Fact]

@@ -1,9 +1,12 @@
 namespace CyneTra.Core.UDF;
 
-/// <summary>Where the flushing hydrants or valves come from.</summary>
-public enum UDFHydrantDatasource { Layer, LayerAttibute, SavedSelection, HydraulicModelAttribute, DigitalTwin }
+/// <summary>
+/// Where the flushing hydrants or valves come from. LayerAttibute is another name of Layer (their own
+/// layer and ID field); Layer stays first, so it is the name Mono's ToString prints.
+/// </summary>
+public enum UDFHydrantDatasource { Layer, LayerAttibute = Layer, SavedSelection = 2, HydraulicModelAttribute, DigitalTwin }
 
-public enum UDFValveDatasource { Layer, LayerAttibute }
+public enum UDFValveDatasource { Layer, LayerAttibute = Layer }
 
 /// <summary>The pipe result a flushing map label shows.</summary>
 public enum PipeLabelField { Velocity, Flow }
