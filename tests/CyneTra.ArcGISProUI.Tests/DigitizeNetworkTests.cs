@@ -44,17 +44,20 @@ public class DigitizeNetworkTests
         try
         {
             AddInStart.Click("ButtonsAssetAbout");
+            var shown = AddInStart.Listen();
             Assert.NotNull(AddInStart.Click("ToolsAssetEditDigitizeNetwork"));
             var tool = AddInStart.PlugIn<MapTool>("ToolsAssetEditDigitizeNetwork");
 
             _ = tool.RaiseClickAsync(MapView.Active.MapToClient(Point(0, 0)));
-            Assert.True(AddInStart.Until(() => model.Junctions.Count == 1));
+            var from = tool.GetType().GetField("m_pFromNodeInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(AddInStart.Until(() => model.Junctions.Count == 1 && from.GetValue(tool) != null), string.Join("; ", shown));
             typeof(MapTool).GetMethod("OnToolDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(tool, new object[] { new MapViewMouseButtonEventArgs(MapView.Active, MapView.Active.MapToClient(Point(100, 0)), 0) });
-            Assert.True(AddInStart.Until(() => model.Junctions.Count == 2));
+            var to = tool.GetType().GetField("m_pToNodeInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(AddInStart.Until(() => model.Junctions.Count == 2 && to.GetValue(tool) != null), string.Join("; ", shown));
             tool.SetCurrentSketchAsync(PolylineBuilderEx.CreatePolyline(new[] { Point(0, 0), Point(100, 0) }, SpatialReferences.WebMercator)).Wait();
             _ = tool.FinishSketchAsync();
-            Assert.True(AddInStart.Until(() => model.Pipes.Count == 1));
+            Assert.True(AddInStart.Until(() => model.Pipes.Count == 1), string.Join("; ", shown));
 
             var pipe = model.Pipes.Single();
             Assert.Equal((model.Junctions[0].AssetId, model.Junctions[1].AssetId), (pipe.FromNodeId, pipe.ToNodeId));
