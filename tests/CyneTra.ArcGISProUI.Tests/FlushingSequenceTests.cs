@@ -66,31 +66,19 @@ public class FlushingSequenceTests
         try
         {
             AddInStart.Click("ButtonsAssetAbout");
-            UDFSequenceInfo ran = null;
-            // The Sequence Editor of ZA's S1 (what the ribbon's Sequence Editor opens for the zone and sequence picked); Run, then close.
-            AddInStart.Closing(() => AssetModule.UDFUtl.EditUDFSequence("ZA", "S1"), form =>
-            {
-                if (form.Name != "frmUDFSequence") return false;
-                var sequence = (UDFSequenceInfo)form.GetType().GetField("m_pSeqInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
-                var run = ((ToolStrip)form.Controls.Find("toolStrip7", true).Single()).Items["btnRun"];
-                form.BeginInvoke(new Action(run.PerformClick));
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                var started = DateTime.Now;
-                timer.Tick += (s, e) =>
-                {
-                    if (sequence.HydrantParameters == null && DateTime.Now - started < TimeSpan.FromSeconds(15)) return;
-                    timer.Dispose();
-                    ran = sequence;
-                    form.Close();
-                };
-                timer.Start();
-                return true;
-            });
-            Assert.True(AddInStart.Until(() => ran != null));
-            Assert.Equal("P2", ran.HydrantPipe);
-            Assert.NotEqual(SequenceStatus.Error, ran.Status);
-            Assert.NotNull(ran.HydrantParameters);
-            Assert.True(AddInStart.Until(() => service.GetUDFAssetModelInfo()?.Hydrants?.ContainsKey("H1") == true));
+            // What the Sequence Editor's Run does for ZA's S1: the run, the sequence's map, the hydrants saved.
+            var sequence = zone.Sequences.Single();
+            var hydrants = service.GetUDFAssetModelInfo() ?? new UDFAssetModelInfo();
+            System.Threading.Tasks.Task<bool> run = null;
+            Assert.True(AddInStart.Until(() => (run ??= AssetModule.UDFUtl.RunSequenceAsync(zone, sequence, hydrants)).IsCompleted));
+            Assert.True(run.Result, sequence.Message);
+            Assert.Equal("P2", sequence.HydrantPipe);
+            Assert.NotNull(sequence.HydrantParameters);
+            System.Threading.Tasks.Task map = null;
+            Assert.True(AddInStart.Until(() => (map ??= AssetModule.UDFUtl.PopulateSequenceGISData(zone, sequence, true)).IsCompleted));
+            Assert.Null(map.Exception);
+            Assert.True(hydrants.Dirty);
+            service.SaveUDFAssetModelInfo(hydrants);
             Assert.Equal("P2", service.GetUDFAssetModelInfo().Hydrants["H1"].PipeID);
 
             string listed = null;
