@@ -43,6 +43,8 @@ public class ExchangeTests
         var project = WaterProject.Opened();
         string gdb = Path.Combine(project.Folder, "Export.gdb");
 
+        // The Data Explorer, which publishes the command, stands on this (the UI) thread: the export reads its time steps.
+        _ = CyneTra.AssetModule.DocWinData.Instance;
         Drive(() => Publish(ModelCmdType.OpenExchangeCenter), ChooseFile(gdb, "Save"));
 
         Assert.True(project.WaitFor("The digital twin has been exported to"), project.Text);
@@ -61,6 +63,8 @@ public class ExchangeTests
         Assert.True(await ModelModule.RunSWMMModel(3857, bSilenceRun: true), project.Text);
         string gdb = Path.Combine(project.Folder, "Export.gdb");
 
+        // The Data Explorer, which publishes the command, stands on this (the UI) thread: the export reads its time steps.
+        _ = CyneTra.AssetModule.DocWinData.Instance;
         Drive(() => Publish(ModelCmdType.OpenExchangeCenter), ChooseFile(gdb, "Save"));
 
         Assert.True(project.WaitFor("The digital twin has been exported to"), project.Text);

@@ -163,9 +163,15 @@ static class Dialogs
             catch (Exception e) { failure = e; }
             finally
             {
-                await Task.Delay(200);
-                foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).Reverse().ToArray())
-                    f.BeginInvoke(new Action(f.Close));
+                // A dialog may still be on its way (an awaited form shows after its load): close what is open until none is.
+                for (int round = 0; round < 25; round++)
+                {
+                    await Task.Delay(200);
+                    Form[] open;
+                    try { open = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).Reverse().ToArray(); } catch (InvalidOperationException) { continue; }
+                    if (open.Length == 0) break;
+                    foreach (Form f in open) f.BeginInvoke(new Action(f.Close));
+                }
             }
         });
         using var ui = UiThread.Own();
