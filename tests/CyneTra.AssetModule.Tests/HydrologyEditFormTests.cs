@@ -261,9 +261,8 @@ public sealed class HydrologyEditFormTests : IDisposable
         using var project = new RiskProject();
         SewerCatchments(project);
         AddDem(project);
-        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
-        // The project's own geodatabase, beside its key.
-        SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb")))).Dispose();
+        // The key the add-in gives the bare Risk.aprx; its geodatabase is the one the host made with the project.
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk"));
         try
         {
             AssetFormTests.Drive(FloodModelingTools.FloodReach, forms =>
@@ -283,7 +282,7 @@ public sealed class HydrologyEditFormTests : IDisposable
         }
         finally { ModelService.GetInstance().SWMMModelInfo = null; }
 
-        using var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.aprx.gdb"))));
+        using var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "Risk.gdb"))));
         using var cursor = gdb.OpenDataset<FeatureClass>("HGLPoints").Search();
         var points = new System.Collections.Generic.List<string>();
         while (cursor.MoveNext()) points.Add((string)cursor.Current["AssetId"]);

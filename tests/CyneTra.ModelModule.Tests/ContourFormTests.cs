@@ -16,8 +16,9 @@ public class ContourFormTests
         var project = WaterProject.Opened();
         File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
         ArcGIS.Desktop.Core.Project.OpenAsync(Path.Combine(project.Folder, "Site.aprx")).Wait();
+        // The key the add-in gives the bare Site.aprx; its geodatabase is the one the host made with the project.
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Site"));
         var gdbPath = new FileGeodatabaseConnectionPath(new Uri(ProjectService.GetInstance().GetProjectKey() + ".gdb"));
-        ArcGIS.Core.Data.DDL.SchemaBuilder.CreateGeodatabase(gdbPath).Dispose();
         var map = MapFactory.Instance.CreateMap("Network");
         ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(map).Wait();
 

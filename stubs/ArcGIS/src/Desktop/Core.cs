@@ -78,6 +78,8 @@ namespace ArcGIS.Desktop.Core
             Name = System.IO.Path.GetFileNameWithoutExtension(Path);
             HomeFolderPath = Directory.Exists(Path) ? Path : System.IO.Path.GetDirectoryName(Path)!;
             DefaultGeodatabasePath = System.IO.Path.Combine(HomeFolderPath, Name + ".gdb");
+            // Every host project has its default geodatabase, made with the project when missing.
+            Directory.CreateDirectory(DefaultGeodatabasePath);
             DefaultToolboxPath = System.IO.Path.Combine(HomeFolderPath, Name + ".atbx");
             _items.Add(ArcGIS.Desktop.Mapping.StyleHelper.SystemColors());
         }
