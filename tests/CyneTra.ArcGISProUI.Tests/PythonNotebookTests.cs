@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ArcGIS.Desktop.Framework;
 using CyneTra.Application.Notebooks;
 using Xunit;
 
@@ -31,25 +33,37 @@ public class PythonNotebookTests
         AddInStart.Click("DockPaneData_ShowButton");
         var tree = (TreeView)CyneTra.AssetModule.DocWinData.Instance.Controls.Find("treeViewTool", true).Single();
         TreeNode root = tree.Nodes["NotebookRoot"];
-        tree.SelectedNode = root;
-        var opening = new System.ComponentModel.CancelEventArgs();
-        typeof(ToolStripDropDown).GetMethod("OnOpening", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(root.ContextMenuStrip, new object[] { opening });
-        var shown = AddInStart.Listen();
-        var library = new NotebookLibrary();
-
-        var windows = AddInStart.Closing(() => root.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "New Notebook…").PerformClick(), form =>
+        List<string> Menu(TreeNode node, string command, Func<Form, bool> answer)
         {
-            if (form.Text != "New Notebook") return false;
-            form.Controls.OfType<TextBox>().Single().Text = "Pump study";
+            tree.SelectedNode = node;
+            typeof(ToolStripDropDown).GetMethod("OnOpening", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(node.ContextMenuStrip, new object[] { new System.ComponentModel.CancelEventArgs() });
+            return AddInStart.Closing(() => node.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == command).PerformClick(), answer);
+        }
+        Func<Form, bool> Name(string title, string name) => form =>
+        {
+            if (form.Text != title) return false;
+            form.Controls.OfType<TextBox>().Single().Text = name;
             form.AcceptButton.PerformClick();
             return true;
-        });
+        };
+        var shown = AddInStart.Listen();
+        var library = new NotebookLibrary();
+        try
+        {
+            Assert.Contains("Form: New Notebook", Menu(root, "New Notebook…", Name("New Notebook", "Pump study")));
+            var notebook = Assert.Single(library.List(library.CaptureContext()).Value, n => n.Name == "Pump study");
+            string path = library.GetMainPath(library.CaptureContext(), notebook.NotebookId).Value;
+            Assert.True(File.Exists(path));
+            Assert.True(AddInStart.Until(() => root.Nodes[notebook.NotebookId]?.ToolTipText == "Open requested: " + path));
+            Assert.Single(FrameworkApplication.Panes.Find("esri_geoprocessing_proNotebookPane"));
 
-        Assert.Contains("Form: New Notebook", windows);
-        var notebook = Assert.Single(library.List(library.CaptureContext()).Value, n => n.Name == "Pump study");
-        Assert.True(File.Exists(library.GetMainPath(library.CaptureContext(), notebook.NotebookId).Value));
-        Assert.True(AddInStart.Until(() => { lock (shown) return shown.Count > 0; }));
-        // The notebook window is the host's: its Catalog pane is not in the stand-in, so opening stops there.
-        lock (shown) Assert.Contains(shown, text => text.EndsWith("The Pro Catalog pane is unavailable."));
+            Assert.Contains("Form: Rename Notebook", Menu(root.Nodes[notebook.NotebookId], "Rename", Name("Rename Notebook", "Valve study")));
+            Assert.True(AddInStart.Until(() => { lock (shown) return shown.Any(text => text.StartsWith("Close all native notebook views first.")); }));
+            Assert.Single(library.List(library.CaptureContext()).Value, n => n.Name == "Pump study");
+        }
+        finally
+        {
+            foreach (var pane in FrameworkApplication.Panes.Find("esri_geoprocessing_proNotebookPane")) pane.Close();
+        }
     }
 }

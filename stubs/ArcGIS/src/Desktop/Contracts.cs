@@ -1,9 +1,9 @@
 // Stand-in for the ArcGIS Pro add-in framework (ArcGIS.Desktop.Framework,
 // ArcGIS.Desktop.Framework.Contracts, ArcGIS.Desktop.Framework.Dialogs,
 // ArcGIS.Desktop.Framework.Controls): the plug-in base classes, the application's modules,
-// states, tabs, current tool and dock panes, and the add-in loading the host does from an
-// add-in's Config.daml. Host dialogs have no window here: a message is written to the console
-// and answered with its default result.
+// states, tabs, current tool and dock panes, the host's own commands (Core.cs), and the add-in
+// loading the host does from an add-in's Config.daml. Host dialogs have no window here: a message
+// is written to the console and answered with its default result.
 using System.ComponentModel;
 
 using System.Runtime.CompilerServices;
@@ -170,7 +170,8 @@ namespace ArcGIS.Desktop.Framework
     public static partial class FrameworkApplication
     {
         private static readonly Dictionary<string, Module> Modules = new(StringComparer.Ordinal);
-        private static readonly Dictionary<string, Func<PlugIn>> PlugIns = new(StringComparer.Ordinal);
+        // The host's own commands that add-ins run by id, then the add-ins' controls from their DAML.
+        private static readonly Dictionary<string, Func<PlugIn>> PlugIns = new(StringComparer.Ordinal) { ["esri_notebookOpenButton"] = () => new ArcGIS.Desktop.Core.NotebookOpenButton() };
         private static readonly Dictionary<string, PlugInWrapper> Wrappers = new(StringComparer.Ordinal);
         // DAML conditions by id (the states each needs), and the condition each control names.
         private static readonly Dictionary<string, XElement> Conditions = new(StringComparer.Ordinal);

@@ -1,7 +1,10 @@
 // Stand-in for the ArcGIS Pro project and geoprocessing API (ArcGIS.Desktop.Core,
 // ArcGIS.Desktop.Core.Events, ArcGIS.Desktop.Core.Geoprocessing): the open project with its items
-// (maps, layouts, styles) and events. Geoprocessing runs the tools of GeoprocessingTools.cs; any
-// other tool call returns a failed result that says the tool did not run here.
+// (maps, layouts, styles) and events, the Catalog pane as its selection of the project's items, and
+// the host's Open notebook command, which opens a notebook pane for the selected notebook (the
+// notebook view's cells and kernel are the host's and are not here). Geoprocessing runs the tools
+// of GeoprocessingTools.cs; any other tool call returns a failed result that says the tool did not
+// run here.
 using System.Collections;
 using System.Globalization;
 using ArcGIS.Core.Data;
@@ -40,12 +43,56 @@ namespace ArcGIS.Desktop.Core
         public Item Create(string path, ItemType type = ItemType.PathItem) => new PathItem(path);
     }
 
-    /// <summary>The Catalog pane's project view: a window of the host, which is not here.</summary>
+    /// <summary>The Catalog pane's project view: the open project's items selected in it.</summary>
     public interface IProjectWindow
     {
         IEnumerable<Item> SelectedItems { get; }
         void ClearSelection();
         Task SelectItemAsync(Item item);
+    }
+
+    /// <summary>The host's one Catalog pane, as its selection; an item is selectable while the open project holds it.</summary>
+    internal sealed class CatalogPane : IProjectWindow
+    {
+        private readonly List<Item> _selected = new();
+        internal static CatalogPane Instance { get; } = new();
+        private static bool InProject(Item item) => Project.Current?.GetItems<Item>().Contains(item) == true;
+        public IEnumerable<Item> SelectedItems => _selected.Where(InProject).ToList();
+        public void ClearSelection() => _selected.Clear();
+        public Task SelectItemAsync(Item item)
+        {
+            if (InProject(item) && !_selected.Contains(item)) _selected.Add(item);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// The host's Open notebook command (esri_notebookOpenButton): enabled while exactly one notebook
+    /// (.ipynb) is selected in the Catalog pane, it opens that notebook's pane, or activates the one
+    /// already open for it. The pane stands for the host's notebook view, whose cells and kernel are
+    /// not rebuilt here.
+    /// </summary>
+    internal sealed class NotebookOpenButton : ArcGIS.Desktop.Framework.Contracts.Button
+    {
+        private static Item? Selected => CatalogPane.Instance.SelectedItems.ToList() is { Count: 1 } items
+            && System.IO.Path.GetExtension(items[0].Path).Equals(".ipynb", StringComparison.OrdinalIgnoreCase) ? items[0] : null;
+        protected internal override void OnUpdate() => Enabled = Selected is not null;
+        protected internal override void OnClick()
+        {
+            if (Selected is not { } item) return;
+            var open = ArcGIS.Desktop.Framework.FrameworkApplication.Panes.Find(NotebookPane.Id).OfType<NotebookPane>()
+                .FirstOrDefault(pane => string.Equals(pane.Path, item.Path, StringComparison.OrdinalIgnoreCase));
+            if (open is not null) open.Activate();
+            else ArcGIS.Desktop.Framework.FrameworkApplication.Panes.Add(new NotebookPane(item));
+        }
+    }
+
+    /// <summary>A notebook's pane (esri_geoprocessing_proNotebookPane): its caption and file; the view in it is the host's.</summary>
+    internal sealed class NotebookPane : ArcGIS.Desktop.Framework.Pane
+    {
+        internal const string Id = "esri_geoprocessing_proNotebookPane";
+        public NotebookPane(Item item) : base(item.Name) { Path = item.Path; ContentID = Id; }
+        public string Path { get; }
     }
 
     public sealed class GeneralOptions
@@ -120,8 +167,8 @@ namespace ArcGIS.Desktop.Core
             return OpenAsync(path);
         }
 
-        /// <summary>The Catalog pane is part of the host's window, which is not here.</summary>
-        public static IProjectWindow? GetCatalogPane(bool createIfNecessary = true) => null;
+        /// <summary>The Catalog pane, one for the host.</summary>
+        public static IProjectWindow? GetCatalogPane(bool createIfNecessary = true) => CatalogPane.Instance;
         public IEnumerable<T> GetItems<T>() where T : class => _items.OfType<T>().ToList();
         public bool AddItem(IProjectItem item)
         {
