@@ -16,9 +16,9 @@ using FieldDescription = ArcGIS.Core.Data.DDL.FieldDescription;
 namespace CyneTra.ArcGISProUI.Tests;
 
 /// <summary>
-/// Unidirectional flushing on a twin R1 - P1 - J1 - P2 - J2 (J1 at 0,0, J2 at 100,0) whose mains
-/// are drawn in "wPressurizedMain", with hydrant H1 (50,2) in the hydrant layer "Hydrants" the
-/// flushing options name: zone ZA's sequence S1 flushes from H1, a user signed in with Water Pro.
+/// Unidirectional flushing on a twin R1 - P1 - J1 - P2 - J2 (R1 at -100,0, J1 at 0,0) made by Twin Builder
+/// from an .inp on a Web Mercator map, with hydrant H1 (-50,2) in the hydrant layer "Hydrants" (Web Mercator)
+/// the flushing options name: zone ZA's sequence S1 flushes from H1, a user signed in with Water Pro.
 /// </summary>
 [Collection("AddIn")]
 public class FlushingSequenceTests
@@ -26,45 +26,50 @@ public class FlushingSequenceTests
     const string Network = "[JUNCTIONS]\n J1 10 5\n J2 12 3\n[RESERVOIRS]\n R1 60\n[PIPES]\n P1 R1 J1 1000 300 100\n P2 J1 J2 500 200 100\n"
         + "[TIMES]\n Duration 0:00\n[OPTIONS]\n Units LPS\n[COORDINATES]\n J1 0 0\n J2 100 0\n R1 -100 0\n[END]\n";
 
-    private static MapPoint Point(double x, double y) => MapPointBuilderEx.CreateMapPoint(x, y, SpatialReferences.WebMercator);
-
     [Fact]
     public void TheSequencesRunFindsTheHydrantsPipeAndHydrantAttributesListsIt()
     {
         string folder = AddInStart.OpenProject();
         File.WriteAllText(Path.Combine(folder, "udf.inp"), Network);
-        Assert.True(ModelService.GetInstance().OpenEPANET(Path.Combine(folder, "udf.inp")));
-        using (var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(folder, "udf.gdb")))))
-        {
-            var builder = new SchemaBuilder(gdb);
-            builder.Create(new FeatureClassDescription("wPressurizedMain", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Polyline, SpatialReferences.WebMercator)));
-            builder.Create(new FeatureClassDescription("Hydrants", new[] { FieldDescription.CreateStringField("FacilityID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
-            Assert.True(builder.Build());
-            void Add(string featureClass, Geometry shape, string id)
-            {
-                using var fc = gdb.OpenDataset<FeatureClass>(featureClass);
-                using var buffer = fc.CreateRowBuffer();
-                buffer["FacilityID"] = id;
-                buffer["SHAPE"] = shape;
-                fc.CreateRow(buffer).Dispose();
-            }
-            Add("wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(-100, 0), Point(0, 0) }, SpatialReferences.WebMercator), "P1");
-            Add("wPressurizedMain", PolylineBuilderEx.CreatePolyline(new[] { Point(0, 0), Point(100, 0) }, SpatialReferences.WebMercator), "P2");
-            Add("Hydrants", Point(50, 2), "H1");
-            var map = MapFactory.Instance.CreateMap("Flushing");
-            foreach (string layer in new[] { "wPressurizedMain", "Hydrants" })
-                LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>(layer), map, 0, layer);
-            AddInStart.Closing(() => FrameworkApplication.Panes.CreateMapPaneAsync(map).GetAwaiter().GetResult());
-        }
-        var service = AssetService.GetInstance();
-        service.AssetRegInfo.UDFOptions = new UDFOptions { HydrantLayer = "Hydrants", HydrantIDFld = "FacilityID" };
-        var zone = new UDFZoneInfo { Name = "ZA" };
-        zone.AddSequence(new UDFSequenceInfo { Name = "S1", PrimaryHydrant = "H1", FlushPipes = new() { "P2" } });
-        Assert.True(service.SaveUDFZoneInfoToDB(zone));
         var app = AppService.GetInstance().AppInfo;
         app.LoginUser = new CyneTra.Core.License.User { LicenseCheckOutDetails = { new() { ProductId = CyneTra.Core.License.ProductType.WaterPro, ExpirationDateTime = DateTime.Now.AddDays(1) } } };
         try
         {
+            var map = MapFactory.Instance.CreateMap("Flushing");
+            map.SetSpatialReference(SpatialReferences.WebMercator);
+            AddInStart.Closing(() => FrameworkApplication.Panes.CreateMapPaneAsync(map).GetAwaiter().GetResult());
+            // The twin as Twin Builder makes it: its Model.gdb keeps the shapes without a spatial reference.
+            var command = new ModelModule.TwinBuilderInpImportCommand();
+            using (var prepared = command.Prepare(new ModelModule.TwinBuilderInpImportPreparationRequest
+            {
+                SourcePath = Path.Combine(folder, "udf.inp"), ProjectProfile = ModelModule.TwinBuilderProjectProfile.Resolve(CyneTra.Core.Common.AssetCategory.Water),
+                SpatialReference = map.SpatialReference, TargetMap = map, TargetMapIdentity = "runtime:" + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(map), ExistingTwinPolicy = "unset"
+            }, command.CaptureSourceAsync(Path.Combine(folder, "udf.inp")).Result))
+            {
+                command.BeginAsync(prepared).Wait();
+                command.RecordImportStarted(prepared);
+                var built = command.CompleteAsync(prepared, new CyneTra.Core.Info.ProgressStatusInfo("Import") { Worker = new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true } }, null).Result;
+                Assert.True(built.Status == "completed", built.Message);
+            }
+            using (var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(folder, "udf.gdb")))))
+            {
+                var builder = new SchemaBuilder(gdb);
+                builder.Create(new FeatureClassDescription("Hydrants", new[] { FieldDescription.CreateStringField("HydrantID", 20) }, new ShapeDescription(GeometryType.Point, SpatialReferences.WebMercator)));
+                Assert.True(builder.Build());
+                using (var fc = gdb.OpenDataset<FeatureClass>("Hydrants"))
+                using (var buffer = fc.CreateRowBuffer())
+                {
+                    buffer["HydrantID"] = "H1";
+                    buffer["SHAPE"] = MapPointBuilderEx.CreateMapPoint(-50, 2, SpatialReferences.WebMercator);
+                    fc.CreateRow(buffer).Dispose();
+                }
+                LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("Hydrants"), map, 0, "Hydrants");
+            }
+            var service = AssetService.GetInstance();
+            service.AssetRegInfo.UDFOptions = new UDFOptions { HydrantLayer = "Hydrants", HydrantIDFld = "HydrantID" };
+            var zone = new UDFZoneInfo { Name = "ZA" };
+            zone.AddSequence(new UDFSequenceInfo { Name = "S1", PrimaryHydrant = "H1", FlushPipes = new() { "P1" } });
+            Assert.True(service.SaveUDFZoneInfoToDB(zone));
             AddInStart.Click("ButtonsAssetAbout");
             // What the Sequence Editor's Run does for ZA's S1: the run, the sequence's map, the hydrants saved.
             var sequence = zone.Sequences.Single();
@@ -72,14 +77,14 @@ public class FlushingSequenceTests
             System.Threading.Tasks.Task<bool> run = null;
             Assert.True(AddInStart.Until(() => (run ??= AssetModule.UDFUtl.RunSequenceAsync(zone, sequence, hydrants)).IsCompleted));
             Assert.True(run.Result, sequence.Message);
-            Assert.Equal("P2", sequence.HydrantPipe);
+            Assert.Equal("P1", sequence.HydrantPipe);
             Assert.NotNull(sequence.HydrantParameters);
-            System.Threading.Tasks.Task map = null;
-            Assert.True(AddInStart.Until(() => (map ??= AssetModule.UDFUtl.PopulateSequenceGISData(zone, sequence, true)).IsCompleted));
-            Assert.Null(map.Exception);
+            System.Threading.Tasks.Task drawn = null;
+            Assert.True(AddInStart.Until(() => (drawn ??= AssetModule.UDFUtl.PopulateSequenceGISData(zone, sequence, true)).IsCompleted));
+            Assert.Null(drawn.Exception);
             Assert.True(hydrants.Dirty);
             service.SaveUDFAssetModelInfo(hydrants);
-            Assert.Equal("P2", service.GetUDFAssetModelInfo().Hydrants["H1"].PipeID);
+            Assert.Equal("P1", service.GetUDFAssetModelInfo().Hydrants["H1"].PipeID);
 
             string listed = null;
             AddInStart.Click("ButtonsUDFHydrantAttribute", form =>
@@ -95,6 +100,11 @@ public class FlushingSequenceTests
         {
             app.LoginUser = null;
             ModelService.GetInstance().ModelInfo = null;
+            // The run's other tests share the project: the twin goes again, as does its layer mapping.
+            AssetService.GetInstance().AssetRegInfo.WaterMappingInfo = new CyneTra.Core.Info.AssetRegInfo().WaterMappingInfo;
+            string twin = ProjectService.GetInstance().GetProjectFolder(true);
+            SchemaBuilder.DeleteGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(twin, "Model.gdb"))));
+            foreach (string made in Directory.GetFiles(twin, "Base.*")) File.Delete(made);
             AddInStart.Click("ButtonsAssetAbout");
         }
     }

@@ -354,7 +354,9 @@ namespace ArcGIS.Core.Data
             get => Value(Data[Column(name)]);
             set => Data[Column(name)] = Table.Convert(value, Data.Table.Columns[Column(name)].DataType);
         }
-        private static object? Value(object value) => value is DBNull ? null : value;
+        // A shape stored without a spatial reference is read back with its class's, as the host's are.
+        private object? Value(object value) => value is DBNull ? null
+            : value is Geometry.Geometry { SpatialReference: null } shape && Table.Stored.Shape?.SpatialReference is { } reference ? shape.Map(point => point, reference) : value;
         private int Column(string name) => FindField(name) is var index and >= 0 ? index : throw new ArgumentException("No field " + name);
         public int FindField(string name) => Data.Table.Columns.IndexOf(name);
         public IReadOnlyList<Field> GetFields() => Table.Stored.Fields.ToList();
