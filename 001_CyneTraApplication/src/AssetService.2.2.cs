@@ -826,12 +826,12 @@ namespace CyneTra.Application
                 string sLegacyPath = Path.Combine(GetAssetDataPath(nAssetType, bAutoCreate), LegacyProjectManagementFolderName);
                 // A legacy project folder is moved to the new name only when the new folder does
                 // not exist yet, so existing data under the new name is never overwritten. If the
-                // move fails, the error is swallowed and the code below may create an empty new
-                // folder beside the legacy one.
+                // move fails, the legacy folder is returned so that existing data stays in use.
                 if (!Directory.Exists(sPath) && Directory.Exists(sLegacyPath)) {
                     try {
                         Directory.Move(sLegacyPath, sPath);
                     } catch {
+                        return (sLegacyPath);
                     }
                 }
             }
