@@ -97,7 +97,7 @@ namespace CyneTra.Application
             string sName = this.GetActiveAssetAnalysisName(nAssetType, AssetNameType.Risk);
             if (string.IsNullOrEmpty(sName)) return null;
 
-            return GetRiskInfo(sName);
+            return GetRiskInfoOfType(nAssetType, sName, true);
         }
         public RiskInfo GetRiskInfo(string sName)
         {
@@ -110,13 +110,17 @@ namespace CyneTra.Application
         /// </summary>
         public RiskInfo GetRiskInfo(string sName, bool bIncludeResults)
         {
+            return GetRiskInfoOfType(this.AssetRegInfo.GetActiveAssetType(), sName, bIncludeResults);
+        }
+        private RiskInfo GetRiskInfoOfType(int nAssetType, string sName, bool bIncludeResults)
+        {
             if (string.IsNullOrEmpty(sName))
             {
-                sName = this.GetActiveAssetAnalysisName(this.AssetRegInfo.GetActiveAssetType(), AssetNameType.Risk);
+                sName = this.GetActiveAssetAnalysisName(nAssetType, AssetNameType.Risk);
             }
             if (string.IsNullOrEmpty(sName)) return null;
 
-            string sPath = this.GetAssetDataPath(this.AssetRegInfo.GetActiveAssetType(), AssetNameType.Risk);
+            string sPath = this.GetAssetDataPath(nAssetType, AssetNameType.Risk);
             string sFile = Path.Combine(sPath, sName + ".json");
             if (!File.Exists(sFile)) return null;
             // Skipping results reads only the header part of the file, which avoids deserializing
