@@ -83,9 +83,8 @@ namespace CyneTra.Application
             string sFolderName = nNameType == AssetNameType.ProjectManagement ? ProjectManagementFolderName : nNameType.ToString();
             sPath = Path.Combine(sPath, sFolderName);
             // If the new project-management folder is missing but the legacy one exists, the
-            // legacy folder is renamed in place. A failed move is ignored. The code then falls
-            // through and, when bAutoCreate is set, creates a new empty folder beside the legacy
-            // one.
+            // legacy folder is renamed in place. If the move fails, the legacy path is returned so
+            // its data stays in use, and the move is tried again on a later call.
             if (nNameType == AssetNameType.ProjectManagement)
             {
                 string sLegacyPath = Path.Combine(GetAssetDataPath(nAssetType, bAutoCreate), LegacyProjectManagementFolderName);
@@ -97,6 +96,7 @@ namespace CyneTra.Application
                     }
                     catch
                     {
+                        return sLegacyPath;
                     }
                 }
             }
