@@ -648,9 +648,10 @@ namespace CyneTra.Application
                 pDBContext = GetDBContext();
 
                 // Clears every stored risk result before adding the new list, so the table always
-                // holds exactly one run. The removal is committed on its own, so if AddRange or
-                // the second SaveChanges fails, the table stays empty and the method returns
-                // false.
+                // holds exactly one run. The removal and the insert run in one transaction, so if
+                // AddRange or the second SaveChanges fails, the old rows are kept and the method
+                // returns false.
+                using var pTransaction = pDBContext.Database.BeginTransaction();
                 pDBContext.RiskResults.RemoveRange(pDBContext.RiskResults);
                 pDBContext.SaveChanges();
 
@@ -658,6 +659,7 @@ namespace CyneTra.Application
                 // results.
                 pDBContext.RiskResults.AddRange(pRiskResult);
                 pDBContext.SaveChanges();
+                pTransaction.Commit();
 
                 return true;
             }

@@ -754,16 +754,17 @@ namespace CyneTra.Application
                 // Every call replaces all stored risk results; nothing is merged with earlier
                 // rows.
                 CyneTraDbContext dbContext = GetDBContext();
-                // The delete is committed by its own SaveChanges before the new rows are added, so
-                // if the insert fails the method returns false with the RiskResults table already
-                // cleared.
+                // The delete and the insert run in one transaction, so if the insert fails the
+                // method returns false and the old rows are kept.
+                using var transaction = dbContext.Database.BeginTransaction();
                 dbContext.RiskResults.RemoveRange(dbContext.RiskResults);
                 dbContext.SaveChanges();
 
-                // A null list makes AddRange throw, which is caught below and returns false, again
-                // after the old rows are gone.
+                // A null list makes AddRange throw, which is caught below and returns false, and
+                // the delete is rolled back.
                 dbContext.RiskResults.AddRange(pRiskResult);
                 dbContext.SaveChanges();
+                transaction.Commit();
 
                 return true;
             }

@@ -21,6 +21,8 @@ public class ProjectDatabaseTests
         Assert.True(assets.SaveRiskResultToDB(new List<RiskResult> { first, new RiskResult { AssetId = "P-2", RiskScore = 3f } }), string.Join("; ", fixture.Messages.Select(m => m.Description)));
         // Each save replaces the stored run.
         Assert.True(assets.SaveRiskResultToDB(new List<RiskResult> { new RiskResult { AssetId = "P-3", RiskScore = 7f, COF3 = 1.5f } }));
+        // A save that fails keeps the stored run.
+        Assert.False(assets.SaveRiskResultToDB(null));
 
         using (var db = new CyneTraDbContext(fixture.Project.GetProjectDBConnectionString()))
         {
