@@ -33,15 +33,14 @@ namespace CyneTra.Application
             try
             {
                 // Derive the report path from the input path; for example, "net.inp" gives
-                // "net.rpt". Replace changes every ".inp" in the path, including one inside a
-                // folder name.
-                string rptFile = inpFile.Replace(".inp", ".rpt");
+                // "net.rpt". Only the file extension is changed, whatever its case or name.
+                string rptFile = System.IO.Path.ChangeExtension(inpFile, ".rpt");
                 string outPutFile = sOutputFile;
                 if (string.IsNullOrEmpty(outPutFile))
                 {
                     // With no output path given, the binary output sits next to the input; for
                     // example, "net.inp" gives "net.out".
-                    outPutFile = inpFile.Replace(".inp", ".out");
+                    outPutFile = System.IO.Path.ChangeExtension(inpFile, ".out");
                 }
                 else
                 {

@@ -35,13 +35,13 @@ namespace CyneTra.Application
             bool isEngineOpened = false;  //判断是否已经打开模型
             try
             {
-                // String.Replace swaps every ".inp" in the path, so the report file sits next to
-                // the input, e.g. "net.inp" gives "net.rpt".
-                string sReportFile = inpFile.Replace(".inp", ".rpt");
+                // Only the extension is changed, whatever its case, so the report file sits next
+                // to the input, e.g. "net.inp" gives "net.rpt".
+                string sReportFile = Path.ChangeExtension(inpFile, ".rpt");
                 string sOuptFile = sOutputFile;
                 if (string.IsNullOrEmpty(sOuptFile) == true)
                 {
-                    sOuptFile = inpFile.Replace(".inp", ".out");
+                    sOuptFile = Path.ChangeExtension(inpFile, ".out");
                 }
                 else
                 {

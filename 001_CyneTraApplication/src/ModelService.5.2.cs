@@ -36,13 +36,13 @@ namespace CyneTra.Application
             bool boEpOpened = false;
             try
             {
-                // The report and output paths are derived by replacing the extension. An explicit
-                // output file also moves the report next to it.
-                string sRptFile = inpFile.Replace(".inp", ".rpt");
+                // The report and output paths are derived by changing the extension, whatever its
+                // case. An explicit output file also moves the report next to it.
+                string sRptFile = Path.ChangeExtension(inpFile, ".rpt");
                 string sOutFile = sOutfile;
                 if (String.IsNullOrEmpty(sOutFile))
                 {
-                    sOutFile = inpFile.Replace(".inp", ".out");
+                    sOutFile = Path.ChangeExtension(inpFile, ".out");
                 }
                 else
                 {

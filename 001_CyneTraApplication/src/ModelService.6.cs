@@ -35,12 +35,12 @@ namespace CyneTra.Application
             try
             {
                 //The report file will be the inpfile name with extension changed from .inp to .rpt
-                string sRptfile = inpFile.Replace(".inp", ".rpt");                
+                string sRptfile = Path.ChangeExtension(inpFile, ".rpt");                
                 string sOutfileNew = sOutfile;
                 
                 if (string.IsNullOrEmpty(sOutfileNew))
                 {
-                    sOutfileNew = inpFile.Replace(".inp", ".out");
+                    sOutfileNew = Path.ChangeExtension(inpFile, ".out");
                 }
                 else
                 {
