@@ -304,7 +304,7 @@ namespace CyneTra.Application
 
                             errcode = WaterEngineAPI.ENrunH(out t);
 
-                            if (errcode != ErrorCode.none)
+                            if ((int)errcode < 101)
                             {
                                 bSimSuccess = true;
                             }
@@ -391,8 +391,6 @@ namespace CyneTra.Application
                             pi.ServAvail = 100;
 
                             pi.Resilience = 0;
-
-                            bSimSuccess = true;
 
                             if (bSimSuccess)
                             {
