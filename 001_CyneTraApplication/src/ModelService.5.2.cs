@@ -142,7 +142,7 @@ namespace CyneTra.Application
                 }
                 if (bRunModel)
                 {
-                    string dir = Path.GetDirectoryName(sOutfile);
+                    string dir = Path.GetDirectoryName(sOutFile);
                     string jsonFile = Path.Combine(dir, "FPPResults.json");
                     // Old fire-flow results are deleted before a run, so a failed run leaves no
                     // stale file behind.
@@ -242,7 +242,7 @@ namespace CyneTra.Application
                             string sErrorMsg = "";
                             float[,] fNodeQuality = new float[1, 1];
                             float[,] fLinkQuality = new float[1, 1];
-                            bool boResult = ReadOutputQualityData(sOutfile, ref fNodeQuality, ref fLinkQuality, ref sErrorMsg);
+                            bool boResult = ReadOutputQualityData(sOutFile, ref fNodeQuality, ref fLinkQuality, ref sErrorMsg);
                             if (boResult)
                             {
                                 string traceResultFile = Path.Combine(dir, "MultiTraceResult" + i + ".json");
@@ -273,7 +273,7 @@ namespace CyneTra.Application
 
                 if (bRunGroupFF)
                 {
-                    string dir = Path.GetDirectoryName(sOutfile);
+                    string dir = Path.GetDirectoryName(sOutFile);
                     string jsonFile = Path.Combine(dir, "GroupFireflowResult.json");
                     // Group input is read from the same file the results are written back to.
                     // MinPressure and AvailFF are reset first, so skipped groups save as null.
@@ -382,7 +382,7 @@ namespace CyneTra.Application
 
                         List<Dictionary<string, float>> sResults1 = new List<Dictionary<string, float>>();
                         string sErrorMsg = "";
-                        if (!GetInstance().ReadOutputTSData(sOutfile, 0, pJunction.NetworkIndex, 0f, 0f, 
+                        if (!GetInstance().ReadOutputTSData(sOutFile, 0, pJunction.NetworkIndex, 0f, 0f, 
                             ref sResults1, ref sErrorMsg, "Quality", 2, 
                             2, null))
                         {
@@ -391,7 +391,7 @@ namespace CyneTra.Application
                         }
 
                         List<Dictionary<string, float>> sResults2 = new List<Dictionary<string, float>>();
-                        if (!GetInstance().ReadOutputTSData(sOutfile, 0, pJunction2.NetworkIndex, 0f, 0f, 
+                        if (!GetInstance().ReadOutputTSData(sOutFile, 0, pJunction2.NetworkIndex, 0f, 0f, 
                             ref sResults2, ref sErrorMsg, "Quality", 2, 
                             2, null))
                         {
@@ -780,7 +780,7 @@ namespace CyneTra.Application
                         } while (tstep > 0);
                         WaterEngineAPI.ENcloseH();
 
-                        string dir = Path.GetDirectoryName(sOutfile);
+                        string dir = Path.GetDirectoryName(sOutFile);
                         string jsonFile = Path.Combine(dir, "ValveResilienceResults.json");
                         ResilienceData.SaveData(pResilienceList, jsonFile);
                     }
@@ -1391,11 +1391,10 @@ namespace CyneTra.Application
                                     else
                                     {
                                         // In metric units the diameter is in mm and is converted
-                                        // to metres, giving m³/s. Dividing by 3600 before the CMH
-                                        // conversion follows the conversion helper's units as used
-                                        // here.
+                                        // to metres, giving m³/s. Multiplying by 3600 gives m³/h
+                                        // for the CMH conversion.
                                         fFlowAtPipe = pFireOption.MaxVelocity * 3.14159 * (fDiameter / 1000f) * (fDiameter / 1000f) / 4d;
-                                        fFFAtMaxVel = ModelUtl.FlowUnitConversion(fFlowAtPipe / 3600d, FlowUnit.CMH, ModelInfo.OptionHydraulic.FlowUnit);
+                                        fFFAtMaxVel = ModelUtl.FlowUnitConversion(fFlowAtPipe * 3600d, FlowUnit.CMH, ModelInfo.OptionHydraulic.FlowUnit);
                                     }
 
                                     float fLength = 0f;
@@ -1660,7 +1659,7 @@ namespace CyneTra.Application
                             // multiplier the node draws its normal demand plus the fire demand.
                             // Example: base 10, fire 1000, multiplier 0.8 gives 1260, and 1260 ×
                             // 0.8 = 1008.
-                            fPressureJunc = basedemand + pJunction.FireflowDemand / patmutp;
+                            fPressureJunc = basedemand + pFFDemand.FireflowDemand / patmutp;
 
                             // to real demand
                             ecode = WaterEngineAPI.ENsetnodevalue(networkindex, NodeProperty.EN_BASEDEMAND, fPressureJunc);

@@ -182,8 +182,8 @@ namespace CyneTra.Application
                 if (bRunModel)
                 {
                     #region Run the model
-                    // JSON result files of every stage are written into the folder of sOutfile.
-                    string sFolder = Path.GetDirectoryName(sOutfile); // MODEL.OUT in network folder
+                    // JSON result files of every stage are written into the folder of sOutfileNew.
+                    string sFolder = Path.GetDirectoryName(sOutfileNew); // MODEL.OUT in network folder
                     string sJsonFilename1 = Path.Combine(sFolder, "FPPResults.json");
                     // Removes a result file left by an earlier run before this run starts.
                     IOUtl.DeleteFile(sJsonFilename1);
@@ -306,7 +306,7 @@ namespace CyneTra.Application
                             float[,] fLinkResults = new float[1, 1];
                             // If the quality data cannot be read, no result file is written for
                             // this node and the loop goes on.
-                            bool bGetMlResults = ReadOutputQualityData(sOutfile, ref fNodeResults, ref fLinkResults, ref sTitle);
+                            bool bGetMlResults = ReadOutputQualityData(sOutfileNew, ref fNodeResults, ref fLinkResults, ref sTitle);
 
                             if (bGetMlResults)
                             {
@@ -352,7 +352,7 @@ namespace CyneTra.Application
                          * Compute
                          * Save
                          */
-                    string sFolder = Path.GetDirectoryName(sOutfile); // MODEL.OUT in network folder
+                    string sFolder = Path.GetDirectoryName(sOutfileNew); // MODEL.OUT in network folder
                     string sGroupJsonFile = Path.Combine(sFolder, "GroupFireflowResult.json");
                     List<GroupFFDemand> pGroupFFDemandList = GroupFFDemand.ReadData(sGroupJsonFile);
                     // With no groups there is nothing to compute. The method returns false before
@@ -495,7 +495,7 @@ namespace CyneTra.Application
                         // Reads the whole time series of each junction. MinPressure is the lowest
                         // pressure seen at either junction over all periods, rounded to one
                         // decimal; 42.37 and 39.84 give 39.8.
-                        if (!GetInstance().ReadOutputTSData(sOutfile, 0, pJnt1.NetworkIndex, 0, 0, ref dicTimeSeriesDataList1, ref sError1, "Quality",
+                        if (!GetInstance().ReadOutputTSData(sOutfileNew, 0, pJnt1.NetworkIndex, 0, 0, ref dicTimeSeriesDataList1, ref sError1, "Quality",
                             2, 2, null))
                         {
                             ServiceModule.ShowMsg(sError1, MessageCategory.Warning, null);
@@ -503,7 +503,7 @@ namespace CyneTra.Application
                         else
                         {
                             List<Dictionary<string, float>> dicTimeSeriesDataList2 = new List<Dictionary<string, float>>();
-                            if (!GetInstance().ReadOutputTSData(sOutfile, 0, pJnt2.NetworkIndex, 0, 0, ref dicTimeSeriesDataList2, ref sError1, "Quality",
+                            if (!GetInstance().ReadOutputTSData(sOutfileNew, 0, pJnt2.NetworkIndex, 0, 0, ref dicTimeSeriesDataList2, ref sError1, "Quality",
                                 2, 2, null))
                             {
                                 ServiceModule.ShowMsg(sError1, MessageCategory.Warning, null);
@@ -1046,7 +1046,7 @@ namespace CyneTra.Application
                         * Save
                         */
 
-                        string sFolder = Path.GetDirectoryName(sOutfile); // MODEL.OUT in network folder
+                        string sFolder = Path.GetDirectoryName(sOutfileNew); // MODEL.OUT in network folder
                         // Written even when the list is empty or the run was cancelled.
                         string sJsonFilename = Path.Combine(sFolder, "ValveResilienceResults.json");                        
                         ResilienceData.SaveData(arResilience, sJsonFilename);

@@ -68,5 +68,12 @@ Two pipes from a reservoir
         Assert.True(model.ReadOutputTimeInfo(output, ref start, ref step, ref duration, ref error), error);
         Assert.Equal(3600, step);
         Assert.Equal(7200, duration);
+
+        // With no output path given, the run writes beside the input, whatever the case of its extension.
+        string upper = Path.Combine(folder, "Net.INP");
+        File.WriteAllText(upper, Network);
+        Assert.True(model.OpenEPANET(upper, bRunModel: true), string.Join("; ", fixture.Messages.Select(m => m.Description)));
+        Assert.True(model.OpenEPANET(null, upper, bRunModel: true), string.Join("; ", fixture.Messages.Select(m => m.Description)));
+        Assert.True(File.Exists(Path.Combine(folder, "Net.out")));
     }
 }
