@@ -489,6 +489,15 @@ namespace CyneTra.Application
                         }
                         #endregion
 
+                        /*
+                             * Restore
+                             */
+                        iRet = WaterEngineAPI.ENsetbasedemand(pJnt1.NetworkIndex, 1, pJnt1.BaseDemand);
+                        iRet = WaterEngineAPI.ENsetdemandpattern(pJnt1.NetworkIndex, 1, iPatternIndex1);
+
+                        iRet = WaterEngineAPI.ENsetbasedemand(pJnt2.NetworkIndex, 1, pJnt2.BaseDemand);
+                        iRet = WaterEngineAPI.ENsetdemandpattern(pJnt2.NetworkIndex, 1, iPatternIndex2);
+
                         #region Read min pressure
                         List<Dictionary<string, float>> dicTimeSeriesDataList1 = new List<Dictionary<string, float>>();
                         string sError1 = "";
@@ -521,15 +530,6 @@ namespace CyneTra.Application
 
                                 float minPresssure = Math.Min(referPressure1, referPressure2);
                                 pFFDemand.MinPressure = (float)Math.Round(minPresssure, 1);
-
-                                /*
-                                     * Restore
-                                     */
-                                iRet = WaterEngineAPI.ENsetbasedemand(pJnt1.NetworkIndex, 1, pJnt1.BaseDemand);
-                                iRet = WaterEngineAPI.ENsetdemandpattern(pJnt1.NetworkIndex, 1, iPatternIndex1);
-
-                                iRet = WaterEngineAPI.ENsetbasedemand(pJnt2.NetworkIndex, 1, pFFDemand.Demand);
-                                iRet = WaterEngineAPI.ENsetdemandpattern(pJnt2.NetworkIndex, 1, iPatternIndex2);
 
                                 #endregion
 
@@ -1832,7 +1832,7 @@ namespace CyneTra.Application
                                 else
                                 {
                                     fQmax = pOption.MaxVelocity * 3.14159 * (fDiameter / 1000f) * (fDiameter / 1000f) / 4d;
-                                    fQVmax = ModelUtl.FlowUnitConversion(fQmax / 3600d, FlowUnit.CMH, ModelInfo.OptionHydraulic.FlowUnit);
+                                    fQVmax = ModelUtl.FlowUnitConversion(fQmax * 3600d, FlowUnit.CMH, ModelInfo.OptionHydraulic.FlowUnit);
                                 }
 
                                 // Hazen-Williams headloss of the critical pipe at that flow
