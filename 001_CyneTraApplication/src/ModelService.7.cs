@@ -240,6 +240,9 @@ namespace CyneTra.Application
                     }
                 }
 
+                err = WaterEngineAPI.ENsetnodevalue(targetJunction.NetworkIndex, NodeProperty.EN_PATTERN, rPattern);
+                WaterEngineAPI.ENsetnodevalue(targetJunction.NetworkIndex, NodeProperty.EN_BASEDEMAND, rBaseDemand);
+
                 err = WaterEngineAPI.ENcloseH();
             }
 
