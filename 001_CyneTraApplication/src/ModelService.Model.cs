@@ -106,9 +106,9 @@ namespace CyneTra.Application
                 long nOutputStartPos = 48 + 64 * (nOrificeWeirPumpCount + nOrificeCount + nWeirCount + nPumpCount + nSurgeTankCount);
                 // Results follow the 48-byte header (six ints and three doubles) and every 64-byte
                 // name. With the counts above the names take 64*7 bytes and results start at 496.
-                // A period is read only while the file extends more than 24 bytes past its start,
-                // so a short file yields fewer dictionaries and still returns true.
-                long nRecordLength = 24;
+                // A period is read only while the file holds its whole record, so a short file
+                // yields fewer dictionaries and still returns true.
+                long nRecordLength = 8 * nOrificeWeirPumpCount + 12 * nOrificeCount + 8 * nWeirCount + 4 * nPumpCount + 28 * nSurgeTankCount;
                 float rFlowFactor = 1.0f;
 
                 if (pUnitInfos != null)
@@ -136,7 +136,7 @@ namespace CyneTra.Application
                     // counts 1, 2, 0, 1 and 3 tanks the record is 8+24+0+4+84 = 120 bytes, so
                     // period 1 starts 120 bytes after the output start.
                     long nPos = nOutputStartPos + (8 * nOrificeWeirPumpCount + 12 * nOrificeCount + 8 * nWeirCount + 4 * nPumpCount + 28 * nSurgeTankCount) * nIndex;
-                    if (nFileLength <= nPos + nRecordLength)
+                    if (nFileLength < nPos + nRecordLength)
                         break;
 
                     // Skip to the surge tank part of the record. It holds seven blocks of
