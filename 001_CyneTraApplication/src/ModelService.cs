@@ -295,7 +295,8 @@ namespace CyneTra.Application
 
                 nErrCode = SWMMEngineAPI.swmm_setSubcatchValue(rValueChanges);
 
-                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
+                if (nErrCode == SWMMErrorCode.NOError)
+                    nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
 
                 if (nErrCode == SWMMErrorCode.Ok)
                 {
@@ -388,7 +389,8 @@ namespace CyneTra.Application
 
                 nErrCode = SWMMEngineAPI.swmm_setRTKValues(rValues, rAreaPercent);
 
-                nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
+                if (nErrCode == SWMMErrorCode.NOError)
+                    nErrCode = SWMMEngineAPI.swmm_start(SWMMSaveFlag.EN_SAVE);
 
                 if (nErrCode == SWMMErrorCode.NOError)
                 {
@@ -546,7 +548,8 @@ namespace CyneTra.Application
 
                 if (string.IsNullOrEmpty(sOutFile))
                 {
-                    sOutFile = msxFile.Replace(".msx", ".msxout");
+                    sOutFile = inpFile.Replace(".inp", ".out");
+                    sBinFile = msxFile.Replace(".msx", ".msxout");
                 }
                 else
                 {
