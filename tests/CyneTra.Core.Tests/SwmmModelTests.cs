@@ -191,6 +191,21 @@ namespace CyneTra.Core.Tests
         }
 
         [Fact]
+        public void RdiiCalibrationInp_HoldsTheMeasuredFlowsOfAModelWithoutTimeSeries()
+        {
+            // The gage reads a rain file, so the model has no time series of its own.
+            var pModel = new SWMMModelInfo();
+            pModel.Raingages.Add(new Raingage { AssetId = "RG1", Datasource = RainDatasource.FILE, FileName = "rain.dat" });
+            pModel.UHGroups.Add(new CyneTra.Editor.SWMM.UHGroup { AssetId = "UH1", Raingage = "RG1" });
+            var pPoint = new CyneTra.Core.Calibration.CalibrationDataPoint { Date = "06/01/2024", Time = "01:00", Value = 2.5 };
+            var pCalib = new CyneTra.Core.Calibration.RDIICalibrationInfo { UHGroupID = "UH1", CalibData = new() { new() { AssetId = "J1", DataPoints = new() { pPoint } } } };
+            string sInp = Path.Combine(m_sFolder, "rdii.inp"), sError = "";
+
+            Assert.True(pCalib.ExportInpFile(pModel, sInp, ref sError), sError);
+            Assert.Contains("J1\t06/01/2024\t01:00\t2.5", File.ReadAllLines(sInp));
+        }
+
+        [Fact]
         public void GetSWMMModelInfo_ReportsAMissingFile()
         {
             string sError = "";

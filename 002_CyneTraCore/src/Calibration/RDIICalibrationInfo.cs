@@ -774,21 +774,21 @@ namespace CyneTra.Core.Calibration
 
             // Dates are written month first, e.g. 03/07/2021. StartTime and the other time values
             // are written as they are stored.
-            sValue = pModelInfo.OptionSimulation.OptionDates.StartDay.ToString("MM/dd/yyyy");
+            sValue = pModelInfo.OptionSimulation.OptionDates.StartDay.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             sContent = string.Format("{0}\t{1}", "START_DATE", sValue);
             sbInpContent.AppendLine(sContent);
 
             sContent = string.Format("{0}\t{1}", "START_TIME", pModelInfo.OptionSimulation.OptionDates.StartTime);
             sbInpContent.AppendLine(sContent);
 
-            sValue = pModelInfo.OptionSimulation.OptionDates.ReportStartDay.ToString("MM/dd/yyyy");
+            sValue = pModelInfo.OptionSimulation.OptionDates.ReportStartDay.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             sContent = string.Format("{0}\t{1}", "REPORT_START_DATE", sValue);
             sbInpContent.AppendLine(sContent);
 
             sContent = string.Format("{0}\t{1}", "REPORT_START_TIME", pModelInfo.OptionSimulation.OptionDates.ReportStartTime);
             sbInpContent.AppendLine(sContent);
 
-            sValue = pModelInfo.OptionSimulation.OptionDates.EndDay.ToString("MM/dd/yyyy");
+            sValue = pModelInfo.OptionSimulation.OptionDates.EndDay.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             sContent = string.Format("{0}\t{1}", "END_DATE", sValue);
             sbInpContent.AppendLine(sContent);
 
@@ -1145,11 +1145,11 @@ namespace CyneTra.Core.Calibration
                 sbInpContent.AppendLine();
             }
 
-            if(pModelInfo.TimeSeries != null && pModelInfo.TimeSeries.Count > 0)
+            if((pModelInfo.TimeSeries != null && pModelInfo.TimeSeries.Count > 0) || (CalibData != null && CalibData.Count > 0))
             {
                 sbInpContent.AppendLine("[TIMESERIES]");
 
-                foreach(TimeSeries pTimeSeries in pModelInfo.TimeSeries)
+                foreach(TimeSeries pTimeSeries in pModelInfo.TimeSeries ?? Enumerable.Empty<TimeSeries>())
                 {
                     // Only the time series feeding the selected gage is copied from the model.
                     if (pTimeSeries.AssetId != sTimeSeriesName) continue;
@@ -1191,8 +1191,7 @@ namespace CyneTra.Core.Calibration
                 }
 
                 // Each calibration asset's measured flows are written as a time series named after
-                // the asset. This happens only inside this block, so it needs the model to have at
-                // least one time series.
+                // the asset, whether or not the model has any time series of its own.
                 if (CalibData != null)
                 {
                     foreach (CalibrationData pCalData in CalibData)
