@@ -92,7 +92,7 @@ namespace CyneTra.Core.Info
         public static Object ReadAlternative(SewerAlternativeType nType, string sFile)
         {
             if (!File.Exists(sFile))
-                return false;
+                return null;
             try
             {
                 string sLine = "";
