@@ -31,7 +31,8 @@ namespace CyneTra.Core.Info
                 Fields.Add(new FieldInfo { Name = "PHASE", Alias = "Phase", DataType = FieldDataType.Integer });
                 Fields.Add(new FieldInfo { Name = "COST_ID", Alias = "Cost ID", DataType = FieldDataType.String });
 
-                Fields.Add(new FieldInfo { Name = "Population", Alias = "Population", DataType = FieldDataType.Double });
+                if (bAddPopulationField)
+                    Fields.Add(new FieldInfo { Name = "Population", Alias = "Population", DataType = FieldDataType.Double });
 
             }
         }
