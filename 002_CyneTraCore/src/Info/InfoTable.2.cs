@@ -95,13 +95,13 @@ namespace CyneTra.Core.Info
                 case CompareFieldOperation.NotEqual:
                     return a != b;
                 case CompareFieldOperation.Greater:
-                    return a > b;
+                    return a is string || b is string ? CompareText(a, b) > 0 : a > b;
                 case CompareFieldOperation.Less:
-                    return a < b;
+                    return a is string || b is string ? CompareText(a, b) < 0 : a < b;
                 case CompareFieldOperation.GreaterEqual:
-                    return a >= b;
+                    return a is string || b is string ? CompareText(a, b) >= 0 : a >= b;
                 case CompareFieldOperation.LessEqual:
-                    return a <= b;
+                    return a is string || b is string ? CompareText(a, b) <= 0 : a <= b;
                 case CompareFieldOperation.Contains:
                     return ContainsQueryValue(a, b);
                 case CompareFieldOperation.DoesNotContain:
@@ -136,10 +136,15 @@ namespace CyneTra.Core.Info
                 // Query values are parsed from their string form, while record values go through
                 // Convert.ToDateTime. Both end up as decimal days, so dates compare as numbers.
                 if (bCompareValue) return Utl.StringHandling.ToDecimalDays(Utl.StringHandling.ConvertToDateTime(Convert.ToString(value)));
-                return Utl.StringHandling.ToDecimalDays(Convert.ToDateTime(value));
+                return Utl.StringHandling.ToDecimalDays(Convert.ToDateTime(value == System.DBNull.Value ? null : value));
             }
             if (bCompareValue) return Convert.ToDouble(value);
             return Utl.StringHandling.DBObj2Dbl(value);
+        }
+
+        private static int CompareText(object a, object b)
+        {
+            return string.Compare(Convert.ToString(a), Convert.ToString(b), StringComparison.Ordinal);
         }
 
         private bool IsNullQueryValue(object value)
