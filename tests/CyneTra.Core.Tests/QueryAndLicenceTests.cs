@@ -26,6 +26,27 @@ public class QueryAndLicenceTests
     }
 
     [Fact]
+    public void AttributeTableQuery_OrdersTextAndSkipsBlankDates()
+    {
+        var pTable = new InfoTable
+        {
+            TableInfo = new TableInfo { Fields = new List<FieldInfo> { new FieldInfo { Name = "BUILT", DataType = FieldDataType.DateTime } } },
+            ElmInfos = new Dictionary<string, ElementInfo>
+            {
+                ["P1"] = new ElementInfo { ElmInfo = new Dictionary<string, object> { ["ZONE"] = "B", ["BUILT"] = new System.DateTime(2020, 1, 1) } },
+                ["P2"] = new ElementInfo { ElmInfo = new Dictionary<string, object> { ["ZONE"] = "A", ["BUILT"] = System.DBNull.Value } },
+            }
+        };
+        QueryInfo q = new QueryInfo(5) { Field1 = "ZONE" };
+        q.SetValue1FromUserInput(CompareFieldOperation.Greater, "A");
+        Assert.Equal(new[] { "P1" }, pTable.GetQueryIDList(q));
+
+        q = new QueryInfo(5) { Field1 = "BUILT" };
+        q.SetValue1FromUserInput(CompareFieldOperation.Greater, "01/01/2010");
+        Assert.Equal(new[] { "P1" }, pTable.GetQueryIDList(q));
+    }
+
+    [Fact]
     public void LicenceKey_IsRefused()
     {
         AppInfo pInfo = new AppInfo();

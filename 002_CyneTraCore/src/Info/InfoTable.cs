@@ -140,14 +140,18 @@ namespace CyneTra.Core.Info
             {
                 case CompareFieldOperation.Equal: return pRecord == pCompare;
                 case CompareFieldOperation.NotEqual: return pRecord != pCompare;
-                case CompareFieldOperation.Greater: return pRecord > pCompare;
-                case CompareFieldOperation.Less: return pRecord < pCompare;
-                case CompareFieldOperation.GreaterEqual: return pRecord >= pCompare;
-                case CompareFieldOperation.LessEqual: return pRecord <= pCompare;
+                case CompareFieldOperation.Greater: return nFldType == typeof(string) ? CompareTextValue(pRecord, pCompare) > 0 : pRecord > pCompare;
+                case CompareFieldOperation.Less: return nFldType == typeof(string) ? CompareTextValue(pRecord, pCompare) < 0 : pRecord < pCompare;
+                case CompareFieldOperation.GreaterEqual: return nFldType == typeof(string) ? CompareTextValue(pRecord, pCompare) >= 0 : pRecord >= pCompare;
+                case CompareFieldOperation.LessEqual: return nFldType == typeof(string) ? CompareTextValue(pRecord, pCompare) <= 0 : pRecord <= pCompare;
                 case CompareFieldOperation.Contains: return ContainsQueryValue(pRecord, pCompare);
                 case CompareFieldOperation.DoesNotContain: return !ContainsQueryValue(pRecord, pCompare);
             }
             return false;
+        }
+        private static int CompareTextValue(object pRecord, object pCompare)
+        {
+            return string.Compare(Convert.ToString(pRecord), Convert.ToString(pCompare), StringComparison.OrdinalIgnoreCase);
         }
         private static bool CompareTextQueryValue(object pRecordValue, object pCompareValue, Func<string, string, bool> pCompare)
         {
@@ -176,7 +180,7 @@ namespace CyneTra.Core.Info
             if (nFldType == typeof(DateTime))
                 return StringHandling.ToDecimalDays(bCompareValue
                     ? StringHandling.ConvertToDateTime(Convert.ToString(value))
-                    : Convert.ToDateTime(value));
+                    : Convert.ToDateTime(value == DBNull.Value ? null : value));
             return bCompareValue ? Convert.ToDouble(value) : StringHandling.DBObj2Dbl(value);
         }
         /// <summary>
@@ -337,7 +341,7 @@ namespace CyneTra.Core.Info
             {
                 var pInfo = pItem.Value;
                 if (pInfo == null || pInfo.ElmInfo == null || pInfo.ElmInfo.Count < 1)
-                    break;
+                    continue;
                 pInfo.ElmInfo.Remove(sField);
             }
         }
