@@ -290,7 +290,7 @@ namespace CyneTra.Core.Info
                     Infiltration infil = item.Infil;
                     if (infil == null)
                         continue;
-                    string sLine = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", item.ID,
+                    string sLine = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", item.ID,
                         infil.P1, infil.P2, infil.P3, infil.P4, infil.P5, infil.InfilType.ToString());
                     sb.AppendLine(sLine);
                 }

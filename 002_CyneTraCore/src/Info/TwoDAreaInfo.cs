@@ -246,7 +246,8 @@ namespace CyneTra.Core.Info
                     Infiltration infil = mesh.Infil;
                     // Meshes without infiltration settings write no line.
                     if (infil == null) continue;
-                    sLine = $"{mesh.ID}\t{infil.P1}\t{infil.P2}\t{infil.P3}\t{infil.P4}\t{infil.P5}\t{infil.InfilType.ToString()}";
+                    sLine = string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}",
+                                          mesh.ID, infil.P1, infil.P2, infil.P3, infil.P4, infil.P5, infil.InfilType.ToString());
                     sb.AppendLine(sLine);
                 }
             }
