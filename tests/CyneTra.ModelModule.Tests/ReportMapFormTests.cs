@@ -158,6 +158,18 @@ public class ReportMapFormTests
         Assert.Equal(new[] { "Isolated Customers (2)", "Low Pressure Customers (1)" }, tabs);
     }
 
+    [Fact]
+    public void TheAffectedCustomersOfAValvesAreasAddUpPerCategory()
+    {
+        CustomerCount Customers(params string[] ids) => new CustomerCount { Customers = ids.ToList() };
+        var info = new ValveCriticalityInfo { PoundInfos = new() {
+            new PoundInfo { PoundID = "1", CatCustomers = new() { ["Residential"] = Customers("C1", "C2") }, LowPressureCustomers = new() { ["Hospital"] = Customers("H1") } },
+            new PoundInfo { PoundID = "2", CatCustomers = new() { ["Residential"] = Customers("C3") }, LowPressureCustomers = new() { ["Hospital"] = Customers("H2") } } } };
+        // A valve that bounds areas 1 and 2 shows its areas as "1, 2".
+        Assert.Equal(new[] { ("Residential", 3) }, info.GetCategorizedCustomers("1, 2").Select(c => (c.CustomerType, c.Count)));
+        Assert.Equal(new[] { ("Hospital", 2) }, info.GetLowPressureCustomers("1, 2").Select(c => (c.CustomerType, c.Count)));
+    }
+
     /// <summary>The project with the hydrant curve a capacity curve run leaves on the model.</summary>
     static WaterProject CapacityCurve()
     {

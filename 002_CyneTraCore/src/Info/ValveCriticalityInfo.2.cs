@@ -183,10 +183,11 @@ namespace CyneTra.Core.Info
                     {
                         foreach(KeyValuePair<string, CustomerCount> myPair in myInfo.CatCustomers)
                         {
-                            // When two segments share a type, the later segment's group replaces
-                            // the earlier one instead of adding to it. For example, type "Res" in
-                            // P1 with 3 customers and in P2 with 2 gives 2, not 5.
-                            myDict[myPair.Key] = myPair.Value;
+                            // When two segments share a type, the later segment's customers are
+                            // added to the earlier group. For example, type "Res" in P1 with 3
+                            // customers and in P2 with 2 gives 5.
+                            if (!myDict.ContainsKey(myPair.Key)) myDict[myPair.Key] = new CustomerCount() { Customers = new List<string>() };
+                            if (myPair.Value.Customers != null) myDict[myPair.Key].Customers.AddRange(myPair.Value.Customers);
                         }
                     }
 
@@ -195,16 +196,16 @@ namespace CyneTra.Core.Info
 
                 foreach(KeyValuePair<string, CustomerCount> myPair in myDict)
                 {
-                    // Builds new CustomerCount objects, but the Customers list is the one stored
-                    // on the segment, not a copy.
+                    // Builds new CustomerCount objects around the merged Customers lists, which
+                    // are copies rather than the lists stored on the segments.
                     myCounts.Add(new CustomerCount() { CustomerType = myPair.Key, Customers = myPair.Value.Customers });
                 }
             }
             return myCounts;
         }
         /// <summary>
-        /// Same token walk and same last-one-wins merge as GetCategorizedCustomers, but over the
-        /// low-pressure groups.
+        /// Same token walk and same merge as GetCategorizedCustomers, but over the low-pressure
+        /// groups.
         /// </summary>
         public List<CustomerCount> GetLowPressureCustomers(string sPoundID)
         {
@@ -222,7 +223,8 @@ namespace CyneTra.Core.Info
                     {
                         foreach (KeyValuePair<string, CustomerCount> myPair in myInfo.LowPressureCustomers)
                         {
-                            myDict[myPair.Key] = myPair.Value;
+                            if (!myDict.ContainsKey(myPair.Key)) myDict[myPair.Key] = new CustomerCount() { Customers = new List<string>() };
+                            if (myPair.Value.Customers != null) myDict[myPair.Key].Customers.AddRange(myPair.Value.Customers);
                         }
                     }
 

@@ -139,8 +139,7 @@ namespace CyneTra.Core.Info
         #region 분석 유틸 함수     
         /// <summary>
         /// sPoundID is a comma-separated list, e.g. "P1,P2", and unknown IDs are skipped.
-        /// Categories are overwritten, not summed: if P1 and P2 both have "Domestic", only P2's
-        /// entry is kept.
+        /// Categories are summed: if P1 and P2 both have "Domestic", their customers form one entry.
         /// </summary>
         public List<CustomerCount> GetCategorizedCustomers(string sPoundID)
         {
@@ -157,7 +156,8 @@ namespace CyneTra.Core.Info
                     {
                         foreach (var de in poundInfo.CatCustomers)
                         {
-                            dicCustomers[de.Key] = de.Value;
+                            if (!dicCustomers.ContainsKey(de.Key)) dicCustomers[de.Key] = new CustomerCount() { Customers = new List<string>() };
+                            if (de.Value.Customers != null) dicCustomers[de.Key].Customers.AddRange(de.Value.Customers);
                         }
                     }
                     sRemain = StringHandling.TrimFirstToken(sRemain, ",");
@@ -171,8 +171,7 @@ namespace CyneTra.Core.Info
             return lstCustomers;
         }
         /// <summary>
-        /// Same parsing and last-wins rule as GetCategorizedCustomers, applied to low-pressure
-        /// customers.
+        /// Same parsing and merge as GetCategorizedCustomers, applied to low-pressure customers.
         /// </summary>
         public List<CustomerCount> GetLowPressureCustomers(string sPoundID)
         {
@@ -189,7 +188,8 @@ namespace CyneTra.Core.Info
                     {
                         foreach (var de in poundInfo.LowPressureCustomers)
                         {
-                            dicCustomers[de.Key] = de.Value;
+                            if (!dicCustomers.ContainsKey(de.Key)) dicCustomers[de.Key] = new CustomerCount() { Customers = new List<string>() };
+                            if (de.Value.Customers != null) dicCustomers[de.Key].Customers.AddRange(de.Value.Customers);
                         }
                     }
                     sRemain = StringHandling.TrimFirstToken(sRemain, ",");
