@@ -109,7 +109,7 @@ namespace CyneTra.Core.SWMM
         }
 
         [Browsable(false), JsonIgnore]
-        public bool IsNode { get { return true; } }
+        public bool IsNode { get { return false; } }
         [Browsable(false), JsonIgnore]
         public bool IsArea { get { return false; } }
         [Browsable(false), JsonIgnore]
@@ -846,9 +846,9 @@ namespace CyneTra.Core.SWMM
                 DCap = Math.Round(rResult, nFlowPecision);
 
 
-                double rFlow = GetSummaryValue(SWMMModelInfo.SWMM_Summary_Link_Max_Flow_Index);
-                // RDCap uses the summary max flow as it is stored, in whatever unit the summary
-                // holds. It is clamped at 0 so that an overloaded pipe shows no remaining capacity
+                double rFlow = ModelUtl.FlowUnitConversion(GetSummaryValue(SWMMModelInfo.SWMM_Summary_Link_Max_Flow_Index), (SWMMFlowUnit)FlowUnit, outputUnit);
+                // RDCap uses the summary max flow converted from the model's flow unit into the
+                // output unit. It is clamped at 0 so that an overloaded pipe shows no remaining capacity
                 // rather than a negative one.
                 RDCap = DCap - rFlow;
                 RDCap = Math.Round(RDCap, nFlowPecision);

@@ -916,9 +916,9 @@ namespace CyneTra.Core.SWMM
                     DCap = ModelUtl.FlowUnitConversion(DCap, SWMMFlowUnit.CFS, outUnit);
                 DCap = Math.Round(DCap, nFlowPecision);
 
-                double rMaxFlow = GetSummaryValue(0);
+                double rMaxFlow = ModelUtl.FlowUnitConversion(GetSummaryValue(0), (SWMMFlowUnit)FlowUnit, outUnit);
                 // Remaining design capacity is the design capacity minus the simulated max flow
-                // (summary slot 0), floored at 0. Example: DCap 1.78 and max flow 2.10 give -0.32,
+                // (summary slot 0, converted into the same unit), floored at 0. Example: DCap 1.78 and max flow 2.10 give -0.32,
                 // which is stored as 0.
                 RDCap = DCap - rMaxFlow;
                 RDCap = Math.Round(RDCap, nFlowPecision);
