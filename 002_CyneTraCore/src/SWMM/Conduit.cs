@@ -113,7 +113,7 @@ namespace CyneTra.Core.SWMM
 
         [Browsable(false)]
         [JsonIgnore]
-        public bool IsNode { get { return true; } }
+        public bool IsNode { get { return false; } }
 
         [Browsable(false)]
         [JsonIgnore]
