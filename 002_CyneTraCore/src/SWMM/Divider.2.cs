@@ -191,11 +191,11 @@ namespace CyneTra.Core.SWMM
             }
             set
             {
-                // A zero invert goes through the Elevation setter, which also shifts DepthMax.
+                // A zero invert is set directly on the field, so DepthMax is kept.
                 // Otherwise only DepthMax changes: rim 15 over invert 10 gives depth 5.
                 if (Elevation == 0)
                 {
-                    Elevation = Math.Round(value - DepthMax, 3);//ground - Height
+                    elevation = Math.Round(value - DepthMax, 3);//ground - Height
                 }
                 else
                 {
