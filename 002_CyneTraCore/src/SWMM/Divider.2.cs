@@ -133,7 +133,7 @@ namespace CyneTra.Core.SWMM
         {
             get
             {
-                return false;
+                return true;
             }
         }
 
@@ -148,8 +148,8 @@ namespace CyneTra.Core.SWMM
         }
 
         /// <summary>
-        /// The divider reports itself as a link rather than a node or an area, even though its
-        /// outputs read node-style results.
+        /// The divider reports itself as a node, not a link or an area, as its node-style outputs
+        /// suit.
         /// </summary>
         [Browsable(false)]
         [JsonIgnore]
@@ -157,7 +157,7 @@ namespace CyneTra.Core.SWMM
         {
             get
             {
-                return true;
+                return false;
             }
         }
 

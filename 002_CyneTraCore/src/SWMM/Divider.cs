@@ -155,13 +155,13 @@ namespace CyneTra.Core.SWMM
 
         [JsonIgnore]
         [Browsable(false)]
-        public bool IsNode { get { return false; } }
+        public bool IsNode { get { return true; } }
         [JsonIgnore]
         [Browsable(false)]
         public bool IsArea { get { return false; } }
         [JsonIgnore]
         [Browsable(false)]
-        public bool IsLink { get { return true; } }
+        public bool IsLink { get { return false; } }
 
         [Category("1: Geometry")]
         [ReadOnly(true)]
@@ -196,7 +196,7 @@ namespace CyneTra.Core.SWMM
                 {
                     double val = value - DepthMax;
 
-                    Elevation = Math.Round(val, 3);
+                    elevation = Math.Round(val, 3);
                 }
                 else
                 {
