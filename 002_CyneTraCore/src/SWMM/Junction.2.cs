@@ -193,11 +193,11 @@ namespace CyneTra.Core.SWMM
                 // absorbs the difference.
                 if (Elevation == 0)
                 {
-                    // Example: depth 4, rim set to 20 gives invert 16. Going through the Elevation
-                    // setter subtracts the change from Max. Depth again, so the resulting rim is
-                    // not the value just assigned.
+                    // Example: depth 4, rim set to 20 gives invert 16. The field is set directly,
+                    // bypassing the Elevation setter, so Max. Depth is kept and the resulting rim
+                    // is the value just assigned.
                     var value1 = value - DepthMax;
-                    Elevation = Math.Round(value1, 3);
+                    elevation = Math.Round(value1, 3);
                 }
                 else
                 {
