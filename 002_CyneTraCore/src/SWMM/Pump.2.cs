@@ -123,10 +123,10 @@ namespace CyneTra.Core.SWMM
 
         #region ASSET
         /// <summary>
-        /// A pump reports itself as both a node and a link, so checks of either flag will match it.
+        /// A pump reports itself as a link, not a node.
         /// </summary>
         [Browsable(false), JsonIgnore]
-        public bool IsNode { get { return true; } }
+        public bool IsNode { get { return false; } }
         [Browsable(false), JsonIgnore]
         public bool IsArea { get { return false; } }
         [Browsable(false), JsonIgnore]

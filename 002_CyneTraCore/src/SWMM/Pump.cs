@@ -144,7 +144,7 @@ namespace CyneTra.Core.SWMM
         #region  ----  ILink  ----
 
         [Browsable(false), JsonIgnore]
-        public bool IsNode { get { return true; } }
+        public bool IsNode { get { return false; } }
 
         [Browsable(false), JsonIgnore]
         public bool IsArea { get { return false; } }
