@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using CyneTra.Core.SWMM;
 using Newtonsoft.Json;
@@ -67,6 +68,7 @@ namespace CyneTra.Core.Tests
             "BC1\tSOIL\t12\t0.5\t0.2\t0.1\t0.5\t10\t3.5",
             "BC1\tSTORAGE\t12\t0.75\t0.5\t0\tNO",
             "BC1\tDRAIN\t0\t0.5\t6\t6\t0\t0\t*",
+            "BC1\tREMOVALS\tTSS\t80",
             "",
             "[LID_USAGE]",
             "S1\tBC1\t2\t100\t10\t0\t50\t1\t*\t*\t0",
@@ -150,6 +152,7 @@ namespace CyneTra.Core.Tests
             "",
             "[INFLOWS]",
             "J1\tTSS\tTS2\tCONCEN\t1.0\t1.0\t0\t",
+            "SU1\tTSS\tTS2\tMASS",
             "",
             "[RDII]",
             "J1\tUH1\t10",
@@ -158,6 +161,7 @@ namespace CyneTra.Core.Tests
             "UH1\tRG1",
             "UH1\tALL\tSHORT\t0.1\t1\t2\t0\t0\t0",
             "UH1\tJUN\tLONG\t0.2\t5\t3\t1\t0.1\t0",
+            "UH2\tGage2",
             "",
             "[CURVES]",
             "SC1\tStorage\t0\t100",
@@ -171,6 +175,7 @@ namespace CyneTra.Core.Tests
             "TS1\tFILE\t\"ts1.dat\"",
             "TS2\t01/15/2024\t00:00\t0",
             "TS2\t01/15/2024\t01:00\t2.5",
+            "TS3\t0:00\t1\t1:00\t2",
             "",
             "[PATTERNS]",
             "DP1\tMONTHLY\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1\t1",
@@ -212,6 +217,11 @@ namespace CyneTra.Core.Tests
                 Assert.Equal(2, pModel.UHGroups[0].UHs.Count);
                 Assert.Equal(1.5, pModel.Transects[0].Lfactor, 3);
                 Assert.Equal(0.25, pModel.Transects[0].Eoffset, 3);
+                // Optional columns left out and names as written.
+                Assert.Single(pModel.LIDControls[0].PollutRmvs);
+                Assert.Equal(1, pModel.Storages[0].Inflows.Inflows[0].Mfactor);
+                Assert.Equal("Gage2", pModel.UHGroups[1].Raingage);
+                Assert.Equal(new[] { "0:00 1", "1:00 2" }, pModel.TimeSeries[2].Values.Select(v => v[1] + " " + v[2]));
 
                 // bRelativePath keeps the file names as the model holds them.
                 Assert.True(pModel.ExportInpFile(sExported, sFolder, true));

@@ -107,6 +107,7 @@ namespace CyneTra.Core.SWMM
                         sTime = StringHandling.GetFirstToken(sValue, "\t");
                         sValue = StringHandling.TrimFirstToken(sValue, "\t");
                         sValues = StringHandling.GetFirstToken(sValue, "\t");
+                        sValue = StringHandling.TrimFirstToken(sValue, "\t");
 
                         pSeries.AddPoint(sDate, sTime, sValues);
                     }
