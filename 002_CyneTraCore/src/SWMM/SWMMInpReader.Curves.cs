@@ -91,7 +91,7 @@ namespace CyneTra.Core.SWMM
                         break;
                     default:
                         // A later gage line for the same group overwrites the earlier gage name.
-                        sUH.Raingage = s2;
+                        sUH.Raingage = StringHandling.GetFirstToken(sLine2);
                         break;
                 }
                 if (bAddNew) sItems.Add(sUH);
