@@ -60,7 +60,7 @@ namespace CyneTra.Core.SWMM
                 // An unrecognised concentration or mass type falls back to the enum's zero value.
                 if (!Enum.TryParse(sType, out InflowPollutType sPolType)) sPolType = 0;
                 sItem.Type = sPolType;
-                sItem.Mfactor = StringHandling.Str2Dbl(GetStringPart(ss, 3));
+                sItem.Mfactor = StringHandling.Str2Dbl(GetStringPart(ss, 3), 1);
                 sItem.Sfactor = StringHandling.Str2Dbl(GetStringPart(ss, 4),1);
                 sItem.Base = StringHandling.Str2Dbl(GetStringPart(ss, 5));
                 sItem.Pat = GetStringPart(ss, 6).Replace("\"", "");
