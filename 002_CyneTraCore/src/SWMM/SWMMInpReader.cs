@@ -153,11 +153,10 @@ namespace CyneTra.Core.SWMM
                     #region 设计过（日期型时间型）
                     case "START_DATE":
                         {
-                            // A date that fails to parse gives DateTime.MinValue, not today,
-                            // because TryParse sets its out value even on failure; the initial
-                            // value is overwritten. Parsing depends on the current culture.
+                            // A date that fails to parse falls back to today. Parsing depends on
+                            // the current culture.
                             DateTime tmpDTime = DateTime.Now.Date;
-                            DateTime.TryParse(value, out tmpDTime);
+                            if (!DateTime.TryParse(value, out tmpDTime)) tmpDTime = DateTime.Now.Date;
                             pModelInfo.OptionSimulation.OptionDates.StartDay = tmpDTime.Date;
                         }
                         break;
@@ -170,7 +169,7 @@ namespace CyneTra.Core.SWMM
                     case "REPORT_START_DATE":
                         {
                             DateTime tmpDTime = DateTime.Now.Date;
-                            DateTime.TryParse(value, out tmpDTime);
+                            if (!DateTime.TryParse(value, out tmpDTime)) tmpDTime = DateTime.Now.Date;
                             pModelInfo.OptionSimulation.OptionDates.ReportStartDay = tmpDTime.Date;
                         }
                         break;
@@ -182,7 +181,7 @@ namespace CyneTra.Core.SWMM
                     case "END_DATE":
                         {
                             DateTime tmpDTime = DateTime.Now.Date;
-                            DateTime.TryParse(value, out tmpDTime);
+                            if (!DateTime.TryParse(value, out tmpDTime)) tmpDTime = DateTime.Now.Date;
                             pModelInfo.OptionSimulation.OptionDates.EndDay = tmpDTime.Date;
                         }
                         break;
@@ -481,8 +480,8 @@ namespace CyneTra.Core.SWMM
                     {
                         str = str.TrimFirstToken("\"");
                         raingage.FileName = str.GetFirstToken("\"");
-                        // After the closing quote the rest still starts with a tab, so the station
-                        // read next may be empty unless the format has no separator there.
+                        // TrimFirstToken also trims the tab after the closing quote, so the
+                        // station is read next.
                         str = str.TrimFirstToken("\"");
                     }
                     else
