@@ -120,8 +120,7 @@ namespace CyneTra.Core.SWMM
                 sLine = StringHandling.GetFirstToken(sLine, ";");
                 var sSeparator = "\t";
                 // A line that holds both tabs and spaces is split on spaces to find the name. The
-                // fields after it are still read by tab, so the name and the later fields can be
-                // cut from different columns.
+                // name is removed with the same separator, and the fields after it are read by tab.
                 if (sLine.IndexOf("\t") >= 0 && sLine.IndexOf(" ") >= 0)
                     sSeparator = " ";
                 var sAssetID = StringHandling.GetFirstToken(sLine, sSeparator);
@@ -134,7 +133,7 @@ namespace CyneTra.Core.SWMM
                     // Each field is reached by trimming one tab-separated token and then reading
                     // the next one. The order of these steps must match the column order shown
                     // above, or values land in the wrong properties.
-                    sLine = StringHandling.TrimFirstToken(sLine, "\t");
+                    sLine = StringHandling.TrimFirstToken(sLine, sSeparator);
                     oSubcatchment.Raingage = StringHandling.GetFirstToken(sLine, "\t");
 
                     sLine = StringHandling.TrimFirstToken(sLine, "\t");
@@ -451,7 +450,7 @@ namespace CyneTra.Core.SWMM
                         // design can name pollutants across several rows.
                         if (oLIDControl.PollutRmvs == null)
                             oLIDControl.PollutRmvs = new List<LIDRemoval>();
-                        // The loop ends only when the remaining text becomes empty, so each pass
+                        // The loop ends when no pollutant name remains, so each pass
                         // consumes a pollutant name and its removal value as a pair; a line with
                         // an odd count leaves the last pollutant with a removal of 0.
                         while (!string.IsNullOrEmpty(sLine))
@@ -462,6 +461,8 @@ namespace CyneTra.Core.SWMM
                             // from the front of what remains.
                             sLine = StringHandling.TrimFirstToken(sLine, "\t");
                             oPollutRmv.Pollut = StringHandling.GetFirstToken(sLine, "\t");
+                            if (string.IsNullOrEmpty(oPollutRmv.Pollut))
+                                break;
 
                             sLine = StringHandling.TrimFirstToken(sLine, "\t");
                             oPollutRmv.Rmv = StringHandling.Str2Dbl(StringHandling.GetFirstToken(sLine, "\t"), 0);
