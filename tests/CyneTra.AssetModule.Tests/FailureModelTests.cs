@@ -84,6 +84,16 @@ public sealed class FailureModelTests : IDisposable
     }
 
     [Fact]
+    public void AManholeDefectLengthSumsTheEntriesOfTheDefectCode()
+    {
+        var inspection = new ManholeInspection();
+        inspection.Conditions.Add(new ManholeCondition { MACP_Code = "B", MH_Component_ID = "F" });
+        inspection.Conditions.Add(new ManholeCondition { MACP_Code = "C", MH_Component_ID = "F" });
+        // Point entries, each adding the buffer.
+        Assert.Equal(0.5, inspection.GetDefectLength("B", 0.5));
+    }
+
+    [Fact]
     public void TheManholeScoreWindowScoresAStoredInspectionAndWritesItsReport()
     {
         if (AssetService.GetInstance() == null) TestBootstrapper.Start();

@@ -545,8 +545,8 @@ namespace CyneTra.Core.Survey
                 if(string.IsNullOrEmpty(con.MACP_Code))
                     continue;
 
-                // The filter uses MH_Component_ID. An empty sCode takes every coded entry.
-                if(string.IsNullOrEmpty(sCode) == false && StringHandling.ContainString(sCode,con.MH_Component_ID) == false)
+                // The filter uses MACP_Code. An empty sCode takes every coded entry.
+                if(string.IsNullOrEmpty(sCode) == false && StringHandling.ContainString(sCode,con.MACP_Code) == false)
                     continue;
 
                 // A point entry has no measured extent, so it adds the fixed buffer instead.
