@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyneTra.Core.Info;
+using CyneTra.Core.Risk;
+using CyneTra.Core.Survey;
+using CyneTra.Core.Utl;
 using CyneTra.Core.Water;
 using Xunit;
 
@@ -54,5 +57,27 @@ public class QueryAndLicenceTests
         Assert.False(pInfo.WaterIsValid);
         Assert.Null(pInfo.WaterProductKey);
         Assert.False(pInfo.ProductValid(CyneTra.Core.License.ProductType.Water));
+    }
+
+    [Fact]
+    public void QueryList_ComparesDoesNotContainAndQuickScoreOnTheirTextValues()
+    {
+        List<Inspection> pList = new List<Inspection> { new Inspection { Material = "PVC", QuickScore = "5A43" }, new Inspection { Material = "DI", QuickScore = "4300" } };
+        QueryInfo q = new QueryInfo(5) { Field1 = "Material" };
+        q.SetValue1FromUserInput(CompareFieldOperation.DoesNotContain, new List<string> { "PVC" });
+        Assert.Equal(new[] { "DI" }, pList.QueryList(q).Select(p => p.Material));
+
+        q = new QueryInfo(5) { Field1 = "QuickScore" };
+        q.SetValue1FromUserInput(CompareFieldOperation.Greater, "4B00");
+        Assert.Equal(new[] { "PVC" }, pList.QueryList(q).Select(p => p.Material));
+    }
+
+    [Fact]
+    public void CreateListClassification_GivesEachTextValueOneClass()
+    {
+        COFItemInfo pInfo = new COFItemInfo();
+        List<Inspection> pList = new List<Inspection> { new Inspection { Material = "PVC" }, new Inspection { Material = "DI" }, new Inspection { Material = "PVC" } };
+        Assert.True(pList.CreateListClassification(pInfo, 3, "Material"));
+        Assert.Equal(new[] { "PVC", "DI" }, pInfo.Classes.Select(c => c.Class));
     }
 }

@@ -449,11 +449,12 @@ namespace CyneTra.Core.Utl
         /// <returns></returns>
         public static Dictionary<string, object> GetTwinListFieldValuePairs<E>(this List<E> inputList, string sIDField, string sField)
         {
-            // No null or empty check is made on the list, so inputList[0] below throws on an empty
-            // list.
+            // A null or empty list returns null, like the sibling methods.
             if (string.IsNullOrEmpty(sIDField))
                 return null;
             if (string.IsNullOrEmpty(sField))
+                return null;
+            if (inputList == null || inputList.Count < 1)
                 return null;
 
             // get the first item to figure out the field type
@@ -804,21 +805,23 @@ namespace CyneTra.Core.Utl
             // IsNull and IsNotNull look only at the raw value, before any conversion below.
             if (pCondition.Operation == CompareFieldOperation.IsNull || pCondition.Operation == CompareFieldOperation.IsNotNull)
                 return CompareQueryValues(pCondition.Operation, recordValue, null);
-            // Text-pattern and Contains operations use the raw value, so the numeric parsing below
-            // does not apply to them.
+            // Text-pattern, Contains and DoesNotContain operations use the raw value, so the numeric
+            // parsing below does not apply to them.
             if (IsTextPatternOperation(pCondition.Operation))
             {
                 val = recordValue;
             }
-            else if (pCondition.Operation == CompareFieldOperation.Contains)
+            else if (pCondition.Operation == CompareFieldOperation.Contains ||
+                     pCondition.Operation == CompareFieldOperation.DoesNotContain)
             {
                 val = recordValue;
             }
             else if (pInfo.PropertyType == typeof(string))
             {
                 // With bConvertString set, most string fields are compared as numbers taken from
-                // their leading token. Description, Tag and AssetId stay text.
-                if (bConvertString && pCondition.Field != "Description" && pCondition.Field != "Tag" && pCondition.Field != "AssetId")
+                // their leading token. Description, Tag and AssetId stay text, and QuickScore is
+                // parsed below.
+                if (bConvertString && pCondition.Field != "Description" && pCondition.Field != "Tag" && pCondition.Field != "AssetId" && pCondition.Field != "QuickScore")
                 {
                     if (recordValue != null)
                     {
@@ -935,7 +938,8 @@ namespace CyneTra.Core.Utl
             {
                 cVal1 = pComparingVal;
             }
-            else if (pCondition.Operation == CompareFieldOperation.Contains)
+            else if (pCondition.Operation == CompareFieldOperation.Contains ||
+                     pCondition.Operation == CompareFieldOperation.DoesNotContain)
             {
                 cVal1 = pComparingVal;
             }
@@ -1370,7 +1374,11 @@ namespace CyneTra.Core.Utl
                             {
                                 // A failed conversion skips only this property, through the inner
                                 // catch; the row is still added.
-                                propInfo.SetValue(obj, Convert.ChangeType(row[idx], propInfo.PropertyType), null);
+                                Type tProp = Nullable.GetUnderlyingType(propInfo.PropertyType) ?? propInfo.PropertyType;
+                                object oVal = tProp.IsEnum
+                                    ? (row[idx] is string sEnum ? Enum.Parse(tProp, sEnum, true) : Enum.ToObject(tProp, row[idx]))
+                                    : Convert.ChangeType(row[idx], tProp);
+                                propInfo.SetValue(obj, oVal, null);
                             }
                         }
                         catch (Exception) { }
@@ -1459,9 +1467,8 @@ namespace CyneTra.Core.Utl
                 else
                 {
                     string sVal = Convert.ToString(i1.GetValue(e));
-                    // A new class is added whenever the value differs from the previous item's
-                    // value. Repeats that are not adjacent add the value again.
-                    if (sVal != sUniqValue)
+                    // A new class is added for each value not already among the classes.
+                    if (sVal != sUniqValue && !pClassifyInfo.Classes.Any(c => c.Class == sVal))
                     {
                         sUniqValue = sVal;
                         nScore++;
