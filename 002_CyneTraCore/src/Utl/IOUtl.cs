@@ -95,7 +95,7 @@ namespace CyneTra.Core.Utl
             csv.AppendLine(row);
             foreach (var entityObject in modelInput)
             {
-                row = string.Join(",", properties.Select(prop => (prop.GetValue(entityObject) ?? "").ToString()));
+                row = string.Join(",", properties.Select(prop => CsvField((prop.GetValue(entityObject) ?? "").ToString())));
                 csv.AppendLine(row);
             }
 
@@ -103,6 +103,12 @@ namespace CyneTra.Core.Utl
 
             return true;
         }
+
+        /// <summary>
+        /// Quotes a field that holds a comma, quote or line break, doubling any inner quotes.
+        /// </summary>
+        private static string CsvField(string value) =>
+            value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
 
         /*!
          * @brief Delete the csv File if it exists
@@ -263,6 +269,8 @@ namespace CyneTra.Core.Utl
                     foreach (string directory in Directory.EnumerateDirectories(folder.source))
                     {
                         if (isNotebookArtifact && IsNotebookCopyTransient(Path.GetFileName(directory))) continue;
+                        if (folder.libraryRoot && !string.IsNullOrEmpty(sExcludeFolder) &&
+                            Path.GetFileName(directory).Equals("Model.gdb", StringComparison.OrdinalIgnoreCase)) continue;
                         // A library source folder is copied into its staging path, so the live
                         // library is untouched until the install step. No match yields a default
                         // tuple whose null Staging falls through to the normal target.
@@ -301,7 +309,8 @@ namespace CyneTra.Core.Utl
                     }
                     // The copy has been installed. Cleanup failures must not be reported as an
                     // interrupted project copy or attempt to restore from an absent backup.
-                    CleanupProjectCopyBackup(library.Backup, libraries, target);
+                    try { CleanupProjectCopyBackup(library.Backup, libraries, target); }
+                    catch (Exception ex) { Debug.WriteLine($"Could not remove project copy backup {library.Backup}: {ex.Message}"); }
                 }
             }
             catch (Exception ex)
@@ -499,6 +508,11 @@ namespace CyneTra.Core.Utl
             foreach (string subfolder in subfolders)
             {
                 string subfolderName = Path.GetFileName(subfolder);
+                if (!string.IsNullOrEmpty(sExcludeFolder) &&
+                    subfolderName.Equals("Model.gdb", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue; // Skip copying the geodatabase folder if it's in the exclusion list
+                }
                 string destinationSubfolder = Path.Combine(targetPath, subfolderName);
                 // Children receive an empty exclusion and the inherited geodatabase state.
                 CopyFolder(subfolder, destinationSubfolder, "", isFileGeodatabase);
