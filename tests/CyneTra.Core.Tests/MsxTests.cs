@@ -60,4 +60,12 @@ NODE     R1    CL2   2.5
         Assert.Equal(("-Kb * CL2", "-Kb * CL2"), (Assert.Single(pBack.Pipes).Exppression, Assert.Single(pBack.Tanks).Exppression));
         Assert.Equal(m.Quality.Select(q => (q.Type, q.AssetId, q.SpecieId, q.Concen)), pBack.Quality.Select(q => (q.Type, q.AssetId, q.SpecieId, q.Concen)));
     }
+
+    [Fact]
+    public void ExportInpFile_WritesNoQualityLineWithoutItsNode()
+    {
+        string sOut = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".msx");
+        Assert.True(MSXModelInfo.GetModelSeed(MsxModelSeed.Chlorine_Decay_and_Dispersion).ExportInpFile(WaterModelTests.MakeModel(), sOut));
+        Assert.DoesNotContain(File.ReadAllLines(sOut), s => s.StartsWith("NODE\t\t"));
+    }
 }

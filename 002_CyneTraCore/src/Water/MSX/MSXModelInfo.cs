@@ -254,7 +254,9 @@ namespace CyneTra.Core.Water.MSX
                 foreach (var item in _this.Quality)
                 {
                     // A GLOBAL line has no asset column. For every other type, AssetId goes
-                    // between the type and the specie.
+                    // between the type and the specie, and an entry without an AssetId is skipped.
+                    if (item.Type != MsxQualityType.Global && String.IsNullOrEmpty(item.AssetId)) continue;
+
                     if (item.Type == MsxQualityType.Global)
                         sLine = string.Format("{0}\t{1}\t{2}", "GLOBAL", item.SpecieId, item.Concen);
                     else
@@ -669,8 +671,8 @@ namespace CyneTra.Core.Water.MSX
                         pInfo.Quality.Add(pQuality);
 
                         pQuality = new MsxQuality();
-                        // This NODE quality entry has no AssetId, so the exported line has an
-                        // empty column between NODE and CL2.
+                        // This NODE quality entry has no AssetId, so ExportInpFile writes no
+                        // line for it.
                         pQuality.Type = MsxQualityType.Node;
                         pQuality.SpecieId = "CL2";
                         pQuality.Concen = 0.1;
