@@ -590,11 +590,12 @@ namespace CyneTra.Core.Water.MSX
                         }
                         else if (!string.IsNullOrEmpty(sCurSection))
                         {
-                            if (!string.IsNullOrEmpty(sCurComment))
+                            if (!string.IsNullOrEmpty(sCurComment) &&
+                                (sCurSection.ToUpper().StartsWith("[PIPE") || sCurSection.ToUpper().StartsWith("[TANK")))
                             {
-                                // The held comment is appended as " ;text". Pipes and tanks drop
-                                // it because they cut at ';'; the other sections keep it inside
-                                // their last tab field.
+                                // The held comment is appended as " ;text" only in pipe and tank
+                                // sections, which drop it because they cut at ';'; the other
+                                // sections never receive it.
                                 sLine = sLine + " ;" + sCurComment;
                             }
                             curSectionLines.Add(sLine);
