@@ -141,8 +141,8 @@ namespace CyneTra.Core.Water
                 Directory.CreateDirectory(sFolder);
 
                 // The && chain stops at the first export that returns false, so the later files
-                // are not written. Because an asset list that is null returns false, one missing
-                // asset type also skips every type after it.
+                // are not written. An asset list that is null writes no file and does not stop
+                // the chain.
                 return ExportAssetOutput(Junctions, Path.Combine(sFolder, "Junction.csv"), bIncludeSummary) &&
                     ExportAssetOutput(Reservoirs, Path.Combine(sFolder, "Reservoir.csv"), bIncludeSummary) &&
                     ExportAssetOutput(Tanks, Path.Combine(sFolder, "Tank.csv"), bIncludeSummary) &&
@@ -161,7 +161,7 @@ namespace CyneTra.Core.Water
         private static bool ExportAssetOutput<T>(IEnumerable<T> assets, string fileName, bool includeSummary)
         {
             if (assets == null)
-                return false;
+                return true;
 
             // Columns come from the declared type T, not the runtime type of each asset, so
             // properties that only exist on a subclass are not exported. AssetId is always kept so
@@ -181,7 +181,7 @@ namespace CyneTra.Core.Water
                 csv.NextRecord();
 
                 // This null fallback never applies, because a null list has already returned
-                // false.
+                // early.
                 foreach (var asset in assets ?? Enumerable.Empty<T>())
                 {
                     var assetProperties = TypeDescriptor.GetProperties(asset);
