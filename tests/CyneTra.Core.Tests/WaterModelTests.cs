@@ -101,4 +101,27 @@ public class WaterModelTests
         pValves.Remove("J1");
         Assert.Null(pMap.IsolateNode(pNodes["J2"], pSources, pValves, new Dictionary<string, string>(), new HashSet<string>(), "", ""));
     }
+
+    [Fact]
+    public void ExportEPANETInpFile_KeepsTheControlsOfAnOrdinaryPumpBesideAnAnalysisSection()
+    {
+        WaterModelInfo m = MakeModel();
+        m.Pumps.Add(new Pump { AssetId = "PU1", FromNodeId = "R1", ToNodeId = "J1", Power = 50 });
+        m.Controls.Add(new Control { AssetId = "PU1", Setting = 0, ControlType = ControlType.Timer, Time = 3600 });
+        string sInp = TempFile(".inp");
+        Assert.True(m.ExportEPANETInpFile(sInp, new System.Text.StringBuilder("[EPSLEAK]\r\nP3\t1\t2.7778\t2\r\n")));
+        Assert.Contains("LINK PU1 CLOSED AT TIME 1:00", File.ReadAllLines(sInp));
+    }
+
+    [Fact]
+    public void RunAlternative_ReadsBackTheReactionOptions()
+    {
+        WaterModelInfo m = MakeModel();
+        m.OptionReaction.GlobalBulk = -0.3f;
+        string sFile = TempFile(".json");
+        Assert.True(m.SaveAlternative(CyneTra.Core.Info.WaterAlternativeType.Run, sFile));
+        WaterModelInfo pBack = MakeModel();
+        Assert.True(pBack.ReadAlternative(CyneTra.Core.Info.WaterAlternativeType.Run, sFile));
+        Assert.Equal(-0.3f, pBack.OptionReaction.GlobalBulk);
+    }
 }

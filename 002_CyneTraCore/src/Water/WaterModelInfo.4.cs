@@ -458,11 +458,12 @@ namespace CyneTra.Core.Water
                     case CyneTra.Core.Info.WaterAlternativeType.Run:
                         RunOptions pRun = JsonConvert.DeserializeObject<RunOptions>(json);
                         // A file holding JSON "null" leaves the current options untouched. Only
-                        // the hydraulic, quality, time and energy groups are copied over.
+                        // the hydraulic, quality, reaction, time and energy groups are copied over.
                         if (pRun != null)
                         {
                             OptionHydraulic = pRun.OptionHydraulic;
                             OptionQuality = pRun.OptionQuality;
+                            OptionReaction = pRun.OptionReaction;
                             OptionTime = pRun.OptionTime;
                             OptionEnergy = pRun.OptionEnergy;
                         }
