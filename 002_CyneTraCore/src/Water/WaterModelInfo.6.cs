@@ -558,7 +558,7 @@ namespace CyneTra.Core.Water
 
                     if (hasVS)
                     {
-                        if (Pumps.Any(p => p.AssetId == cItem.AssetId)) continue;
+                        if (Pumps.Any(p => p.AssetId == cItem.AssetId && p.FixedPressurePump)) continue;
                     }
 
                     string szStatement = cItem.GetStatement();
