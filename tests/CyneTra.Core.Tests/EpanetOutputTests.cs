@@ -65,4 +65,38 @@ public class EpanetOutputTests
         Assert.False(Model().ReadOutputBinary(WriteOutput(), 2, ref sErr));
         Assert.Equal("Invalid time step index.", sErr);
     }
+
+    [Fact]
+    public void ReadOutputSummary_TakesTheHeadOfTheLastNodeAtALinkEnd()
+    {
+        WaterModelInfo m = Model();
+        string sErr = "";
+        Assert.True(m.ReadOutputSummary(WriteOutput(), ref sErr), sErr);
+        Assert.Equal((40.5, 50.5, 45.5), (m.Pipes[0].Summary[6], m.Pipes[0].Summary[7], m.Pipes[0].Summary[13]));
+    }
+
+    [Fact]
+    public void ReadOutputJunctionPressure_SkipsAJunctionOutsideTheRun()
+    {
+        WaterModelInfo m = Model();
+        m.Junctions.Add(new Junction { AssetId = "J3" });
+        Dictionary<string, float> pPressures = null;
+        string sErr = "";
+        Assert.True(m.ReadOutputJunctionPressure(WriteOutput(), 1, ref pPressures, ref sErr), sErr);
+        Assert.Equal(new[] { 50f, 51f }, pPressures.Values);
+    }
+
+    [Fact]
+    public void ReadOutputMultiTraceResults_SkipsAJunctionAddedAfterTheRun()
+    {
+        WaterModelInfo m = Model();
+        string sErr = "", sPrefix = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + "_mt");
+        Assert.True(m.ReadOutputBinary(WriteOutput(), -1, ref sErr));
+        m.Junctions.Add(new Junction { AssetId = "J3", NetworkIndex = 3 });
+        m.OptionQuality.QualityType = QualType.Multi_Trace;
+        m.OptionQuality.TraceNodeId = "J1,J2";
+        Assert.True(new MultiTraceResult { NodeQuality = new float[2, 2] { { 1, 2 }, { 3, 4 } }, LinkQuality = new float[1, 2] }.SaveData(sPrefix + "1.json"));
+        Assert.True(m.ReadOutputMultiTraceResults(sPrefix, 1, ref sErr));
+        Assert.Equal(new[] { 0.6f, 4f }, m.Junctions[1].TraceOutput.Values);
+    }
 }

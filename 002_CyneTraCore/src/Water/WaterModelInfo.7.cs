@@ -670,7 +670,7 @@ namespace CyneTra.Core.Water
                         {
                             // Only active elements get extra trace values. Inactive ones keep
                             // whatever the first pass gave them.
-                            if (!ju.Active)
+                            if (!ju.Active || ju.Output == null || ju.Output.Count < 1)
                                 continue;
 
                             // NetworkIndex is taken as 1-based here, so index 1 reads row 0 of
@@ -682,7 +682,7 @@ namespace CyneTra.Core.Water
                     {
                         foreach (Tank tank in Tanks)
                         {
-                            if (!tank.Active)
+                            if (!tank.Active || tank.Output == null || tank.Output.Count < 1)
                                 continue;
 
                             tank.TraceOutput.Add(sTraceNode, multiTraceResult.NodeQuality[tank.NetworkIndex - 1, nTimeStep]);
@@ -692,7 +692,7 @@ namespace CyneTra.Core.Water
                     {
                         foreach (Reservoir res in Reservoirs)
                         {
-                            if (!res.Active)
+                            if (!res.Active || res.Output == null || res.Output.Count < 1)
                                 continue;
 
                             res.TraceOutput.Add(sTraceNode, multiTraceResult.NodeQuality[res.NetworkIndex - 1, nTimeStep]);
@@ -702,7 +702,7 @@ namespace CyneTra.Core.Water
                     {
                         foreach (Pump pump in Pumps)
                         {
-                            if (!pump.Active)
+                            if (!pump.Active || pump.Output == null || pump.Output.Count < 1)
                                 continue;
 
                             // Pumps, valves and pipes index LinkQuality, not NodeQuality. Their
@@ -714,7 +714,7 @@ namespace CyneTra.Core.Water
                     {
                         foreach (Valve valve in Valves)
                         {
-                            if (!valve.Active)
+                            if (!valve.Active || valve.Output == null || valve.Output.Count < 1)
                                 continue;
 
                             valve.TraceOutput.Add(sTraceNode, multiTraceResult.LinkQuality[valve.NetworkIndex - 1, nTimeStep]);
@@ -724,7 +724,7 @@ namespace CyneTra.Core.Water
                     {
                         foreach (Pipe pipe in Pipes)
                         {
-                            if (!pipe.Active)
+                            if (!pipe.Active || pipe.Output == null || pipe.Output.Count < 1)
                                 continue;
 
                             pipe.TraceOutput.Add(sTraceNode, multiTraceResult.LinkQuality[pipe.NetworkIndex - 1, nTimeStep]);
