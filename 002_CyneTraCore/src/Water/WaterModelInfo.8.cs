@@ -456,13 +456,13 @@ namespace CyneTra.Core.Water
 						float upFlow = 0;
 						float downFlow = 0;
 						float flow = 0;
-						// Note that index nodeCnt itself is excluded by the strict less-than, so a
-						// link to the last node uses 0 for that end.
-						if (linkIndexFrom[j] > 0 && linkIndexFrom[j] < nodeCnt)
+						// Note that index nodeCnt itself is included, so a link to the last node
+						// uses that node's head.
+						if (linkIndexFrom[j] > 0 && linkIndexFrom[j] <= nodeCnt)
 						{
 							upFlow = nodeHeadArr[linkIndexFrom[j] - 1];
 						}
-						if (linkIndexTo[j] > 0 && linkIndexTo[j] < nodeCnt)
+						if (linkIndexTo[j] > 0 && linkIndexTo[j] <= nodeCnt)
 						{
 							downFlow = nodeHeadArr[linkIndexTo[j] - 1];
 						}
@@ -907,9 +907,8 @@ namespace CyneTra.Core.Water
             string strLine = line;
 
             if(string.IsNullOrWhiteSpace(strLine)) return;
-            // Returns early when the model has no tanks, so pipe lines are skipped as well in that
-            // case.
-            if (Tanks == null) return;
+            // Returns early when the model has neither tanks nor pipes.
+            if (Tanks == null && Pipes == null) return;
 
             var token = line.GetFirstToken("\t");
             if(string.IsNullOrWhiteSpace(token)) return;
