@@ -687,9 +687,8 @@ namespace CyneTra.Core.Water {
                             if (string.IsNullOrEmpty(pJc.AssetId)) continue;
 
                             int nIdx = pJc.NetworkIndex - 1;
-                            // There is no lower bound check here; a NetworkIndex of 0 or less
-                            // gives a negative index, which throws and fails the whole read.
-                            if (nIdx >= nNodeCount) continue;
+                            // Elements whose index falls outside the node range are skipped.
+                            if (nIdx >= nNodeCount || nIdx < 0) continue;
                             pPressureDict[pJc.AssetId] = pPressures[nIdx];
                         }
                     }
