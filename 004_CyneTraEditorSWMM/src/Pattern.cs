@@ -23,7 +23,7 @@ public class Pattern
     [Browsable(false)]
     public string Multipliers
     {
-        get { return String.Join(", ", Values); }
+        get { return Values == null ? String.Empty : String.Join(", ", Values); }
     }
 
     /// <summary>
