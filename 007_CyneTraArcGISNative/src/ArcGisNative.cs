@@ -371,8 +371,8 @@ namespace CyneTra.ArcGISNative
                 help = schema.GetProperty("help"),
                 invocation = new
                 {
-                    positionalInvocationAvailable = order is not null,
-                    namedConversionAvailable = true,
+                    positionalInvocationAvailable = true,
+                    namedConversionAvailable = order is not null,
                     metadataError = error
                 },
                 directGpSchema = ArcGisBridgeTools.DirectGpSchema,
