@@ -216,6 +216,22 @@ public static class SharedMapGraphics
             if (geometry.SpatialReference is null)
                 throw new ArgumentException("Custom graphics require a spatial reference.");
             var projected = GeometryEngine.Instance.Project(geometry, mapSpatialReference);
+            var copy = (CIMGraphic)CIMObject.Clone(graphic);
+            switch (copy)
+            {
+                case CIMTextGraphic text:
+                    text.Shape = projected;
+                    return copy;
+                case CIMPointGraphic point when projected is MapPoint location:
+                    point.Location = location;
+                    return copy;
+                case CIMLineGraphic line when projected is Polyline path:
+                    line.Line = path;
+                    return copy;
+                case CIMPolygonGraphic area when projected is Polygon shape:
+                    area.Polygon = shape;
+                    return copy;
+            }
             return GraphicFactory.Instance.CreateSimpleGraphic(projected,
                 (CIMSymbol)CIMObject.Clone(graphic.Symbol!.Symbol));
         }).ToArray();

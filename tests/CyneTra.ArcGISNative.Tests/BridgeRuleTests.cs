@@ -105,6 +105,15 @@ public sealed class BridgeRuleTests
     }
 
     [Fact]
+    public void OverlayTextGraphicsKeepTheirTextWhenProjected()
+    {
+        var text = new CIMTextGraphic { Text = "PS-1", Shape = MapPointBuilderEx.CreateMapPoint(1, 0, SpatialReferences.WGS84), Symbol = SymbolFactory.Instance.DefaultPointSymbol.MakeSymbolReference() };
+        var request = SharedMapOverlayRequest.Parse(Json("{\"graphics\":[" + text.ToJson() + "]}"));
+        var graphic = Assert.IsType<CIMTextGraphic>(Assert.Single(SharedMapGraphics.Prepare(new Geometry[0], request, SpatialReferences.WebMercator)));
+        Assert.Equal(("PS-1", 111319.49), (graphic.Text, System.Math.Round(((MapPoint)graphic.Shape!).X, 2)));
+    }
+
+    [Fact]
     public void SharedGraphicsAppendOnlyToTheRecordedMap()
     {
         using var host = new BridgeTestHost();
