@@ -680,7 +680,7 @@ namespace CyneTra.AssetModule
                             if (!string.IsNullOrEmpty(sToID))
                             {
                                 ArcGIS.Core.Geometry.MapPoint pPt = ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(rToX, rToY, null);
-                                line = SnapEndPoints(pFeature.GetShape(), null, pPt);
+                                line = SnapEndPoints(line, null, pPt);
                             }
                             if (null != line)
                             {
@@ -785,7 +785,7 @@ namespace CyneTra.AssetModule
                             if (!string.IsNullOrEmpty(sToID))
                             {
                                 ArcGIS.Core.Geometry.MapPoint pPt = ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(rToX, rToY, null);
-                                line = SnapEndPoints(pFeature.GetShape(), null, pPt);
+                                line = SnapEndPoints(line, null, pPt);
                             }
                             // This is the same flow as the water branch, with conduits in place of
                             // pipes and orifices, weirs and outlets added.
