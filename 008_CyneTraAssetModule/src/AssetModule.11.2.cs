@@ -633,7 +633,8 @@ namespace CyneTra.AssetModule
                     Material = pAssetInfo.Material,
                     Diameter = pAssetInfo.Diameter,
                     InstallYear = pAssetInfo.InstallYear,
-                    Length = pAssetInfo.Length
+                    Length = pAssetInfo.Length,
+                    Depth = pAssetInfo.Depth
                 };
                 double rRisk = GetAssetRisk(pRehab.AssetId, pLCCAInfo.LCCARiskDataSource, pMLList, pRiskList);
                 double rReplaceCost = GetRehabCost("Replace", pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
