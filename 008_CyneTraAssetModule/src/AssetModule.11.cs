@@ -584,8 +584,8 @@ namespace CyneTra.AssetModule
                             {
                                 // Raw values, with no scaling. Only the GIS join copies TotalLOF;
                                 // the ML join fills LOF from the prediction score and does not set
-                                // TotalLOF.
-                                float rTotalLOF = pResult.TotalLOF;
+                                // TotalLOF, so LOF is read in its place.
+                                float rTotalLOF = bUseGISData ? pResult.TotalLOF : pResult.LOF;
                                 float rROF = pResult.COF;
 
                                 // Same band layout as the divider path: 3x3 uses indices 1 to 3,

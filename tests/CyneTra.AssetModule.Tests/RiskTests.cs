@@ -263,6 +263,20 @@ public class RiskTests
     }
 
     [Fact]
+    public void AnMlRiskRunBandsEachPipeByItsPredictionScore()
+    {
+        using var project = new RiskProject();
+        File.WriteAllText(Path.Combine(project.Service.GetAssetDataPath(true), "ModelResult.json"),
+            "[{\"AssetId\":\"P1\",\"Score\":0.9},{\"AssetId\":\"P2\",\"Score\":0.1}]");
+        var info = new RiskInfo { DividedByValue = true, LOFLowBreaker = 0.3, LOFHighBreaker = 0.6, RiskMatrices = RiskMatrix.GetRiskMatrixSeed() };
+
+        var results = AssetModule.CalculateRisk(false, null, new List<RiskResult> { new RiskResult { AssetId = "P1", COF = 1 }, new RiskResult { AssetId = "P2", COF = 1 } }, info, bSilentRun: true);
+
+        // The seed's Low COF row: a high LOF is Medium, a low LOF Negligible.
+        Assert.Equal(new[] { RiskLevel.Medium, RiskLevel.Negligible }, results.OrderBy(r => r.AssetId).Select(r => r.RiskLevel).ToArray());
+    }
+
+    [Fact]
     public void TheRiskSummaryReportCountsTheAssetsAndMilesOfEachRiskLevel()
     {
         using var project = new RiskProject();
