@@ -338,10 +338,10 @@ namespace CyneTra.AssetModule
             }
             labelClass.Visibility = true;
             labelClass.ExpressionEngine = LabelExpressionEngine.VBScript;
-            // The VBScript label shows the project name, then a new line, then "$", the first
-            // three characters of Cost/1000, and "K". For example, a cost of 250000 gives 250 and
+            // The VBScript label shows the project name, then a new line, then "$", Cost/1000
+            // rounded to a whole number, and "K". For example, a cost of 250000 gives 250 and
             // is labelled "$250K".
-            labelClass.Expression = "[Name]+ vbnewline + \"$\"+Left(([Cost]/1000), 3) + \"K\"";
+            labelClass.Expression = "[Name]+ vbnewline + \"$\"+CStr(Round([Cost]/1000)) + \"K\"";
 
             pLayer.SetDefinition(pCIMFeatureLayer);
         }

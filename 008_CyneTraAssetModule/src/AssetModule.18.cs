@@ -187,9 +187,9 @@ namespace CyneTra.AssetModule
             }
             pLabelClass.Visibility = true;
             pLabelClass.ExpressionEngine = LabelExpressionEngine.VBScript;
-            // Shows the name and then the first three characters of Cost divided by 1000; a cost
+            // Shows the name and then Cost divided by 1000, rounded to a whole number; a cost
             // of 125000 is labelled "$125K".
-            pLabelClass.Expression = "[Name]+ vbnewline + \"$\"+Left(([Cost]/1000), 3) + \"K\"";
+            pLabelClass.Expression = "[Name]+ vbnewline + \"$\"+CStr(Round([Cost]/1000)) + \"K\"";
             pLayer.SetDefinition(featureLayer);
         }
 
