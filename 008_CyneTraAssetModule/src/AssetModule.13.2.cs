@@ -428,12 +428,12 @@ namespace CyneTra.AssetModule
                 for (int i = 1; i<pTraceNodes.Count; i++)
                 {
                     string sFileName = sMsxOutputFolder + i.ToString() + ".json";
+                    MultiTraceResult pResult = null;
                     if (System.IO.File.Exists(sFileName))
                     {
-                        MultiTraceResult pResult = MultiTraceResult.ReadData(sFileName);
-                        if (pResult == null) continue;
-                        pList.Add(pResult);
+                        pResult = MultiTraceResult.ReadData(sFileName);
                     }
+                    pList.Add(pResult);
                 }
             }
             if (pList.Count > 0)
@@ -449,9 +449,9 @@ namespace CyneTra.AssetModule
                         Dictionary<string, float> pRecord = pData[j];
                         for (int k = 0; k < pList.Count; k++)
                         {
-                            // pList only holds results whose file existed and parsed. A skipped
-                            // file shifts every later result onto the wrong trace node ID, because
-                            // k+1 assumes no gaps.
+                            // pList holds one entry per extra trace node, null where the file was
+                            // missing or did not parse, so k+1 stays aligned with the trace node ID.
+                            if (pList[k] == null) continue;
                             string sItemId = pTraceNodes[k + 1];
                             if (bIsNode)
                             {
@@ -586,6 +586,7 @@ namespace CyneTra.AssetModule
                 return;
             }
 
+            if (MapView.Active == null) return;
             FeatureLayer pAssetLayer = MapView.Active.Map.FindLayers(sAssetLayer)
                 .OfType<FeatureLayer>().FirstOrDefault();
             if (pAssetLayer == null) 
@@ -667,7 +668,7 @@ namespace CyneTra.AssetModule
                         // Features without an ID are skipped because the demand filter would match
                         // nothing useful.
                         if (string.IsNullOrEmpty(sJunctionID)) continue;
-                        RowCursor pDemandCursor = await LayerWrapper.Search(pDemandLayer, sAssetIDFld + "='" + sJunctionID.Replace("'", "''") + "'");
+                        using RowCursor pDemandCursor = await LayerWrapper.Search(pDemandLayer, sAssetIDFld + "='" + sJunctionID.Replace("'", "''") + "'");
                         if (pDemandCursor == null) continue;
 
                         Feature pAssetFeature = (Feature)pRow;
@@ -686,7 +687,7 @@ namespace CyneTra.AssetModule
                         if (pAssetPt == null) continue;
                         while (pDemandCursor.MoveNext())
                         {
-                            Feature pDemandFeature = (Feature)pDemandCursor.Current;
+                            using Feature pDemandFeature = (Feature)pDemandCursor.Current;
                             List<MapPoint> pList = new();
                             pList.Add((MapPoint)pDemandFeature.GetShape());
                             pList.Add(pAssetPt);

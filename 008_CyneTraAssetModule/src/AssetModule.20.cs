@@ -381,7 +381,7 @@ namespace CyneTra.AssetModule
 
                         // The same quote doubling applies when matching demand features to the
                         // asset ID.
-                        RowCursor pDemandCursor = await LayerWrapper.Search(pDemandLayer, sAssetIDFld + "='" + sJunctionID.Replace("'", "''") + "'", "");
+                        using RowCursor pDemandCursor = await LayerWrapper.Search(pDemandLayer, sAssetIDFld + "='" + sJunctionID.Replace("'", "''") + "'", "");
                         if (pDemandCursor == null)
                             continue;
 
@@ -404,7 +404,7 @@ namespace CyneTra.AssetModule
 
                         while (pDemandCursor.MoveNext())
                         {
-                            Feature pDemandFeature = (Feature)pDemandCursor.Current;
+                            using Feature pDemandFeature = (Feature)pDemandCursor.Current;
                             List<MapPoint> pList = new List<MapPoint>();
                             pList.Add((MapPoint)pDemandFeature.GetShape());
                             pList.Add(pAssetPt);
