@@ -596,9 +596,10 @@ namespace CyneTra.AssetModule
                     if (pIDSet.Contains(sAssetID))
                     {
                         var pSymRef = GetFlapGateSymRef();
-                        // The row shape is cast to MapPoint, so this expects the layer for each
-                        // link type to hold point features.
-                        MapPoint pGeo = (MapPoint)pRow.GetShape();
+                        // A point shape is used as it is. A polyline link shape is labelled at the
+                        // midpoint along its length.
+                        var pShape = pRow.GetShape();
+                        MapPoint pGeo = pShape as MapPoint ?? (pShape is Polyline pLine && !pLine.IsEmpty ? GeometryEngine.Instance.MovePointAlongLine(pLine, 0.5, true, 0, SegmentExtensionType.NoExtension) : null);
                         if (pGeo == null || pGeo.IsEmpty)
                             continue;
                         var pTxt = mapView.AddOverlayText(pGeo, sAssetID, pSymRef, TextAlignment.Right, Part.Center, 10, 0, "FlapGate");
