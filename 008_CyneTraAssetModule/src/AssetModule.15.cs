@@ -335,7 +335,7 @@ namespace CyneTra.AssetModule
                     case "MaxFlow": return 1;
                     case "MinVelocity": return 2;
                     case "MaxVelocity": return 3;
-                    case "MinUnitHeadloss":
+                    case "MinUnitHeadloss": return 4;
                     case "MaxUnitHeadloss": return 5;
                     // The pressure positions are two lower when nAssetType is 0, 1 or 2.
                     case "MinPressure": return nAssetType == 0 || nAssetType == 1 || nAssetType == 2 ? 4 : 6;
