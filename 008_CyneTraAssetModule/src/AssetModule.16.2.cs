@@ -230,6 +230,7 @@ namespace CyneTra.AssetModule
                     else
                     {
                         MapPoint pNullPt = null;
+                        if (pJntDict.NotEmpty(sRefJnt)) pNullPt = pJntDict[sRefJnt].FeatureInfo.Geometry as MapPoint;
                         Polyline pLine1 = GeoProcessingTool.PolylineSplitFromPoint((Polyline)pPipe.FeatureInfo.Geometry, pNullPt, out pLine1, out pNullPt);
                         if (pLine1 != null) m_pGraphics.Add(ArcGIS.Desktop.Mapping.MappingExtensions.AddOverlay(pMapView, pLine1, pLineSym.MakeSymbolReference()));
                     }
