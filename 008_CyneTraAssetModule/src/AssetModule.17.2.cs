@@ -227,7 +227,7 @@ namespace CyneTra.AssetModule
                     sFilter = sCustomerPipeIDFld + "='" + (sPipeID ?? "").Replace("'", "''") + "'";
                 }
 
-                AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
+                await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
             }
 
             // If there is neither a valve layer nor a closable pipe set, there is nothing that
@@ -302,13 +302,13 @@ namespace CyneTra.AssetModule
                             // (direction -1).
                             if (GeometryEngine.Instance.Distance(pLine.Points[0], pFromPt) < 0.1)
                             {
-                                await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
-                                    pPipeIDList, pClosedPipeList, 1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause);
+                                if (!await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
+                                    pPipeIDList, pClosedPipeList, 1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause)) return false;
                             }
                             else
                             {
-                                await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
-                                    pPipeIDList, pClosedPipeList, -1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause);
+                                if (!await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
+                                    pPipeIDList, pClosedPipeList, -1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause)) return false;
                             }
                         }
                     }
@@ -333,13 +333,13 @@ namespace CyneTra.AssetModule
                             pLine = pPipe.GetShape() as Polyline;
                             if (GeometryEngine.Instance.Distance(pLine.Points[0], pToPt) < 0.1)
                             {
-                                await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
-                                    pPipeIDList, pClosedPipeList, 1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause);
+                                if (!await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
+                                    pPipeIDList, pClosedPipeList, 1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause)) return false;
                             }
                             else
                             {
-                                await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
-                                    pPipeIDList, pClosedPipeList, -1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause);
+                                if (!await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, sPipeIDField, 
+                                    pPipeIDList, pClosedPipeList, -1, rDistance, pLateralLayer, rValveLatDistance, pClosablePipeSet, sCustomerPipeIDFld, sValveWhereClause)) return false;
                             }
                         }
                     }
@@ -355,6 +355,11 @@ namespace CyneTra.AssetModule
         /// the list.
         /// </summary>
         public static async void AddAffectedCustomer(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance, FeatureLayer pLateralLayer, double rValveLatDistance = 0.1, string sCustomerPipeIDFilter = "")
+        {
+            await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pGeo, rDistance, pLateralLayer, rValveLatDistance, sCustomerPipeIDFilter);
+        }
+
+        private static async Task AddAffectedCustomerAsync(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance, FeatureLayer pLateralLayer, double rValveLatDistance = 0.1, string sCustomerPipeIDFilter = "")
 		{
             // A lateral layer takes precedence over the attribute filter, and the attribute filter
             // takes precedence over a plain distance search around pGeo.
@@ -531,7 +536,7 @@ namespace CyneTra.AssetModule
                             // runs once rather than once per pipe. AddToList would remove
                             // duplicates in either case.
                             Geometry pGeometry = GeometryEngine.Instance.Union(pGeoList.ToArray());
-                            AddAffectedCustomer(pCustomerLayer, pCustomerList, pGeometry, pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist);
+                            await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pGeometry, pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist);
                         }
                     }
                 }
