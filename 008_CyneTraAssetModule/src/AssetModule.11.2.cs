@@ -638,7 +638,7 @@ namespace CyneTra.AssetModule
                 };
                 double rRisk = GetAssetRisk(pRehab.AssetId, pLCCAInfo.LCCARiskDataSource, pMLList, pRiskList);
                 double rReplaceCost = GetRehabCost("Replace", pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
-                double rRiskCost = GetRehabCost(ristRehabAction, pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
+                double rRiskCost = rRisk * GetRehabCost(ristRehabAction, pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
                 double rOperationCost = GetRehabCost("Operation", pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
                 double rMaintenanceCost = GetRehabCost("Maintenance", pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostList);
                 

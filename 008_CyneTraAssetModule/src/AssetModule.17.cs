@@ -138,7 +138,7 @@ namespace CyneTra.AssetModule
                         if (pAssetInfoList != null)
                         {
                             pDraftRehabs = pDraftRehabs ?? GetActiveDraftRehabResults(0); //no filter for draft type
-                            Dictionary<string, double> mapTotalRehabs = GetDraftRehabCount(pDraftRehabs, pQueryInfo.SQValueType);
+                            Dictionary<string, double> mapTotalRehabs = GetDraftRehabLength(pDraftRehabs, pQueryInfo.SQValueType);
 
                             foreach (RehabAssetInfo pAsset in pAssetInfoList)
                             {
@@ -402,6 +402,7 @@ namespace CyneTra.AssetModule
                 pRehab.Diameter = item.Diameter;
                 pRehab.InstallYear = item.InstallYear;
                 pRehab.Length = item.Length;
+                pRehab.Depth = item.Depth;
 
                 //risk
                 double rRisk = GetAssetRisk(pRehab.AssetId, pLCCAInfo.LCCARiskDataSource, pMLList, pRiskList);
@@ -410,7 +411,7 @@ namespace CyneTra.AssetModule
                 double rReplaceCost = GetReplacementRehabCost(pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostTable);
 
                 //calculate risk cost at time 0
-                double rRiskCost = GetRehabCost(ristRehabAction, pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostTable);
+                double rRiskCost = rRisk * GetRehabCost(ristRehabAction, pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostTable);
 
                 //calculate operation cost at time 0
                 double rOperationCost = GetRehabCost("Operation", pRehab.Material, pRehab.Diameter, pRehab.Length, pRehab.Depth, rehabOption, pCostTable);

@@ -310,6 +310,19 @@ public sealed class AssetFormTests : IDisposable
     }
 
     [Fact]
+    public void LccaScalesAPipesRiskCostByItsPredictedRisk()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRehabCostToDB(new List<RehabCost> { new RehabCost { Name = "Replace", SetupCost = 1000 }, new RehabCost { Name = "Rehab", SetupCost = 100 } }, RiskProject.PipeType));
+        File.WriteAllText(Path.Combine(project.Service.GetAssetDataPath(true), "ModelResult.json"), "[{\"AssetId\":\"P1\",\"Score\":0.5}]");
+
+        var plans = AssetModule.RunLCCAAsync(project.Service.AssetRegInfo.LCCAInfo).Result.OrderBy(p => p.AssetId).ToList();
+
+        // Only P1 has a prediction: its risk cost is halved. The others keep the full cost.
+        Assert.Equal(new[] { 3d, 6d, 6d }, plans.Select(p => p.LifeCycleCost.Single(c => c.Age == 50).RiskCost).ToArray());
+    }
+
+    [Fact]
     public void TheProjectFolderIsPackagedIntoOneZipWithoutItsBackups()
     {
         using var project = new RiskProject();
