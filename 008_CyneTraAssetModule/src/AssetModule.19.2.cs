@@ -47,15 +47,15 @@ namespace CyneTra.AssetModule
             var pWaterLayer = m_pLayerDict["供水管线"] as FeatureLayer;
             if (null != pWaterLayer)
             {
-                using var pAssetTable = pWaterLayer.GetTable();
-                using var pAssetCursor = pAssetTable.Search(null);
-                // The asset ID field index is looked up once from the table definition and reused
-                // for every row of the cursor.
-                int nAssetIDFld = pAssetTable.GetDefinition().FindField("资产编号");
                 // Symbol construction, the cursor walk and AddOverlay all run inside one
                 // QueuedTask, because these SDK calls must run on the main CIM thread.
                 await QueuedTask.Run(async () =>
                 {
+                    using var pAssetTable = pWaterLayer.GetTable();
+                    using var pAssetCursor = pAssetTable.Search(null);
+                    // The asset ID field index is looked up once from the table definition and reused
+                    // for every row of the cursor.
+                    int nAssetIDFld = pAssetTable.GetDefinition().FindField("资产编号");
                     CIMColor pRedColor = ColorFactory.Instance.RedRGB;
                     CIMCharacterMarker pCharacterMarker = SymbolFactory.Instance.ConstructMarker(64, "ESRI Default Marker", "Regular", 12, pRedColor) as CIMCharacterMarker;
                     CIMPolygonSymbol pTextBackgroundSymbol = pCharacterMarker.Symbol as CIMPolygonSymbol;
@@ -245,8 +245,8 @@ namespace CyneTra.AssetModule
             }
         }
         /// <summary>
-        /// Marks tanks only when the ID is in both pTankSet and pTankDict with a non-null Tank; the
-        /// shape itself is used as the marker point.
+        /// Marks tanks only when the ID is in both pTankSet and pTankDict with a non-null Tank; a
+        /// point shape is used as the marker point, a line shape its midpoint.
         /// </summary>
         private async Task AnnoSWMMTanksAsync(HashSet<string> pTankSet, Dictionary<string, Tank> pTankDict)
         {
@@ -295,9 +295,12 @@ namespace CyneTra.AssetModule
                         if (null == pGeometry || pGeometry.IsEmpty)
                             continue;
 
-                        // No midpoint is taken here; the feature shape is passed through as the
-                        // anchor point.
-                        m_pSWMMLinkages.Add(strAssetID, mapView.AddOverlay(pGeometry as MapPoint, pTextSymbol));
+                        // A point shape is used as the anchor point; a line shape falls back to
+                        // its midpoint.
+                        MapPoint pNewPnt = pGeometry as MapPoint ?? GISTools.GetMidPoint(pGeometry as Polyline);
+                        if (null == pNewPnt)
+                            continue;
+                        m_pSWMMLinkages.Add(strAssetID, mapView.AddOverlay(pNewPnt, pTextSymbol));
                         //
                         pWaterFeature = null;
                         strAssetID = null;
@@ -308,7 +311,7 @@ namespace CyneTra.AssetModule
             }
         }
         /// <summary>
-        /// Marks surge tanks in blue at the feature's own point; an ID must be in pSurgeTankDict
+        /// Marks surge tanks in blue at the feature's point or line midpoint; an ID must be in pSurgeTankDict
         /// and map to a non-null Junction in pJunctionDict.
         /// </summary>
         private async Task AnnoSWMMSurgeTanksAsync(Dictionary<string, SurgeTank> pSurgeTankDict, Dictionary<string, Junction> pJunctionDict)
@@ -361,7 +364,10 @@ namespace CyneTra.AssetModule
                         if (null == pGeometry || pGeometry.IsEmpty)
                             continue;
 
-                        m_pSWMMLinkages.Add(strAssetID, mapView.AddOverlay(pGeometry as MapPoint, pTextSymbol));
+                        MapPoint pNewPnt = pGeometry as MapPoint ?? GISTools.GetMidPoint(pGeometry as Polyline);
+                        if (null == pNewPnt)
+                            continue;
+                        m_pSWMMLinkages.Add(strAssetID, mapView.AddOverlay(pNewPnt, pTextSymbol));
                         //
                         pWaterFeature = null;
                         strAssetID = null;
@@ -439,9 +445,9 @@ namespace CyneTra.AssetModule
                 return;
             if (null == pSensorAssetIDDict)
                 return;
-            // The layer name is chosen by comparing nIDType's text with "Node"; the chosen name
+            // The layer name is chosen by bIsNode; the chosen name
             // must be a key in m_pLayerDict.
-            string strSensorLayerName = "Node" == nIDType.ToString() ? "监测责任点" : "供水管线";
+            string strSensorLayerName = bIsNode ? "监测责任点" : "供水管线";
 
             var mapView = MapView.Active;
 
