@@ -105,12 +105,13 @@ namespace CyneTra.AssetModule
                 for (int i = 1; i < pTraceNodeIDs.Count; ++i)
                 {
                     string sTraceFile = sTraceFilePath + i.ToString() + ".json";
+                    pMultiTraces.Add(null);
                     if (File.Exists(sTraceFile))
                     {
                         Core.Water.MultiTraceResult pMultiTraceResults = Core.Water.MultiTraceResult.ReadData(sTraceFile);
                         if (pMultiTraceResults == null)
                             continue;
-                        pMultiTraces.Add(pMultiTraceResults);
+                        pMultiTraces[i - 1] = pMultiTraceResults;
                     }
                 }
             }
@@ -126,9 +127,11 @@ namespace CyneTra.AssetModule
                         Dictionary<string, float> pMulti_Dict = data[i];
                         for(int j=0; j<pMultiTraces.Count; ++j )
                         {
-                            // The trace files are numbered from 1, and pMultiTraces is filled in
-                            // file order, so trace j belongs to ID j+1. This pairing holds only
-                            // when every file from 1 to Count-1 was found and read.
+                            // The trace files are numbered from 1, and pMultiTraces holds one slot
+                            // per file in file order, so trace j belongs to ID j+1. A slot is null
+                            // when its file was missing or could not be read.
+                            if (pMultiTraces[j] == null)
+                                continue;
                             string sNodeID = pTraceNodeIDs[j + 1];
                             if(bIsNode)
                             {
@@ -299,6 +302,8 @@ namespace CyneTra.AssetModule
                 System.Windows.Forms.MessageBox.Show("Asset ID field is empty.", sMessageTitle);
                 return;
             }
+            if (MapView.Active == null)
+                return;
 
             FeatureLayer pAssetLayer = MapView.Active.Map.FindLayers(sAssetLayer, true).OfType<FeatureLayer>().FirstOrDefault();
             if (pAssetLayer == null)
@@ -662,7 +667,7 @@ namespace CyneTra.AssetModule
             bool bFirstAsset = true;
             await QueuedTask.Run(async () =>
             {
-                CIMSymbolReference pSymRef = SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.YellowRGB, 1, SimpleLineStyle.Solid).MakeSymbolReference();
+                CIMSymbolReference pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.YellowRGB).MakeSymbolReference();
                 while (pAssetCursor.MoveNext())
                 {
                     Feature pRow = (Feature)pAssetCursor.Current;
@@ -786,7 +791,7 @@ namespace CyneTra.AssetModule
                         m_pSWMMLinkages.Add(sAssetID, pActiveMapView.AddOverlay(pAssetPt, pSymRef));
                     else
                     {
-                        CIMSymbolReference pSymRef1 = SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.RedRGB, 1, SimpleLineStyle.Solid).MakeSymbolReference();
+                        CIMSymbolReference pSymRef1 = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB).MakeSymbolReference();
                         m_pSWMMLinkages.Add(sAssetID, pActiveMapView.AddOverlay(pAssetPt, pSymRef1));
                     }
                     // The loop stops after the first hydrant is drawn, so each call marks and
