@@ -84,6 +84,8 @@ namespace CyneTra.AssetModule
 				return;
 			}
 
+			if (MapView.Active == null) return;
+
 			// FindLayers with true also searches inside group layers, and the first feature layer
 			// with that name is the one used.
 			pAssetLayer = MapView.Active.Map.FindLayers(sAssetLayer, true).OfType<FeatureLayer>().FirstOrDefault();
@@ -134,6 +136,11 @@ namespace CyneTra.AssetModule
 			            continue;
 		            }
 
+			        if (m_pSWMMLinkages.ContainsKey(sAssetID))
+			        {
+				        continue;
+			        }
+
 			        // The IDisposable returned by AddOverlay is kept so the overlay can be removed
 			        // later. Dropping it would leave no handle to take the graphic off the map.
 			        m_pSWMMLinkages.Add(sAssetID, mapView.AddOverlay(pGeo, MappingTool.GetFlapGateSymbol()) );
@@ -163,6 +170,7 @@ namespace CyneTra.AssetModule
 				return;
 			}
 
+			if (MapView.Active == null) return;
 			FeatureLayer? pAssetLayer = MapView.Active.Map.FindLayers(sAssetLayer, true).OfType<FeatureLayer>().FirstOrDefault();
 			if (pAssetLayer == null)
 			{
@@ -259,6 +267,7 @@ namespace CyneTra.AssetModule
 		/// </summary>
 		public static async Task DrawCheckValve()
 		{
+			if (MapView.Active == null) return;
 			int nAssetIDFld;
 			FeatureLayer? pAssetLayer = null;
 			RowCursor? pAssetCursor = null;
@@ -365,6 +374,7 @@ namespace CyneTra.AssetModule
 		/// </summary>
 		public static async Task DrawInlineMeter()
 		{
+			if (MapView.Active == null) return;
 			int nAssetIDFld;
 			FeatureLayer? pAssetLayer = null;
 			RowCursor? pAssetCursor = null;
