@@ -138,7 +138,7 @@ namespace CyneTra.AssetModule
 
                     // Matching is on the field value's text, so the layer's ID must format exactly
                     // as the model's AssetId.
-                    if (!pIDSet.Contains(obj.ToString())) continue;
+                    if (obj == null || !pIDSet.Contains(obj.ToString())) continue;
 
                     Feature pFeature = pRow as Feature;
                     if (pFeature == null) continue;
@@ -275,7 +275,7 @@ namespace CyneTra.AssetModule
 
                     nCount++;
 
-                    if (pSensorAssetIDDict.ContainsKey(obj.ToString()) == false) continue;
+                    if (obj == null || pSensorAssetIDDict.ContainsKey(obj.ToString()) == false) continue;
 
                     string sID = obj.ToString();
                     Geometry pGeometry = null;
@@ -323,7 +323,12 @@ namespace CyneTra.AssetModule
 
                     //Show tips
                     if (pRegInfo.IsWater())
+                    {
                         pOverlayObject.SetTips(sID);
+
+                        if (!m_pSWMMLinkages.TryAdd(sID, pOverlayObject))
+                            m_pSWMMLinkages.TryAdd(Guid.NewGuid().ToString(), pOverlayObject);
+                    }
                     else
                     {
                         // Only stormwater links get a second overlay, placed at the point found
@@ -578,7 +583,7 @@ namespace CyneTra.AssetModule
 
                 if (bEditable == true)
                 {
-                    FeatureClass pFeatureClass = pDemandLayer.GetFeatureClass();
+                    FeatureClass pFeatureClass = await QueuedTask.Run(() => pDemandLayer.GetFeatureClass());
 
                     EditOperation editOperation = new EditOperation();
                     editOperation.Callback((context) =>
@@ -615,7 +620,7 @@ namespace CyneTra.AssetModule
                     string sMsg = "";
                     try
                     {
-                        bool modificationResult = editOperation.Execute();
+                        bool modificationResult = await editOperation.ExecuteAsync();
                         if (!modificationResult) sMsg = editOperation.ErrorMessage;
                     }
                     catch (GeodatabaseException exObj)
