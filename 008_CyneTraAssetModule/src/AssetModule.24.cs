@@ -110,7 +110,7 @@ namespace CyneTra.AssetModule
             {
                 bool bResult = await IsolatePipeAsync(pPipeFeature, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerayer, pPipeList, pValveList, pCustomerList, sPipeIDField, pPipeIDList, pClosedPipeList, 0, pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist, pClosablePipeSet, sCustomerPipeIDFld, pRegInfo.IsolationValveWhereClause);
 
-                if (bResult)
+                if (bResult && pPipeList.Count <= 40)
                 {
                     if (pPipeList.Count > 0)
                     {
@@ -164,7 +164,7 @@ namespace CyneTra.AssetModule
             // stops that branch.
             if (pPipeList.Count > 40)
             {
-                ServiceModule.ShowMsg("No sufficient valves to isolate the pipe.", MessageCategory.Warning);
+                if (pPipeList.Count == 41) ServiceModule.ShowMsg("No sufficient valves to isolate the pipe.", MessageCategory.Warning);
                 return false;
             }
 
@@ -184,7 +184,7 @@ namespace CyneTra.AssetModule
                     // literal.
                     sFilter = sCustomerPipeIDFld + "='" + (sPipeID ?? "").Replace("'", "''") + "'";
                 }
-                AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
+                await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
             }
 
             // With neither valves nor closable pipes there is nothing to stop at, so only the
@@ -296,6 +296,11 @@ namespace CyneTra.AssetModule
         }
 
         public static async void AddAffectedCustomer(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance, FeatureLayer pLateralLayer, double rValveLatDistance = 0.1, string sCustomerPipeIDFilter = "")
+        {
+            await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pGeo, rDistance, pLateralLayer, rValveLatDistance, sCustomerPipeIDFilter);
+        }
+
+        public static async Task AddAffectedCustomerAsync(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance, FeatureLayer pLateralLayer, double rValveLatDistance = 0.1, string sCustomerPipeIDFilter = "")
         {
             // A lateral layer takes precedence over the asset ID filter, and the filter takes
             // precedence over a plain distance search around pGeo.
@@ -471,7 +476,7 @@ namespace CyneTra.AssetModule
                             // filter is passed empty, so only the lateral or distance search
                             // applies here.
                             Geometry pGeometry = GeometryEngine.Instance.Union(pGeoList.ToArray());
-                            AddAffectedCustomer(pCustomerLayer, pCustomerList, pGeometry, pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist, "");
+                            await AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pGeometry, pRegInfo.IsolationCustomerSearchDistance, pLateralLayer, pRegInfo.EditValveLatDist, "");
                         }
                     }
                 }

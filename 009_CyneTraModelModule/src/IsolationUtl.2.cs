@@ -2082,7 +2082,7 @@ namespace CyneTra.ModelModule
                     // quotes escaped.
                     sFilter = sCustomerPipeIDFld + "='" + sPipeID.Replace("'", "''") + "'";
                 }
-                AssetModule.AssetModule.AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
+                await AssetModule.AssetModule.AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
             }
             // With no valve layer and no closable pipes there is nothing to stop at, so tracing
             // ends here.

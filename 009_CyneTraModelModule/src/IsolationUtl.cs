@@ -2043,7 +2043,7 @@ namespace CyneTra.ModelModule
                 {
                     sFilter = sCustomerPipeIDFld + "='" + EscapeSqlValue(sPipeID) + "'";
                 }
-                AssetModule.AssetModule.AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
+                await AssetModule.AssetModule.AddAffectedCustomerAsync(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance, pLateralLayer, rValveLatDistance, sFilter);
             }
 
             // With no valve layer and no closable pipes only the starting pipe is recorded.
