@@ -128,7 +128,7 @@ public partial class AssetModule : IModule
             }
 
             int subtypeCode = -1;
-            int nCurrSubtypeCode = 0;
+            int nCurrSubtypeCode = int.MinValue;
             Subtype pCurrSubType = null;
             CodedValueDomain pMatDomain = null;
 
