@@ -1009,9 +1009,8 @@ namespace CyneTra.AssetModule
                 // gets a second marker or throws on Add.
                 if (m_pSWMMLinkages.ContainsKey(sID)) continue;
                 if (!pSensorAssetIDDict.ContainsKey(sID)) continue;
-                // The bitwise OR with nIDType makes this zero only when both the requested type
-                // and the sensor's flags are zero.
-                if ((nIDType|pSensorAssetIDDict[sID]) == 0) continue;
+                // Skipped when the sensor's flags share no bit with the requested type.
+                if ((nIDType & pSensorAssetIDDict[sID]) == 0) continue;
                 var jntGeom = feature.GetShape();
                 if (jntGeom == null || jntGeom.IsEmpty) continue;
 

@@ -344,10 +344,10 @@ namespace CyneTra.AssetModule
 
                     if (!pSensorAssetIDDict.ContainsKey(sKey))
                         continue;
-                    // Skipped only when both values are zero, because OR is zero only then. With
-                    // nIDType 0 and a stored 0 the asset is skipped; with nIDType 2 and a stored 0
-                    // the result is 2 and the asset gets a marker.
-                    if ((nIDType | pSensorAssetIDDict[sKey]) == 0)
+                    // Skipped when the stored type shares no bit with nIDType, because AND is zero
+                    // then. With nIDType 2 and a stored 0 the asset is skipped; with nIDType 2 and
+                    // a stored 2 the result is 2 and the asset gets a marker.
+                    if ((nIDType & pSensorAssetIDDict[sKey]) == 0)
                         continue;
 
                     var extShp = feature.GetShape();
