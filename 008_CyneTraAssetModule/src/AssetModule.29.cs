@@ -30,7 +30,7 @@ namespace CyneTra.AssetModule
 
             // Passing true also searches inside group layers; only the first feature layer with
             // that name is used.
-            FeatureLayer? layer = ArcGIS.Desktop.Mapping.MapView.Active.Map.FindLayers(sLayerName, true).OfType<FeatureLayer>().FirstOrDefault();
+            FeatureLayer? layer = ArcGIS.Desktop.Mapping.MapView.Active?.Map?.FindLayers(sLayerName, true).OfType<FeatureLayer>().FirstOrDefault();
             if (layer == null)
                 return null;
 
