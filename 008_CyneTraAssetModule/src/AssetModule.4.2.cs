@@ -224,6 +224,8 @@ namespace CyneTra.AssetModule
                         RefreshTimeStepOutput(pQueryInfo.TimeStep);
                     }
 
+                    try
+                    {
                     if (pAssetReginfo.IsWater())
                     {
                         var pModelInfo = ModelService.GetInstance().ModelInfo;
@@ -259,7 +261,7 @@ namespace CyneTra.AssetModule
 
                         // Switches model output back to the time step that was active before the
                         // query.
-                        if (bResetOutput) RefreshTimeStepOutput(nActiveTime);
+                        if (bResetOutput) { RefreshTimeStepOutput(nActiveTime); bResetOutput = false; }
 
                         // Translates related-type IDs into asset IDs. Example: query hits {J1,
                         // J2}, with J1→[P1,P2] and J2→[P2], gives {P1, P2}. Keys missing from the
@@ -322,7 +324,7 @@ namespace CyneTra.AssetModule
                             return null;
                         }
 
-                        if (bResetOutput) RefreshTimeStepOutput(nActiveTime);
+                        if (bResetOutput) { RefreshTimeStepOutput(nActiveTime); bResetOutput = false; }
 
                         if (pConnectedIDs != null)
                         {
@@ -351,6 +353,11 @@ namespace CyneTra.AssetModule
                         {
                             return pDigitalTwinList;
                         }
+                    }
+                    }
+                    finally
+                    {
+                        if (bResetOutput) RefreshTimeStepOutput(nActiveTime);
                     }
                 }
                 else if (pQueryInfo.DataSourceType == DataSourceType.ExtLayer)
