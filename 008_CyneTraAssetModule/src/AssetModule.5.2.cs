@@ -137,7 +137,8 @@ namespace CyneTra.AssetModule
 
         /// <summary>
         /// The IDs of every query in the set are pooled into node IDs and link IDs by asset type,
-        /// then each pool is added as a single selection. The add calls are not awaited, so true is
+        /// then each pool is added as a single selection. When bAddAsset is false, each query's IDs
+        /// are instead removed from its layer's selection. The add calls are not awaited, so true is
         /// returned before they finish. It returns true even when no query produced IDs.
         /// </summary>
         public static async Task<bool> RunSelection(QuerySetInfo pQuerySetInfo, bool bAddAsset = true)
@@ -163,6 +164,11 @@ namespace CyneTra.AssetModule
                 HashSet<string> pAssetIDSet = await AssetModule.GetSavedQueryIDSet(pQuery);
                 if (pAssetIDSet == null || pAssetIDSet.Count < 1)
                     continue;
+                if (!bAddAsset)
+                {
+                    await AssetModule.RunSelection(pAssetIDSet, pQuery.AssetType, false);
+                    continue;
+                }
                 if (pRegInfo.IsNode(pQuery.AssetType))
                 {
                     pNodeIDSet.UnionWith(pAssetIDSet);

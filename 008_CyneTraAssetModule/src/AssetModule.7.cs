@@ -202,7 +202,8 @@ namespace CyneTra.AssetModule
         /// <summary>
         /// Node and link IDs are pooled separately because AddAssetListSelection takes a node or
         /// link flag. Blank or unknown query names are skipped. This returns true even when no
-        /// query produced IDs, and bAddAsset plays no part here.
+        /// query produced IDs. When bAddAsset is false, each query's IDs are instead removed from
+        /// its layer's selection.
         /// </summary>
         public static async Task<bool> RunSelection(QuerySetInfo pQuerySetInfo, bool bAddAsset = true)
         {
@@ -224,6 +225,11 @@ namespace CyneTra.AssetModule
 
                 HashSet<string> pAssetIDSet = await GetSavedQueryIDSet(pQuery);
                 if (pAssetIDSet is null || pAssetIDSet.Count < 1) continue;
+                if (!bAddAsset)
+                {
+                    await RunSelection(pAssetIDSet, pQuery.AssetType, false);
+                    continue;
+                }
 
                 if (pRegInfo.IsNode(pQuery.AssetType))
                 {
