@@ -190,14 +190,16 @@ namespace CyneTra.AssetModule
                     bool bResetOutput = false;
                     // When the saved query targets a different time step from the one active in
                     // the model, output is switched to the query's step before evaluation.
-                    // bResetOutput records that nActiveTime must be restored further down, after
-                    // the ID list is read.
+                    // bResetOutput records that nActiveTime must be restored further down, when
+                    // the digital twin evaluation ends.
                     if (!(pQueryInfo.TimeStep == nActiveTime))
                     {
                         bResetOutput = true;
                         RefreshTimeStepOutput(pQueryInfo.TimeStep, false);
                     }
 
+                    try
+                    {
                     if (pAssetReginfo.IsWater())
                     {
                         WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
@@ -227,8 +229,6 @@ namespace CyneTra.AssetModule
                             ServiceModule.ShowMsg(GetNoMatchingAssetsMessage(pQueryInfo), MessageCategory.Information);
                             return null;
                         }
-
-                        if (bResetOutput) RefreshTimeStepOutput(nActiveTime, false);
 
                         // Matched IDs are replaced by their connected IDs. Matches with no entry,
                         // a null list or blank connected IDs add nothing. For example, matches {A,
@@ -291,8 +291,6 @@ namespace CyneTra.AssetModule
                                 return null;
                             }
 
-                            if (bResetOutput) RefreshTimeStepOutput(nActiveTime, false);
-
                             if (pConnectedIDs != null)
                             {
                                 HashSet<string> pResult = new HashSet<string>();
@@ -322,6 +320,11 @@ namespace CyneTra.AssetModule
                                 return pDigitalTwinList;
                             }
                         }
+                    }
+                    }
+                    finally
+                    {
+                        if (bResetOutput) RefreshTimeStepOutput(nActiveTime, false);
                     }
                 }
                 else if (pQueryInfo.DataSourceType == Core.Rehab.DataSourceType.External)
