@@ -50,6 +50,7 @@ namespace CyneTra.AssetModule
 
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
                     // Cancellation stops the scan and sets e.Cancel, but the method still returns
@@ -150,6 +151,7 @@ namespace CyneTra.AssetModule
 
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
 

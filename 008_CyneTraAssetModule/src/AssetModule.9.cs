@@ -505,6 +505,7 @@ namespace CyneTra.AssetModule
 
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
                     // On cancellation the loop stops and e.Cancel is set, but the method still
@@ -595,6 +596,7 @@ namespace CyneTra.AssetModule
 
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
                     Feature pFeature = (Feature)pCursor.Current;
