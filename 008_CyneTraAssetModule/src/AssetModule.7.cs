@@ -125,6 +125,7 @@ namespace CyneTra.AssetModule
             if (pAssetReginfo is null) return false;
 
             LayerMappingInfo pMappingInfo = pAssetReginfo.LayerMappingInfo(nAssetType);
+            if (pMappingInfo is null) return false;
 
             FeatureLayer pLayer = LayerWrapper.GetFeatureLayer(pMappingInfo.LayerName);
             if (pLayer is null) return false;
@@ -151,9 +152,10 @@ namespace CyneTra.AssetModule
             // worker thread. The dictionary is only read after this await completes.
             await QueuedTask.Run(() =>
             {
+                using RowCursor pReadCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
-                    Row pRow = pCursor.Current;
+                    using Row pRow = pCursor.Current;
                     string sID = StringHandling.DBObj2Str(pRow[nFldIndex]);
                     // Rows with a null or empty ID can never match and are skipped.
                     if (string.IsNullOrEmpty(sID)) continue;
@@ -510,7 +512,7 @@ namespace CyneTra.AssetModule
             List<string> pSelectionFilter = null;
 
             FeatureLayer pFeatureLayer = GetAssetLayer(nAssetType);
-            string sIDField = AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(nAssetType).IDField;
+            string sIDField = AssetService.GetInstance().AssetRegInfo?.LayerMappingInfo(nAssetType)?.IDField;
             if (pFeatureLayer is not null && !string.IsNullOrEmpty(sIDField))
             {
                 pSelectionFilter = await LayerWrapper.GetSelectionIDList(pFeatureLayer, sIDField);
