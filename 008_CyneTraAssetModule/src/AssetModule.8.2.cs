@@ -585,8 +585,9 @@ namespace CyneTra.AssetModule
                             else
                             {
                                 // This path compares against the raw TotalLOF, not the normalised
-                                // LOF, and the Breaker thresholds are in the same units.
-                                float rNorAssetLOF = pResultData.TotalLOF;
+                                // LOF, and the Breaker thresholds are in the same units. The ML join
+                                // sets no TotalLOF, so its raw score in LOF is used there.
+                                float rNorAssetLOF = bUseGISData ? pResultData.TotalLOF : pResultData.LOF;
                                 float rNorAssetCOF = pResultData.COF;
                                 if (pRiskInfo.RiskMatrixType == 0)
                                 {
