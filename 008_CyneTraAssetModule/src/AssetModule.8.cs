@@ -371,10 +371,10 @@ namespace CyneTra.AssetModule
             {
                 new ArcGIS.Core.CIM.CIMUniqueValue
                 {
-                    // Only -1 is classed as "Failed" and drawn in coral. Any other value except 0,
+                    // Only 1 is classed as "Failed" and drawn in coral. Any other value except 0,
                     // including null, falls through to the default symbol under "all other
                     // values".
-                    FieldValues = new string[] {"-1"}
+                    FieldValues = new string[] {"1"}
                 }
             };
             ArcGIS.Core.CIM.CIMUniqueValueClass uniqueValueClassCat5 = new ArcGIS.Core.CIM.CIMUniqueValueClass
