@@ -379,6 +379,10 @@ namespace CyneTra.AssetModule
             {
                 EditRDIICalibration(id, true);
             }
+            else if (node.Parent.Name == "RDIISensitivity")
+            {
+                EditRDIISensitivity(id, true);
+            }
             else if (node.Parent.Name == "SubcatchCalibration")
             {
                 CalibUtl.EditSubcatchCalibration(id, true);

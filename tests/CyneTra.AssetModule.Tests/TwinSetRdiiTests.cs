@@ -167,6 +167,37 @@ public class TwinSetRdiiTests
         }
     }
 
+    /// <summary>Clone on the RDII sensitivity "Wet" in the model tree names a copy, which its editor saves.</summary>
+    [Fact]
+    public void CloneOnAnRdiiSensitivitySavesANamedCopy()
+    {
+        OpenProject(AssetCategory.Sewer);
+        Assert.True(AssetService.GetInstance().SaveRDIISensitivityInfo(new Core.Calibration.RDIICalibrationInfo { Name = "Wet", CalibData = new() { new Core.Calibration.CalibrationData { AssetId = "J1" } } }));
+        var tree = (TreeView)DocWinData.Instance.Controls.Find("treeViewModel", true).Single();
+        TreeNode root = tree.Nodes["RDIISensitivity"] ?? tree.Nodes.Add("RDIISensitivity", "Sensitivity Analysis - RDII");
+        tree.SelectedNode = root.Nodes.Add("RDIISensitivityWet", "Wet");
+
+        HydraulicTests.RunModal(() => typeof(DocWinData).GetMethod("mnuTwinClone_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(DocWinData.Instance, new object[] { null, EventArgs.Empty }),
+            forms =>
+            {
+                var name = forms.OfType<frmCreateNewRDIICal>().SingleOrDefault();
+                if (name == null) return false;
+                Find<DevExpress.XtraEditors.TextEdit>(name, "txtName").Text = "Wet2";
+                Find<Button>(name, "okButton").PerformClick();
+                return true;
+            },
+            forms =>
+            {
+                var form = forms.OfType<frmEditRDIISensitivity>().SingleOrDefault();
+                if (form == null) return false;
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            },
+            HydraulicTests.Answer("Yes"));
+
+        Assert.Equal("J1", Assert.Single(AssetService.GetInstance().GetRDIISensitivityInfo("Wet2").CalibData).AssetId);
+    }
+
     /// <summary>
     /// A surge run's output as the surge engine writes it: a header, the names, then per step the
     /// flows, forces and leakages of the links (no nodes or tanks here).
