@@ -15,6 +15,8 @@ namespace CyneTra.AssetModule
 {
     public partial class DocWinData
     {
+        private bool m_bSkipSelectionClear = false;
+
         /// <summary>
         /// The request is applied to every mapped layer whose asset type carries the requested ID
         /// type flag. A missing registry or model, a layer not found on the map, or an empty ID
@@ -34,6 +36,9 @@ namespace CyneTra.AssetModule
                 WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
                 if (pModelInfo == null)
                     return;
+                if (!bRemove && ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
+                    btnClearSelection_Click(null, null);
+                m_bSkipSelectionClear = true;
                 foreach (var pLayerMappingInfo in pLayerMappingInfos)
                 {
                     int nAssetTypeIDType = pAssetReginfo.GetIDType(pLayerMappingInfo.assetType);
@@ -62,6 +67,9 @@ namespace CyneTra.AssetModule
                 SWMMModelInfo pModelInfo = ModelService.GetInstance().SWMMModelInfo;
                 if (pModelInfo == null)
                     return;
+                if (!bRemove && ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
+                    btnClearSelection_Click(null, null);
+                m_bSkipSelectionClear = true;
                 foreach (var pLayerMappingInfo in pLayerMappingInfos)
                 {
                     int nAssetTypeIDType = pAssetReginfo.GetIDType(pLayerMappingInfo.assetType);
@@ -77,6 +85,7 @@ namespace CyneTra.AssetModule
                     AddAllAssetToSelection(pModelInfo, pLayerMappingInfo.assetType, pLayer, pLayerMappingInfo.IDField, bRemove);
                 }
             }
+            m_bSkipSelectionClear = false;
 
 
         }
@@ -88,6 +97,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private async void AddAllAssetToSelection(WaterModelInfo pModelInfo, int nAssetType, FeatureLayer pLayer, string sIDField, bool bRemove)
         {
+            bool bClearFirst = !m_bSkipSelectionClear;
             List<string> pAssetIDList = null;
             switch (nAssetType)
             {
@@ -148,7 +158,7 @@ namespace CyneTra.AssetModule
                 // In New mode the selection is cleared first, then the new features are selected
                 // with the same mode. In Add, Intersect and the other modes the existing selection
                 // is kept, so the result combines with it.
-                if (ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
+                if (bClearFirst && ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
                 {
                     btnClearSelection_Click(null, null);
                 }
@@ -163,6 +173,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private async void AddAllAssetToSelection(SWMMModelInfo pModelInfo, int nAssetType, FeatureLayer pLayer, string sIDField, bool bRemove)
         {
+            bool bClearFirst = !m_bSkipSelectionClear;
             List<string> pAssetIDList = null;
             switch (nAssetType)
             {
@@ -244,7 +255,7 @@ namespace CyneTra.AssetModule
             else
             {
                 // Only New mode clears first. Other modes combine with what is already selected.
-                if (ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
+                if (bClearFirst && ArcGIS.Desktop.Mapping.SelectionEnvironment.CombinationMethod == ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New)
                 {
                     btnClearSelection_Click(null, null);
                 }
