@@ -74,8 +74,10 @@ namespace CyneTra.AssetModule
                 }
                 Logger.AddLog(LogArea.AssetSystem, LogAction.Modify, "Scenario", strScenario, "Switch scenario to.");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show("Failed to open scenario " + strScenario + ": " + ex.Message, "Scenario", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             // run this at the very end to be sure all data are refreshed

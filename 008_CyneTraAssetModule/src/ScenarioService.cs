@@ -110,11 +110,12 @@ namespace CyneTra.AssetModule
                     "Switch scenario to.");
                 result.CompletionObserved = loadResult.CompletionObserved;
             }
-            catch
+            catch (Exception ex)
             {
-                // Any exception from load, refresh or redraw is swallowed, so the end-of-switch
-                // calls below always follow BeginScenarioSwitch. CompletionObserved stays false if
-                // the throw came first.
+                // Any exception from load, refresh or redraw is shown and then swallowed, so the
+                // end-of-switch calls below always follow BeginScenarioSwitch. CompletionObserved
+                // stays false if the throw came first.
+                ServiceModule.ShowMsg("Failed to open scenario " + name + ": " + ex.Message, MessageCategory.Error);
                 result.Warnings.Add("nativeCompletionFailed");
             }
 
