@@ -373,7 +373,7 @@ namespace CyneTra.AssetModule {
             if (pParenet == null) {
                 sType = pNode.Name;
             } else {
-                sType = pNode.Parent.Name;
+                sType = GetUtilmateParent(pNode).Name;
             }
             if (string.IsNullOrEmpty(sType)) return;
             var regInfo = AssetService.GetInstance().AssetRegInfo;
