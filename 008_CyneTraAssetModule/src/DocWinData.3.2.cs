@@ -75,7 +75,7 @@ namespace CyneTra.AssetModule
             // LOF
             TreeNode lofMNode = treeViewData.Nodes.Add("LOF", "LOF", 0, 1);
 
-            TreeNode lofManNode = treeViewData.Nodes.Add("LOF", "LOF", 0, 1);
+            TreeNode lofManNode = lofMNode;
 
             // Risk
             TreeNode riskNode = treeViewData.Nodes.Add("Risk", "Risk", 0, 1);

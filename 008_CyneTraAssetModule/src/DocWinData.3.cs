@@ -61,7 +61,7 @@ namespace CyneTra.AssetModule
             /////////////////Rehab Planning/////////////////
             TreeNode tnLpofCofNode = treeViewData.Nodes.Add("LOF", "LOF", 0, 1);
             
-            TreeNode tnLpofCofNode_ = treeViewData.Nodes.Add("LOF", "LOF", 0, 1);
+            TreeNode tnLpofCofNode_ = tnLpofCofNode;
 
             TreeNode tnRiskPlanNode = treeViewData.Nodes.Add("Risk", "Risk", 0, 1); 
             tnRiskPlanNode.Nodes.Add("RiskResults", "Risk Results", 5, 5);
