@@ -74,7 +74,7 @@ namespace CyneTra.AssetModule
             TreeNode root = treeViewData.Nodes.Add("Project", "Project Management", 0, 1);
             // The argument is passed through as given. A null or empty array leaves Project
             // Management with no children.
-            var slist_ = Application.AssetService.GetInstance().GetProjectManagementScenarioNames(5);
+            var slist_ = Application.AssetService.GetInstance()?.GetProjectManagementScenarioNames(5);
             if (slist_ != null && slist_.Length > 0)
             {
                 for (int i = 0; i < slist_.Length; i++)
