@@ -779,10 +779,10 @@ namespace CyneTra.AssetModule
                     AssetService.GetInstance().ResetRiskData();
                     break;
                 case "AssetRehab":
-                    // A rehab node is activated under the Risk name type, and neither inspection
+                    // A rehab node is activated under the Rehab name type, and neither inspection
                     // nor risk data is reset for it. Changing this changes which stored analysis
                     // becomes active.
-                    assetNameType = AssetNameType.Risk;
+                    assetNameType = AssetNameType.Rehab;
                     break;
                 // For any other parent, such as LOF, COF or Project, the name type stays
                 // Inspection from its initial value, and no data is reset.
