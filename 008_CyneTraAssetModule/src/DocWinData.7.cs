@@ -327,9 +327,10 @@ namespace CyneTra.AssetModule
             {
                 // Map selection must be changed on the main CIM thread, hence QueuedTask. Passing
                 // null clears the selection.
-                if (MapView.Active.Map != null)
+                Map pMap = MapView.Active?.Map;
+                if (pMap != null)
                 {
-                    MapView.Active.Map.SetSelection(null);
+                    pMap.SetSelection(null);
                 }
             });
         }
