@@ -506,16 +506,16 @@ namespace CyneTra.AssetModule
             if (pNode == null) return;
 
             string sType = "";
-            // The category is the node's own name when it is top-level, otherwise its direct
-            // parent's name.
-            TreeNode pParenet = pNode.Parent;
+            // The category is the node's own name when it is top-level, otherwise its top-level
+            // ancestor's name.
+            TreeNode pParenet = GetUtilmateParent(pNode);
             if (pParenet == null)
             {
                 sType = pNode.Name;
             }
             else
             {
-                sType = pNode.Parent.Name;
+                sType = pParenet.Name;
             }
 
             if (string.IsNullOrEmpty(sType)) return;

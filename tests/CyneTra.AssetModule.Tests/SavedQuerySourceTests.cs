@@ -90,4 +90,28 @@ public sealed class SavedQuerySourceTests
         Assert.Equal(new[] { "P2", "P3" }, selected[0]);
         Assert.Equal(new[] { "P1" }, selected[1]);
     }
+
+    /// <summary>New on the query "Big", kept under the query "Mains", opens a new query under "Big".</summary>
+    [Fact]
+    public void NewOnAQueryNestedInAnotherOpensANewQueryUnderIt()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveQueryInfoToDB(new List<QueryInfo> { new QueryInfo(RiskProject.PipeType) { Name = "Mains" }, new QueryInfo(RiskProject.PipeType) { Name = "Big", Parent = "Mains" } }));
+        DocWinData pane = DocWinData.Instance;
+        pane.RefreshSavedSelectionsAndQueries();
+        var tree = Field<TreeView>(pane, "treeViewSelection");
+        tree.SelectedNode = tree.Nodes["SavedQuery"].Nodes["Mains"].Nodes["Big"];
+        string parent = null;
+
+        AssetFormTests.Drive(Field<ToolStripItem>(pane, "mnuNewQuery").PerformClick, forms =>
+        {
+            var dialog = forms.OfType<frmCreateQuery>().SingleOrDefault(f => f.Visible);
+            if (dialog == null) return false;
+            parent = Field<QueryInfo>(dialog, "m_pQueryInfo").Parent;
+            Field<DevExpress.XtraEditors.SimpleButton>(dialog, "btnCancel").PerformClick();
+            return true;
+        }, forms => !forms.OfType<frmCreateQuery>().Any());
+
+        Assert.Equal("Big", parent);
+    }
 }
