@@ -28,6 +28,8 @@ namespace CyneTra.AssetModule
 {
     public partial class DocWinData : UserControl, IScenarioActivationHost
     {
+        private bool m_bDigitalTwinSelectionCleared = false;
+
         /// <summary>
         /// With bRemove set, the matched features of every mapped layer are subtracted from the
         /// selection. Otherwise they are selected using the current combination mode.
@@ -45,6 +47,8 @@ namespace CyneTra.AssetModule
                 WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
                 if (pModelInfo == null) return;
 
+                m_bDigitalTwinSelectionCleared = !bRemove && EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New;
+                if (m_bDigitalTwinSelectionCleared) btnClearSelection_Click(null, null);
                 foreach (LayerMappingInfo pMappingInfo in pMappingInfos)
                 {
                     int nAssetType = pAssetReginfo.GetIDType(pMappingInfo.assetType);
@@ -71,6 +75,8 @@ namespace CyneTra.AssetModule
                 SWMMModelInfo pModelInfo = ModelService.GetInstance().SWMMModelInfo;
                 if (pModelInfo == null) return;
 
+                m_bDigitalTwinSelectionCleared = !bRemove && EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New;
+                if (m_bDigitalTwinSelectionCleared) btnClearSelection_Click(null, null);
                 foreach (LayerMappingInfo pMappingInfo in pMappingInfos)
                 {
                     int nAssetType = pAssetReginfo.GetIDType(pMappingInfo.assetType);
@@ -86,6 +92,7 @@ namespace CyneTra.AssetModule
                     else AddAllAssetToSelection(pModelInfo, pMappingInfo.assetType, pLayer, pMappingInfo.IDField, bRemove);
                 }
             }
+            m_bDigitalTwinSelectionCleared = false;
         }
 
         /// <summary>
@@ -94,6 +101,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private async void AddAllAssetToSelection(WaterModelInfo pModelInfo, int nAssetType, FeatureLayer pLayer, string sIDField, bool bRemove)
         {
+            bool bClearFirst = !m_bDigitalTwinSelectionCleared;
             List<string> pAssetIDList = null;
             // nAssetType is the position of the mapping's element kind: 0 junctions through 5
             // pipes. Any other value leaves the list null, and the method returns without touching
@@ -152,10 +160,11 @@ namespace CyneTra.AssetModule
             } 
             else 
             {
-                // In New mode, the current selection is cleared here first, and then the mode is
+                // In New mode, the current selection is cleared here first unless the digital twin
+                // selection already cleared it, and then the mode is
                 // read again for the Select call. btnClearSelection_Click is called with null
                 // sender and args, so that handler must not depend on either.
-                if (EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New)
+                if (bClearFirst && EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New)
                 {
                     btnClearSelection_Click(null, null);
                 }
@@ -164,6 +173,7 @@ namespace CyneTra.AssetModule
         }
         private async void AddAllAssetToSelection(SWMMModelInfo pModelInfo, int nAssetType, FeatureLayer pLayer, string sIDField, bool bRemove)
         {
+            bool bClearFirst = !m_bDigitalTwinSelectionCleared;
             List<string> pAssetIDList = null;
             // The sewer kinds run from 0 junctions through 10 rain gages. Any other value leaves
             // the list null, so nothing is selected.
@@ -233,7 +243,7 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                if (EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New)
+                if (bClearFirst && EffectiveSelectionCombinationMethod() == SelectionCombinationMethod.New)
                 {
                     btnClearSelection_Click(null, null);
                 }
