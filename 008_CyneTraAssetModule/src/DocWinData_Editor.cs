@@ -309,7 +309,7 @@ namespace CyneTra.AssetModule
             if (bClone)
             {
                 var pNameInfo = new AssetNameInfo();
-                var frm = new frmCreateNewSurge();
+                var frm = new frmCreateNewATLive();
                 if (!frm.Init(pNameInfo))
                     return;
                 frm.ShowDialog();
