@@ -36,14 +36,15 @@ namespace CyneTra.AssetModule
             // 1.update the ListID and add affected customers
             if (pPipeFeature == null) return false;
             long nPipeObjectID = pPipeFeature.GetObjectID();
+            // A pipe already reached through a neighbour has been traced, so a loop stops here.
+            if (nTraceDirection != 0 && pPipeList.Contains(nPipeObjectID)) return true;
             AddToList(pPipeList, nPipeObjectID);
             // update customer
             if (pCustomerLayer != null)
             {
-                // AddAffectedCustomer is async void and is not awaited, so customers may still be
-                // added after this method returns and the customer list is not complete when the
-                // trace finishes.
-                AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance);
+                // The customer search is awaited so the customer list is complete when the trace
+                // finishes.
+                await AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance);
             }
             // Without a valve layer no isolating boundary can be found, so only the starting pipe
             // and its nearby customers are collected.
@@ -93,9 +94,8 @@ namespace CyneTra.AssetModule
                             // drawn in reverse and is traced from its start (-1).
                             if (GeometryEngine.Instance.Distance(pLine.Points[0], pFromPt) < 0.1)
                             {
-                                // Recursion has no visited check: a loop of pipes with no valve
-                                // keeps recursing, because AddToList only suppresses duplicate IDs
-                                // and does not stop revisiting.
+                                // Pipes already in the list are not traced again, so a loop of
+                                // pipes with no valve ends once each pipe has been reached.
                                 await IsolatePipeAsync(pPipe, sPipeObjectIDField, pAssetLayer, pValveLayer, pCustomerLayer, pPipeList, pValveList, pCustomerList, 1, rDistance);
                             }
                             else
@@ -150,10 +150,10 @@ namespace CyneTra.AssetModule
             return true;
         }
         /// <summary>
-        /// Collects every customer within rDistance of the given geometry. Being async void,
-        /// exceptions from the search are not observed by the caller.
+        /// Collects every customer within rDistance of the given geometry and completes once all
+        /// are added.
         /// </summary>
-        async void AddAffectedCustomer(FeatureLayer pCustomerLayer,
+        async Task AddAffectedCustomer(FeatureLayer pCustomerLayer,
            List<long> pCustomerList, Geometry pGeo, double rDistance)
         {
             var pCursor = await LayerWrapper.Search(pCustomerLayer, pGeo, rDistance, "");
