@@ -40,13 +40,15 @@ namespace CyneTra.AssetModule
         {
             if (pPipeFeature == null) return false;
             long nPipeObjectID = pPipeFeature.GetObjectID();
+            // A pipe already in the list has been traced, so a loop of pipes stops here.
+            if (pPipeList.Contains(nPipeObjectID)) return true;
             AddToList(pPipeList, nPipeObjectID);
 
             if (pCustomerLayer != null)
             {
                 // Customers within rDistance (default 500) of the pipe shape are collected for
                 // every pipe the trace visits, not only the starting one.
-                AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance);
+                await AddAffectedCustomer(pCustomerLayer, pCustomerList, pPipeFeature.GetShape(), rDistance);
             }
 
             // Without a valve layer nothing can end a branch, so only the starting pipe and its
@@ -147,7 +149,7 @@ namespace CyneTra.AssetModule
         /// Adds the object IDs of customers within rDistance of pGeo. A null cursor leaves the list
         /// unchanged.
         /// </summary>
-        private async void AddAffectedCustomer(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance)
+        private async Task AddAffectedCustomer(FeatureLayer pCustomerLayer, List<long> pCustomerList, Geometry pGeo, double rDistance)
         {
             RowCursor pCursor = await LayerWrapper.Search(pCustomerLayer, pGeo, rDistance, "");
             if (pCursor == null) return;

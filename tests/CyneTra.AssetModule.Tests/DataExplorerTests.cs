@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Mapping;
 using CyneTra.Application;
 using CyneTra.Core.Common;
 using CyneTra.Core.Info;
@@ -94,6 +96,57 @@ public class PropertyWindowTests
         host.Close();
         Assert.Equal((int)SewerAssetType.Raingage + 1, nAssetTypes);
     }
+
+    /// <summary>
+    /// P3 runs back from (100,0) to (0,0), so it and P1 close a loop with no valve on it ("Breaks"
+    /// is the valve layer, none at a pipe end). Isolating P1 selects the loop's pipes and ends.
+    /// </summary>
+    [Fact]
+    public void IsolatingAPipeOnALoopWithoutValvesSelectsTheLoopsPipes()
+    {
+        using var project = new NetworkToolsProject();
+        using (var buffer = project.Pipes.CreateRowBuffer())
+        {
+            buffer["FacilityID"] = "P3";
+            buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(100, 0, SpatialReferences.WebMercator), MapPointBuilderEx.CreateMapPoint(0, 0, SpatialReferences.WebMercator) }, SpatialReferences.WebMercator);
+            project.Pipes.CreateRow(buffer).Dispose();
+        }
+        project.Service.AssetRegInfo.IsolationValveLayer = "Breaks";
+        DocWinProperty.Instance = null;
+        DocWinProperty pane = DocWinProperty.Instance;
+        Field<PropertyGrid>(pane, "propertyGridGeneral").SelectedObject = new CyneTra.Core.Utl.CustomClass { new("LayerName", "Layer Name", "(ID)", "wPressurizedMain", typeof(string)), new("FacilityID", "FacilityID", "(ID)", "P1", typeof(string)) };
+        var pipes = MapView.Active.Map.FindLayers("wPressurizedMain").OfType<FeatureLayer>().Single();
+
+        using var ui = UiThread.Own();
+        typeof(DocWinProperty).GetMethod("btnIsolation_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(pane, new object[] { null, EventArgs.Empty });
+        for (int i = 0; i < 500 && pipes.SelectionCount < 2; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+        using var selected = pipes.GetSelection().Search();
+        var ids = new System.Collections.Generic.List<string>();
+        while (selected.MoveNext()) ids.Add((string)selected.Current["FacilityID"]);
+        Assert.Equal(new[] { "P1", "P3" }, ids.OrderBy(id => id));
+    }
+
+    /// <summary>The risk analysis rates P2 by age (its LOF) and size (its COF); the Risk tab shows each under its own caption.</summary>
+    [Fact]
+    public void TheRiskTabShowsEachLofAndCofScoreUnderItsOwnCaption()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRiskInfoToDB(new CyneTra.Core.Risk.RiskInfo { Name = "Base", LOFList = new() { "Age" }, COFList = new() { "Size" },
+            RiskResults = new() { new CyneTra.Core.Risk.RiskResult { AssetId = "P2", LOF1 = 6, COF1 = 5 } } }));
+        project.Service.ResetRiskData();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        DocWinProperty.Instance = null;
+        DocWinProperty pane = DocWinProperty.Instance;
+        using (UiThread.Own()) Assert.True(NetworkToolsProject.Pump(pane.ReadAssetData(RiskProject.PipeType, "P2")));
+
+        var rows = ((CyneTra.Core.Utl.CustomClass)Field<PropertyGrid>(pane, "propertyGridRisk").SelectedObject).Cast<CyneTra.Core.Utl.CustomProperty>().ToDictionary(p => p.Name);
+        Assert.Equal(("LOF", "Age", (object)6f), (rows["LOF0"].Category, rows["LOF0"].DisplayName, rows["LOF0"].Value));
+        Assert.Equal(("COF", "Size", (object)5f), (rows["COF0"].Category, rows["COF0"].DisplayName, rows["COF0"].Value));
+    }
+
+    private static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
 
     private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent) =>
         parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
