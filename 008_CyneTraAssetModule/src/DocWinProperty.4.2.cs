@@ -437,7 +437,7 @@ namespace CyneTra.AssetModule
 
             return;
         }
-        private void btnAssetSave_Click(object sender, EventArgs e)
+        private async void btnAssetSave_Click(object sender, EventArgs e)
         {
             if (!m_bAssetDirty)
                 return;
@@ -460,7 +460,7 @@ namespace CyneTra.AssetModule
             {
 
                 CollectionBase propertyList = pPropertyList;
-                ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
+                await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
                 {
                     bool bNeed2Store = false;
                     // Only properties flagged Dirty by propertyGridGeneral_PropertyValueChanged
@@ -1008,9 +1008,9 @@ namespace CyneTra.AssetModule
                         sToID = pLink.Outlet;
                     }
                     if (nDirection == 1)
-                        GISTools.TraceTwinNetwork(nDirection, sFromID);
-                    else
                         GISTools.TraceTwinNetwork(nDirection, sToID);
+                    else
+                        GISTools.TraceTwinNetwork(nDirection, sFromID);
                 }
             }
         }
