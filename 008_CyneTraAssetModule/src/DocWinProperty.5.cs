@@ -427,7 +427,7 @@ namespace CyneTra.AssetModule
             btnAssetSave.Enabled = true;
         }
 
-        private void btnAssetSave_Click(object sender, EventArgs e)
+        private async void btnAssetSave_Click(object sender, EventArgs e)
         {
             if (!m_bAssetDirty) return;
             if (m_pAssetFeature == null) return;
@@ -442,7 +442,7 @@ namespace CyneTra.AssetModule
             {
                 // Feature field reads and writes go through QueuedTask.Run because ArcGIS Pro
                 // requires them on its main CIM thread.
-                ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
+                await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
                 {
                     bool bDirty = false;
                     // Only properties flagged Dirty in propertyGridGeneral_PropertyValueChanged
@@ -656,7 +656,7 @@ namespace CyneTra.AssetModule
                 nField = pFeature.FindField("Depth");
                 if(nField >= 0) pObject.Depth = StringHandling.DBObj2Dbl(pFeature[nField]);
                 nField = pFeature.FindField("Flow");
-                if (nField >= 0) pObject.Depth = StringHandling.DBObj2Dbl(pFeature[nField]);
+                if (nField >= 0) pObject.Outflow = StringHandling.DBObj2Dbl(pFeature[nField]);
                 nField = pFeature.FindField("Velocity");
                 if (nField >= 0) pObject.Velocity = StringHandling.DBObj2Dbl(pFeature[nField]);
                 nField = pFeature.FindField("MaxDepth");
