@@ -528,8 +528,8 @@ namespace CyneTra.AssetModule
           }
 
           // For IAsset types not listed above, both IDs stay empty.
-          if (nDirection == 1) GISTools.TraceTwinNetwork(nDirection, sFromNodeId);
-          else GISTools.TraceTwinNetwork(nDirection, sToNodeId);
+          if (nDirection == 1) GISTools.TraceTwinNetwork(nDirection, sToNodeId);
+          else GISTools.TraceTwinNetwork(nDirection, sFromNodeId);
         }
       }
     }
