@@ -297,6 +297,7 @@ namespace CyneTra.AssetModule
                     {
                         pInspection = AssetService.GetInstance().GetInspectionByPipeID(sAssetID);
                         showConditionTab = pInspection != null;
+                        if (pInspection == null) ReadAssetInspection(pInspection);
                     }
                     else
                     {
