@@ -292,4 +292,24 @@ public sealed class HydrologyEditFormTests : IDisposable
         var hgl = ((RasterLayer)MapView.Active.Map.FindLayers("Flood.tif").Single()).GetRaster();
         Assert.Equal((250, 1), (hgl.GetWidth(), hgl.GetHeight()));
     }
+
+    /// <summary>The saved elevation layer is not on the map, which holds no raster: Run says so and saves nothing.</summary>
+    [Fact]
+    public void TheFloodReachWithoutAnElevationLayerRunsNothingAndKeepsTheSavedOne()
+    {
+        using var project = new RiskProject();
+        project.Service.AssetRegInfo.FloodModelingInfo = new Core.Info.FloodModelingInfo { ElevationLyr = "dem.asc" };
+
+        AssetFormTests.Drive(FloodModelingTools.FloodReach, forms =>
+        {
+            var form = forms.OfType<FloodModeling.frmFloodReach>().SingleOrDefault();
+            if (form == null) return false;
+            Find<Button>(form, "btnRun").PerformClick();
+            Assert.Equal("Elevation layer can not be empty.", Find<Label>(form, "lblError").Text);
+            Find<Button>(form, "btnClose").PerformClick();
+            return true;
+        }, forms => !forms.OfType<FloodModeling.frmFloodReach>().Any());
+
+        Assert.Equal("dem.asc", project.Service.AssetRegInfo.FloodModelingInfo.ElevationLyr);
+    }
 }

@@ -112,6 +112,7 @@ namespace CyneTra.AssetModule.FloodModeling
             {
                 lblError.Text = "Elevation layer can not be empty.";
                 lblError.Visible = true;
+                return false;
             }
 
             // CreateFloodMap reads the elevation layer name from here, not from the combo.
@@ -323,6 +324,7 @@ namespace CyneTra.AssetModule.FloodModeling
                 {
                     lblError.Text = "Could not locate elevation layer.";
                     lblError.Visible = true;
+                    return;
                 }
 
                 // Get input raster data source
