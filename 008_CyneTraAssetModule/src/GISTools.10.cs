@@ -741,12 +741,12 @@ namespace CyneTra.AssetModule
 
 
         /// <summary>
-        /// Each flag starts one export independently. sDataName is used only by the LOF and COF
+        /// Each flag runs one export, one after another. sDataName is used only by the LOF and COF
         /// exports.
         /// </summary>
         public static async Task<bool> ExportToGeodatabase(string sGeoDBPath, bool bFailurePredict, bool bRisk, bool bLCCA, bool bRehab, bool bInspection, bool bRUL, bool bDigitalTwin, string sDataName = "", bool bLOF = false, bool bCOF = false)
         {
-            return await QueuedTask.Run(() =>
+            return await QueuedTask.Run(async () =>
             {
                 var geodatabase = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath)));
                 if (geodatabase == null)
@@ -757,43 +757,42 @@ namespace CyneTra.AssetModule
                 // create feature classes
                 if (bFailurePredict)
                 {
-                    CreateFailurePredictFeaturesAsync(geodatabase);
+                    await CreateFailurePredictFeaturesAsync(geodatabase);
                 }
                 if (bRisk)
                 {
-                    CreateRiskFeaturesAsync(geodatabase);
+                    await CreateRiskFeaturesAsync(geodatabase);
                 }
                 if (bLOF)
                 {
-                    CreateLOFCOFFeaturesAsync(geodatabase, false, sDataName);
+                    await CreateLOFCOFFeaturesAsync(geodatabase, false, sDataName);
                 }
                 if (bCOF)
                 {
-                    CreateLOFCOFFeaturesAsync(geodatabase, true, sDataName);
+                    await CreateLOFCOFFeaturesAsync(geodatabase, true, sDataName);
                 }
                 if (bLCCA)
                 {
-                    CreateLCCAFeaturesAsync(geodatabase);
+                    await CreateLCCAFeaturesAsync(geodatabase);
                 }
                 if (bRehab)
                 {
-                    CreateRehabFeaturesAsync(geodatabase);
+                    await CreateRehabFeaturesAsync(geodatabase);
                 }
                 if (bInspection)
                 {
-                    CreateInspectionFeaturesAsync(geodatabase);
+                    await CreateInspectionFeaturesAsync(geodatabase);
                 }
                 if (bRUL)
                 {
-                    CreateRULFeaturesAsync(geodatabase);
+                    await CreateRULFeaturesAsync(geodatabase);
                 }
                 if (bDigitalTwin)
                 {
-                    CreateTwinFeaturesAsync(geodatabase);
+                    await CreateTwinFeaturesAsync(geodatabase);
                 }
-                // The export tasks above are started without being awaited, so true here only
-                // means they were started. Each export reports its own outcome through its
-                // messages.
+                // Each export above is awaited in turn, so true here means they have all run.
+                // Each export reports its own outcome through its messages.
                 return true;
             });
 

@@ -529,7 +529,7 @@ namespace CyneTra.AssetModule
         {
             // The whole export is started on the queued task thread; each flag adds one kind of
             // result to the same geodatabase.
-            return await QueuedTask.Run(() =>
+            return await QueuedTask.Run(async () =>
             {
                 // The path is turned into a Uri, so it must be an absolute path to an existing
                 // file geodatabase folder.
@@ -542,31 +542,31 @@ namespace CyneTra.AssetModule
 
                 if (bFailurePredict)
                 {
-                    CreateFailurePredictFeaturesAsync(geodatabase);
+                    await CreateFailurePredictFeaturesAsync(geodatabase);
                 }
                 if (bRisk)
                 {
-                    CreateRiskFeaturesAsync(geodatabase);
+                    await CreateRiskFeaturesAsync(geodatabase);
                 }
                 if (bLCCA)
                 {
-                    CreateLCCAFeaturesAsync(geodatabase);
+                    await CreateLCCAFeaturesAsync(geodatabase);
                 }
                 if (bRehab)
                 {
-                    CreateRehabFeaturesAsync(geodatabase);
+                    await CreateRehabFeaturesAsync(geodatabase);
                 }
                 if (bInspection)
                 {
-                    CreateInspectionFeaturesAsync(geodatabase);
+                    await CreateInspectionFeaturesAsync(geodatabase);
                 }
                 if (bRUL)
                 {
-                    CreateRULFeaturesAsync(geodatabase);
+                    await CreateRULFeaturesAsync(geodatabase);
                 }
                 if (bDigitalTwin)
                 {
-                    CreateTwinFeaturesAsync(geodatabase);
+                    await CreateTwinFeaturesAsync(geodatabase);
                 }
 
                 return true;

@@ -50,7 +50,7 @@ namespace CyneTra.AssetModule
                     pNodeZoneDict = pPZAInfo.GetNodeZoneDictionary();
                     pLinkZoneDict = pPZAInfo.GetLinkZoneDictionary();
                 }
-                await QueuedTask.Run(() =>
+                await QueuedTask.Run(async () =>
                 {
                     // Walks the enum from Valve down to Junction, so any type whose value lies
                     // between them is exported too. Reordering the enum changes which types are
@@ -61,9 +61,9 @@ namespace CyneTra.AssetModule
                         // A type with no matching "_Output" class in this geodatabase is skipped,
                         // not treated as an error.
                         if (pFeatureClass == null) continue;
-                        // The call is not awaited, so the loop does not wait for each type to
-                        // finish before opening the next class.
-                        CreateWaterTwinFeaturesAsync(type, pFeatureClass, nTimeStep, pWaterModel, bApplySelection, 2, 2, pNodeZoneDict, pLinkZoneDict);
+                        // The call is awaited, so each type finishes before the next class
+                        // is opened.
+                        await CreateWaterTwinFeaturesAsync(type, pFeatureClass, nTimeStep, pWaterModel, bApplySelection, 2, 2, pNodeZoneDict, pLinkZoneDict);
                     }
                 });
             }
@@ -96,7 +96,7 @@ namespace CyneTra.AssetModule
                 rStepInDay = (double)(nHydTimeStep / 86400.0);
                 double rDate = rStartTime + rStepInDay * nTimeStep;
                 string sTime = SWMMModelInfo.GetSWMMTime(rDate);
-                await QueuedTask.Run(() =>
+                await QueuedTask.Run(async () =>
                 {
                     // Same descending walk as the water branch, from Weir down to Junction. Every
                     // enum value between them is covered.
@@ -104,9 +104,9 @@ namespace CyneTra.AssetModule
                     {
                         FeatureClass pFeatureClass = geodatabase.OpenDataset<FeatureClass>(type.ToString() + "_Output");
                         if (pFeatureClass == null) continue;
-                        // Also not awaited. Sewer results are keyed by the formatted SWMM time
+                        // Also awaited. Sewer results are keyed by the formatted SWMM time
                         // string, not by the step index.
-                        CreateSewerTwinFeaturesAsync(type, pFeatureClass, sTime, pSWMMModel, bApplySelection, 2, 2, 2, true, true, null);
+                        await CreateSewerTwinFeaturesAsync(type, pFeatureClass, sTime, pSWMMModel, bApplySelection, 2, 2, 2, true, true, null);
                     }
                 });
             }

@@ -46,7 +46,7 @@ namespace CyneTra.AssetModule
 
                 // Geodatabase and feature class calls must run on the ArcGIS Pro main CIM thread,
                 // hence QueuedTask.Run.
-                await QueuedTask.Run(() =>
+                await QueuedTask.Run(async () =>
                 {
                     // Walks the enum downward from Pipe to 0, so every WaterAssetType value from 0
                     // up to Pipe is visited. This only covers all types if Pipe stays the highest
@@ -57,7 +57,7 @@ namespace CyneTra.AssetModule
                         // an enum member breaks this lookup.
                         var pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
                         if (pClass == null) continue;
-                        CreateWaterTwinFeaturesAsync(nAssetType, pClass, nTimeStep, pWaterModel, bApplySelection, 2, 2,
+                        await CreateWaterTwinFeaturesAsync(nAssetType, pClass, nTimeStep, pWaterModel, bApplySelection, 2, 2,
                           pNodeZoneDict, pLinkZoneDict);
                     }
                 }, TaskCreationOptions.None);
@@ -94,7 +94,7 @@ namespace CyneTra.AssetModule
                 // CreateSewerTwinFeaturesAsync.
                 String sTime = SWMMModelInfo.GetSWMMTime(rDate);
 
-                await QueuedTask.Run(() =>
+                await QueuedTask.Run(async () =>
                 {
                     // Same downward walk for sewer types, from Raingage (the last type given an
                     // output class) to 0.
@@ -102,7 +102,7 @@ namespace CyneTra.AssetModule
                     {
                         var pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
                         if (pClass == null) continue;
-                        CreateSewerTwinFeaturesAsync(nAssetType, pClass, sTime, pSWMMModel, bApplySelection, 2, 2, 2, true, true);
+                        await CreateSewerTwinFeaturesAsync(nAssetType, pClass, sTime, pSWMMModel, bApplySelection, 2, 2, 2, true, true);
                     }
                 }, TaskCreationOptions.None);
             }
