@@ -553,10 +553,15 @@ namespace CyneTra.AssetModule
                 Geometry pGeometry = null;
                 List<Geometry> pGeometryList = new List<Geometry>();
 
-                while (pCursor.MoveNext())
+                using (pCursor)
                 {
-                    Feature pFeature = pCursor.Current as Feature;
-                    pGeometryList.Add(pFeature.GetShape());
+                    while (pCursor.MoveNext())
+                    {
+                        using (Feature pFeature = pCursor.Current as Feature)
+                        {
+                            pGeometryList.Add(pFeature.GetShape());
+                        }
+                    }
                 }
                 if (pGeometryList.Count > 0)
                 {
