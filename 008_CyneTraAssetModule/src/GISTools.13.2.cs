@@ -36,9 +36,9 @@ namespace CyneTra.AssetModule
                 // Water types, tanks and subcatchments get node fields; all other sewer types get
                 // link fields with from and to node IDs.
                 if (bIsWater || nAssetType == SewerAssetType.Tank || nAssetType == SewerAssetType.SubCatchment)
-                    pList = GetNodeFields(true);
+                    pList = GetNodeFields(false);
                 else
-                    pList = GetLinkFields(true);
+                    pList = GetLinkFields(false);
 
             }
             else
@@ -431,8 +431,8 @@ namespace CyneTra.AssetModule
                 {
                     Row pRow = pCursor.Current;
                     long nObjectId = pRow.GetObjectID();
-                    // Pipes already seen as neighbours of an earlier pipe are skipped as start
-                    // pipes, so each pipe is examined from its own ends at most once per run.
+                    // Pipes already examined as start pipes are skipped, so each pipe is
+                    // examined from its own ends once per run.
                     if (pCheckedList.Contains(nObjectId))
                         continue;
                     pCheckedList.Add(nObjectId);
@@ -462,7 +462,6 @@ namespace CyneTra.AssetModule
                         {
                             Feature pPipe = (Feature)pPipeCursor.Current;
                             long nOId = pPipe.GetObjectID();
-                            AddToList(pCheckedList, nOId);
 
                             if (AttributeMatch(pPipe, pPipeFeature, nFldIndex))
                                 continue;
@@ -484,7 +483,6 @@ namespace CyneTra.AssetModule
                         {
                             Feature pPipe = (Feature)pPipeCursor.Current;
                             long nOId = pPipe.GetObjectID();
-                            AddToList(pCheckedList, nOId);
 
                             if (AttributeMatch(pPipe, pPipeFeature, nFldIndex))
                                 continue;

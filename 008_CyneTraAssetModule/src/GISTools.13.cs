@@ -75,9 +75,8 @@ namespace CyneTra.AssetModule
                 {
                     Row pRow = pCursor.Current;
                     long nObjectId = pRow.GetObjectID();
-                    // A pipe already seen, as a start or as a neighbour, is not used as a start
-                    // again. A pipe first met as a neighbour never has its own ends searched in
-                    // this scan.
+                    // A pipe already used as a start is not used as a start again, so each pipe
+                    // has its own ends searched once in this scan.
                     if (pCheckedList.Contains(nObjectId)) continue;
                     pCheckedList.Add(nObjectId);
                     Feature pPipeFeature = (Feature)pRow;
@@ -99,7 +98,6 @@ namespace CyneTra.AssetModule
                         {
                             Feature pPipe = (Feature)pPipeCursor.Current;
                             long nOId = pPipe.GetObjectID();
-                            AddToList(pCheckedList, nOId);
                             if (true == AttributeMatch(pPipe, pPipeFeature, nFldIndex)) continue;
                             // Both pipes of a mismatching pair are listed. AddToList keeps each
                             // object ID once, so a pipe with several mismatching neighbours is
@@ -121,7 +119,6 @@ namespace CyneTra.AssetModule
                         {
                             Feature pPipe = (Feature)pPipeCursor.Current;
                             long nOId = pPipe.GetObjectID();
-                            AddToList(pCheckedList, nOId);
                             if (true == AttributeMatch(pPipe, pPipeFeature, nFldIndex)) continue;
                             AddToList(pObjectIDs, nObjectId);
                             AddToList(pObjectIDs, nOId);

@@ -77,14 +77,14 @@ public sealed class AnalysisFormTests : IDisposable
 
     private static FeatureLayer Pipes => (FeatureLayer)MapView.Active.Map.GetLayersAsFlattenedList().Single(l => l.Name == "wPressurizedMain");
 
-    /// <summary>Adds a main of the given diameter along y = 0 to the risk project's pipes.</summary>
-    private static void AddMain(string id, double diameter, double fromX, double toX) => QueuedTask.Run(() =>
+    /// <summary>Adds a main of the given diameter along y = 0 (to toY at its end) to the risk project's pipes.</summary>
+    private static void AddMain(string id, double diameter, double fromX, double toX, double toY = 0) => QueuedTask.Run(() =>
     {
         using var pipes = Pipes.GetFeatureClass();
         using var buffer = pipes.CreateRowBuffer();
         buffer["FacilityID"] = id;
         buffer["Diameter"] = diameter;
-        buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(fromX, 0), MapPointBuilderEx.CreateMapPoint(toX, 0) }, SpatialReferences.WebMercator);
+        buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(fromX, 0), MapPointBuilderEx.CreateMapPoint(toX, toY) }, SpatialReferences.WebMercator);
         pipes.CreateRow(buffer).Dispose();
     }).Wait();
 
@@ -116,6 +116,26 @@ public sealed class AnalysisFormTests : IDisposable
 
         Assert.Equal(new[] { "2 assets have been found." }, messages);
         Assert.Equal(new[] { "P1", "P4" }, SelectedPipes());
+    }
+
+    [Fact]
+    public void TheDifferentAttributeValidationAlsoComparesTwoPipesFirstMetAsNeighboursOfAnother()
+    {
+        using var project = new RiskProject();
+        // At x = 100 P1 (100) meets P4 (150) and P6 (100), which leaves upwards.
+        AddMain("P4", 150, 100, 200);
+        AddMain("P6", 100, 100, 100, 50);
+        var messages = Messages();
+
+        AssetFormTests.Drive(GISTools.ValidateDifferentAttribute, forms =>
+        {
+            var form = forms.OfType<frmValidation>().SingleOrDefault();
+            if (form == null) return false;
+            Find<Button>(form, "okButton").PerformClick();
+            return true;
+        }, forms => messages.Count > 0);
+
+        Assert.Equal(new[] { "P1", "P4", "P6" }, SelectedPipes());
     }
 
     [Fact]
