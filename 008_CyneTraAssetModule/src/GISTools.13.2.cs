@@ -439,14 +439,14 @@ namespace CyneTra.AssetModule
 
                     Feature pPipeFeature = (Feature)pRow;
                     Polyline pPolyline = (Polyline)pPipeFeature.GetShape();
-                    // A feature with no polyline or no points ends the whole scan, not just this
-                    // row, because return leaves the QueuedTask lambda.
+                    // A feature with no polyline or no points is skipped and the scan goes on
+                    // with the next row.
                     if (pPolyline == null)
-                        return;
+                        continue;
 
                     ReadOnlyPointCollection pPoints = pPolyline.Points;
                     if (pPoints == null || pPoints.Count < 1)
-                        return;
+                        continue;
 
                     MapPoint pFromPt = pPoints[0];
                     // A 0.1-unit buffer around the end vertex finds pipes sharing that vertex even

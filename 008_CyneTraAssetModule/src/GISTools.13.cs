@@ -81,10 +81,10 @@ namespace CyneTra.AssetModule
                     pCheckedList.Add(nObjectId);
                     Feature pPipeFeature = (Feature)pRow;
                     Polyline? pPolyline = (Polyline?)pPipeFeature.GetShape();
-                    if (null == pPolyline) return;
+                    if (null == pPolyline) continue;
 
                     ReadOnlyPointCollection? pPoints = pPolyline.Points;
-                    if ((null == pPoints) || (pPoints.Count < 1)) return;
+                    if ((null == pPoints) || (pPoints.Count < 1)) continue;
                     MapPoint pFromPt = pPoints[0];
                     // The 0.1 buffer lets pipes whose end points are close but not identical count
                     // as connected.
