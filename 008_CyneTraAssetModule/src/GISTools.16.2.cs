@@ -70,16 +70,14 @@ namespace CyneTra.AssetModule
                                 // When the node id is not found, the coordinates keep their
                                 // default of 0,0, and the end is snapped there.
                                 MapPoint pPt = MapPointBuilderEx.CreateMapPoint(rFromX, rFromY);
-                                // Each snap starts from the stored shape, not from the value
-                                // already held in line.
+                                // The from-end snap starts from the stored shape.
                                 line = GISTools.SnapEndPoints(pFeature.GetShape(), pPt, null);
                             }
                             if (!string.IsNullOrEmpty(sToID)) {
-                                // This snap also starts from the stored shape, so when both ids
-                                // are given the from-end move made above is dropped and only the
-                                // to-end move is kept.
+                                // This snap starts from the value held in line, so when both ids
+                                // are given the from-end move made above is kept as well.
                                 MapPoint pPt = MapPointBuilderEx.CreateMapPoint(rToX, rToY);
-                                line = GISTools.SnapEndPoints(pFeature.GetShape(), null, pPt);
+                                line = GISTools.SnapEndPoints(line, null, pPt);
                             }    
 
                             if (line != null)
@@ -195,9 +193,9 @@ namespace CyneTra.AssetModule
                             if (!string.IsNullOrEmpty(sToID))
                             {
                                 MapPoint pPt = MapPointBuilderEx.CreateMapPoint(rToX, rToY);
-                                // This snap also restarts from the stored shape, so when both ids
-                                // are given only the to-end move survives.
-                                line = GISTools.SnapEndPoints(pFeature.GetShape(), null, pPt);
+                                // This snap starts from the value held in line, so when both ids
+                                // are given both end moves are kept.
+                                line = GISTools.SnapEndPoints(line, null, pPt);
                             }
 
                             if (line != null)
