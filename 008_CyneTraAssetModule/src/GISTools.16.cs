@@ -36,6 +36,8 @@ namespace CyneTra.AssetModule
             }
             Dictionary<string, string> pTwinMapping = pImportSettings.TwinMappings;
             bool bHasTwinMapping = pTwinMapping != null && pTwinMapping.Count > 0;
+            if (pImportSettings.TwinMappings == null)
+                pImportSettings.TwinMappings = new Dictionary<string, string>();
             // Updating without a mapping could change nothing but IDs, so it is refused up front.
             if (pImportSettings.UpdateExisting)
             {
@@ -119,8 +121,8 @@ namespace CyneTra.AssetModule
             //get model data
             WaterModelInfo pWaterModelInfo = null;
             SWMMModelInfo pSWMMModelInfo = null;
-            // A water import always needs the loaded water model. A stormwater import needs one
-            // only when updating existing records.
+            // A water import always needs the loaded water model, and a stormwater import always
+            // needs the loaded stormwater model.
             if (pRegInfo.IsWater())
             {
                 pWaterModelInfo = ModelService.GetInstance().ModelInfo;
@@ -133,7 +135,7 @@ namespace CyneTra.AssetModule
             else
             {
                 pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
-                if (pImportSettings.UpdateExisting && pSWMMModelInfo == null)
+                if (pSWMMModelInfo == null)
                 {
                     ServiceModule.ShowMsg("Could not update data since the digital twin is empty.", MessageCategory.Information);
                     return false;
@@ -255,9 +257,8 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Pattern " + sAssetID + " doesn't exist.", MessageCategory.Information);
                                     continue;
                                 }
-                                // A field that is not mapped still gets written, as "" or 0.
-                                // Updating an existing record therefore overwrites that field with
-                                // the default.
+                                // A field that is not mapped is left as it is on an existing
+                                // record; a new record gets "" or 0 for it.
                                 if (pImportSettings.TwinMappings.ContainsKey("Description"))
                                 {
                                     sDescript = StringHandling.DBObj2Str(pRow[pImportSettings.TwinMappings["Description"]]);
@@ -267,7 +268,8 @@ namespace CyneTra.AssetModule
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Core.Water.Pattern)pObj).Description = sDescript;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                        ((CyneTra.Core.Water.Pattern)pObj).Description = sDescript;
                                 }
                                 else
                                 {
@@ -307,7 +309,8 @@ namespace CyneTra.AssetModule
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Core.Water.Curve)pObj).Description = sDescript;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                        ((CyneTra.Core.Water.Curve)pObj).Description = sDescript;
                                 }
                                 else
                                 {
@@ -363,11 +366,13 @@ namespace CyneTra.AssetModule
                                 }
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
-                                    // Type is written even when not mapped, which resets it to the
-                                    // enum value 0.
+                                    // Only mapped fields are written, so an unmapped Type keeps
+                                    // its value.
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Editor.SWMM.Pattern)pObj).Description = sDescript; 
-                                    ((CyneTra.Editor.SWMM.Pattern)pObj).Type = (CyneTra.Editor.SWMM.PatternFormat)nType;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                        ((CyneTra.Editor.SWMM.Pattern)pObj).Description = sDescript;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Type"))
+                                        ((CyneTra.Editor.SWMM.Pattern)pObj).Type = (CyneTra.Editor.SWMM.PatternFormat)nType;
                                 }
                                 else
                                 {
@@ -413,9 +418,12 @@ namespace CyneTra.AssetModule
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Editor.SWMM.Curve)pObj).Description = sDescript;
-                                    ((CyneTra.Editor.SWMM.Curve)pObj).Type = (CyneTra.Editor.SWMM.CurveType)nType;
-                                    ((CyneTra.Editor.SWMM.Curve)pObj).PumpType = (CyneTra.Editor.SWMM.PumpCurveType)nPumpType;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                        ((CyneTra.Editor.SWMM.Curve)pObj).Description = sDescript;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Type"))
+                                        ((CyneTra.Editor.SWMM.Curve)pObj).Type = (CyneTra.Editor.SWMM.CurveType)nType;
+                                    if (pImportSettings.TwinMappings.ContainsKey("PumpType"))
+                                        ((CyneTra.Editor.SWMM.Curve)pObj).PumpType = (CyneTra.Editor.SWMM.PumpCurveType)nPumpType;
                                 }
                                 else
                                 {
@@ -463,8 +471,10 @@ namespace CyneTra.AssetModule
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Editor.SWMM.TimeSeries)pObj).File = sFile;
-                                    ((CyneTra.Editor.SWMM.TimeSeries)pObj).UseFile = bUseFile;
+                                    if (pImportSettings.TwinMappings.ContainsKey("File"))
+                                        ((CyneTra.Editor.SWMM.TimeSeries)pObj).File = sFile;
+                                    if (pImportSettings.TwinMappings.ContainsKey("UseFile"))
+                                        ((CyneTra.Editor.SWMM.TimeSeries)pObj).UseFile = bUseFile;
                                 }
                                 else
                                 {
@@ -546,7 +556,8 @@ namespace CyneTra.AssetModule
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((CyneTra.Editor.SWMM.UHGroup)pObj).Raingage = sRaingage;
+                                    if (pImportSettings.TwinMappings.ContainsKey("Raingage"))
+                                        ((CyneTra.Editor.SWMM.UHGroup)pObj).Raingage = sRaingage;
                                 }
                                 else
                                 {

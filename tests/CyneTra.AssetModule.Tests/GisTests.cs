@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.DDL;
 using ArcGIS.Desktop.Mapping;
+using CyneTra.Application;
+using CyneTra.Core.Common;
 using CyneTra.AssetModule.Utl;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
@@ -26,6 +31,31 @@ public class GisTests
         // P2 runs along y=50 from x=0 to x=100; P1 (y=0) is left out of the frame.
         Assert.Equal(50, MapView.Active.Extent.Center.X, 6);
         Assert.Equal(50, MapView.Active.Extent.Center.Y, 6);
+    }
+
+    [Fact]
+    public async Task UpdatingSewerCurvesFromATableLeavesTheirUnmappedTypesAsTheyWere()
+    {
+        using var project = new NetworkToolsProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "curves.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        builder.Create(new TableDescription("Curves", new[] { FieldDescription.CreateStringField("ID", 20), FieldDescription.CreateStringField("Descr", 20) }));
+        Assert.True(builder.Build());
+        var table = gdb.OpenDataset<Table>("Curves");
+        using (var buffer = table.CreateRowBuffer()) { buffer["ID"] = "C1"; buffer["Descr"] = "Outlet"; table.CreateRow(buffer).Dispose(); }
+        StandaloneTableFactory.Instance.CreateStandaloneTable(table, MapView.Active.Map, 0, "Curves");
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var curve = new CyneTra.Editor.SWMM.Curve { AssetId = "C1", Type = CyneTra.Editor.SWMM.CurveType.RATING, PumpType = CyneTra.Editor.SWMM.PumpCurveType.TYPE3 };
+        ModelService.GetInstance().SWMMModelInfo = new CyneTra.Core.SWMM.SWMMModelInfo { Curves = new() { curve } };
+        try
+        {
+            Assert.True(await GISTools.ImportAdditionalGISDataAsync(new ImportSettings { AssetType = (int)SewerAssetType.Curve, DatasourceType = 1, Table = "Curves",
+                IDField = "ID", UpdateExisting = true, TwinMappings = new() { ["Description"] = "Descr" } }));
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal(("Outlet", CyneTra.Editor.SWMM.CurveType.RATING, CyneTra.Editor.SWMM.PumpCurveType.TYPE3), (curve.Description, curve.Type, curve.PumpType));
     }
 
     [Fact]
