@@ -38,7 +38,7 @@ namespace CyneTra.AssetModule
                 return false;
             }
 
-            Dictionary<string, string> pTwinMapping = pImportSettings.TwinMappings;
+            Dictionary<string, string> pTwinMapping = pImportSettings.TwinMappings ?? new Dictionary<string, string>();
             bool bHasTwinMapping = (pTwinMapping != null && pTwinMapping.Count > 0);
             // In update mode the mappings are the only source of new values, so an update with no
             // mappings would change nothing. It is rejected before any data is opened.
@@ -137,9 +137,9 @@ namespace CyneTra.AssetModule
             else
             {
                 pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
-                // Adding records is allowed without a SWMM model. Only update mode requires one
-                // here.
-                if (pImportSettings.UpdateExisting && pSWMMModelInfo == null)
+                // Both adding and updating records require a SWMM model, since the merge writes
+                // into it.
+                if (pSWMMModelInfo == null)
                 {
                     ServiceModule.ShowMsg("Could not update data since the digital twin is empty.", Core.Common.MessageCategory.Error);
                     return false;
@@ -249,19 +249,19 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Pattern " + sAssetID + " doesn't exist.", Core.Common.MessageCategory.Error);
                                     continue;
                                 }
-                                // When Description is not mapped, sDescript stays empty. An
-                                // existing object matched here then has its description set to
-                                // empty.
-                                if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                // When Description is not mapped, sDescript stays empty, and an
+                                // existing object matched here keeps its description.
+                                if (pTwinMapping.ContainsKey("Description"))
                                 {
-                                    sDescript = pRow[pImportSettings.TwinMappings["Description"]].DBObj2Str();
+                                    sDescript = pRow[pTwinMapping["Description"]].DBObj2Str();
                                 }
                                 // A duplicate ID in the source overwrites the header fields, so
                                 // the last row read wins.
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((Core.Water.Pattern)pObj).Description = sDescript;
+                                    if (pTwinMapping.ContainsKey("Description"))
+                                        ((Core.Water.Pattern)pObj).Description = sDescript;
                                 }
                                 else
                                 {
@@ -285,9 +285,9 @@ namespace CyneTra.AssetModule
                                 Core.Water.Pattern pPattern = (Core.Water.Pattern)pObj;
                                 // An unmapped Multiplier still appends a point with value 0. The
                                 // row count, not the mapping, decides how many points are added.
-                                if (pImportSettings.TwinMappings.ContainsKey("Multiplier"))
+                                if (pTwinMapping.ContainsKey("Multiplier"))
                                 {
-                                    rValue = pRow[pImportSettings.TwinMappings["Multiplier"]].DBObj2Float();
+                                    rValue = pRow[pTwinMapping["Multiplier"]].DBObj2Float();
                                 }
                                 pPattern.AddPoint(rValue);
                                 break;
@@ -297,14 +297,15 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Curve " + sAssetID + " doesn't exist.", Core.Common.MessageCategory.Error);
                                     continue;
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                if (pTwinMapping.ContainsKey("Description"))
                                 {
-                                    sDescript = pRow[pImportSettings.TwinMappings["Description"]].DBObj2Str();
+                                    sDescript = pRow[pTwinMapping["Description"]].DBObj2Str();
                                 }
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((Core.Water.Curve)pObj).Description = sDescript;
+                                    if (pTwinMapping.ContainsKey("Description"))
+                                        ((Core.Water.Curve)pObj).Description = sDescript;
                                 }
                                 else
                                 {
@@ -325,13 +326,13 @@ namespace CyneTra.AssetModule
                                 Core.Water.Curve pCurve = (Core.Water.Curve)pObj;
                                 // Unmapped X or Y default to 0 but still produce a point, so each
                                 // row always adds exactly one pair.
-                                if (pImportSettings.TwinMappings.ContainsKey("X"))
+                                if (pTwinMapping.ContainsKey("X"))
                                 {
-                                    rX = pRow[pImportSettings.TwinMappings["X"]].DBObj2Float();
+                                    rX = pRow[pTwinMapping["X"]].DBObj2Float();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Y"))
+                                if (pTwinMapping.ContainsKey("Y"))
                                 {
-                                    rY = pRow[pImportSettings.TwinMappings["Y"]].DBObj2Float();
+                                    rY = pRow[pTwinMapping["Y"]].DBObj2Float();
                                 }
                                 pCurve.AddPoint(rX, rY);
                                 break;
@@ -353,19 +354,21 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Pattern " + sAssetID + " doesn't exist.", Core.Common.MessageCategory.Error);
                                     continue;
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                if (pTwinMapping.ContainsKey("Description"))
                                 {
-                                    sDescript = pRow[pImportSettings.TwinMappings["Description"]].DBObj2Str();
+                                    sDescript = pRow[pTwinMapping["Description"]].DBObj2Str();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Type"))
+                                if (pTwinMapping.ContainsKey("Type"))
                                 {
-                                    nType = pRow[pImportSettings.TwinMappings["Type"]].DBObj2Int();
+                                    nType = pRow[pTwinMapping["Type"]].DBObj2Int();
                                 }
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((Pattern)pObj).Description = sDescript;
-                                    ((Pattern)pObj).Type = (PatternFormat)nType;
+                                    if (pTwinMapping.ContainsKey("Description"))
+                                        ((Pattern)pObj).Description = sDescript;
+                                    if (pTwinMapping.ContainsKey("Type"))
+                                        ((Pattern)pObj).Type = (PatternFormat)nType;
                                 }
                                 else
                                 {
@@ -384,9 +387,9 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 Pattern pPattern = (Pattern)pObj;
-                                if (pImportSettings.TwinMappings.ContainsKey("Multiplier"))
+                                if (pTwinMapping.ContainsKey("Multiplier"))
                                 {
-                                    rValue = pRow[pImportSettings.TwinMappings["Multiplier"]].DBObj2Float();
+                                    rValue = pRow[pTwinMapping["Multiplier"]].DBObj2Float();
                                 }
                                 pPattern.AddPoint(rValue);
                                 break;
@@ -396,24 +399,27 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Curve " + sAssetID + " doesn't exist.", Core.Common.MessageCategory.Error);
                                     continue;
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Description"))
+                                if (pTwinMapping.ContainsKey("Description"))
                                 {
-                                    sDescript = pRow[pImportSettings.TwinMappings["Description"]].DBObj2Str();
+                                    sDescript = pRow[pTwinMapping["Description"]].DBObj2Str();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Type"))
+                                if (pTwinMapping.ContainsKey("Type"))
                                 {
-                                    nType = pRow[pImportSettings.TwinMappings["Type"]].DBObj2Int();
+                                    nType = pRow[pTwinMapping["Type"]].DBObj2Int();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("PumpType"))
+                                if (pTwinMapping.ContainsKey("PumpType"))
                                 {
-                                    nPumpType = pRow[pImportSettings.TwinMappings["PumpType"]].DBObj2Int();
+                                    nPumpType = pRow[pTwinMapping["PumpType"]].DBObj2Int();
                                 }
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((Curve)pObj).Description = sDescript;
-                                    ((Curve)pObj).Type = (CurveType)nType;
-                                    ((Curve)pObj).PumpType = (PumpCurveType)nPumpType;
+                                    if (pTwinMapping.ContainsKey("Description"))
+                                        ((Curve)pObj).Description = sDescript;
+                                    if (pTwinMapping.ContainsKey("Type"))
+                                        ((Curve)pObj).Type = (CurveType)nType;
+                                    if (pTwinMapping.ContainsKey("PumpType"))
+                                        ((Curve)pObj).PumpType = (PumpCurveType)nPumpType;
                                 }
                                 else
                                 {
@@ -432,13 +438,13 @@ namespace CyneTra.AssetModule
                                     pDataDict[sAssetID] = pObj;
                                 }
                                 Curve pCurve = (Curve)pObj;
-                                if (pImportSettings.TwinMappings.ContainsKey("X"))
+                                if (pTwinMapping.ContainsKey("X"))
                                 {
-                                    rX = pRow[pImportSettings.TwinMappings["X"]].DBObj2Float();
+                                    rX = pRow[pTwinMapping["X"]].DBObj2Float();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("Y"))
+                                if (pTwinMapping.ContainsKey("Y"))
                                 {
-                                    rY = pRow[pImportSettings.TwinMappings["Y"]].DBObj2Float();
+                                    rY = pRow[pTwinMapping["Y"]].DBObj2Float();
                                 }
                                 pCurve.AddPoint(rX, rY);
                                 break;
@@ -448,23 +454,25 @@ namespace CyneTra.AssetModule
                                     ServiceModule.ShowMsg("Timeseries " + sAssetID + " doesn't exist.", Core.Common.MessageCategory.Error);
                                     continue;
                                 }
-                                // When File or UseFile is not mapped, an existing time series gets
-                                // File set to empty and UseFile set to false.
+                                // When File or UseFile is not mapped, an existing time series keeps
+                                // its value.
                                 string sFile = "";
                                 bool bUseFile = false;
-                                if (pImportSettings.TwinMappings.ContainsKey("File"))
+                                if (pTwinMapping.ContainsKey("File"))
                                 {
-                                    sFile = pRow[pImportSettings.TwinMappings["File"]].DBObj2Str();
+                                    sFile = pRow[pTwinMapping["File"]].DBObj2Str();
                                 }
-                                if (pImportSettings.TwinMappings.ContainsKey("UseFile"))
+                                if (pTwinMapping.ContainsKey("UseFile"))
                                 {
-                                    bUseFile = pRow[pImportSettings.TwinMappings["UseFile"]].DBObj2Bool();
+                                    bUseFile = pRow[pTwinMapping["UseFile"]].DBObj2Bool();
                                 }
                                 if (pDataDict.ContainsKey(sAssetID))
                                 {
                                     pObj = pDataDict[sAssetID];
-                                    ((TimeSeries)pObj).File = sFile;
-                                    ((TimeSeries)pObj).UseFile = bUseFile;
+                                    if (pTwinMapping.ContainsKey("File"))
+                                        ((TimeSeries)pObj).File = sFile;
+                                    if (pTwinMapping.ContainsKey("UseFile"))
+                                        ((TimeSeries)pObj).UseFile = bUseFile;
                                 }
                                 else
                                 {
@@ -486,13 +494,13 @@ namespace CyneTra.AssetModule
                                 string sDate = "";
                                 string sTime = "";
                                 string sValue = "";
-                                if (pImportSettings.TwinMappings.ContainsKey("Date"))
+                                if (pTwinMapping.ContainsKey("Date"))
                                 {
-                                    sDate = pRow[pImportSettings.TwinMappings["Date"]].DBObj2Str();
+                                    sDate = pRow[pTwinMapping["Date"]].DBObj2Str();
                                     // With only Date mapped, a value containing a space is split
                                     // at the first space into date and time. For example,
                                     // "01/15/2020 06:00" gives "01/15/2020" and "06:00".
-                                    if (!string.IsNullOrEmpty(sDate) && !pImportSettings.TwinMappings.ContainsKey("Time") &&
+                                    if (!string.IsNullOrEmpty(sDate) && !pTwinMapping.ContainsKey("Time") &&
                                         sDate.IndexOf(" ") >=0)
                                     {
                                         string sDateTime = sDate;
@@ -502,10 +510,10 @@ namespace CyneTra.AssetModule
                                 }
                                 // With only Time mapped, a combined value is split the same way.
                                 // When both Date and Time are mapped, each is taken as read.
-                                if (pImportSettings.TwinMappings.ContainsKey("Time"))
+                                if (pTwinMapping.ContainsKey("Time"))
                                 {
-                                    sTime = pRow[pImportSettings.TwinMappings["Time"]].DBObj2Str();
-                                    if (!string.IsNullOrEmpty(sTime) && !pImportSettings.TwinMappings.ContainsKey("Date") &&
+                                    sTime = pRow[pTwinMapping["Time"]].DBObj2Str();
+                                    if (!string.IsNullOrEmpty(sTime) && !pTwinMapping.ContainsKey("Date") &&
                                         sTime.IndexOf(" ") >= 0)
                                     {
                                         string sDateTime = sTime;
@@ -516,8 +524,8 @@ namespace CyneTra.AssetModule
                                 // The value goes through float and back to text, so it is stored
                                 // in the float's default string form. An unmapped Value stays
                                 // empty.
-                                if (pImportSettings.TwinMappings.ContainsKey("Value"))
-                                    sValue = pRow[pImportSettings.TwinMappings["Value"]].DBObj2Float().ToString();
+                                if (pTwinMapping.ContainsKey("Value"))
+                                    sValue = pRow[pTwinMapping["Value"]].DBObj2Float().ToString();
                                 // ConvertToDate is applied only to a non-empty date and only when
                                 // the time text has no "/".
                                 if (!string.IsNullOrEmpty(sDate) && sTime.IndexOf("/") < 0)
