@@ -67,6 +67,12 @@ namespace CyneTra.AssetModule
                 ServiceModule.ShowMsg("Nothing to update since there is no data mapping defined.", MessageCategory.Warning);
                 return false;
             }
+            // New assets need a shape, which a table source (DatasourceType other than 0) lacks.
+            if (!pImportSettings.UpdateExisting && pImportSettings.DatasourceType != 0)
+            {
+                ServiceModule.ShowMsg("Could not insert new assets since the datasource has no geometry.", MessageCategory.Warning);
+                return false;
+            }
 
             FeatureLayer pAssetLayer = null;
             FeatureClass pFeatureClass = null;
@@ -321,6 +327,7 @@ namespace CyneTra.AssetModule
                         if (pStatusInfo.Worker.CancellationPending)
                         {
                             pStatusInfo.WorkEventArgs.Cancel = true;
+                            if (insertCursor != null) insertCursor.Flush();
                             return;
                         }
 

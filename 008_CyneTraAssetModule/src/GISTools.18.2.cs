@@ -75,6 +75,12 @@ namespace CyneTra.AssetModule
                 ServiceModule.ShowMsg("Nothing to update since there is no data mapping defined.", CyneTra.Core.Common.MessageCategory.Error);
                 return false;
             }
+            // New assets need a shape, which a table source lacks.
+            if (!pImportSettings.UpdateExisting && pImportSettings.DatasourceType != DatasetType.FeatureClass)
+            {
+                ServiceModule.ShowMsg("Could not insert new assets since the datasource has no geometry.", CyneTra.Core.Common.MessageCategory.Error);
+                return false;
+            }
 
             FeatureLayer pAssetLayer = null;
             FeatureClass pFeatureClass = null;
