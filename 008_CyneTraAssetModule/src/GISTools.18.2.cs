@@ -383,6 +383,10 @@ namespace CyneTra.AssetModule
                         if (pStatusInfo.Worker.CancellationPending)
                         {
                             pStatusInfo.WorkEventArgs.Cancel = true;
+
+                            if (!pImportSettings.UpdateExisting)
+                                insertCursor.Flush();
+
                             return;
                         }
 
@@ -715,8 +719,8 @@ namespace CyneTra.AssetModule
 
                 if (!pImportSettings.UpdateExisting)
                 {
-                    // The inserts are buffered, and Flush commits them. A cancellation returns
-                    // before this point, so the buffered rows are not flushed.
+                    // The inserts are buffered, and Flush commits them. A cancellation flushes
+                    // the rows buffered so far before it returns.
                     insertCursor.Flush();
                 }
             });
