@@ -231,7 +231,7 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Deletes every pipe row that intersects the given geometry. Because the method is async
+        /// Deletes every pipe row within 0.01 of the given geometry. Because the method is async
         /// void, errors cannot reach the caller and are shown as a message.
         /// </summary>
         private static async void DeleteConnectedPipes(Geometry pGeometry, FeatureLayer pPipeLayer)
@@ -244,7 +244,7 @@ namespace CyneTra.AssetModule
                     FeatureClass pSTableFeatClass = pPipeLayer.GetFeatureClass();
                     SpatialQueryFilter spatialQueryFilter = new SpatialQueryFilter
                     {
-                        FilterGeometry = pGeometry,
+                        FilterGeometry = pBuffer,
                         SpatialRelationship = SpatialRelationship.Intersects
                     };
                     pSTableFeatClass.DeleteRows(spatialQueryFilter);
@@ -277,7 +277,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Pipe pAsset1 = pModelInfo.Pipes.FirstOrDefault(p => p.AssetId == sPipeID1);
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             // If a pipe's start is nearer the point, the pipe leaves the point, so its far end
             // supplies the link's to node. Otherwise the pipe enters the point and its start
             // supplies the from node.
@@ -297,7 +297,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID2)) return false;
             Pipe pAsset2 = pModelInfo.Pipes.FirstOrDefault(p => p.AssetId == sPipeID2);
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) < GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = pAsset2.ToNodeId;
@@ -406,11 +406,12 @@ namespace CyneTra.AssetModule
             MapPoint pPtFrom = null;
             MapPoint pPtTo = null;
             Feature pFeature1 = (Feature)pRowCursor.Current;
+            long nOID1 = pFeature1.GetObjectID();
             string sPipeID1 = pFeature1[nPipeIDFld].DBObj2Str();
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Pipe pAsset1 = pModelInfo.Pipes.FirstOrDefault(p => p.AssetId == sPipeID1);
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             bool bFromPipe = false;
             // A pipe leaving the point gets the downstream junction, named after the asset with
             // "_DN". A pipe entering the point gets the upstream junction, named with "_UN". If
@@ -433,16 +434,13 @@ namespace CyneTra.AssetModule
             // pipe and the link share that junction.
             if (bFromPipe)
             {
-                pAsset1.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pFromPoints[pFromPoints.Count - 1].X, pFromPoints[pFromPoints.Count - 1].Y);
             }
             else
             {
-                pAsset1.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pFromPoints[0].X, pFromPoints[0].Y);
             }
-            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
-            pFeature1.Store();
+            bool bFromPipe1 = bFromPipe;
 
             if (!pRowCursor.MoveNext()) return false;
             Feature pFeature2 = (Feature)pRowCursor.Current;
@@ -450,7 +448,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID2)) return false;
             Pipe pAsset2 = pModelInfo.Pipes.FirstOrDefault(p => p.AssetId == sPipeID2);
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryWrapper.GetDistance(pLine2.Points[0], pGeometry) < GeometryWrapper.GetDistance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = sAssetID + "_DN";
@@ -467,19 +465,28 @@ namespace CyneTra.AssetModule
             if (pToPoints == null || pToPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset2.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pToPoints[pToPoints.Count - 1].X, pToPoints[pToPoints.Count - 1].Y);
             }
             else
             {
-                pAsset2.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pToPoints[0].X, pToPoints[0].Y);
             }
-            pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
-            pFeature2.Store();
 
             // Both junctions exist only when one pipe enters and the other leaves the point.
             if (pPtFrom == null || pPtTo == null) return false;
+            // The search's cursor may hand back the same row object for the second pipe, so the
+            // first pipe is read again by its ObjectID before it is changed.
+            RowCursor pCursor1 = await LayerWrapper.Search(pPipeLayer, nOID1);
+            if (pCursor1 == null || !pCursor1.MoveNext()) return false;
+            pFeature1 = (Feature)pCursor1.Current;
+            if (bFromPipe1) pAsset1.ToNodeId = sFromID;
+            else pAsset1.FromNodeId = sToID;
+            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
+            pFeature1.Store();
+            if (bFromPipe) pAsset2.ToNodeId = sFromID;
+            else pAsset2.FromNodeId = sToID;
+            pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
+            pFeature2.Store();
             List<Vertix> pPoints = new List<Vertix>();
             pPoints.Add(new Vertix(pPtFrom.X, pPtFrom.Y, 0));
             pPoints.Add(new Vertix(pPtTo.X, pPtTo.Y, 0));

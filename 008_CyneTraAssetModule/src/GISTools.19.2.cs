@@ -281,7 +281,7 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Deletes every pipe that intersects the given geometry. The method is async void, so
+        /// Deletes every pipe within 0.01 of the given geometry. The method is async void, so
         /// callers cannot await it, and errors surface only through the message shown in the catch
         /// block.
         /// </summary>
@@ -295,7 +295,7 @@ namespace CyneTra.AssetModule
                     var pPipeFC = pPipeLayer.GetFeatureClass();
                     var pFilter = new SpatialQueryFilter
                     {
-                        FilterGeometry = pGeometry,
+                        FilterGeometry = pBuffer,
                         SpatialRelationship = SpatialRelationship.Intersects
                     };
 
@@ -340,7 +340,7 @@ namespace CyneTra.AssetModule
 
             //Update pipe object
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             // When the pipe's start is nearer the point, the pipe's far end becomes the new link's
             // downstream node. Otherwise the pipe's start becomes its upstream node.
             if (GeometryEngine.Instance.Distance(pLine1.Points[0], pGeometry) < GeometryEngine.Instance.Distance(pLine1.Points[pLine1.Points.Count - 1], pGeometry))
@@ -367,7 +367,7 @@ namespace CyneTra.AssetModule
 
             //Update pipe object
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) < GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = pAsset2.ToNodeId;
@@ -497,6 +497,7 @@ namespace CyneTra.AssetModule
 
             //Get current pipe
             Feature pFeature1 = (Feature)pRowCursor.Current;
+            long nOID1 = pFeature1.GetObjectID();
             object pObj = pFeature1[nPipeIDFld];
             string sPipeID1 = StringHandling.DBObj2Str(pObj);
             if (String.IsNullOrEmpty(sPipeID1)) return false;
@@ -506,7 +507,7 @@ namespace CyneTra.AssetModule
 
             //Update pipe object
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             bool bFromPipe = false;
             // A pipe whose start is nearer the point lies downstream, so it gets the new "_DN"
             // node as its from-node. A pipe whose end is nearer lies upstream and gets the "_UN"
@@ -529,18 +530,13 @@ namespace CyneTra.AssetModule
             if (pFromPoints == null || pFromPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset1.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pFromPoints[pFromPoints.Count - 1].X, pFromPoints[pFromPoints.Count - 1].Y);
             }
             else
             {
-                pAsset1.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pFromPoints[0].X, pFromPoints[0].Y);
             }
-            // The first pipe is stored before the second is read. If a check below returns false,
-            // this change stays in both the geodatabase and the model.
-            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
-            pFeature1.Store();
+            bool bFromPipe1 = bFromPipe;
 
             if (!pRowCursor.MoveNext()) return false;
 
@@ -555,7 +551,7 @@ namespace CyneTra.AssetModule
 
             //Update pipe object
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryWrapper.GetDistance(pLine2.Points[0], pGeometry) < GeometryWrapper.GetDistance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = sAssetID + "_DN";
@@ -572,21 +568,30 @@ namespace CyneTra.AssetModule
             if (pToPoints == null || pToPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset2.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pToPoints[pToPoints.Count - 1].X, pToPoints[pToPoints.Count - 1].Y);
             }
             else
             {
-                pAsset2.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pToPoints[0].X, pToPoints[0].Y);
             }
-            pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
-            pFeature2.Store();
 
             // Both junctions must exist, which needs one upstream pipe and one downstream pipe.
-            // Two pipes on the same side leave one end null and return false after both pipes were
-            // already reshaped.
+            // Two pipes on the same side leave one end null and return false before either pipe
+            // is reshaped.
             if (pPtFrom == null || pPtTo == null) return false;
+            // The search's cursor may hand back the same row object for the second pipe, so the
+            // first pipe is read again by its ObjectID before it is changed.
+            RowCursor pCursor1 = await LayerWrapper.Search(pPipeLayer, nOID1);
+            if (pCursor1 == null || !pCursor1.MoveNext()) return false;
+            pFeature1 = (Feature)pCursor1.Current;
+            if (bFromPipe1) pAsset1.ToNodeId = sFromID;
+            else pAsset1.FromNodeId = sToID;
+            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
+            pFeature1.Store();
+            if (bFromPipe) pAsset2.ToNodeId = sFromID;
+            else pAsset2.FromNodeId = sToID;
+            pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
+            pFeature2.Store();
 
             List<Vertix> pPoints = new List<Vertix>();
             pPoints.Add(new Vertix(pPtFrom.X, pPtFrom.Y, 0));

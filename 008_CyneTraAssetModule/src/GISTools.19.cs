@@ -47,7 +47,7 @@ namespace CyneTra.AssetModule
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
 
             Polyline pLine1 = pFeature1.GetShape() as Polyline;
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             // A pipe whose start is nearer the click lies downstream, so its far end (last vertex
             // and ToNodeId) becomes the pump's To side. Otherwise its start (first vertex and
             // FromNodeId) becomes the pump's From side.
@@ -69,7 +69,7 @@ namespace CyneTra.AssetModule
             Conduit pAsset2 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID2);
 
             Polyline pLine2 = pFeature2.GetShape() as Polyline;
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) < GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = pAsset2.ToNodeId;
@@ -125,7 +125,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
             Polyline pLine1 = pFeature1.GetShape() as Polyline;
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             bool bFromPipe = false;
             // If the click is nearer this pipe's start, the pipe lies downstream of the pump, so a
             // new junction "<sAssetID>_DN" becomes its FromNodeId and the pump's To end. Otherwise
@@ -171,7 +171,7 @@ namespace CyneTra.AssetModule
             Conduit pAsset2 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID2);
 
             Polyline pLine2 = pFeature2.GetShape() as Polyline;
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) < GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
                 sToID = sAssetID + "_DN";

@@ -42,7 +42,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             // If a pipe's first vertex is nearer the point, that pipe leaves the point, so its far
             // end becomes the outlet. For example, a pipe from (0,0) to (10,0) picked at (0.005,0)
             // supplies the ToNodeId and the point (10,0).
@@ -66,7 +66,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID2)) return false;
             Conduit pAsset2 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID2);
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) <
             GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
@@ -123,7 +123,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
             Polyline pLine1 = (Polyline)pFeature1.GetShape();
-            if (pLine1.Points.Count < 1) return false;
+            if (pAsset1 == null || pLine1.Points.Count < 1) return false;
             bool bFromPipe = false;
             if (GeometryEngine.Instance.Distance(pLine1.Points[0], pGeometry) <
             GeometryEngine.Instance.Distance(pLine1.Points[pLine1.Points.Count - 1], pGeometry))
@@ -169,7 +169,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sPipeID2)) return false;
             Conduit pAsset2 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID2);
             Polyline pLine2 = (Polyline)pFeature2.GetShape();
-            if (pLine2.Points.Count < 1) return false;
+            if (pAsset2 == null || pLine2.Points.Count < 1) return false;
             if (GeometryEngine.Instance.Distance(pLine2.Points[0], pGeometry) <
             GeometryEngine.Instance.Distance(pLine2.Points[pLine2.Points.Count - 1], pGeometry))
             {
