@@ -121,6 +121,7 @@ namespace CyneTra.AssetModule
             MapPoint pPtTo = null;
 
             Feature pFeature1 = pRowCursor.Current as Feature;
+            long nOID1 = pFeature1.GetObjectID();
             string sPipeID1 =CyneTra.Core.Utl.StringHandling.DBObj2Str( pFeature1[nPipeIDFld]);
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
@@ -148,20 +149,17 @@ namespace CyneTra.AssetModule
             if (pFromPoints == null || pFromPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset1.ToNodeId = sFromID;
                 // The last vertex of the new upstream pipe shape becomes the new upstream junction
                 // and the pump's From point.
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pFromPoints[pFromPoints.Count - 1].X, pFromPoints[pFromPoints.Count - 1].Y);
             }
             else
             {
-                pAsset1.FromNodeId = sToID;
                 // The first vertex of the new downstream pipe shape becomes the new downstream
                 // junction and the pump's To point.
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pFromPoints[0].X, pFromPoints[0].Y);
             }
-            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
-            pFeature1.Store();
+            bool bFromPipe1 = bFromPipe;
 
 
             if (!pRowCursor.MoveNext()) return false;
@@ -188,20 +186,29 @@ namespace CyneTra.AssetModule
             if (pToPoints == null || pToPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset2.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pToPoints[pToPoints.Count - 1].X, pToPoints[pToPoints.Count - 1].Y);
             }
             else
             {
-                pAsset2.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pToPoints[0].X, pToPoints[0].Y);
             }
+
+            // A null end here means both pipes lie on the same side of the click. Pipe shapes and
+            // node IDs are stored only after this check.
+            if (pPtFrom == null || pPtTo == null) return false;
+            // The search's cursor may hand back the same row object for the second pipe, so the
+            // first pipe is read again by its ObjectID before it is changed.
+            RowCursor pCursor1 = await LayerWrapper.Search(pPipeLayer, nOID1);
+            if (pCursor1 == null || !pCursor1.MoveNext()) return false;
+            pFeature1 = (Feature)pCursor1.Current;
+            if (bFromPipe1) pAsset1.ToNodeId = sFromID;
+            else pAsset1.FromNodeId = sToID;
+            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
+            pFeature1.Store();
+            if (bFromPipe) pAsset2.ToNodeId = sFromID;
+            else pAsset2.FromNodeId = sToID;
             pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
             pFeature2.Store();
-
-            // A null end here means both pipes lie on the same side of the click. By this point
-            // both pipe shapes and node IDs have already been stored.
-            if (pPtFrom == null || pPtTo == null) return false;
             // Unlike the other overload, this pump has only two vertices, spanning from one new
             // pipe end to the other.
             List<CyneTra.Core.Common.Vertix> pPoints = new List<Core.Common.Vertix>();
