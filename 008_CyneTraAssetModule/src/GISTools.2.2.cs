@@ -208,10 +208,9 @@ namespace CyneTra.AssetModule
                 //再依此用后续的点进行分割
                 for (int i = 1; i < pSplitPts.Count; i++)
                 {
-                    // The search starts at index 1, so lstResult[0] is never split again. That is
-                    // the piece before the first split point. A later point that lies on it is
-                    // ignored.
-                    for (int j = 1; j < lstResult.Count; j++)
+                    // The search starts at index 0, so every piece, including the one before the
+                    // first split point, can be split by a later point.
+                    for (int j = 0; j < lstResult.Count; j++)
                     {
                         if (lstResult[j] != null)
                         {
@@ -257,10 +256,10 @@ namespace CyneTra.AssetModule
         {
             double rZ = rDefault;
             Tuple<int, int> vRaster = raster.MapToPixel(pPt.X, pPt.Y);
-            // The bounds check uses <= against the width and height, so a column equal to the
-            // width, or a row equal to the height, is also passed to GetPixelValue. Points outside
-            // these bounds keep rDefault.
-            if (vRaster.Item1 >= 0 && vRaster.Item2 >= 0 && vRaster.Item1 <= rRasterWidth && vRaster.Item2 <= rRasterHeight)
+            // The bounds check uses < against the width and height, so only columns and rows
+            // inside the raster are passed to GetPixelValue. Points outside these bounds keep
+            // rDefault.
+            if (vRaster.Item1 >= 0 && vRaster.Item2 >= 0 && vRaster.Item1 < rRasterWidth && vRaster.Item2 < rRasterHeight)
             {
                 // Reads band 0 only. The value is rounded to 2 decimals, so 12.3456 becomes 12.35.
                 rZ = Convert.ToDouble(raster.GetPixelValue(0, vRaster.Item1, vRaster.Item2));
