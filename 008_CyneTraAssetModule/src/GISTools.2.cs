@@ -235,10 +235,10 @@ namespace CyneTra.AssetModule
         {
             double rPtZ = rDefault;
 
-            // The point must be in the raster's map coordinates. Pixel indices outside 0..width or
-            // 0..height leave rDefault.
+            // The point must be in the raster's map coordinates. Pixel indices outside 0..width-1 or
+            // 0..height-1 leave rDefault.
             Tuple<int, int> ptXY = raster.MapToPixel(pPt.X, pPt.Y);
-            if (ptXY.Item1 >= 0 && ptXY.Item2 >= 0 && ptXY.Item1 <= rRasterWidth && ptXY.Item2 <= rRasterHeight)
+            if (ptXY.Item1 >= 0 && ptXY.Item2 >= 0 && ptXY.Item1 < rRasterWidth && ptXY.Item2 < rRasterHeight)
             {
                 // Only band 0 is read, and the value is rounded to two decimals, so 12.3456
                 // becomes 12.35.

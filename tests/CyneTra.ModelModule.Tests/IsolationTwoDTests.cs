@@ -86,6 +86,21 @@ public class IsolationTwoDTests
         Assert.Equal("Ground.asc", AssetService.GetInstance().AssetRegInfo.ElevationLayer);
     }
 
+    [Fact]
+    public void TheElevationManagerLeavesANodeOnTheRastersRightEdgeAsItWas()
+    {
+        var project = Drawn();
+        // Cells of 100 from (-100, -50) end at x 300, where R2 stands.
+        string grid = Path.Combine(project.Folder, "Ground.asc");
+        File.WriteAllText(grid, "ncols 4\nnrows 1\nxllcorner -100\nyllcorner -50\ncellsize 100\nNODATA_value -9999\n50 20 30 40\n");
+        LayerFactory.Instance.CreateLayer(new Uri(grid), MapView.Active.Map);
+
+        Drive(() => PublishedCommandTests.Publish(new CyneTra.Core.Water.ModelCmdInfo { ModelCmdType = CyneTra.Core.Water.ModelCmdType.LuanchElevationManagement }), Click("frmElevationManager", edit: f => Field<System.Windows.Forms.CheckBox>(f, "chkOverwrite").Checked = true));
+
+        Assert.True(project.WaitFor("Elevations of 4 nodes were assigned."), project.Text);
+        Assert.Equal(new[] { 20f, 30f, 40f }, project.Model.Junctions.Select(j => j.Elevation));
+    }
+
     /// <summary>
     /// The project with the pipes drawn, valves V1 and V2 in the isolation valve layer on either side
     /// of P2 and a customer 5 from P2 in the customer layer, searched within 30.
