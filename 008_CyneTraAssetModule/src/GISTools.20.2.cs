@@ -119,6 +119,7 @@ namespace CyneTra.AssetModule
             MapPoint pPtTo = null;
 
             Feature pFeature1 = (Feature)pRowCursor.Current;
+            long nOID1 = pFeature1.GetObjectID();
             string sPipeID1 = StringHandling.DBObj2Str(pFeature1[nPipeIDFld]);
             if (string.IsNullOrEmpty(sPipeID1)) return false;
             Conduit pAsset1 = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == sPipeID1);
@@ -145,22 +146,15 @@ namespace CyneTra.AssetModule
             // which end is cut, and the cut end gives the new node's location.
             List<Common.Vertix> pFromPoints = GetNewPipePoints(pLine1, bFromPipe);
             if (pFromPoints==null||pFromPoints.Count<1) return false;
+            bool bFromPipe1 = bFromPipe;
             if (bFromPipe)
             {
-                // An upstream pipe now ends at the new inlet node; a downstream pipe now starts at
-                // the new outlet node.
-                pAsset1.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pFromPoints[pFromPoints.Count - 1].X, pFromPoints[pFromPoints.Count - 1].Y);
             }
             else
             {
-                pAsset1.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pFromPoints[0].X, pFromPoints[0].Y);
             }
-            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
-            // Store writes the shortened pipe right away. A later early return in this method does
-            // not undo it.
-            pFeature1.Store();
    
 
             if (!pRowCursor.MoveNext()) return false;
@@ -187,20 +181,31 @@ namespace CyneTra.AssetModule
             if (pToPoints == null || pToPoints.Count < 1) return false;
             if (bFromPipe)
             {
-                pAsset2.ToNodeId = sFromID;
                 pPtFrom = MapPointBuilderEx.CreateMapPoint(pToPoints[pToPoints.Count - 1].X, pToPoints[pToPoints.Count - 1].Y);
             }
             else
             {
-                pAsset2.FromNodeId = sToID;
                 pPtTo = MapPointBuilderEx.CreateMapPoint(pToPoints[0].X, pToPoints[0].Y);
             }
+            // Neither pipe is changed or stored before this check. If both lie on the same side of
+            // the point, the method returns false and the data stays as it was.
+            if (pPtFrom == null || pPtTo == null) return false;
+            // The search's cursor may hand back the same row object for the second pipe, so the
+            // first pipe is read again by its ObjectID before it is changed.
+            RowCursor pCursor1 = await LayerWrapper.Search(pPipeLayer, nOID1);
+            if (pCursor1 == null || !pCursor1.MoveNext()) return false;
+            pFeature1 = (Feature)pCursor1.Current;
+
+            // An upstream pipe now ends at the new inlet node; a downstream pipe now starts at
+            // the new outlet node.
+            if (bFromPipe1) pAsset1.ToNodeId = sFromID;
+            else pAsset1.FromNodeId = sToID;
+            if (bFromPipe) pAsset2.ToNodeId = sFromID;
+            else pAsset2.FromNodeId = sToID;
+            pFeature1.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPoints)));
+            pFeature1.Store();
             pFeature2.SetShape(PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPoints)));
             pFeature2.Store();
-            // Both pipes can be stored before this check fails. If both lie on the same side of
-            // the point, the geometry is already changed while the pump and junctions are never
-            // added.
-            if (pPtFrom == null || pPtTo == null) return false;
 
             List<Common.Vertix> pPoints = new List<Common.Vertix>();
             pPoints.Add(new Common.Vertix(pPtFrom.X, pPtFrom.Y, 0));
