@@ -78,8 +78,7 @@ namespace CyneTra.AssetModule
             if (nMaxPipes > 0)
             {
                 // Reaching the pipe limit returns false, which aborts the whole trace rather than
-                // only this branch. Nested calls pass -1 and an empty end pipe, so neither limit
-                // is applied below the first pipe.
+                // only this branch. Nested calls pass both limits on, so they apply at every depth.
                 if (pPipeList.Count >= nMaxPipes) return false;
             }
             Polyline pPolyline = (Polyline) pPipeFeature.GetShape();
@@ -117,7 +116,7 @@ namespace CyneTra.AssetModule
                                 {
                                     try
                                     {
-                                        if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection,rSearchDist,-1,""))
+                                        if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection,rSearchDist,nMaxPipes,sEndPipe))
                                             return false;
                                     }
                                     catch (Exception ex)
@@ -132,7 +131,7 @@ namespace CyneTra.AssetModule
                             {
                                 try
                                 {
-                                    if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, -1, ""))
+                                    if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
                                         return false;
                                 }
                                 catch (Exception ex)
@@ -146,7 +145,7 @@ namespace CyneTra.AssetModule
                 if (nTraceDirection == 0 || nTraceDirection == 1)
                 {
                     MapPoint pToPt = pPoints[pPoints.Count-1];
-                    Geometry pToPtBuffer = GeometryEngine.Instance.Buffer(pToPt, 0.1);
+                    Geometry pToPtBuffer = GeometryEngine.Instance.Buffer(pToPt, rSearchDist);
                     RowCursor pPipeCursor = await LayerWrapper.Search(pAssetLayer, pToPtBuffer, sPipeIDField + "<>'" + sSafePipeID + "'", SpatialRelationship.Touches);
                     if (pPipeCursor != null)
                     {
@@ -158,11 +157,11 @@ namespace CyneTra.AssetModule
                             // At the to-point, a neighbour starting here continues downstream.
                             // Pipes that also end here are followed upstream only when both
                             // directions are wanted.
-                            if (rDist < 0.1)
+                            if (rDist < rSearchDist)
                             {
                                 try
                                 {
-                                    if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, -1, ""))
+                                    if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
                                         return false;
                                 }
                                 catch (Exception ex)
@@ -176,7 +175,7 @@ namespace CyneTra.AssetModule
                                 {
                                     if (bTraceBothDirection)
                                     {
-                                        if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, -1, ""))
+                                        if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
                                             return false;
                                     }
                                 }
