@@ -282,6 +282,9 @@ namespace CyneTra.AssetModule
                     }
                 }
 
+                if (bEditGraphic && !await DeleteAssetGraphicAsync(0, sAssetID))
+                    return false;
+
                 if (pModelInfo.Junctions == null)
                     pModelInfo.Junctions = new List<Junction>();
 
@@ -325,12 +328,8 @@ namespace CyneTra.AssetModule
 
                 if (bEditGraphic)
                 {
-                    // The old junction's graphic is removed before any new graphics are added. If
-                    // the removal fails, the method stops here, but the model has already been
-                    // changed.
-                    if (!await DeleteAssetGraphicAsync(0, sAssetID))
-                        return false;
-
+                    // The old junction's graphic was removed before the model was changed, so a
+                    // failed removal leaves the model as it was.
                     MapPoint pFromGeo = MapPointBuilderEx.CreateMapPoint(rFromX, rFromY);
                     await AddGraphicAssetAsync(0, sFromId, pFromGeo);
 
@@ -348,14 +347,17 @@ namespace CyneTra.AssetModule
             }
             else
             {
+                // The old junction's graphic is removed before the model is changed, so a failed
+                // removal leaves the model as it was.
+                if (bEditGraphic && !await DeleteAssetGraphicAsync(0, sAssetID))
+                    return false;
+
                 // Both pipes leave the model. The link then spans the far nodes found above.
                 pModelInfo.Pipes.Remove(pPipes[0]);
                 pModelInfo.Pipes.Remove(pPipes[1]);
 
                 if (bEditGraphic)
                 {
-                    if (!await DeleteAssetGraphicAsync(0, sAssetID))
-                        return false;
                     await DeleteAssetGraphicAsync(5, pPipes[0].AssetId);
                     await DeleteAssetGraphicAsync(5, pPipes[1].AssetId);
                 }
@@ -395,17 +397,16 @@ namespace CyneTra.AssetModule
                 pPump.FromNodeId = sFromId;
                 pPump.ToNodeId = sToId;
                 pPump.Points = pPoints;
+                pModelInfo.Pumps.Add(pPump);
                 if (bEditGraphic)
                 {
-                    // The graphic is added before the pump joins the model. If adding the graphic
-                    // fails, the pump is not added, even though the junction and pipes have
-                    // already been changed.
+                    // The pump joins the model before its graphic is added, so the network stays
+                    // connected even if adding the graphic fails.
                     if (!await AddGraphicAssetAsync(nToAssetType, sNewLinkID, pGeo))
                     {
                         return false;
                     }
                 }
-                pModelInfo.Pumps.Add(pPump);
             }
             else//valve
             {
@@ -417,16 +418,16 @@ namespace CyneTra.AssetModule
                 pValve.FromNodeId = sFromId;
                 pValve.ToNodeId = sToId;
                 pValve.Points = pPoints;
+                pModelInfo.Valves.Add(pValve);
                 if (bEditGraphic)
                 {
-                    // Same order as for pumps: if adding the graphic fails, the valve is left out
-                    // of the model.
+                    // Same order as for pumps: the valve stays in the model even if adding the
+                    // graphic fails.
                     if (!await AddGraphicAssetAsync(nToAssetType, sNewLinkID, pGeo))
                     {
                         return false;
                     }
                 }
-                pModelInfo.Valves.Add(pValve);
             }
 
             // The property window is reloaded for the new link, using its final ID, which may
