@@ -163,6 +163,8 @@ namespace CyneTra.AssetModule
                                 {
                                     if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
                                         return false;
+                                    if (!string.IsNullOrEmpty(sEndPipe) && pPipeList[pPipeList.Count - 1].AssetId == sEndPipe)
+                                        return true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -271,8 +273,10 @@ namespace CyneTra.AssetModule
                 }
                 List<Link> pPipeList = new List<Link>();
                 // The trace runs downstream only, with a 10-pipe limit, and stops at the end pipe.
-                // Any failure along the way returns null instead of a partial path.
-                if (await TracePipeAsync(pStartFeature, sIDField, nFromIDField, nToIDField, assetlayer, pPipeList,1,false, pAssetReginfo.EditConnectivityBuffer,10, sEndPipeID))
+                // Any failure along the way, or a trace that never meets the end pipe, returns
+                // null instead of a partial path.
+                if (await TracePipeAsync(pStartFeature, sIDField, nFromIDField, nToIDField, assetlayer, pPipeList,1,false, pAssetReginfo.EditConnectivityBuffer,10, sEndPipeID)
+                    && pPipeList.Count > 0 && pPipeList[pPipeList.Count - 1].AssetId == sEndPipeID)
                     return pPipeList;
                 return null;
             });

@@ -61,8 +61,8 @@ namespace CyneTra.AssetModule
 			if (!string.IsNullOrEmpty(sEndPipe) && sPipeID == sEndPipe)
 				return true;
 
-			// Recursive calls always pass -1, so this limit is only checked in the call that
-			// receives a positive value, against the list as it stands then.
+			// Recursive calls pass the limit on, so it is checked at every depth against the
+			// list as it stands then.
 			if (nMaxPipes > 0 && pPipeList.Count >= nMaxPipes)
 				return false;
 
@@ -104,7 +104,7 @@ namespace CyneTra.AssetModule
 										// An exception from one neighbour is shown as a warning
 										// and the loop moves on to the next pipe. A false result
 										// stops the whole trace.
-										if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, -1, ""))
+										if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
 											return false;
 									}
 									catch (Exception ex)
@@ -117,7 +117,7 @@ namespace CyneTra.AssetModule
 							{
 								try
 								{
-									if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, -1, ""))
+									if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
 										return false;
 								}
 								catch (Exception ex)
@@ -132,7 +132,7 @@ namespace CyneTra.AssetModule
 				if (nTraceDirection == 0 || nTraceDirection == 1)
 				{
 					MapPoint pToPt = pPoints[pPoints.Count - 1];
-					Geometry pToPtBuffer = GeometryEngine.Instance.Buffer(pToPt, 0.1);
+					Geometry pToPtBuffer = GeometryEngine.Instance.Buffer(pToPt, rSearchDist);
 					RowCursor pPipeCursor = await LayerWrapper.Search(pAssetLayer, pToPtBuffer, sWhere, SpatialRelationship.Intersects);
 					if (pPipeCursor != null)
 					{
@@ -143,12 +143,14 @@ namespace CyneTra.AssetModule
 							// A neighbour that starts at this pipe's end point is downstream and
 							// is traced with direction 1. Others touching the end only end there
 							// too and are followed only when tracing both ways.
-							if (GeometryEngine.Instance.Distance(pLine.Points[0], pToPt) < 0.1)
+							if (GeometryEngine.Instance.Distance(pLine.Points[0], pToPt) < rSearchDist)
 							{
 								try
 								{
-									if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, -1, ""))
+									if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, 1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
 										return false;
+									if (!string.IsNullOrEmpty(sEndPipe) && pPipeList[pPipeList.Count - 1].AssetId == sEndPipe)
+										return true;
 								}
 								catch (Exception ex)
 								{
@@ -161,7 +163,7 @@ namespace CyneTra.AssetModule
 								{
 									if (bTraceBothDirection)
 									{
-										if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, -1, ""))
+										if (!await TracePipeAsync(pPipe, sPipeIDField, nFromIDFld, nToIDFld, pAssetLayer, pPipeList, -1, bTraceBothDirection, rSearchDist, nMaxPipes, sEndPipe))
 											return false;
 									}
 								}
@@ -273,7 +275,8 @@ namespace CyneTra.AssetModule
 				List<Link> pPipeList = new List<Link>();
 				// The trace runs downstream only (direction 1), stops at the end pipe, and any
 				// false result gives null rather than a partial list.
-				if (await TracePipeAsync(pStartFeature, sIDField, nFromIDField, nToIDField, assetlayer, pPipeList, 1, false, pAssetReginfo.EditConnectivityBuffer, 10, sEndPipeID))
+				if (await TracePipeAsync(pStartFeature, sIDField, nFromIDField, nToIDField, assetlayer, pPipeList, 1, false, pAssetReginfo.EditConnectivityBuffer, 10, sEndPipeID)
+					&& pPipeList.Count > 0 && pPipeList[pPipeList.Count - 1].AssetId == sEndPipeID)
 					return pPipeList;
 				return null;
 			});
