@@ -313,12 +313,12 @@ namespace CyneTra.AssetModule
 					continue;
 				}
 
-				// These calls are not awaited, so the loop returns, and the dirty flag is set,
-				// before the per-layer edits finish.
+				// These calls are awaited, so the dirty flag is set only after the per-layer
+				// edits finish.
 				if (pAssetReginfo.IsWater())
-					ActivateAssets(pWaterModelInfo, item.assetType, item.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
+					await ActivateAssets(pWaterModelInfo, item.assetType, item.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
 				else
-					ActivateAssets(pSWMMModelInfo, item.assetType, item.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
+					await ActivateAssets(pSWMMModelInfo, item.assetType, item.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
 			}
 
 			// Set even if no layer matched, so the caller treats every successful pass as having

@@ -251,9 +251,9 @@ namespace CyneTra.AssetModule
                 if (pLayer == null) { continue; }
                 if (!pLayer.IsVisible) { continue; }
                 if(pAssetReginfo.IsWater())
-                    ActivateAssets(pWaterModelInfo, mappingInfo.assetType, mappingInfo.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
+                    await ActivateAssets(pWaterModelInfo, mappingInfo.assetType, mappingInfo.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
                 else
-                    ActivateAssets(pSWMMModelInfo, mappingInfo.assetType, mappingInfo.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
+                    await ActivateAssets(pSWMMModelInfo, mappingInfo.assetType, mappingInfo.IDField, bActivate, pLayer, pSearchGeo, nSpatilRelate, bApplySelection);
             }
             
             // Set whenever the loop ran, whether or not any asset changed.
