@@ -110,6 +110,19 @@ namespace CyneTra.Core.Tests
         }
 
         [Fact]
+        public void SetTimeStep_ShowsTheLoadedPeriodPastTheFirstStep()
+        {
+            // As RefreshTimeStepOutput and DocWinProperty.UpdateTimeStep do: load period 1 alone, then SetTimeStep(1).
+            WriteOutput(3);
+            SWMMModelInfo pModel = Model();
+            string sError = "";
+            Assert.True(pModel.PopulateNetworkIndex(m_sFile, ref sError) && pModel.ReadOutputBinary(m_sFile, 1, ref sError), sError);
+            pModel.Conduits[0].SetTimeStep(1);
+            pModel.Subcatchments[0].SetTimeStep(1);
+            Assert.Equal((31.0, 2.0), (pModel.Conduits[0].GetOutputValue("Flow"), pModel.Subcatchments[0].GetOutputValue("Runoff")));
+        }
+
+        [Fact]
         public void ReadOutputBinary_RejectsABadFileOrStep()
         {
             SWMMModelInfo pModel = Model();

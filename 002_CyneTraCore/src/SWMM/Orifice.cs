@@ -82,9 +82,9 @@ namespace CyneTra.Core.SWMM
         /// <param name="nTimeStep">The n time step.</param>
         public void SetTimeStep(int nTimeStep)
         {
-            // There is no range check here. The output readers treat a negative or too-large step
-            // as "no value".
-            TimeStep = nTimeStep;
+            // Output holds only the loaded period (the callers read one step into Output[0] before
+            // calling this), so every step shows Output[0].
+            TimeStep = 0;
         }
         /// <summary>
         /// Sets the flow unit.

@@ -87,7 +87,9 @@ namespace CyneTra.Core.SWMM
         /// <param name="nTimeStep"></param>
         public void SetTimeStep(int nTimeStep)
         {
-            this.TimeStep = nTimeStep;
+            // Output holds only the loaded period (the callers read one step into Output[0] before
+            // calling this), so every step shows Output[0].
+            this.TimeStep = 0;
         }
 
         /// <summary>

@@ -167,7 +167,9 @@ namespace CyneTra.Core.Water
 
         public void SetTimeStep(int nTimeStep)
         {
-            TimeStep = nTimeStep;            
+            // Output holds only the loaded period (the callers read one step into Output[0] before
+            // calling this), so every step shows Output[0].
+            TimeStep = 0;
         }
 
         public void SetFlowUnit(FlowUnit nFlowUnit)
