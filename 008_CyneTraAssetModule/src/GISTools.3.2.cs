@@ -666,9 +666,9 @@ namespace CyneTra.AssetModule
                     //Build the DDL, applying all of the above to the geodatabase
                     bool success = builder.Build();
 
-                    if (!success)
+                    if (!success && !FeatureClassExists(geodatabase, sFeatureClassName))
                     {
-                        return true;
+                        return false;
                     }
                     return true;
                 }
@@ -697,9 +697,9 @@ namespace CyneTra.AssetModule
                     //Build the DDL, applying all of the above to the geodatabase
                     bool success = builder.Build();
 
-                    if (!success)
+                    if (!success && !FeatureClassExists(geodatabase, sFeatureClassName))
                     {
-                        return true;
+                        return false;
                     }
                     return true;
                 }
@@ -727,9 +727,9 @@ namespace CyneTra.AssetModule
                     //Build the DDL, applying all of the above to the geodatabase
                     bool success = builder.Build();
 
-                    if (!success)
+                    if (!success && !FeatureClassExists(geodatabase, sFeatureClassName))
                     {
-                        return true;
+                        return false;
                     }
                     return true;
                 }
@@ -756,9 +756,9 @@ namespace CyneTra.AssetModule
                     //Build the DDL, applying all of the above to the geodatabase
                     bool success = builder.Build();
 
-                    if (!success)
+                    if (!success && !FeatureClassExists(geodatabase, sFeatureClassName))
                     {
-                        return true;
+                        return false;
                     }
                     return true;
                 }
@@ -787,9 +787,9 @@ namespace CyneTra.AssetModule
                     //Build the DDL, applying all of the above to the geodatabase
                     bool success = builder.Build();
 
-                    if (!success)
+                    if (!success && !FeatureClassExists(geodatabase, sFeatureClassName))
                     {
-                        return true;
+                        return false;
                     }
                     return true;
                 }
