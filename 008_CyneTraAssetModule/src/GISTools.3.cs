@@ -520,9 +520,11 @@ namespace CyneTra.AssetModule
                     var dataPointsFeatureClassToken = schemaBuilder.Create(dataPointsFeatureClassDescription);
 
                     bool bSuccess = schemaBuilder.Build();
-                    if (!bSuccess)
+                    if (!bSuccess && !FeatureClassExists(geodatabase, "DataPoints"))
                     {
-                        return true;
+                        var errorMessage = schemaBuilder.ErrorMessages;
+                        ServiceModule.ShowMsg(string.Join(Environment.NewLine, errorMessage), MessageCategory.Error);
+                        return false;
                     }
                     return true;
                 }
@@ -542,9 +544,11 @@ namespace CyneTra.AssetModule
                     var hglFeatureClassToken = schemaBuilder.Create(hglFeatureClassDescription);
 
                     bool bSuccess = schemaBuilder.Build();
-                    if (!bSuccess)
+                    if (!bSuccess && !FeatureClassExists(geodatabase, "HGLPoints"))
                     {
-                        return true;
+                        var errorMessage = schemaBuilder.ErrorMessages;
+                        ServiceModule.ShowMsg(string.Join(Environment.NewLine, errorMessage), MessageCategory.Error);
+                        return false;
                     }
                     return true;
                 }
@@ -577,9 +581,11 @@ namespace CyneTra.AssetModule
                 var polyFeatureClassToken = schemaBuilder.Create(polyFeatureClassDescription);
 
                 bool bSuccess = schemaBuilder.Build();
-                if (!bSuccess)
+                if (!bSuccess && !FeatureClassExists(geodatabase, "CutRasterPolygon"))
                 {
-                    return true;
+                    var errorMessage = schemaBuilder.ErrorMessages;
+                    ServiceModule.ShowMsg(string.Join(Environment.NewLine, errorMessage), MessageCategory.Error);
+                    return false;
                 }
 
                 return true;
@@ -610,9 +616,11 @@ namespace CyneTra.AssetModule
                 var pointFeatureClassToken = schemaBuilder.Create(pointFeatureClassDescription);
 
                 bool bSuccess = schemaBuilder.Build();
-                if (!bSuccess)
+                if (!bSuccess && !FeatureClassExists(geodatabase, "PourPoints"))
                 {
-                    return true;
+                    var errorMessage = schemaBuilder.ErrorMessages;
+                    ServiceModule.ShowMsg(string.Join(Environment.NewLine, errorMessage), MessageCategory.Error);
+                    return false;
                 }
 
                 return true;

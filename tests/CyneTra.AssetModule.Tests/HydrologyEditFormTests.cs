@@ -212,6 +212,16 @@ public sealed class HydrologyEditFormTests : IDisposable
         Assert.Equal(("dem.asc", "outlets"), (project.Service.AssetRegInfo.SubcatchToolInfo.FlowAccumLyr, project.Service.AssetRegInfo.SubcatchToolInfo.OutPourPoint));
     }
 
+    /// <summary>A later run finds the PourPoints class an earlier one made, and goes on with it.</summary>
+    [Fact]
+    public async System.Threading.Tasks.Task ThePourPointClassAnEarlierRunMadeCountsAsCreated()
+    {
+        using var project = new RiskProject();
+        string gdb = Path.Combine(project.Folder, "Risk.aprx.gdb");
+        Assert.True(await GISTools.CreatePourPointGeodatabase(gdb, SpatialReferences.WebMercator));
+        Assert.True(await GISTools.CreatePourPointGeodatabase(gdb, SpatialReferences.WebMercator));
+    }
+
     [Fact]
     public void TheRadarRainfallImportGivesEachSubcatchmentTheAreaWeightedRainfallOfItsGridCells()
     {
