@@ -168,6 +168,8 @@ namespace CyneTra.AssetModule
                 try
                 {
                     Geodatabase geodatabase = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath)));
+                    if (!FeatureClassExists(geodatabase, featureClassName))
+                        return true;
 
                     using (FeatureClassDefinition existingFeatureClass = geodatabase.GetDefinition<FeatureClassDefinition>(featureClassName))
                     {
