@@ -316,6 +316,7 @@ namespace CyneTra.AssetModule
                 try
                 {
                     var geodatabase = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath)));
+                    if (!FeatureClassExists(geodatabase, featureClassName)) return true; // FC doesn't exist yet
                     using (var fcDefinition = geodatabase.GetDefinition<FeatureClassDefinition>(featureClassName))
                     {
                         if (fcDefinition == null) return true; // FC doesn't exist yet
