@@ -41,9 +41,10 @@ namespace CyneTra.AssetModule
 
             // 생성된 피처 개수
             int nTotal = 0;
-            // Any exception inside the cursor block is only shown as a message; the method still
-            // reports the count and returns true, so callers cannot tell a partial write from a
-            // full one by the return value.
+            bool bResult = true;
+            // Any exception inside the cursor block is shown as a message; the method still
+            // reports the count but returns false, so callers can tell a failed or partial write
+            // by the return value.
             try
             {
                 // 정해진 횟수만큼 피처를 갱신함
@@ -51,8 +52,8 @@ namespace CyneTra.AssetModule
                 {
                     // A single row buffer is reused for every asset and every time step. Fields
                     // set for one asset stay in the buffer until overwritten, so an optional
-                    // column skipped for a later asset, or a time-series field not set when that
-                    // asset has no output, keeps the previous asset's value.
+                    // column skipped for a later asset keeps the previous asset's value. The
+                    // time-series fields of an asset without output are cleared.
                     using (RowBuffer pRowBuffer = pFeatureClass.CreateRowBuffer())
                     {
                         // Only the list matching nAssetType is written; any other enum value falls
@@ -211,6 +212,11 @@ namespace CyneTra.AssetModule
                                             // Assets without time-series output are still inserted
                                             // once, with only base, summary and zone attributes
                                             // set for this asset.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["Demand"] = null;
+                                            pRowBuffer["Head"] = null;
+                                            pRowBuffer["Pressure"] = null;
+                                            pRowBuffer["Quality"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -330,6 +336,11 @@ namespace CyneTra.AssetModule
                                         {
                                             // A tank without output is inserted once without
                                             // time-series values of its own.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["Flow"] = null;
+                                            pRowBuffer["Head"] = null;
+                                            pRowBuffer["Pressure"] = null;
+                                            pRowBuffer["Quality"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -437,6 +448,11 @@ namespace CyneTra.AssetModule
                                         {
                                             // A reservoir without output is inserted once with
                                             // base attributes only.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["Flow"] = null;
+                                            pRowBuffer["Head"] = null;
+                                            pRowBuffer["Pressure"] = null;
+                                            pRowBuffer["Quality"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -553,6 +569,11 @@ namespace CyneTra.AssetModule
                                         {
                                             // A pump without output is inserted once with base
                                             // attributes and its polyline.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["Flow"] = null;
+                                            pRowBuffer["Headloss"] = null;
+                                            pRowBuffer["Quality"] = null;
+                                            pRowBuffer["Status"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -666,6 +687,11 @@ namespace CyneTra.AssetModule
                                         {
                                             // A valve without output is inserted once with base
                                             // attributes only.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["Flow"] = null;
+                                            pRowBuffer["Headloss"] = null;
+                                            pRowBuffer["Quality"] = null;
+                                            pRowBuffer["Status"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -840,6 +866,15 @@ namespace CyneTra.AssetModule
                                         {
                                             // A pipe without output is inserted once with base
                                             // attributes, design values and its polyline.
+                                            pRowBuffer["Time"] = null;
+                                            pRowBuffer["FlowDirection"] = null;
+                                            pRowBuffer["Flow"] = null;
+                                            pRowBuffer["Velocity"] = null;
+                                            pRowBuffer["Headloss"] = null;
+                                            pRowBuffer["UnitHeadloss"] = null;
+                                            pRowBuffer["Quality"] = null;
+                                            pRowBuffer["Pressure"] = null;
+                                            pRowBuffer["Status"] = null;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
                                         nTotal++;
@@ -852,14 +887,14 @@ namespace CyneTra.AssetModule
                         pInsertCursor.Flush();
                     }
                 }
-            } catch(Exception ex) { ServiceModule.ShowMsg(ex.Message, MessageCategory.ERROR, null); }
+            } catch(Exception ex) { ServiceModule.ShowMsg(ex.Message, MessageCategory.ERROR, null); bResult = false; }
 
             // The final count is shown even after an exception, and it counts assets written, not
             // inserted rows.
             ServiceModule.ShowMsg($"{nAssetType.ToString()} digital twin features created: " + nTotal, MessageCategory.ERROR, null);
-            // The result is always true, whether or not any feature was written or an error
-            // occurred.
-            return true;
+            // The result is false when an error occurred, and true otherwise, even if no feature
+            // was written.
+            return bResult;
         }
         #endregion -----------디지털트윈 피처 생성-----------
     }
