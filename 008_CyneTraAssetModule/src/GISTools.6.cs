@@ -43,14 +43,14 @@ namespace CyneTra.AssetModule
             // values to nLinkDecimal. The zone dictionaries are optional, and when one is null the
             // Zone field is not written.
             int nTotal = 0;
+            bool bSuccess = true;
             // An empty QueryFilter matches every row, so the layer is emptied before anything is
             // inserted and ends up holding only this run's rows. This call sits outside the try,
             // so a failure here reaches the caller instead of the log. The emptying also stands
             // when no asset ends up written, such as with an empty selection or an unlisted type.
             pFeatureClass.DeleteRows(new QueryFilter());
-            // Any exception raised inside this block is only logged. The method still logs the
-            // count and returns true, so the return value never tells the caller that writing
-            // failed.
+            // Any exception raised inside this block is logged. The method still logs the count
+            // and then returns false, so the return value tells the caller that writing failed.
             try
             {
                 // All rows of the type go through this one insert cursor. They are flushed once,
@@ -59,8 +59,8 @@ namespace CyneTra.AssetModule
                 {
                     // One row buffer serves every row this method inserts, across assets and time
                     // steps. A field keeps whatever the previous row assigned until it is set
-                    // again, so a field skipped for one asset carries the earlier asset's value
-                    // into its row.
+                    // again, so the result fields of an asset without output are cleared before
+                    // its row is inserted.
                     using (var rowBuffer = pFeatureClass.CreateRowBuffer())
                     {
                         // Exactly one branch runs per call. A type outside these six inserts
@@ -150,7 +150,7 @@ namespace CyneTra.AssetModule
                                             rowBuffer["Zone"] = "";
                                     }
                                     // An asset without results still gets exactly one row. Its
-                                    // result fields hold whatever the buffer last held.
+                                    // result fields are cleared before it is inserted.
                                     if (jun.Output != null && jun.Output.Count > 0)
                                     {
                                         int nCount = jun.Output.Count;
@@ -189,7 +189,14 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["Demand"] = null;
+                                        rowBuffer["Head"] = null;
+                                        rowBuffer["Pressure"] = null;
+                                        rowBuffer["Quality"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     // Counts assets, not rows. When every time step is written, an
                                     // asset with 24 output entries adds 24 rows but raises the
@@ -271,7 +278,14 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["Flow"] = null;
+                                        rowBuffer["Head"] = null;
+                                        rowBuffer["Pressure"] = null;
+                                        rowBuffer["Quality"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     nTotal++;
                                 }
@@ -342,7 +356,14 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["Flow"] = null;
+                                        rowBuffer["Head"] = null;
+                                        rowBuffer["Pressure"] = null;
+                                        rowBuffer["Quality"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     nTotal++;
                                 }
@@ -424,7 +445,14 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["Flow"] = null;
+                                        rowBuffer["Headloss"] = null;
+                                        rowBuffer["Quality"] = null;
+                                        rowBuffer["Status"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     nTotal++;
                                 }
@@ -500,7 +528,14 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["Flow"] = null;
+                                        rowBuffer["Headloss"] = null;
+                                        rowBuffer["Quality"] = null;
+                                        rowBuffer["Status"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     nTotal++;
                                 }
@@ -638,7 +673,18 @@ namespace CyneTra.AssetModule
                                         }
                                     }
                                     else
+                                    {
+                                        rowBuffer["Time"] = null;
+                                        rowBuffer["FlowDirection"] = null;
+                                        rowBuffer["Flow"] = null;
+                                        rowBuffer["Velocity"] = null;
+                                        rowBuffer["Headloss"] = null;
+                                        rowBuffer["UnitHeadloss"] = null;
+                                        rowBuffer["Quality"] = null;
+                                        rowBuffer["Pressure"] = null;
+                                        rowBuffer["Status"] = null;
                                         insertBuffer.Insert(rowBuffer);
+                                    }
 
                                     nTotal++;
                                 }
@@ -655,12 +701,13 @@ namespace CyneTra.AssetModule
                 // Only the exception message is logged. The count logged next then covers the
                 // assets handled before the failure.
                 ServiceModule.ShowMsg(ex.Message, MessageCategory.Logger);
+                bSuccess = false;
             }
             // This line is reached whether or not an exception was caught, so it runs after
             // failures too.
             ServiceModule.ShowMsg(nAssetType.ToString() + " digital twin features created: " + nTotal.ToString(), MessageCategory.Logger);
-            // The method always returns true when it returns. Failures show up only in the log.
-            return true;
+            // The method returns false when writing failed, and the failure is also logged.
+            return bSuccess;
         }
     }
 }
