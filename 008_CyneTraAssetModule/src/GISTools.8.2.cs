@@ -46,9 +46,10 @@ namespace CyneTra.AssetModule
                 using (var pInsertCursor = pFeatureClass.CreateInsertCursor())
                 {
                     // A single row buffer is reused for every insert. Any field not assigned for
-                    // the current item still holds what the previous item wrote. For example, an
-                    // item without Output keeps the prior row's Time, Depth and similar values.
+                    // the current item holds the blank buffer's default. For example, an
+                    // item without Output gets default Time, Depth and similar values.
                     using (var pRowBuffer = pFeatureClass.CreateRowBuffer())
+                    using (var pBlankBuffer = pFeatureClass.CreateRowBuffer())
                     {
                         switch (nAssetType)
                         {
@@ -87,6 +88,7 @@ namespace CyneTra.AssetModule
                                 {
                                     foreach (var pItem in pJunctionList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         // Only an explicit false skips the asset. The comparison
                                         // also works if Active is a nullable bool, where null is
                                         // not skipped.
@@ -171,8 +173,8 @@ namespace CyneTra.AssetModule
                                         UpdateInflowFields(pItem.Inflows, pRowBuffer);
                                         // Only the first Output entry is written, giving one time
                                         // step per row. sTime labels that step. With no Output,
-                                        // the row is still inserted, but time-step fields keep any
-                                        // earlier values.
+                                        // the row is still inserted, with default time-step
+                                        // fields.
                                         if (pItem.Output != null && pItem.Output.Count > 0)
                                         {
                                             // An empty or null sTime leaves Time unassigned rather
@@ -238,6 +240,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pOutfallList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -245,8 +248,8 @@ namespace CyneTra.AssetModule
                                         {
                                             continue;
                                         }
-                                        // Outfalls have no DepthMax assignment, so the field keeps
-                                        // whatever the previous row set.
+                                        // Outfalls have no DepthMax assignment, so the field holds
+                                        // its default value.
                                         pRowBuffer["Shape"] = MapPointBuilderEx.CreateMapPoint(pItem.X, pItem.Y);
                                         pRowBuffer["AssetID"] = pItem.AssetId;
                                         pRowBuffer["Elevation"] = Math.Round(pItem.Elevation, nNodeDecimal);
@@ -317,6 +320,7 @@ namespace CyneTra.AssetModule
                                 {
                                     foreach (var pItem in pDividerList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -395,6 +399,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pStorageList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -446,7 +451,7 @@ namespace CyneTra.AssetModule
                                             pRowBuffer["Flooding"] = pItem.Output[0]["Flooding"];
                                             pFieldIndex = pRowBuffer.FindField("ExceedHGL");
                                             // ExceedHGL is only refreshed when Output exists.
-                                            // Otherwise it keeps the earlier row's value.
+                                            // Otherwise it holds its default value.
                                             if (pFieldIndex >= 0) pRowBuffer["ExceedHGL"] = pItem.ExceedHGL == "True" ? 1 : 0;
                                             pInsertCursor.Insert(pRowBuffer);
                                         }
@@ -479,6 +484,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pPumpList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -552,6 +558,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pOrificeList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -617,6 +624,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pWeirList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -679,6 +687,7 @@ namespace CyneTra.AssetModule
                                 {
                                     foreach (var pItem in pOutletList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -691,8 +700,8 @@ namespace CyneTra.AssetModule
                                         pItem.Points = pPoints;
                                         pRowBuffer["Shape"] = PolylineBuilderEx.CreatePolyline(GetMapPoints(pItem.Points));
                                         // Outlets write no summary fields. Apart from geometry,
-                                        // IDs and the time step, every other field keeps the
-                                        // previous row's values.
+                                        // IDs and the time step, every other field holds its
+                                        // default value.
                                         var pFieldIndex = pRowBuffer.FindField("FromNodeId");
                                         if (pFieldIndex >= 0) pRowBuffer["FromNodeId"] = pItem.FromNodeId;
                                         pFieldIndex = pRowBuffer.FindField("ToNodeId");
@@ -755,6 +764,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pConduitList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -880,6 +890,7 @@ namespace CyneTra.AssetModule
 
                                     foreach (var pItem in pSubcatchmentList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
                                         if (pItem.Active == false)
                                             continue;
 
@@ -971,6 +982,7 @@ namespace CyneTra.AssetModule
                                     // row.
                                     foreach (var pItem in pRaingageList)
                                     {
+                                        ResetRowBuffer(pRowBuffer, pBlankBuffer);
 
                                         pRowBuffer["Shape"] = MapPointBuilderEx.CreateMapPoint(pItem.X, pItem.Y);
                                         pRowBuffer["AssetID"] = pItem.AssetId;
@@ -1005,6 +1017,16 @@ namespace CyneTra.AssetModule
                 ServiceModule.ShowMsg($"{nAssetType} digital twin features created: {nTotal}");
 
             return true;
+        }
+
+        private static void ResetRowBuffer(RowBuffer pRowBuffer, RowBuffer pBlankBuffer)
+        {
+            var pFields = pBlankBuffer.GetFields();
+            for (int i = 0; i < pFields.Count; i++)
+            {
+                if (pFields[i].IsEditable && pFields[i].FieldType != ArcGIS.Core.Data.FieldType.Geometry)
+                    pRowBuffer[i] = pBlankBuffer[i];
+            }
         }
 
     }

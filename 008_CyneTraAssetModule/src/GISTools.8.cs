@@ -57,12 +57,13 @@ namespace CyneTra.AssetModule
             int nTotal = 0;
             try
             {
-                // The one row buffer is reused for every element of the chosen type. A field
-                // changes only when it is written again, so any field set under a condition keeps
-                // the previous element's value in a row where that condition fails. This covers
-                // the FindField checks, Time, the output block and the text-typed fields.
+                // The one row buffer is reused for every element of the chosen type. It is reset
+                // from a blank buffer before each element, so any field set under a condition holds
+                // its default in a row where that condition fails. This covers the FindField
+                // checks, Time, the output block and the text-typed fields.
                 using (var insertCursor = pFeatureClass.CreateInsertCursor())
                 using (var rowBuffer = pFeatureClass.CreateRowBuffer())
+                using (var pBlankBuffer = pFeatureClass.CreateRowBuffer())
                 {
                     // Info table attributes apply only when the registration enables them and this
                     // asset type's table has at least one field. pTableInfo can then be set while
@@ -113,6 +114,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Junction pJunction in pJunctionList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive junctions are skipped and not counted. A null
                                     // pAssetIDSet means no id restriction, while an empty set
                                     // excludes every element. Both filters apply on top of the map
@@ -170,8 +172,8 @@ namespace CyneTra.AssetModule
                                     var pFields = rowBuffer.GetFields();
                                     var nFldIndex = rowBuffer.FindField("MaxDepthTime");
                                     // Time-of-maximum values are written only into a text field.
-                                    // If the field exists with another type, it keeps what the
-                                    // buffer already held.
+                                    // If the field exists with another type, it holds its
+                                    // default value.
                                     if (nFldIndex >= 0 && pFields[nFldIndex].FieldType == FieldType.String) rowBuffer[nFldIndex] = pJunction.MaxDepthTime;
                                     nFldIndex = rowBuffer.FindField("MaxInfolowTime");
                                     if (nFldIndex >= 0 && pFields[nFldIndex].FieldType == FieldType.String) rowBuffer[nFldIndex] = pJunction.MaxInfolowTime;
@@ -184,8 +186,7 @@ namespace CyneTra.AssetModule
                                     if (pJunction.Output != null && pJunction.Output.Count > 0)
                                     {
                                         // Time is written only for a non-empty sTime. With an
-                                        // empty sTime, the field keeps its earlier value in the
-                                        // reused buffer.
+                                        // empty sTime, the field holds its default value.
                                         if (!String.IsNullOrEmpty(sTime))
                                         {
                                             rowBuffer["Time"] = sTime.ToDateTime();
@@ -254,6 +255,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Outfall pOutfall in pOutfallList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive outfalls are skipped and not counted, and
                                     // pAssetIDSet further narrows the selection when it is not
                                     // null.
@@ -347,6 +349,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Divider pDivider in pDividerList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive dividers are skipped and not counted.
                                     if (!pDivider.Active) continue;
 
@@ -440,6 +443,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Storage pStorage in pStorageList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive storages are skipped and not counted.
                                     if (!pStorage.Active) continue;
 
@@ -534,6 +538,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Pump pPump in pPumpList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive pumps are skipped and not counted.
                                     if (!pPump.Active) continue;
 
@@ -613,6 +618,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Orifice pOrifice in pOrificeList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     if (!pOrifice.Active) continue;
 
                                     // 添加直接指定EleID列表的可能
@@ -691,6 +697,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Weir pWeir in pWeirList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     if (!pWeir.Active) continue;
 
                                     // 添加直接指定EleID列表的可能
@@ -767,6 +774,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Outlet pOutlet in pOutletList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     if (!pOutlet.Active) continue;
 
                                     // 添加直接指定EleID列表的可能
@@ -859,6 +867,7 @@ namespace CyneTra.AssetModule
 
                                 foreach (Conduit pConduit in pConduitList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     if (!pConduit.Active) continue;
 
                                     // 添加直接指定EleID列表的可能
@@ -991,6 +1000,7 @@ namespace CyneTra.AssetModule
                             {
                                 foreach (Subcatchment pSub in pSubcatchmentList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     // Inactive subcatchments are skipped and not counted.
                                     if (!pSub.Active) continue;
 
@@ -1111,6 +1121,7 @@ namespace CyneTra.AssetModule
                                 // written and counted.
                                 foreach (Raingage pRaingage in pRaingageList)
                                 {
+                                    ResetRowBuffer(rowBuffer, pBlankBuffer);
                                     rowBuffer["Shape"] = MapPointBuilderEx.CreateMapPoint(pRaingage.X, pRaingage.Y);
                                     rowBuffer["AssetID"] = pRaingage.AssetId;
                                     // SnowCatchFactor is rounded with nNodeDecimal.
@@ -1139,6 +1150,16 @@ namespace CyneTra.AssetModule
             if (bShowMessage) ServiceModule.ShowMsg((nAssetType.ToString() + " digital twin features created: " + nTotal.ToString()), MessageCategory.Info);
 
             return true;
+        }
+
+        private static void ResetRowBuffer(RowBuffer pRowBuffer, RowBuffer pBlankBuffer)
+        {
+            var pFields = pBlankBuffer.GetFields();
+            for (int i = 0; i < pFields.Count; i++)
+            {
+                if (pFields[i].IsEditable && pFields[i].FieldType != ArcGIS.Core.Data.FieldType.Geometry)
+                    pRowBuffer[i] = pBlankBuffer[i];
+            }
         }
     }
 }

@@ -376,6 +376,39 @@ public class GraphMapCompareTests
     }
 
     [Fact]
+    public async Task TheSewerTwinDisplayGivesAConduitWithoutResultsNoFlowOfTheOneBefore()
+    {
+        using var project = new RiskProject();
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        OpenSewerRunModel(project.Service);
+        // C2 is drawn after the run, so the output holds no results for it.
+        ModelService.GetInstance().SWMMModelInfo.Conduits.Add(new Core.SWMM.Conduit { AssetId = "C2", FromNodeId = "J2", ToNodeId = "J1", Length = 100 });
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            Assert.True(await MapDisplayUtl.CreateDigitalTwinMapDisplay(new MapDisplayInfo { LinkField = "Flow", ShowCurrentTimeStepOnly = false }));
+
+            string sLayer = project.Service.AssetRegInfo.LayerMappingInfo((int)SewerAssetType.Conduit).LayerName + " Output";
+            var layer = MapView.Active.Map.FindLayers(sLayer, true).OfType<FeatureLayer>().Single();
+            var flows = await QueuedTask.Run(() =>
+            {
+                var found = new List<object>();
+                using var cursor = layer.GetFeatureClass().Search();
+                while (cursor.MoveNext()) if ((string)cursor.Current["AssetID"] == "C2") found.Add(cursor.Current["Flow"]);
+                return found;
+            });
+            Assert.NotEmpty(flows);
+            Assert.All(flows, Assert.Null);
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+            ModelService.GetInstance().SWMMModelInfo = null;
+        }
+    }
+
+    [Fact]
     public void ComparingScenariosIsRefusedWithoutAWaterLicence()
     {
         var bootstrapper = TestBootstrapper.Start();
