@@ -211,7 +211,7 @@ namespace CyneTra.AssetModule
                                         if (nFldIndex >= 0 && pJunction.Output[0].ContainsKey("Rainfall I&I")) rowBuffer[nFldIndex] = Math.Round((double)pJunction.Output[0]["Rainfall I&I"], nNodeDecimal);
 
                                         nFldIndex = rowBuffer.FindField("GWII");
-                                        if (nFldIndex >= 0 && pJunction.Output[0].ContainsKey("Rainfall I&I")) rowBuffer[nFldIndex] = Math.Round((double)pJunction.Output[0]["GW I&I"], nNodeDecimal);
+                                        if (nFldIndex >= 0 && pJunction.Output[0].ContainsKey("GW I&I")) rowBuffer[nFldIndex] = Math.Round((double)pJunction.Output[0]["GW I&I"], nNodeDecimal);
 
                                         // Both branches insert the same buffer. The output block
                                         // only adds fields before the insert, so an element
