@@ -271,8 +271,8 @@ namespace CyneTra.AssetModule
                     }
                     else
                     {
-                        // Only the first segment is measured here. The rebuilt pipe runs straight
-                        // from the new junction to the original far end.
+                        // Only the first segment is measured here, so later vertices stay where
+                        // they are.
                         rDeltaX = pToPts[1].X - pToPts[0].X;
                         rDeltaY = pToPts[1].Y - pToPts[0].Y;
                         rDist = Math.Sqrt(rDeltaX * rDeltaX + rDeltaY * rDeltaY);
@@ -281,16 +281,30 @@ namespace CyneTra.AssetModule
                             rToX = pToPts[1].X;
                             rToY = pToPts[1].Y;
                             pNewToPts.Add(new Vertix(rToX, rToY));
-                            pNewToPts.Add(pToPts[pToPts.Count - 1]);
+                            for (int i = 2; i <= pToPts.Count - 1; i++)
+                            {
+                                pNewToPts.Add(pToPts[i]);
+                            }
                         }
                         else
                         {
                             rToX = pToPts[0].X + rDeltaX * 5 / rDist;
                             rToY = pToPts[0].Y + rDeltaY * 5 / rDist;
                             pNewToPts.Add(new Vertix(rToX, rToY));
-                            pNewToPts.Add(pToPts[pToPts.Count - 1]);
+                            for (int i = 1; i <= pToPts.Count - 1; i++)
+                            {
+                                pNewToPts.Add(pToPts[i]);
+                            }
                         }
                     }
+                }
+
+                if (bEditGraphic)
+                {
+                    // The old junction's graphic is removed before the new junction and pipe
+                    // graphics are added in its place.
+                    if (!(await DeleteAssetGraphicAsync(0, sAssetID)))
+                        return false;
                 }
 
                 //Insert new junctions near pump.
@@ -340,10 +354,6 @@ namespace CyneTra.AssetModule
                 
                 if (bEditGraphic)
                 {
-                    // The old junction's graphic is removed before the new junction and pipe
-                    // graphics are added in its place.
-                    if (!(await DeleteAssetGraphicAsync(0, sAssetID)))
-                        return false;
                     MapPoint pFromGeo = MapPointBuilderEx.CreateMapPoint(rFromX, rFromY);
                     await AddGraphicAssetAsync(0, sFromId, pFromGeo);
                     MapPoint pToGeo = MapPointBuilderEx.CreateMapPoint(rToX, rToY);
@@ -358,8 +368,6 @@ namespace CyneTra.AssetModule
             {
                 // Both pipes are removed because the pump will connect their far-end nodes
                 // directly.
-                pModelInfo.Conduits.Remove(pPipes[0]);
-                pModelInfo.Conduits.Remove(pPipes[1]);
                 if (bEditGraphic)
                 {
                     if (!(await DeleteAssetGraphicAsync(0, sAssetID)))
@@ -367,6 +375,8 @@ namespace CyneTra.AssetModule
                     await DeleteAssetGraphicAsync(8, pPipes[0].AssetId);
                     await DeleteAssetGraphicAsync(8, pPipes[1].AssetId);
                 }
+                pModelInfo.Conduits.Remove(pPipes[0]);
+                pModelInfo.Conduits.Remove(pPipes[1]);
             }
 
             //Delete asset from model, DB table and Arcgis feature.
@@ -505,8 +515,8 @@ namespace CyneTra.AssetModule
                 return false;
             }
 
-            // The pipe graphics are deleted here, but the pipes themselves are not removed from
-            // the model's conduit list in this variant.
+            // The pipe graphics are deleted here, and the pipes themselves are then removed from
+            // the model's conduit list.
             if (bEditGraphic)
             {
                 if (!(await DeleteAssetGraphicAsync(0, sAssetID)))
@@ -514,6 +524,8 @@ namespace CyneTra.AssetModule
                 await DeleteAssetGraphicAsync(8, pPipes[0].AssetId);
                 await DeleteAssetGraphicAsync(8, pPipes[1].AssetId);
             }
+            pModelInfo.Conduits.Remove(pPipes[0]);
+            pModelInfo.Conduits.Remove(pPipes[1]);
 
             //Delete asset from model, DB table and Arcgis feature.
             if (pModelInfo.Junctions != null)

@@ -59,6 +59,33 @@ public class GisTests
     }
 
     [Fact]
+    public async Task ConvertingASewerJunctionToAPumpKeepsTheBendsOfTheDownstreamConduit()
+    {
+        using var project = new NetworkToolsProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        project.Service.AssetRegInfo.InsertLinkJnt = true;
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new CyneTra.Core.SWMM.SWMMModelInfo();
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J1", X = 0, Y = 0 });
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J2", X = 100, Y = 0 });
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J3", X = 200, Y = 100 });
+        model.Conduits.Add(new CyneTra.Core.SWMM.Conduit { AssetId = "C1", FromNodeId = "J1", ToNodeId = "J2" });
+        // C2 bends at (150, 0) on its way from J2 to J3.
+        var downstream = new CyneTra.Core.SWMM.Conduit { AssetId = "C2", FromNodeId = "J2", ToNodeId = "J3", Points = new() { new Vertix(150, 0) } };
+        model.Conduits.Add(downstream);
+        ModelService.GetInstance().SWMMModelInfo = model;
+        try
+        {
+            await GISTools.ConvertSWMMJunctionToPumpValve((int)SewerAssetType.Pump, "J2", false);
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        // C2 now starts 5 along its first segment, at the new junction, and keeps its bend.
+        Assert.Equal(new[] { (105d, 0d), (150d, 0d), (200d, 100d) }, downstream.Points.Select(p => (p.X, p.Y)));
+        Assert.Equal("J2_DN", downstream.FromNodeId);
+    }
+
+    [Fact]
     public async Task SavedQueryDialogSavesTheExpressionIntoTheQuery()
     {
         using var project = new NetworkToolsProject();
