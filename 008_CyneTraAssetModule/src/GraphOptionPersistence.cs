@@ -33,11 +33,15 @@ public static class GraphOptionPersistence
         options.Max = Convert.ToDouble(diagram.AxisY.WholeRange.MaxValue);
         options.Min = Convert.ToDouble(diagram.AxisY.WholeRange.MinValue);
 
-        // Interval is only read for a manual grid. With an automatic grid, the value carried over
-        // from current is kept.
+        // Interval is only read for a manual grid. With an automatic grid, zero is stored so
+        // restoring keeps the grid automatic.
         if (!diagram.AxisY.NumericScaleOptions.AutoGrid)
         {
             options.Interval = diagram.AxisY.NumericScaleOptions.GridSpacing;
+        }
+        else
+        {
+            options.Interval = 0;
         }
 
         if (includeXRange)

@@ -147,6 +147,29 @@ public class GraphMapCompareTests
     }
 
     [Fact]
+    public async Task AProfileGraphSwitchedToAnAutomaticGridIsSavedWithoutItsOldInterval()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            using var form = new frmAssetGraphProfile();
+            Assert.True(await form.InitAsync(new GraphInfo { GraphType = GraphType.TimeProfile, AssetList = new List<string> { "J1", "P1", "J2" }, Parameter = "Head",
+                Options = new GraphOptionInfo { Interval = 5 } }));
+            // The user turns the Y axis grid back to automatic in the chart.
+            var chart = form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single();
+            ((DevExpress.XtraCharts.XYDiagram)chart.Diagram).AxisY.NumericScaleOptions.AutoGrid = true;
+
+            Assert.Equal(0, form.CaptureWorkspaceGraphInfo().Options.Interval);
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
     public void ASavedScatterGraphPlotsThePipesVelocityAgainstItsFlow()
     {
         var service = OpenProject(AssetCategory.Water);
