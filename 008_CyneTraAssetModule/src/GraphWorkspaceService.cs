@@ -1106,6 +1106,13 @@ public static partial class GraphWorkspaceService
             case GraphType.PumpOperation:
                 graph = new SWMM.frmSWMMPumpOperations();
                 break;
+            case GraphType.SewerMultipleGraph:
+                return await OpenModelModuleGraphAsync(
+                    workspace,
+                    graphInfo,
+                    documentId,
+                    ModelCmdType.Sewer2DMultipleGraph,
+                    initializeFromGraphInfo: false);
             // The empty 2D profile still passes graphInfo to the model command.
             case GraphType.SewerProfile:
                 return await OpenModelModuleGraphAsync(
