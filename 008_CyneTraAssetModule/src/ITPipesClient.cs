@@ -401,8 +401,8 @@ namespace CyneTra.AssetModule
 				// which falls to the general catch and returns false.
 				var tokenResponse = JsonConvert.DeserializeObject<TokenResponse>(responseJson);
 
-				// The token is cached for the life of the client and ExpiresIn is never read; once
-				// set, callers skip Authenticate even after the server stops accepting the token.
+				// The token is cached until a request is rejected as unauthorized and ExpiresIn is
+				// never read; until then, callers skip Authenticate.
 				_accessToken = tokenResponse.AccessToken;
 				// Setting the default Authorization header makes every later request on this
 				// HttpClient carry the bearer token, so GET calls need no per-request header.
@@ -445,6 +445,7 @@ namespace CyneTra.AssetModule
 			try
 			{
 				var response = await _httpClient.GetAsync("/api/projects");
+				if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized) _accessToken = null;
 				response.EnsureSuccessStatusCode();
 
 				var responseJson = await response.Content.ReadAsStringAsync();
@@ -489,6 +490,7 @@ namespace CyneTra.AssetModule
 				// projectId, assetType and assetId go into the path and query unescaped, so a
 				// value containing '/', '?' or '&' changes which resource is requested.
 				var response = await _httpClient.GetAsync($"/api/{projectId}/assets/{assetType}?pageNumber={pageNumber}&pageSize={pageSize}");
+				if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized) _accessToken = null;
 				response.EnsureSuccessStatusCode();
 
 				var responseJson = await response.Content.ReadAsStringAsync();
@@ -526,6 +528,7 @@ namespace CyneTra.AssetModule
 			try
 			{
 				var response = await _httpClient.GetAsync($"/api/{projectId}/assets/{assetType}/{assetId}");
+				if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized) _accessToken = null;
 				response.EnsureSuccessStatusCode();
 
 				var responseJson = await response.Content.ReadAsStringAsync();
@@ -566,6 +569,7 @@ namespace CyneTra.AssetModule
 				// The inspection route uses "inspections" in place of "assets" but keeps the same
 				// project and asset-type segments.
 				var response = await _httpClient.GetAsync($"/api/{projectId}/inspections/{assetType}/{inspectionId}");
+				if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized) _accessToken = null;
 				response.EnsureSuccessStatusCode();
 
 				var responseJson = await response.Content.ReadAsStringAsync();
