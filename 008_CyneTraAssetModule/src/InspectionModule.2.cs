@@ -116,6 +116,10 @@ namespace CyneTra.AssetModule
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK);
                 return false;
             }
+            finally
+            {
+                conn.Dispose();
+            }
 
             Cursor.Current = Cursors.Default;
 
