@@ -119,6 +119,10 @@ namespace CyneTra.AssetModule
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK);
                 return false;
             }
+            finally
+            {
+                dbCon.Dispose();
+            }
             
             Cursor.Current = Cursors.Default;
             return true;
