@@ -1368,6 +1368,7 @@ namespace CyneTra.AssetModule
                                 if (rDistance < 0) rDistance = 0;
 
                                 int nDefectType = 0;//0 point, 1 Continuous, 2 Connection
+                                double rDefectLength = 0;
                                 ArcGIS.Core.Geometry.Geometry pGeometry;
                                 if (string.IsNullOrEmpty(pCondition.Continuous))
                                 {
@@ -1410,6 +1411,7 @@ namespace CyneTra.AssetModule
                                     if (isUpstream) rDistance2 = item.Length_Surveyed - rDistance2;
                                     if (rDistance1 < 0) rDistance1 = 0;
                                     if (rDistance2 < 0) rDistance2 = 0;
+                                    rDefectLength = Math.Round(Math.Abs(rDistance2 - rDistance1), 1);
                                     pGeometry = pPipeRef.GetContinousDefect(rDistance1, rDistance2);
                                     nDefectType = 1;
                                 }
@@ -1461,6 +1463,11 @@ namespace CyneTra.AssetModule
                                 {
                                     sImage = StringHandling.GetMediaFullPath(sImagePath, sImage);
                                     pRowBuffer["Image"] = sImage;
+                                }
+
+                                if (rDefectLength > 0 && pRowBuffer.FindField("Length") >= 0)
+                                {
+                                    pRowBuffer["Length"] = rDefectLength;
                                 }
 
                                 if (nDefectType == 1) insertCursorContinous.Insert(pRowBuffer);
