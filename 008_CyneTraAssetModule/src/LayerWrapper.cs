@@ -553,9 +553,9 @@ namespace CyneTra.AssetModule
                         if (value is int)
                         {
                             var enumValue = (int)value;
-                            if (Enum.IsDefined(oProp.PropertyType, enumValue))
+                            if (Enum.IsDefined(typeof(ValveStatus), enumValue))
                             {
-                                oProp.SetValue(pTypeObject, Enum.ToObject(oProp.PropertyType, enumValue), null);
+                                oProp.SetValue(pTypeObject, Enum.ToObject(typeof(ValveStatus), enumValue), null);
                             }
                         }
                         else if (null != value as string)
@@ -3369,7 +3369,7 @@ namespace CyneTra.AssetModule
 
                     }
 
-                });
+                }).Wait();
 
             }
             catch (Exception oEx)

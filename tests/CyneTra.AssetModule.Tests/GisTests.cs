@@ -86,6 +86,33 @@ public class GisTests
     }
 
     [Fact]
+    public async Task UpdatingWaterValvesFromATableSetsTheirInitialStatus()
+    {
+        using var project = new NetworkToolsProject();
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "valves.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        builder.Create(new FeatureClassDescription("wControlValve", new[] { FieldDescription.CreateStringField("FacilityID", 20) },
+            new ShapeDescription(ArcGIS.Core.Geometry.GeometryType.Point, ArcGIS.Core.Geometry.SpatialReferences.WebMercator)));
+        builder.Create(new TableDescription("Valves", new[] { FieldDescription.CreateStringField("ID", 20), FieldDescription.CreateIntegerField("Status") }));
+        Assert.True(builder.Build());
+        LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("wControlValve"), MapView.Active.Map, 0, "wControlValve");
+        var table = gdb.OpenDataset<Table>("Valves");
+        using (var buffer = table.CreateRowBuffer()) { buffer["ID"] = "V1"; buffer["Status"] = (int)ValveStatus.Closed; table.CreateRow(buffer).Dispose(); }
+        StandaloneTableFactory.Instance.CreateStandaloneTable(table, MapView.Active.Map, 0, "Valves");
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var valve = new CyneTra.Core.Water.Valve { AssetId = "V1" };
+        ModelService.GetInstance().ModelInfo = new CyneTra.Core.Water.WaterModelInfo { Valves = new() { valve } };
+        try
+        {
+            Assert.True(await GISTools.ImportGISDataAsync(new ImportSettings { AssetType = (int)WaterAssetType.Valve, DatasourceType = 1, Table = "Valves",
+                IDField = "ID", UpdateExisting = true, TwinMappings = new() { ["InitialStatus"] = "Status" } }));
+        }
+        finally { ModelService.GetInstance().ModelInfo = null; }
+
+        Assert.Equal(ValveStatus.Closed, valve.InitialStatus);
+    }
+
+    [Fact]
     public async Task SavedQueryDialogSavesTheExpressionIntoTheQuery()
     {
         using var project = new NetworkToolsProject();
