@@ -309,7 +309,7 @@ namespace CyneTra.AssetModule
                 if (p1 != null)
                     pts.Add(p1);
                 rDst = rDistance + rBuffer;
-                if (rDst > Polyline.Length) rDst = Polyline.Length;
+                if (rDst > Length) rDst = Length;
                 var p2 = GetPointDefect(rDst);
                 if (p2 != null)
                     pts.Add(p2);
@@ -430,7 +430,7 @@ namespace CyneTra.AssetModule
             k = -1.0 / k;
             // Scales the normal to length rR: slope 1 gives dx = rR/sqrt(2), dy = dx.
             var dx = rR / Math.Sqrt(1 + Math.Pow(k, 2));
-            var dy = k * dx;
+            var dy = double.IsInfinity(k) ? Math.Sign(k) * rR : k * dx;
             // Hours up to 6 put the line on one side and later hours on the other; which side is
             // which also depends on the sign of dx, which is always positive here.
             if (rHour <= 6)
@@ -497,9 +497,9 @@ namespace CyneTra.AssetModule
             {
                 var pts = new List<MapPoint>();
                 double step = rDistance2 - rDistance1;
-                // Curved lines are sampled at 20 evenly spaced points from rDistance1 up to, but
-                // not including, rDistance2.
-                for (int i = 0; i < 20; i++)
+                // Curved lines are sampled at 21 evenly spaced points from rDistance1 up to and
+                // including rDistance2.
+                for (int i = 0; i <= 20; i++)
                 {
                     double rDst = rDistance1 + i * step / 20.0;
                     var p = GetPointDefect(rDst);
@@ -718,7 +718,7 @@ namespace CyneTra.AssetModule
             var k = pPt2.X - pPt1.X != 0 ? (pPt2.Y - pPt1.Y) / (pPt2.X - pPt1.X) : double.PositiveInfinity;
             k = -1.0 / k;
             var dx = rR / Math.Sqrt(1 + Math.Pow(k, 2));
-            var dy = k * dx;
+            var dy = double.IsInfinity(k) ? Math.Sign(k) * rR : k * dx;
 
             var dist = 1.0;
           

@@ -281,8 +281,8 @@ namespace CyneTra.AssetModule
                     curvePoints.Add(curveStart);
 
                 d = rDistance + rBuffer;
-                if (d > Polyline.Length)
-                    d = Polyline.Length;
+                if (d > Length)
+                    d = Length;
 
                 var curveEnd = GetPointDefect(d);
                 if (curveEnd != null)
