@@ -73,9 +73,8 @@ namespace CyneTra.AssetModule
     /// <returns></returns>
     public Polyline GetParallelLine(double rDistance, bool trimEnds = false, bool bLeft = true)
     {
-            // Each segment is shifted separately and the shifted end points are chained, so
-            // corners are not mitred: at a bend the output joins the end of one offset segment to
-            // the end of the next.
+            // Each segment is shifted separately, so every leg stays parallel to its segment; at a
+            // bend the two shifted legs are joined where their lines meet.
             if (Polyline == null || Polyline.Points == null || Polyline.Points.Count < 2)
             return null;
 
@@ -180,9 +179,16 @@ namespace CyneTra.AssetModule
             var p2x = nextPt.X + offsetX * rDistance;
             var p2y = nextPt.Y + offsetY * rDistance;
 
-            // 对于第一个点，添加起始点
-            if (pOutPts.Count == 0)
+            // 添加起始点; at a bend the previous leg's end moves to where the two legs' lines meet
+            int n = pOutPts.Count;
+            double rDen = n < 2 ? 0 : (pOutPts[n - 1].X - pOutPts[n - 2].X) * (p2y - p1y) - (pOutPts[n - 1].Y - pOutPts[n - 2].Y) * (p2x - p1x);
+            if (rDen == 0)
                 pOutPts.Add(MapPointBuilderEx.CreateMapPoint(p1x, p1y));
+            else
+            {
+                double t = ((p1x - pOutPts[n - 2].X) * (p2y - p1y) - (p1y - pOutPts[n - 2].Y) * (p2x - p1x)) / rDen;
+                pOutPts[n - 1] = MapPointBuilderEx.CreateMapPoint(pOutPts[n - 2].X + t * (pOutPts[n - 1].X - pOutPts[n - 2].X), pOutPts[n - 2].Y + t * (pOutPts[n - 1].Y - pOutPts[n - 2].Y));
+            }
 
             // 添加结束点
             pOutPts.Add(MapPointBuilderEx.CreateMapPoint(p2x, p2y));

@@ -141,11 +141,19 @@ namespace CyneTra.AssetModule
                 double newX2 = pt2.X + leftUnitX * rDistance;
                 double newY2 = pt2.Y + leftUnitY * rDistance;
 
-                // Only the first kept segment adds its offset start; each later one adds just its
-                // offset end. After a bend the line therefore runs straight from the previous
-                // offset end to this one.
-                if(points.Count == 0)
+                // Every leg stays parallel to its source segment. At a bend the previous leg's end
+                // is moved to where the two offset legs' lines meet, so the legs neither skew nor
+                // fold back over the source line.
+                double rDen = points.Count < 2 ? 0 : (points[points.Count - 1].X - points[points.Count - 2].X) * (newY2 - newY1)
+                    - (points[points.Count - 1].Y - points[points.Count - 2].Y) * (newX2 - newX1);
+                if (rDen == 0)
                     points.Add(MapPointBuilderEx.CreateMapPoint(newX1, newY1));
+                else
+                {
+                    MapPoint pA = points[points.Count - 2], pB = points[points.Count - 1];
+                    double t = ((newX1 - pA.X) * (newY2 - newY1) - (newY1 - pA.Y) * (newX2 - newX1)) / rDen;
+                    points[points.Count - 1] = MapPointBuilderEx.CreateMapPoint(pA.X + t * (pB.X - pA.X), pA.Y + t * (pB.Y - pA.Y));
+                }
 
                 points.Add(MapPointBuilderEx.CreateMapPoint(newX2, newY2));
 
@@ -456,10 +464,10 @@ namespace CyneTra.AssetModule
                 // Sample polyline to build a polyline for defect region
                 var curvePoints = new List<MapPoint>();
                 // Curves are sampled in 20 even steps starting at rDistance1. For example, 100 to
-                // 200 gives points at 100, 105, and so on up to 195.
+                // 200 gives points at 100, 105, and so on up to 200.
                 double d = rDistance2 - rDistance1;
                 int steps = 20;
-                for (int i = 0; i < steps; i++)
+                for (int i = 0; i <= steps; i++)
                 {
                     double d1 = rDistance1 + i * d / steps;
                     var pt = GetPointDefect(d1);

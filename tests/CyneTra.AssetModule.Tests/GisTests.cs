@@ -34,6 +34,16 @@ public class GisTests
     }
 
     [Fact]
+    public void AStreetLineBesideABentPipeKeepsEachLegParallelAndClearOfThePipe()
+    {
+        static ArcGIS.Core.Geometry.MapPoint Pt(double x, double y) => ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(x, y);
+        // As the dual drainage generator offsets a pipe that turns left at (10, 0).
+        var street = new LineLengthReference(ArcGIS.Core.Geometry.PolylineBuilderEx.CreatePolyline(new[] { Pt(0, 0), Pt(10, 0), Pt(10, 10) })).GetParallelLine(2);
+
+        Assert.Equal(new[] { (0d, 2d), (8d, 2d), (8d, 10d) }, street.Points.Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6))));
+    }
+
+    [Fact]
     public async Task UpdatingSewerCurvesFromATableLeavesTheirUnmappedTypesAsTheyWere()
     {
         using var project = new NetworkToolsProject();
