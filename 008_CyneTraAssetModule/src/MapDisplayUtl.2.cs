@@ -415,8 +415,11 @@ namespace CyneTra.AssetModule
                                             // drawn with that symbol.
                                             if (i == SewerAssetType.Conduit && pMapDisplayInfo.ShowFlowDirection)
                                             {
-                                                pSymRef = MappingTool.GetDefaultSymbolRef(isWater: false, (int)SewerAssetType.Conduit, 
-                                                    null, bSelected: false, symSize: pMapDisplayInfo.FlowArrowSize, isNode: false);
+                                                await QueuedTask.Run(() =>
+                                                {
+                                                    pSymRef = MappingTool.GetDefaultSymbolRef(isWater: false, (int)SewerAssetType.Conduit, 
+                                                        null, bSelected: false, symSize: pMapDisplayInfo.FlowArrowSize, isNode: false);
+                                                });
                                             }
 
                                             await MappingTool.ApplyColorCodes(sLayer, pMapDisplayInfo.LinkField,
@@ -1191,8 +1194,13 @@ namespace CyneTra.AssetModule
                                             }
                                             else
                                             {
-                                                // Tanks without results are inserted with whatever
-                                                // result values the buffer already holds.
+                                                // Tanks without results are inserted with no time
+                                                // and with zero results.
+                                                rowBuffer["Time"] = null;
+                                                rowBuffer["Flow"] = 0;
+                                                rowBuffer["Head"] = 0;
+                                                rowBuffer["Pressure"] = 0;
+                                                rowBuffer["Quality"] = 0;
                                                 insertCursor.Insert(rowBuffer);
                                             }
                                         }
@@ -1782,6 +1790,15 @@ namespace CyneTra.AssetModule
                                             }
                                             else
                                             {
+                                                rowBuffer["Time"] = null;
+                                                rowBuffer["FlowDirection"] = 0;
+                                                rowBuffer["Flow"] = 0;
+                                                rowBuffer["Velocity"] = 0;
+                                                rowBuffer["Headloss"] = 0;
+                                                rowBuffer["UnitHeadloss"] = 0;
+                                                rowBuffer["Quality"] = 0;
+                                                rowBuffer["Pressure"] = 0;
+                                                rowBuffer["Status"] = null;
                                                 insertCursor.Insert(rowBuffer);
                                             }
                                         }
@@ -1970,8 +1987,8 @@ namespace CyneTra.AssetModule
 
                             FeatureClass pFeatureClass = layer.GetFeatureClass();
                             // Sewer rows are written by GISTools for the single time label sTime.
-                            // This call is not awaited.
-                            GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel, bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, 
+                            // This call is awaited.
+                            await GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel, bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, 
                                 true, false, pAssetIDSet); 
 
                             pAssetIDSet = null;
@@ -2037,7 +2054,7 @@ namespace CyneTra.AssetModule
                                 }
 
                                 FeatureClass pFeatureClass = layer.GetFeatureClass();
-                                GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel, bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, 
+                                await GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel, bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, 
                                     k == 0, false, pAssetIDSet);
 
                                 pAssetIDSet = null;

@@ -444,7 +444,10 @@ namespace CyneTra.AssetModule
                                             // water networks.
                                             if (i == SewerAssetType.Conduit && pMapDisplayInfo.ShowFlowDirection)
                                             {
-                                                pSymRef = MappingTool.GetDefaultSymbolRef(false, (int)i, null, false, pMapDisplayInfo.FlowArrowSize, false);
+                                                await QueuedTask.Run(() =>
+                                                {
+                                                    pSymRef = MappingTool.GetDefaultSymbolRef(false, (int)i, null, false, pMapDisplayInfo.FlowArrowSize, false);
+                                                }, TaskCreationOptions.None);
                                             }
 
 
@@ -2300,7 +2303,7 @@ namespace CyneTra.AssetModule
 
                             FeatureClass pFeatureClass = layer.GetFeatureClass();
 
-                            GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel,
+                            await GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel,
                                                                   bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, true, false, pAssetIDSet);
                             pAssetIDSet = null;
                         }
@@ -2378,7 +2381,7 @@ namespace CyneTra.AssetModule
 
                                 // Only step 0 passes true as the ninth argument, the same value
                                 // the single-step pass always uses.
-                                GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel,
+                                await GISTools.CreateSewerTwinFeaturesAsync(i, pFeatureClass, sTime, pSWMMModel,
                                                                       bApplySelection, nNodeDecimal, nLinkDecimal, nSubcatchDecimal, k == 0, false, pAssetIDSet);
                                 pAssetIDSet = null;
                             }
