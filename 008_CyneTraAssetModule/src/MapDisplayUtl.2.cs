@@ -1330,6 +1330,11 @@ namespace CyneTra.AssetModule
                                             }
                                             else
                                             {
+                                                rowBuffer["Time"] = null;
+                                                rowBuffer["Flow"] = 0;
+                                                rowBuffer["Head"] = 0;
+                                                rowBuffer["Pressure"] = 0;
+                                                rowBuffer["Quality"] = 0;
                                                 insertCursor.Insert(rowBuffer);
                                             }
                                         }
@@ -1383,8 +1388,7 @@ namespace CyneTra.AssetModule
                                                     rowBuffer["Headloss"] = Math.Round(item.Output[0]["Headloss"], nLinkDecimal);
 
                                                     // If the trace output has no entry for this pump,
-                                                    // Quality is not assigned. Pumps have no
-                                                    // plain-quality fallback in single-step mode.
+                                                    // Quality is not assigned.
                                                     if (!string.IsNullOrEmpty(sLinkTrace))
                                                     {
                                                         if (item.TraceOutput != null && item.TraceOutput.ContainsKey(sLinkTrace))
@@ -1392,6 +1396,8 @@ namespace CyneTra.AssetModule
                                                             rowBuffer["Quality"] = Math.Round(item.TraceOutput[sLinkTrace], nLinkDecimal);
                                                         }
                                                     }
+                                                    else
+                                                        rowBuffer["Quality"] = Math.Round(item.Output[0]["Quality"], nLinkDecimal);
 
                                                     if (!string.IsNullOrEmpty(sLinkMSX))
                                                     {
@@ -1460,6 +1466,11 @@ namespace CyneTra.AssetModule
                                             }
                                             else
                                             {
+                                                rowBuffer["Time"] = null;
+                                                rowBuffer["Flow"] = 0;
+                                                rowBuffer["Headloss"] = 0;
+                                                rowBuffer["Quality"] = 0;
+                                                rowBuffer["Status"] = null;
                                                 insertCursor.Insert(rowBuffer);
                                             }
                                         }
@@ -1594,6 +1605,11 @@ namespace CyneTra.AssetModule
                                             }
                                             else
                                             {
+                                                rowBuffer["Time"] = null;
+                                                rowBuffer["Flow"] = 0;
+                                                rowBuffer["Headloss"] = 0;
+                                                rowBuffer["Quality"] = 0;
+                                                rowBuffer["Status"] = null;
                                                 insertCursor.Insert(rowBuffer);
                                             }
                                         }
@@ -2019,9 +2035,9 @@ namespace CyneTra.AssetModule
                                 else if (regInfo.IsNode((int)i))
                                 {
                                     if (string.IsNullOrEmpty(pMapDisplayInfo.NodeField)) continue;
-                                    // Here, HGL exceedance is written only for Junction, not for
-                                    // Storage.
-                                    if (i != SewerAssetType.Junction && (pMapDisplayInfo.NodeField == "ExceedHGL" ||
+                                    // Here, as in the single pass, HGL exceedance is written
+                                    // only for Junction and Storage.
+                                    if (i != SewerAssetType.Junction && i != SewerAssetType.Storage && (pMapDisplayInfo.NodeField == "ExceedHGL" ||
                                         pMapDisplayInfo.NodeField == "MaxExceedHGL")) continue;
                                 }
                                 else

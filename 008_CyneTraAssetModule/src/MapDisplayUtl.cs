@@ -1391,6 +1391,11 @@ namespace CyneTra.AssetModule
                                                 }
                                                 else
                                                 {
+                                                    rowBuffer["Time"] = null;
+                                                    rowBuffer["Flow"] = 0;
+                                                    rowBuffer["Head"] = 0;
+                                                    rowBuffer["Pressure"] = 0;
+                                                    rowBuffer["Quality"] = 0;
                                                     insertCursor.Insert(rowBuffer);
                                                 }
                                             }
@@ -1544,6 +1549,11 @@ namespace CyneTra.AssetModule
                                                 }
                                                 else
                                                 {
+                                                    rowBuffer["Time"] = null;
+                                                    rowBuffer["Flow"] = 0;
+                                                    rowBuffer["Head"] = 0;
+                                                    rowBuffer["Pressure"] = 0;
+                                                    rowBuffer["Quality"] = 0;
                                                     insertCursor.Insert(rowBuffer);
                                                 }
                                             }
@@ -1616,6 +1626,8 @@ namespace CyneTra.AssetModule
                                                                 rowBuffer["Quality"] = Math.Round(item.TraceOutput[sLinkTrace], nLinkDecimal);
                                                             }
                                                         }
+                                                        else
+                                                            rowBuffer["Quality"] = Math.Round(item.Output[0]["Quality"], nLinkDecimal);
 
                                                         // MSX
                                                         if (!string.IsNullOrEmpty(sLinkMSX))
@@ -1690,6 +1702,11 @@ namespace CyneTra.AssetModule
                                                 }
                                                 else
                                                 {
+                                                    rowBuffer["Time"] = null;
+                                                    rowBuffer["Flow"] = 0;
+                                                    rowBuffer["Headloss"] = 0;
+                                                    rowBuffer["Quality"] = 0;
+                                                    rowBuffer["Status"] = null;
                                                     insertCursor.Insert(rowBuffer);
                                                 }
                                             }
@@ -1852,6 +1869,11 @@ namespace CyneTra.AssetModule
                                                 }
                                                 else
                                                 {
+                                                    rowBuffer["Time"] = null;
+                                                    rowBuffer["Flow"] = 0;
+                                                    rowBuffer["Headloss"] = 0;
+                                                    rowBuffer["Quality"] = 0;
+                                                    rowBuffer["Status"] = null;
                                                     insertCursor.Insert(rowBuffer);
                                                 }
                                             }
@@ -2106,6 +2128,15 @@ namespace CyneTra.AssetModule
                                                 }
                                                 else
                                                 {
+                                                    rowBuffer["Time"] = null;
+                                                    rowBuffer["FlowDirection"] = 0;
+                                                    rowBuffer["Flow"] = 0;
+                                                    rowBuffer["Velocity"] = 0;
+                                                    rowBuffer["Headloss"] = 0;
+                                                    rowBuffer["UnitHeadloss"] = 0;
+                                                    rowBuffer["Quality"] = 0;
+                                                    rowBuffer["Pressure"] = 0;
+                                                    rowBuffer["Status"] = null;
                                                     insertCursor.Insert(rowBuffer);
                                                 }
                                             }
@@ -2333,8 +2364,8 @@ namespace CyneTra.AssetModule
                                 {
                                     if (string.IsNullOrEmpty(pMapDisplayInfo.NodeField))
                                         continue;
-                                    if (i != SewerAssetType.Junction &&
-                                        (pMapDisplayInfo.LinkField == "ExceedHGL" || pMapDisplayInfo.LinkField == "MaxExceedHGL"))
+                                    if (i != SewerAssetType.Junction && i != SewerAssetType.Storage &&
+                                        (pMapDisplayInfo.NodeField == "ExceedHGL" || pMapDisplayInfo.NodeField == "MaxExceedHGL"))
                                         continue;
                                 }
                                 else

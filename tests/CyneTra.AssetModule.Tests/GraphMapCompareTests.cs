@@ -261,6 +261,42 @@ public class GraphMapCompareTests
     }
 
     [Fact]
+    public async Task TheTwinDisplayWritesNoFlowForAPipeAddedAfterTheRun()
+    {
+        using var project = new RiskProject();
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        OpenRunModel(project.Service);
+        ModelService.GetInstance().ModelInfo.Pipes.Add(new Pipe { AssetId = "P2", FromNodeId = "J2", ToNodeId = "J1", Length = 100 });
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            Assert.True(await MapDisplayUtl.CreateDigitalTwinMapDisplay(new MapDisplayInfo { LinkField = "Flow", ShowCurrentTimeStepOnly = false }));
+
+            var layer = MapView.Active.Map.FindLayers("Twin Display", true).OfType<GroupLayer>().Single()
+                .FindLayers("wPressurizedMain Output", true).OfType<FeatureLayer>().Single();
+            var flows = await QueuedTask.Run(() =>
+            {
+                var found = new Dictionary<string, List<double>>();
+                using var cursor = layer.GetFeatureClass().Search();
+                while (cursor.MoveNext())
+                {
+                    string sId = Convert.ToString(cursor.Current["AssetID"]);
+                    if (!found.ContainsKey(sId)) found[sId] = new List<double>();
+                    found[sId].Add(Convert.ToDouble(cursor.Current["Flow"]));
+                }
+                return found;
+            });
+            Assert.Equal(new[] { 0d }, flows["P2"]);
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+            ModelService.GetInstance().ModelInfo = null;
+        }
+    }
+
+    [Fact]
     public async Task ASavedSymbologyStylesThePipeLayerOfANewMap()
     {
         using var project = new RiskProject();
