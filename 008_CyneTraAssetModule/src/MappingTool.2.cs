@@ -1110,7 +1110,7 @@ namespace CyneTra.AssetModule
                         Editable = true,
                         Label = "Excellent",
                         Patch = PatchShape.Default,
-                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(173,216,230)) : GetDefaultSymbolRef(true, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(173, 216, 230), false, 0, false),
+                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(173,216,230)) : GetDefaultSymbolRef(false, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(173, 216, 230), false, 0, false),
                         Visible = true,
                         Values = listUniqueValuesCat1.ToArray()
                     };
@@ -1127,7 +1127,7 @@ namespace CyneTra.AssetModule
                         Editable = true,
                         Label = "Good",
                         Patch = PatchShape.Default,
-                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(144, 238, 144)) : GetDefaultSymbolRef(true, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(144, 238, 144), false, 0, false),
+                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(144, 238, 144)) : GetDefaultSymbolRef(false, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(144, 238, 144), false, 0, false),
                         Visible = true,
                         Values = listUniqueValuesCat2.ToArray()
                     };
@@ -1144,7 +1144,7 @@ namespace CyneTra.AssetModule
                         Editable = true,
                         Label = "Fair",
                         Patch = PatchShape.Default,
-                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(204,204,0)) : GetDefaultSymbolRef(true, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(204,204,0), false, 0, false),
+                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(204,204,0)) : GetDefaultSymbolRef(false, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(204,204,0), false, 0, false),
                         Visible = true,
                         Values = listUniqueValuesCat3.ToArray()
                     };
@@ -1161,7 +1161,7 @@ namespace CyneTra.AssetModule
                         Editable = true,
                         Label = "Poor",
                         Patch = PatchShape.Default,
-                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(255,165,0)) : GetDefaultSymbolRef(true, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(255, 165, 0), false, 0, false),
+                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(255,165,0)) : GetDefaultSymbolRef(false, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(255, 165, 0), false, 0, false),
                         Visible = true,
                         Values = listUniqueValuesCat4.ToArray()
                     };
@@ -1178,7 +1178,7 @@ namespace CyneTra.AssetModule
                         Editable = true,
                         Label = "High Risk",
                         Patch = PatchShape.Default,
-                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(255,127,80)) : GetDefaultSymbolRef(true, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(255, 127, 80), false, 0, false),
+                        Symbol = bHydrant ? UDFMapping.GetDefaultHydrantSymbolRef(ColorFactory.Instance.CreateRGBColor(255,127,80)) : GetDefaultSymbolRef(false, (int)SewerAssetType.Cleanout, ColorFactory.Instance.CreateRGBColor(255, 127, 80), false, 0, false),
                         Visible = true,
                         Values = listUniqueValuesCat5.ToArray()
                     };
