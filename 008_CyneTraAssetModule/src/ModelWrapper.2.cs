@@ -2664,10 +2664,10 @@ namespace CyneTra.AssetModule
             List<string> pSelectionFilter = new List<string>();
             if (pRegInfo.IsWater())
             {
-                // The selection is walked over the numeric enum range from Junction to Valve. Each
+                // The selection is walked over the numeric enum range from Junction to Pipe. Each
                 // type is kept or skipped by whether it is a node, so the enum order must keep all
                 // wanted types inside this range.
-                for (int i = (int)WaterAssetType.Junction; i <= (int)WaterAssetType.Valve; i++)
+                for (int i = (int)WaterAssetType.Junction; i <= (int)WaterAssetType.Pipe; i++)
                 {
                     if (pRegInfo.IsNode(i, false) != bIsNode) continue;
 
@@ -2680,7 +2680,7 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                for (int i = (int)SewerAssetType.Junction; i <= (int)SewerAssetType.Outlet; i++)
+                for (int i = (int)SewerAssetType.Junction; i <= (int)SewerAssetType.Conduit; i++)
                 {
                     if (pRegInfo.IsNode(i, false) != bIsNode) continue;
 

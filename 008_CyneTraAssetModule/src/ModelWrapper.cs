@@ -2662,7 +2662,7 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Walks the enum range Junction to Valve (water) or Junction to Outlet (sewer), keeping
+        /// Walks the enum range Junction to Pipe (water) or Junction to Conduit (sewer), keeping
         /// types whose node flag matches bIsNode. Types outside that range are never visited. IDs
         /// from different layers are appended, so duplicates are kept.
         /// </summary>
@@ -2674,7 +2674,7 @@ namespace CyneTra.AssetModule
             List<string> pSelectionFilter = new List<string>();
             if (pRegInfo.IsWater())
             {
-                for (int i = (int)WaterAssetType.Junction; i <= (int)WaterAssetType.Valve; i++)
+                for (int i = (int)WaterAssetType.Junction; i <= (int)WaterAssetType.Pipe; i++)
                 {
                     if (pRegInfo.IsNode(i, false) != bIsNode)
                         continue;
@@ -2687,7 +2687,7 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                for (int i = (int)SewerAssetType.Junction; i <= (int)SewerAssetType.Outlet; i++)
+                for (int i = (int)SewerAssetType.Junction; i <= (int)SewerAssetType.Conduit; i++)
                 {
                     if (pRegInfo.IsNode(i, false) != bIsNode)
                         continue;
