@@ -1153,6 +1153,11 @@ namespace CyneTra.AssetModule
                     CyneTra.Core.SWMM.Orifice pOrifice = (CyneTra.Core.SWMM.Orifice)pAsset;
                     return PolylineBuilderEx.CreatePolyline(GISTools.GetMapPoints(pOrifice.Points));
                 }
+                else if (pAsset is CyneTra.Core.SWMM.Weir)
+                {
+                    CyneTra.Core.SWMM.Weir pWeir = (CyneTra.Core.SWMM.Weir)pAsset;
+                    return PolylineBuilderEx.CreatePolyline(GISTools.GetMapPoints(pWeir.Points));
+                }
                 else if (pAsset is CyneTra.Core.SWMM.Outlet)
                 {
                     CyneTra.Core.SWMM.Outlet pOutlet = (CyneTra.Core.SWMM.Outlet)pAsset;

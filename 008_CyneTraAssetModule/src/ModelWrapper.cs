@@ -1167,6 +1167,11 @@ namespace CyneTra.AssetModule
                     Orifice pOrifice = (Orifice)pAsset;
                     return PolylineBuilderEx.CreatePolyline(GISTools.GetMapPoints(pOrifice.Points), null);
                 }
+                else if (pAsset is Weir)
+                {
+                    Weir pWeir = (Weir)pAsset;
+                    return PolylineBuilderEx.CreatePolyline(GISTools.GetMapPoints(pWeir.Points), null);
+                }
                 else if (pAsset is Outlet)
                 {
                     Outlet pOutlet = (Outlet)pAsset;
