@@ -210,7 +210,7 @@ namespace CyneTra.AssetModule
                             point.AssetID = tank.AssetId;
                             point.Type = PZADataType.Tank;
                             point.LowerElevation = tank.Elevation;
-                            point.UpElevation = tank.Elevation + tank.MaxLevel ?? 0;
+                            point.UpElevation = tank.Elevation + (tank.MaxLevel ?? 0);
                             point.Head = head;
 
                             bZoneReset = true;
