@@ -558,6 +558,8 @@ namespace CyneTra.AssetModule
                             // Links are resolved as pipe, then pump, then valve. IDs found in none
                             // are skipped. End node points are inserted into each asset's vertex
                             // list before the polyline is built from it.
+                            if (pZone.Links == null)
+                                continue;
                             foreach (string sID in pZone.Links)
                             {
                                 if (pPipeDict.ContainsKey(sID))

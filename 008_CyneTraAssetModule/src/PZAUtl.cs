@@ -188,7 +188,7 @@ namespace CyneTra.AssetModule
                             pDataPt.AssetID = pTank.AssetId;
                             pDataPt.Type = PZADataType.TankLevel;
                             pDataPt.LowerElevation = pTank.Elevation;
-                            pDataPt.UpElevation = pTank.Elevation + pTank.MaxLevel ?? 0;
+                            pDataPt.UpElevation = pTank.Elevation + (pTank.MaxLevel ?? 0);
                             pDataPt.Head = dHead;
 
                             bDataAdded = true;
@@ -489,6 +489,8 @@ namespace CyneTra.AssetModule
                                 // The outline is built only from the zone's links, whether pipes,
                                 // pumps or valves. Nodes add no geometry, and ids not found in any
                                 // of the three dictionaries are ignored.
+                                if (pZone.Links == null)
+                                    continue;
                                 foreach (string sID in pZone.Links)
                                 {
                                     if (pPipeDict.ContainsKey(sID))

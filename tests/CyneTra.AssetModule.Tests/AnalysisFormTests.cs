@@ -184,6 +184,27 @@ public sealed class AnalysisFormTests : IDisposable
     }
 
     [Fact]
+    public async Task AZoneWithNoLinksYetLeavesTheOtherZonesOnThePressureZoneMap()
+    {
+        using var project = new RiskProject();
+        ProjectService.GetInstance().SetProjectKey(System.IO.Path.Combine(project.Folder, "Zones"));
+        GraphMapCompareTests.OpenRunModel(project.Service);
+        bool bAutoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        try
+        {
+            await PZAUtl.CreatePressureZoneMapAsync(new PZAInfo { BufferDistance = 5, Zones = new() { new ZoneInfo { Name = "New" }, new ZoneInfo { Name = "High", Links = new() { "P1" } } } });
+
+            Assert.Equal(1, await LayerWrapper.GetCount(LayerWrapper.GetFeatureLayer("Pressure Zones")));
+        }
+        finally
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = bAutoInstall;
+            ModelService.GetInstance().ModelInfo = null;
+        }
+    }
+
+    [Fact]
     public void ThePressureZonesOfTheLinksAreExportedIntoTheFieldMappedInThePipeLayer()
     {
         using var project = new RiskProject();
