@@ -655,7 +655,7 @@ namespace CyneTra.AssetModule
 
                 pCondition.Operation = pKnownCondition.Operation;
                 pCondition.Value = null;
-                pCondition.Values = pKnownCondition.Values != null
+                pCondition.Values = pKnownCondition.Values != null && pKnownCondition.Values.Count > 0
                     ? new List<string>(pKnownCondition.Values)
                     : QueryInfo.NormalizePortableValues(pKnownCondition.Value);
             }
