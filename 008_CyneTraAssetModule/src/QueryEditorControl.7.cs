@@ -523,11 +523,12 @@ namespace CyneTra.AssetModule
             List<string> pValues = new List<string>();
             for (int i = 0; i < pMultiValue.Properties.Items.Count; i++)
             {
-                // Checked raw values are joined with "," and no quoting. SplitCompareValues splits
-                // on the same character to read them back.
+                // Checked raw values are joined with ","; a value that contains a comma or starts
+                // with a quote is single-quoted so SplitCompareValues reads it back whole.
                 if (pMultiValue.Properties.Items[i].CheckState != CheckState.Checked) continue;
 
-                pValues.Add(GetItemRawValue(pMultiValue.Properties.Items[i].Value ?? pMultiValue.Properties.Items[i]));
+                string sRawValue = GetItemRawValue(pMultiValue.Properties.Items[i].Value ?? pMultiValue.Properties.Items[i]);
+                pValues.Add(sRawValue.Contains(",") || sRawValue.StartsWith("'") ? QuoteValue(sRawValue) : sRawValue);
             }
 
             return string.Join(",", pValues);
@@ -645,9 +646,23 @@ namespace CyneTra.AssetModule
             if (sList.StartsWith("(") && sList.EndsWith(")") && sList.Length > 1)
                 sList = sList.Substring(1, sList.Length - 2);
 
-            foreach (string sItem in sList.Split(','))
+            // A comma inside a value that starts with a single quote does not end the value.
+            int nStart = 0;
+            bool bInQuote = false;
+            for (int i = 0; i <= sList.Length; i++)
             {
-                if (!string.IsNullOrWhiteSpace(sItem)) yield return sItem.Trim();
+                if (i == sList.Length || (!bInQuote && sList[i] == ','))
+                {
+                    string sItem = sList.Substring(nStart, i - nStart);
+                    if (!string.IsNullOrWhiteSpace(sItem)) yield return sItem.Trim();
+                    nStart = i + 1;
+                }
+                else if (sList[i] == '\'')
+                {
+                    if (bInQuote && i + 1 < sList.Length && sList[i + 1] == '\'') i++;
+                    else if (bInQuote) bInQuote = false;
+                    else if (string.IsNullOrWhiteSpace(sList.Substring(nStart, i - nStart))) bInQuote = true;
+                }
             }
         }
 
