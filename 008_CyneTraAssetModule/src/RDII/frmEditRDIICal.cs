@@ -93,7 +93,7 @@ namespace CyneTra.AssetModule.RDII
             int col = gridView.FocusedColumn.VisibleIndex;
             for (int i = 0; i < vals.Length; i++)
             {
-                if (!(i < gridView.VisibleColumns.Count)) return;
+                if (!(col + i < gridView.VisibleColumns.Count)) return;
                 gridView.SetRowCellValue(rowHandle, gridView.VisibleColumns[col + i], vals[i]);
             }
         }
