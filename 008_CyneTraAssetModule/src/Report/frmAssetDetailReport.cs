@@ -23,6 +23,7 @@ using ProApp = ArcGIS.Desktop.Framework.FrameworkApplication;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Mapping.Events;
 using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework.Events;
 
 namespace CyneTra.AssetModule.Report
 {
@@ -39,10 +40,19 @@ namespace CyneTra.AssetModule.Report
         private string m_sDataName = "";
         public long m_nSelectCount = 0L;
         public long m_nTotalCount = 0L;
+        private SubscriptionToken m_pSelectionToken = null;
 
         public frmAssetDetailReport()
         {
             InitializeComponent();
+            this.FormClosed += (s, e) =>
+            {
+                if (m_pSelectionToken != null)
+                {
+                    MapSelectionChangedEvent.Unsubscribe(m_pSelectionToken);
+                    m_pSelectionToken = null;
+                }
+            };
         }
         /// <summary>
         /// A blank or null data name gives the base title alone. Otherwise the name is trimmed and
@@ -532,6 +542,9 @@ namespace CyneTra.AssetModule.Report
             {
                 var list = (List<RehabPlan>)m_object;
                 list.Remove(pRow2);
+                var pGridList = gridReport.DataSource as List<RehabPlan>;
+                if (pGridList != null && pGridList != list)
+                    pGridList.Remove(pRow2);
                 gridViewReport.RefreshData();
                 m_bDirty = true;
             }
@@ -771,7 +784,8 @@ namespace CyneTra.AssetModule.Report
             WinAPI.EnableWindow(hWndArcGISPro, true);
 
             // From now on, every map selection change re-filters the grid to the selected assets.
-            MapSelectionChangedEvent.Subscribe(OnMapSelectionChanged, false);
+            if (m_pSelectionToken == null)
+                m_pSelectionToken = MapSelectionChangedEvent.Subscribe(OnMapSelectionChanged, false);
         }
         private void OnMapSelectionChanged(MapSelectionChangedEventArgs args)
         {
