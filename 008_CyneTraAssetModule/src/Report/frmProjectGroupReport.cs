@@ -95,13 +95,13 @@ namespace CyneTra.AssetModule.Report
             m_pDatasource = pDatasource;
             Text = FormatReportTitle(sReportName);
              grid.DataSource = m_pDatasource;
+            grid.ForceInitialize();
             gridViewData.Columns[2].DisplayFormat.FormatType =
                     DevExpress.Utils.FormatType.Numeric;
             gridViewData.Columns[2].DisplayFormat.FormatString = "n2";
             gridViewData.Columns[3].DisplayFormat.FormatType =
                     DevExpress.Utils.FormatType.Numeric;
             gridViewData.Columns[3].DisplayFormat.FormatString = "n2";
-            grid.ForceInitialize();
             if (gridViewData.Columns["MinimumRiskLevel"] != null)
             {
                 gridViewData.Columns["MinimumRiskLevel"].Caption = "Minimum Risk Level";
@@ -777,12 +777,15 @@ namespace CyneTra.AssetModule.Report
         {
             m_pRehabPlan = null;
             GridView childView = gridViewData.GetDetailView(e.RowHandle, 0) as GridView;
-            childView.FocusedRowChanged += childView_FocusedRowChanged;
+            if (childView != null)
+            {
+                childView.FocusedRowChanged += childView_FocusedRowChanged;
 
-            childView.Columns[0].Visible = false;
-            childView.OptionsBehavior.ReadOnly = true;
-            childView.OptionsFind.AllowFindPanel = true;
-            ApplyViewFindFilter(childView, GetViewFindText(gridViewData));
+                childView.Columns[0].Visible = false;
+                childView.OptionsBehavior.ReadOnly = true;
+                childView.OptionsFind.AllowFindPanel = true;
+                ApplyViewFindFilter(childView, GetViewFindText(gridViewData));
+            }
 
             ApplyRehabPlanGridColumnSettings(childView);
 
