@@ -295,9 +295,11 @@ namespace CyneTra.AssetModule.Risk
                 // integer year.
                 var isDateField = definition.GetFields()[installFieldIndex].FieldType == FieldType.Date;
 
+                using (rowCursor)
                 while (rowCursor.MoveNext())
                 {
-                    var row = rowCursor.Current;
+                    using (var row = rowCursor.Current)
+                    {
                     var assetId = StringHandling.DBObj2Str(row[assetIdFieldIndex]);
                     // Rows without an asset ID are skipped and do not appear in the results.
                     if (string.IsNullOrEmpty(assetId))
@@ -384,6 +386,7 @@ namespace CyneTra.AssetModule.Risk
                         Expetancy = expectancy,
                         RUL = rul
                     });
+                    }
                 }
             });
 
