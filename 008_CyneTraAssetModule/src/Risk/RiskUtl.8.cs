@@ -188,7 +188,10 @@ namespace CyneTra.AssetModule.Risk
                     }
 
                     if (pAssetCursor == null || nCount < 1)
+                    {
+                        pAssetCursor?.Dispose();
                         return;
+                    }
 
                     // Entries line up by index with pLOFCOFItems; a null dictionary makes that
                     // item score 0 for every asset.
@@ -204,6 +207,7 @@ namespace CyneTra.AssetModule.Risk
                     // ignoring case, are skipped, so "A1" and "a1" give one result.
                     HashSet<string> pSeenAssetIDs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+                    using (pAssetCursor)
                     while (pAssetCursor.MoveNext())
                     {
                         if (IsCancellationPending(worker, e))
@@ -540,10 +544,10 @@ namespace CyneTra.AssetModule.Risk
                                 COFResult pCOFResult = new COFResult();
 
                                 pCOFResult.AssetId = res.AssetId;
-                                // Value is copied only when the input array has more than i
-                                // entries, so item 3 needs at least 4. Otherwise it keeps the
+                                // Value is copied only when the input array has at least i
+                                // entries, so item 3 needs at least 3. Otherwise it keeps the
                                 // value of a new COFResult.
-                                if (res.LOFInputValue().Length > i)
+                                if (res.LOFInputValue().Length >= i)
                                     pCOFResult.Value = res.LOFInputValue()[i - 1];
 
                                 float rCOF = 0.0f;
@@ -641,7 +645,7 @@ namespace CyneTra.AssetModule.Risk
                                 COFResult pCOFResult = new COFResult();
 
                                 pCOFResult.AssetId = res.AssetId;
-                                if (res.COFInputValue().Length > i)
+                                if (res.COFInputValue().Length >= i)
                                     pCOFResult.Value = res.COFInputValue()[i - 1];
 
                                 float rCOF = 0.0f;
