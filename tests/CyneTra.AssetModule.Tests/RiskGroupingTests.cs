@@ -199,6 +199,37 @@ public class RiskGroupingTests
     }
 
     [Fact]
+    public void RiskSensitivityShowsAStoredWeightOnItsOwnSliderStep()
+    {
+        using var project = new RiskProject();
+        var service = project.Service;
+        Assert.True(AssetAnalysisRunService.RunLofCof(service, RiskProject.AttributeItem("Age", "Age", (20, 2), (50, 6), (200, 10)), isCof: false).Success);
+        Assert.True(AssetAnalysisRunService.RunLofCof(service, RiskProject.AttributeItem("Size", "Diameter", (200, 2), (400, 5), (1000, 10)), isCof: true).Success);
+        Assert.True(AssetAnalysisRunService.RunRisk(service, new RiskInfo
+        {
+            Name = "Base", LOFList = new List<string> { "Age" }, COFList = new List<string> { "Size" }, LOFDataSource = 1,
+            RiskCaculationMethod = RiskCalcMethod.Normalization, RiskMatrices = RiskMatrix.GetRiskMatrixSeed()
+        }).Success);
+        var info = service.GetRiskSensibilityInfo();
+        info.LOFWeights = new List<WeightInfo> { new WeightInfo { Name = "Age", Weight = 0.29, Enable = true } };
+        var form = new frmEditRiskSensitivity();
+        int nSlider = 0;
+        Drive(() => { if (form.Init(info, "Base")) form.ShowDialog(); },
+            CloseFinishedProgress,
+            forms =>
+            {
+                if (!forms.Contains(form) || !form.Visible) return false;
+                Find<ListBox>(form, "lstLOFParameter").SelectedItem = "Age";
+                nSlider = Find<DevExpress.XtraEditors.TrackBarControl>(form, "trackLOF").Value;
+                return true;
+            },
+            Close<frmEditRiskSensitivity>(), HydraulicTests.Answer("No"));
+
+        // A stored 0.29 (28.999… once scaled) sits on step 29, not one below it.
+        Assert.Equal(29, nSlider);
+    }
+
+    [Fact]
     public void ConvertingTheSelectedPipeMakesItAValveInTheModelAndTheMap()
     {
         using var project = new RiskProject();

@@ -1301,7 +1301,7 @@ namespace CyneTra.AssetModule.Risk
         private void btnRun_Click(object sender, EventArgs e)
         {
             // SaveData runs first so the run uses the current slider values. The progress dialog
-            // opens non-modal, so this form stays usable during the run.
+            // opens modal, so this form cannot be edited during the run.
             if (!SaveData()) return;
 
             ProgressStatusInfo pProgressInfo = new ProgressStatusInfo("Risk Run Status");
@@ -1312,7 +1312,7 @@ namespace CyneTra.AssetModule.Risk
             if (!pForm.Init(pProgressInfo, true)) return;
             // Set after Init succeeds; DoWorkRun reads it from ModelService.
             ModelService.GetInstance().ProgressStatusInfo = pProgressInfo;
-            pForm.Show();
+            pForm.ShowDialog();
         }
 
         /// <summary>
@@ -1392,7 +1392,7 @@ namespace CyneTra.AssetModule.Risk
         {
             // Returns true when a parameter list selection differs from ActiveLOF/ActiveCOF, or a
             // slider differs from the stored weight of the selected parameter. The weight test is
-            // exact, so a stored 0.755 against a slider at 75 (0.75) counts as a change.
+            // exact, so a stored 0.755 against a slider at 76 (0.76) counts as a change.
             bool bChanged = false;
             string sGroup = WinControl.GetSelectedItem(lstLOFParameter);
             if (sGroup != m_pSenInfo.ActiveLOF)
@@ -1444,10 +1444,10 @@ namespace CyneTra.AssetModule.Risk
         /// <param name="e"></param>
         private void txtLOF_EditValueChanged(object sender, EventArgs e)
         {
-            // The text is scaled by 100 and truncated, and unparsable text gives 0. Example:
-            // "0.757" moves the slider to 75, and the slider handler rewrites the text as "0.75".
+            // The text is scaled by 100 and rounded, and unparsable text gives 0. Example:
+            // "0.757" moves the slider to 76, and the slider handler rewrites the text as "0.76".
             double rV = StringHandling.Str2Dbl(txtLOF.Text, 0) * 100;
-            int nV = (int)rV;
+            int nV = (int)Math.Round(rV);
             trackLOF.Value = nV;
         }
 
@@ -1485,7 +1485,7 @@ namespace CyneTra.AssetModule.Risk
         private void txtCOF_EditValueChanged(object sender, EventArgs e)
         {
             double rV = StringHandling.Str2Dbl(txtCOF.Text, 0) * 100;
-            int nV = (int)rV;
+            int nV = (int)Math.Round(rV);
             trackCOF.Value = nV;
         }
 
@@ -1677,10 +1677,10 @@ namespace CyneTra.AssetModule.Risk
             WeightInfo? wInfo = m_pSenInfo.LOFWeights.FirstOrDefault(p => p.Name == sGroup);
             if (wInfo == null) return;
 
-            // Truncates to a whole slider step, and the value change fires
-            // trackLOF_EditValueChanged. Example: a stored 0.755 shows as 75 and becomes 0.75 once
-            // SaveData runs for this parameter.
-            trackLOF.Value = (int)(wInfo.Weight * 100);
+            // Rounds to the nearest whole slider step, and the value change fires
+            // trackLOF_EditValueChanged. Example: a stored 0.29 shows as 29, and a weight between
+            // steps takes the nearest step's value once SaveData runs for this parameter.
+            trackLOF.Value = (int)Math.Round(wInfo.Weight * 100);
             chkLOF.Checked = wInfo.Enable;
 
             groupLOFWeight.Text = "Weight - " + sGroup;
@@ -1697,8 +1697,8 @@ namespace CyneTra.AssetModule.Risk
             WeightInfo? wInfo = m_pSenInfo.COFWeights.FirstOrDefault(p => p.Name == sGroup);
             if (wInfo == null) return;
 
-            // Same truncation as the LOF slider: a stored 0.755 shows as 75.
-            trackCOF.Value = (int)(wInfo.Weight * 100);
+            // Same rounding as the LOF slider: a stored 0.29 shows as 29.
+            trackCOF.Value = (int)Math.Round(wInfo.Weight * 100);
             chkCOF.Checked = wInfo.Enable;
 
             groupCOFWeight.Text = "Weight - " + sGroup;
