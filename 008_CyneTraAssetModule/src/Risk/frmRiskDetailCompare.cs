@@ -349,7 +349,14 @@ namespace CyneTra.AssetModule.Risk
             WinAPI.EnableWindow(hwnd, true);
 
             // From now on every map selection change rebinds both grids to the selected assets.
+            MapSelectionChangedEvent.Unsubscribe(OnMapSelectionChanged);
             MapSelectionChangedEvent.Subscribe(OnMapSelectionChanged);
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            MapSelectionChangedEvent.Unsubscribe(OnMapSelectionChanged);
+            base.OnFormClosed(e);
         }
 
         private void OnMapSelectionChanged(MapSelectionChangedEventArgs args)
