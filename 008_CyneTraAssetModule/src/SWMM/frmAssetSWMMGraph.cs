@@ -480,7 +480,7 @@ namespace CyneTra.AssetModule.SWMM
                     return InitializationFailed(message);
                 }
 
-                m_rEndTime = m_rStartTime + (nPeriods * m_nTimeStep);
+                m_rEndTime = m_rStartTime + (nPeriods * m_nTimeStep) / 86400.0;
             }
             else
             {
@@ -1309,7 +1309,7 @@ namespace CyneTra.AssetModule.SWMM
                 }
 
                 double endTime = 0;
-                if (nEndTime > 0) endTime = nEndTime - nStartTime;
+                if (nEndTime > 0) endTime = (nEndTime - nStartTime) * 86400.0 / nTimeStep;
                 double rTimeAdjustment = 0;
                 if (timeList.Count > 1)
                 {
@@ -1566,6 +1566,14 @@ namespace CyneTra.AssetModule.SWMM
             var sUnit = SWMMModelInfo.GetUnitLabel(m_nFlowUnit, cmbParameter.Text, null, "", assetRegInfo.SWMMUnitInfos, bIsNode);
             var sUnit2 = SWMMModelInfo.GetUnitLabel(m_nFlowUnit, cmbCompareParameter.Text, null, "", assetRegInfo.SWMMUnitInfos, bIsNode);
             var bHasHeader2 = !string.IsNullOrWhiteSpace(cmbCompareParameter.Text);
+            // "System - ..." entries are read from the system output under the key after the '-'.
+            var sParameter2 = cmbCompareParameter.Text;
+            var pOutput2 = m_pOutput;
+            if (bHasHeader2 && sParameter2.IndexOf("System -") >= 0)
+            {
+                sParameter2 = StringHandling.TrimFirstToken(sParameter2, "-");
+                pOutput2 = m_pSystemOutput;
+            }
 
             string sScenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
             if (string.IsNullOrEmpty(sScenario)) sScenario = "Base";
@@ -1593,7 +1601,7 @@ namespace CyneTra.AssetModule.SWMM
                             pValue.Field1 = m_pOutput[i][sParameter];
                             if (bHasHeader2)
                             {
-                                pValue.Field2 = m_pOutput[i][cmbCompareParameter.Text];
+                                pValue.Field2 = pOutput2[i][sParameter2];
                             }
 
                             data.Add(pValue);
@@ -1685,7 +1693,7 @@ namespace CyneTra.AssetModule.SWMM
             caption[0].Visible = true;
             caption[0].Caption = "Time";
 
-            for (int i = 1; i <= cnt; i++)
+            for (int i = 1; i <= cnt && i < caption.Length; i++)
             {
                 var unit = SWMMModelInfo.GetUnitLabel(m_nFlowUnit, parameters[i - 1], null, "", assetRegInfo.SWMMUnitInfos, assetRegInfo.IsNode((int)m_nAssetType, false));
                 caption[i].Visible = true;
@@ -1789,7 +1797,9 @@ namespace CyneTra.AssetModule.SWMM
                 if (nNetworkIndex < 0) return;
 
                 m_sID = curAssetId;
+                m_sOutputAssetID = curAssetId;
                 m_sDescription = model.GetAssetDescription((SewerAssetType)nAssetType, curAssetId);
+                ResetTelemetryData();
                 RefreshOutput(nAssetType, nNetworkIndex);
 
                 this.Text = "Graph - Time Series - "
