@@ -684,7 +684,7 @@ namespace CyneTra.AssetModule.SWMM {
                     for (int i = 0; i < lstAssets.Items.Count; i++) {
                         if (lstAssets.GetItemCheckState(i) != CheckState.Checked) continue;
                         string sAssetId = lstAssets.Items[i].ToString(); if (string.IsNullOrEmpty(sAssetId)) continue;
-                        List<Dictionary<string, float>> pOutput = m_pOutputs[i]; if (pOutput == null) continue;
+                        List<Dictionary<string, float>> pOutput = m_pOutputs[i]; if (pOutput == null || pOutput.Count < 1) continue;
                         index++;
                         if (index == 1) ts.Field1 = pOutput[num][sParameter];
                         else if (index == 2) ts.Field2 = pOutput[num][sParameter];
@@ -724,7 +724,7 @@ namespace CyneTra.AssetModule.SWMM {
                 for (int i = 0; i < lstAssets.Items.Count; i++) {
                     if (lstAssets.GetItemCheckState(i) != CheckState.Checked) continue;
                     string sAssetId = lstAssets.Items[i].ToString(); if (string.IsNullOrEmpty(sAssetId)) continue;
-                    List<Dictionary<string, float>> pOutput = m_pOutputs[i]; if (pOutput == null) continue;
+                    List<Dictionary<string, float>> pOutput = m_pOutputs[i]; if (pOutput == null || pOutput.Count < 1) continue;
                     count++;
                     fields[count].Visible = true;
                     fields[count].Caption = sAssetId + (string.IsNullOrEmpty(sUnit) ? "" : " (" + sUnit + ")");
@@ -920,7 +920,7 @@ namespace CyneTra.AssetModule.SWMM {
                 if (!ModelService.GetInstance().ReadSWMMOutputTSData(sOutputPath, (int)m_nAssetType, nIndex, ref outputDict, ref sErrMessage, maxDepth, maxQ, pRegInfo.FlowPrecision, pRegInfo.OutputPrecision, pRegInfo.SWMMUnitInfos)) {
                     ServiceModule.ShowMsg(sID + ": " + sErrMessage, MessageCategory.Error, null);
                 }
-                if (string.IsNullOrEmpty(sID)) {
+                if (string.IsNullOrEmpty(sID) || outputDict == null || outputDict.Count < 1) {
                     continue;
                 }
                 // Keying by ID means an ID selected twice keeps only its last read. Each asset
