@@ -314,14 +314,14 @@ namespace CyneTra.AssetModule.SWMM
                     // is saved or logged.
                     if (pFeatureClass == null) return;
 
-                    InsertCursor pipeInsertCursor = pFeatureClass.CreateInsertCursor();
-                    RowBuffer pipeBuffer = pFeatureClass.CreateRowBuffer();
+                    using InsertCursor pipeInsertCursor = pFeatureClass.CreateInsertCursor();
+                    using RowBuffer pipeBuffer = pFeatureClass.CreateRowBuffer();
 
                     FeatureClass pJunctionFeatureClass = pJunctionLayer.GetFeatureClass();
                     if (pJunctionFeatureClass == null) return;
 
-                    InsertCursor junctionInsertCursor = pJunctionFeatureClass.CreateInsertCursor();
-                    RowBuffer junctionBuffer = pJunctionFeatureClass.CreateRowBuffer();
+                    using InsertCursor junctionInsertCursor = pJunctionFeatureClass.CreateInsertCursor();
+                    using RowBuffer junctionBuffer = pJunctionFeatureClass.CreateRowBuffer();
 
                     // A record is skipped without a message when its pipe is unknown, lacks end
                     // nodes, has end nodes missing from the junction dictionary, or when a line
@@ -524,7 +524,7 @@ namespace CyneTra.AssetModule.SWMM
                                 // stored location wins. The model junction is moved onto it and
                                 // the line end is connected to it. Otherwise a new point feature
                                 // is inserted at the line end.
-                                Feature pFromAuxFeature = await LayerWrapper.GetFeatureByID(pJunctionLayer, sJunctionIDFld, pMajorConduit.FromNodeId);
+                                using Feature pFromAuxFeature = await LayerWrapper.GetFeatureByID(pJunctionLayer, sJunctionIDFld, pMajorConduit.FromNodeId);
                                 if (pFromAuxFeature == null)
                                 {
                                     // One buffer is reused for every junction insert; both fields
@@ -562,7 +562,7 @@ namespace CyneTra.AssetModule.SWMM
                                 pToAuxJunction.Elevation = pToJunction.RimElv;
                                 pToAuxJunction.DepthMax = 0;
 
-                                Feature pToAuxFeature = await LayerWrapper.GetFeatureByID(pJunctionLayer, sJunctionIDFld, pMajorConduit.ToNodeId);
+                                using Feature pToAuxFeature = await LayerWrapper.GetFeatureByID(pJunctionLayer, sJunctionIDFld, pMajorConduit.ToNodeId);
                                 if (pToAuxFeature == null)
                                 {
                                     junctionBuffer["Shape"] = pToPt;
@@ -588,7 +588,7 @@ namespace CyneTra.AssetModule.SWMM
                         // A feature that already has the MajorId gets its shape replaced;
                         // otherwise a new one is inserted. Conduit inserts are flushed only once,
                         // after the loop.
-                        Feature pPipeFeature = await LayerWrapper.GetFeatureByID(pLayer, sAssetIDFld, pRec.MajorId);
+                        using Feature pPipeFeature = await LayerWrapper.GetFeatureByID(pLayer, sAssetIDFld, pRec.MajorId);
 
 
                         if (pPipeFeature == null)
