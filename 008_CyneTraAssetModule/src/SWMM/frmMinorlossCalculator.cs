@@ -254,8 +254,8 @@ namespace CyneTra.AssetModule.SWMM
                     // at least two points are required.
                     double x1 = pAsset.Points[pAsset.Points.Count - 2].X;
                     double y1 = pAsset.Points[pAsset.Points.Count - 2].Y;
-                    double x2 = pDownstreamConduit.Points[pDownstreamConduit.Points.Count - 1].X;
-                    double y2 = pDownstreamConduit.Points[pDownstreamConduit.Points.Count - 1].Y;
+                    double x2 = pDownstreamConduit.Points[1].X;
+                    double y2 = pDownstreamConduit.Points[1].Y;
 
                     double rLoss = 0;
                     // The vectors run from the node, so a straight run gives 180 between them and
