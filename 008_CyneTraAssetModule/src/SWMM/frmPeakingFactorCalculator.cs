@@ -177,6 +177,7 @@ namespace CyneTra.AssetModule.SWMM
                 // input, and uses the last row as the upper bound, so rows must be in ascending
                 // population order.
                 m_pRegInfo.PeakingFactorInfo.Factors = m_pRegInfo.PeakingFactorInfo.Factors.OrderBy(pf => pf.Population).ToList();
+                gridControl1.DataSource = m_pRegInfo.PeakingFactorInfo.Factors;
             }
 
             return true;
