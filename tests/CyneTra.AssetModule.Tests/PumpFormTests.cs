@@ -90,6 +90,37 @@ public sealed class PumpFormTests
     }
 
     [Fact]
+    public void AVariableSpeedSewerPumpGraphScalesTheCurvesHeadByTheSquareOfTheSpeed()
+    {
+        using var project = new RiskProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new Core.SWMM.SWMMModelInfo { WKid = 3857 };
+        model.Junctions.Add(new Core.SWMM.Junction { AssetId = "J1", NetworkIndex = 0 });
+        model.Junctions.Add(new Core.SWMM.Junction { AssetId = "J2", NetworkIndex = 1, X = 100 });
+        model.Pumps.Add(new Core.SWMM.Pump { AssetId = "C1", NetworkIndex = 0, FromNodeId = "J1", ToNodeId = "J2", Curve = "PC1" });
+        model.Curves.Add(new Editor.SWMM.Curve { AssetId = "PC1", PumpType = Editor.SWMM.PumpCurveType.TYPE4, Values = new[] { new[] { 0f, 1f }, new[] { 2f, 4f } } });
+        ModelService.GetInstance().SWMMModelInfo = model;
+        GraphMapCompareTests.WriteSewerOutput(project.Service.GetModelOutputPath("Base", ""), 0.5f, 1.5f, 3f);
+        DocWinData.Instance.UpdateTimeControls();
+        Assert.True(project.Service.SaveGraphInfoToDB(new List<GraphInfo> { new GraphInfo { Name = "Inline", GraphType = GraphType.EnergyEff, AssetType = (int)SewerAssetType.SWMM_PUMP, AssetId = "C1" } }));
+        SWMM.frmSWMMPumpOperations form = null;
+
+        try
+        {
+            AssetFormTests.Drive(() => CalibrationUdfFormTests.OpenSavedGraph("Inline"), forms => (form = GraphWorkspaceService.CurrentWorkspace?.Graphs.OfType<SWMM.frmSWMMPumpOperations>().LastOrDefault()) != null);
+            // At the default minimum speed 0.8 the head (X) takes 0.8² and the flow (Y) 0.8.
+            Assert.Equal(new[] { (0.0, 0.8), (1.28, 3.2) }, ((List<CurvePoint>)Plot(form, "Min Speed").DataSource).Select(p => (Math.Round((double)p.X, 2), Math.Round((double)p.Y, 2))));
+        }
+        finally
+        {
+            GraphWorkspaceService.CurrentWorkspace?.Close();
+            ModelService.GetInstance().SWMMModelInfo = null;
+            DocWinData.Instance.UpdateTimeControls();
+        }
+    }
+
+    [Fact]
     public void PumpOperationsOfASewerPumpInThePropertyPaneIsRefusedWithoutASewerLicence()
     {
         using var project = new RiskProject();

@@ -713,15 +713,15 @@ namespace CyneTra.AssetModule.SWMM
                 ((PointSeriesView)sSeriesAll.View).PointMarkerOptions.Size = 8;
             }
 
-            // Speed-scaled curves: head scales with the square root of relative speed and flow
-            // scales linearly. At speed 0.8, the point (10, 2) becomes (10 × 0.894 = 8.94, 1.6).
+            // Speed-scaled curves: head scales with the square of relative speed and flow
+            // scales linearly. At speed 0.8, the point (10, 2) becomes (10 × 0.64 = 6.4, 1.6).
             // The speeds come from AssetRegInfo, so edits in the text boxes show only after Apply.
             if (m_nPumpCurveType == PumpCurveType.TYPE4 && m_pPumpCurvePoints != null)
             {
                 float rScale = (float)pAssetRegInfo.PumpMinSpeed;
                 List<CurvePoint> pLimitedPoints = m_pPumpCurvePoints.Select(p => new CurvePoint
                 {
-                    X = p.X * (float)Math.Sqrt(rScale),
+                    X = p.X * rScale * rScale,
                     Y = p.Y * rScale
                 }).ToList();
                 Series sSeriesMin = new Series("Min Speed", ViewType.ScatterLine);
@@ -736,7 +736,7 @@ namespace CyneTra.AssetModule.SWMM
                 rScale = (float)pAssetRegInfo.PumpMaxSpeed;
                 pLimitedPoints = m_pPumpCurvePoints.Select(p => new CurvePoint
                 {
-                    X = p.X * (float)Math.Sqrt(rScale),
+                    X = p.X * rScale * rScale,
                     Y = p.Y * rScale
                 }).ToList();
                 Series sSeriesMax = new Series("Max Speed", ViewType.ScatterLine);
