@@ -119,10 +119,11 @@ namespace CyneTra.AssetModule.SWMM
                     }
                     else
                     {
-                        // Neither list is checked for null in this branch; the join needs both
-                        // lists to be present.
+                        // A null list is treated as empty, as for Raingages.
                         List<Junction> pInfoA = m_pCurrentModelInfo.Junctions;
                         List<Junction> pInfoB = m_pCompareModelInfo.Junctions;
+                        if (pInfoA == null) pInfoA = new List<Junction>();
+                        if (pInfoB == null) pInfoB = new List<Junction>();
 
                         // Using InnerJoin
                         List<Junction> matched = pInfoA.Join(pInfoB, //First table
