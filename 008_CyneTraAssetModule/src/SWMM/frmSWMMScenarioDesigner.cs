@@ -31,6 +31,8 @@ namespace CyneTra.AssetModule.SWMM
         /// does not write them back through AssignTwinSet.
         /// </summary>
         private bool _readingScenarioInfo;
+        private CustomRowCellEditEventHandler _alterEditorHandler;
+        private RepositoryItemComboBox[] _alterEditors;
         private readonly Dictionary<Form, TaskCompletionSource<bool>> _semanticChildCompletions =
             new Dictionary<Form, TaskCompletionSource<bool>>();
         private frmCreateScenario _semanticCreateChild;
@@ -326,7 +328,11 @@ namespace CyneTra.AssetModule.SWMM
 
             // One editor per type code from default up to, but not including, Demand_By_Nodes.
             // Each row's Type value indexes this array.
+            if (_alterEditors != null)
+                foreach (var oldEditor in _alterEditors)
+                    grid.RepositoryItems.Remove(oldEditor);
             RepositoryItemComboBox[] alterEditor = new RepositoryItemComboBox[(int)SewerAlternativeType.Demand_By_Nodes];
+            _alterEditors = alterEditor;
             for (var k = default(SewerAlternativeType); k < SewerAlternativeType.Demand_By_Nodes; k++)
             {
                 alterEditor[(int)k] = new RepositoryItemComboBox();
@@ -339,7 +345,8 @@ namespace CyneTra.AssetModule.SWMM
                 grid.RepositoryItems.Add(alterEditor[(int)k]);
             }
             // 5. 注册自定义事件
-            gridView1.CustomRowCellEdit += (sender, e) => {
+            gridView1.CustomRowCellEdit -= _alterEditorHandler;
+            _alterEditorHandler = (sender, e) => {
                 var view = sender as GridView;
                 if (e.Column.FieldName == "Name")
                 {
@@ -347,6 +354,7 @@ namespace CyneTra.AssetModule.SWMM
                     e.RepositoryItem = alterEditor[row];
                 }
             };
+            gridView1.CustomRowCellEdit += _alterEditorHandler;
 
             // Each binding is cleared before it is added again, because the same controls are
             // rebound to each selected scenario, and WinForms throws when two bindings target the
