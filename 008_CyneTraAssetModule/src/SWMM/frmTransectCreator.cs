@@ -156,7 +156,7 @@ namespace CyneTra.AssetModule.SWMM
                 return false;
             }
 
-            var nLength = txtLength.Text.Str2Int(0);
+            var nLength = txtLength.Text.Str2Dbl(0);
             if (nLength <= 0)
             {
                 MessageBox.Show($"Width of a cross section should be greater than 0.", "Transect");
