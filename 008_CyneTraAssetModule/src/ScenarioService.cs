@@ -280,7 +280,7 @@ namespace CyneTra.AssetModule
             var completed = new List<string>();
             string scenarioPath = assetService.GetAssetDataPath(true);
             if (!Directory.Exists(scenarioPath)) Directory.CreateDirectory(scenarioPath);
-            // ValidateCreateName rejects slashes and backslashes, so this stays a single directory
+            // ValidateCreateName rejects slashes, backslashes and dot-only names, so this stays a single directory
             // under the data path.
             scenarioPath += "\\" + name;
             if (!Directory.Exists(scenarioPath))
@@ -459,7 +459,7 @@ namespace CyneTra.AssetModule
             IReadOnlyList<ScenarioInfo> scenarios,
             string name)
         {
-            // Checks run in order: empty, duplicate in any case, slash or comma, reserved.
+            // Checks run in order: empty, duplicate in any case, slash, comma or dots only, reserved.
             // Example: "base" is refused if "Base" is listed.
             if (string.IsNullOrEmpty(name))
                 return ScenarioNameValidationResult.Invalid("Scenario name cannot be empty.");
@@ -468,7 +468,8 @@ namespace CyneTra.AssetModule
                 return ScenarioNameValidationResult.Invalid("Scenario name '" + name + "' has existed.");
             if (name.IndexOf("\\", StringComparison.Ordinal) >= 0 ||
                 name.IndexOf("/", StringComparison.Ordinal) >= 0 ||
-                name.IndexOf(",", StringComparison.Ordinal) >= 0)
+                name.IndexOf(",", StringComparison.Ordinal) >= 0 ||
+                name.Trim('.').Length == 0)
                 return ScenarioNameValidationResult.Invalid("Scenario name contains invalid symbol(s).");
             if (ReservedScenarioNames.Contains(name.ToUpper(), StringComparer.Ordinal))
                 return ScenarioNameValidationResult.Invalid(name + " is reserved and not allowed.");
