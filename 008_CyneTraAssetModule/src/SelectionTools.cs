@@ -952,9 +952,10 @@ namespace CyneTra.AssetModule
                     // Row cursors and feature access must run on the ArcGIS Pro worker thread.
                     await QueuedTask.Run(async () =>
                     {
+                        using (pRowCursor)
                         while (pRowCursor.MoveNext())
                         {
-                            Feature pFeature = (Feature)pRowCursor.Current;
+                            using Feature pFeature = (Feature)pRowCursor.Current;
                             // This return stops reading the rest of this layer's rows, not the
                             // whole search.
                             if (pFeature is null)
