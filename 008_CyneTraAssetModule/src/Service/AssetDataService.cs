@@ -2782,10 +2782,19 @@ public sealed class AssetDataService : IAssetDataService
 
             // A default alias is "op_field", such as "sum_LENGTH", or just "count". Aliases must
             // be unique case-insensitively, because ToResult keys metrics by alias. Two "count"
-            // metrics, for example, make that dictionary throw.
+            // metrics, for example, are rejected here.
             var alias = string.IsNullOrWhiteSpace(metric.Alias)
                 ? CreateMetricAlias(op, resolvedField)
                 : metric.Alias.Trim();
+            if (resolvedMetrics.Any(existing => string.Equals(existing.Alias, alias, StringComparison.OrdinalIgnoreCase)))
+            {
+                groupFields = Array.Empty<string>();
+                metrics = Array.Empty<ResolvedAggregateMetric>();
+                queryFields = Array.Empty<string>();
+                error = $"Asset aggregate metric alias '{alias}' is used more than once.";
+                return false;
+            }
+
             resolvedMetrics.Add(new ResolvedAggregateMetric(op, resolvedField, alias));
         }
 
