@@ -145,7 +145,7 @@ namespace CyneTra.AssetModule.Service
                     return NotReadyMetadata(request.AssetDomain, request.AssetType, datasetType, $"Unsupported {datasetType} table '{request.Table}'.");
                 }
 
-                var fields = table == ClassesTable ? ClassFields() : LofCofDefinitionFields();
+                var fields = table == ClassesTable ? ClassFields() : table == ResultTable ? LofCofResultFields() : LofCofDefinitionFields();
                 return ReadyMetadata(context, datasetType, table, LofCofSourceName(datasetType, table), fields);
             }
 
