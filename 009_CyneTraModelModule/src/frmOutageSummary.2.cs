@@ -122,11 +122,11 @@ namespace CyneTra.ModelModule
             double dVolume = 0d, dMinDur = 0d, dMaxDur = 0d;
             if (model.Tanks != null && model.Tanks.Any())
             {
-                // Tanks with no outage value count as 0. With empty times of 4, none and 10, min
-                // is 0 and max is 10.
+                // Tanks with no outage volume count as 0, and tanks that never emptied are skipped.
+                // With empty times of 4, none and 10, min is 4 and max is 10.
                 dVolume = model.Tanks.Sum(item => item.OutageVol.GetValueOrDefault());
-                dMinDur = model.Tanks.Min(item => item.OutageEmpty.GetValueOrDefault());
-                dMaxDur = model.Tanks.Max(item => item.OutageEmpty.GetValueOrDefault());
+                dMinDur = model.Tanks.Min(item => item.OutageEmpty) ?? 0d;
+                dMaxDur = model.Tanks.Max(item => item.OutageEmpty) ?? 0d;
             }
 
             // Rounded to three decimals: 1.23456 gives "1.235 Mgal" or "1.235 m3".

@@ -110,11 +110,10 @@ namespace CyneTra.ModelModule
             {
                 // Tanks without an OutageVol add nothing to the total.
                 sumTankVol = digitalTwin.Tanks.Sum(item => item.OutageVol ?? 0);
-                // A tank with no OutageEmpty counts as 0 hrs, so one missing value pulls the
-                // minimum to 0. For example, 4, null and 10 give a minimum of 0 and a maximum of
-                // 10.
-                minTankEmptyingTime = digitalTwin.Tanks.Min(item => item.OutageEmpty ?? 0);
-                maxTankEmptyingTime = digitalTwin.Tanks.Max(item => item.OutageEmpty ?? 0);
+                // A tank with no OutageEmpty never emptied and is skipped. For example, 4, null
+                // and 10 give a minimum of 4 and a maximum of 10; both stay 0 when none emptied.
+                minTankEmptyingTime = digitalTwin.Tanks.Min(item => item.OutageEmpty) ?? 0;
+                maxTankEmptyingTime = digitalTwin.Tanks.Max(item => item.OutageEmpty) ?? 0;
             }
 
             // Rounded to three decimals, so 1.23456 shows as "1.235 Mgal". Only the unit label

@@ -159,10 +159,11 @@ namespace CyneTra.AssetModule.Service
                 // equal to MinPressure does not count.
                 int lowPressureCount = junctions.Count(item => item.GetSummaryValue(4) < info.MinPressure);
                 var tanks = model.Tanks ?? new List<Tank>();
-                // Missing tank values count as 0. For example, volumes 120, null and 30 sum to
-                // 150. First and last empty times are null when there are no tanks, because Min
-                // and Max throw on an empty sequence.
-                var rows = new List<IReadOnlyDictionary<string, object>> { Row(("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("outageTime", info.OutageTime), ("duration", info.Duration), ("lowPressureJunctions", lowPressureCount), ("outageMinPressureTime", model.OutageMinPressTime), ("tankVolumeSupplied", tanks.Sum(item => item.OutageVol ?? 0)), ("firstEmptyTankTime", tanks.Count == 0 ? null : (object)tanks.Min(item => item.OutageEmpty ?? 0)), ("lastEmptyTankTime", tanks.Count == 0 ? null : (object)tanks.Max(item => item.OutageEmpty ?? 0)), ("source", "AssetRegInfo.OutageInfo / WaterModelInfo")) };
+                // Missing tank volumes count as 0, and tanks that never empty are skipped for the
+                // first and last empty times. For example, volumes 120, null and 30 sum to 150.
+                // First and last empty times are null when there are no tanks, because Min and Max
+                // throw on an empty sequence.
+                var rows = new List<IReadOnlyDictionary<string, object>> { Row(("datasetType", descriptor.DatasetType), ("datasetId", datasetId), ("table", table), ("outageTime", info.OutageTime), ("duration", info.Duration), ("lowPressureJunctions", lowPressureCount), ("outageMinPressureTime", model.OutageMinPressTime), ("tankVolumeSupplied", tanks.Sum(item => item.OutageVol ?? 0)), ("firstEmptyTankTime", tanks.Count == 0 ? null : (object)tanks.Min(item => item.OutageEmpty)), ("lastEmptyTankTime", tanks.Count == 0 ? null : (object)tanks.Max(item => item.OutageEmpty)), ("source", "AssetRegInfo.OutageInfo / WaterModelInfo")) };
                 read = new AssetSecondaryRowsRead(descriptor.SourceName, PropertyFields(descriptor.SourceName, "summary", rows[0].Keys.ToArray()), rows);
                 return true;
             }
