@@ -112,12 +112,21 @@ public sealed class FileGdbNetworkGeometrySource : INetworkGeometrySource, INetw
         // would select everything anyway.
         if (!request.RequireComplete && !IsFullWorldRequest(request))
         {
-            (double minX, double minY, double maxX, double maxY) = TransformBounds(
-                request.MinLon,
-                request.MinLat,
-                request.MaxLon,
-                request.MaxLat,
-                wgs84ToSource);
+            double minX, minY, maxX, maxY;
+            try
+            {
+                (minX, minY, maxX, maxY) = TransformBounds(
+                    request.MinLon,
+                    request.MinLat,
+                    request.MaxLon,
+                    request.MaxLat,
+                    wgs84ToSource);
+            }
+            catch
+            {
+                Debug.WriteLine($"[AquaView Dashboard] FileGDB network skip {request.Label}: view bounds cannot be transformed to layer '{request.LayerName}' spatial reference.");
+                return EmptyFeatureCollection();
+            }
             // This rectangle only bounds the view in source units and can select extra rows. The
             // exact clip to the view happens per feature in TrimGeometryForViewer.
             layer.SetSpatialFilterRect(minX, minY, maxX, maxY);
@@ -425,7 +434,7 @@ public sealed class FileGdbNetworkGeometrySource : INetworkGeometrySource, INetw
     private static (double x, double y) TransformPoint(CoordinateTransformation transform, double x, double y)
     {
         double[] point = [x, y, 0d, 0d];
-        // A failed corner throws, and this escapes ReadGeoJson even when RequireComplete is false.
+        // A failed corner throws. ReadGeoJson logs it and returns an empty collection.
         int error = transform.TransformPointWithErrorCode(point, x, y, 0d, 0d);
         if (error != 0)
             throw new InvalidOperationException("Standalone network geometry filter transform failed.");
