@@ -114,7 +114,7 @@ public sealed class LayerWrapperAssetFeatureSource : IAssetFeatureSource
                         // Values are keyed by the requested field name, case-insensitively. Fields
                         // that the row lacks are stored as null.
                         var values = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
-                        foreach (var field in request.Fields)
+                        foreach (var field in request.Fields ?? Enumerable.Empty<string>())
                         {
                             var ordinal = row.FindField(field);
                             values[field] = ordinal >= 0 ? NormalizeValue(row[ordinal]) : null;
