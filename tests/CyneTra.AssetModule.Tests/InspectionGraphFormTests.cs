@@ -196,6 +196,19 @@ public sealed class InspectionGraphFormTests : IDisposable
     }
 
     [Fact]
+    public void AnUpdateHistoryFileOfAnotherVersionIsReportedInsteadOfFailingTheWholeHistory()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "update-history-" + Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "AssetUpdateHistory"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "AssetUpdateHistory", "old.json"), "{ \"Version\": 2, \"Changes\": [] }");
+
+        var batches = new ServiceInspection.InspectionAssetUpdateHistory(folder).ReadAll(out var warnings);
+
+        Assert.Empty(batches);
+        Assert.StartsWith("old.json: ", Assert.Single(warnings));
+    }
+
+    [Fact]
     public void ALiveModelsRunIntervalSetInItsOptionsIsSavedWithIt()
     {
         using var project = new RiskProject();

@@ -373,7 +373,8 @@ namespace CyneTra.AssetModule.ServiceInspection
                     // Unreadable or malformed files become warnings, so one bad file does not hide
                     // the rest. Other exception types still propagate.
                     try { batches.Add(Read(path)); }
-                    catch (Exception ex) when (ex is IOException or JsonException or UnauthorizedAccessException)
+                    catch (Exception ex) when (ex is IOException or JsonException or UnauthorizedAccessException
+                        or InvalidDataException)
                     { warnings.Add(Path.GetFileName(path) + ": " + ex.Message); }
                 }
             }
