@@ -72,6 +72,35 @@ public class ServiceTests
     }
 
     [Fact]
+    public void AContinuousTapDefectWhoseRepairCombinesIsPricedOnce()
+    {
+        var inspection = new Inspection { InspectionID = 1, PipeID = "P1" };
+        inspection.Conditions.Add(new Condition { PACP_Code = "TFA", Distance = 10, Continuous = "S01" });
+        inspection.Conditions.Add(new Condition { PACP_Code = "TFA", Distance = 20, Continuous = "F01" });
+        var codes = new List<DefectCode> { new DefectCode { Code = "TFA", RehabMethod = "Point Repair" } };
+        var costs = new List<RehabCost> { new RehabCost { Name = "Point Repair", CostEach = 500, RehabBuffer = 1, CombineDistance = 5 } };
+
+        new PipeInspectionProcessor().Score(new List<Inspection> { inspection }, codes, costs, RehabCostOption.Each, true);
+
+        Assert.Equal(500, inspection.TotalCost);
+    }
+
+    [Fact]
+    public void AContinuousManholeDefectGivesOneDraftRehabFromItsStartToItsFinish()
+    {
+        var inspection = new ManholeInspection { InspectionID = 1, AssetId = "MH1", Wall_Depth = 10 };
+        inspection.Conditions.Add(new ManholeCondition { MACP_Code = "CM", Distance = 2, Continuous = "S01" });
+        inspection.Conditions.Add(new ManholeCondition { MACP_Code = "CM", Distance = 5, Continuous = "F01" });
+        var codes = new List<DefectCode> { new DefectCode { Code = "CM", RehabMethod = "Lining" } };
+        var costs = new List<RehabCost> { new RehabCost { Name = "Lining", CostEach = 500, RehabBuffer = 1 } };
+
+        var drafts = new ManholeInspectionProcessor().Build("Survey1", new List<ManholeInspection> { inspection }, codes, costs, RehabCostOption.Each);
+
+        var draft = Assert.Single(drafts);
+        Assert.Equal((1d, 5d), (draft.Distance, draft.Length));
+    }
+
+    [Fact]
     public void ScoringAPipeInspectionGradesItsDefectsAndWritesTheDraftRehabAndPipeScores()
     {
         string folder = StartSewerProject();

@@ -241,6 +241,9 @@ namespace CyneTra.AssetModule.ServiceInspection
                 double length;
                 GetDraftConditionRehabManholeRange(inspection, condition, costRec, out distance, out length);
                 condition.Cost = CalculateConditionCost(inspection, condition, rehabCosts, rehabCostOption);
+                // The start end of a continuous pair is covered by the finish end's record.
+                if (!string.IsNullOrWhiteSpace(condition.Continuous) && condition.Continuous.Substring(0, 1).ToUpper() != "F")
+                    continue;
 
                 results.Add(new DraftRehabResult
                 {
@@ -593,7 +596,7 @@ namespace CyneTra.AssetModule.ServiceInspection
 
             // Tries a matching inspection ID first, then the first inspection of the same asset,
             // then the first non-null inspection, which may belong to another asset.
-            return (inspections != null ? inspections.FirstOrDefault(p => p != null && p.InspectionID == result.InspectionID) : null)
+            return (inspections != null ? inspections.FirstOrDefault(p => p != null && p.InspectionID == result.InspectionID && (result.InspectionID > 0 || string.Equals(p.AssetId, result.AssetID, StringComparison.OrdinalIgnoreCase))) : null)
                 ?? (inspections != null ? inspections.FirstOrDefault(p => p != null && string.Equals(p.AssetId, result.AssetID, StringComparison.OrdinalIgnoreCase)) : null)
                 ?? (inspections != null ? inspections.FirstOrDefault(p => p != null) : null);
         }
