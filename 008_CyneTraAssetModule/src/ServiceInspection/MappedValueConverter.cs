@@ -98,7 +98,9 @@ namespace CyneTra.AssetModule.ServiceInspection
 
             if (conversionType == typeof(DateTimeOffset))
             {
-                var okdto = DateTimeOffset.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out var dto) ||
+                // A DateTime source was written in invariant culture above, so it is read back the same way first.
+                var okdto = (sourceValue is DateTime && DateTimeOffset.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dto)) ||
+                            DateTimeOffset.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out dto) ||
                             DateTimeOffset.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out dto);
                 convertedValue = dto;
                 return okdto;
