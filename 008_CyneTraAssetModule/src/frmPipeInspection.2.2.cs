@@ -529,7 +529,7 @@ namespace CyneTra.AssetModule
                             }
 
                             rValue = AssetModule.GetRehabCost(pRehabCost, pInspection.Material, rDiameter, rLength, rAddLength, rehabCostOption);
-                            if (pRehabCost.CombineDistance > 0)
+                            if (pRehabCost.CombineDistance > 0 && !bConnection)
                             {
                                 CombinedRehab pCombinedRehab = new CombinedRehab();
                                 pCombinedRehab.CostRec = pRehabCost;

@@ -575,7 +575,7 @@ namespace CyneTra.AssetModule
                                 // totals for combined items.
                                 rCost = AssetModule.GetRehabCost(pCostRec, pInspection.Material, diam, rDistLength, rDepth, rehabCostOption);
 
-                                if (pCostRec.CombineDistance > 0)
+                                if (pCostRec.CombineDistance > 0 && bConn==false)
                                 {
                                     CombinedRehab pCombinedRehab = new CombinedRehab();
                                     pCombinedRehab.CostRec = pCostRec;

@@ -58,6 +58,37 @@ public sealed class InspectionSplitTests : IDisposable
         Assert.Equal(new[] { ("MH", 0d), ("CL", 5d), ("AMH", 16d) }, split.Conditions.Select(c => (c.PACP_Code, c.Distance)));
     }
 
+    [Fact]
+    public void ARepairSpanThatGrowsOverAnotherOfItsMethodIsCountedOnce()
+    {
+        var lining = new CyneTra.Core.Rehab.RehabCost { Name = "Lining", RehabBuffer = 1, CombineDistance = 2 };
+        var codes = new List<DefectCode> { new DefectCode { Code = "B", RehabMethod = "Lining" }, new DefectCode { Code = "CL", RehabMethod = "Lining" } };
+        var inspection = new Inspection { InspectionID = 7 };
+        inspection.Conditions = new[] { ("CL", 5d, "S01"), ("B", 10d, ""), ("B", 30d, ""), ("CL", 32d, "F01") }
+            .Select(c => new Condition { PACP_Code = c.Item1, Distance = c.Item2, Continuous = c.Item3 }).ToList();
+        using var form = new frmPipeInspection();
+
+        // The crack from 5 to 32 joins the break at 10, and that span then reaches the break at 30.
+        Assert.True(form.CalculateDraftRehabCost(true, inspection, codes, new List<CyneTra.Core.Rehab.RehabCost> { lining }, CyneTra.Core.Rehab.RehabCostOption.Each,
+            new List<Condition>(), new List<CyneTra.Core.Rehab.CombinedRehab>()));
+
+        Assert.Equal((1, 29d), (inspection.RehabCount, inspection.RehabLength));
+    }
+
+    [Fact]
+    public void AContinuousTapDefectWhoseRepairCombinesIsPricedOnce()
+    {
+        var point = new CyneTra.Core.Rehab.RehabCost { Name = "Point Repair", CostEach = 500, RehabBuffer = 1, CombineDistance = 5 };
+        var inspection = new Inspection { InspectionID = 8 };
+        inspection.Conditions = new[] { (10d, "S01"), (20d, "F01") }.Select(c => new Condition { PACP_Code = "TFA", Distance = c.Item1, Continuous = c.Item2 }).ToList();
+        using var form = new frmPipeInspection();
+
+        Assert.True(form.CalculateDraftRehabCost(true, inspection, new List<DefectCode> { new DefectCode { Code = "TFA", RehabMethod = "Point Repair" } },
+            new List<CyneTra.Core.Rehab.RehabCost> { point }, CyneTra.Core.Rehab.RehabCostOption.Each, new List<Condition>(), new List<CyneTra.Core.Rehab.CombinedRehab>()));
+
+        Assert.Equal(500, inspection.TotalCost);
+    }
+
     /// <summary>The context menu on screen: Mono keeps every tool strip it made in ToolStripManager's list.</summary>
     private static ContextMenuStrip OpenMenu() => ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null))
         .Select(w => w.Target).OfType<ContextMenuStrip>().SingleOrDefault(m => m.Visible);

@@ -298,7 +298,7 @@ namespace CyneTra.AssetModule.ServiceInspection
 
                         conditionCost = AssetModule.GetRehabCost(costRec, inspection.Material, height, length, 0, rehabCostOption);
 
-                        if (costRec.CombineDistance > 0)
+                        if (costRec.CombineDistance > 0 && !isConnection)
                         {
                             CombinedRehab newCR = new CombinedRehab
                             {
