@@ -127,6 +127,26 @@ OF1  300  0
     }
 
     [Fact]
+    public void TheMergedConduitTakesOnTheVerticesOfTheConduitItAbsorbs()
+    {
+        ModelService.GetInstance().SWMMModelInfo.Conduits.Single(c => c.AssetId == "C2").Points = new() { new Vertix(150, 10) };
+        var form = new Skeletonizer.frmMergeConduit();
+        AssetFormTests.Drive(() => { if (form.InitAsync().Result) form.ShowDialog(); }, forms =>
+        {
+            if (!forms.Contains(form) || !form.Visible) return false;
+            ((Button)form.Controls.Find("btnRun", true).Single()).PerformClick();
+            return true;
+        }, RiskGroupingTests.CloseFinishedProgress, forms =>
+        {
+            form.Close();
+            return true;
+        });
+
+        var merged = ModelService.GetInstance().SWMMModelInfo.Conduits.Single(c => c.AssetId == "C1");
+        Assert.Equal(new[] { (150d, 10d) }, merged.Points?.Select(p => (p.X, p.Y)));
+    }
+
+    [Fact]
     public void TheSplitSubcatchmentToolPicksTheSubcatchmentUnderAClickOnItsManhole()
     {
         // The tool's pick, as its click makes it.

@@ -188,14 +188,21 @@ using Junction = CyneTra.Core.SWMM.Junction;
             {
                 if (pModelInfo.Conduits != null && pModelInfo.Conduits.Count > 0)
                 {
+                    // Vertices of each removed conduit are appended, in chain order, to the branch
+                    // geometry that later replaces the kept conduit's points.
+                    foreach (string sLinkID in pBranch.ReducedLinks)
+                    {
+                        if (!pConduitDict.ContainsKey(sLinkID)) continue;
+                        List<Vertix> pAddPoints = pConduitDict[sLinkID].Points;
+                        if (pBranch.Points == null && pAddPoints != null && pAddPoints.Count > 0)
+                            pBranch.Points = new List<Vertix>();
+                        AddVertices(pBranch.Points, pAddPoints);
+                    }
                     int nCount = pModelInfo.Conduits.Count;
                     for (int i = nCount - 1; i >= 0; i--)
                     {
-                        // Vertices of each removed conduit are appended to the branch geometry
-                        // that later replaces the kept conduit's points.
                         if (pBranch.ReducedLinks.Contains(pModelInfo.Conduits[i].AssetId))
                         {
-                            AddVertices(pBranch.Points, pModelInfo.Conduits[i].Points);
                             AddIDSet(pMergedLinks, pModelInfo.Conduits[i].AssetId);
                             pModelInfo.Conduits.RemoveAt(i);
                         }
