@@ -175,6 +175,34 @@ public sealed class HydrologyEditFormTests : IDisposable
     }
 
     [Fact]
+    public void AJunctionMissingFromTheTwinIsNotTakenAsTheLowestOutlet()
+    {
+        using var project = new RiskProject();
+        var model = SewerCatchments(project);
+        // J2 stands in the junction layer but not in the twin.
+        model.Junctions.RemoveAll(j => j.AssetId == "J2");
+        try
+        {
+            AssetFormTests.Drive(GPTools.AssignOutlet, forms =>
+            {
+                var form = forms.OfType<frmAssignOutlet>().SingleOrDefault();
+                if (form == null) return false;
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmAssignOutlet>().Single();
+                if (!Find<Label>(form, "lblOK").Visible && !Find<Label>(form, "lblError").Visible) return false;
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            });
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal("J1", model.Subcatchments[0].Outlet);
+    }
+
+    [Fact]
     public void PourPointsAreMadeFromTheTwinsNodesAndSnappedOntoTheFlowAccumulationGrid()
     {
         using var project = new RiskProject();

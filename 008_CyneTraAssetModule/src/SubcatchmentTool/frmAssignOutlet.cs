@@ -154,6 +154,9 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                     // for "nothing found yet".
                     if (string.IsNullOrEmpty(sID)) continue;
 
+                    // A node with no elevation in the model is not a candidate.
+                    if (double.IsNaN(GetElevation(pModelInfo, (SewerAssetType)i, sID, bInvert))) continue;
+
                     // An empty sOutlet means no node has been taken yet, so the first valid node
                     // seeds the minimum whatever its elevation.
                     if (string.IsNullOrEmpty(sOutlet))
@@ -181,9 +184,9 @@ namespace CyneTra.AssetModule.SubcatchmentTool
 
         private double GetElevation(SWMMModelInfo pModelInfo, SewerAssetType nAssetType, string sAssetID, bool bInvert = true)
         {
-            // A node missing from its model list, or a null list, yields 0. That 0 then takes part
-            // in the lowest-elevation comparison like a real value.
-            double rElevation = 0;
+            // A node missing from its model list, or a null list, yields NaN. GetLowestPoint skips
+            // such a node, so it never takes part in the lowest-elevation comparison.
+            double rElevation = double.NaN;
 
             switch (nAssetType)
             {
