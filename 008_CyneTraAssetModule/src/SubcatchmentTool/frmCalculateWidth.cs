@@ -89,12 +89,14 @@ namespace CyneTra.AssetModule.SubcatchmentTool
             {
                 lblError.Text = "Flow direction layer can not be empty.";
                 lblError.Visible = true;
+                return false;
             }
 
             if (string.IsNullOrWhiteSpace(txtOutput.Text))
             {
                 lblError.Text = "Please specify an output layer.";
                 lblError.Visible = true;
+                return false;
             }
 
             m_pSubcatchToolInfo.FlowDirectionLyr = cmbInput.Text;
