@@ -110,6 +110,7 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                 {
                     lblError.Text = "Flow accumulation layer can not be empty.";
                     lblError.Visible = true;
+                    return false;
                 }
             }
 
@@ -117,6 +118,7 @@ namespace CyneTra.AssetModule.SubcatchmentTool
             {
                 lblError.Text = "Please specify an output layer.";
                 lblError.Visible = true;
+                return false;
             }
 
             m_pSubcatchToolInfo.UseSnap = chkSnap.Checked;
