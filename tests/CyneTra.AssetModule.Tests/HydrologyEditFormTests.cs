@@ -40,12 +40,12 @@ public sealed class HydrologyEditFormTests : IDisposable
         if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
         AddDem(project);
         ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
-        // Each step runs on the raster found; the watershed's pour points ("dem.asc" in the
-        // geoprocessing folder) are not there, and slope and width stop first on a water project.
+        // Each step runs on the raster found, the watershed's pour points too; slope and width
+        // stop first on a water project.
         var steps = new (Action Open, string Error)[]
         {
             (GPTools.FillSink, "Fill Sinks ran successfully."), (GPTools.FlowDirection, "Flow Direction ran successfully."),
-            (GPTools.FlowAccumulation, "Flow Accumulation ran successfully."), (GPTools.Watershed, "Creating watershed failed."),
+            (GPTools.FlowAccumulation, "Flow Accumulation ran successfully."), (GPTools.Watershed, "Watershed layer created successfully."),
             (GPTools.CalculateSlope, "Subcatchment data is empty."), (GPTools.CalculateWidth, "Subcatchment data is empty.")
         };
         foreach (var (open, error, output) in steps.Select((s, i) => (s.Open, s.Error, "out" + i)))

@@ -113,11 +113,13 @@ namespace CyneTra.AssetModule.SubcatchmentTool
             {
                 lblError.Text = "Flow direction layer can not be empty.";
                 lblError.Visible = true;
+                return false;
             }
             if (string.IsNullOrWhiteSpace(txtOutput.Text))
             {
                 lblError.Text = "Please specify an output layer.";
                 lblError.Visible = true;
+                return false;
             }
 
             m_pSubcatchToolInfo.UseBasinMethod = optBasin.Checked;
@@ -178,8 +180,16 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                     {
                         lblError.Text = "Pour point layer is empty.";
                         lblError.Visible = true;
+                        return;
                     }
-                    sNodeDatasource = Path.Combine(sPath, m_pSubcatchToolInfo.PourPointLyr);
+                    RasterLayer pPourPointLayer = MapView.Active.Map.FindLayers(m_pSubcatchToolInfo.PourPointLyr, true).OfType<RasterLayer>().FirstOrDefault();
+                    if (pPourPointLayer is null)
+                    {
+                        lblError.Text = "Could not locate pour point layer.";
+                        lblError.Visible = true;
+                        return;
+                    }
+                    sNodeDatasource = await LayerWrapper.GetDatasource(pPourPointLayer);
                     if (string.IsNullOrEmpty(sNodeDatasource))
                         return;
 
