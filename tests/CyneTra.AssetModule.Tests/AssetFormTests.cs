@@ -414,6 +414,49 @@ public sealed class AssetFormTests : IDisposable
     }
 
     [Fact]
+    public void ApplyingAWaveSpeedToTheSelectedPipesKeepsTheOtherPipesSpeeds()
+    {
+        using var project = new RiskProject();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new Core.Water.WaterModelInfo { Pipes = new() { new Core.Water.Pipe { AssetId = "P1" }, new Core.Water.Pipe { AssetId = "P2" } } };
+        model.OptionHydraulic.FlowUnit = Core.Water.FlowUnit.LPS;
+        ModelService.GetInstance().ModelInfo = model;
+        // P1's speed was entered before; the calculator keeps its last inputs (steel in water, SI).
+        Assert.True(project.Service.SaveSurgeModelInfoToDB(new Core.Water.Surge.SurgeModelInfo { Name = "Closure", PipeWaveSpeeds = new() { new Core.Water.Surge.PipeWaveSpeed { AssetID = "P1", Speed = 900 } },
+            WaveSpeedCalculator = new Core.Water.Surge.WaveSpeed { FluidBulkModulus = 2.19, ElasticModulus = 207, Diameter = 300, WallThickness = 10, Restraint = 1 } }));
+        var pipes = (ArcGIS.Desktop.Mapping.FeatureLayer)ArcGIS.Desktop.Mapping.MapView.Active.Map.GetLayersAsFlattenedList().Single(l => l.Name == "wPressurizedMain");
+        ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => pipes.Select(new ArcGIS.Core.Data.QueryFilter { WhereClause = "FacilityID = 'P2'" })).Wait();
+
+        try
+        {
+            Drive(() => DocWinData.Instance.EditSurgeModel("Closure"), forms =>
+            {
+                var form = forms.OfType<Surge.frmEditSurgeModel>().SingleOrDefault();
+                if (form == null) return false;
+                form.BeginInvoke(new Action(Find<ToolStrip>(form, "toolStripMain").Items["btnCalculator"].PerformClick));
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<Surge.frmWaveSpeed>().SingleOrDefault();
+                if (form == null) return false;
+                Find<CheckBox>(form, "chkApplyToSelection").Checked = true;
+                form.BeginInvoke(new Action(() => { Find<Button>(form, "btnCalculate").PerformClick(); form.Close(); }));
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<Surge.frmEditSurgeModel>().Single();
+                if (!((List<Core.Water.Surge.PipeWaveSpeed>)Find<DevExpress.XtraGrid.GridControl>(form, "gridWave").DataSource).Any(w => w.AssetID == "P2")) return false;
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            }, HydraulicTests.Answer("Yes"));
+        }
+        finally { ModelService.GetInstance().ModelInfo = null; }
+
+        var saved = project.Service.GetSurgeModelInfo("Closure");
+        Assert.Equal(new[] { ("P1", 900d), ("P2", 1303.5) }, saved.PipeWaveSpeeds.Select(w => (w.AssetID, w.Speed)));
+    }
+
+    [Fact]
     public void TheWaveSpeedCalculatedForTheSelectedPipesIsSavedWithTheSurgeModel()
     {
         using var project = new RiskProject();

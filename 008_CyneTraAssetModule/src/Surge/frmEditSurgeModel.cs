@@ -812,11 +812,10 @@ namespace CyneTra.AssetModule.Surge
             }
             
             if (m_pModelInfo.PipeWaveSpeeds == null) m_pModelInfo.PipeWaveSpeeds = new List<PipeWaveSpeed>();
-            // The list is cleared before it is refilled, even when only selected pipes are
-            // applied. Loading 100 pipes and then applying a calculated speed to 3 selected pipes
-            // leaves the grid with those 3 rows only. An empty pipe list returns above this point,
-            // so existing rows survive that case.
-            m_pModelInfo.PipeWaveSpeeds.Clear();
+            // The list is cleared before it is refilled, unless only selected pipes are applied.
+            // In that case the selected pipes' rows are updated or added and other rows are kept.
+            // An empty pipe list returns above this point, so existing rows survive that case.
+            if (!bSelectionOnly) m_pModelInfo.PipeWaveSpeeds.Clear();
             Dictionary<string, Pipe> pPipeDict = pModelInfo.GetPipeDictionary(false);
             foreach (string sID in pList)
             {
@@ -829,7 +828,9 @@ namespace CyneTra.AssetModule.Surge
                 if (!pPipeDict[sID].Active) {
                     continue;
                 }
-                m_pModelInfo.PipeWaveSpeeds.Add(new PipeWaveSpeed {AssetID = sID, Speed = rSpeed});
+                PipeWaveSpeed pExisting = bSelectionOnly ? m_pModelInfo.PipeWaveSpeeds.FirstOrDefault(p => p != null && p.AssetID == sID) : null;
+                if (pExisting != null) pExisting.Speed = rSpeed;
+                else m_pModelInfo.PipeWaveSpeeds.Add(new PipeWaveSpeed {AssetID = sID, Speed = rSpeed});
             }
             gridViewWave.RefreshData();
         }
@@ -1294,8 +1295,8 @@ namespace CyneTra.AssetModule.Surge
             {
                 double rSpeed = args.CalculatedSpeed;
                 bool bApplyToSelection = args.ApplyToSelection;
-                // Applying to the selection rebuilds the wave speed list from the selected pipes
-                // only, which removes the rows for all other pipes.
+                // Applying to the selection updates or adds the rows for the selected pipes only,
+                // and keeps the rows for all other pipes.
                 if (bApplyToSelection) ApplyWaveSpeed(rSpeed, true);
             };
             frm.ShowDialog(this);
