@@ -217,6 +217,8 @@ namespace CyneTra.AssetModule.Surge
             object pAsset = pModelInfo.GetModelElmInfo((WaterAssetType)pGraphInfo.AssetType, pGraphInfo.AssetId);
             if (pAsset == null)
                 return false;
+            this.m_nFlowUnit = ModelService.GetInstance().GetFlowUnit();
+            this.m_nPressureUnit = ModelService.GetInstance().GetPressureUnit();
             if (!string.IsNullOrEmpty(pGraphInfo.CompareAssetId))
             {
                 if (SetOtherAsset(pGraphInfo.CompareAssetType, pGraphInfo.CompareAssetId))
@@ -740,7 +742,7 @@ namespace CyneTra.AssetModule.Surge
             // Telelmetric data or logger data
             if (this.chkTelemetryData.Enabled && this.chkTelemetryData.Checked)
             {
-                List<TSPoint> pPoints2 = GetDatapoints(m_pTelemetryData, this.cmbParameter.Text, 3600);
+                List<TSPoint> pPoints2 = GetDatapoints(m_pTelemetryData, this.cmbParameter.Text, 1);
                 if (pPoints2 != null && pPoints2.Count > 0)
                 {
                     string sSuffix = " (Logger)";
@@ -1244,6 +1246,15 @@ namespace CyneTra.AssetModule.Surge
                 int nNetworkIndex = pModelInfo.GetNetworkIndex(sID, nAssetType, ref rDiameter, ref rElevation);
                 this.m_sID = sID;
                 this.m_sDescription = pModelInfo.GetAssetDescription((WaterAssetType)nAssetType, sID);
+                this.m_pAsset = pModelInfo.GetModelElmInfo((WaterAssetType)nAssetType, sID);
+                AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
+                if (pRegInfo != null)
+                {
+                    float rLength = this.m_pAsset is Pipe ? (float)((Pipe)this.m_pAsset).Length : 0f;
+                    this.m_pOutputData = AssetModule.ReadOutputTSData(pRegInfo.ActiveScenario, nAssetType, nNetworkIndex, rLength, rElevation, true, pRegInfo.FlowPrecision, pRegInfo.OutputPrecision, pRegInfo.MSXPrecision, false);
+                    this.chkSimulationData.Enabled = this.m_pOutputData != null && this.m_pOutputData.Count > 0;
+                }
+                ResetTelemetryData();
                 RefreshOutput(nAssetType, this.m_sID, rDiameter, rElevation);
                 this.Text = "Surge Graph - Time Series - " + this.m_nAssetType.ToString() + " - " + this.m_sID + (string.IsNullOrEmpty(this.m_sDescription) ? "" : ", " + this.m_sDescription);
             }
