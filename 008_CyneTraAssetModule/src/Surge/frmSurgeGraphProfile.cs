@@ -622,6 +622,9 @@ namespace CyneTra.AssetModule.Surge
             m_nFlowUnit = ModelService.GetInstance().GetFlowUnit();
             m_nPressureUnit = ModelService.GetInstance().GetPressureUnit();
 
+            if (nTimeStep >= 0 && nTimeStep < cmbTime.Items.Count)
+                cmbTime.SelectedIndex = nTimeStep;
+
             List<string> pNodeIDList = await ModelWrapper.GetSelectionIDListAsync(true);
 
             PopulateList(pNodeIDList);
@@ -1446,6 +1449,7 @@ namespace CyneTra.AssetModule.Surge
                     SurgeProfileData pItem = m_pOutputs[i];
                     if (pItem == null) continue;
 
+                    if (nCounter >= 20) break;
                     nCounter++;
                     pInfoList[nCounter].Visible = true;
                     pInfoList[nCounter].Caption = sID + (string.IsNullOrEmpty(unit) ? "" : " (" + unit + ")");
