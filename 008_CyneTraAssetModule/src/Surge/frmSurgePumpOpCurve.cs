@@ -173,7 +173,18 @@ namespace CyneTra.AssetModule.Surge
                     e.Handled = true;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Rows pasted before the failure stay in the grid, so the form is marked dirty.
+                if (m_bCopy)
+                {
+                    m_bCopy = false;
+                    gridView_CellValueChanged(null, null);
+                }
+                e.SuppressKeyPress = true;
+                e.Handled = true;
+                System.Windows.Forms.MessageBox.Show("Unable to paste the clipboard data: " + ex.Message, "Curve");
+            }
             finally
             {
                 // Clears the paste flag even when a paste step throws, so later edits still mark
