@@ -499,30 +499,35 @@ namespace CyneTra.AssetModule.Telemetry
                 // values.
                 await QueuedTask.Run(() =>
                 {
-                    while (pRowCursor.MoveNext())
+                    using (pRowCursor)
                     {
-                        // get the row record from the cursor
-                        var pRow = pRowCursor.Current;
-                        string sID = StringHandling.DBObj2Str(pRow[nIDFld]);
-                        // Rows without an asset ID are skipped, so the result can hold fewer
-                        // points than the query returned.
-                        if (string.IsNullOrEmpty(sID)) continue;
-
-                        var pPoint = new TMDataPoint();
-                        pPoint.AssetID = sID;
-                        pPoint.Time = StringHandling.DBObj2Str(pRow[nDatetimeFld]);
-
-                        if (sParameter == "Status")
+                        while (pRowCursor.MoveNext())
                         {
-                            string sValue = StringHandling.DBObj2Str(pRow[nValueFld]);
-                            pPoint.Value = StringHandling.Str2Status(sValue);
-                        }
-                        else
-                        {
-                            pPoint.Value = StringHandling.DBObj2Dbl(pRow[nValueFld]);
-                        }
+                            // get the row record from the cursor
+                            using (var pRow = pRowCursor.Current)
+                            {
+                                string sID = StringHandling.DBObj2Str(pRow[nIDFld]);
+                                // Rows without an asset ID are skipped, so the result can hold fewer
+                                // points than the query returned.
+                                if (string.IsNullOrEmpty(sID)) continue;
 
-                        pList.Add(pPoint);
+                                var pPoint = new TMDataPoint();
+                                pPoint.AssetID = sID;
+                                pPoint.Time = StringHandling.DBObj2Str(pRow[nDatetimeFld]);
+
+                                if (sParameter == "Status")
+                                {
+                                    string sValue = StringHandling.DBObj2Str(pRow[nValueFld]);
+                                    pPoint.Value = StringHandling.Str2Status(sValue);
+                                }
+                                else
+                                {
+                                    pPoint.Value = StringHandling.DBObj2Dbl(pRow[nValueFld]);
+                                }
+
+                                pList.Add(pPoint);
+                            }
+                        }
                     }
                 });
                 return pList;

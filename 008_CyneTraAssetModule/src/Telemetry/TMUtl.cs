@@ -521,9 +521,10 @@ namespace CyneTra.AssetModule.Telemetry
                 // geodatabase row access. Rows with an empty asset ID are skipped.
                 await QueuedTask.Run(() =>
                 {
+                    using (pRowCursor)
                     while (pRowCursor.MoveNext())
                     {
-                        Row pRow = pRowCursor.Current;
+                        using Row pRow = pRowCursor.Current;
 
                         string sID = StringHandling.DBObj2Str(pRow[nIDFld]);
 
