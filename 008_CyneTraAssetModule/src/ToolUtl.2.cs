@@ -337,12 +337,13 @@ namespace CyneTra.AssetModule
                 // Write data rows
                 for (int row = 0; row < pGridView.RowCount; row++)
                 {
-                    if (pGridView.IsGroupRow(row))
+                    int rowHandle = pGridView.GetVisibleRowHandle(row);
+                    if (pGridView.IsGroupRow(rowHandle))
                         continue; // skip group rows
 
                     for (int i = 0; i < pGridView.VisibleColumns.Count; i++)
                     {
-                        var value = pGridView.GetRowCellValue(row, pGridView.VisibleColumns[i]);
+                        var value = pGridView.GetRowCellValue(rowHandle, pGridView.VisibleColumns[i]);
                         var cell = value?.ToString() ?? string.Empty;
                         sb.Append(EscapeCSV(cell));
                         if (i < pGridView.VisibleColumns.Count - 1)
