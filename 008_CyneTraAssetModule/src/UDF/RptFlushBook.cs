@@ -275,7 +275,9 @@ namespace CyneTra.AssetModule.UDF
             // available flow
             AddExpressBinding(this.lblAvailableFlowField, "AvailableFlowField");
             AddExpressBinding(this.lblAvailableFlowModel1, "AvailableFlowModel1");
+            AddExpressBinding(this.lblAvailableFlowField1, "AvailableFlowField1");
             AddExpressBinding(this.lblAvailableFlowModel2, "AvailableFlowModel2");
+            AddExpressBinding(this.lblAvailableFlowField2, "AvailableFlowField2");
             // min flush time
             AddExpressBinding(this.lblMinTimeField, "MinFlushTimeField");
             AddExpressBinding(this.lblMinTimeModel1, "MinFlushTimeModel1");
