@@ -255,7 +255,9 @@ namespace CyneTra.AssetModule.UDF
 
             AddExpressBinding(lblAvailableFlowField, "AvailableFlowField");
             AddExpressBinding(lblAvailableFlowModel1, "AvailableFlowModel1");
+            AddExpressBinding(lblAvailableFlowField1, "AvailableFlowField1");
             AddExpressBinding(lblAvailableFlowModel2, "AvailableFlowModel2");
+            AddExpressBinding(lblAvailableFlowField2, "AvailableFlowField2");
 
             AddExpressBinding(lblMinTimeField, "MinFlushTimeField");
             AddExpressBinding(lblMinTimeModel1, "MinFlushTimeModel1");
