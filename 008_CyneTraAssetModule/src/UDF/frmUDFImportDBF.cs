@@ -186,7 +186,7 @@ namespace CyneTra.AssetModule.UDF
             if (assetRegInfo == null)
                 return;
 
-            string strUDFFolder = txtFolder.Text;
+            string strUDFFolder = (string)txtFolder.Invoke(new Func<string>(() => txtFolder.Text));
             if (string.IsNullOrEmpty(strUDFFolder))
                 return;
 
