@@ -543,7 +543,7 @@ namespace CyneTra.AssetModule
                             pCut2 = new Vertix(pToPoint.X, pToPoint.Y, pToPoint.Z);
                         // The recursive call passes bSecondSplit=true, so a new piece gets the
                         // _PART3 suffix and does not collide with _PART2.
-                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPipePart1, pPipe2, pCut1, pCut2, pUDFModelInfo, true, null, null, null);
+                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPipePart1, pPipe, pCut1, pCut2, pUDFModelInfo, true, null, null, null);
                     }
                     else
                     {
@@ -558,7 +558,7 @@ namespace CyneTra.AssetModule
                             pCut2 = new Vertix(pToPoint.X, pToPoint.Y, pToPoint.Z);
                         else
                             pCut2 = new Vertix(pFirstPoint.X, pFirstPoint.Y, rElevation);
-                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPipePart2, pPipe, pCut1, pCut2, pUDFModelInfo, true, null, null, null);
+                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPipePart2, pPipe2, pCut1, pCut2, pUDFModelInfo, true, null, null, null);
                     }
                 }
             }
@@ -1350,9 +1350,9 @@ namespace CyneTra.AssetModule
 
         /// <summary>
         /// Target flow is the flow that gives the limiting velocity in the smallest pipe. Target
-        /// time treats the same flow in larger pipes as slower, in proportion to the diameter
-        /// ratio. For example, at 5 ft/s in a 6-inch smallest pipe, a 12-inch pipe of length 100
-        /// adds 100/(5*0.5) = 40 s. The total is returned in minutes.
+        /// time treats the same flow in larger pipes as slower, in proportion to the square of the
+        /// diameter ratio. For example, at 5 ft/s in a 6-inch smallest pipe, a 12-inch pipe of
+        /// length 100 adds 100/(5*0.25) = 80 s. The total is returned in minutes.
         /// </summary>
         private static bool GetTargetFlow(WaterModelInfo pModelInfo, UDFSequenceInfo pSeqInfo, double rTargetVelocity, Dictionary<string, UDFPipe> pUDFPipeDict, ref double rTargetFlow, ref double rMinTargetTime)
         {
@@ -1386,7 +1386,7 @@ namespace CyneTra.AssetModule
             {
                 if (!pPipeSet.Contains(pPipe.AssetId)) continue;
 
-                rMinTargetTime += pPipe.Length / (rMinTargetVelocity * (rSmallestDiameter / pPipe.Diameter));
+                rMinTargetTime += pPipe.Length / (rMinTargetVelocity * (rSmallestDiameter / pPipe.Diameter) * (rSmallestDiameter / pPipe.Diameter));
             }
 
             rMinTargetTime = rMinTargetTime / 60d;
@@ -1701,12 +1701,12 @@ namespace CyneTra.AssetModule
                         }
 
 
-                        // This is the head gain per unit of pressure. The default is overwritten
-                        // in both branches, so the value used always comes from the unit
-                        // conversion.
+                        // This is the head gain per unit of pressure. In US units the default,
+                        // feet of head per psi, scales the conversion to psi. In metric units it
+                        // is overwritten by the conversion to metres of water.
                         float rHGLGrad = 2.308f;
                         if (bUSUnit)
-                            rHGLGrad = (float)ModelUtl.PressureUnitConversion(1, nPressUnit, PressureUnit.psi);
+                            rHGLGrad *= (float)ModelUtl.PressureUnitConversion(1, nPressUnit, PressureUnit.psi);
                         else
                             rHGLGrad = (float)ModelUtl.PressureUnitConversion(1, nPressUnit, PressureUnit.mwc);
 

@@ -1361,10 +1361,10 @@ namespace CyneTra.AssetModule
             foreach (Pipe pPipe in pModelInfo.Pipes)
             {
                 if (!pPipeSet.Contains(pPipe.AssetId)) continue;
-                // Each pipe's velocity is taken as the target scaled by the smallest diameter over
-                // its own. Target 1.5 with smallest 6 and pipe 8 gives 1.125, so a 300-long pipe
-                // adds 266.7 s.
-                rMinTargetTime += pPipe.Length / (rTargetVel * (rMinDia / pPipe.Diameter));
+                // Each pipe's velocity is taken as the target scaled by the square of the smallest
+                // diameter over its own. Target 1.5 with smallest 6 and pipe 8 gives 0.84375, so a
+                // 300-long pipe adds 355.6 s.
+                rMinTargetTime += pPipe.Length / (rTargetVel * (rMinDia / pPipe.Diameter) * (rMinDia / pPipe.Diameter));
             }
             rMinTargetTime = rMinTargetTime / 60;
 
