@@ -446,7 +446,7 @@ namespace CyneTra.AssetModule
                             pToPointCloned = new Vertix(pConnectPt.X, pConnectPt.Y, rElv);
                         else
                             pToPointCloned = new Vertix(pToPoint.X, pToPoint.Y, pToPoint.Z);
-                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPart1, pCloned, pFromPointCloned, pToPointCloned, pUDFModelInfo, true);
+                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPart1, pPipe, pFromPointCloned, pToPointCloned, pUDFModelInfo, true);
                     }
                     else
                     {
@@ -461,7 +461,7 @@ namespace CyneTra.AssetModule
                         else
                             pToPointOrg = new Vertix(pConnectPt.X, pConnectPt.Y, rElv);
 
-                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPart2, pPipe, pFromPointOrg, pToPointOrg, pUDFModelInfo, true);
+                        return SplitByHydrant(pModelInfo, pSeqInfo, sHydrantID2, pHydrant2, pHydrantGeometry2, bForwardPipe, pPart2, pCloned, pFromPointOrg, pToPointOrg, pUDFModelInfo, true);
                     }
                 }
             }
@@ -2456,9 +2456,10 @@ namespace CyneTra.AssetModule
             Boolean bValveFound = false;
             if (pClosableNodeSet != null)
             {
-                if (pClosableNodeSet.Contains(sPipeID))
+                String sClosedNode = GetClosedNode(sPipeID, pPipeDict, pClosableNodeSet);
+                if (!String.IsNullOrEmpty(sClosedNode))
                 {
-                    pClosedPipeList.Add(sPipeID);
+                    AddToList(pClosedValveList, sClosedNode);
                     bValveFound = true;
                 }
             }
