@@ -46,7 +46,7 @@ namespace CyneTra.AssetModule
 
         public Groundwater GetRec()
         {
-            return this;
+            return new Groundwater { Aquifer = Aquifer, Node = Node, Esurf = Esurf, A1 = A1, A2 = A2, A3 = A3, B1 = B1, B2 = B2, Dsw = Dsw, Egwt = Egwt, Ebot = Ebot, Egw = Egw, Umc = Umc, LatExpr = LatExpr, DeepExpr = DeepExpr };
         }
 
         /// <summary>

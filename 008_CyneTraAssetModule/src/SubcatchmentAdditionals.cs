@@ -129,7 +129,7 @@ namespace CyneTra.AssetModule
 
         public Groundwater GetRec()
         {
-            return this;
+            return new Groundwater { Aquifer = Aquifer, Node = Node, Esurf = Esurf, A1 = A1, A2 = A2, A3 = A3, B1 = B1, B2 = B2, Dsw = Dsw, Egwt = Egwt, Ebot = Ebot, Egw = Egw, Umc = Umc, LatExpr = LatExpr, DeepExpr = DeepExpr };
         }
 
         public static List<GroundwaterRecord> GetList(List<Subcatchment> pList)
@@ -179,8 +179,7 @@ namespace CyneTra.AssetModule
                 var pRec = dict[item.AssetId];
                 if (pRec == null) continue;
 
-                // Assigns this record itself, so the subcatchment shares the instance with the
-                // edited list.
+                // Assigns a copy of the record, so the subcatchment and the edited list stay apart.
                 item.Groundwater = pRec.GetRec();
             }
         }

@@ -28,8 +28,8 @@ namespace CyneTra.AssetModule.Utl
         /// </summary>        
         public GroundwaterRecord(string sAssetId, Groundwater pRec)
         {
-            // All 15 settings are copied; since the saved object is this row, a Groundwater field
-            // not listed here would reach the area at its default value.
+            // All 15 settings are copied; since the saved object is built from these settings, a
+            // Groundwater field not listed here would reach the area at its default value.
             AssetId = sAssetId;
             Aquifer = pRec.Aquifer;
             Node = pRec.Node;
@@ -55,9 +55,24 @@ namespace CyneTra.AssetModule.Utl
         /// </summary>        
         public Groundwater GetRec()
         {
-            // The area ends up holding this GroundwaterRecord, AssetId included, not a separate
-            // Groundwater.
-            return this;
+            // The area receives a separate Groundwater holding a copy of this row's settings.
+            Groundwater pRec = new Groundwater();
+            pRec.Aquifer = Aquifer;
+            pRec.Node = Node;
+            pRec.Esurf = Esurf;
+            pRec.A1 = A1;
+            pRec.A2 = A2;
+            pRec.A3 = A3;
+            pRec.B1 = B1;
+            pRec.B2 = B2;
+            pRec.Dsw = Dsw;
+            pRec.Egwt = Egwt;
+            pRec.Ebot = Ebot;
+            pRec.Egw = Egw;
+            pRec.Umc = Umc;
+            pRec.LatExpr = LatExpr;
+            pRec.DeepExpr = DeepExpr;
+            return pRec;
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace CyneTra.AssetModule.Utl
         /// <returns> CyneTra.Editor.SWMM.Groundwater </returns>
         public CyneTra.Editor.SWMM.Groundwater GetRec()
         {
-            return this;
+            return new CyneTra.Editor.SWMM.Groundwater { Aquifer = Aquifer, Node = Node, Esurf = Esurf, A1 = A1, A2 = A2, A3 = A3, B1 = B1, B2 = B2, Dsw = Dsw, Egwt = Egwt, Ebot = Ebot, Egw = Egw, Umc = Umc, LatExpr = LatExpr, DeepExpr = DeepExpr };
         }
 
         /// <summary> Get a list of groundwater records . </summary>
@@ -106,8 +106,7 @@ namespace CyneTra.AssetModule.Utl
                 //Update model with new data 
                 var detailRec = dict[rec.AssetId];
                 if (detailRec == null) continue;
-                // The record instance itself becomes the model's groundwater, so later changes to
-                // this row reach the model directly.
+                // GetRec returns a copy, so later edits to the row stay out of the model until saved.
                 rec.Groundwater = detailRec.GetRec();
             }
         }
