@@ -30,12 +30,12 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns this object itself, so after SaveData the subcatchment holds the record and
-        /// later edits to it still reach the subcatchment.
+        /// Returns a copy of the record, so after SaveData later edits to it stay out of the
+        /// subcatchment.
         /// </summary>
         public Infiltration GetRec()
         {
-            return this;
+            return new Infiltration { InfilType = InfilType, P1 = P1, P2 = P2, P3 = P3, P4 = P4, P5 = P5 };
         }
 
         public static List<InfiltrationRecord> GetList(List<Subcatchment> pList)

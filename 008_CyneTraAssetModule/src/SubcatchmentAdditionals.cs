@@ -33,7 +33,7 @@ namespace CyneTra.AssetModule
 
         public Infiltration GetRec()
         {
-            return this;
+            return new Infiltration { InfilType = InfilType, P1 = P1, P2 = P2, P3 = P3, P4 = P4, P5 = P5 };
         }
 
         public static List<InfiltrationRecord> GetList(List<Subcatchment> pList)
@@ -90,8 +90,8 @@ namespace CyneTra.AssetModule
                 var pRec = dict[item.AssetId];
                 if (pRec == null) continue;
 
-                // The stored object is this record itself, so the subcatchment keeps the same
-                // instance as the edited list and later edits to the record show up in the model.
+                // The stored object is a copy of the record, so later edits to the record stay out of
+                // the model until saved again.
                 item.Infiltration = pRec.GetRec();
             }
         }

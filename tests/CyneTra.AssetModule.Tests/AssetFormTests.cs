@@ -240,6 +240,23 @@ public sealed class AssetFormTests : IDisposable
     }
 
     [Fact]
+    public void AnEditAfterSavingTheInfiltrationTableStaysOutOfTheSubcatchmentUntilSavedAgain()
+    {
+        using var project = new RiskProject();
+        var subcatchments = new List<Core.SWMM.Subcatchment> { new Core.SWMM.Subcatchment { AssetId = "S1", Infiltration = new Editor.SWMM.Infiltration { P1 = 3 } } };
+        using var table = new frmEditTable();
+        Assert.True(table.Init(EditTableType.Infiltration, subcatchments));
+        table.Show();
+        var view = (GridView)Find<DevExpress.XtraGrid.GridControl>(table, "gridControl1").MainView;
+        var items = Find<ToolStrip>(table, "toolStrip1").Items;
+        view.SetRowCellValue(0, "P1", 5d);
+        items["btnSave"].PerformClick();
+        view.SetRowCellValue(0, "P1", 9d);
+
+        Assert.Equal(5, subcatchments[0].Infiltration.P1);
+    }
+
+    [Fact]
     public void TheIdSearchFindsTheAssetsByIdAndZoomsToTheOneChosen()
     {
         using var project = new RiskProject();

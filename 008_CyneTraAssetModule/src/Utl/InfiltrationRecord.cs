@@ -46,9 +46,15 @@ namespace CyneTra.AssetModule.Utl
         /// </summary>        
         public Infiltration GetRec()
         {
-            // Returns the row itself, so after SaveData the area and the grid row share one
-            // instance.
-            return this;
+            // Returns a copy of the row, so after SaveData the area and the grid row stay apart.
+            Infiltration pRec = new Infiltration();
+            pRec.InfilType = InfilType;
+            pRec.P1 = P1;
+            pRec.P2 = P2;
+            pRec.P3 = P3;
+            pRec.P4 = P4;
+            pRec.P5 = P5;
+            return pRec;
         }
 
         /// <summary>

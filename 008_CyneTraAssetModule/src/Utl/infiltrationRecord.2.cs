@@ -35,7 +35,7 @@ namespace CyneTra.AssetModule.Utl
         /// <returns> CyneTra.Editor.SWMM.Infiltration </returns>
         public CyneTra.Editor.SWMM.Infiltration GetRec()
         {
-            return this;
+            return new CyneTra.Editor.SWMM.Infiltration { InfilType = InfilType, P1 = P1, P2 = P2, P3 = P3, P4 = P4, P5 = P5 };
         }
 
         /// <summary> Get a list of infiltration records . </summary>
@@ -95,8 +95,7 @@ namespace CyneTra.AssetModule.Utl
                 //Update model with new data 
                 var detailRec = dict[rec.AssetId];
                 if (detailRec == null) continue;
-                // GetRec returns this record itself, so the model now holds the edited row object.
-                // Later edits to the row change the model without another save.
+                // GetRec returns a copy, so later edits to the row stay out of the model until saved.
                 rec.Infiltration = detailRec.GetRec();
             }
         }
