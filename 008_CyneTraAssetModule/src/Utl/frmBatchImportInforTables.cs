@@ -132,7 +132,7 @@ namespace CyneTra.AssetModule.Utl
 
             // The folder is checked again because it may have changed or been removed since the
             // click.
-            string sFolder = txtFolder.Text;
+            string sFolder = (string)Invoke(new Func<string>(() => txtFolder.Text));
             if (string.IsNullOrEmpty(sFolder)) return;
             if (Directory.Exists(sFolder) == false) return;
             // Importing turns on information tables in the registration info, which
