@@ -293,8 +293,13 @@ namespace CyneTra.AssetModule.Utl
                         ServiceModule.ShowMsg("Y coordinate is empty.", MessageCategory.Warning);
                         return;
                     }
-                    dX = StringHandling.Str2Dbl(this.txtFrom.Text.Trim(), 0);
-                    dY = StringHandling.Str2Dbl(this.txtTo.Text.Trim(), 0);
+                    dX = StringHandling.Str2Dbl(this.txtFrom.Text.Trim(), double.NaN);
+                    dY = StringHandling.Str2Dbl(this.txtTo.Text.Trim(), double.NaN);
+                    if (double.IsNaN(dX) || double.IsNaN(dY))
+                    {
+                        ServiceModule.ShowMsg("Invalid coordinates.", MessageCategory.Warning);
+                        return;
+                    }
 
                     // A point at exactly (0, 0) is refused, so a node can never be placed on the
                     // origin. A single zero coordinate still passes, for example (0, 512.3).
@@ -358,6 +363,7 @@ namespace CyneTra.AssetModule.Utl
                             GISTools.ReverseLink((CyneTra.Core.Common.IAsset)m_pAsset);
                         }
 
+                        this.Close();
                         return;
                     }
 
