@@ -332,6 +332,7 @@ namespace CyneTra.AssetModule.Utl
 
             if (pGISCursor == null || nTotal <= 0)
             {
+                pGISCursor?.Dispose();
                 ServiceModule.ShowMsg("Could not locate target GIS data.", MessageCategory.Information, null);
                 return false;
             }
@@ -339,6 +340,7 @@ namespace CyneTra.AssetModule.Utl
             int nIDFieldIndex = await LayerWrapper.FindFieldAsync(pGISCursor, sGISIDField);
             if (nIDFieldIndex < 0) 
             {
+                pGISCursor.Dispose();
                 ServiceModule.ShowMsg("Could not locate ID field " + sGISIDField + " in the GIS.", MessageCategory.Information, null);
                 return false;
             }
@@ -347,6 +349,7 @@ namespace CyneTra.AssetModule.Utl
             string sMsg = "";
             await QueuedTask.Run(async () =>
             {
+                using RowCursor pCursorScope = pGISCursor;
                 if (nTotal <= 0) nTotal = 1;
                 // Pads the total by 1% so the bar stays below 100 until the loop ends. For
                 // example, 250 rows gives 252, and the last row reports 100*249/252 = 98. The
