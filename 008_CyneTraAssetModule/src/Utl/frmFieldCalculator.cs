@@ -321,8 +321,9 @@ namespace CyneTra.AssetModule.Utl
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("Calculation stopped: " + ex.Message, "Field Calculator");
             }
 
             m_pGridView.EndDataUpdate();
