@@ -203,7 +203,7 @@ namespace CyneTra.AssetModule
             {
                 cmbFieldOutput.Text = m_pCOFInfo.FieldName;
             }
-            else if (m_pCOFInfo.COFType == COFType.External_Layer)
+            else if (m_pCOFInfo.COFType == COFType.External_Layer || m_pCOFInfo.COFType == COFType.Proximity || m_pCOFInfo.COFType == COFType.Crossing)
             {
                 WinControl.SelectComboItem(cmbFieldLayer, m_pCOFInfo.FieldName);
             }
