@@ -187,7 +187,8 @@ namespace CyneTra.AssetModule
         /// </summary>
         private async System.Threading.Tasks.Task<bool> ReadDataAsync()
         {
-            cmbAssetType.Text = GetAssetLayer();
+            if (AssetModule.SkipAssetRegister) cmbAssetType.Text = GetAssetLayer();
+            else if (m_pFailurePredict.AssetType >= 0 && m_pFailurePredict.AssetType < cmbAssetType.Items.Count) cmbAssetType.SelectedIndex = m_pFailurePredict.AssetType;
             await ResetAssetTypeControls();			
 			cmbAssetIDFld.Text = m_pFailurePredict.AssetIDField;
 			WinControl.SelectComboItem(cmbInstallationYearFld, m_pFailurePredict.InstallationYearField, "");
@@ -839,7 +840,7 @@ namespace CyneTra.AssetModule
                         {
                             Row pRow = pAssetCursor.Current;
                             string sID = "";
-                            if (nIdFld > -1) sID = (string)pRow[nIdFld];
+                            if (nIdFld > -1) sID = CyneTra.Core.Utl.StringHandling.DBObj2Str(pRow[nIdFld]);
 
                             CyneTra.Core.ML.MLModelInput pML = new CyneTra.Core.ML.MLModelInput();
                             AssetModule.InitMLRec(pML);
@@ -959,6 +960,7 @@ namespace CyneTra.AssetModule
 
                     // Rows go to the database whenever any exist. The register info is saved only
                     // when the CSV file is produced.
+                    bool bCreated = false;
                     if (pMLList.Count > 0)
                     {
                         CyneTra.Application.AssetService.GetInstance().SaveFailurePredictionModelDataToDB(pMLList);
@@ -968,10 +970,11 @@ namespace CyneTra.AssetModule
                         {
                             CyneTra.Application.AssetService.GetInstance().SaveAssetRegInfo("");
                             ServiceModule.ShowMsg("The ML model has been created successfully.");
+                            bCreated = true;
                         }
                     }
 
-                    completionWizardPage1.FinishText = "The ML model has been created successfully.";
+                    completionWizardPage1.FinishText = bCreated ? "The ML model has been created successfully." : "Failed to create the ML model.";
                     this.UseWaitCursor = false;
                     completionWizardPage1.AllowFinish = true;
 
