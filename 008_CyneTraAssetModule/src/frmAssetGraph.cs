@@ -360,7 +360,6 @@ namespace CyneTra.AssetModule
         /// </summary>
         public bool Init(object pAsset, bool bPopulateTree = true, GraphInfo pGraphInfo = null)
         {
-            m_bInit = true;
             m_pAsset = pAsset;
 
             // Check type of asset
@@ -490,6 +489,8 @@ namespace CyneTra.AssetModule
             // A saved graph with no output still opens, with its own parameter as the only combo
             // item. That is why pGraphInfo is never null in the else branch below.
             if (!bValidateOutput && pGraphInfo == null) return false;
+
+            m_bInit = true;
 
             m_pLiveOutput = null;
             string sLiveOutFile = AssetService.GetInstance().GetModelOutputPath(pRegInfo.ActiveScenario, "", true) + " ";
@@ -1892,7 +1893,7 @@ namespace CyneTra.AssetModule
             pFieldInfos[0].Caption = "Time";
 
             
-            for (int h = 1; h <= nParamCount; h++)
+            for (int h = 1; h <= nParamCount && h < pFieldInfos.Length; h++)
             {
                 string sUnit = WaterModelInfo.GetUnitLabel(m_nFlowUnit, m_nPressureUnit, sParameterList[h - 1], pInfo.OptionQuality, pRegInfo.WaterUnitInfos, (int)m_nAssetType);
 
@@ -2043,6 +2044,7 @@ namespace CyneTra.AssetModule
                 if (nNetworkIndex <= 0) return;
 
                 m_sID = sID;
+                ResetTelemetryData();
                 m_sDescription = pWaterModelInfo.GetAssetDescription((WaterAssetType)nAssetType, sID); 
                 RefreshOutput(nAssetType, nNetworkIndex);
 

@@ -96,6 +96,30 @@ public class GraphMapCompareTests
         }
     }
 
+    [Fact]
+    public void AGraphThatRefusedAnInactivePipeStillRedrawsWhenOtherAssetsAreTicked()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            using var form = new frmAssetGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Time, AssetType = (int)WaterAssetType.Pipe, AssetId = "P1", Parameter = "Flow" }));
+            Assert.False(form.Init(new Pipe { AssetId = "P2", Active = false }));
+            var chart = form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single();
+            var drawn = chart.Series[0];
+
+            form.Controls.Find("chkOtherAsset", true).OfType<CheckBox>().Single().Checked = true;
+
+            Assert.NotSame(drawn, chart.Series[0]);
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
     /// <summary>The points of a graph form's first series.</summary>
     internal static List<TSPoint> Plotted(Form form) =>
         ((IEnumerable<TSPoint>)form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single().Series[0].DataSource).ToList();
