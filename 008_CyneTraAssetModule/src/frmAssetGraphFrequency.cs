@@ -117,6 +117,9 @@ namespace CyneTra.AssetModule
                 this.Text = (m_bIsDistribution ? "Graph - Distribution - " : "Graph - Frequency - ") + ((SewerAssetType)m_nAssetType).ToString();
             }
 
+            if (pDatalist.Count < 1)
+                return false;
+
             cmbParameter.Items.Clear();
 
             foreach (var pData in pDatalist[0])

@@ -120,6 +120,28 @@ public class GraphMapCompareTests
         }
     }
 
+    [Fact]
+    public void TheFrequencyAndScatterGraphsRefuseJunctionsWhoseResultsAreNotLoadedYet()
+    {
+        var service = OpenProject(AssetCategory.Water);
+        try
+        {
+            OpenRunModel(service);
+            // As the twin editor's grid hands them over before a run is read.
+            var junctions = new List<Junction> { new Junction { AssetId = "J1", Output = new List<Dictionary<string, float>>() } };
+            using var frequency = new frmAssetGraphFrequency();
+            using var scatter = new frmAssetGraphScatter();
+
+            Assert.False(frequency.Init(junctions, false, true));
+            Assert.False(scatter.Init(junctions, true));
+        }
+        finally
+        {
+            ModelService.GetInstance().ModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
     /// <summary>The points of a graph form's first series.</summary>
     internal static List<TSPoint> Plotted(Form form) =>
         ((IEnumerable<TSPoint>)form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single().Series[0].DataSource).ToList();
