@@ -526,7 +526,7 @@ namespace CyneTra.AssetModule
             if (pFeature != null)
             {
                 await DocWinProperty.Instance.ReadAssetData((int)m_nAssetType, sID, pFeature,
-                    AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(0).LayerName);
+                    AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)m_nAssetType).LayerName);
             }
         }
 
@@ -937,6 +937,7 @@ namespace CyneTra.AssetModule
                     if (String.IsNullOrEmpty(sID)) continue;
                     var m_pOutput = m_pOutputs[i];
                     if (m_pOutput == null) continue;
+                    if (nCounter >= pCaptions.Length - 1) break;
                     nCounter++;
                     pCaptions[nCounter].Visible = true;
                     pCaptions[nCounter].Caption = sID + (string.IsNullOrEmpty(sUnit) ? "" : " (" + sUnit + ")");
