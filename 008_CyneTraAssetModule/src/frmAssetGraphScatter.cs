@@ -79,7 +79,7 @@ namespace CyneTra.AssetModule
                     return false;
                 }
 
-                if (pOutputPoints == null)
+                if (pOutputPoints == null || pOutputPoints.Count < 1)
                     return false;
 
                 // Units are read once here. RefreshChart reuses these cached values for every axis
@@ -127,7 +127,7 @@ namespace CyneTra.AssetModule
                     return false;
                 }
 
-                if (pOutputPoints == null)
+                if (pOutputPoints == null || pOutputPoints.Count < 1)
                     return false;
 
                 // Sewer models have only a flow unit, so m_nPressureUnit keeps its default value.
