@@ -304,6 +304,7 @@ namespace CyneTra.AssetModule
                     sCSVFile = m_sProjectPath+ @"\demand_forecast_model.csv";
                     if (ProduceDFModel(dfEntities, sCSVFile, m_sProjectPath + @"\demand_forecast_testing.csv"))
                     {
+                        gridView1.RefreshData();
                         ServiceModule.ShowMsg("Demand forecast model has been saved to " + sCSVFile, MessageCategory.Error);
 
                     }
@@ -417,7 +418,7 @@ namespace CyneTra.AssetModule
             sb.AppendLine(strLine);
             foreach(DFModelInput entityObject in modelInput)
             {
-                strLine = String.Join(",", properties.Select(prop => (prop.GetValue(entityObject, null)??"").ToString()));
+                strLine = String.Join(",", properties.Select(prop => ToCsvField(prop.GetValue(entityObject, null))));
                 sb.AppendLine(strLine);
             }
 
@@ -443,7 +444,7 @@ namespace CyneTra.AssetModule
             sb.AppendLine(strLine);
             foreach (ADModelInput entityObject in modelInput)
             {
-                strLine = String.Join(",", properties.Select(prop => (prop.GetValue(entityObject, null) ?? "").ToString()));
+                strLine = String.Join(",", properties.Select(prop => ToCsvField(prop.GetValue(entityObject, null))));
                 sb.AppendLine(strLine);
             }
 
@@ -468,7 +469,7 @@ namespace CyneTra.AssetModule
             sb.AppendLine(strLine);
             foreach (TSModelInput entityObject in modelInput)
             {
-                strLine = String.Join(",", properties.Select(prop => (prop.GetValue(entityObject, null) ?? "").ToString()));
+                strLine = String.Join(",", properties.Select(prop => ToCsvField(prop.GetValue(entityObject, null))));
                 sb.AppendLine(strLine);
             }
 
@@ -476,6 +477,14 @@ namespace CyneTra.AssetModule
 
 
             return true;
+        }
+
+        private static string ToCsvField(object value)
+        {
+            string s = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "";
+            if (s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                s = "\"" + s.Replace("\"", "\"\"") + "\"";
+            return s;
         }
 
         private void btnReport_Click(object sender, EventArgs e)
@@ -511,6 +520,8 @@ namespace CyneTra.AssetModule
                 return;
 
 
+            try
+            {
             switch (m_nAppType)
             {
                 case MLAppType.DemandForcast:
@@ -534,6 +545,12 @@ namespace CyneTra.AssetModule
                 // For other app types the grid keeps its current data.
                 default: return;
 
+            }
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg("Could not load data. " + ex.Message, MessageCategory.Error);
+                return;
             }
 
             gridView1.RefreshData();

@@ -292,6 +292,28 @@ public sealed class RiskFormTests : IDisposable
     }
 
     [Fact]
+    public void TheModelBuilderSavesTheModelInputReadablyUnderACommaDecimalCulture()
+    {
+        using var project = new RiskProject();
+        string file = Path.Combine(project.Service.GetAssetDataPath(true), "timeseries_forecast_model.csv");
+        File.WriteAllLines(file, new[] { "Datetime,TSValue", "2024-01-01 00:00:00,1.5" });
+
+        AssetFormTests.Drive(() => AssetModule.MLModelBuilder(MLAppType.TimeseriesForecast), forms =>
+        {
+            var form = forms.OfType<frmAssetMLModelBuilder>().SingleOrDefault();
+            if (form == null) return false;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { HydraulicTests.FindItem(form, "btnSave").PerformClick(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            form.Close();
+            return true;
+        });
+
+        Assert.Equal("01/01/2024 00:00:00,1.5", File.ReadAllLines(file)[1]);
+    }
+
+    [Fact]
     public void TheRiskReportOptionsSwitchTheReportToUnweightedScoresAndKeepTheChoice()
     {
         using var project = new RiskProject();
