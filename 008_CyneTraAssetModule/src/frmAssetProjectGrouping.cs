@@ -424,7 +424,7 @@ namespace CyneTra.AssetModule
                                     if (grpInfo.EligiblePipes == null || grpInfo.EligiblePipes.Count == 0)
                                     {
                                         bFound = false;
-                                        break;
+                                        continue;
                                     }
 
                                     if (grpInfo.EligiblePipes.Contains(sAssetId))
