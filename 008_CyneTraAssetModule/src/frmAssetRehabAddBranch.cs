@@ -907,7 +907,7 @@ namespace CyneTra.AssetModule
             this.cmbTable.Visible = !this.chkIsAction.Checked && this.cmbDataSource.SelectedIndex == (int)DataSourceType.ExternalTable;
             this.cmbTable.Enabled = this.cmbDataSource.SelectedIndex == (int)DataSourceType.ExternalTable;
 
-            this.cmbLayerIDFld.Visible = !this.chkIsAction.Checked;
+            this.cmbLayerIDFld.Visible = !this.chkIsAction.Checked && (this.cmbDataSource.SelectedIndex != (int)DataSourceType.ExternalTable);
             this.cmbLayerIDFld.Enabled = (this.cmbDataSource.SelectedIndex == (int)DataSourceType.ExternalLayer);
             this.cmbTableIDFld.Visible = !this.chkIsAction.Checked && this.cmbDataSource.SelectedIndex == (int)DataSourceType.ExternalTable;
             this.cmbTableIDFld.Enabled = (this.cmbDataSource.SelectedIndex == (int)DataSourceType.ExternalTable);
