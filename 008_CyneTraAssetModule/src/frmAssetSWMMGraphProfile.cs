@@ -299,6 +299,7 @@ namespace CyneTra.AssetModule
                 // m_bWorstCase must be set before PopulateDataPoints, which receives it as the
                 // worst-case flag.
                 m_bWorstCase = pGraphInfo.WorstCase;
+                m_pProfileData.TimeStep = m_bWorstCase ? 0 : m_nTimeStep;
                 if (m_bWorstCase)
                 {
                     m_pProfileData.TimeStep = 0;
@@ -1976,8 +1977,8 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// An item is checked when its caption occurs anywhere in sFields. sFields must not be
-        /// null.
+        /// An item is checked when its caption equals one of the comma-separated entries in
+        /// sFields. sFields must not be null.
         /// </summary>
         private void SetSelectedFields(CheckedComboBoxEdit pCombo, string sFields)
         {
@@ -1986,7 +1987,7 @@ namespace CyneTra.AssetModule
             for (int n = 0; n < pCombo.Properties.Items.Count; n++)
             {
                 string sItem = pCombo.Properties.Items[n].ToString();
-                if (sFields.IndexOf(sItem) >= 0) pCombo.Properties.Items[n].CheckState = CheckState.Checked;
+                if (sFields.Split(',').Select(s => s.Trim()).Contains(sItem)) pCombo.Properties.Items[n].CheckState = CheckState.Checked;
                 else pCombo.Properties.Items[n].CheckState = CheckState.Unchecked;
             }
         }
@@ -1999,7 +2000,7 @@ namespace CyneTra.AssetModule
         {
             if (m_pProfileData == null) return;
             m_pProfileData.ReadOutput(m_sScenario);
-            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, false, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
+            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, m_bWorstCase, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
             RefreshChart(false, 0, 0);
         }
 
@@ -2007,7 +2008,7 @@ namespace CyneTra.AssetModule
         {
             if (m_pProfileData == null) return;
             m_pProfileData.ReadOutput(m_sScenario);
-            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, false, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
+            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, m_bWorstCase, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
             RefreshChart(false, 0, 0);
         }
 
@@ -2178,7 +2179,7 @@ namespace CyneTra.AssetModule
         {
             if (m_pProfileData == null) return;
             m_pProfileData.ReadOutput(m_sScenario);
-            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, false, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
+            if (!m_pProfileData.PopulateDataPoints(m_nLinkOffset, m_bWorstCase, GetSelectedFields(cmbLinkLabelFld), (ProfileNodeLabelField)cmbNodeLabelFld.SelectedIndex)) return;
             RefreshChart(false, 0, 0);
         }
 
