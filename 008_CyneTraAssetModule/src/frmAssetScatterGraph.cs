@@ -618,7 +618,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
                 series3.ValueScaleType = ScaleType.Numerical;
                 series3.ValueDataMembers.AddRange(new string[1]
                 {
-                  "Y2"
+                  "Y"
                 });
                 series3.View.Color = series2.View.Color;
                 ((LineSeriesView) series3.View).LineStyle.DashStyle = DashStyle.Dot;
@@ -901,7 +901,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     dataItems[0].Visible = true;
     dataItems[0].Caption = "Time";
     // Column n shows parameter n-1 and is filled from Field n below.
-    for (int index3 = 1; index3 <= count; ++index3)
+    for (int index3 = 1; index3 <= count && index3 < 21; ++index3)
     {
       string unitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, parameters[index3 - 1], modelInfo.OptionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
       dataItems[index3].Visible = true;
@@ -1061,9 +1061,26 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     if (assetRegInfo == null)
       return;
     string activeScenario = assetRegInfo.ActiveScenario;
-    // Reads the active scenario with zero length and elevation. The chart is redrawn only when
-    // output exists.
-    this.m_pOutput = AssetModule.ReadOutputTSData(activeScenario, nAssetType, nNetworkIndex, 0.0f, 0.0f, true, assetRegInfo.FlowPrecision, assetRegInfo.OutputPrecision, assetRegInfo.MSXPrecision, true);
+    float fLength = 0.0f;
+    float nElevation = 0.0f;
+    switch (ModelService.GetInstance().ModelInfo?.GetModelElmInfo((WaterAssetType) nAssetType, this.m_sID))
+    {
+      case Junction junction:
+        nElevation = junction.Elevation;
+        break;
+      case Tank tank:
+        nElevation = tank.Elevation;
+        break;
+      case Reservoir reservoir:
+        nElevation = reservoir.Elevation;
+        break;
+      case Pipe pipe:
+        fLength = (float) pipe.Length;
+        break;
+    }
+    // Reads the active scenario with the asset's own length and elevation. The chart is redrawn
+    // only when output exists.
+    this.m_pOutput = AssetModule.ReadOutputTSData(activeScenario, nAssetType, nNetworkIndex, fLength, nElevation, true, assetRegInfo.FlowPrecision, assetRegInfo.OutputPrecision, assetRegInfo.MSXPrecision, true);
     if (this.m_pOutput == null || this.m_pOutput.Count < 1)
       return;
     this.RefreshChart();
