@@ -146,7 +146,7 @@ namespace CyneTra.AssetModule
 			var selcell = gridView1.FocusedColumn.VisibleIndex;
 			for (int i = 0; i < rows.Length; i++)
 			{
-				if (i >= gridView1.VisibleColumns.Count) return;
+				if (selcell + i >= gridView1.VisibleColumns.Count) return;
 				gridView1.SetRowCellValue(rowHandle, gridView1.VisibleColumns[selcell + i], rows[i]);
 			}
 		}
