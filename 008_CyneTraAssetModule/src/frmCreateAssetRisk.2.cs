@@ -139,7 +139,7 @@ namespace CyneTra.AssetModule
                 pLOFCOFItems = m_pLOFItems.Where(p => p.Enable).ToList();
             if (pLOFCOFItems == null || pLOFCOFItems.Count < 1)
             {
-                gridLOFResults.DataSource = null;
+                System.Windows.Application.Current.Dispatcher.Invoke(() => { gridLOFResults.DataSource = null; });
                 return;
             }
             else
@@ -208,7 +208,7 @@ namespace CyneTra.AssetModule
 
             if (pLOFCOFItems == null || pLOFCOFItems.Count < 1)
             {
-                gridCOFResults.DataSource = null;
+                System.Windows.Application.Current.Dispatcher.Invoke(() => { gridCOFResults.DataSource = null; });
                 return;
             }
             else
@@ -440,7 +440,7 @@ namespace CyneTra.AssetModule
         }
         private void btnDelete_Click(object sender, EventArgs e)
         {
-            gridViewCOFSetup.DeleteRow(gridViewRisk.FocusedRowHandle);
+            gridViewCOFSetup.DeleteRow(gridViewCOFSetup.FocusedRowHandle);
         }
 
         private void gridViewMatrix_CustomDrawCell(object sender, DevExpress.XtraGrid.Views.Base.RowCellCustomDrawEventArgs e)
