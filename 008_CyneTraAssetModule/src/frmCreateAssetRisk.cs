@@ -260,6 +260,7 @@ namespace CyneTra.AssetModule
                     m_pRiskInfo.RiskMatrices = RiskMatrix.GetRiskMatrixSeed();
                 }
                 gridMatrix.DataSource = m_pRiskInfo.RiskMatrices;
+                gridMatrix.ForceInitialize();
                 this.gridViewMatrix.OptionsCustomization.AllowSort = false;
                 // Taller rows and no sorting keep the matrix cells in their stored order and easy
                 // to read.
