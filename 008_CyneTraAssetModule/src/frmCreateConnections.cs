@@ -218,6 +218,8 @@ namespace CyneTra.AssetModule
                     }
                 }));
 
+                if (pDemandLayer == null) return;
+
                 BackgroundWorker pWorker = sender as BackgroundWorker;
                 ProgressStatusInfo pProgressInfo = frmCreateProgressStatus.GetInstance().StatusInfo;
                 pProgressInfo.Worker = pWorker;
