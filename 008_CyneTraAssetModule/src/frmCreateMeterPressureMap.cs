@@ -626,7 +626,10 @@ namespace CyneTra.AssetModule
                                 sFromNode = pPipeDict[sAssetID].FromNodeId;
                                 sToNode = pPipeDict[sAssetID].ToNodeId;
                                 if (string.IsNullOrEmpty(sFromNode) || string.IsNullOrEmpty(sToNode))
+                                {
+                                    pCursor.Dispose();
                                     continue;
+                                }
 
                                 if (pJunctionDict.ContainsKey(sFromNode))
                                 {
@@ -641,7 +644,10 @@ namespace CyneTra.AssetModule
                                 // end is found, its values are used for every meter on the pipe,
                                 // and bUpdated stops the per-meter nearest-end choice below.
                                 if (pFromPoint == null && pToPoint == null)
+                                {
+                                    pCursor.Dispose();
                                     continue;
+                                }
 
                                 if (pFromPoint == null)
                                 {
@@ -765,6 +771,7 @@ namespace CyneTra.AssetModule
 
                             pRow = null;
                             sAssetID = null;
+                            pCursor.Dispose();
                             pCursor = null;
                             sFromNode = null;
                             sToNode = null;
