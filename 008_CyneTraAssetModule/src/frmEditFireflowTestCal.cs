@@ -193,7 +193,7 @@ namespace CyneTra.AssetModule
             int focusedCellIndex = gridView.FocusedColumn.VisibleIndex;
             for (int i = 0; i < cells.Length; i++)
             {
-                if (!(i < gridView.VisibleColumns.Count)) return;
+                if (!(focusedCellIndex + i < gridView.VisibleColumns.Count)) return;
                 gridView.SetRowCellValue(rowHandle, gridView.VisibleColumns[focusedCellIndex + i], cells[i]);
             }
         }
