@@ -131,9 +131,9 @@ namespace CyneTra.AssetModule
             trackBar.Properties.Minimum = -100;
             trackBar.Properties.Maximum = nMaxLimit;
 
-            // The cast truncates toward zero: 0.257 becomes 25 and -0.257 becomes -25. The value
-            // is not clamped to the slider range here.
-            int nValue = (int)(rValue * 100);
+            // The value is rounded to the nearest percent: 0.257 becomes 26 and -0.257 becomes -26.
+            // It is not clamped to the slider range here.
+            int nValue = (int)Math.Round(rValue * 100);
             trackBar.Value = nValue;
             // Ticks every 25%, matching the -100% and 0% labels.
             trackBar.Properties.TickFrequency = 25;
@@ -240,44 +240,44 @@ namespace CyneTra.AssetModule
             WinControl.SelectListItem(lstAssets, m_pCalibrationInfo.AssetID);
 
             int nIndex = 0;
-            int nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            int nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             // Each slider is set before its checkbox. A checked "No change" box then resets that
             // slider to 0 through its handler, while m_bInit blocks any run.
             trackWidth.Value = nValue;
             chkWidth.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 1;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackSlope.Value = nValue;
             chkSlope.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 2;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackImperv.Value = nValue;
             chkImperv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 4;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackNImperv.Value = nValue;
             chkNImperv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 5;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackNPerv.Value = nValue;
             chkNPerv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 6;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackDstoreImperv.Value = nValue;
             chkDstoreImperv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 7;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackDstorePerv.Value = nValue;
             chkDstorePerv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
             nIndex = 3;
-            nValue = (int)(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
+            nValue = (int)Math.Round(m_pCalibrationInfo.ParameterChanges[nIndex] * 100);
             trackZeroImperv.Value = nValue;
             chkZeroImperv.Checked = m_pCalibrationInfo.NoChanges[nIndex];
 
@@ -982,49 +982,49 @@ namespace CyneTra.AssetModule
             // The edit value is a fraction; 0.25 becomes 25 on the slider. Text that does not
             // parse becomes 0.
             double rValue = StringHandling.Str2Dbl(txtWidth.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackWidth.Value = nValue;
         }
 
         private void txtSlope_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtSlope.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackSlope.Value = nValue;
         }
 
         private void txtImperv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtImperv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackImperv.Value = nValue;
         }
 
         private void txtNImperv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtNImperv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackNImperv.Value = nValue;
         }
 
         private void txtNPerv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtNPerv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackNPerv.Value = nValue;
         }
 
         private void txtDstoreImperv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtDstoreImperv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackDstoreImperv.Value = nValue;
         }
 
         private void txtDstorePerv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtDstorePerv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackDstorePerv.Value = nValue;
 
         }
@@ -1032,7 +1032,7 @@ namespace CyneTra.AssetModule
         private void txtZeroImperv_EditValueChanged(object sender, EventArgs e)
         {
             Double rValue = StringHandling.Str2Dbl(txtZeroImperv.EditValue.ToString(), 0) * 100;
-            int nValue = (int)rValue;
+            int nValue = (int)Math.Round(rValue);
             trackZeroImperv.Value = nValue;
         }
         private bool TrackValueChanged()
