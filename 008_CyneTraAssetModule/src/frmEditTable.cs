@@ -507,6 +507,8 @@ namespace CyneTra.AssetModule
 					break;
 			}
 
+			m_bDirty = true;
+			this.btnSave.Enabled = true;
 			gridView1.RefreshData();
 		}
 
