@@ -75,7 +75,7 @@ namespace CyneTra.AssetModule
 			double rValue = m_pCalibrationInfo.PumpValue;
 			// Pump and valve values are held as fractions and shown on the sliders scaled by 100,
 			// so 0.85 becomes 85. SaveData divides by 100 again.
-			int nValue = (int)(rValue * 100);
+			int nValue = (int)Math.Round(rValue * 100);
 			//Pump
 			trackPump.Properties.Minimum = 0;
 			// The pump range is fixed at 0 to 1 in steps of 0.01, with a tick every 0.1.
@@ -94,7 +94,7 @@ namespace CyneTra.AssetModule
 			if (nMax < 0) nMax = 0;
 
 			rValue = m_pCalibrationInfo.ValveValue;
-			nValue = (int)(rValue * 100);
+			nValue = (int)Math.Round(rValue * 100);
 			int nMin = (int)(m_pCalibrationInfo.Options.MinValveLimit * 100);
 			if (nMin < 0) nMin = 0;
 			trackValve.Properties.Minimum = nMin;
@@ -166,7 +166,7 @@ namespace CyneTra.AssetModule
 
 			//Pump setting
 			int nWidthIndx = 0;
-			int nValue = (int)(m_pCalibrationInfo.PumpValue * 100);
+			int nValue = (int)Math.Round(m_pCalibrationInfo.PumpValue * 100);
 			trackPump.Value = nValue;
 			// NoChanges slot 0 belongs to the pump and slot 1 to the valve. SaveData writes back
 			// to the same slots.
@@ -174,7 +174,7 @@ namespace CyneTra.AssetModule
 
 			//Valve setting
 			nWidthIndx = 1;
-			nValue = (int)(m_pCalibrationInfo.ValveValue * 100);
+			nValue = (int)Math.Round(m_pCalibrationInfo.ValveValue * 100);
 			trackValve.Value = nValue;
 			chkValve.Checked = m_pCalibrationInfo.NoChanges[nWidthIndx];
 
@@ -833,14 +833,14 @@ namespace CyneTra.AssetModule
 			// Text input uses the same fractional units as the stored value, hence the factor of
 			// 100 for the slider.
 			double rDbl = StringHandling.Str2Dbl(txtPump.EditValue.ToString(), 0) * 100;
-			int nWidth = (int)(rDbl);
+			int nWidth = (int)Math.Round(rDbl);
 			trackPump.Value = nWidth;
 		}
 
 		private void txtSlope_EditValueChanged(object sender, EventArgs e)
 		{
 			double rDbl = StringHandling.Str2Dbl(txtValve.EditValue.ToString(), 0) * 100;
-			int nSlope = (int)(rDbl);
+			int nSlope = (int)Math.Round(rDbl);
 			trackValve.Value = nSlope;
 		}
 
@@ -1187,7 +1187,7 @@ namespace CyneTra.AssetModule
 				string sAssetID = pItem.AssetID;
 				if (string.IsNullOrEmpty(sParameter) || string.IsNullOrEmpty(sAssetID))
 					continue;
-				TelemetryDataSourceInfo pTMItem = pTMList.FirstOrDefault(p => p.Parameter == sParameter);
+				TelemetryDataSourceInfo pTMItem = pTMList.FirstOrDefault(p => p.Description == sParameter);
 				// A parameter with no matching data source aborts the whole set and returns null.
 				// An item with an empty parameter or asset ID, or a source that yields no data, is
 				// only skipped.

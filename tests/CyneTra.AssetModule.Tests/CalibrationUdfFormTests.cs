@@ -149,6 +149,17 @@ public sealed class CalibrationUdfFormTests : IDisposable
     }
 
     [Fact]
+    public void APumpSettingOfAWaterCalibrationIsSavedBackUnchanged()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveWaterCalibrationInfo(new WaterCalibrationInfo { Name = "Summer", PumpValue = 0.29, Options = new WaterCalibrationOption { AutoRun = false } }));
+
+        HydraulicTests.RunModal(() => CalibUtl.EditWaterCalibration("Summer"), Closing<frmEditWaterCal>(), HydraulicTests.Answer("Yes"));
+
+        Assert.Equal(0.29, project.Service.GetWaterCalibrationInfo("Summer").PumpValue);
+    }
+
+    [Fact]
     public void RdiiCalibrationOptionsSetInTheEditorAreSavedWithTheCalibration()
     {
         TwinSetRdiiTests.OpenProject(AssetCategory.Sewer);
