@@ -508,10 +508,17 @@ namespace CyneTra.AssetModule
                 // The worker is passed as null, so ScanVideo skips its per-frame progress and
                 // cancellation checks. Progress and cancellation are handled per inspection by
                 // this loop.
-                ScanVideo(null, null, sScanVideo, step, inspection.Date, inspection.PipeID, inspection.Length_Surveyed, rDiameter, pInfo.FaultViewShowBackground);
+                if (ScanVideo(null, null, sScanVideo, step, inspection.Date, inspection.PipeID, inspection.Length_Surveyed, rDiameter, pInfo.FaultViewShowBackground))
+                {
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        m_bDirty = true;
+                        btnSave.Enabled = true;
+                    });
+                }
             }
 
-            gridView1.RefreshData();
+            System.Windows.Application.Current.Dispatcher.Invoke(() => gridView1.RefreshData());
         }
         private void DoWorkVideo(object sender, DoWorkEventArgs e)
         {
