@@ -317,6 +317,7 @@ namespace CyneTra.AssetModule
       // Only hydrants in the current data source get the coefficient, so in selected-records mode
       // the hidden hydrants keep their old value.
       List<UDFHydrant> pList = (List<UDFHydrant>)gridReport.DataSource;
+      if (pList == null) return;
       foreach (UDFHydrant pHydrant in pList)
       {
         pHydrant.EmitterCoeff = fEmitterCoeff;
@@ -333,12 +334,17 @@ namespace CyneTra.AssetModule
     {
       if (m_pModelInfo != null && m_pModelInfo.Dirty)
         {
-        // Yes saves and then lets the form close, No closes without saving, and Cancel keeps the
-        // form open.
+        // Yes saves and lets the form close once the save succeeds, No closes without saving, and
+        // Cancel keeps the form open.
         DialogResult result = MessageBox.Show("UDF data has been changed. Do you want to save hydrant attribute data to DB?", "UDF", MessageBoxButtons.YesNoCancel);
         if (result == DialogResult.Yes)
           {
           btnSave_Click(null, null);
+          if (m_pModelInfo.Dirty)
+            {
+            MessageBox.Show("Hydrant attribute data could not be saved.", "UDF");
+            e.Cancel = true;
+            }
           }
         else if (result == DialogResult.Cancel)
           {
