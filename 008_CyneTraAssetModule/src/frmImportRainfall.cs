@@ -502,6 +502,7 @@ namespace CyneTra.AssetModule
             if (pModelInfo.TimeSeries == null) pModelInfo.TimeSeries = new List<CyneTra.Editor.SWMM.TimeSeries>();
             int nNextRaingageID = 1;
             int nNextTSId = 1;
+            HashSet<string> pAssignedGages = new HashSet<string>();
 
             bool bIsUSUnit = ModelWrapper.IsUSUnit();
             int nTotal = 0;
@@ -580,7 +581,7 @@ namespace CyneTra.AssetModule
                     Polygon pPolyon = (Polygon )pFeature.GetShape();
                     if (pPolyon == null || pPolyon.IsEmpty) continue;
 
-                    string sId = (string)pFeature[nIDFldIndex];
+                    string sId = StringHandling.DBObj2Str(pFeature[nIDFldIndex]);
                     if (string.IsNullOrEmpty(sId)) continue;
 
                     Subcatchment? pItem = pModelInfo.Subcatchments.FirstOrDefault(p => p.AssetId == sId);
@@ -593,9 +594,11 @@ namespace CyneTra.AssetModule
                     CyneTra.Editor.SWMM.TimeSeries pTS = await GetSubcatchmentTS(pPolyon, pGridLayer, nGridIDFldIndex, pRainList);
                     if (pTS == null) continue;
 
-                    // An existing gauge name is reused. If the model has no gauge with that name,
+                    // An existing gauge name is reused unless another subcatchment already took it
+                    // in this import. If the model has no gauge with that name,
                     // one is created under it, so the lookup below always finds the gauge.
                     string sRaingageID = pItem.Raingage;
+                    if (!string.IsNullOrEmpty(sRaingageID) && pAssignedGages.Contains(sRaingageID)) sRaingageID = "";
                     if( string.IsNullOrEmpty(sRaingageID))
                     {
                         sRaingageID = GetNextRaingageID(pModelInfo, ref nNextRaingageID);
@@ -624,6 +627,7 @@ namespace CyneTra.AssetModule
                     pRaingageItem.Y = pPt.Y;
 
                     pItem.Raingage = sRaingageID;
+                    pAssignedGages.Add(sRaingageID);
 
                     string sTSID = pRaingageItem!.TimeSeries;
                     if (string.IsNullOrEmpty(sTSID))

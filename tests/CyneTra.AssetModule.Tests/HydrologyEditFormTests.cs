@@ -259,29 +259,7 @@ public sealed class HydrologyEditFormTests : IDisposable
         File.WriteAllText(csv, "Time,G1,G2\n01/01/2024 00:00,2,4\n01/01/2024 00:15,6,8\n");
         try
         {
-            AssetFormTests.Drive(GISTools.ImportRainfallData, forms =>
-            {
-                var form = forms.OfType<frmImportRainfall>().SingleOrDefault();
-                if (form == null) return false;
-                Find<ComboBox>(form, "cmbLayer").SelectedItem = "RainGrid";
-                return true;
-            }, forms =>
-            {
-                var form = forms.OfType<frmImportRainfall>().Single();
-                if (Find<ComboBox>(form, "cmbIDField").Items.Count == 0) return false;
-                Find<ComboBox>(form, "cmbIDField").SelectedItem = "AssetID";
-                Find<TextBox>(form, "txtDataource").Text = csv;
-                Find<Button>(form, "btnRun").PerformClick();
-                return true;
-            }, forms =>
-            {
-                var form = forms.OfType<frmImportRainfall>().Single();
-                if (!Find<TextBox>(form, "lblOK").Visible) return false;
-                Assert.Equal("1 time series imported successfully.", Find<TextBox>(form, "lblOK").Text);
-                forms.OfType<frmCreateProgressStatus>().Single().Close();
-                Find<Button>(form, "btnClose").PerformClick();
-                return true;
-            }, forms => forms.Length == 0);
+            Assert.Equal("1 time series imported successfully.", ImportRadarRainfall(csv, false));
         }
         finally { ModelService.GetInstance().SWMMModelInfo = null; }
 
@@ -291,6 +269,64 @@ public sealed class HydrologyEditFormTests : IDisposable
         Assert.Equal(("TS1", "0:15"), (gage.TimeSeries, gage.Interval));
         Assert.Equal(new[] { "00:00 3", "00:15 7" }, model.TimeSeries.Single().Values.Select(v => v[1] + " " + v[2]));
         Assert.Equal(("RainGrid", "AssetID", csv), (project.Service.AssetRegInfo.RainfallGridLayer, project.Service.AssetRegInfo.RainfallIDField, project.Service.AssetRegInfo.RainfallDatasource));
+    }
+
+    [Fact]
+    public void SubcatchmentsSharingARainGaugeEachKeepTheirOwnImportedRainfall()
+    {
+        using var project = new RiskProject();
+        var model = SewerCatchments(project);
+        model.Subcatchments.ForEach(s => s.Raingage = "RG1");
+        using (var gdb = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "sewer.gdb")))))
+        using (var grid = gdb.OpenDataset<FeatureClass>("RainGrid"))
+        using (var buffer = grid.CreateRowBuffer())
+        {
+            // G3 covers S2.
+            buffer["AssetID"] = "G3";
+            buffer["SHAPE"] = PolygonBuilderEx.CreatePolygon(new[] { MapPointBuilderEx.CreateMapPoint(200, 0), MapPointBuilderEx.CreateMapPoint(200, 100), MapPointBuilderEx.CreateMapPoint(300, 100), MapPointBuilderEx.CreateMapPoint(300, 0) }, SpatialReferences.WebMercator);
+            grid.CreateRow(buffer).Dispose();
+        }
+        string csv = Path.Combine(project.Folder, "radar.csv");
+        File.WriteAllText(csv, "Time,G1,G2,G3\n01/01/2024 00:00,2,4,9\n01/01/2024 00:15,6,8,9\n");
+        try
+        {
+            ImportRadarRainfall(csv, true);
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal(new[] { "3 7", "9 9" }, model.Subcatchments.Select(s => string.Join(" ",
+            model.TimeSeries.Single(t => t.AssetId == model.Raingages.Single(g => g.AssetId == s.Raingage).TimeSeries).Values.Select(v => v[2]))));
+    }
+
+    /// <summary>Import Rainfall on the grid layer RainGrid (cells by AssetID) from the .csv; gives the message it ends with.</summary>
+    static string ImportRadarRainfall(string csv, bool overwrite)
+    {
+        string done = null;
+        AssetFormTests.Drive(GISTools.ImportRainfallData, forms =>
+        {
+            var form = forms.OfType<frmImportRainfall>().SingleOrDefault();
+            if (form == null) return false;
+            Find<ComboBox>(form, "cmbLayer").SelectedItem = "RainGrid";
+            return true;
+        }, forms =>
+        {
+            var form = forms.OfType<frmImportRainfall>().Single();
+            if (Find<ComboBox>(form, "cmbIDField").Items.Count == 0) return false;
+            Find<ComboBox>(form, "cmbIDField").SelectedItem = "AssetID";
+            Find<TextBox>(form, "txtDataource").Text = csv;
+            Find<CheckBox>(form, "chkOverwrite").Checked = overwrite;
+            Find<Button>(form, "btnRun").PerformClick();
+            return true;
+        }, forms =>
+        {
+            var form = forms.OfType<frmImportRainfall>().Single();
+            if (!Find<TextBox>(form, "lblOK").Visible) return false;
+            done = Find<TextBox>(form, "lblOK").Text;
+            forms.OfType<frmCreateProgressStatus>().Single().Close();
+            Find<Button>(form, "btnClose").PerformClick();
+            return true;
+        }, forms => forms.Length == 0);
+        return done;
     }
 
     [Fact]
