@@ -180,7 +180,7 @@ namespace CyneTra.AssetModule
 
                 // Only conditions whose QCCheck compares greater than AccurateCoding are scored,
                 // so this depends on the enum order of DefectCodeQCError.
-                var arrCondition = pInsp.Conditions.Where(p => p.QCCheck > DefectCodeQCError.AccurateCoding);
+                var arrCondition = pInsp.Conditions?.Where(p => p.QCCheck > DefectCodeQCError.AccurateCoding);
                 if(arrCondition != null)
                 {
                     foreach(var pCond in arrCondition)
@@ -261,7 +261,7 @@ namespace CyneTra.AssetModule
                 wizardPageQCHeader.DescriptionText = "";
                 double rRatio = CyneTra.Core.Utl.StringHandling.Pct2Dbl(txtSamplePercent.Text, 0.0);
                 // Sampling stops here when the ratio is zero or negative.
-                if (rRatio <= 0) return;
+                if (rRatio <= 0) { this.UseWaitCursor = false; e.Handled = true; return; }
 
                 List<Inspection> pInspections = null;
                 List<Condition> pConditions = null;
@@ -271,12 +271,14 @@ namespace CyneTra.AssetModule
                     if (!File.Exists(sPACPPath))
                     {
                         ServiceModule.ShowMsg("PACP DB doesn't exist.", MessageCategory.Warning, null);
+                        this.UseWaitCursor = false;
+                        e.Handled = true;
                         return;
                     }
                     this.UseWaitCursor = true;
                     bool bResult = InspectionModule.OpenPACPDB(sPACPPath, out pInspections, out pConditions);
                     this.UseWaitCursor = false;
-                    if (bResult == false) return;
+                    if (bResult == false) { e.Handled = true; return; }
                 }
                 else
                 {
@@ -284,10 +286,12 @@ namespace CyneTra.AssetModule
                 }
                 if (pInspections == null)
                 {
+                    this.UseWaitCursor = false;
+                    e.Handled = true;
                     return;
                 }
                 int nCount = pInspections.Count;
-                if (nCount < 1) return;
+                if (nCount < 1) { this.UseWaitCursor = false; e.Handled = true; return; }
 
                 // The sample size rounds up. 23 inspections at 0.05 give 1.15, so 2 are picked.
                 int nQCCount = (int)Math.Ceiling((double)nCount * rRatio);

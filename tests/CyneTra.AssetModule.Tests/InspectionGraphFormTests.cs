@@ -74,6 +74,30 @@ public sealed class InspectionGraphFormTests : IDisposable
     }
 
     [Fact]
+    public void InspectionQaStaysOnItsFirstPageWithoutTheWaitCursorWhenTheSampleIsZeroPercent()
+    {
+        using var project = SewerSurvey();
+        Assert.True(project.Service.SavePipeInspectionInfoToDB(new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection> { new Inspection { InspectionID = 7 } } }));
+
+        (string, bool) state = default;
+        AssetFormTests.Drive(AssetModule.LuanchInspectionQC, forms =>
+        {
+            var form = forms.OfType<frmInspectionQA>().SingleOrDefault();
+            if (form == null) return false;
+            Field<ComboBox>(form, "cmbInspection").SelectedItem = "Survey";
+            Field<RadioButton>(form, "optExisting").Checked = true;
+            Field<DevExpress.XtraEditors.TextEdit>(form, "txtSamplePercent").Text = "0";
+            var wizard = Field<WizardControl>(form, "wizardControl1");
+            wizard.PerformClick(WizardCommandButton.Next);
+            state = (wizard.SelectedPage.Name, form.UseWaitCursor);
+            form.Close();
+            return true;
+        }, forms => !forms.OfType<frmInspectionQA>().Any());
+
+        Assert.Equal(("welcomeWizardPage1", false), state);
+    }
+
+    [Fact]
     public void FaultViewScoresEachPipesDefectsAndSavesTheScores()
     {
         using var project = SewerSurvey();
