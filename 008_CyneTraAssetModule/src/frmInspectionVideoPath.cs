@@ -113,14 +113,15 @@ namespace CyneTra.AssetModule
 
                 var selectedFile = Path.GetFullPath(dialog.FileName);
                 var candidateRoots = GetCandidateVideoRoots();
-                var isUnderKnownRoot = candidateRoots.Any(root => IsUnderDirectory(selectedFile, root));
+                var matchedRoot = candidateRoots.FirstOrDefault(root => IsUnderDirectory(selectedFile, root));
+                var isUnderKnownRoot = matchedRoot != null;
 
-                // A file inside one of the candidate roots is stored by file name only, otherwise
+                // A file inside one of the candidate roots is stored relative to that root, otherwise
                 // by full path. With location "D:\Videos\Site1", picking "D:\Videos\Site1\a.mp4"
                 // gives "a.mp4", while "E:\a.mp4" stays whole. With the checkbox off there are no
                 // roots, so the full path is always kept.
                 txtInspectionVideoName.Text = isUnderKnownRoot
-                    ? Path.GetFileName(selectedFile)
+                    ? GetPathRelativeToRoot(selectedFile, matchedRoot)
                     : selectedFile;
             }
         }
@@ -213,6 +214,17 @@ namespace CyneTra.AssetModule
             {
                 return false;
             }
+        }
+
+        private static string GetPathRelativeToRoot(string filePath, string rootPath)
+        {
+            var root = Path.GetFullPath(rootPath);
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                root += Path.DirectorySeparatorChar;
+            }
+
+            return Path.GetFullPath(filePath).Substring(root.Length);
         }
 
         private static bool IsUnderDirectory(string filePath, string directoryPath)
