@@ -434,7 +434,8 @@ namespace CyneTra.AssetModule
                         pCondition.DraftRehabMethod = pDefectCode.RehabMethod;
                     }
                 }
-                if (string.IsNullOrWhiteSpace(pCondition.DraftRehabMethod))
+                if (string.IsNullOrWhiteSpace(pCondition.DraftRehabMethod) ||
+                    (!string.IsNullOrWhiteSpace(pCondition.Continuous) && !pCondition.Continuous.Trim().StartsWith("F", StringComparison.OrdinalIgnoreCase)))
                 {
                     continue;
                 }

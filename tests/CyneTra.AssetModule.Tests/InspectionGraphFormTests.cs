@@ -166,6 +166,20 @@ public sealed class InspectionGraphFormTests : IDisposable
         Assert.Equal(new[] { (9L, 12.5), (9L, 30d), (9L, 41d) }, imported.Conditions.OrderBy(c => c.ConditionID).Select(c => (c.InspectionID, c.Distance)));
     }
 
+    [Fact]
+    public void AContinuousManholeDefectGivesOneDraftRehabFromItsStartToItsFinish()
+    {
+        var inspection = new ManholeInspection { InspectionID = 1, AssetId = "MH-1", Wall_Depth = 10 };
+        inspection.Conditions = new[] { (1L, 2d, "S01"), (2L, 5d, "F01") }.Select(c => new ManholeCondition { ConditionID = c.Item1, Distance = c.Item2, Continuous = c.Item3, MACP_Code = "ISGL" }).ToList();
+        using var form = new frmManholeInspection();
+
+        var drafts = form.BuildDraftRehabResults("Manholes", new List<ManholeInspection> { inspection }, new List<DefectCode> { new DefectCode { Code = "ISGL", RehabMethod = "Lining" } },
+            new List<CyneTra.Core.Rehab.RehabCost> { new CyneTra.Core.Rehab.RehabCost { Name = "Lining", CostEach = 100 } }, CyneTra.Core.Rehab.RehabCostOption.Each);
+
+        var draft = Assert.Single(drafts);
+        Assert.Equal((2d, 3d, "1,2"), (draft.Distance, draft.Length, draft.ConditionIDs));
+    }
+
     internal static string Material(string id) => ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
     {
         var pipes = ArcGIS.Desktop.Mapping.MapView.Active.Map.GetLayersAsFlattenedList().OfType<ArcGIS.Desktop.Mapping.FeatureLayer>().Single(l => l.Name == "wPressurizedMain");
