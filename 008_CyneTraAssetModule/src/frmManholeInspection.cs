@@ -730,6 +730,7 @@ namespace CyneTra.AssetModule
                     // parent.
                     List<ManholeCondition> pConditions = pInsp.Conditions;
                     pConditions.ForEach(p => p.InspectionID = nMaxInspID);
+                    pInsp.Connections?.ForEach(p => p.InspectionID = nMaxInspID);
 
                     pInsp.InspectionID = nMaxInspID;
                 }
