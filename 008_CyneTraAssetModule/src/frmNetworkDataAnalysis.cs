@@ -800,9 +800,9 @@ namespace CyneTra.AssetModule
                         break;
                     case "16":
                         pResult = GetUnconnectedNode(pModelInfo, arHashSets);
-                        table = "Conduit";
+                        table = "Junction";
                         field = "";
-                        if (m_bAddToSelection && pResult != null && pResult.Count > 0) linkIDList = linkIDList.Union(pResult).ToList();
+                        if (m_bAddToSelection && pResult != null && pResult.Count > 0) nodeIDList = nodeIDList.Union(pResult).ToList();
                         break;
                     case "108":
                         pResult = GetAmbiguousOutlets(pModelInfo, arHashSets);
@@ -889,7 +889,7 @@ namespace CyneTra.AssetModule
                         pResult = GetMultipleOutletJunctions(pModelInfo, arHashSets);
                         table = "Junction";
                         field = "Outlet";
-                        if (m_bAddToSelection && pResult != null && pResult.Count > 0) linkIDList = linkIDList.Union(pResult).ToList();
+                        if (m_bAddToSelection && pResult != null && pResult.Count > 0) nodeIDList = nodeIDList.Union(pResult).ToList();
                         break;
                     case "135":
                         pResult = GetInvalidConnectedDividers(pModelInfo, arHashSets);
@@ -1030,6 +1030,7 @@ namespace CyneTra.AssetModule
                             pResult = pModelInfo.Storages.Where(p => p.Active).ToList().GetMissingValueList("AssetId", "DepthMax");
                             AddMessage(pResult, pRule, "Storage", "DepthMax");
                         }
+                        pResult = null;
                         break;
                     case "401":
                         if (pModelInfo.Junctions != null && pModelInfo.Junctions.Count > 0)
@@ -1056,6 +1057,7 @@ namespace CyneTra.AssetModule
                             AddMessage(pResult, pRule, "Storage", "Elevation");
                             if (m_bAddToSelection && pResult != null && pResult.Count > 0) nodeIDList = nodeIDList.Union(pResult).ToList();
                         }
+                        pResult = null;
                         break;
                     case "402":
                         if (pModelInfo.Weirs != null && pModelInfo.Weirs.Count > 0)
@@ -1714,7 +1716,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private void FindInvalidInitDepthNodes(ValidateRule pRule, SWMMModelInfo pModelInfo, HashSet<string>[] pAssetSet)
         {
-            foreach (Junction item in pModelInfo.Junctions)
+            foreach (Junction item in pModelInfo.Junctions ?? Enumerable.Empty<Junction>())
             {
                 if (!item.Active)
                     continue;
@@ -1727,7 +1729,7 @@ namespace CyneTra.AssetModule
                     continue;
                 }
             }
-            foreach (Divider item in pModelInfo.Dividers)
+            foreach (Divider item in pModelInfo.Dividers ?? Enumerable.Empty<Divider>())
             {
                 if (!item.Active)
                     continue;
@@ -1740,7 +1742,7 @@ namespace CyneTra.AssetModule
                     continue;
                 }
             }
-            foreach (Storage item in pModelInfo.Storages)
+            foreach (Storage item in pModelInfo.Storages ?? Enumerable.Empty<Storage>())
             {
                 if (!item.Active)
                     continue;
@@ -1760,7 +1762,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private void FindInvalidRegulars(ValidateRule pRule, SWMMModelInfo pModelInfo, HashSet<string>[] pAssetSet)
         {
-            foreach (Orifice item in pModelInfo.Orifices)
+            foreach (Orifice item in pModelInfo.Orifices ?? Enumerable.Empty<Orifice>())
             {
                 if (!item.Active)
                     continue;
@@ -1773,7 +1775,7 @@ namespace CyneTra.AssetModule
                 if(pModelInfo.Storages==null || pModelInfo.Storages.Any(p=>p.AssetId==sFromID)==false)
                     AddMessage(sID, pRule.MessageType.ToString(), pRule.Message, "Orifice", "FromNodeId", "Asset");
             }
-            foreach (Weir item in pModelInfo.Weirs)
+            foreach (Weir item in pModelInfo.Weirs ?? Enumerable.Empty<Weir>())
             {
                 if (!item.Active)
                     continue;
@@ -1786,7 +1788,7 @@ namespace CyneTra.AssetModule
                 if (pModelInfo.Storages == null || pModelInfo.Storages.Any(p => p.AssetId == sFromID) == false)
                     AddMessage(sID, pRule.MessageType.ToString(), pRule.Message, "Weir", "FromNodeId", "Asset");
             }
-            foreach (Outlet item in pModelInfo.Outlets)
+            foreach (Outlet item in pModelInfo.Outlets ?? Enumerable.Empty<Outlet>())
             {
                 if (!item.Active)
                     continue;
@@ -1838,7 +1840,7 @@ namespace CyneTra.AssetModule
         /// </summary>
         private void FindInvalidRDIIAreaNodes(ValidateRule pRule,SWMMModelInfo pModelInfo, HashSet<string>[] pAssetSet)
         {
-            foreach (Junction item in pModelInfo.Junctions)
+            foreach (Junction item in pModelInfo.Junctions ?? Enumerable.Empty<Junction>())
             {
                 if (!item.Active)
                     continue;
@@ -1855,7 +1857,7 @@ namespace CyneTra.AssetModule
                     continue;
                 }
             }
-            foreach(Outfall item in pModelInfo.Outfalls)
+            foreach(Outfall item in pModelInfo.Outfalls ?? Enumerable.Empty<Outfall>())
             {
                 if (!item.Active)
                     continue;
@@ -1872,7 +1874,7 @@ namespace CyneTra.AssetModule
                     continue;
                 }
             }
-            foreach (Divider item in pModelInfo.Dividers)
+            foreach (Divider item in pModelInfo.Dividers ?? Enumerable.Empty<Divider>())
             {
                 if (!item.Active)
                     continue;
@@ -1889,7 +1891,7 @@ namespace CyneTra.AssetModule
                     continue;
                 }
             }
-            foreach (Storage item in pModelInfo.Storages)
+            foreach (Storage item in pModelInfo.Storages ?? Enumerable.Empty<Storage>())
             {
                 if (!item.Active)
                     continue;
@@ -2153,7 +2155,7 @@ namespace CyneTra.AssetModule
                 string sID = item.AssetId;
                 if (string.IsNullOrEmpty(sID))
                     continue;
-                if (pDict.ContainsKey(item.FromNodeId))
+                if (item.FromNodeId != null && pDict.ContainsKey(item.FromNodeId))
                 {
                     if(item.DepthMax > pDict[item.FromNodeId])
                     {
@@ -2161,7 +2163,7 @@ namespace CyneTra.AssetModule
                         continue;
                     }
                 }
-                if (pDict.ContainsKey(item.ToNodeId))
+                if (item.ToNodeId != null && pDict.ContainsKey(item.ToNodeId))
                 {
                     if (item.DepthMax > pDict[item.ToNodeId])
                     {

@@ -231,6 +231,45 @@ public sealed class ScriptScenarioTests : IDisposable
     }
 
     [Fact]
+    public void SewerNetworkDataAnalysisReportsEachMissingDepthOnceAndGoesOnPastAConduitWithoutAFromNode()
+    {
+        var service = AssetService.GetInstance();
+        service.AssetRegInfo = new CyneTra.Core.Info.AssetRegInfo { AssetDataPath = folder, AssetCategory = CyneTra.Core.Common.AssetCategory.Sewer };
+        var model = new CyneTra.Core.SWMM.SWMMModelInfo
+        {
+            Junctions = new() { new CyneTra.Core.SWMM.Junction { AssetId = "J1" } },
+            Conduits = new() { new CyneTra.Core.SWMM.Conduit { AssetId = "C1", ToNodeId = "J1", XSection = new CyneTra.Editor.SWMM.XSection { G1 = 1 } } }
+        };
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        ModelService.GetInstance().SWMMModelInfo = model;
+        var found = new System.Collections.Concurrent.ConcurrentQueue<CyneTra.Core.Info.MsgInfo>();
+        bool listening = true;
+        var aggregator = (Prism.Events.IEventAggregator)BaseService.Container.Resolve(typeof(Prism.Events.IEventAggregator), null);
+        aggregator.GetEvent<CyneTra.Core.Events.OnMsgEvent>().Subscribe(message => { if (listening) found.Enqueue(message); });
+        try
+        {
+            var rules = CyneTra.Core.Info.ValidateRule.GetSWMMValidationSeeds();
+            foreach (var rule in rules) rule.Selected = rule.Code == "400" || rule.Code == "408";
+            using var form = new frmNetworkDataAnalysis();
+            Assert.True(form.Init(rules));
+            form.Show();
+
+            Find<ToolStrip>(form)!.Items.OfType<ToolStripButton>().Single(b => b.Name == "btnAnalyze").PerformClick();
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!found.Any(m => m.IsValidation && m.Description.StartsWith("408:")) && DateTime.UtcNow < until) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            // J1 has no maximum depth, so C1, one foot deep, is deeper than the junction it runs into.
+            Assert.Equal(new[] { ("J1", "Junction", "400:"), ("C1", "Conduit", "408:") }, found.Where(m => m.IsValidation).Select(m => (m.AssetID, m.Table, m.Description.Substring(0, 4))));
+        }
+        finally
+        {
+            listening = false;
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
     public void AnInformationTableIsImportedFromADbfFile()
     {
         string dbf = Path.Combine(folder, "JUNCTION.dbf");
