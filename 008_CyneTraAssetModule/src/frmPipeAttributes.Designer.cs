@@ -438,6 +438,7 @@ namespace CyneTra.AssetModule
             if (!(gridViewReport.GetFocusedRow() is UDFPipe pRecord)) return;
 
             m_pModelInfo.Pipes.Remove(pRecord);
+            if (gridReport.DataSource is List<UDFPipe> pViewList && !ReferenceEquals(pViewList, m_pModelInfo.Pipes)) pViewList.Remove(pRecord);
             gridViewReport.RefreshData();
             m_pModelInfo.Dirty = true;
         }
