@@ -58,6 +58,8 @@ namespace CyneTra.AssetModule
                 if (m_pInspectionInfo.Inspections.Any(p => p.InspectionID == insp.InspectionID))
                 {
                     nMaxInspID++;
+                    while (pInspections.Any(p => p.InspectionID == nMaxInspID))
+                        nMaxInspID++;
                     ServiceModule.ShowMsg("Inspection ID '" + insp.InspectionID.ToString() + "' has existed.  It has been changed to '" +
                         nMaxInspID.ToString() + "' to avoid duplication.", MessageCategory.OperationMessage);
 
@@ -88,6 +90,8 @@ namespace CyneTra.AssetModule
                 if (m_pInspectionInfo.Inspections.Any(p => p.InspectionID == insp.InspectionID))
                 {
                     nMaxInspID++;
+                    while (pInspections.Any(p => p.InspectionID == nMaxInspID))
+                        nMaxInspID++;
                     ServiceModule.ShowMsg("Inspection ID '" + insp.InspectionID.ToString() + "' has existed.  It has been changed to '" +
                         nMaxInspID.ToString() + "' to avoid duplication.", MessageCategory.OperationMessage);
 

@@ -95,6 +95,8 @@ namespace CyneTra.AssetModule
                 {
                     long originalInspectionID = inspection.InspectionID;
                     nMaxInspID++;
+                    while (pInspections.Any(p => p != null && p.InspectionID == nMaxInspID))
+                        nMaxInspID++;
                     changedCount++;
                     // Conditions are matched by the inspection's original ID and then moved under
                     // the new key. If two incoming inspections share an original ID, only the
@@ -142,6 +144,8 @@ namespace CyneTra.AssetModule
                 if (existingInspectionIds.Contains(inspection.InspectionID))
                 {
                     nMaxInspID++;
+                    while (pInspections.Any(p => p != null && p.InspectionID == nMaxInspID))
+                        nMaxInspID++;
                     changedCount++;
                     inspection.Conditions?.ForEach(p => p.InspectionID = nMaxInspID);
                     inspection.InspectionID = nMaxInspID;

@@ -58,6 +58,27 @@ public sealed class ImportEditFormTests : IDisposable
         Assert.Equal(new[] { (4L, "BAB", 4.5), (5L, "BBA", 9d) }, imported.Conditions.Select(c => (c.ConditionID, c.PACP_Code, c.Distance)));
     }
 
+    [Fact]
+    public void AnImportedInspectionWhoseIdIsTakenGetsAnIdNoOtherImportedInspectionHolds()
+    {
+        using var project = new SurveyProject();
+        var info = new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection> { new Inspection { InspectionID = 1, Upstream_MH = "MH-1", Downstream_MH = "MH-2" } } };
+        using var form = new frmPipeInspection();
+        Assert.True(form.Init(info));
+        // 1 is taken; the first new ID, the highest plus the batch size plus one, is 4, which the other imported inspection holds.
+        var conditions = new List<Condition> { new Condition { ConditionID = 1, InspectionID = 4 }, new Condition { ConditionID = 2, InspectionID = 1 } };
+        using var import = new frmImportSurveyData { m_bImport = true, m_pConditions = conditions, m_pInspections = new List<Inspection>
+        {
+            new Inspection { InspectionID = 4, Upstream_MH = "MH-3", Downstream_MH = "MH-4" },
+            new Inspection { InspectionID = 1, Upstream_MH = "MH-5", Downstream_MH = "MH-6" }
+        } };
+
+        form.ApplySurveyDataImportSemanticResult(import);
+
+        Assert.Equal(new[] { (1L, "MH-1"), (4L, "MH-3"), (5L, "MH-5") }, info.Inspections.Select(i => (i.InspectionID, i.Upstream_MH)));
+        Assert.Equal(new[] { (1L, 4L), (2L, 5L) }, conditions.Select(c => (c.ConditionID, c.InspectionID)));
+    }
+
     /// <summary>t4 Vault itself is an outside service that no test calls: an import without a token is refused before any call.</summary>
     [Fact]
     public void AT4VaultImportWithoutATokenIsRefusedBeforeAnyCallAndImportsNothing()
