@@ -400,6 +400,11 @@ namespace CyneTra.AssetModule
                     if (pRehab.X2 < pCombinedRehab.X2)
                         pRehab.X2 = pCombinedRehab.X2;
 
+                    // The grown span is merged again with any other span it now reaches.
+                    int nIndex = pCombineRehabList.IndexOf(pRehab);
+                    pCombineRehabList.RemoveAt(nIndex);
+                    if (!IsRehabCombined(pRehab, pCombineRehabList))
+                        pCombineRehabList.Insert(nIndex, pRehab);
                     return true;
                 }
             }

@@ -328,8 +328,13 @@ namespace CyneTra.AssetModule
                     AddCombinedRehabConditionIDs(pCombined, pCombinedRehab.ConditionIDList);
                     AddCombinedRehabCodes(pCombined, pCombinedRehab.CodeList);
 
-                    // The candidate is folded into the first matching entry only, which grows to
-                    // cover both ranges. Returning true tells the caller not to add the candidate.
+                    // The candidate is folded into the first matching entry, which grows to cover
+                    // both ranges and is then merged again with any other entry it now reaches.
+                    // Returning true tells the caller not to add the candidate.
+                    int nIndex = pCombineRehabList.IndexOf(pCombined);
+                    pCombineRehabList.RemoveAt(nIndex);
+                    if (IsRehabCombined(pCombined, pCombineRehabList) == false)
+                        pCombineRehabList.Insert(nIndex, pCombined);
                     return true;
                 }
             }

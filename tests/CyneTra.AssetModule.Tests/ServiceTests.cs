@@ -86,6 +86,21 @@ public class ServiceTests
     }
 
     [Fact]
+    public void ARepairSpanThatGrowsOverAnotherOfItsMethodIsCountedOnce()
+    {
+        var inspection = new Inspection { InspectionID = 1, PipeID = "P1" };
+        foreach (var (code, at, run) in new[] { ("CL", 5d, "S01"), ("B", 10d, ""), ("B", 30d, ""), ("CL", 32d, "F01") })
+            inspection.Conditions.Add(new Condition { PACP_Code = code, Distance = at, Continuous = run });
+        var codes = new List<DefectCode> { new DefectCode { Code = "B", RehabMethod = "Lining" }, new DefectCode { Code = "CL", RehabMethod = "Lining" } };
+        var costs = new List<RehabCost> { new RehabCost { Name = "Lining", CostEach = 500, RehabBuffer = 1, CombineDistance = 2 } };
+
+        // The break at 10 joins the break at 30 only through the crack from 5 to 32 that comes after it.
+        new PipeInspectionProcessor().Score(new List<Inspection> { inspection }, codes, costs, RehabCostOption.Each, true);
+
+        Assert.Equal((1, 29d), (inspection.RehabCount, inspection.RehabLength));
+    }
+
+    [Fact]
     public void AContinuousManholeDefectGivesOneDraftRehabFromItsStartToItsFinish()
     {
         var inspection = new ManholeInspection { InspectionID = 1, AssetId = "MH1", Wall_Depth = 10 };

@@ -531,6 +531,10 @@ namespace CyneTra.AssetModule.ServiceInspection
                     if (currentRehab.X2 < combinedRehab.X2) currentRehab.X2 = combinedRehab.X2;
                     AddCombinedRehabConditionIDs(currentRehab, combinedRehab.ConditionIDList);
                     AddCombinedRehabCodes(currentRehab, combinedRehab.CodeList);
+                    // The grown piece is merged again with any other piece it now reaches.
+                    int index = combinedRehabs.IndexOf(currentRehab);
+                    combinedRehabs.RemoveAt(index);
+                    if (!IsRehabCombined(currentRehab, combinedRehabs)) combinedRehabs.Insert(index, currentRehab);
                     return true;
                 }
             }
