@@ -57,13 +57,17 @@ namespace CyneTra.AssetModule
             if (res == DialogResult.Yes)
             {
                 // The grid layout is written only after the database save reports success. The log
-                // update runs either way.
+                // update runs either way. A failed save keeps the form open.
                 if (AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo) == true)
                 {
                     SaveLayout();
+                    m_bOK = true;
+                }
+                else
+                {
+                    e.Cancel = true;
                 }
                 UpdateLogs();
-                m_bOK = true;
             }
             else if (res == DialogResult.Cancel)
             {
@@ -106,14 +110,18 @@ namespace CyneTra.AssetModule
             if (m_bDirty == false)
                 return;
 
-            if (AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo) == true)
+            bool bSaved = AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo) == true;
+            if (bSaved)
             {
                 SaveLayout();
             }
 
-            // The log update and the reset of the dirty flag run whether or not the database save
-            // succeeded.
+            // The log update runs whether or not the database save succeeded. The dirty flag is
+            // reset only after a successful save.
             UpdateLogs();
+
+            if (!bSaved)
+                return;
 
             m_bDirty = false;
             btnSave.Enabled = false;
@@ -691,6 +699,12 @@ namespace CyneTra.AssetModule
                                         continue;
                                     }
 
+
+                                    foreach (var pField in rowBuffer.GetFields())
+                                    {
+                                        if (pField.IsEditable && pField.IsNullable && pField.FieldType != ArcGIS.Core.Data.FieldType.Geometry)
+                                            rowBuffer[pField.Name] = null;
+                                    }
 
                                     rowBuffer["AssetID"] = sAssetId;
                                     if (rowBuffer.FindField("InspectionName") >= 0)

@@ -287,16 +287,20 @@ namespace CyneTra.AssetModule
             }
 
             DialogResult dr = MessageBox.Show("Do you want to save inspection data to DB?", "Inspection", MessageBoxButtons.YesNoCancel);
-            // After Yes the logs are written and the form closes even when the DB save returns
-            // false. The layout is saved only on success.
+            // After Yes the logs are written; a failed DB save keeps the form open. The layout is
+            // saved only on success.
             if (dr == DialogResult.Yes)
             {
                 if (AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo))
                 {
                     SaveLayout();
+                    m_bOK = true;
+                }
+                else
+                {
+                    e.Cancel = true;
                 }
                 UpdateLogs();
-                m_bOK = true;
             }
             else if (dr == DialogResult.Cancel)
             {
@@ -322,12 +326,15 @@ namespace CyneTra.AssetModule
         {
             this.Validate();
             if (!m_bDirty) return;
-            if (AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo))
+            bool bSaved = AssetService.GetInstance().SavePipeInspectionInfoToDB(m_pInspectionInfo);
+            if (bSaved)
             {
                 SaveLayout();
             }
 
             UpdateLogs();
+            // A failed save keeps the edits dirty, so closing still asks to save them.
+            if (!bSaved) return;
             m_bDirty = false;
             btnSave.Enabled = false;
         }
