@@ -47,6 +47,7 @@ namespace CyneTra.AssetModule
                 return;
             }
 
+            if (MapView.Active == null) return;
             var pAssetLayer = MapView.Active.Map.FindLayers(sAssetLayer, true).OfType<FeatureLayer>().FirstOrDefault();
             if (pAssetLayer == null)
             {
@@ -483,11 +484,13 @@ namespace CyneTra.AssetModule
                                 }
                                 if (!pRowCursor.MoveNext())
                                 {
+                                    pRowCursor.Dispose();
                                     continue;
                                 }
 
                                 Feature pFeature = (Feature)pRowCursor.Current;
                                 Polyline pLine = (Polyline)pFeature.GetShape();
+                                pRowCursor.Dispose();
                                 double rPipeLength = pLine.Length;
 
 
