@@ -493,7 +493,14 @@ namespace CyneTra.AssetModule
                 else strJson = JsonConvert.SerializeObject(this.m_pInspectionInfo, Newtonsoft.Json.Formatting.None);
                 // Nothing is written when no selected row gave data.
                 if (string.IsNullOrEmpty(strJson)) return;
-                File.WriteAllText(strFile, strJson);
+                try
+                {
+                    File.WriteAllText(strFile, strJson);
+                }
+                catch (Exception ex)
+                {
+                    ServiceModule.ShowMsg("Errors during saving pipe inspection data. " + ex.Message, MessageCategory.Error);
+                }
             }
         }
 

@@ -420,7 +420,14 @@ namespace CyneTra.AssetModule
                 // Nothing is written when no JSON was produced, for example when every selected
                 // row was null.
                 if (String.IsNullOrEmpty(sJson)) return;
-                File.WriteAllText(sFileName, sJson);
+                try
+                {
+                    File.WriteAllText(sFileName, sJson);
+                }
+                catch (Exception ex)
+                {
+                    ServiceModule.ShowMsg("Errors during saving pipe inspection data. " + ex.Message, MessageCategory.Error, null);
+                }
             }
         }
         void mnuOpen_Click(object sender, EventArgs e)
@@ -594,14 +601,28 @@ namespace CyneTra.AssetModule
             return true;
         }
 
-        void btnAllRecords_Click(object sender, EventArgs e)
+        async void btnAllRecords_Click(object sender, EventArgs e)
         {
-            SetDatasourceAsync(false);
+            try
+            {
+                await SetDatasourceAsync(false);
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg("Errors during loading pipe inspection records. " + ex.Message, MessageCategory.Error, null);
+            }
         }
 
-        void btnSelectedRecords_Click(object sender, EventArgs e)
+        async void btnSelectedRecords_Click(object sender, EventArgs e)
         {
-            SetDatasourceAsync(true);
+            try
+            {
+                await SetDatasourceAsync(true);
+            }
+            catch (Exception ex)
+            {
+                ServiceModule.ShowMsg("Errors during loading pipe inspection records. " + ex.Message, MessageCategory.Error, null);
+            }
         }
     }
 }
