@@ -27,6 +27,7 @@ namespace CyneTra.AssetModule
             WinAPI.EnableWindow(mainWindowHandle, true);
 
             // 延迟到MapTool激活后执行
+            ArcGIS.Desktop.Mapping.Events.MapSelectionChangedEvent.Unsubscribe(OnMapSelectionChanged);
             ArcGIS.Desktop.Mapping.Events.MapSelectionChangedEvent.Subscribe(OnMapSelectionChanged, false);
         }
 
@@ -170,7 +171,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         if (!allSelected)
-                            break; // ✅ 同样跳出外层 foreach
+                            continue; // 跳过未整行选中的行
                     }
 
 
@@ -268,6 +269,8 @@ namespace CyneTra.AssetModule
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                ArcGIS.Desktop.Mapping.Events.MapSelectionChangedEvent.Unsubscribe(OnMapSelectionChanged);
             if (disposing && (components != null))
             {
                 components.Dispose();
