@@ -277,6 +277,10 @@ namespace CyneTra.AssetModule
 
 		private void ImportSemanticPacpMdb()
 		{
+			if (m_bReadOnly)
+			{
+				throw new InvalidOperationException("Pipe inspection is read-only.");
+			}
 			if (m_semanticPacpMdbPaths.Count < 1)
 			{
 				throw new InvalidOperationException("At least one MDB path is required.");
