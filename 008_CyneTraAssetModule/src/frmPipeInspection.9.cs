@@ -223,7 +223,7 @@ namespace CyneTra.AssetModule
             gridMaster.OptionsView.ColumnAutoWidth = false;
             // A fresh load starts clean; Save is enabled only after an import or edit sets
             // m_bDirty.
-            btnSave.Enabled = false;
+            btnSave.Enabled = m_bDirty;
 
             return bRes;
         }
@@ -638,9 +638,9 @@ namespace CyneTra.AssetModule
                 if (pInspections != null && pConditions != null)
                 {
                     RemoveExistingInspections(pInspections, pConditions);
-                    // Inspections are merged only when at least one condition also remains; a
-                    // batch of inspections with no conditions is discarded without a message.
-                    if (pInspections.Count > 0 && pConditions.Count > 0)
+                    // Inspections are merged only when at least one remains after duplicates are
+                    // removed; inspections with no conditions are still merged.
+                    if (pInspections.Count > 0)
                     {
                         // IDs are reconciled after duplicates are removed and before the append,
                         // so incoming IDs do not clash with the records already held.

@@ -79,6 +79,20 @@ public sealed class ImportEditFormTests : IDisposable
         Assert.Equal(new[] { (1L, 4L), (2L, 5L) }, conditions.Select(c => (c.ConditionID, c.InspectionID)));
     }
 
+    [Fact]
+    public void InspectionsImportedWithoutDefectsAreAddedToThoseAlreadyThere()
+    {
+        using var project = new SurveyProject();
+        var info = new PipeInspectionInfo { Name = "Survey", Inspections = new List<Inspection> { new Inspection { InspectionID = 1, Upstream_MH = "MH-1", Downstream_MH = "MH-2" } } };
+        using var form = new frmPipeInspection();
+        Assert.True(form.Init(info));
+        using var import = new frmImportSurveyData { m_bImport = true, m_pConditions = new List<Condition>(), m_pInspections = new List<Inspection> { new Inspection { InspectionID = 2, Upstream_MH = "MH-3", Downstream_MH = "MH-4" } } };
+
+        form.ApplySurveyDataImportSemanticResult(import);
+
+        Assert.Equal(new[] { "MH-1", "MH-3" }, info.Inspections.Select(i => i.Upstream_MH));
+    }
+
     /// <summary>t4 Vault itself is an outside service that no test calls: an import without a token is refused before any call.</summary>
     [Fact]
     public void AT4VaultImportWithoutATokenIsRefusedBeforeAnyCallAndImportsNothing()
