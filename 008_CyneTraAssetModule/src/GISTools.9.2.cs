@@ -57,7 +57,14 @@ namespace CyneTra.AssetModule
                     // included.
                     for (WaterAssetType type = WaterAssetType.Valve; type >= WaterAssetType.Junction; type--)
                     {
-                        FeatureClass pFeatureClass = geodatabase.OpenDataset<FeatureClass>(type.ToString() + "_Output");
+                        FeatureClass pFeatureClass = null;
+                        try
+                        {
+                            pFeatureClass = geodatabase.OpenDataset<FeatureClass>(type.ToString() + "_Output");
+                        }
+                        catch (ArcGIS.Core.Data.Exceptions.GeodatabaseException)
+                        {
+                        }
                         // A type with no matching "_Output" class in this geodatabase is skipped,
                         // not treated as an error.
                         if (pFeatureClass == null) continue;
@@ -102,7 +109,14 @@ namespace CyneTra.AssetModule
                     // enum value between them is covered.
                     for (SewerAssetType type = SewerAssetType.Weir; type >= SewerAssetType.Junction; type--)
                     {
-                        FeatureClass pFeatureClass = geodatabase.OpenDataset<FeatureClass>(type.ToString() + "_Output");
+                        FeatureClass pFeatureClass = null;
+                        try
+                        {
+                            pFeatureClass = geodatabase.OpenDataset<FeatureClass>(type.ToString() + "_Output");
+                        }
+                        catch (ArcGIS.Core.Data.Exceptions.GeodatabaseException)
+                        {
+                        }
                         if (pFeatureClass == null) continue;
                         // Also awaited. Sewer results are keyed by the formatted SWMM time
                         // string, not by the step index.

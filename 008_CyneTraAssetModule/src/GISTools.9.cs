@@ -55,7 +55,14 @@ namespace CyneTra.AssetModule
                     {
                         // Each output class is named after the enum value plus "_Output". Renaming
                         // an enum member breaks this lookup.
-                        var pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
+                        ArcGIS.Core.Data.FeatureClass pClass = null;
+                        try
+                        {
+                            pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
+                        }
+                        catch (ArcGIS.Core.Data.Exceptions.GeodatabaseException)
+                        {
+                        }
                         if (pClass == null) continue;
                         await CreateWaterTwinFeaturesAsync(nAssetType, pClass, nTimeStep, pWaterModel, bApplySelection, 2, 2,
                           pNodeZoneDict, pLinkZoneDict);
@@ -100,7 +107,14 @@ namespace CyneTra.AssetModule
                     // output class) to 0.
                     for (SewerAssetType nAssetType = SewerAssetType.Raingage; nAssetType >= 0; nAssetType--)
                     {
-                        var pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
+                        ArcGIS.Core.Data.FeatureClass pClass = null;
+                        try
+                        {
+                            pClass = geodatabase.OpenDataset<ArcGIS.Core.Data.FeatureClass>(nAssetType.ToString() + "_Output");
+                        }
+                        catch (ArcGIS.Core.Data.Exceptions.GeodatabaseException)
+                        {
+                        }
                         if (pClass == null) continue;
                         await CreateSewerTwinFeaturesAsync(nAssetType, pClass, sTime, pSWMMModel, bApplySelection, 2, 2, 2, true, true);
                     }
