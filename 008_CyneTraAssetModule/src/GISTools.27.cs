@@ -238,7 +238,7 @@ namespace CyneTra.AssetModule
 #pragma warning disable CS1998 // Async method lacks 'await' operators and will run synchronously
 			await QueuedTask.Run(() =>
 			{
-				MapView.Active.FlashFeature(pLayer, pFeature.GetObjectID());
+				MapView.Active?.FlashFeature(pLayer, pFeature.GetObjectID());
 			});
 #pragma warning restore CS1998 // Async method lacks 'await' operators and will run synchronously
 		}

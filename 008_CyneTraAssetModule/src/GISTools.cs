@@ -205,7 +205,7 @@ namespace CyneTra.AssetModule
             {
                 // The flash uses the object ID, not the asset ID, so the feature had to be fetched
                 // first.
-                MapView.Active.FlashFeature(pLayer, pFeature.GetObjectID());
+                MapView.Active?.FlashFeature(pLayer, pFeature.GetObjectID());
             });
         }
         /// <summary>
