@@ -181,6 +181,8 @@ public class OptionFormTests
     public async Task The2DProfileAndItsOptionsAreRefusedWithoutALicenceWhileASavedOneIsHandedToTheProfile()
     {
         var project = WaterProject.Opened(CyneTra.Core.Common.AssetCategory.Sewer, WaterProject.SewerNetwork);
+        // No mesh layer: an earlier test's 2D run may have left its map, with the mesh, the active one.
+        if (TwoDModelUtl.GetMeshLayer() is FeatureLayer mesh) ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => MapView.Active.Map.RemoveLayer(mesh)).Wait();
 
         await Assert.ThrowsAsync<NotSupportedException>(() => CyneTra.AssetModule.GraphWorkspaceService.CreateNewGraphAsync(GraphType.SewerProfile));
         // A saved profile comes back through the workspace's restore command.
