@@ -617,6 +617,9 @@ namespace CyneTra.AssetModule
                 if (Directory.Exists(sGeoDBPath))
                 {
                     pDst = new Geodatabase(new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath)));
+                    // A feature class already present under this name is reused as it is.
+                    if (pDst.GetDefinitions<FeatureClassDefinition>().Any(d => string.Equals(d.GetName(), sName, StringComparison.OrdinalIgnoreCase)))
+                        return true;
                 }
                 else
                 {
