@@ -138,6 +138,7 @@ namespace CyneTra.AssetModule
             }
 
             m_bOK = true;
+            this.Close();
         }
 
         bool SplitInspection(List<Condition> pConditons, double rSplitDistance, List<string> pMonholeCodeList)

@@ -45,11 +45,7 @@ public sealed class InspectionSplitTests : IDisposable
             if (dialog == null) return false;
             dialog.BeginInvoke(new Action(Field<Button>(dialog, "btnSplit").PerformClick));
             return true;
-        }, HydraulicTests.Answer("OK"), forms =>
-        {
-            forms.OfType<frmPipeSplitInspection>().Single().Close();
-            return true;
-        });
+        }, HydraulicTests.Answer("OK"), forms => !forms.OfType<frmPipeSplitInspection>().Any());
 
         var split = info.Inspections.Single(i => i.InspectionID == 7001);
         Assert.Equal((25d, "MH-1", ""), (inspection.Length_Surveyed, inspection.Upstream_MH, inspection.Downstream_MH));
