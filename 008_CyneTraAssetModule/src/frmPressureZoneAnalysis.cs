@@ -233,7 +233,7 @@ namespace CyneTra.AssetModule
                     nCounter ++;
                     // Nodes already absorbed by an earlier zone, including boundary nodes, start
                     // no new zone.
-                    if (pNode.Visited) continue;
+                    if (pNode.Visited || pBoundaryNodes.Contains(pNode.Name)) continue;
 
                     m_pZone = new ZoneInfo();
                     m_pZone.Nodes = new HashSet<string>();
@@ -613,6 +613,8 @@ namespace CyneTra.AssetModule
                 {
                     if(m_pPZAInfo.InfoTableUpdate) PZAUtl.PopulateInfoTables(m_pPZAInfo);
                     bool bFlag = AssetService.GetInstance().SavePZAInfoToDB(m_pPZAInfo);
+                    // The save shows its own message when it fails.
+                    if (!bFlag) e.Cancel = true;
                 }
             }
             else if (ret == DialogResult.Cancel) e.Cancel = true;

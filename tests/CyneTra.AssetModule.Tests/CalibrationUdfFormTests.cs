@@ -371,6 +371,34 @@ public sealed class CalibrationUdfFormTests : IDisposable
         Assert.Equal(4, series);
         Assert.Equal("PZ", project.Service.GetPZAInfo().ZonePrefix);
     }
+
+    [Fact]
+    public void ATankBetweenTwoMainsBoundsAPressureZoneOnEachSide()
+    {
+        using var project = new RiskProject();
+        // The graph lists tanks before junctions, so the trace meets T1 first.
+        UseModel(new Core.Water.WaterModelInfo
+        {
+            Tanks = new() { new Core.Water.Tank { AssetId = "T1", X = 100 } },
+            Junctions = new() { new Core.Water.Junction { AssetId = "J1" }, new Core.Water.Junction { AssetId = "J2", X = 200 } },
+            Pipes = new() { new Core.Water.Pipe { AssetId = "P1", FromNodeId = "J1", ToNodeId = "T1" }, new Core.Water.Pipe { AssetId = "P2", FromNodeId = "T1", ToNodeId = "J2" } }
+        });
+        Assert.True(project.Service.SavePZAInfoToDB(new PZAInfo { Tanks = true }));
+
+        try
+        {
+            AssetFormTests.Drive(AssetModule.LuanchPressureZoneAnalysis, Press<frmPressureZoneAnalysis>("btnRun"), forms =>
+            {
+                var progress = forms.OfType<frmCreateProgressStatus>().SingleOrDefault();
+                if (progress?.Completion.IsCompleted != true) return false;
+                progress.Close();
+                return true;
+            }, Closing<frmPressureZoneAnalysis>(), HydraulicTests.Answer("Yes"));
+        }
+        finally { ModelService.GetInstance().ModelInfo = null; }
+
+        Assert.Equal(new[] { "J1 T1", "J2" }, project.Service.GetPZAInfo().Zones.Select(z => string.Join(" ", z.Nodes.OrderBy(n => n))));
+    }
     [Fact]
     public void NetworkDataAnalysisOptionsAreSavedWithTheProjectSettings()
     {
