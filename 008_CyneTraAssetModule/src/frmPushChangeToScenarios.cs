@@ -52,7 +52,7 @@ namespace CyneTra.AssetModule
             {
                 string sItem = pCombo.Properties.Items[i].ToString();
 
-                if (!string.IsNullOrEmpty(sFields) && sFields.IndexOf(sItem) >= 0)
+                if (!string.IsNullOrEmpty(sFields) && GetFieldSet(sFields).Contains(sItem))
                     pCombo.Properties.Items[i].CheckState = CheckState.Checked;
                 else
                     pCombo.Properties.Items[i].CheckState = CheckState.Unchecked;

@@ -64,6 +64,37 @@ public sealed class PushScenarioTests : IDisposable
     }
 
     [Fact]
+    public void OnlyTheFieldsStoredAsCheckedArePushed()
+    {
+        var service = AssetService.GetInstance();
+        File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+        Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+        Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new WaterModelInfo { Junctions = new() { new Junction { AssetId = "J1", Demand1 = 1 } } }));
+        // Demand10 alone was checked last time; Demand1 is a part of its name.
+        var push = new Core.Info.ScenarioPushInfo { UpdateFields = true };
+        push.SelectedFields[0] = "Demand10";
+        Assert.True(service.SaveScenarioPushInfoToDB(push));
+        ModelService.GetInstance().ModelInfo = new WaterModelInfo { Junctions = new() { new Junction { AssetId = "J1", Demand1 = 5, Demand10 = 7 } } };
+
+        AssetFormTests.Drive(ScenarioUtl.PushChangeToScenarios, forms =>
+        {
+            var form = forms.OfType<frmPushChangeToScenarios>().SingleOrDefault();
+            if (form == null) return false;
+            form.Controls.Find("treeScenario", true).OfType<TreeView>().Single().Nodes.Find("Child", true).Single().Checked = true;
+            form.BeginInvoke(new Action(form.Controls.Find("toolStrip2", true).OfType<ToolStrip>().Single().Items["btnPush"].PerformClick));
+            return true;
+        }, HydraulicTests.Answer("Yes"), forms =>
+        {
+            if (service.OpenModelInfo("Child").Junctions.Single().Demand10 != 7) return false;
+            var form = forms.OfType<frmPushChangeToScenarios>().Single();
+            form.BeginInvoke(new Action(form.Close));
+            return true;
+        });
+
+        Assert.Equal(1, service.OpenModelInfo("Child").Junctions.Single().Demand1);
+    }
+
+    [Fact]
     public void TheBasesSewerPollutantRulesAndRunOptionsArePushedToTheCheckedScenario()
     {
         var service = AssetService.GetInstance();
