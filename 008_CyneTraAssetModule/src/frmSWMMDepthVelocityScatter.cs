@@ -499,6 +499,7 @@ namespace CyneTra.AssetModule
             diagram.AxisX.Title.Alignment = StringAlignment.Center;
             diagram.AxisX.Title.Text = sParamX + (string.IsNullOrEmpty(sUnitX) ? "" : " (" + sUnitX + ")");
 
+            diagram.AxisY.ConstantLines.Clear();
             //add pipe max. depth line
             if (m_pAsset != null)
             {
