@@ -374,7 +374,19 @@ namespace CyneTra.AssetModule
 
             if (max_loop < 1) return false;
 
-            // Observed and model series are paired by position, not by time. The i-th observed
+            if (eventWindows != null && eventWindows.Count > 0)
+            {
+                foreach (EventWindow w in eventWindows)
+                {
+                    List<TSPoint> pObsvPeak = GetPeaksInTimeWindow(pObsvList, new List<EventWindow>() { w });
+                    List<TSPoint> pModelPeak = GetPeaksInTimeWindow(pOutputList, new List<EventWindow>() { w });
+                    if (pObsvPeak.Count < 1 || pModelPeak.Count < 1) continue;
+                    pDataList.Add(new TSPoint() { X = pObsvPeak[0].Y, Y = pModelPeak[0].Y, ID = w.ID });
+                }
+                return pDataList.Count > 0;
+            }
+
+            // Without event windows, observed and model series are paired by position, not by time. The i-th observed
             // value becomes X and the i-th model value becomes Y, and the number of pairs is the
             // length of the shorter list. For example, 5 observed peaks and 4 model peaks give 4
             // points. The ID comes from the observed side, so chart labels name the observed
@@ -624,6 +636,7 @@ namespace CyneTra.AssetModule
             pDiagram.AxisX.WholeRange.Auto = true;
             pDiagram.AxisX.WholeRange.SideMarginsValue = 0;
 
+            pDiagram.AxisY.WholeRange.Auto = true;
             pDiagram.AxisY.WholeRange.SideMarginsValue = 0;
 
             // Both axes start at zero whatever the data minimum is.
