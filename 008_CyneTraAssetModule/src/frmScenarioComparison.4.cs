@@ -227,8 +227,8 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aJunction2
                             where !matched.Contains(table2)
                             select table2;
-            // The unevaluated query is bound, so the grid evaluates it when it reads the rows.
-            gridReport.DataSource = unmatched;
+            // The query is evaluated into a list before binding, since the grid needs a list source.
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Demand)
         {
@@ -241,7 +241,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aDemand2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Tank)
         {
@@ -254,7 +254,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aTank2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Reservoir)
         {
@@ -268,7 +268,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aReservoir2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Pump)
         {
@@ -282,7 +282,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aPump2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Valve)
         {
@@ -295,7 +295,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aValve2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Pipe)
         {
@@ -309,7 +309,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aPipe2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Pattern)
         {
@@ -323,7 +323,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aPattern2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Curve)
         {
@@ -337,7 +337,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aCurve2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Control)
         {
@@ -369,7 +369,7 @@ public partial class frmScenarioComparison : Form
             var unmatched = from table2 in aControl2
                             where !matched.Contains(table2)
                             select table2;
-            gridReport.DataSource = unmatched;
+            gridReport.DataSource = unmatched.ToList();
         }
         else if (nType == WaterAlternativeType.Rule)
         {
