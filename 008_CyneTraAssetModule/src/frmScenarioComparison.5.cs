@@ -41,9 +41,8 @@ namespace CyneTra.AssetModule
                 // which does not change the result. Current items that share an AssetId are all
                 // kept or all dropped together.
                 var unMatched = junctions1.Where(table1 => !matched.Contains(table1));
-                // The grid receives an unmaterialized query, so it reads the scenario lists again
-                // each time it enumerates it.
-                gridReport.DataSource = unMatched;
+                // The grid receives a materialized list, so the scenario lists are read once here.
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Demand)
             {
@@ -59,7 +58,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = junctions1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Tank)
             {
@@ -73,7 +72,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = objs1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Reservoir)
             {
@@ -87,7 +86,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = objs1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pump)
             {
@@ -102,7 +101,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = objs1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Valve)
             {
@@ -116,7 +115,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = objs1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pipe)
             {
@@ -130,7 +129,7 @@ namespace CyneTra.AssetModule
                (table1, table2) => table1);
 
                 var unMatched = objs1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pattern)
             {
@@ -145,7 +144,7 @@ namespace CyneTra.AssetModule
                 (table1, table2) => table1);
 
                 var unMatched = patterns1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Curve)
             {
@@ -160,7 +159,7 @@ namespace CyneTra.AssetModule
                 (table1, table2) => table1);
 
                 var unMatched = patterns1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Control)
             {
@@ -196,7 +195,7 @@ namespace CyneTra.AssetModule
                 (table1, table2) => table1);
 
                 var unMatched = list1.Where(table1 => !matched.Contains(table1));
-                gridReport.DataSource = unMatched;
+                gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Rule)
             {
