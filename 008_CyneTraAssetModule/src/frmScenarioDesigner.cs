@@ -33,6 +33,8 @@ namespace CyneTra.AssetModule
         private List<ScenarioInfo> m_pScenarios = null;
         private readonly ScenarioService _scenarioService = new ScenarioService();
         private bool _readingScenarioInfo;
+        private CustomRowCellEditEventHandler _alterEditorHandler;
+        private RepositoryItemComboBox[] _alterEditors;
         private frmCreateScenario _semanticCreateChild;
         private Form _semanticCurrentChild;
         private readonly Dictionary<Form, TaskCompletionSource<bool>> _semanticChildCompletions =
@@ -99,8 +101,8 @@ namespace CyneTra.AssetModule
         private void PopulateTree()
         {
             List<ScenarioInfo> pScenarios = m_pScenarios;
-            // With no scenarios the tree is left as it was, without even a Base node.
-            if (pScenarios == null || pScenarios.Count < 1) return;
+            // With no scenario list the tree is left as it was, without even a Base node.
+            if (pScenarios == null) return;
 
             string sActiveScenario = Application.AssetService.GetInstance().AssetRegInfo.ActiveScenario;
 
@@ -265,7 +267,12 @@ namespace CyneTra.AssetModule
 
             // The array is indexed by the enum's int value, so it is sized Curve + 1. Only slots
             // from FlowUnit to Curve are filled.
+            if (_alterEditorHandler != null) gridView1.CustomRowCellEdit -= _alterEditorHandler;
+            if (_alterEditors != null)
+                foreach (RepositoryItemComboBox oldEditor in _alterEditors)
+                    if (oldEditor != null) grid.RepositoryItems.Remove(oldEditor);
             RepositoryItemComboBox[] alterEditor = new RepositoryItemComboBox[(int)WaterAlternativeType.Curve + 1];
+            _alterEditors = alterEditor;
             for (WaterAlternativeType type = WaterAlternativeType.FlowUnit; type <= WaterAlternativeType.Curve; type++)
             {
                 alterEditor[(int)type] = new RepositoryItemComboBox();
@@ -276,7 +283,7 @@ namespace CyneTra.AssetModule
 
                 grid.RepositoryItems.Add(alterEditor[(int)type]);
             }
-            gridView1.CustomRowCellEdit += (object sender, CustomRowCellEditEventArgs e) =>
+            _alterEditorHandler = (object sender, CustomRowCellEditEventArgs e) =>
             {
                 GridView gView = sender as GridView;
                 if (e.Column.FieldName == "Name")
@@ -286,6 +293,7 @@ namespace CyneTra.AssetModule
                     e.RepositoryItem = alterEditor[assetType];
                 }
             };
+            gridView1.CustomRowCellEdit += _alterEditorHandler;
 
             chkSavedQuery.DataBindings.Clear();
             chkSavedQuery.DataBindings.Add("Checked", scenario, "ApplyQuery");

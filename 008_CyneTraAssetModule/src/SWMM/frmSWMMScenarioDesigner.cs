@@ -135,7 +135,7 @@ namespace CyneTra.AssetModule.SWMM
         private void PopulateTree()
         {
             var pList = m_pScenarios;
-            if (pList == null || pList.Count < 1)
+            if (pList == null)
                 return;
 
             string sActiveScenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
