@@ -317,6 +317,7 @@ namespace CyneTra.AssetModule {
             if (result != DialogResult.Yes)
                 return;
             AssetService.GetInstance().DeleteSavedSymbology(m_nType, sName);
+            lstName.Items.Remove(lstName.SelectedItem);
         }
 
         private void lstName_DoubleClick(object sender, EventArgs e) {
