@@ -119,9 +119,9 @@ namespace CyneTra.AssetModule
                     return null;
                 }
 
-                // If the source node is this pipe's from-node, the search starts there. In every
-                // other case it starts from the to-node.
-                if (sSourceNode == pPipeInfo.FromNodeId)  sStartNode = pPipeInfo.FromNodeId;
+                // If the source node is this pipe's to-node, the search starts from the from-node.
+                // In every other case it starts from the to-node.
+                if (sSourceNode == pPipeInfo.ToNodeId)  sStartNode = pPipeInfo.FromNodeId;
                 else sStartNode = pPipeInfo.ToNodeId;
             }
 

@@ -214,20 +214,10 @@ public sealed class CalibrationUdfFormTests : IDisposable
         Assert.Equal(("Flush 1", "H7"), (sequence.Name, sequence.PrimaryHydrant));
     }
 
-    [Fact]
-    public void TheAutoSequenceFlushesThePipesOnThePathFromTheHydrantToTheSource()
+    // Finds the path of North's sequence S1 from the source J1 in its auto-sequence dialog, accepts
+    // it and saves the sequence.
+    private static void AutoSequenceFromJ1()
     {
-        using var project = new RiskProject();
-        UseModel(new Core.Water.WaterModelInfo
-        {
-            Junctions = new() { new Core.Water.Junction { AssetId = "J1" }, new Core.Water.Junction { AssetId = "J2", X = 100 }, new Core.Water.Junction { AssetId = "J3", X = 200 } },
-            Pipes = new() { new Core.Water.Pipe { AssetId = "P1", FromNodeId = "J1", ToNodeId = "J2" }, new Core.Water.Pipe { AssetId = "P2", FromNodeId = "J2", ToNodeId = "J3" } }
-        });
-        project.Service.AssetRegInfo.UDFOptions = new UDFOptions { HydrantDatasource = UDFHydrantDatasource.DigitalTwin };
-        var zone = new UDFZoneInfo { Name = "North" };
-        zone.AddSequence(new UDFSequenceInfo { Name = "S1", PrimaryHydrant = "J3" });
-        Assert.True(project.Service.SaveUDFZoneInfoToDB(zone));
-
         try
         {
             AssetFormTests.Drive(() => UDFUtl.EditUDFSequence("North", "S1"), Press<frmUDFSequence>("btnAutoSequence"), On<frmUDFAutoSequence>(form =>
@@ -242,10 +232,48 @@ public sealed class CalibrationUdfFormTests : IDisposable
                 }));
         }
         finally { ModelService.GetInstance().ModelInfo = null; }
+    }
+
+    [Fact]
+    public void TheAutoSequenceFlushesThePipesOnThePathFromTheHydrantToTheSource()
+    {
+        using var project = new RiskProject();
+        UseModel(new Core.Water.WaterModelInfo
+        {
+            Junctions = new() { new Core.Water.Junction { AssetId = "J1" }, new Core.Water.Junction { AssetId = "J2", X = 100 }, new Core.Water.Junction { AssetId = "J3", X = 200 } },
+            Pipes = new() { new Core.Water.Pipe { AssetId = "P1", FromNodeId = "J1", ToNodeId = "J2" }, new Core.Water.Pipe { AssetId = "P2", FromNodeId = "J2", ToNodeId = "J3" } }
+        });
+        project.Service.AssetRegInfo.UDFOptions = new UDFOptions { HydrantDatasource = UDFHydrantDatasource.DigitalTwin };
+        var zone = new UDFZoneInfo { Name = "North" };
+        zone.AddSequence(new UDFSequenceInfo { Name = "S1", PrimaryHydrant = "J3" });
+        Assert.True(project.Service.SaveUDFZoneInfoToDB(zone));
+
+        AutoSequenceFromJ1();
 
         var saved = project.Service.GetUDFZoneInfo("North").Sequences.Single();
         Assert.Equal("J1", saved.SourceNode);
         Assert.Equal(new[] { "P1", "P2" }, saved.FlushPipes.OrderBy(p => p));
+    }
+
+    [Fact]
+    public void TheAutoSequenceOfALayerHydrantWhoseSourceEndsItsPipeFlushesThatPipe()
+    {
+        using var project = new RiskProject();
+        UseModel(new Core.Water.WaterModelInfo
+        {
+            Junctions = new() { new Core.Water.Junction { AssetId = "J1" }, new Core.Water.Junction { AssetId = "J2", X = 100 } },
+            Pipes = new() { new Core.Water.Pipe { AssetId = "P1", FromNodeId = "J1", ToNodeId = "J2" } }
+        });
+        project.Service.AssetRegInfo.UDFOptions = new UDFOptions { HydrantDatasource = UDFHydrantDatasource.Layer };
+        // H1 hangs on P1, whose from-node is the source.
+        Assert.True(project.Service.SaveUDFAssetModelInfo(new UDFAssetModelInfo { Hydrants = new() { ["H1"] = new UDFHydrant { AssetId = "H1", PipeID = "P1" } } }));
+        var zone = new UDFZoneInfo { Name = "North" };
+        zone.AddSequence(new UDFSequenceInfo { Name = "S1", PrimaryHydrant = "H1" });
+        Assert.True(project.Service.SaveUDFZoneInfoToDB(zone));
+
+        AutoSequenceFromJ1();
+
+        Assert.Equal(new[] { "P1" }, project.Service.GetUDFZoneInfo("North").Sequences.Single().FlushPipes);
     }
 
     [Fact]
