@@ -724,7 +724,10 @@ namespace CyneTra.AssetModule
             Cursor.Current = Cursors.WaitCursor;
             if (!await UDFUtl.RunSequenceAsync(m_pZoneInfo, m_pSeqInfo, pUDFModel))
             {
+                // The run tells why it failed only in the sequence's status message.
+                UpdateSequenceStatusMessage();
                 Cursor.Current = Cursors.Default;
+                return;
             }
 
             ReadSequenceResults(m_pSeqInfo);
