@@ -224,6 +224,9 @@ namespace CyneTra.AssetModule
 
             // Published before the progress form is shown and cleared at the end of DoWorkRun.
             ModelService.GetInstance().ProgressStatusInfo = pStatusInfo;
+            // The toolbar stays disabled until DoWorkRun finishes, so the sequence list cannot
+            // change and no second run can start while the worker iterates it.
+            this.toolStrip1.Enabled = false;
             pProgressStatus.Show();
         }
 
@@ -321,6 +324,9 @@ namespace CyneTra.AssetModule
             // Runs after both success and a caught exception, so the service never keeps pointing
             // at a finished progress status.
             ModelService.GetInstance().ProgressStatusInfo = null;
+
+            if(this.IsHandleCreated && !this.IsDisposed)
+                this.BeginInvoke(new Action(() => this.toolStrip1.Enabled = true));
         }
 
         private void btnOptions_Click(object sender, EventArgs e)
