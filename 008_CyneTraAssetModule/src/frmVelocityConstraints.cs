@@ -342,9 +342,10 @@ namespace CyneTra.AssetModule
                 if (pAssetCursor == null)
                     return;
 
+                using (pAssetCursor)
                 while (pAssetCursor.MoveNext())
+                using (Row pRow = pAssetCursor.Current)
                 {
-                    Row pRow = pAssetCursor.Current;
                     String sGroup = StringHandling.DBObj2Str(pRow[nGroupFld]);
                     // Pipes with an empty group value produce no record.
                     if (String.IsNullOrEmpty(sGroup))
