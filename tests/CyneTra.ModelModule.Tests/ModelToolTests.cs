@@ -160,6 +160,26 @@ public class ModelToolTests
         Assert.Equal("USAGE", AssetService.GetInstance().GetDemandManagementInfo().MeterDemandField);
     }
 
+    static System.Windows.Forms.ComboBox Combo(System.Windows.Forms.Form f, string name) => Field<System.Windows.Forms.ComboBox>(f, name);
+
+    // Runs the demand wizard on the meters' USAGE field, with the method chosen on its second page.
+    static void RunTheMeterDemandWizard(Action<System.Windows.Forms.Form> chooseMethod)
+    {
+        MapLayer((int)WaterAssetType.Junction, "Junctions");
+        MapLayer((int)WaterAssetType.Pipe, "Pipes");
+        Drive(ModelModule.LuanchDemandManagementAsync,
+            On("frmDemandManagement", f => { Field<System.Windows.Forms.RadioButton>(f, "optMeter").Checked = true; Combo(f, "cmbMeterLayer").SelectedItem = "WaterMeters"; }),
+            On("frmDemandManagement", f =>
+            {
+                Combo(f, "cmbMeterDemandFld").SelectedItem = "USAGE";
+                chooseMethod(f);
+                var wizard = Field<DevExpress.XtraWizard.WizardControl>(f, "wizardControl1");
+                Assert.True(wizard.SelectNextPage() && wizard.SelectNextPage());
+            }, ready: f => Combo(f, "cmbMeterDemandFld").Items.Contains("USAGE")),
+            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted),
+            On("frmDemandManagement", f => f.BeginInvoke(new Action(f.Close))), Answer("Yes"));
+    }
+
     [Fact]
     public void TheWaterDemandWizardAddsEachMetersUseToItsDesignatedJunction()
     {
@@ -168,26 +188,32 @@ public class ModelToolTests
         // Both meters name J2 in their ID field.
         ShowLayers(project, new[] { "USAGE" }, ("Junctions", "J1", new[] { 0.0 }, none), ("Junctions", "J2", new[] { 100.0 }, none),
             ("Pipes", "P1", new[] { -100.0, 0 }, none), ("Pipes", "P2", new[] { 0.0, 100 }, none), ("WaterMeters", "J2", new[] { 90.0 }, new[] { 5.0 }), ("WaterMeters", "J2", new[] { 95.0 }, new[] { 2.0 }));
-        MapLayer((int)WaterAssetType.Junction, "Junctions");
-        MapLayer((int)WaterAssetType.Pipe, "Pipes");
-        System.Windows.Forms.ComboBox Combo(System.Windows.Forms.Form f, string name) => Field<System.Windows.Forms.ComboBox>(f, name);
-
-        Drive(ModelModule.LuanchDemandManagementAsync,
-            On("frmDemandManagement", f => { Field<System.Windows.Forms.RadioButton>(f, "optMeter").Checked = true; Combo(f, "cmbMeterLayer").SelectedItem = "WaterMeters"; }),
-            On("frmDemandManagement", f =>
-            {
-                Combo(f, "cmbMeterDemandFld").SelectedItem = "USAGE";
-                Combo(f, "cmbMeterJunctionIDFld").SelectedItem = "ASSETID";
-                Combo(f, "cmbAssignMethod").SelectedIndex = 2;
-                var wizard = Field<DevExpress.XtraWizard.WizardControl>(f, "wizardControl1");
-                Assert.True(wizard.SelectNextPage() && wizard.SelectNextPage());
-            }, ready: f => Combo(f, "cmbMeterDemandFld").Items.Contains("USAGE")),
-            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted),
-            On("frmDemandManagement", f => f.BeginInvoke(new Action(f.Close))), Answer("Yes"));
+        RunTheMeterDemandWizard(f =>
+        {
+            Combo(f, "cmbMeterJunctionIDFld").SelectedItem = "ASSETID";
+            Combo(f, "cmbAssignMethod").SelectedIndex = 2;
+        });
 
         var junctions = project.Model.Junctions.ToDictionary(j => j.AssetId);
         Assert.Equal(5, junctions["J1"].Demand1, 3);
         Assert.Equal(3 + 5 + 2, junctions["J2"].Demand1, 3);
+    }
+
+    [Fact]
+    public void TheWaterDemandWizardGivesTheClosestJunctionAMetersUseOnAPipeFromTheReservoir()
+    {
+        var project = WaterProject.Opened();
+        double[] none = { 0 };
+        // The meter lies on P1, 10 from its from-node R1, which is a reservoir and takes no demand.
+        ShowLayers(project, new[] { "USAGE" }, ("Junctions", "J1", new[] { 0.0 }, none), ("Junctions", "J2", new[] { 100.0 }, none),
+            ("Pipes", "P1", new[] { -100.0, 0 }, none), ("Pipes", "P2", new[] { 0.0, 100 }, none), ("WaterMeters", "M1", new[] { -90.0 }, new[] { 4.0 }));
+        RunTheMeterDemandWizard(f =>
+        {
+            Combo(f, "cmbAssignMethod").SelectedIndex = 1;
+            Combo(f, "cmbAllocateMethod").SelectedIndex = 2;
+        });
+
+        Assert.Equal(5 + 4, project.Model.Junctions.Single(j => j.AssetId == "J1").Demand1, 3);
     }
 
     [Fact]

@@ -1229,7 +1229,7 @@ namespace CyneTra.ModelModule.DemandManagement
             var pPipeDict = pModelInfo.GetPipeDictionary(false);
 
             HashSet<string> pSelPipeIDSet = null;
-            HashSet<string> pSelJunctionIDSet;
+            HashSet<string> pSelJunctionIDSet = null;
             bool bApplyJunctionSel =  m_pDemandMgrInfo.JunctionSelection;
             bool bApplyPipeSel = m_pDemandMgrInfo.PipeSelection;
             if (bApplyJunctionSel) 
@@ -1286,6 +1286,8 @@ namespace CyneTra.ModelModule.DemandManagement
                     if (m_pDemandMgrInfo.AssignMethod == 2) // junction
                     {
                         string sJunctionID = StringHandling.DBObj2Str(pRow[nDemandJunctionIDFld]);
+                        if (bApplyJunctionSel && (pSelJunctionIDSet == null || !pSelJunctionIDSet.Contains(sJunctionID)))
+                            continue;
                         if (string.IsNullOrEmpty(sJunctionID))
                             continue;
 
@@ -1500,6 +1502,17 @@ namespace CyneTra.ModelModule.DemandManagement
                                 }
                             }
                             
+                            if (pFromJunction == null)
+                            {
+                                rFromRatio = 0;
+                                rToRatio = 1;
+                            }
+                            else if (pToJunction == null)
+                            {
+                                rFromRatio = 1;
+                                rToRatio = 0;
+                            }
+
                             if (pFromJunction != null && rFromRatio > 0)
                             {
                                 AddDemand(pFromJunction, (float)(rDemand * rFromRatio), sCatName);
