@@ -483,9 +483,8 @@ namespace CyneTra.ModelModule
                             Feature pPipeFeature = (Feature)pPipeCursor.Current;
                             sPipeID = StringHandling.DBObj2Str(pPipeFeature[nPipeIDFld]);
                             Polyline pLatLine2 = (Polyline)pLateralFeature.GetShape();
-                            // Adds the second lateral's length to the first's, but only if the
-                            // first already counted.
-                            rTotalDistance += pLatLine2.Length;
+                            // Adds the first and second laterals' lengths together.
+                            rTotalDistance += pLatLine.Length + pLatLine2.Length;
                             MapPoint pPt = GetConnectedPoint(pLatLine2, (Polyline)pPipeFeature.GetShape());
                             if (pPt == null) pPt = (MapPoint)pHydrantGeo;
                             return new HydrantLateralInfo { ConnectedPoint = new Vertix(pPt.X, pPt.Y, 0), LateralLength = rTotalDistance, PipeID = sPipeID };
