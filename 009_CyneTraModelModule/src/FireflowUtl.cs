@@ -699,7 +699,7 @@ namespace CyneTra.ModelModule
                                             Feature pPipeFeature = (Feature)pPipeCursor.Current;
                                             sPipeID = StringHandling.DBObj2Str(pPipeFeature[nPipeIDFld]);
                                             Polyline pLatLine2 = (Polyline)pLateralFeature.GetShape();
-                                            rTotalDistance += pLatLine2.Length;
+                                            rTotalDistance += pLatLine.Length + pLatLine2.Length;
                                             MapPoint pPt = GetConnectedPoint(pLatLine2, (Polyline)pPipeFeature.GetShape());
                                             if (null == pPt)
                                                 pPt = (MapPoint)pHydrantGeo;
