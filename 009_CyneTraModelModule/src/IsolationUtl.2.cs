@@ -261,7 +261,7 @@ namespace CyneTra.ModelModule
         /// <param name="pPipeCustomCat"></param>
         /// <param name="nCatFldIndex"></param>
         /// <param name="bLateral"></param>
-        private static async void GetAffectedCustomers(AssetRegInfo pRegInfo, FeatureLayer pCustomerLayer, List<long> pCustomerList, string sPipeId, Geometry pGeo, FeatureLayer pLateralLayer, Dictionary<string, CustomerCount>? pPipeCustomCat = null, int nCatFldIndex = -1, bool bLateral = false)
+        private static async Task GetAffectedCustomers(AssetRegInfo pRegInfo, FeatureLayer pCustomerLayer, List<long> pCustomerList, string sPipeId, Geometry pGeo, FeatureLayer pLateralLayer, Dictionary<string, CustomerCount>? pPipeCustomCat = null, int nCatFldIndex = -1, bool bLateral = false)
         {
             // Three ways to find customers: through laterals touching the pipe buffer, by a
             // pipe-id attribute on customers, or within a search distance of the pipe. Only the
@@ -392,7 +392,7 @@ namespace CyneTra.ModelModule
                 else
                 {
                     List<long> pCustomerList = new List<long>();
-                    GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeFeature.GetShape(), pLaterLayer);
+                    await GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeFeature.GetShape(), pLaterLayer);
                     if (pCustomerList is not null) nCustomerCount = pCustomerList.Count;
                     pAffectedCustomerDict[sPipeID] = nCustomerCount;
                 }
@@ -967,7 +967,7 @@ namespace CyneTra.ModelModule
                         Dictionary<string, CustomerCount>? pCustomCat = null;
                         if (nCatFldIndex >= 0)
                             pCustomCat = new Dictionary<string, CustomerCount>();
-                        GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeGeometry, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
+                        await GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeGeometry, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
                         if (pCustomerList is not null) nCustomerCount = pCustomerList.Count;
                         if (pCustomCat is not null && pPipeCustomCatDict is not null)
                         {
@@ -1280,6 +1280,7 @@ namespace CyneTra.ModelModule
                                 sValveNodeID = sFromID;
                             else
                                 sValveNodeID = RenameJunctionToValveNode(pModelInfo, pJunctionDict, sFromID, sValveID, pValveIDSet);
+                            sFromID = sValveNodeID;
                             // Here the size dictionary is keyed by valve node id. In
                             // GetPipeSplitModelByClosablePipes it is keyed by pipe id.
                             if (pValveSizeDict is not null) pValveSizeDict[sValveNodeID] = rSize;
@@ -1293,6 +1294,7 @@ namespace CyneTra.ModelModule
                                 sValveNodeID = sToID;
                             else
                                 sValveNodeID = RenameJunctionToValveNode(pModelInfo, pJunctionDict, sToID, sValveID, pValveIDSet);
+                            sToID = sValveNodeID;
                             if (pValveSizeDict is not null) pValveSizeDict[sValveNodeID] = rSize;
                         }
                         else
@@ -1345,6 +1347,7 @@ namespace CyneTra.ModelModule
                                 pPipe.Points = GISTools.GetVertixPoints(pMainPipe);
                                 pNewPipe.FromNodeId = sFromID;
                                 pNewPipe.ToNodeId = pNewJunction.AssetId;
+                                sFromID = pNewJunction.AssetId;
                                 // The new part runs from the original from-junction to the valve
                                 // junction and takes the cut-off head of the line.
                                 Polyline pNewLine = pPipeRef.GetContinousDefect(0, rTotalLength * (rFromLen / (rFromLen + rToLen)));
@@ -1365,6 +1368,7 @@ namespace CyneTra.ModelModule
                                 pPipe.Points = GISTools.GetVertixPoints(pMainPipe);
                                 pNewPipe.FromNodeId = pNewJunction.AssetId;
                                 pNewPipe.ToNodeId = sToID;
+                                sToID = pNewJunction.AssetId;
                                 Polyline pNewLine = pPipeRef.GetContinousDefect(rTotalLength * (rFromLen / (rFromLen + rToLen)), rTotalLength);
                                 pNewPipe.Points = GISTools.GetVertixPoints(pNewLine);
                             }
@@ -1373,6 +1377,7 @@ namespace CyneTra.ModelModule
                             // node ids would reference a node that does not exist, and graph
                             // building would drop the link.
                             pModelInfo.Junctions.Add(pNewJunction);
+                            pJunctionDict[sValveId] = pNewJunction;
                             // Both pieces get a minimum length of 5 model units. This way a valve
                             // very near an end never yields a zero or near-zero length pipe in the
                             // model. For example, a split of 2/98 is stored as 5/98.
@@ -1400,7 +1405,7 @@ namespace CyneTra.ModelModule
                             if (nCatFldIndex >= 0)
                                 pCustomCat = new Dictionary<string, CustomerCount>();
                             int nCustomerCount = 0;
-                            GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeGeometry, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
+                            await GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sPipeID, pPipeGeometry, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
                             if (pCustomerList is not null) nCustomerCount = pCustomerList.Count;
                             if (pCustomCat is not null && pPipeCustomCatDict is not null)
                             {
@@ -1438,7 +1443,7 @@ namespace CyneTra.ModelModule
                                     if (nCatFldIndex >= 0)
                                         pCustomCat = new Dictionary<string, CustomerCount>();
                                     int nCustomerCount = 0;
-                                    GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sAssetID, pLine, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
+                                    await GetAffectedCustomers(pRegInfo, pCustomerLayer, pCustomerList, sAssetID, pLine, pLateralLayer, pCustomCat, nCatFldIndex, pRegInfo.IsolationCustomerCatMethod == 1);
                                     if (pCustomerList is not null) nCustomerCount = pCustomerList.Count;
                                     // Unlike the unsplit branch, empty category dictionaries are
                                     // not stored for pieces.
@@ -1859,9 +1864,9 @@ namespace CyneTra.ModelModule
             {
                 FirstPipeValveInfo pFirstPipeValveInfo = new FirstPipeValveInfo();
                 pFirstPipeValveInfo.ModelInfo = pModelInfo;
-                // Passes a null customer layer, so this run lends no customers through this path.
+                // Passes the customer layer, so customers along the traced pipes are collected.
                 // pFirstPipeValveInfo collects the valves found on the first pipe.
-                var bResult = await IsolateSinglePipeAsync(pPipeFeature, pAssetLayer, pValveLayer,  null,
+                var bResult = await IsolateSinglePipeAsync(pPipeFeature, pAssetLayer, pValveLayer,  pCustomerayer,
                 pCustomerList, sPipeIDField, pIsolatedPipeSet, pClosedPipeList, 0,
                 pRegInfo.IsolationCustomerSearchDistance,pLateralLayer, pRegInfo.EditValveLatDist,
                 pClosablePipeSet, sCustomerPipeIDFld,

@@ -1369,6 +1369,7 @@ namespace CyneTra.ModelModule
 
                                 pNewPipe.FromNodeId = sFromID;
                                 pNewPipe.ToNodeId = pNewJunction.AssetId;
+                                sFromID = pNewJunction.AssetId;
                                 Polyline pNewLine = pPipeRef.GetContinousDefect(0, rTotalLength * (rFromLen / (rFromLen + rToLen)));
                                 pNewPipe.Points = GISTools.GetVertixPoints(pNewLine);
                             }
@@ -1383,6 +1384,7 @@ namespace CyneTra.ModelModule
 
                                 pNewPipe.FromNodeId = pNewJunction.AssetId;
                                 pNewPipe.ToNodeId = sToID;
+                                sToID = pNewJunction.AssetId;
                                 Polyline pNewLine = pPipeRef.GetContinousDefect(rTotalLength * (rFromLen / (rFromLen + rToLen)) , rTotalLength);
                                 pNewPipe.Points = GISTools.GetVertixPoints(pNewLine);
                             }
@@ -1391,6 +1393,7 @@ namespace CyneTra.ModelModule
                             // lengths below.
                             pNewJunction.Elevation = (float)Math.Round(rElevation, 2);
                             pModelInfo.Junctions.Add(pNewJunction);
+                            pJunctionDict[sValveId] = pNewJunction;
                             // Both pieces are floored at 5, so the two lengths can add up to more
                             // than the original. Example: a length of 8 split 3/5 gives 5 and 5.
                             if (rLen <= 5) rLen = 5;

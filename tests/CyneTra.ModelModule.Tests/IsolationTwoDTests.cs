@@ -58,6 +58,19 @@ public class IsolationTwoDTests
     }
 
     [Fact]
+    public async Task ValveCriticalityCutsAPipeWithTwoValvesIntoThreePiecesInARow()
+    {
+        Drawn(Pipes.Append(("Valve", "V1", At(30))).Append(("Valve", "V2", At(60))).Append(("Customer", "C1", At(150))).ToArray());
+        var regInfo = AssetService.GetInstance().AssetRegInfo;
+        (regInfo.IsolationValveLayer, regInfo.IsolationValveIDFld, regInfo.IsolationCustomerLayer) = ("Valve", "ASSETID", "Customer");
+
+        var (result, _) = await ValveCriticalityExecutionService.RunAsync(regInfo, new CyneTra.Core.Water.OptionBreakConsequence());
+
+        // P2 runs J1 - V1 - V2 - J2: the piece between the two valves is a pound of its own.
+        Assert.Equal(new[] { "P1,P2_PART2", "P2,P3,P4", "P2_PART3" }, result.PoundInfos.Select(p => string.Join(",", p.PipeIDs.OrderBy(id => id))).OrderBy(p => p));
+    }
+
+    [Fact]
     public void CalculatingGeometryGivesEachTwinPipeItsDrawnLengthScaled()
     {
         var project = Drawn(Pipes);
