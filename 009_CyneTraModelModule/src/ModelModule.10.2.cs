@@ -373,6 +373,7 @@ namespace CyneTra.ModelModule
                         // Try search the junction layer in case the starting point is a non-junction point
                         if (string.IsNullOrEmpty(sFromID) && pJunctionSelection != null)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer, SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -416,6 +417,7 @@ namespace CyneTra.ModelModule
                             ServiceModule.ShowMsg(pMsgInfo);
                         }
 
+                        pRowCursor?.Dispose();
                         pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects);
                         if (pRowCursor != null)
                         {
@@ -433,6 +435,7 @@ namespace CyneTra.ModelModule
                         // Try search the junction layer in case the ending point is a non-junction point
                         if (string.IsNullOrEmpty(sToID) && pJunctionSelection != null)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -533,6 +536,7 @@ namespace CyneTra.ModelModule
                         pModelInfo.Conduits.Add(pipe);
                     }
 
+                    pRowCursor?.Dispose();
                     if (pRowCursor != null) pRowCursor = null;
                     if (pFeature != null) pFeature = null;
                 }

@@ -363,6 +363,7 @@ namespace CyneTra.ModelModule
                             }
                             if (string.IsNullOrEmpty(sFromID) && pJunctionSelection != null)
                             {
+                                pRowCursor?.Dispose();
                                 pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer);
                                 if (pRowCursor != null)
                                 {
@@ -404,6 +405,7 @@ namespace CyneTra.ModelModule
 
                             // TO POINT => JUNCTION
 
+                            pRowCursor?.Dispose();
                             pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer);
                             if (pRowCursor != null)
                             {
@@ -419,6 +421,7 @@ namespace CyneTra.ModelModule
                             }
                             if (string.IsNullOrEmpty(sToID) && pJunctionSelection != null)
                             {
+                                pRowCursor?.Dispose();
                                 pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer);
                                 if (pRowCursor != null)
                                 {
@@ -508,6 +511,7 @@ namespace CyneTra.ModelModule
 
                         // Reset for each pipe so a previous pipe's cursor or feature is not
                         // reused.
+                        pRowCursor?.Dispose();
                         pRowCursor = null;
                         pFeature = null;
                     }
