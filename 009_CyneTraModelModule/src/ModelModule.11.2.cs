@@ -363,9 +363,9 @@ namespace CyneTra.ModelModule
                         // to 0.00 ft (below 0.06 in).
                         if (rDiameter <= 0)
                         {
-                            // The substitute is 6.0 in feet, which is 72 in, even though the
-                            // warning text only says 6.
-                            rDiameter = 6.0;
+                            // The substitute is 6 in, stored as 0.5 in feet to match the
+                            // warning text.
+                            rDiameter = 0.5;
                             MsgInfo pPipeMsgInfo = new MsgInfo();
                             pPipeMsgInfo.IsValidation = true;
                             pPipeMsgInfo.ValidationCategory = "Asset";
