@@ -50,7 +50,7 @@ namespace CyneTra.ModelModule
 
             ServiceModule.ShowMsg("Retrieving pipe data...");
 
-            List<RehabAssetInfo> pAssetList = await AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer, nAssetIDField);
+            List<RehabAssetInfo> pAssetList = await AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer, nAssetIDField, "", true);
             if (pAssetList == null || pAssetList.Count < 1) 
             {
                 ServiceModule.ShowMsg("Could not update digital twin.  Pipe layer is empty.", MessageCategory.Error);
@@ -312,8 +312,8 @@ namespace CyneTra.ModelModule
                         double rDiameter = Math.Round(pItem.Diameter / 12, 2);
                         if (rDiameter <= 0)
                         {
-                            // The fallback value is used for G1 as is, without the division by 12.
-                            rDiameter = 6;
+                            // The fallback value is divided by 12 like other diameter values.
+                            rDiameter = Math.Round(6.0 / 12, 2);
 
                             MsgInfo pMsgInfo = new MsgInfo();
                             pMsgInfo.IsValidation = true;

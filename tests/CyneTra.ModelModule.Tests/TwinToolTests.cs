@@ -11,8 +11,8 @@ using static CyneTra.ModelModule.Tests.Dialogs;
 namespace CyneTra.ModelModule.Tests;
 
 /// <summary>
-/// The Data Explorer's twin building tools that read the map: the small water project opened in
-/// the host with its pipe layer.
+/// The Data Explorer's twin building tools that read the map: the small water or sewer project
+/// opened in the host with its pipe layer.
 /// </summary>
 public class TwinToolTests
 {
@@ -45,5 +45,19 @@ public class TwinToolTests
 
         Assert.True(project.WaitFor("Pipe length has been populated."), project.Text);
         Assert.Equal(1000f, project.Model.Pipes.Single(p => p.AssetId == "P2").Length);
+    }
+
+    [Fact]
+    public async Task UpdatingTheSewerTwinFromThePipeLayerGivesAConduitWithoutADiameterSixInches()
+    {
+        var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        ModelToolTests.ShowLayers(project, new string[0], ("Conduits", "C1", new[] { 0.0, 100.0 }, new double[0]), ("Manholes", "MH1", new[] { 0.0 }, new double[0]));
+        ModelToolTests.MapLayer((int)SewerAssetType.Conduit, "Conduits");
+        ModelToolTests.MapLayer((int)SewerAssetType.Manhole, "Manholes");
+
+        Assert.True(await ModelModule.UpdateSWMMModelFromPipeLayerAsync(null), project.Text);
+
+        // The layer has no diameter field; the twin's conduit sizes are in feet.
+        Assert.Equal(0.5, ModelService.GetInstance().SWMMModelInfo.Conduits.Single(c => c.AssetId == "C1").XSection.G1);
     }
 }
