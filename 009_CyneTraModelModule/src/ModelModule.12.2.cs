@@ -157,6 +157,7 @@ public partial class ModelModule : IModule
                     // Only the first feature inside the buffer is used. When several junctions lie
                     // within the search distance, the cursor order decides which one the pipe
                     // connects to.
+                    pRowCursor?.Dispose(); pFeature?.Dispose();
                     pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                     if (pRowCursor != null)
                     {
@@ -175,6 +176,7 @@ public partial class ModelModule : IModule
                     }
                     if (string.IsNullOrEmpty(sFromID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                     {
+                        pRowCursor?.Dispose(); pFeature?.Dispose();
                         pRowCursor = await LayerWrapper.Search(pSystemValveLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                         if (pRowCursor != null)
                         {
@@ -203,9 +205,9 @@ public partial class ModelModule : IModule
                     }
                     if (string.IsNullOrEmpty(sFromID))
                     {
-                        // The generated ID is random and is not checked against existing junction
-                        // IDs, so two ends can receive the same ID.
-                        sFromID = "JCT" + pRandom.Next(1000000).ToString();
+                        // The generated ID is random and is redrawn until no existing junction
+                        // uses it.
+                        do { sFromID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(j => j.AssetId == sFromID));
                         AddJunction(pModelInfo, fromPt, sFromID, rFromElv, rDmd);
                         MsgInfo pMsgInfo = new MsgInfo();
                         pMsgInfo.IsValidation = true;
@@ -222,6 +224,7 @@ public partial class ModelModule : IModule
                     // The end node is resolved in the same order as the start node: junction
                     // layer, then system valve layer, then an existing junction at the same point,
                     // then a generated one.
+                    pRowCursor?.Dispose(); pFeature?.Dispose();
                     pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                     if (pRowCursor != null)
                     {
@@ -238,6 +241,7 @@ public partial class ModelModule : IModule
                     }
                     if (string.IsNullOrEmpty(sToID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                     {
+                        pRowCursor?.Dispose(); pFeature?.Dispose();
                         pRowCursor = await LayerWrapper.Search(pSystemValveLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                         if (pRowCursor != null)
                         {
@@ -260,7 +264,7 @@ public partial class ModelModule : IModule
                     }
                     if (string.IsNullOrEmpty(sToID))
                     {
-                        sToID = "JCT" + pRandom.Next(1000000).ToString();
+                        do { sToID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(j => j.AssetId == sToID));
                         AddJunction(pModelInfo, toPt, sToID, rToElv, rDmd);
                         MsgInfo pMsgInfo = new MsgInfo();
                         pMsgInfo.IsValidation = true;
@@ -326,6 +330,7 @@ public partial class ModelModule : IModule
                     pModelInfo.Pipes.Add(pipe);
                 }
 
+                pRowCursor?.Dispose(); pFeature?.Dispose();
                 pRowCursor = null;
                 pFeature = null;
             }
