@@ -399,10 +399,9 @@ namespace CyneTra.ModelModule
                         // Pipe has no starting node. Insert one.
                         if (string.IsNullOrEmpty(sFromID))
                         {
-                            // The random suffix ranges over 0 to 999999 and is not checked against
-                            // existing junction ids, so two inserted junctions can receive the
-                            // same id.
-                            sFromID = "JCT" + pRandom.Next(1000000).ToString();
+                            // The random suffix ranges over 0 to 999999 and is drawn again while
+                            // an existing junction has that id.
+                            do { sFromID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, pInflows, rJunctionMaxDepth);
 
                             MsgInfo pMsgInfo = new MsgInfo();
@@ -463,7 +462,7 @@ namespace CyneTra.ModelModule
                         // Pipe has no ending node. Insert one.
                         if (string.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000).ToString();
+                            do { sToID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, pInflows, rJunctionMaxDepth);
 
                             MsgInfo pMsgInfo = new MsgInfo();

@@ -390,7 +390,7 @@ namespace CyneTra.ModelModule
                             // a validation warning ties it to this pipe's FromNodeId.
                             if (string.IsNullOrEmpty(sFromID))
                             {
-                                sFromID = "JCT" + pRandom.Next(1000000).ToString();
+                                do { sFromID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                                 AddJunction(pModelInfo, fromPt, sFromID, rFromElv, pInflows, rJunctionMaxDepth);
                                 MsgInfo pMsgInfo = new MsgInfo();
                                 pMsgInfo.IsValidation = true;
@@ -443,7 +443,7 @@ namespace CyneTra.ModelModule
                             }
                             if (string.IsNullOrEmpty(sToID))
                             {
-                                sToID = "JCT" + pRandom.Next(1000000).ToString();
+                                do { sToID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                                 AddJunction(pModelInfo, toPt, sToID, rToElv, pInflows, rJunctionMaxDepth);
                                 MsgInfo pMsgInfo = new MsgInfo();
                                 pMsgInfo.IsValidation = true;

@@ -285,10 +285,10 @@ namespace CyneTra.ModelModule
                         }
                         if (string.IsNullOrEmpty(sFromID))
                         {
-                            // The generated ID is random within 0 to 999999 and is not checked
-                            // against existing junction IDs, so a duplicate ID is possible. Each
-                            // pipe end that lands here raises a moderate validation warning.
-                            sFromID = "JCT" + pRandom.Next(1000000);
+                            // The generated ID is random within 0 to 999999 and is drawn again
+                            // while an existing junction has that ID. Each pipe end that lands
+                            // here raises a moderate validation warning.
+                            do { sFromID = "JCT" + pRandom.Next(1000000); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, pInflows, rJunctionMaxDepth);
                             MsgInfo pMsgInfo = new MsgInfo();
                             pMsgInfo.IsValidation = true;
@@ -344,7 +344,7 @@ namespace CyneTra.ModelModule
                         }
                         if (string.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000);
+                            do { sToID = "JCT" + pRandom.Next(1000000); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, pInflows, rJunctionMaxDepth);
                             MsgInfo pMsgInfo = new MsgInfo();
                             pMsgInfo.IsValidation = true;

@@ -234,7 +234,7 @@ namespace CyneTra.ModelModule
                             // The generated ID is "JCT" plus a number from 0 to 999999, for
                             // example "JCT48213". A validation message flags the pipe so the
                             // missing node can be fixed in the GIS data.
-                            sFromID = "JCT" + pRandom.Next(1000000).ToString();
+                            do { sFromID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, pInflows, rJunctionMaxDepth);
 
                             MsgInfo pMsgInfo = new MsgInfo();
@@ -292,7 +292,7 @@ namespace CyneTra.ModelModule
                         }
                         if (string.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000).ToString();
+                            do { sToID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, pInflows, rJunctionMaxDepth);
 
                             MsgInfo pMsgInfo = new MsgInfo();

@@ -61,7 +61,7 @@ namespace CyneTra.ModelModule
             }
 
             ServiceModule.ShowMsg("Retrieving pipe data...");
-            var pAssetList = await AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer!, nAssetIDField, "");
+            var pAssetList = await AssetModule.AssetModule.GetRehabAssetInfoList(pActiveAssetLayer!, nAssetIDField, "", true);
 
             if (pAssetList == null || pAssetList.Count < 1)
             {
@@ -235,7 +235,7 @@ namespace CyneTra.ModelModule
                         {
                             // A generated node ID is "JCT" followed by a random number from 0 to
                             // 999999.
-                            sFromID = "JCT" + pRandom.Next(1000000).ToString();
+                            do { sFromID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, rDmd);
 
                             var pMsgInfo = new MsgInfo();
@@ -295,7 +295,7 @@ namespace CyneTra.ModelModule
 
                         if (String.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000).ToString();
+                            do { sToID = "JCT" + pRandom.Next(1000000).ToString(); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, rDmd);
 
                             var pMsgInfo = new MsgInfo();

@@ -230,9 +230,9 @@ namespace CyneTra.ModelModule
 
                         if (string.IsNullOrEmpty(sFromID))
                         {
-                            // Generated IDs are random in 0..999999 with no check against existing
-                            // IDs, so two unmatched ends can in rare cases receive the same ID.
-                            sFromID = "JCT" + pRandom.Next(1000000);
+                            // Generated IDs are random in 0..999999, drawn again while an existing
+                            // junction has that ID.
+                            do { sFromID = "JCT" + pRandom.Next(1000000); } while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, rDmd);
 
                             MsgInfo pMsgInfo = new MsgInfo();
@@ -286,7 +286,7 @@ namespace CyneTra.ModelModule
 
                         if (string.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000);
+                            do { sToID = "JCT" + pRandom.Next(1000000); } while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, rDmd);
 
                             MsgInfo pMsgInfo = new MsgInfo();
