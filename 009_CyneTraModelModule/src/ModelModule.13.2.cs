@@ -101,7 +101,7 @@ namespace CyneTra.ModelModule
             int nSystemValveIDField = -1;
             if (!string.IsNullOrEmpty(sSystemValveLayer))
             {
-                pSystemValveLayer = MapView.Active.Map.FindLayers(sSystemValveLayer, true).OfType<FeatureLayer>().FirstOrDefault();
+                pSystemValveLayer = MapView.Active?.Map.FindLayers(sSystemValveLayer, true).OfType<FeatureLayer>().FirstOrDefault();
             }
 
             if (pSystemValveLayer != null)
@@ -200,6 +200,7 @@ namespace CyneTra.ModelModule
                         // end.
                         if (string.IsNullOrEmpty(sFromID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await LayerWrapper.Search(pSystemValveLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -247,6 +248,7 @@ namespace CyneTra.ModelModule
                         }
 
                         //To point search junction
+                        pRowCursor?.Dispose();
                         pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                         if (pRowCursor != null)
                         {
@@ -263,6 +265,7 @@ namespace CyneTra.ModelModule
 
                         if (string.IsNullOrEmpty(sToID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await LayerWrapper.Search(pSystemValveLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -355,6 +358,7 @@ namespace CyneTra.ModelModule
 
                     // Cursor and feature references are cleared so nothing from this pipe is
                     // carried over to the next one.
+                    pRowCursor?.Dispose();
                     pRowCursor = null;
                     pFeature = null;
                 }

@@ -82,7 +82,7 @@ namespace CyneTra.ModelModule
             {
                 // The valve layer is found by name, including inside group layers. The first
                 // feature layer with that name is used.
-                pSystemValveLayer = MapView.Active.Map.FindLayers(sSystemValveLayer, true).OfType<FeatureLayer>().FirstOrDefault();
+                pSystemValveLayer = MapView.Active?.Map.FindLayers(sSystemValveLayer, true).OfType<FeatureLayer>().FirstOrDefault();
             }
             if (pSystemValveLayer != null)
             {
@@ -179,6 +179,7 @@ namespace CyneTra.ModelModule
                         //if couldn't find ID from junction, fromID may be in valve layer
                         if (String.IsNullOrEmpty(sFromID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await CyneTra.AssetModule.LayerWrapper.Search(pSystemValveLayer, pFromBuffer, SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -219,6 +220,7 @@ namespace CyneTra.ModelModule
                         }
 
                         //now for end node
+                        pRowCursor?.Dispose();
                         pRowCursor = await CyneTra.AssetModule.LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects);
                         if (pRowCursor != null)
                         {
@@ -236,6 +238,7 @@ namespace CyneTra.ModelModule
                         //if couldn't find ID from junction, toID may be in valve layer
                         if (String.IsNullOrEmpty(sToID) && pSystemValveLayer != null && nSystemValveIDField > -1)
                         {
+                            pRowCursor?.Dispose();
                             pRowCursor = await CyneTra.AssetModule.LayerWrapper.Search(pSystemValveLayer, pToBuffer, SpatialRelationship.Intersects);
                             if (pRowCursor != null)
                             {
@@ -323,6 +326,7 @@ namespace CyneTra.ModelModule
                     }
                     // References are cleared so the next pipe starts with no cursor or feature
                     // from this one.
+                    pRowCursor?.Dispose();
                     pRowCursor = null;
                     pFeature = null;
                 }
