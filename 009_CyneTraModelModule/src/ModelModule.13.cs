@@ -206,7 +206,8 @@ namespace CyneTra.ModelModule
                         {
                             // Generated IDs are "JCT" plus a number from 0 to 999999. The
                             // validation message below records which pipe caused the insert.
-                            sFromID = "JCT" + pRandom.Next(1000000);
+                            do { sFromID = "JCT" + pRandom.Next(1000000); }
+                            while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, rDmd);
                             CyneTra.Core.Info.MsgInfo pMsgInfo = new CyneTra.Core.Info.MsgInfo();
                             pMsgInfo.IsValidation = true;
@@ -263,7 +264,8 @@ namespace CyneTra.ModelModule
                         }
                         if (String.IsNullOrEmpty(sToID))
                         {
-                            sToID = "JCT" + pRandom.Next(1000000);
+                            do { sToID = "JCT" + pRandom.Next(1000000); }
+                            while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, rDmd);
                             CyneTra.Core.Info.MsgInfo pMsgInfo = new CyneTra.Core.Info.MsgInfo();
                             pMsgInfo.IsValidation = true;
