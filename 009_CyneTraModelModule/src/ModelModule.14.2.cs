@@ -243,7 +243,9 @@ namespace CyneTra.ModelModule
                         {
                             //Did not find the asset at this location.
                             //Add a new node
-                            sFromID = "JCT" + pRandom.Next(1000000);
+                            do
+                                sFromID = "JCT" + pRandom.Next(1000000);
+                            while (pModelInfo.Junctions.Any(p => p.AssetId == sFromID));
                             // The new junction is given the pipe-based demand, and a level 1
                             // validation message is raised against the pipe's FromNodeId.
                             AddJunction(pModelInfo, fromPt, sFromID, rFromElv, rDmd);
@@ -306,7 +308,9 @@ namespace CyneTra.ModelModule
                         {
                             //Did not find the asset at this location.
                             //Add a new node
-                            sToID = "JCT" + pRandom.Next(1000000);
+                            do
+                                sToID = "JCT" + pRandom.Next(1000000);
+                            while (pModelInfo.Junctions.Any(p => p.AssetId == sToID));
                             AddJunction(pModelInfo, toPt, sToID, rToElv, rDmd);
                             MsgInfo pMsgInfo = new MsgInfo();
                             pMsgInfo.IsValidation = true;
