@@ -147,7 +147,7 @@ namespace CyneTra.ModelModule
                         }
 
 
-                        RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
+                        using RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
 
                         // A missing ID field stops the whole run with false, so nothing is saved.
                         // A missing layer or wrong shape type only skips that one type.
@@ -164,7 +164,7 @@ namespace CyneTra.ModelModule
                             {
                                 // The ID value is cast directly to string, so a non-string ID
                                 // field throws. The catch below turns that into a failed run.
-                                Feature pFeature = (Feature)pAssetCursor.Current;
+                                using Feature pFeature = (Feature)pAssetCursor.Current;
                                 string sID = "";
                                 if (nAssetIDField > -1)
                                     sID = (string)pFeature[nAssetIDField];
@@ -363,7 +363,7 @@ namespace CyneTra.ModelModule
                             }
                         }
 
-                        RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
+                        using RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
                         // As in the water update, a missing ID field aborts every remaining type
                         // and skips the save.
                         int nAssetIDField = pAssetDefinition.FindField(sIDField);

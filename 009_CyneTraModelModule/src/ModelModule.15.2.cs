@@ -109,7 +109,7 @@ public partial class ModelModule : IModule
 							}
 							break;
 					}
-					RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
+					using RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
 					int nAssetIDField = pAssetDefinition.FindField(sIDField);
 					// A missing ID field aborts the whole run with false, so nothing is saved. A
 					// missing or wrongly shaped layer only skips that one type.
@@ -122,7 +122,7 @@ public partial class ModelModule : IModule
 					{
 						while (pAssetCursor.MoveNext())
 						{
-							Feature? pFeature = (Feature)pAssetCursor.Current;
+							using Feature? pFeature = (Feature)pAssetCursor.Current;
 							string sID = "";
 							// Always true here, because a negative index has already returned
 							// above.
@@ -307,7 +307,7 @@ public partial class ModelModule : IModule
 					}
 					// The ID field is resolved after the cursor is opened. A missing field returns
 					// without walking that cursor.
-					RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
+					using RowCursor pAssetCursor = await LayerWrapper.Search(pAssetLayer);
 					int nAssetIDField = pAssetDefinition.FindField(sIDField);
 					if (nAssetIDField < 0)
 					{
