@@ -218,6 +218,7 @@ namespace CyneTra.ModelModule
 
                         nFeatureCount++;
                     }
+                    pJunctionCursor.Dispose();
 
                     if (nFeatureCount > 0)
                     {

@@ -199,6 +199,7 @@ namespace CyneTra.ModelModule
                         splitPoints.Add((MapPoint)pJunctionFeaure.GetShape());
                         nFeatureCount++;
                     }
+                    pJunctionCursor.Dispose();
 
                     // Any remaining junction within rSearchDist of the pipe counts as a split
                     // point. One message is posted per pipe, whatever the junction count.

@@ -192,6 +192,7 @@ namespace CyneTra.ModelModule
                         splitPoints.Add(pJunctionFeaure.GetShape() as MapPoint);
                         nFeatureCount++;
                     }
+                    pJunctionCursor.Dispose();
 
                     // Only pipes with at least one foreign junction are reported and have their
                     // ObjectIDs collected; in search mode these become the new selection.
