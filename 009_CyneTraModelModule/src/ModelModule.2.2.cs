@@ -317,6 +317,12 @@ namespace CyneTra.ModelModule
                 }
             });
 
+            await QueuedTask.Run(() =>
+            {
+                rowBuffer?.Dispose();
+                insertCursor?.Dispose();
+            });
+
             ServiceModule.ShowMsg("Total number of " + sAssetType.ToLower() + "s updated: " + nTotal.ToString(), MessageCategory.NormalWithGoTo);
             ServiceModule.ShowMsg("Total number of junctions inserted on " + sAssetType + ": " + nNewJunction.ToString(), MessageCategory.NormalWithGoTo);
 

@@ -352,6 +352,12 @@ namespace CyneTra.ModelModule
                 }
             });
 
+            await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
+            {
+                rowBuffer?.Dispose();
+                insertCursor?.Dispose();
+            });
+
             CyneTra.Application.ServiceModule.ShowMsg("Total number of " + sAssetType.ToLower() + "s updated: " + nTotal.ToString(), CyneTra.Core.Common.MessageCategory.Error, null);
             CyneTra.Application.ServiceModule.ShowMsg("Total number of junctions inserted on " + sAssetType + ": " + nNewJunction.ToString(), CyneTra.Core.Common.MessageCategory.Error, null);
             return true;
