@@ -219,7 +219,7 @@ namespace CyneTra.ModelModule
                             // Cuts the scanned pipe at the crossing. With fewer than two parts the
                             // cut did nothing, and a failure message is raised, but the crossing
                             // pipe is still cut below.
-                            IReadOnlyList<Geometry> newPipes = GeometryEngine.Instance.Cut((Polyline)pMainLine, pCutter);
+                            IReadOnlyList<Geometry> newPipes = GeometryEngine.Instance.Cut((Polyline)pFeaure.GetShape(), pCutter);
                             if (newPipes != null && newPipes.ToList().Count > 1)
                             {
                                 Int32 nParts = 0;
@@ -350,8 +350,8 @@ namespace CyneTra.ModelModule
                                         pPipe.Length = (float)rLength;
 
                                         // The main pipe feature now holds only the first part.
-                                        // Later crossing searches for the same scanned pipe still
-                                        // use the earlier shape held in pMainLine.
+                                        // Later cuts of the same scanned pipe start from this
+                                        // stored shape.
                                         pFeaure.SetShape(item);
                                         pFeaure.Store();
                                     }
@@ -479,8 +479,10 @@ namespace CyneTra.ModelModule
                                     {
                                         // Crossing pipe parts are named only by part index, for
                                         // example "C3_SPLIT1". A crossing pipe cut again from
-                                        // another scanned pipe gives the same ID.
+                                        // another scanned pipe gets a further numeric suffix.
                                         sNewPipeId = sCrossingId + "_SPLIT" + nParts;
+                                        for (Int32 nSuffix = 2; pModelInfo.Pipes.Any(p => p.AssetId == sNewPipeId); nSuffix++)
+                                            sNewPipeId = sCrossingId + "_SPLIT" + nParts + "_" + nSuffix;
 
                                         // Insert a new pipe for the downstream part
                                         Pipe pNewPipe = new Pipe
