@@ -292,11 +292,10 @@ namespace CyneTra.ModelModule
                                         double rX = 0, rY = 0;
                                         if ( string.IsNullOrEmpty(sFromID) )
                                         {
-                                            // The new junction ID uses the crossing pipe's ID and
-                                            // a one-based crossing counter. For example, the
-                                            // second counted crossing on a pipe with crossing ID
-                                            // "P7" gives "P7_SPLIT_JNT2".
-                                            sFromID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1);
+                                            // The new junction ID uses the pipe's ID and a
+                                            // one-based crossing counter. For example, the second
+                                            // counted crossing on pipe "P1" gives "P1_SPLIT_JNT2".
+                                            sFromID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1);
                                             sNewJunctionID = sFromID;
                                             junctionRowBuffer["Shape"] = fromPt;
                                             rX = fromPt.X;
@@ -304,7 +303,7 @@ namespace CyneTra.ModelModule
                                         }
                                         else if (string.IsNullOrEmpty(sToID))
                                         {
-                                            sToID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1);
+                                            sToID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1);
                                             junctionRowBuffer["Shape"] = toPt;
                                             sNewJunctionID = sToID;
                                             rX = toPt.X;

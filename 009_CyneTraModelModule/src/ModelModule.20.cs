@@ -204,20 +204,20 @@ namespace CyneTra.ModelModule
                                     }
                                     // Part 0 reuses the original feature and model pipe. Later
                                     // parts become new pipes. A junction is created only here, at
-                                    // whichever end had none. Its ID uses the crossing pipe ID and
-                                    // the 1-based crossing index, e.g. P7_SPLIT_JNT1.
+                                    // whichever end had none. Its ID uses the pipe ID and the
+                                    // 1-based crossing index, e.g. P1_SPLIT_JNT1.
                                     if (iPart == 0) {
                                         double rX = 0;
                                         double rY = 0;
                                         if (string.IsNullOrEmpty(sFromID)) {
-                                            sFromID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sFromID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             sNewJunctionID = sFromID;
                                             junctionRowBuffer["Shape"] = fromPt;
                                             rX = fromPt.X;
                                             rY = fromPt.Y;
                                         }
                                         else if (string.IsNullOrEmpty(sToID)) {
-                                            sToID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sToID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             junctionRowBuffer["Shape"] = toPt;
                                             sNewJunctionID = sToID;
                                             rX = toPt.X;
@@ -308,8 +308,8 @@ namespace CyneTra.ModelModule
                                 pMsgInfoFailed.Description ="Pipe split failed.";
                                 ServiceModule.ShowMsg(pMsgInfoFailed);
                             }
-                            // The crossing pipe is cut by pPipeGeo, the shape read before this
-                            // pipe was split, not by the stored part 0. This runs whether or not
+                            // The crossing pipe is cut by pPipeGeo, the pipe's shape before this
+                            // crossing split it, not by the stored part 0. This runs whether or not
                             // the first cut succeeded.
                             newPipes = GeometryEngine.Instance.Cut(pCutter, (Polyline)pPipeGeo);
                             if ((newPipes != null) && newPipes.ToList().Count > 1) {
@@ -356,9 +356,9 @@ namespace CyneTra.ModelModule
                                         pCrossingFeaure.Store();
                                     }
                                     else {
-                                        // This ID has only the part index, e.g. P7_SPLIT1 for part
-                                        // 1.
-                                        sNewPipeId = sCrossingId + "_SPLIT" + iPart.ToString();
+                                        // This ID has the crossing pipe ID, the pipe ID and the part
+                                        // index, e.g. P7_P1_SPLIT1 for part 1.
+                                        sNewPipeId = sCrossingId + "_" + sAssetId + "_SPLIT" + iPart.ToString();
                                         Pipe pNewPipe = new Pipe() {
                                             AssetId = sNewPipeId,
                                             FromNodeId = sFromID,
@@ -388,6 +388,8 @@ namespace CyneTra.ModelModule
                                     pJunctionFeature = null;
                                 }
                             }
+                            // The next crossing cuts the stored part 0, not the original shape.
+                            pPipeGeo = pFeaure.GetShape();
                         }
                         // Every crossing pipe found in the model is counted, whether or not it was
                         // split.

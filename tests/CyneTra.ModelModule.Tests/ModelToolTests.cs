@@ -92,6 +92,34 @@ public class ModelToolTests
     }
 
     [Fact]
+    public void FixingCrossingPipesSplitsAPipeCrossedTwiceIntoPartsThatDoNotOverlap()
+    {
+        // P7 and P8 cross P2, 100 long, at 25 and 75.
+        var project = WaterProject.Opened(network: WaterProject.Network.Replace("[VALVES]", " P7  J1  J2  500  150  100\n P8  J1  J2  500  150  100\n[VALVES]"));
+        var map = ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J2", new[] { 100.0 }, new double[0]),
+            ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]));
+        var pipes = map.FindLayers("Pipes").OfType<FeatureLayer>().Single();
+        QueuedTask.Run(() =>
+        {
+            var table = pipes.GetFeatureClass();
+            foreach (var (id, x) in new[] { ("P7", 25.0), ("P8", 75.0) })
+            {
+                using var buffer = table.CreateRowBuffer();
+                buffer["ASSETID"] = id;
+                buffer["SHAPE"] = PolylineBuilderEx.CreatePolyline(new[] { MapPointBuilderEx.CreateMapPoint(x, -50, SpatialReferences.WebMercator), MapPointBuilderEx.CreateMapPoint(x, 50, SpatialReferences.WebMercator) }, SpatialReferences.WebMercator);
+                table.CreateRow(buffer).Dispose();
+            }
+        }).Wait();
+        MapLayer((int)WaterAssetType.Junction, "Junctions");
+        MapLayer((int)WaterAssetType.Pipe, "Pipes");
+
+        Drive(() => ModelModule.RunModelCmd(new ModelCmdInfo { ModelCmdType = ModelCmdType.FixCrossingPipe }), Answer("Yes"),
+            forms => forms.OfType<CyneTra.AssetModule.frmCreateProgressStatus>().Any(p => p.Completion.IsCompleted));
+
+        Assert.Equal(100, project.Model.Pipes.Where(p => p.AssetId.StartsWith("P2")).Sum(p => p.Length), 3);
+    }
+
+    [Fact]
     public async Task TheMapDisplayShowsTheChosenJunctionFieldOnAnOutputLayer()
     {
         var project = new WaterProject();
