@@ -272,12 +272,12 @@ namespace CyneTra.ModelModule
                                         var rX = 0.0;
                                         var rY = 0.0;
                                         // A missing end on the first piece means this is the
-                                        // crossing point. A new junction is named after the
-                                        // crossing pipe plus a 1-based crossing index, for example
-                                        // P7_SPLIT_JNT1 for the first crossing.
+                                        // crossing point. A new junction is named after the pipe
+                                        // plus a 1-based crossing index, for example P1_SPLIT_JNT1
+                                        // for the first crossing.
                                         if (string.IsNullOrEmpty(sFromID))
                                         {
-                                            sFromID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sFromID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             sNewJunctionID = sFromID;
                                             junctionRowBuffer["Shape"] = fromPt;
                                             rX = fromPt.X;
@@ -285,7 +285,7 @@ namespace CyneTra.ModelModule
                                         }
                                         else if (string.IsNullOrEmpty(sToID))
                                         {
-                                            sToID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sToID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             junctionRowBuffer["Shape"] = toPt;
                                             sNewJunctionID = sToID;
                                             rX = toPt.X;
@@ -438,9 +438,9 @@ namespace CyneTra.ModelModule
                                     }
                                     else
                                     {
-                                        // This ID has no crossing index, so cutting the same
-                                        // crossing pipe twice in one run gives the same ID again.
-                                        sNewPipeId = sCrossingId + "_SPLIT" + nParts.ToString();
+                                        // This ID includes the main pipe ID, so cutting the same
+                                        // crossing pipe with different pipes gives different IDs.
+                                        sNewPipeId = sCrossingId + "_SPLIT_" + sAssetId + "_" + nParts.ToString();
                                         var pNewConduit = new CyneTra.Core.SWMM.Conduit
                                         {
                                             AssetId = sNewPipeId,
@@ -470,6 +470,7 @@ namespace CyneTra.ModelModule
                                     pJunctionFeature = null;
                                 }
                             }
+                            pPipeGeo = pFeaure.GetShape();
                         }
                         // Counts every crossing that has a SWMM conduit, whether or not a split
                         // worked. This count drives the report and the junction or pipe ID suffix.
