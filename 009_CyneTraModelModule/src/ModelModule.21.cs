@@ -286,14 +286,14 @@ namespace CyneTra.ModelModule
                                     // The first part keeps the original feature and conduit. The
                                     // end with no junction found within rSearchDist is the cut
                                     // point, and the new junction goes there. It is named from the
-                                    // crossing pipe and that pipe's index, so the first crossing
-                                    // of P12 gives P12_SPLIT_JNT1.
+                                    // pipe and the crossing index, so the first crossing of P1
+                                    // gives P1_SPLIT_JNT1.
                                     if (nParts == 0)
                                     {
                                         double rX = 0, rY = 0;
                                         if (string.IsNullOrEmpty(sFromID))
                                         {
-                                            sFromID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sFromID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             sNewJunctionID = sFromID;
                                             junctionRowBuffer["Shape"] = fromPt;
                                             rX = fromPt.X;
@@ -301,7 +301,7 @@ namespace CyneTra.ModelModule
                                         }
                                         else if (string.IsNullOrEmpty(sToID))
                                         {
-                                            sToID = sCrossingId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
+                                            sToID = sAssetId + "_SPLIT_JNT" + (nFeatureCount + 1).ToString();
                                             junctionRowBuffer["Shape"] = toPt;
                                             sNewJunctionID = sToID;
                                             rX = toPt.X;
@@ -471,8 +471,14 @@ namespace CyneTra.ModelModule
                                     else
                                     {
                                         // Names use only the crossing pipe and the part index, so
-                                        // the first extra part of P12 is P12_SPLIT1.
-                                        sNewPipeId = sCrossingId + "_SPLIT" + nParts.ToString();
+                                        // the first extra part of P12 is P12_SPLIT1. A number already
+                                        // taken moves on to the next free one.
+                                        int nSuffix = nParts;
+                                        do
+                                        {
+                                            sNewPipeId = sCrossingId + "_SPLIT" + nSuffix.ToString();
+                                            nSuffix++;
+                                        } while (pModelInfo.Conduits.Any(p => p.AssetId == sNewPipeId));
 
                                         var pNewPipe = new Conduit
                                         {
@@ -506,6 +512,8 @@ namespace CyneTra.ModelModule
                                     pJunctionFeature = null;
                                 }
                             }
+
+                            pPipeGeo = pFeaure.GetShape();
                         }
                         // Counts only crossings that match a model conduit. The count also feeds
                         // the split names above, so each crossing of the same pipe gets distinct
