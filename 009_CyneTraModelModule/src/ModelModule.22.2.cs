@@ -483,6 +483,7 @@ namespace CyneTra.ModelModule
 						continue;
 
 					int nFeatureCount = 0;
+					String sDeleteFilter = "";
 					while(pJunctionCursor.MoveNext())
 					{
                         Feature pJunctionFeaure = (Feature)pJunctionCursor.Current;
@@ -517,6 +518,7 @@ namespace CyneTra.ModelModule
 							}
                             // delete the vicinity junction.
                             pModelInfo.Junctions.Remove(pOtherJunction);
+                            sDeleteFilter += (sDeleteFilter.Length > 0 ? " or " : "") + sJunctionIDField + "='" + sOtherJunctionID.Replace("'", "''") + "'";
                             nFeatureCount++;
                         }
 						else
@@ -540,10 +542,10 @@ namespace CyneTra.ModelModule
 
                         if (bFix)
                         {
-                            // The neighbours are deleted from the layer with the same buffer and
-                            // filter used to find them. This happens after the model junctions are
-                            // merged, so their attributes are read first.
-                            LayerWrapper.Delete(pJunctionAssetLayer, pJunctionBuffer, sFilter, SpatialRelationship.Intersects);
+                            // The merged neighbours are deleted from the layer with the same buffer
+                            // and filter used to find them, limited to the merged IDs. This happens
+                            // after the model junctions are merged, so their attributes are read first.
+                            LayerWrapper.Delete(pJunctionAssetLayer, pJunctionBuffer, sFilter + " and (" + sDeleteFilter + ")", SpatialRelationship.Intersects);
                             MsgInfo pMsgInfoNew = new MsgInfo();
                             pMsgInfoNew.IsValidation = true;
                             pMsgInfoNew.ValidationCategory = "Asset";
