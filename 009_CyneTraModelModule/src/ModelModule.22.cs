@@ -467,6 +467,7 @@ namespace CyneTra.ModelModule
 
                     Geometry pJunctionGeo = pFeaure.GetShape();
                     Geometry pJunctionBuffer = GeometryEngine.Instance.Buffer(pJunctionGeo, rBufferDist);
+                    string sMergedFilter = "";
                     RowCursor pJunctionCursor = await LayerWrapper.Search(pJunctionAssetLayer, pJunctionBuffer, sFilter, SpatialRelationship.Intersects);
 
                     if (pJunctionCursor == null)
@@ -513,6 +514,7 @@ namespace CyneTra.ModelModule
                             }
                             // Only the model junction is removed here. The GIS feature is handled
                             // by the Delete call after the loop.
+                            sMergedFilter += (sMergedFilter.Length > 0 ? " or " : "") + sJunctionIDField + "='" + sOtherJunctionID.Replace("'", "''") + "'";
                             pModelInfo.Junctions.Remove(pOtherJunction);
                         }
                         nFeatureCount++;
@@ -533,9 +535,9 @@ namespace CyneTra.ModelModule
 
                         if (bFix)
                         {
-                            // Delete is given the same buffer and filter as the search, and runs
-                            // only when at least one match was counted.
-                            LayerWrapper.Delete(pJunctionAssetLayer, pJunctionBuffer, sFilter, SpatialRelationship.Intersects);
+                            // Delete is given the same buffer and filter as the search, limited to
+                            // the merged junctions, and runs only when at least one match was counted.
+                            LayerWrapper.Delete(pJunctionAssetLayer, pJunctionBuffer, sFilter + " and (" + sMergedFilter + ")", SpatialRelationship.Intersects);
 
                             MsgInfo pMsgInfoNew = new MsgInfo();
                             pMsgInfoNew.IsValidation = true;

@@ -67,10 +67,11 @@ public class ModelToolTests
     [Fact]
     public void TheCleanupSearchesFindTheParallelPipesAndMergeAVicinityJunctionInTheTwin()
     {
-        // P3 joins the same two junctions as P2; J3, on P4 from J2, lies 0.05 from J1.
+        // P3 joins the same two junctions as P2; J3, on P4 from J2, lies 0.05 from J1, and so
+        // does J9, a feature the twin lacks.
         var project = WaterProject.Opened(network: WaterProject.Network.Replace("[VALVES]", " P3  J2  J1  500  150  100\n P4  J3  J2  500  150  100\n[VALVES]")
             .Replace("[RESERVOIRS]", " J3  14  2\n[RESERVOIRS]").Replace("[END]", " J3  0.05  0\n[END]"));
-        var map = ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J3", new[] { 0.05 }, new double[0]),
+        var map = ShowLayers(project, new string[0], ("Junctions", "J1", new[] { 0.0 }, new double[0]), ("Junctions", "J3", new[] { 0.05 }, new double[0]), ("Junctions", "J9", new[] { -0.05 }, new double[0]),
             ("Pipes", "P1", new[] { -100.0, 0 }, new double[0]), ("Pipes", "P2", new[] { 0.0, 100 }, new double[0]), ("Pipes", "P3", new[] { 100.0, 0 }, new double[0]));
         MapLayer((int)WaterAssetType.Junction, "Junctions");
         MapLayer((int)WaterAssetType.Pipe, "Pipes");
@@ -89,6 +90,15 @@ public class ModelToolTests
         Assert.Contains(project.Messages, m => m.AssetID == "J1" && m.Description == "1 vicinity junction(s) merged.");
         Assert.Equal(new[] { ("J1", 7f), ("J2", 3f) }, project.Model.Junctions.Select(j => (j.AssetId, j.Demand1)));
         Assert.Equal(("J1", "J2"), project.Model.Pipes.Where(p => p.AssetId == "P4").Select(p => (p.FromNodeId, p.ToNodeId)).Single());
+        // Only the merged J3 leaves the layer.
+        var junctions = map.FindLayers("Junctions").OfType<FeatureLayer>().Single();
+        Assert.Equal(new[] { "J1", "J9" }, QueuedTask.Run(() =>
+        {
+            using var rows = junctions.Search();
+            var ids = new List<string>();
+            while (rows.MoveNext()) ids.Add((string)rows.Current["ASSETID"]);
+            return ids;
+        }).Result.OrderBy(id => id));
     }
 
     [Fact]
