@@ -313,6 +313,9 @@ namespace CyneTra.ModelModule
 			if (AssetService.GetInstance() == null)
 				return;
 
+			if (AssetService.GetInstance().AssetRegInfo == null)
+				return;
+
 			if (AssetService.GetInstance().AssetRegInfo.IsWater())
 			{
 				frmRunOptions frm = new frmRunOptions();

@@ -305,6 +305,7 @@ namespace CyneTra.ModelModule
         public static async void LuanchRunOptions()
         {
             if (AssetService.GetInstance() == null) return;
+            if (AssetService.GetInstance().AssetRegInfo == null) return;
 
             if (AssetService.GetInstance().AssetRegInfo.IsWater())
             {
