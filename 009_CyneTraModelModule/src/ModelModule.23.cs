@@ -171,7 +171,7 @@ namespace CyneTra.ModelModule
                         break;
 
                     case SewerAssetType.Pump:
-                        if (sField == "Pcurve")
+                        if (sField == "Curve")
                         {                            
                             bIsNumberical = false;
                         }
