@@ -606,10 +606,6 @@ namespace CyneTra.ModelModule
 							nEndTime = pRegInfo.SummaryEndTime;
 						}
 
-						// The start time is always taken from the summary start time, even when
-						// the summary range is off. Only the end time stays -1 in that case.
-						nStartTime = pRegInfo.SummaryStartTime;
-
 						//read from output file
 						pModelInfo.ReadOutputSummary(pOutputPath, ref pErrorMsg, pRegInfo.FlowPrecision, pRegInfo.OutputPrecision, pRegInfo.WaterUnitInfos, nStartTime, nEndTime);
 

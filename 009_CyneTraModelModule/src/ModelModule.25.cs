@@ -324,7 +324,6 @@ namespace CyneTra.ModelModule
                             resultRangeEndTime = info.SummaryEndTime;
                         }
 
-                        resultRangeStartTime = info.SummaryStartTime;
                         modelinfo.ReadOutputSummary(outputPath, ref strErrorInfo,
                             info.FlowPrecision, info.OutputPrecision, info.WaterUnitInfos,
                             resultRangeStartTime, resultRangeEndTime);
