@@ -432,11 +432,10 @@ namespace CyneTra.ModelModule
             return true; 
         }
         /// <summary>
-        /// This is an async void handler, so DoWork returns at the first await while the run
-        /// carries on. The finally block clears the running flag only after the model run has
-        /// really finished.
+        /// DoWork waits for the run, so the worker completes only when the model run has really
+        /// finished, and the finally block then clears the running flag.
         /// </summary>
-        private static async void DoWorkWaterRun(object sender, DoWorkEventArgs e)
+        private static void DoWorkWaterRun(object sender, DoWorkEventArgs e)
         {
             m_bRunning = true;
             try
@@ -444,7 +443,7 @@ namespace CyneTra.ModelModule
                 BackgroundWorker worker = sender as BackgroundWorker;
                 CyneTra.Application.ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
                 CyneTra.Application.ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
-                if (await RunWaterModel())
+                if (RunWaterModel().GetAwaiter().GetResult())
                 {
                     // Tree, time controls and map refresh touch UI objects, so they run on the WPF
                     // dispatcher.
@@ -475,7 +474,7 @@ namespace CyneTra.ModelModule
             }
         }
 
-        private static async void DoWorkSWMMRun(object sender, DoWorkEventArgs e)
+        private static void DoWorkSWMMRun(object sender, DoWorkEventArgs e)
         {
             m_bRunning = true;
             try
@@ -483,7 +482,7 @@ namespace CyneTra.ModelModule
                 BackgroundWorker worker = sender as BackgroundWorker;
                 CyneTra.Application.ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
                 CyneTra.Application.ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
-                if (await RunSWMMModel())
+                if (RunSWMMModel().GetAwaiter().GetResult())
                 {
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {

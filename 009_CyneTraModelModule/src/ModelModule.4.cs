@@ -583,7 +583,7 @@ namespace CyneTra.ModelModule
             }
         }
 
-        private static async void DoWorkWaterRun(
+        private static void DoWorkWaterRun(
             object sender,
             System.ComponentModel.DoWorkEventArgs e,
             CyneTra.Core.Info.ProgressStatusInfo pProgressInfo,
@@ -605,10 +605,10 @@ namespace CyneTra.ModelModule
                 pProgressInfo.Worker = worker;
                 pProgressInfo.WorkEventArgs = e;
 
-                bool bSuccess = await RunWaterModelCore(
+                bool bSuccess = RunWaterModelCore(
                     observation.TerminalPresentation,
                     false, false, false, 
-                    0, false, false, false, false, false, false, false, false, -1, null, false, null, false, pProgressInfo);
+                    0, false, false, false, false, false, false, false, false, -1, null, false, null, false, pProgressInfo).GetAwaiter().GetResult();
                 nativeResult = bSuccess;
 
                 if (bSuccess)
@@ -659,7 +659,7 @@ namespace CyneTra.ModelModule
             }
         }
 
-        private static async void DoWorkSWMMRun(
+        private static void DoWorkSWMMRun(
             object sender,
             System.ComponentModel.DoWorkEventArgs e,
             CyneTra.Core.Info.ProgressStatusInfo pProgressInfo,
@@ -677,7 +677,7 @@ namespace CyneTra.ModelModule
 
                 // The background SWMM run uses the default options with the caller's terminal
                 // presentation.
-                bool bSuccess = await RunSWMMModelCore(0, false, null, null, null, "", pProgressInfo, observation.TerminalPresentation);
+                bool bSuccess = RunSWMMModelCore(0, false, null, null, null, "", pProgressInfo, observation.TerminalPresentation).GetAwaiter().GetResult();
                 nativeResult = bSuccess;
 
                 if (bSuccess)
