@@ -543,6 +543,9 @@ namespace CyneTra.ModelModule
         public static void EditRuleControl()
         {
             Core.Info.AssetRegInfo pRegInfo = Application.AssetService.GetInstance().AssetRegInfo;
+            if (pRegInfo == null)
+                return;
+
             // A water registry opens the water rule editor; anything else opens the SWMM rule
             // editor.
             if (pRegInfo.IsWater())
