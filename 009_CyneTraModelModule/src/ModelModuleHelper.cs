@@ -144,7 +144,7 @@ namespace CyneTra.ModelModule
                     case SewerAssetType.Pump:
                         // This is the only sewer field treated as text. Every other sewer field
                         // falls through as numeric.
-                        if (sField == "Pcurve")
+                        if (sField == "Pcurve" || sField == "Curve")
                         {
                             bNumaric = false;
                         }
