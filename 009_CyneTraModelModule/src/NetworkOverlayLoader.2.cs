@@ -1011,7 +1011,7 @@ namespace CyneTra.ModelModule
                 CreateSewerDefinition(SewerAssetType.Junction2, "point"),
                 CreateSewerDefinition(SewerAssetType.Junction3, "point"),
                 CreateSewerDefinition(SewerAssetType.Outfall, "line"),
-                CreateSewerDefinition(SewerAssetType.Conduit, "line"),
+                CreateSewerDefinition(SewerAssetType.Link3, "line"),
                 CreateSewerDefinition(SewerAssetType.Link, "line"),
                 CreateSewerDefinition(SewerAssetType.Link2, "line"),
                 CreateSewerPipeDefinition(regInfo),
