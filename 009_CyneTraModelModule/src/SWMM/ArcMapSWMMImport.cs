@@ -2568,7 +2568,7 @@ namespace CyneTra.ModelModule.SWMM
                     pAsset.DepthSur = pDict[sID].DepthSur;
                     pAsset.PondedArea = pDict[sID].PondedArea;
 
-                    pAsset.Inflows = pDict[sID].Inflows;
+                    if (pDict[sID].Inflows != null) pAsset.Inflows = pDict[sID].Inflows;
                 }
             }
 
@@ -2582,7 +2582,7 @@ namespace CyneTra.ModelModule.SWMM
 
                     pAsset.RimElv = pDict[sID].RimElv;
 
-                    pAsset.Inflows = pDict[sID].Inflows;
+                    if (pDict[sID].Inflows != null) pAsset.Inflows = pDict[sID].Inflows;
                 }
             }
         }
@@ -2787,13 +2787,15 @@ namespace CyneTra.ModelModule.SWMM
             // Target IDs must be unique ignoring case, because ToDictionary throws on a repeat.
             Dictionary<string, T> pDict = GetAssetDictionary(pTargetAssets);
 
-            // Identity, activation, geometry, topology and output members keep their base values.
+            // Identity, activation, geometry, topology, output, inflow, infiltration and LID usage
+            // members keep their base values.
             // Every other readable and writable property is copied from the set, including ones
             // the reader leaves at their default values.
             HashSet<string> pIgnoredProperties = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
     {
         "AssetId", "Active", "X", "Y", "Points", "FromNodeId", "ToNodeId",
-        "Description", "Tag", "NetworkIndex", "Output", "Summary"
+        "Description", "Tag", "NetworkIndex", "Output", "Summary",
+        "Inflows", "Infiltration", "LIDUsage"
     };
 
             IEnumerable<PropertyInfo> pPropertiesToCopy = typeof(T).GetProperties()
