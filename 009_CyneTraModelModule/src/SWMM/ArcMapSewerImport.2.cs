@@ -728,7 +728,7 @@ namespace CyneTra.ModelModule.SWMM
                     // ReadPipeInfoTables must run before this.
                     if (elmDict != null && elmDict.ContainsKey(cdId) && elmDict[cdId].ElmInfo != null)
                     {
-                        if (elmDict[cdId].ElmInfo.ContainsKey("TYPE") && elmDict[cdId].ElmInfo["TYPE"] == 1)
+                        if (elmDict[cdId].ElmInfo.ContainsKey("TYPE") && Core.Utl.StringHandling.DBObj2Int(elmDict[cdId].ElmInfo["TYPE"]) == 1)
                             useArch = true;
                     }
 
@@ -801,7 +801,7 @@ namespace CyneTra.ModelModule.SWMM
                     }
                     else
                     {
-                        aCur.PumpType = Editor.SWMM.PumpCurveType.PUMP2;
+                        aCur.PumpType = Editor.SWMM.PumpCurveType.PUMP3;
 
                         var shtHd = Core.Utl.StringHandling.DBObj2Float(aRow["SHUT_HEAD"]);
                         var dgHd = Core.Utl.StringHandling.DBObj2Float(aRow["DSGN_HEAD"]);
@@ -1415,6 +1415,8 @@ namespace CyneTra.ModelModule.SWMM
                         //don't update elevation, since pipes have been modified
                         item.RimElv = updDict[sID].RimElv;
                         item.Inflows = updDict[sID].Inflows;
+                        item.PeakFactor = updDict[sID].PeakFactor;
+                        item.PeakExponent = updDict[sID].PeakExponent;
                     }
                 }
             }

@@ -1420,8 +1420,9 @@ namespace CyneTra.ModelModule.SWMM
         // Read manhole information
         private static void UpdateManholes(SWMMModelInfo pModelInfo, List<Core.SWMM.Junction> pJunctions)
         {
-            // Only RimElv and Inflows are taken from the scenario, for junctions and outfalls with
-            // matching IDs. Duplicate IDs in pJunctions make ToDictionary throw.
+            // RimElv and Inflows, and for junctions the peaking values, are taken from the scenario,
+            // for junctions and outfalls with matching IDs. Duplicate IDs in pJunctions make
+            // ToDictionary throw.
             if (pModelInfo == null || pJunctions == null) return;
 
             Dictionary<string, Core.SWMM.Junction> dictJunc = pJunctions.ToDictionary(p => p.AssetId);
@@ -1438,6 +1439,8 @@ namespace CyneTra.ModelModule.SWMM
 
                     pJunc.RimElv = dictJunc[sID].RimElv;
                     pJunc.Inflows = dictJunc[sID].Inflows;
+                    pJunc.PeakFactor = dictJunc[sID].PeakFactor;
+                    pJunc.PeakExponent = dictJunc[sID].PeakExponent;
                 }
             }
 
@@ -1680,8 +1683,8 @@ namespace CyneTra.ModelModule.SWMM
                         string sFile_MH = System.IO.Path.Combine(sSetName, "MHHYD.DBF");
                         if (System.IO.File.Exists(sFile_MH))
                         {
-                            // Peak factors are computed with this scenario's parameters, but
-                            // UpdateManholes takes only rim elevation and inflows from the result.
+                            // Peak factors are computed with this scenario's parameters, and
+                            // UpdateManholes takes them with rim elevation and inflows.
                             List<Core.SWMM.Junction> pJunctions = GetJunctions(sFile_MH, pPeakingParameter);
 
                             // update manholes
