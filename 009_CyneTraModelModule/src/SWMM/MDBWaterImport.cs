@@ -234,7 +234,7 @@ namespace CyneTra.ModelModule.SWMM
                     // profile points it is TankLevel, but at least 1. The initial level is then
                     // clamped to the range 0 to maximum.
                     double maximum = profile is { Points.Count: > 0 } ? profile.Points.Max(p => Y(profile, p.Y)) : Math.Max(1.0, r.Number("TankLevel"));
-                    answer.Add(new Tank(Id(links, r.Long("ElementId"), "T"), r.Long("FromNodeId"), r.Long("ToNodeId"), r.Number("Elevation"), Clamp(r.Number("TankLevel"), 0.0, maximum), maximum, profileId));
+                    answer.Add(new Tank(Id(links, r.Long("ElementId"), "T"), r.Long("FromNodeId"), r.Long("ToNodeId"), r.Number("Elevation"), Clamp(r.Number("TankLevel"), 0.0, maximum), maximum, profile is { Points.Count: > 0 } ? profileId : -1L));
                 });
             result.TankCount = answer.Count;
             return answer;
@@ -267,8 +267,8 @@ namespace CyneTra.ModelModule.SWMM
         {
             w.WriteLine("[TANKS]\n;ID\tElevation\tInitLevel\tMinLevel\tMaxLevel\tDiameter\tMinVol\tVolCurve");
             // Minimum level, diameter and minimum volume are written as 0, and the volume curve
-            // column names TC_<profile>.
-            foreach (var tank in tanks) w.WriteLine(F("{0}\t{1:0.#####}\t{2:0.#####}\t0\t{3:0.#####}\t0\t0\t{4}", tank.Id, tank.Elevation, tank.Initial, tank.Maximum, TankCurveId(tank.ProfileId)));
+            // column names TC_<profile>, or is left blank when the tank has no profile points.
+            foreach (var tank in tanks) w.WriteLine(F("{0}\t{1:0.#####}\t{2:0.#####}\t0\t{3:0.#####}\t0\t0\t{4}", tank.Id, tank.Elevation, tank.Initial, tank.Maximum, tank.ProfileId == -1L ? string.Empty : TankCurveId(tank.ProfileId)));
             w.WriteLine();
         }
 
