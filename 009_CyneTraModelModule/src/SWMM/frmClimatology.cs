@@ -54,7 +54,7 @@ namespace CyneTra.ModelModule.SWMM
             m_bIsUSUnit = ModelWrapper.IsUSUnit();
             cmbTempTimeseries.Items.Clear();
             cmbEvapTS.Items.Clear();
-            if (pSWMMModelInfo.TimeSeries != null && pSWMMModelInfo.TimeSeries.Count > 1)
+            if (pSWMMModelInfo.TimeSeries != null && pSWMMModelInfo.TimeSeries.Count > 0)
             {
                 foreach (var timeSeries in pSWMMModelInfo.TimeSeries)
                 {
@@ -64,7 +64,7 @@ namespace CyneTra.ModelModule.SWMM
             }
 
             cmbEvapPattern.Items.Clear();
-            if (pSWMMModelInfo.Patterns != null && pSWMMModelInfo.Patterns.Count > 1)
+            if (pSWMMModelInfo.Patterns != null && pSWMMModelInfo.Patterns.Count > 0)
             {
                 foreach (var pattern in pSWMMModelInfo.Patterns)
                 {
