@@ -488,6 +488,7 @@ namespace CyneTra.ModelModule.SWMM
 			pictureBox1.SizeMode = PictureBoxSizeMode.CenterImage;
 			pictureBox1.TabIndex = 6;
 			pictureBox1.TabStop = false;
+			cmbType.DropDownStyle = ComboBoxStyle.DropDownList;
 			cmbType.FormattingEnabled = true;
 			cmbType.Location = new System.Drawing.Point(125, 11);
 			cmbType.Name = "cmbType";
