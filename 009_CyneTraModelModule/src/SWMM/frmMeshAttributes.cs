@@ -402,10 +402,10 @@ namespace CyneTra.ModelModule.SWMM
                 cmbTime.Items.Add(sTime);
             }
 
-            // The stored step is restored only when nTimeStep < Count - 1, otherwise the first
-            // entry is used. With 10 entries, steps 0 to 7 are restored and steps 8 and 9 fall
+            // The stored step is restored only when nTimeStep <= Count, otherwise the first
+            // entry is used. With 10 entries, steps 0 to 9 are restored and later steps fall
             // back to index 0.
-            if (nTimeStep > 0 && cmbTime.Items.Count > 0 && nTimeStep < cmbTime.Items.Count - 1)
+            if (nTimeStep > 0 && cmbTime.Items.Count > 0 && nTimeStep <= cmbTime.Items.Count)
             {
                 cmbTime.SelectedIndex = nTimeStep - 1;
             }
@@ -839,7 +839,7 @@ namespace CyneTra.ModelModule.SWMM
             // all records.
             await QueuedTask.Run(() =>
             {
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                 {
                     MapView.Active.Map.SetSelection(null, SelectionCombinationMethod.New);
                 }
