@@ -187,7 +187,7 @@ namespace CyneTra.ModelModule.SWMM
             //update module info
             AssetRegInfo pPreRegInfo = AssetService.GetInstance().AssetRegInfo;
 
-            if (pPreRegInfo != null)
+            if (pPreRegInfo != null && pPreRegInfo.SewerMappingInfo != null && m_IDInfo[0] != null)
             {
                 var mappinginfos = pPreRegInfo.SewerMappingInfo;
 
