@@ -1911,6 +1911,27 @@ namespace CyneTra.ModelModule
             try
             {
                 gridViewReport.DeleteSelectedRows();
+                switch (m_nType)
+                {
+                    case WaterAssetType.JUNCTION:
+                        m_pModelInfo.Junctions?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case WaterAssetType.TANK:
+                        m_pModelInfo.Tanks?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case WaterAssetType.RESERVOIR:
+                        m_pModelInfo.Reservoirs?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case WaterAssetType.PUMP:
+                        m_pModelInfo.Pumps?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case WaterAssetType.VALVE:
+                        m_pModelInfo.Valves?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case WaterAssetType.PIPE:
+                        m_pModelInfo.Pipes?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                }
 
                 // Grid rows are removed first and stay removed even when the GIS delete fails, and
                 // the message says so.

@@ -1779,6 +1779,42 @@ namespace CyneTra.ModelModule.SWMM
             try
             {
                 gridViewReport.DeleteSelectedRows();
+                switch (m_nType)
+                {
+                    case SewerAssetType.sntJunction:
+                        m_pModelInfo.Junctions?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntOutfall:
+                        m_pModelInfo.Outfalls?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntDivider:
+                        m_pModelInfo.Dividers?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntStorage:
+                        m_pModelInfo.Storages?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntPump:
+                        m_pModelInfo.Pumps?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntOrifice:
+                        m_pModelInfo.Orifices?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntWeir:
+                        m_pModelInfo.Weirs?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntOutlet:
+                        m_pModelInfo.Outlets?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntConduit:
+                        m_pModelInfo.Conduits?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntSubcatchment:
+                        m_pModelInfo.Subcatchments?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                    case SewerAssetType.sntRaingage:
+                        m_pModelInfo.Raingages?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
+                        break;
+                }
                 if(!(await GISTools.DeleteAssetIDSet(pAssetIDSet, (int)m_nType)))
                 {
                     ServiceModule.ShowMsg("The digital twin records have been deleted, but the associated GIS records could not be deleted. The records may not exist or may not be editable.", MessageCategory.Warning);
@@ -1818,7 +1854,7 @@ namespace CyneTra.ModelModule.SWMM
         {
             await QueuedTask.Run(() =>
             {
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                 {
                     MapView.Active.Map.SetSelection(null, SelectionCombinationMethod.New);
                 }
