@@ -220,13 +220,13 @@ namespace CyneTra.ModelModule.TemperatureModel
             m_bDirty = true;
         }
 
-        private async void DoWorkTemperatureRun(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void DoWorkTemperatureRun(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             System.ComponentModel.BackgroundWorker worker = sender as System.ComponentModel.BackgroundWorker;
 
             GApp.ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             GApp.ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
-            if (await ModelModule.RunSWMMModel(0, false, m_pModelInfo))
+            if (ModelModule.RunSWMMModel(0, false, m_pModelInfo).GetAwaiter().GetResult())
             {
                  // The worker runs off the UI thread, so the model tree, time controls and
                  // property window are updated through the application's dispatcher.

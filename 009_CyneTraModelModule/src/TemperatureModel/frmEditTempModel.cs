@@ -341,13 +341,13 @@ namespace CyneTra.ModelModule.TemperatureModel
             m_bDirty = true;  //run model, and need to save these options & data
         }
 
-        private async void DoWorkTemperatureRun(object? sender, System.ComponentModel.DoWorkEventArgs e)
+        private void DoWorkTemperatureRun(object? sender, System.ComponentModel.DoWorkEventArgs e)
         {
             BackgroundWorker? worker = sender as BackgroundWorker;
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
 
-            if (await ModelModule.RunSWMMModel(0, false, this.m_pModelInfo, null, null, "", ModelService.GetInstance().ProgressStatusInfo))
+            if (ModelModule.RunSWMMModel(0, false, this.m_pModelInfo, null, null, "", ModelService.GetInstance().ProgressStatusInfo).GetAwaiter().GetResult())
             {
                 // This worker code runs off the UI thread. The model tree, time controls and
                 // property pane are refreshed through the WPF dispatcher, and only after a
