@@ -118,6 +118,7 @@ namespace CyneTra.ModelModule
                 }
             }
 
+            elevation = 0.0;
             return false;
         }
 
