@@ -202,11 +202,11 @@ namespace CyneTra.ModelModule
                     pLyr.SetRenderer(pRender);
                 }
 
-                // The filter is built from the number's current-culture text, so "Velocity>0.01"
-                // becomes "Velocity>0,01" where the comma is the decimal separator. The filter
+                // The filter is built from the number's invariant-culture text, so the decimal
+                // separator is always a period, whatever the current culture. The filter
                 // stays in place even when the layer is hidden, so it still applies when the layer
                 // is shown later.
-                pLyr.SetDefinitionQuery("Velocity>" + rMinVelocity.ToString());
+                pLyr.SetDefinitionQuery("Velocity>" + rMinVelocity.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 if (bShowDirection)
                 {
                     if (!pLyr.IsVisible) pLyr.SetVisibility(true);
