@@ -703,14 +703,14 @@ namespace CyneTra.ModelModule
 
                         for (int i = 0; i < nPart; i++)
                         {
-                            Polyline pNewPolyline ;
+                            Polyline pPartPolyline ;
                             if(nPart == 1)
-                                pNewPolyline = pPolyline;
+                                pPartPolyline = pPolyline;
                             else
-                                pNewPolyline = PolylineBuilderEx.CreatePolyline(pPolyline.Parts[i]);
+                                pPartPolyline = PolylineBuilderEx.CreatePolyline(pPolyline.Parts[i]);
 
                             // Get edges and vertexes
-                            List<Vertex> pPoints = GetVertexPoints(pNewPolyline, 1);
+                            List<Vertex> pPoints = GetVertexPoints(pPartPolyline, 1);
                             if (pPoints == null || pPoints.Count < 1)
                                 continue;
 
@@ -721,7 +721,7 @@ namespace CyneTra.ModelModule
                             if (bIntersected)
                             {
                                 // Add new vertexes
-                                foreach (MapPoint pVertex in pNewPolyline.Points)
+                                foreach (MapPoint pVertex in pPartPolyline.Points)
                                 {
                                     MapPoint pV = MapPointBuilderEx.CreateMapPoint(pVertex.X, pVertex.Y);
                                     double rDist = GeometryEngine.Instance.Distance(pV, pNewPolyline);
@@ -840,14 +840,14 @@ namespace CyneTra.ModelModule
 
                     for (int i = 0; i < nPart; i++)
                     {
-                        Polyline pNewPolyline ;
+                        Polyline pPartPolyline ;
                         if(nPart == 1)
-                            pNewPolyline = pPolyline;
+                            pPartPolyline = pPolyline;
                         else
-                            pNewPolyline = PolylineBuilderEx.CreatePolyline(pPolyline.Parts[i]);
+                            pPartPolyline = PolylineBuilderEx.CreatePolyline(pPolyline.Parts[i]);
 
                         // Get edges and vertexes
-                        List<Vertex> pPoints = GetVertexPoints(pNewPolyline, 1);
+                        List<Vertex> pPoints = GetVertexPoints(pPartPolyline, 1);
                         if (pPoints == null || pPoints.Count < 1)
                             continue;
 
