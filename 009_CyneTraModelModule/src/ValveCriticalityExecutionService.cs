@@ -83,7 +83,7 @@ public static class ValveCriticalityExecutionService
         if (request.IsolationApplyPipeSelection)
         {
             List<string>? selectedSplitPipes = await ModelWrapper.GetSelectionIDListAsync(5);
-            if (selectedSplitPipes != null && selectedSplitPipes.Count > 1)
+            if (selectedSplitPipes != null && selectedSplitPipes.Count > 0)
                 selectedPipes = new(selectedSplitPipes.SelectMany(id => new[] { id, id + "_PART2", id + "_PART3" }));
         }
         // These are the active split pipes in the selection. They are returned so callers can pass

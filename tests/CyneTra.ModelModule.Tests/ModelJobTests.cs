@@ -286,5 +286,11 @@ public class ModelJobTests
         Assert.Equal(new[] { "P1", "P2", "P2_PART2" }, evaluated.OrderBy(id => id));
         Assert.Equal(new[] { "P1,P2", "P2_PART2" }, result.PoundInfos.Select(p => string.Join(",", p.PipeIDs.OrderBy(id => id))).OrderBy(p => p));
         Assert.True(ValveCriticalityExecutionService.IsIsolationSuccessful(result, evaluated));
+
+        // With the selection applied and one pipe selected, only that pipe's pieces are evaluated.
+        await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() => map.FindLayers("Pipes").OfType<ArcGIS.Desktop.Mapping.FeatureLayer>().Single().Select(new ArcGIS.Core.Data.QueryFilter { WhereClause = "ASSETID = 'P2'" }));
+        registration.IsolationApplyPipeSelection = true;
+        (_, evaluated) = await ValveCriticalityExecutionService.RunAsync(registration, new OptionBreakConsequence());
+        Assert.Equal(new[] { "P2", "P2_PART2" }, evaluated.OrderBy(id => id));
     }
 }
