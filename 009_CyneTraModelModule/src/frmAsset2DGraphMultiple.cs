@@ -769,7 +769,7 @@ namespace CyneTra.ModelModule
                 FeatureLayer pFeatureLayer = GetMeshLayer();
                 string sIDField = "MeshID";
 
-                m_pMeshObjects = await GetSelectionMeshObjectList(pFeatureLayer, sIDField, "Custom1");
+                m_pMeshObjects = (pFeatureLayer == null ? null : await GetSelectionMeshObjectList(pFeatureLayer, sIDField, "Custom1")) ?? new List<MeshObject>();
 
             }
             else
