@@ -750,8 +750,12 @@ namespace CyneTra.ModelModule
                 m_pProfileData.TimeStep = m_nTimeStep;
                 if (!await m_pProfileData.PopulateDataPoints(m_pPath))
                     return false;
+                // In worst case the rebuilt water heads are switched to worst case as well. If
+                // that update fails, the mode is left.
+                if (m_bWorstCase)
+                    m_bWorstCase = m_pProfileData.UpdateWaterHead(true);
                 await PopulateIntersectingAssets(pSelectedMeshGeometry, m_pPath);
-                UpdateManholeWaterElevation(false);
+                UpdateManholeWaterElevation(m_bWorstCase);
                 await m_pProfileData.PopulateGourndDataPointsAsync(m_pPath);
                 RefreshChart(false, 0, 0);
             }
