@@ -267,7 +267,7 @@ namespace CyneTra.ModelModule
             {
                 
                 case CalculateFieldOperation.Assignment:
-                    break;
+                    pRtnValue = rCalValue; break;
                 case CalculateFieldOperation.Addition:
                     pRtnValue += rCalValue; break;
                 case CalculateFieldOperation.Substraction:

@@ -255,6 +255,19 @@ public class ModelToolTests
     }
 
     [Fact]
+    public void TheTwinEditorsCalculateDemandWithEqualsSetsEachJunctionsDemandToTheValue()
+    {
+        var project = WaterProject.Opened();
+
+        using (WaterProject.SignIn())
+            Drive(() => ModelModule.TwinEditorAsync((int)WaterAssetType.Junction), Click("frmTwinEditor", "btnDemandFld"),
+                Click("frmCalculateDemand", "okButton", f => { Field<System.Windows.Forms.ComboBox>(f, "cmbOperation").SelectedIndex = 0; SetText(f, "txtValue", "4"); }),
+                On("frmTwinEditor", f => f.BeginInvoke(new Action(f.Close))));
+
+        Assert.Equal(new[] { 4f, 4f }, project.Model.Junctions.Select(j => j.Demand1));
+    }
+
+    [Fact]
     public void PopulatingConnectivityFillsALinksEmptyEndsWithTheNodesAtItsLineEnds()
     {
         var project = WaterProject.Opened();
