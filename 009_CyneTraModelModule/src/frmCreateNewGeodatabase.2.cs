@@ -116,11 +116,11 @@ internal class frmCreateNewGeodatabase : Form
         // Determine which coordinate system to use based on the option.
         if (optActiveMap.Checked)
         {
-            if (MapView.Active == null)
-                // Output spatial reference of 3857 if no active view.
+            // The map passed to Init, the same one shown in the details box.
+            if (m_pMap == null)
                 return SpatialReferenceBuilder
-                    .CreateSpatialReference(3857);
-            return MapView.Active.Map.SpatialReference;
+                    .CreateSpatialReference(0);
+            return m_pMap.SpatialReference;
         }
 
         if (optImport.Checked)

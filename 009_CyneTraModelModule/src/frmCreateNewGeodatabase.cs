@@ -125,11 +125,11 @@ namespace CyneTra.ModelModule
         {
             if (optActiveMap.Checked)
             {
-                // Creation reads the active view's map, not the map passed to Init. With no active
-                // view it falls back to WKID 3857.
-                if (MapView.Active == null)
-                    return SpatialReferenceBuilder.CreateSpatialReference(3857);
-                return MapView.Active.Map.SpatialReference;
+                // Creation reads the map passed to Init, the same one shown in the details box.
+                // With no map it is undefined, as shown.
+                if (m_pMap == null)
+                    return SpatialReferenceBuilder.CreateSpatialReference(0);
+                return m_pMap.SpatialReference;
             }
             if (optImport.Checked)
             {
