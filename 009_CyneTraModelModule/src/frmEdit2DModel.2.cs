@@ -120,7 +120,7 @@ public partial class frmEdit2DModel : Form
         // A null Infiltration is replaced by a fresh default instance before the dialog opens.
         Infiltration pInfiltration = pArea.Infiltration;
         if (null == pInfiltration) 
-            pInfiltration  = new Infiltration();
+            pArea.Infiltration = pInfiltration  = new Infiltration();
 
         frmInfiltration frm = new frmInfiltration();
         if (!frm.Init(pInfiltration)) return;
@@ -307,10 +307,10 @@ public partial class frmEdit2DModel : Form
     private void btnBoundaryLineAdd_Click(object sender, EventArgs e)
     {
         if (null == gridBoundaryLine.DataSource)
-            gridBoundaryLine.DataSource = new List<BoundaryLineLayer>();
+            gridBoundaryLine.DataSource = new List<BoundaryLine>();
 
-        List<BoundaryLineLayer> pList = gridBoundaryLine.DataSource as List<BoundaryLineLayer>;
-        pList.Add(new BoundaryLineLayer());
+        List<BoundaryLine> pList = gridBoundaryLine.DataSource as List<BoundaryLine>;
+        pList.Add(new BoundaryLine());
 
         gridViewBoundaryLine.RefreshData();
         m_bDirty = true;

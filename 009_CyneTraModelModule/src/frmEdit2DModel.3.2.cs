@@ -377,9 +377,9 @@ namespace CyneTra.ModelModule
         //Add boundary line condition
         private void btnBoundaryLineAdd_Click(object sender, EventArgs e)
         {
-            if (gridBoundaryLine.DataSource == null) gridBoundaryLine.DataSource = new List<BoundaryLineLayer>();
-            List<BoundaryLineLayer> pList = gridBoundaryLine.DataSource as List<BoundaryLineLayer>;
-            pList.Add(new BoundaryLineLayer());
+            if (gridBoundaryLine.DataSource == null) gridBoundaryLine.DataSource = new List<BoundaryLine>();
+            List<BoundaryLine> pList = gridBoundaryLine.DataSource as List<BoundaryLine>;
+            pList.Add(new BoundaryLine());
             gridViewBoundaryLine.RefreshData();
             m_bDirty = true;
         }
@@ -390,8 +390,6 @@ namespace CyneTra.ModelModule
             var pSel = gridViewBoundaryLine.GetFocusedRow();
             if (pSel == null) return;
 
-            // The focused row is tested as BoundaryLine, while rows added by
-            // btnBoundaryLineAdd_Click are BoundaryLineLayer, so those rows stop here.
             var pSelBoundaryLine = pSel as BoundaryLine;
 
             if (pSelBoundaryLine == null) return;
