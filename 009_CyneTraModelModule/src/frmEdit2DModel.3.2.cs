@@ -134,9 +134,13 @@ namespace CyneTra.ModelModule
 
             Infiltration pInfiltration = pMeshLayer.Infiltration;
 
-            // With no infiltration set, a new object is edited. It is never assigned back to
-            // pMeshLayer here, so edits to it are not kept on that row.
-            if (pInfiltration == null) pInfiltration = new Infiltration();
+            // With no infiltration set, a new object is created, assigned to pMeshLayer and
+            // edited, so edits to it are kept on that row.
+            if (pInfiltration == null)
+            {
+                pInfiltration = new Infiltration();
+                pMeshLayer.Infiltration = pInfiltration;
+            }
          
             frmInfiltration frmInfiltration = new frmInfiltration();
             if(frmInfiltration.Init(pInfiltration)== false) return;
