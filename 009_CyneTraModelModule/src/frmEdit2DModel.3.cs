@@ -512,27 +512,28 @@ namespace CyneTra.ModelModule
         /// <summary>
         /// Copies an exploded tile cache laid out as
         /// L&lt;level&gt;/R&lt;row&gt;/C&lt;column&gt;.png into a xyzRoot/z/x/y.png tree, taking x
-        /// from the column and y from the row. For example, L0A/R0100/C0200.png becomes
-        /// 10/512/256.png. Folders and files whose names fail the hex pattern are skipped, and a
-        /// tile already at the target path is overwritten.
+        /// from the column and y from the row. For example, L10/R0100/C0200.png becomes
+        /// 10/512/256.png. The level is decimal, the row and column hex. Folders and files whose
+        /// names fail these patterns are skipped, and a tile already at the target path is
+        /// overwritten.
         /// </summary>
         private static void ConvertEsriExplodedCacheToXyz(string esriAllLayersRoot, string xyzRoot)
         {
             Directory.CreateDirectory(xyzRoot);
 
-            // match L00..L17 folders (L is HEX!)
+            // match L00..L23 folders (L is decimal)
             var layerDirs = Directory.GetDirectories(esriAllLayersRoot, "L*");
             // The "L*" pattern can also return folders that merely start with L. The regex below
-            // limits the loop to L followed only by hex digits.
+            // limits the loop to L followed only by decimal digits.
             foreach (var layerDir in layerDirs)
             {
                 var layerName = Path.GetFileName(layerDir); // e.g. L00
-                if (!Regex.IsMatch(layerName, @"^L[0-9A-Fa-f]+$"))
+                if (!Regex.IsMatch(layerName, @"^L[0-9]+$"))
                     continue;
 
-                // A name with more than eight hex digits makes this parse throw OverflowException.
+                // A name too long for an int makes this parse throw OverflowException.
                 // That ends the whole conversion and leaves the tiles copied so far in place.
-                int zHexToDec = int.Parse(layerName.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                int zHexToDec = int.Parse(layerName.Substring(1), NumberStyles.Integer, CultureInfo.InvariantCulture);
 
                 // match R<hex> folders (R is HEX!)
                 var rowDirs = Directory.GetDirectories(layerDir, "R*");

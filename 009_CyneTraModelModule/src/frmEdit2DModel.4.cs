@@ -580,7 +580,8 @@ namespace CyneTra.ModelModule
 
         /// <summary>
         /// Converts an exploded tile cache laid out as
-        /// L&lt;level&gt;/R&lt;row&gt;/C&lt;col&gt;.png, with every number in hex, into a z/x/y
+        /// L&lt;level&gt;/R&lt;row&gt;/C&lt;col&gt;.png, with the level in decimal and row and
+        /// column in hex, into a z/x/y
         /// layout where each tile becomes xyzRoot/z/x/y.png. For example, L02/R0005/C0020.png
         /// becomes 2/32/5.png, because hex 20 is 32.
         /// </summary>
@@ -588,16 +589,16 @@ namespace CyneTra.ModelModule
         {
             Directory.CreateDirectory(xyzRoot);
 
-            // L??  (hex)  z
+            // L??  (decimal)  z
             foreach (string levelDir in Directory.GetDirectories(esriAllLayersRoot, "L*"))
             {
                 string lvlName = Path.GetFileName(levelDir);               // e.g. "L02"
                 // The "L*" glob also matches names such as "Layers". The regex keeps only L
-                // followed by hex digits, so the hex parse below never sees other characters.
-                if (!Regex.IsMatch(lvlName, "^L[0-9A-Fa-f]+$")) continue;
+                // followed by decimal digits, so the parse below never sees other characters.
+                if (!Regex.IsMatch(lvlName, "^L[0-9]+$")) continue;
 
-                // Level names are hex, so "L0A" is zoom 10, not a decimal parse of "0A".
-                int z = int.Parse(lvlName.Substring(1), NumberStyles.HexNumber,
+                // Level names are decimal, so "L10" is zoom 10.
+                int z = int.Parse(lvlName.Substring(1), NumberStyles.Integer,
                                   CultureInfo.InvariantCulture);
 
                 // R????  (hex)  y
