@@ -502,7 +502,7 @@ namespace CyneTra.ModelModule
         /// Runs on the background worker. The worker and its event arguments are put on the shared
         /// progress status so the run can report progress and see a cancel request.
         /// </summary>
-        private async void DoWork2DRun(object sender, DoWorkEventArgs e)
+        private void DoWork2DRun(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as System.ComponentModel.BackgroundWorker;
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
@@ -510,7 +510,7 @@ namespace CyneTra.ModelModule
 
             // Only the first 2D area is passed to the coupled run.
             TwoDAreaInfo pTwoDAreaInfo = m_pModelInfo.TwoDAreas[0];
-            if (await ModelModule.RunSWMMModel(0, false, null, pTwoDAreaInfo, null))
+            if (ModelModule.RunSWMMModel(0, false, null, pTwoDAreaInfo, null).GetAwaiter().GetResult())
             {
                 // Updating the time combo and the docked windows is marshalled to the WPF
                 // dispatcher, because this handler is not on the UI thread.
