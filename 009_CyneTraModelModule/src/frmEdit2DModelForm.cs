@@ -564,7 +564,7 @@ namespace CyneTra.ModelModule
         /// <summary>
         /// Runs on the background worker, and only the first 2D area is simulated.
         /// </summary>
-        private async void DoWork2DRun(object sender, DoWorkEventArgs e)
+        private void DoWork2DRun(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
 
@@ -574,7 +574,7 @@ namespace CyneTra.ModelModule
 
             TwoDAreaInfo p2DArea = m_pModelInfo.TwoDAreas[0];
 
-            if (await ModelModule.RunSWMMModel(0, false, null, p2DArea, null, m_pModelInfo.Name, ModelService.GetInstance().ProgressStatusInfo))
+            if (ModelModule.RunSWMMModel(0, false, null, p2DArea, null, m_pModelInfo.Name, ModelService.GetInstance().ProgressStatusInfo).GetAwaiter().GetResult())
             {
                 // Time combo and model tree updates go through the application dispatcher because
                 // those controls belong to the UI thread.
