@@ -191,9 +191,9 @@ namespace CyneTra.ModelModule
                 string sIDField = this.cmbIDField.Text;
                 string sDemandFld = this.cmbDemandFld.Text;
 
-                await this.ImportGISDataAsync(nDSType, sTable, sIDField, sDemandFld);
+                bool bImported = await this.ImportGISDataAsync(nDSType, sTable, sIDField, sDemandFld);
 
-                m_bImport = true;
+                m_bImport = bImported;
             }
             catch (Exception ex)
             {
