@@ -108,7 +108,8 @@ namespace CyneTra.ModelModule
             string outPath = AssetService.GetInstance().GetModelGroupFFOutputPath(pAssetReginfo.ActiveScenario);
 
             bool bRetVal = GroupFFDemand.SaveData(m_pDemands, outPath);
-            m_bDirty = false;
+            if (bRetVal)
+                m_bDirty = false;
 
             return (bRetVal);
         }
@@ -140,7 +141,7 @@ namespace CyneTra.ModelModule
                     return;
                 }
 
-                if (ModelService.GetInstance().OpenEPANET(sInpFile))
+                if (!ModelService.GetInstance().OpenEPANET(sInpFile))
                     return;
             }
 
