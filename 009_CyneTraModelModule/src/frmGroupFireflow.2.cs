@@ -284,13 +284,13 @@ namespace CyneTra.ModelModule
             
         }
 
-        private async void DoWorkRun(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void DoWorkRun(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             System.ComponentModel.BackgroundWorker worker = sender as System.ComponentModel.BackgroundWorker;
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
 
-            if (await ModelModule.RunWaterModel(false, false, false, 0, false, true, false, true, false, false, false, false, -1, null, false))
+            if (ModelModule.RunWaterModel(false, false, false, 0, false, true, false, true, false, false, false, false, -1, null, false).GetAwaiter().GetResult())
             {
                 // DoWork runs on a background thread, so the tree, the property window and the
                 // grid are updated through the application dispatcher.

@@ -105,7 +105,7 @@ namespace CyneTra.ModelModule
             AssetRegInfo pReginfo = AssetService.GetInstance().AssetRegInfo;
             string sFile = CyneTra.Application.AssetService.GetInstance().GetModelGroupFFOutputPath(pReginfo.ActiveScenario);
             bool bRes = GroupFFDemand.SaveData(m_pDemands, sFile);
-            m_bDirty = false;
+            if (bRes) m_bDirty = false;
             return bRes;
         }
 
@@ -133,7 +133,7 @@ namespace CyneTra.ModelModule
                     ShowMsg("Could not locate input file '" + sInpFile + "'.");
                     return;
                 }
-                if (ModelService.GetInstance().OpenEPANET(sInpFile, false, false, false))
+                if (!ModelService.GetInstance().OpenEPANET(sInpFile, false, false, false))
                 {
                     return;
                 }
@@ -286,13 +286,13 @@ namespace CyneTra.ModelModule
             ModelService.GetInstance().ProgressStatusInfo = pProgressInfo;
             frm.Show();
         }
-        private async void DoWorkRun(object sender, DoWorkEventArgs e)
+        private void DoWorkRun(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
 
-            bool bResult = await ModelModule.RunWaterModel(false, false, false, 0, false, true, false, true, false, false, false, false, -1, null, false, null, false, ModelService.GetInstance().ProgressStatusInfo);
+            bool bResult = ModelModule.RunWaterModel(false, false, false, 0, false, true, false, true, false, false, false, false, -1, null, false, null, false, ModelService.GetInstance().ProgressStatusInfo).GetAwaiter().GetResult();
             if (bResult)
             {
                 // DoWork runs on the background worker thread, so tree, time-control and grid
