@@ -215,7 +215,8 @@ public partial class frmImportScenarios : Form
         if (nCount < 1) return;
 
         int nProgCount = 0;
-        string sActiveScenario = pInfo.ActiveScenario;
+        // An empty active scenario means Base is current.
+        string sActiveScenario = string.IsNullOrEmpty(pInfo.ActiveScenario) ? "Base" : pInfo.ActiveScenario;
 
         BackgroundWorker pWorker = sender as BackgroundWorker;
         // The worker and its arguments are stored on the shared status info so cancellation can be
@@ -256,17 +257,19 @@ public partial class frmImportScenarios : Form
                             // is included in the save.
                             ModelModule.ReadVertixSection(pInfo1.INPFile, pModelInfo, null);
                             pModelInfo.WKid = m_nWkid;
-                            SaveScenario(pInfo1, pModelInfo);
-                            // This comparison is case-sensitive. When it matches, the imported
-                            // model replaces the in-memory model and the flag is raised for the
-                            // caller.
-                            if (pInfo1.Name == sActiveScenario)
+                            if (SaveScenario(pInfo1, pModelInfo))
                             {
-                                CyneTra.Application.ModelService.GetInstance().ModelInfo = pModelInfo;
-                                m_bActiveScenarioUpdated = true;
-                            }
+                                // This comparison ignores case. When it matches, the imported
+                                // model replaces the in-memory model and the flag is raised for the
+                                // caller.
+                                if (string.Equals(pInfo1.Name, sActiveScenario, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    CyneTra.Application.ModelService.GetInstance().ModelInfo = pModelInfo;
+                                    m_bActiveScenarioUpdated = true;
+                                }
 
-                            nImported++;
+                                nImported++;
+                            }
                         }
                     }
                     else
@@ -276,14 +279,16 @@ public partial class frmImportScenarios : Form
                         if (pModelInfo != null)
                         {
                             pModelInfo.WKid = m_nWkid;
-                            SaveScenario(pInfo1, pModelInfo);
-                            if (pInfo1.Name == sActiveScenario)
+                            if (SaveScenario(pInfo1, pModelInfo))
                             {
-                                CyneTra.Application.ModelService.GetInstance().SWMMModelInfo = pModelInfo;
-                                m_bActiveScenarioUpdated = true;
-                            }
+                                if (string.Equals(pInfo1.Name, sActiveScenario, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    CyneTra.Application.ModelService.GetInstance().SWMMModelInfo = pModelInfo;
+                                    m_bActiveScenarioUpdated = true;
+                                }
 
-                            nImported++;
+                                nImported++;
+                            }
                         }
                     }
                 }
