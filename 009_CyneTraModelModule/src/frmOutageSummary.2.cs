@@ -107,7 +107,7 @@ namespace CyneTra.ModelModule
                         // iNodeCnt counts the selected IDs, not the matches. An ID with no model
                         // junction still adds to the count, and a repeated ID yields that junction
                         // twice here.
-                        junctions = model.Junctions.Join(pJunctionIDs, up => up.AssetId, id => id, (up, id) => up).ToList();
+                        junctions = model.Junctions?.Join(pJunctionIDs, up => up.AssetId, id => id, (up, id) => up).ToList();
                     }
                 }
             }

@@ -89,7 +89,7 @@ namespace CyneTra.ModelModule
                         // Only junctions whose AssetId is in the selection survive the join, so
                         // numNodes (the selection's ID count) can differ from the number of
                         // junctions actually tested for pressure.
-                        selectedJunctions = digitalTwin.Junctions.Join(layerEleIds, up => up.AssetId, id => id, (up, id) => up).ToList();
+                        selectedJunctions = digitalTwin.Junctions?.Join(layerEleIds, up => up.AssetId, id => id, (up, id) => up).ToList();
                     }
                 }
             }
