@@ -36,7 +36,7 @@ namespace CyneTra.ModelModule
             // The selection count is read once when the dialog opens. It sets the checkbox and
             // clear-button state and is the progress total for a selection-only run, so later
             // selection changes are not seen.
-            m_nSelCount = (int) await AssetModule.GetSelectionCount(AssetIDType.SWMMConduit);
+            m_nSelCount = (int) await AssetModule.GetSelectionCount(AssetIDType.Link);
             chkSelection.Checked = m_nSelCount > 0;
             chkSelection.Enabled = m_nSelCount > 0;
             if (m_nSelCount > 0)

@@ -288,6 +288,19 @@ public class ModelToolTests
     }
 
     [Fact]
+    public void ASelectedValveOffersToPopulateTheConnectivityOfTheSelectedLinksOnly()
+    {
+        var project = WaterProject.Opened();
+        var map = ShowLayers(project, new string[0], ("Valves", "V1", new[] { 50.0 }, new double[0]));
+        MapLayer((int)WaterAssetType.Valve, "Valves");
+        var valves = map.FindLayers("Valves").OfType<FeatureLayer>().Single();
+        QueuedTask.Run(() => valves.Select(new QueryFilter { WhereClause = "AssetID = 'V1'" })).Wait();
+
+        Drive(() => PublishedCommandTests.Publish(new ModelCmdInfo { ModelCmdType = ModelCmdType.PopulateConnectivity }),
+            On("frmPopulateConnectivity", f => f.Close(), f => Field<System.Windows.Forms.CheckBox>(f, "chkSelection").Checked));
+    }
+
+    [Fact]
     public void CalculatingInvertsTracesUpFromTheOutfallAlongEachConduitsSlope()
     {
         // MH1's invert is blank.
