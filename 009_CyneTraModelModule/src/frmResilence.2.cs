@@ -258,7 +258,7 @@ namespace CyneTra.ModelModule
             frmCreate.Show();
         }
 
-        private async void DoWorkRun(object sender, DoWorkEventArgs e)
+        private void DoWorkRun(object sender, DoWorkEventArgs e)
         {
             //Step 1: Make sure model has been built.
             WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
@@ -303,7 +303,7 @@ namespace CyneTra.ModelModule
             // reach them while it runs.
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
-            if ((await ModelModule.RunWaterModel(false, false, false, 0, false, true, false, false, true, false, false, false, pModelInfo.OptionBreakConsequence.MinPressure, pValvePipeList, false)) == true)
+            if ((ModelModule.RunWaterModel(false, false, false, 0, false, true, false, false, true, false, false, false, pModelInfo.OptionBreakConsequence.MinPressure, pValvePipeList, false).GetAwaiter().GetResult()) == true)
             {
                 // DoWork runs off the UI thread, so the property window refresh and the log entry
                 // are marshalled to the WPF dispatcher.
@@ -469,7 +469,7 @@ namespace CyneTra.ModelModule
                     Geometry pValveBuffer = GeometryEngine.Instance.Buffer(pGeo, rValveLatDistance);
 
                     // Find pipes that are coincident with the valve GIS feature
-                    RowCursor pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                    using (RowCursor pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects))
                     {
                         if (pPipeCursor != null)
                         {
