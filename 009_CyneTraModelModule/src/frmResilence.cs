@@ -226,7 +226,7 @@ namespace CyneTra.ModelModule
             pProgressForm.Show();
         }
 
-        private async void DoWorkRun(object sender, DoWorkEventArgs e)
+        private void DoWorkRun(object sender, DoWorkEventArgs e)
         {
             CyneTra.Core.Water.WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
             // Unlike btnClear_Click, a model with no pipes is also rejected here.
@@ -272,8 +272,8 @@ namespace CyneTra.ModelModule
             ModelService.GetInstance().ProgressStatusInfo.Worker = worker;
             ModelService.GetInstance().ProgressStatusInfo.WorkEventArgs = e;
 
-            if(await ModelModule.RunWaterModel(false, false, false, 0, false, true, false, false, true, false, false, false, 
-                pModelInfo.OptionBreakConsequence.MinPressure, pValvePipeList, false, null, false, ModelService.GetInstance().ProgressStatusInfo))
+            if(ModelModule.RunWaterModel(false, false, false, 0, false, true, false, false, true, false, false, false, 
+                pModelInfo.OptionBreakConsequence.MinPressure, pValvePipeList, false, null, false, ModelService.GetInstance().ProgressStatusInfo).GetAwaiter().GetResult())
             {
                 // The twin refresh and log entry are dispatched to the WPF application dispatcher,
                 // because DoWork may run off the UI thread.
@@ -460,6 +460,7 @@ namespace CyneTra.ModelModule
                         // A valve whose buffer matches no model pipe is left out of the result.
                         if (pVlvPipe.ClosedPipes.Count > 0) pValvePipeList.Add(pVlvPipe);
                     }
+                    pPipeCursor?.Dispose();
                 }
             });
 
