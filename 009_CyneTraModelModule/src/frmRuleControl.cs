@@ -819,7 +819,7 @@ namespace CyneTra.ModelModule
             string sAssetID = "";
             RuleVariableAssetType eObjType;
             bool bFind = false;
-            if (sObjType.ToUpper() != "SYSTEM")
+            if (sObjType.ToUpper() != "SYSTEM" && sObjType.ToUpper() != "SIMULATION")
             {
                 sLine = StringHandling.TrimFirstToken(sLine, sSeperator);
                 if (String.IsNullOrEmpty(sLine))
@@ -856,8 +856,9 @@ namespace CyneTra.ModelModule
             // determine link type
             switch (sObjType.ToUpper())
             {
+                case ("SYSTEM"):
                 case ("SIMULATION"):
-                    eObjType = RuleVariableAssetType.Simulation;
+                    eObjType = sObjType.ToUpper() == "SYSTEM" ? RuleVariableAssetType.System : RuleVariableAssetType.Simulation;
                     bFind = true;
                     if (sParameter.ToUpper() != "DEMAND" && sParameter.ToUpper() != "TIME" && sParameter.ToUpper() != "CLOCKTIME")
                     {

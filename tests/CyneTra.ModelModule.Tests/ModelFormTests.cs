@@ -162,6 +162,17 @@ public class ModelFormTests
     }
 
     [Fact]
+    public void AWaterVariableOnTheSystemPassesValidation()
+    {
+        var project = WaterProject.Opened();
+        project.Model.RuleBasedControls = "VARIABLE V1 = SYSTEM DEMAND";
+
+        Drive(ModelModule.EditRuleControl, Click("frmRuleControl", "btnValidate"), Answer("OK"));
+
+        Assert.Empty(project.Messages);
+    }
+
+    [Fact]
     public void ASimpleControlBuiltFromTheDataExplorersListIsAppliedToTheModel()
     {
         var project = WaterProject.Opened();
