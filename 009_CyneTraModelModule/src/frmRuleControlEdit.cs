@@ -526,8 +526,8 @@ namespace CyneTra.ModelModule
                 case 1: // Condition
                     // Asset ID
                     string sAssetID = txtAssetIDCondition.Text;
-                    // Every condition asset type except System (index 0) needs an asset ID.
-                    if (cmbAssetTypeCondition.SelectedIndex > 0 & string.IsNullOrWhiteSpace(sAssetID))
+                    // Only condition asset types 1 to 8 name a map asset and need an asset ID.
+                    if (cmbAssetTypeCondition.SelectedIndex > 0 && cmbAssetTypeCondition.SelectedIndex < 9 && string.IsNullOrWhiteSpace(sAssetID))
                     {
                         ServiceModule.ShowMsg("Asset ID is empty.", MessageCategory.Error);
                         return false;
@@ -545,7 +545,7 @@ namespace CyneTra.ModelModule
 
                 case 2: // Action
                     // Link ID
-                    string sLinkID = txtLinkID.Text;
+                    string sLinkID = (cmbLinkType.SelectedIndex == 4) ? cmbActionVariable.Text : txtLinkID.Text;
                     if (string.IsNullOrWhiteSpace(sLinkID))
                     {
                         ServiceModule.ShowMsg("Link ID is empty.", MessageCategory.Error);
@@ -609,6 +609,8 @@ namespace CyneTra.ModelModule
 
             lblVariable.Visible = (cmbLinkType.SelectedIndex == 4);
             cmbActionVariable.Visible = (cmbLinkType.SelectedIndex == 4);
+
+            SetStatement();
         }
 
         /// <summary>
