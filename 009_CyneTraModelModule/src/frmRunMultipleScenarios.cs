@@ -163,7 +163,7 @@ namespace CyneTra.ModelModule
             pSts.Show();
         }
 
-        private async void DoWorkRun(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void DoWorkRun(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
             if (pRegInfo == null)
@@ -228,6 +228,9 @@ namespace CyneTra.ModelModule
                             {
                                 System.Windows.Forms.Application.DoEvents();
                             }
+
+                            if (!bResult.Result)
+                                continue;
 
                             // Save the results to the junctions
                             pModelInfo.SaveFireflowResultToJunctions(m_pFFZoneInfo);
