@@ -24,6 +24,11 @@ namespace CyneTra.ModelModule {
         /// Set while Init loads text, so the load is not taken as an edit.
         /// </summary>
         private bool m_bInit = false;
+        /// <summary>
+        /// True once a THEN or ELSE line has been read in the current rule, so an AND line is read
+        /// as an action.
+        /// </summary>
+        private bool m_bActionPart = false;
         // List of keywords to highlight
         private string[] keywords = new string[] {
             "RULE", "IF", "THEN", "ELSE",
@@ -1029,6 +1034,7 @@ namespace CyneTra.ModelModule {
             switch (sKeyWord.ToUpper()) {
                 case "RULE":
                     nRuleType = RuleStatementType.Rule;
+                    m_bActionPart = false;
                     sLine = sLine.TrimFirstToken(sToken);
                     if (string.IsNullOrEmpty(sLine)) {
                         ServiceModule.ShowMsg("Line " + nLineIndex.ToString() + ": invalid syntax.", Core.Common.MessageCategory.Warning);
@@ -1072,9 +1078,10 @@ namespace CyneTra.ModelModule {
                 case "THEN":
                 case "ELSE":
                     nRuleType = RuleStatementType.Action;
+                    m_bActionPart = true;
                     return ReadAction(pModelInfo, sLine, nLineIndex);
                 case "AND":
-                    if (sLine.ToUpper().IndexOf(" IS ") > 0) {
+                    if (m_bActionPart) {
                         nRuleType = RuleStatementType.Action;
                         return ReadAction(pModelInfo, sLine, nLineIndex);
                     } else {
@@ -1143,6 +1150,17 @@ namespace CyneTra.ModelModule {
             return pVariableLista;
         }
 
+        private bool IsActionPart(int nLineIndex) {
+            string[] sLines = txtControls.Lines;
+            for (int i = Math.Min(nLineIndex, sLines.Length) - 1; i >= 0; i--) {
+                if (string.IsNullOrWhiteSpace(sLines[i])) continue;
+                string sKey = sLines[i].Trim().Replace("\t", " ").GetFirstToken(" ").ToUpper();
+                if (sKey == "THEN" || sKey == "ELSE") return true;
+                if (sKey == "RULE" || sKey == "IF" || sKey == "OR") return false;
+            }
+            return false;
+        }
+
         /// <summary>
         /// Parses the caret's line, opens it in the statement editor and writes the edited
         /// statement back over that same line. Nothing opens if the line fails to parse.
@@ -1164,6 +1182,7 @@ namespace CyneTra.ModelModule {
             List<string> pVariableList = GetVariableList(txtControls.Text);
             List<string> pExpressionList = GetExpressionList(txtControls.Text);
 
+            m_bActionPart = IsActionPart(nLineIndex);
             RuleControl pControl = ReadLine(pModelInfo, sLine, nLineIndex, pVariableList, pExpressionList);
             if (pControl == null) return;
 
@@ -1208,8 +1227,10 @@ namespace CyneTra.ModelModule {
             List<RuleControl> pRuleList = new List<RuleControl>();
             string sRuleID = "";
             int nOrder = 0;
-            for (int i = 0; i < nCount; i++) {
-                string sLine = txtControls.Lines[i];
+            for (int i = 0; i <= nCount; i++) {
+                // One pass past the last line closes the final rule, so its checks run as well.
+                bool bEnd = i == nCount;
+                string sLine = bEnd ? "RULE" : txtControls.Lines[i];
                 if (string.IsNullOrWhiteSpace(sLine)) continue;
 
                 sLine = sLine.Trim();
@@ -1218,21 +1239,21 @@ namespace CyneTra.ModelModule {
 
                 // Line numbers passed to the readers are 1-based here, to match what the user
                 // sees.
-                RuleControl pControl = ReadLine(pModelInfo, sLine, i + 1, pVariableList, pExpressionList);
+                RuleControl pControl = bEnd ? new RuleControl() : ReadLine(pModelInfo, sLine, i + 1, pVariableList, pExpressionList);
                 if (pControl == null) return false;
 
                 // Only RULE lines come back from ReadLine with a RuleID. Every other statement is
                 // given the current rule's ID further down, so a non-empty ID here marks the start
                 // of a new rule.
-                if (!string.IsNullOrEmpty(pControl.RuleID)) {
+                if (bEnd || !string.IsNullOrEmpty(pControl.RuleID)) {
                     // Rule IDs are compared ignoring case, so R1 and r1 count as duplicates.
-                    if (pRuleList.Any(p => p.RuleID.ToUpper() == pControl.RuleID.ToUpper())) {
+                    if (!bEnd && pRuleList.Any(p => p.RuleID.ToUpper() == pControl.RuleID.ToUpper())) {
                         ServiceModule.ShowMsg("Line " + (i + 1).ToString() + ": Rule ID '" + pControl.RuleID + "' is duplicated.", Core.Common.MessageCategory.Warning);
                         return false;
                     }
 
                     // These checks look back at the rule that has just ended, sRuleID. They run
-                    // when the next RULE line is reached, by which time all of that rule's
+                    // when the next RULE line or the end of the text is reached, by which time all of that rule's
                     // statements are in pRuleList.
                     if (!string.IsNullOrEmpty(sRuleID)) {
                         var selected = pRuleList.Where(p => p.RuleID.ToUpper() == sRuleID.ToUpper());
@@ -1299,6 +1320,7 @@ namespace CyneTra.ModelModule {
                             }
                         }
                     }
+                    if (bEnd) break;
                     sRuleID = pControl.RuleID;
                     // The RULE line itself keeps order 0 and the statements under it count from 1.
                     // The IF, THEN, ELSE, OR and PRIORITY position checks above rely on this
@@ -1380,6 +1402,7 @@ namespace CyneTra.ModelModule {
             List<string> pVariableList = GetVariableList(txtControls.Text);
             List<string> pExpressionList = GetExpressionList(txtControls.Text);
 
+            m_bActionPart = IsActionPart(nLineIndex);
             RuleControl pControl = ReadLine(pModelInfo, sLine, nLineIndex, pVariableList, pExpressionList);
             if (pControl == null) return;
 

@@ -134,6 +134,17 @@ public class ModelFormTests
     }
 
     [Fact]
+    public void ValidatingTheSewerRulesChecksTheLastRuleToo()
+    {
+        var project = WaterProject.Opened(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        ModelService.GetInstance().SWMMModelInfo.RuleBasedControls = "RULE R1\nIF NODE MH1 DEPTH > 2";
+
+        Drive(ModelModule.EditRuleControl, Click("frmSWMMRuleControl", "btnValidate"));
+
+        Assert.Contains(project.Messages, m => m.Description == "Rule 'R1' doesn't have a THEN action statement.");
+    }
+
+    [Fact]
     public void ANewSewerPatternKeepsTheMultiplierEditedWhenClosedWithSave()
     {
         var model = Sewer();
