@@ -195,8 +195,10 @@ namespace CyneTra.ModelModule
             {
                 // Control and application state changes must run on the UI thread, so they are
                 // marshalled from the worker thread.
-                System.Windows.Application.Current.Dispatcher.Invoke(new Action(async () =>
+                System.Windows.Application.Current.Dispatcher.Invoke(new Func<Task>(async () =>
                 {
+                    try
+                    {
                     completionWizardPage1.FinishText = "You have successfully created the digital twin.";
                     FillSummary();
 
@@ -231,7 +233,13 @@ namespace CyneTra.ModelModule
                     DocWinData.Instance.UpdateComboValueList();
                     if (m_bIsWater) MappingTool.ZoomToLayer(5);
                     else MappingTool.ZoomToLayer(8);
-                }));
+                    }
+                    catch (Exception ex)
+                    {
+                        completionWizardPage1.FinishText = "The digital twin creation was imcomplete.";
+                        ServiceModule.ShowMsg(ex.Message, MessageCategory.Error);
+                    }
+                })).Wait();
             }
             else
             {
@@ -340,9 +348,9 @@ namespace CyneTra.ModelModule
                             {
                                 pMap = MapFactory.Instance.CreateMap("Map", MapType.Map, MapViewingMode.Map, Basemap.ProjectDefault);
                             }
-                            FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                         }
                         );
+                        await FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                     }
 
                     // The map and file are stored only after the database exists, because the
