@@ -1816,7 +1816,7 @@ namespace CyneTra.ModelModule
                             }
                         }
                         if (!bCheck)
-                            break;
+                            continue;
                     }
                     // Rows of another element type, or without an id, are skipped; the set keeps
                     // each id once.
@@ -1968,7 +1968,7 @@ namespace CyneTra.ModelModule
             {
                 // The map selection is changed inside QueuedTask.Run, on the ArcGIS Pro worker
                 // thread. The table reloads with all records after the await returns.
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                 {
                     MapView.Active.Map.SetSelection(null);
                 }

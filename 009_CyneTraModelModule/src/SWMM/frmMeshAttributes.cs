@@ -768,8 +768,6 @@ namespace CyneTra.ModelModule.SWMM
                 var visibleCols = view.VisibleColumns.ToList(); // all visible columns
                 var selectedCells = view.GetSelectedCells();  // all selected cells
 
-                // With bWholeRow, the loop stops at the first row that isn't fully selected, so
-                // only rows handled before it are collected.
                 foreach (int rowHandle in selectedRows)
                 {
                     // Check if every visible column for this row is selected
@@ -790,7 +788,7 @@ namespace CyneTra.ModelModule.SWMM
                         }
                         if (!wholeRowSelected)
                         {
-                            break;
+                            continue;
                         }
                     }
 

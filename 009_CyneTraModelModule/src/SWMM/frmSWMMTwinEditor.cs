@@ -1610,7 +1610,7 @@ namespace CyneTra.ModelModule.SWMM
                         }
                         if (!hasAllColumns)
                         {
-                            break;
+                            continue;
                         }
                     }
 
