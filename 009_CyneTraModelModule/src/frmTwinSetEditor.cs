@@ -323,6 +323,10 @@ public class frmTwinSetEditor : Form
         if (gridViewReport.GetFocusedRow() == null) return "";
 
         string sID = "";
+        // Sewer sets give an empty ID, since their rows are not water asset classes.
+        if (!m_bIsWater)
+            return "";
+
         // m_nType is read as a WaterAssetType here. Any type not listed below gives an empty ID.
         switch ((WaterAssetType)m_nType)
         {
