@@ -417,7 +417,7 @@ namespace CyneTra.ModelModule
 		/// empty, are handed to the split step and are read by later steps. Any failing step shows
 		/// a message and returns, leaving the previous result in m_pDataInfo.
 		/// </summary>
-		private async void DoWorkRun(object sender, DoWorkEventArgs e)
+		private void DoWorkRun(object sender, DoWorkEventArgs e)
 		{
 			bool bApplySelection = chkSelection.Enabled && chkSelection.Checked;
 
@@ -501,7 +501,12 @@ namespace CyneTra.ModelModule
 			HashSet<string> pSelectedPipeSet = null;
 			if (bApplySelection)
 			{
-				List<string> pSelectedPipeIDList = await ModelWrapper.GetSelectionIDListAsync((int)AssetType.Pipe);
+				var pSelectedPipeResult = ModelWrapper.GetSelectionIDListAsync((int)AssetType.Pipe);
+				while (!pSelectedPipeResult.Wait(100))
+				{
+					System.Windows.Forms.Application.DoEvents();
+				}
+				List<string> pSelectedPipeIDList = pSelectedPipeResult.Result;
 				if (pSelectedPipeIDList != null && pSelectedPipeIDList.Count > 0)
 				{
 					// The selection is widened because the pond search runs on the split model.
@@ -1215,6 +1220,7 @@ namespace CyneTra.ModelModule
 			if (MapView.Active == null) return;
 
 			cmbValveIDFld.Items.Clear();
+			cmbValveSizeField.Items.Clear();
 
 			string sLayer = this.cmbSystemValve.Text;
 			if (string.IsNullOrEmpty(sLayer)) return;
