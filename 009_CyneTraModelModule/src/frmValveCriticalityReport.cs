@@ -669,7 +669,7 @@ namespace CyneTra.ModelModule
                                 break;
                             }
                         }
-                        if (!bValidRow) break;
+                        if (!bValidRow) continue;
                     }
 
                     object pRow = view.GetRow(rowHandle);
