@@ -1139,7 +1139,7 @@ namespace CyneTra.ModelModule
 		{
 			await QueuedTask.Run(() =>
 			{
-				if (MapView.Active.Map != null)
+				if (MapView.Active?.Map != null)
 				{
 					MapView.Active.Map.SetSelection(null);
 				}

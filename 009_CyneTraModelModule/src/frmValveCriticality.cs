@@ -514,7 +514,7 @@ namespace CyneTra.ModelModule
             // SetSelection has to run on the ArcGIS Pro main CIM thread, so it is queued there.
             await QueuedTask.Run(() =>
             {
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                 {
                     MapView.Active.Map.SetSelection(null, ArcGIS.Desktop.Mapping.SelectionCombinationMethod.New);
                 }

@@ -153,6 +153,7 @@ namespace CyneTra.ModelModule
             // Created here so later handlers that read IsolationInfo do not meet null.
             if (m_pRegInfo.IsolationInfo == null) m_pRegInfo.IsolationInfo = new IsolationInfo();
             cmbSystemValve.Text = m_pRegInfo.IsolationValveLayer;
+            cmbClosablePipes.Text = m_pRegInfo.IsolationClosablePipes;
             txtWhereClause.Text = m_pRegInfo.IsolationValveWhereClause;
             txtCloseValveClause.Text = m_pRegInfo.IsolationClosedValveClause;
             // Fills the valve ID field list for the layer just set. It must run before the saved
@@ -283,7 +284,7 @@ namespace CyneTra.ModelModule
             return pSet;
         }
         
-        private async void DoWorkRun(object sender, DoWorkEventArgs e)
+        private void DoWorkRun(object sender, DoWorkEventArgs e)
         {
             WaterModelInfo pWaterModelInfo = ModelService.GetInstance().ModelInfo;
             if (pWaterModelInfo == null || pWaterModelInfo.Pipes == null || pWaterModelInfo.Pipes.Count < 1)
@@ -382,7 +383,12 @@ namespace CyneTra.ModelModule
             {
                 // The selection is read after the split so its IDs can be expanded to match split
                 // pipe IDs.
-                List<string> pList = await ModelWrapper.GetSelectionIDListAsync(5);
+                var pSelectionResult = ModelWrapper.GetSelectionIDListAsync(5);
+                while (!pSelectionResult.Wait(100))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                List<string> pList = pSelectionResult.Result;
                 if (pList != null && pList.Count > 0)
                 {
                     pSelectedPipeSet = AddSplitedPipes(pList);
@@ -565,7 +571,7 @@ namespace CyneTra.ModelModule
                     // The buffer distance is in the units of the valve geometry's spatial
                     // reference.
                     Geometry pValveBuffer = ArcGIS.Core.Geometry.GeometryEngine.Instance.Buffer(pGeo, rValveLatDistance);
-                    RowCursor? pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, SpatialRelationship.Intersects);
+                    using RowCursor? pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, SpatialRelationship.Intersects);
                     if (pPipeCursor != null && (pPipeCursor.MoveNext()))
                     {
                         ValvePipeInfo pVlvPipe = new ValvePipeInfo();
@@ -732,7 +738,7 @@ namespace CyneTra.ModelModule
                     }
 
                     Geometry pValveBuffer = ArcGIS.Core.Geometry.GeometryEngine.Instance.Buffer(pGeo, rValveLatDistance);
-                    RowCursor? pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, SpatialRelationship.Intersects);
+                    using RowCursor? pPipeCursor = await LayerWrapper.Search(pAssetLayer, pValveBuffer, SpatialRelationship.Intersects);
                     if (pPipeCursor != null && (pPipeCursor.MoveNext()))
                     {
                         ValvePipeInfo pVlvPipe = new ValvePipeInfo();
@@ -1125,7 +1131,7 @@ namespace CyneTra.ModelModule
             // Map selection has to change on the ArcGIS Pro main CIM thread, hence QueuedTask.Run.
             await QueuedTask.Run(() =>
             {
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                 {
                     MapView.Active.Map.SetSelection(null);
                 }

@@ -1160,7 +1160,7 @@ namespace CyneTra.ModelModule
             // SetSelection must run through QueuedTask.
             await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
             {
-                if (MapView.Active.Map != null)
+                if (MapView.Active?.Map != null)
                     MapView.Active.Map.SetSelection(null, SelectionCombinationMethod.New);
             });
         }
