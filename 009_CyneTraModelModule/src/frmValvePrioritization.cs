@@ -325,7 +325,7 @@ namespace CyneTra.ModelModule
         /// Runs the whole prioritization: maps closed valves, splits pipes, scores valves, then
         /// stores the result in m_pDataInfo and marks it unsaved.
         /// </summary>
-        private async void DoWorkRun(object sender, DoWorkEventArgs e)
+        private void DoWorkRun(object sender, DoWorkEventArgs e)
         {
             WaterModelInfo pWaterModelInfo = ModelService.GetInstance().ModelInfo;
             if (pWaterModelInfo == null || pWaterModelInfo.Pipes == null || pWaterModelInfo.Pipes.Count < 1)
@@ -425,7 +425,12 @@ namespace CyneTra.ModelModule
             HashSet<string> pSelectedPipeSet = null;
             if (bApplySelection)
             {
-                List<string> pList = await ModelWrapper.GetSelectionIDListAsync(5);
+                var pSelResult = ModelWrapper.GetSelectionIDListAsync(5);
+                while (!pSelResult.Wait(100))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                List<string> pList = pSelResult.Result;
                 if (pList != null && pList.Count > 0)
                 {
                     // An empty selection list leaves the set null, so every pipe is evaluated.
@@ -470,7 +475,7 @@ namespace CyneTra.ModelModule
             }
 
             // The report dialog and the log entry go through the application dispatcher, because
-            // this method resumes after awaits inside a worker callback.
+            // this method runs inside a worker callback.
             System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
             {
                 btnReport_Click(null, null);
@@ -619,6 +624,7 @@ namespace CyneTra.ModelModule
                                 pValvePipeList.Add(pVlvPipe);
                             }
                         }
+                        pPipeCursor.Dispose();
                     }
                 }
             }, System.Threading.Tasks.TaskCreationOptions.None);
@@ -774,6 +780,7 @@ namespace CyneTra.ModelModule
                                 pValvePipeList.Add(pVlvPipe);
                             }
                         }
+                        pPipeCursor.Dispose();
                     }
                 }
             }, System.Threading.Tasks.TaskCreationOptions.None);
