@@ -166,10 +166,10 @@ namespace CyneTra.ModelModule
         // update the data source of the grid
         private async Task<bool> SetDatasourceAsync(bool bSelectedOnly)
         {
-            SetVavleDatasourceAsync(bSelectedOnly);
-            SetPipeDatasourceAsync(bSelectedOnly);
+            bool bValve = await SetVavleDatasourceAsync(bSelectedOnly);
+            bool bPipe = await SetPipeDatasourceAsync(bSelectedOnly);
 
-            return true;
+            return bValve && bPipe;
         }
 
         /// <summary>
