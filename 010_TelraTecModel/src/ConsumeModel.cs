@@ -19,8 +19,8 @@ namespace TelraTec.Model
             MLContext mlContext = new MLContext();
 
             // Load model & create prediction engine
-            string modelPath = @"C:\CyneTra\CyneTra.Core\TelraTec.Model\FailPredictMLModel.zip";
-            // The path is fixed, so Predict fails on any machine where that file is absent.
+            string modelPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FailPredictMLModel.zip");
+            // The model file is read from beside the running application.
             ITransformer mlModel = mlContext.Model.Load(modelPath, out var modelInputSchema);
             var predEngine = mlContext.Model.CreatePredictionEngine<ModelInput, ModelOutput>(mlModel);
 

@@ -26,6 +26,15 @@ namespace TelraTec.Model.Tests
         }
 
         [Fact]
+        public void Predict_ScoresARowWithTheModelBesideTheApplication()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FailPredictMLModel.zip");
+            File.Copy(TrainModel(), file, true);
+            try { Assert.True(ConsumeModel.Predict(Asset("1", "A", 70)).Prediction); }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
         public void BulkPredict_ScoresTheFirstRowOfEachAssetAtItsAgeAndTheNextTenYears()
         {
             var inputs = new List<ModelInput> { Asset("1", "B", 20), Asset("2", "A", 36), Asset("3", "A", 70) };
