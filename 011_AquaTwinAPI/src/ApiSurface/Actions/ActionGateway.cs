@@ -587,7 +587,14 @@ public sealed class ActionGateway
                 try
                 {
                     jobResult = RequireStartedExecution(capabilityId, executionStart, jobResult);
-                    if (!jobResult.RegistersActionJob) return jobResult;
+                    if (!jobResult.RegistersActionJob)
+                    {
+                        return jobResult.WorkflowLaunch is null
+                            ? jobResult
+                            : ActionResult.NotReady(capabilityId,
+                                "The prepared workflow was not accepted as an authorized action job.",
+                                new { stage = "actionJobNotRegistered" });
+                    }
                     var committedResult = reservation.Commit(jobResult);
                     committed = true;
                     return committedResult;
