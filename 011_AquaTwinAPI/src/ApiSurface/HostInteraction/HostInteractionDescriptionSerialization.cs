@@ -55,7 +55,6 @@ internal static class HostInteractionDescriptionSerialization
                 {
                     value.ElementId,
                     value.DisplayName,
-                    value.Description,
                     value.ElementType,
                     value.Mode,
                     value.IsEnabled,
