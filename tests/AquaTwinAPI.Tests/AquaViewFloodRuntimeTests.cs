@@ -82,4 +82,14 @@ public sealed class AquaViewFloodRuntimeTests : IDisposable
         byte[] bytes = Convert.FromBase64String(payload.Depths);
         Assert.Equal(new[] { 0.4f, 0.9f }, Enumerable.Range(0, 2).Select(index => BitConverter.ToSingle(bytes, index * 4)));
     }
+
+    [Fact]
+    public void AProjectFolderGivenWithATrailingSeparatorKeepsItsWaterCategory()
+    {
+        // The viewer's project session takes its category from the registration beside the folder.
+        Directory.CreateDirectory(Path.Combine(_folder, "Net"));
+        new AssetRegInfo { AssetCategory = AssetCategory.Water }.SaveData(Path.Combine(_folder, "Net.ATD"));
+
+        Assert.Equal("water", AquaTwinProjectCategoryResolver.ResolveAssetCategory(Path.Combine(_folder, "Net") + Path.DirectorySeparatorChar));
+    }
 }

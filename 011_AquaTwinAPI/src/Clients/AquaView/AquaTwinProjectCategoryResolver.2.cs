@@ -68,7 +68,9 @@ public static class AquaTwinProjectCategoryResolver
         var directoryName = Path.GetFileName(fullPath.TrimEnd(
             Path.DirectorySeparatorChar,
             Path.AltDirectorySeparatorChar));
-        var parent = Path.GetDirectoryName(fullPath);
+        var parent = Path.GetDirectoryName(fullPath.TrimEnd(
+            Path.DirectorySeparatorChar,
+            Path.AltDirectorySeparatorChar));
         if (!string.IsNullOrWhiteSpace(parent) && !string.IsNullOrWhiteSpace(directoryName))
         {
             // Candidates are yielded in priority order: sibling of the folder, then inside it,

@@ -62,7 +62,9 @@ public static class AquaTwinProjectCategoryResolver
         var directoryName = Path.GetFileName(fullPath.TrimEnd(
             Path.DirectorySeparatorChar,
             Path.AltDirectorySeparatorChar));
-        var parent = Path.GetDirectoryName(fullPath);
+        var parent = Path.GetDirectoryName(fullPath.TrimEnd(
+            Path.DirectorySeparatorChar,
+            Path.AltDirectorySeparatorChar));
         if (!string.IsNullOrWhiteSpace(parent) && !string.IsNullOrWhiteSpace(directoryName))
         {
             // For the folder proj/Net, proj/Net.ATD is tried first, then proj/Net/Net.ATD, then
