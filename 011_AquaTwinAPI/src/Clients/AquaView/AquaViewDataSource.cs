@@ -835,7 +835,7 @@ namespace AquaTwinAPI.Clients.AquaView
                     Distance = Math.Round(distance, 1),
                     DistanceUnit = bUSUnit ? "ft" : "m",
                     AverageVelocity = averageVelocity,
-                    AverageVelocityUnit = "ft/s",
+                    AverageVelocityUnit = bUSUnit ? "ft/s" : "m/s",
                     ValveCount = valveCount,
                     ValvesOpenCount = operationCounts.Open,
                     ValvesCloseCount = operationCounts.Close,
@@ -1062,7 +1062,7 @@ namespace AquaTwinAPI.Clients.AquaView
                 PrimaryField = parameter.Field,
                 SecondaryModel = parameter.Model2,
                 SecondaryField = parameter.Field2,
-                FieldEditable = group.StartsWith("Available Flow", StringComparison.OrdinalIgnoreCase),
+                FieldEditable = !group.StartsWith("Available Flow", StringComparison.OrdinalIgnoreCase),
                 DerivedRow = group.StartsWith("Available Flow", StringComparison.OrdinalIgnoreCase)
             };
         }
