@@ -163,9 +163,12 @@ namespace CyneTra.API
                 if (File.Exists(filePath))
                 {
                     string returnMessage = "";
-                    // Any message from parsing the input file is discarded; a null result is still
-                    // stored and the scenario is counted as found.
-                    CyneTra.Application.ModelService.GetInstance().SWMMModelInfo = SWMMModelInfo.GetSWMMModelInfo(filePath, ref returnMessage);
+                    SWMMModelInfo swmmModelInfo = SWMMModelInfo.GetSWMMModelInfo(filePath, ref returnMessage);
+                    if (swmmModelInfo == null)
+                    {
+                        throw new Exception("Failed to read model data. " + returnMessage);
+                    }
+                    CyneTra.Application.ModelService.GetInstance().SWMMModelInfo = swmmModelInfo;
                     bFoundScenario = true;
                 }
             }

@@ -138,7 +138,12 @@ namespace CyneTra.API
                 if (File.Exists(modelData))
                 {
                     string returnMessage = "";
-                    ModelService.GetInstance().SWMMModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(modelData, ref returnMessage);
+                    CyneTra.Core.SWMM.SWMMModelInfo swmmModelInfo = CyneTra.Core.SWMM.SWMMModelInfo.GetSWMMModelInfo(modelData, ref returnMessage);
+                    if (swmmModelInfo == null)
+                    {
+                        throw new Exception("Failed to read model data. " + returnMessage);
+                    }
+                    ModelService.GetInstance().SWMMModelInfo = swmmModelInfo;
                     bFoundData = true;
                 }
             }
