@@ -100,12 +100,13 @@ namespace CyneTra.API
             // The asset file is found by swapping the extension for ".ATD" next to the project
             // file, so the project file name without extension is the shared key for every derived
             // path.
-            AssetRegInfo assetInfo = AssetRegInfo.ReadData(projectFolderPath + "\\" + projectFileName + ".ATD");
-            // If the .ATD file cannot be read, the AssetRegInfo already held by the service stays
-            // in place, which may belong to a previously opened project unless ResetProject was
-            // called.
-            if (assetInfo != null)
-                CyneTra.Application.AssetService.GetInstance().AssetRegInfo = assetInfo;
+            string assetInfoPath = projectFolderPath + "\\" + projectFileName + ".ATD";
+            AssetRegInfo assetInfo = File.Exists(assetInfoPath) ? AssetRegInfo.ReadData(assetInfoPath) : new AssetRegInfo();
+            // A project without an .ATD file starts a new registration; if the file cannot be read,
+            // the project is not initialized.
+            if (assetInfo == null)
+                return false;
+            CyneTra.Application.AssetService.GetInstance().AssetRegInfo = assetInfo;
 
             // The category is forced to Sewer even when the .ATD file records another category, so
             // the sewer API always treats the project as a sewer model.

@@ -85,11 +85,13 @@ namespace CyneTra.API
 
             // The registration file is always "<folder>\<name>.ATD", whatever extension the caller
             // passed.
-            CyneTra.Core.Info.AssetRegInfo assetRegInfo = CyneTra.Core.Info.AssetRegInfo.ReadData(sProjPath + "\\" + sProjName + ".ATD");
-            if(assetRegInfo != null)                
-                AssetService.GetInstance().AssetRegInfo = assetRegInfo;
-            // If the .ATD file could not be read, the AssetRegInfo already held by the service is
-            // kept and only its category is changed.
+            string sAssetRegInfoPath = sProjPath + "\\" + sProjName + ".ATD";
+            CyneTra.Core.Info.AssetRegInfo assetRegInfo = File.Exists(sAssetRegInfoPath) ? CyneTra.Core.Info.AssetRegInfo.ReadData(sAssetRegInfoPath) : new CyneTra.Core.Info.AssetRegInfo();
+            // A project without an .ATD file starts a new registration; if the file cannot be read,
+            // the project is not initialized.
+            if (assetRegInfo == null)
+                return false;
+            AssetService.GetInstance().AssetRegInfo = assetRegInfo;
             AssetService.GetInstance().AssetRegInfo.AssetCategory = CyneTra.Core.Common.AssetCategory.Sewer;
 
             // The key is the folder plus the name without an extension. The model path is that key

@@ -99,11 +99,13 @@ namespace CyneTra.API
 
             // The asset file shares the project file name with the ".ATD" extension; the project
             // name without extension is the key for all derived paths.
-            AssetRegInfo assetInfo = AssetRegInfo.ReadData(projectFolderPath + "\\" + projectFileName + ".ATD");
-            // When the .ATD file cannot be read, the AssetRegInfo already in the service is kept,
-            // which may be left from a previous project unless ResetProject ran.
-            if (assetInfo != null)
-                CyneTra.Application.AssetService.GetInstance().AssetRegInfo = assetInfo;
+            string assetInfoPath = projectFolderPath + "\\" + projectFileName + ".ATD";
+            AssetRegInfo assetInfo = File.Exists(assetInfoPath) ? AssetRegInfo.ReadData(assetInfoPath) : new AssetRegInfo();
+            // A project without an .ATD file starts a new registration; if the file cannot be read,
+            // the project is not initialized.
+            if (assetInfo == null)
+                return false;
+            CyneTra.Application.AssetService.GetInstance().AssetRegInfo = assetInfo;
 
             // The category is forced to Water whatever the .ATD file says, so the water API always
             // treats the project as a water network.

@@ -111,11 +111,13 @@ namespace CyneTra.API
             // the registration "D:\P\Net.ATD" and the path "D:\P\Net.Water".
             string projectFolder = Path.GetDirectoryName(projectPath);
             string projectName = Path.GetFileNameWithoutExtension(projectPath);
-            AssetRegInfo assetRegInfo = AssetRegInfo.ReadData(projectFolder + "\\" + projectName + ".ATD");
-            // If the registration file cannot be read, the previously loaded registration stays in
-            // use.
-            if(assetRegInfo != null)
-                AssetService.GetInstance().AssetRegInfo = assetRegInfo;
+            string assetRegInfoPath = projectFolder + "\\" + projectName + ".ATD";
+            AssetRegInfo assetRegInfo = File.Exists(assetRegInfoPath) ? AssetRegInfo.ReadData(assetRegInfoPath) : new AssetRegInfo();
+            // A project without a registration file starts a new one; if the file cannot be read,
+            // the project is not initialized.
+            if (assetRegInfo == null)
+                return false;
+            AssetService.GetInstance().AssetRegInfo = assetRegInfo;
 
             AssetService.GetInstance().AssetRegInfo.AssetCategory = AssetCategory.All;
 
