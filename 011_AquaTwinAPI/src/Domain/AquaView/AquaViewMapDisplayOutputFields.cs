@@ -100,6 +100,7 @@ namespace AquaTwinAPI.Domain.AquaView
                         }
                         if (output[index].TryGetValue(rawKey, out source) && property.Name != "Status")
                         {
+                            row[property.Name] = float.IsFinite(source) ? (double)source : null;
                             continue;
                         }
                         // A case-insensitive scan of the keys covers result names whose casing
