@@ -64,7 +64,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             "BASKETHANDLE" => EllipticalPoints(0.944, 0.2),
             "SEMICIRCULAR" => EllipticalPoints(1.64, 0.15),
             "CUNETTE" => RadiusPoints(halfWidth),
-            "SPRUNG_ARCH" when parameter > 0 && double.IsFinite(parameter) => new[] { Point(-parameter / 2.0, 0.0), Point(parameter / 2.0, 0.0), Point(parameter / 2.0, System.Math.Clamp(width ?? 0.0, 0.0, height)) }.Concat(Enumerable.Range(1, 11).Select(index => Point(parameter / 2.0 + 0.5 * (halfWidth - parameter / 2.0) * (1.0 - System.Math.Cos(index * System.Math.PI / 12.0)), height - height * System.Math.Sin(index * System.Math.PI / 12.0))))
+            "SPRUNG_ARCH" when parameter > 0 && double.IsFinite(parameter) => new[] { Point(-parameter / 2.0, 0.0), Point(parameter / 2.0, 0.0), Point(parameter / 2.0, System.Math.Clamp(width ?? 0.0, 0.0, height)) }.Concat(Enumerable.Range(1, 11).Select(index => Point(parameter / 2.0 * System.Math.Cos(index * System.Math.PI / 12.0), System.Math.Clamp(width ?? 0.0, 0.0, height) + (height - System.Math.Clamp(width ?? 0.0, 0.0, height)) * System.Math.Sin(index * System.Math.PI / 12.0))))
                 .Concat(new[] { Point(-parameter / 2.0, System.Math.Clamp(width ?? 0.0, 0.0, height)) }).ToArray(),
             _ => null
         };
