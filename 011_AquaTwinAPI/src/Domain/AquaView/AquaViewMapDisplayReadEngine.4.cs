@@ -280,9 +280,11 @@ internal sealed partial class AquaViewMapDisplayReadEngine
                 : item.Source;
             // Typed output is indexed by run timestep only when no single timestep is loaded.
             // Frame assets and a loaded timestep hold one frame, at index 0.
-            var displayIndex = frameAssets is null && !_snapshot.LoadedOutputTimestepIndex.HasValue
-                ? timestepIndex
-                : 0;
+            var displayIndex = frameAssets is not null
+                ? 0
+                : _snapshot.LoadedOutputTimestepIndex.HasValue
+                    ? _snapshot.LoadedOutputTimestepIndex.Value == timestepIndex ? 0 : -1
+                    : timestepIndex;
             object? display = null;
             // Active is tested after TryGetValue, so an inactive asset keeps the float value and
             // state from ReadFrameValue.
