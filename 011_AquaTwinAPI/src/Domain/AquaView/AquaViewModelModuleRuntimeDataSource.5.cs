@@ -472,10 +472,9 @@ namespace AquaTwinAPI.Domain.AquaView
                 var tokens = Regex.Split(trimmed, @"\s+")
                     .Where(token => token.Length > 0)
                     .ToArray();
-                // Only lines with at least eight tokens whose first token starts with "P" (any
-                // case) are treated as pump rows. Column headings and other text fail this check
-                // and are skipped.
-                if (tokens.Length < 8 || !tokens[0].StartsWith("P", StringComparison.OrdinalIgnoreCase)) continue;
+                // Only lines with at least eight tokens are treated as pump rows. Column headings
+                // and other text fail the numeric checks below and are skipped.
+                if (tokens.Length < 8) continue;
 
                 var values = tokens.Skip(1).Select(ParseSewerNullableDouble).ToArray();
                 // values skips the name token, so nine tokens are needed for eight values. Entries
