@@ -565,7 +565,7 @@ public static class AssetQueryRequestParser
 
     private static object? ToIntegerValue(long value)
     {
-        return value is >= int.MinValue and <= int.MaxValue ? (int)value : value;
+        return value is >= int.MinValue and <= int.MaxValue ? (object)(int)value : value;
     }
 
     private static string NormalizeToken(string value)

@@ -333,7 +333,7 @@ public static class AssetQueryRequestParser
     };
 
     private static object ToIntegerValue(long value) =>
-        value >= int.MinValue && value <= int.MaxValue ? (int)value : value;
+        value >= int.MinValue && value <= int.MaxValue ? (object)(int)value : value;
     private static string NormalizeToken(string? value) =>
         new((value ?? string.Empty).Where(char.IsLetterOrDigit).Select(char.ToLowerInvariant).ToArray());
     private static void Check(ArgumentValidationError? validation)
