@@ -206,7 +206,7 @@ namespace AquaTwinAPI.Domain.HostInteraction
                 new
                 {
                     resourceCreated = false,
-                    resourceUpdated = true
+                    resourceUpdated = false
                 });
     }
 
