@@ -115,7 +115,7 @@ public static class HostAssetArguments
                     ["description"] = "Interpreted as asset.query.read arguments only when sourceKind is assetQuery; ignored for saved sources.",
                 },
             },
-            ["allOf"] = new object[]
+            ["anyOf"] = new object[]
             {
                 sourceFields,
                 new Dictionary<string, object?>
