@@ -196,7 +196,7 @@ public sealed class ModelRunActionHandler : IActionJobHandler, IActionHandler
         new
         {
             startsWorkflow = false,
-            localFilesChanged = true,
+            localFilesChanged = false,
             projectsChanged = false
         });
 }
