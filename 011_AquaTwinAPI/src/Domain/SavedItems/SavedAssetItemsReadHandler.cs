@@ -329,6 +329,7 @@ public sealed class SavedAssetItemsReadHandler : IReadHandler
                 !TryGetRequiredString(capabilityId, filterElement, "field", out var field, out invalidResult) ||
                 !TryGetRequiredString(capabilityId, filterElement, "operator", out var op, out invalidResult))
             {
+                invalidResult ??= ReadResult.InvalidRequest(capabilityId, $"{capabilityId} argument 'filters' must contain only objects.");
                 return false;
             }
 
