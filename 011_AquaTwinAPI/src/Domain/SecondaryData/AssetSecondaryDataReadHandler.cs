@@ -355,7 +355,8 @@ public sealed class AssetSecondaryDataReadHandler : IReadHandler
         {
             return null;
         }
-        if (!ValidateFixedTable(capabilityId, arguments, table, out invalid))
+        if (!ValidateDatasetIdShape(capabilityId, arguments, datasetType, out invalid) ||
+            !ValidateFixedTable(capabilityId, arguments, table, out invalid))
         {
             return null;
         }
