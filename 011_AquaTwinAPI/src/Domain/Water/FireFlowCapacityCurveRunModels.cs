@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -137,8 +138,8 @@ public sealed class FireFlowCapacityCurveActionRequest
             if (!element.TryGetProperty(propertyName, out var property)) continue;
 
             if (property.ValueKind == JsonValueKind.Number && property.TryGetInt32(out var value)) return value;
-            // String numbers are parsed with the current culture, as are doubles in ReadDouble
-            // below.
+            // String numbers are parsed with the current culture; doubles in ReadDouble below use
+            // the invariant culture.
             if (property.ValueKind == JsonValueKind.String && int.TryParse(property.GetString(), out var parsed)) return parsed;
         }
 
@@ -157,7 +158,7 @@ public sealed class FireFlowCapacityCurveActionRequest
             if (!element.TryGetProperty(propertyName, out var property)) continue;
 
             if (property.ValueKind == JsonValueKind.Number && property.TryGetDouble(out var value)) return value;
-            if (property.ValueKind == JsonValueKind.String && double.TryParse(property.GetString(), out var parsed)) return parsed;
+            if (property.ValueKind == JsonValueKind.String && double.TryParse(property.GetString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var parsed)) return parsed;
         }
 
         return null;
