@@ -172,7 +172,7 @@ public sealed class FireFlowCapacityCurveActionRequest
 
   /// <summary>
   /// Unlike ReadString, a value that does not parse falls through to the next alias. Strings use
-  /// current-culture double.TryParse. Example: {"flowIncrement":"abc","increment":5} yields 5, with
+  /// invariant-culture double.TryParse. Example: {"flowIncrement":"abc","increment":5} yields 5, with
   /// selectedName "increment".
   /// </summary>
   private static double? ReadDouble(
@@ -203,7 +203,11 @@ public sealed class FireFlowCapacityCurveActionRequest
       }
 
       if (value.ValueKind == System.Text.Json.JsonValueKind.String &&
-          double.TryParse(value.GetString(), out var textValue))
+          double.TryParse(
+            value.GetString(),
+            System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+            System.Globalization.CultureInfo.InvariantCulture,
+            out var textValue))
       {
         selectedName = propertyName;
         return textValue;
