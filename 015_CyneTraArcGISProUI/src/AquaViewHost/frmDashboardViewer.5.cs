@@ -170,12 +170,12 @@ public partial class frmDashboardViewer : Form
                 return text.Trim();
             }
 
-            var rawText = properties[propertyName]?.ToJsonString();
+            var rawText = properties[propertyName]?.ToJsonString().Trim('"');
             if (!string.IsNullOrWhiteSpace(rawText))
             {
                 // Surrounding quotes are stripped. Objects and arrays come back as their JSON
                 // text.
-                return rawText.Trim('"');
+                return rawText;
             }
         }
 
