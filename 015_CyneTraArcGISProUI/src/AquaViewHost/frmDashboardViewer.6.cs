@@ -7,6 +7,7 @@ using CyneTra.Application;
 using CyneTra.AquaView.Contracts.HostViewer;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -207,7 +208,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
             return value.ValueKind switch
             {
                 JsonValueKind.Number => value.TryGetDouble(out number) && double.IsFinite(number),
-                JsonValueKind.String => double.TryParse(value.GetString(), out number) && double.IsFinite(number),
+                JsonValueKind.String => double.TryParse(value.GetString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number) && double.IsFinite(number),
                 _ => false
             };
         }

@@ -5,6 +5,7 @@ using Microsoft.Web.WebView2.WinForms;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -620,7 +621,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 
         /// <summary>
         /// Accepts JSON numbers and numeric strings; NaN and infinities are rejected. String
-        /// parsing uses the current culture, so the decimal separator follows the system locale.
+        /// parsing uses the invariant culture, so the decimal separator is always a point.
         /// </summary>
         private static bool TryReadJsonNodeDouble(JsonNode? node, out double value)
         {
@@ -637,7 +638,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
             }
 
             if (jsonValue.TryGetValue<string>(out var raw)
-                && double.TryParse(raw, out value))
+                && double.TryParse(raw, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return double.IsFinite(value);
             }
