@@ -159,8 +159,8 @@ namespace CyneTra.ModelModule
                         {
                             pMap = MapFactory.Instance.CreateMap("Map", ArcGIS.Core.CIM.MapType.Map, ArcGIS.Core.CIM.MapViewingMode.Map, Basemap.Streets);
                         }
-                        ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                     });
+                    await ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                 }
                 // When the file holds no usable WKID, the map's spatial reference is used instead
                 // and its WKID is copied into the model info, so the saved run file carries it. If
@@ -235,8 +235,8 @@ namespace CyneTra.ModelModule
                         {
                             pMap = MapFactory.Instance.CreateMap("Map", ArcGIS.Core.CIM.MapType.Map, ArcGIS.Core.CIM.MapViewingMode.Map, Basemap.Streets);
                         }
-                        ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                     });
+                    await ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                 }
                 if (pSpatialRef == null)
                 {

@@ -623,9 +623,9 @@ public sealed class TwinBuilderInpImportCommand
             {
                 Map created = MapFactory.Instance.CreateMap(prepared.ActiveMapName, ArcGIS.Core.CIM.MapType.Map, ArcGIS.Core.CIM.MapViewingMode.Map, Basemap.ProjectDefault);
                 created.SetSpatialReference(spatialReference);
-                ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(created);
                 return created;
             });
+            await ArcGIS.Desktop.Framework.FrameworkApplication.Panes.CreateMapPaneAsync(map);
             prepared.CompleteTargetMapCreation(map);
             prepared.MutationProgress.MarkTargetMapCreated();
         }

@@ -39,12 +39,13 @@ namespace CyneTra.ArcGISProUI
             if (pMap == null)
             {
                 // With no active map view, a Streets basemap map is created on the MCT, as
-                // MapFactory requires, and opened in a new pane; pMap is set inside the lambda.
+                // MapFactory requires, then opened in a new pane on the UI thread; pMap is set
+                // inside the lambda.
                 await QueuedTask.Run(() =>
                 {
                     pMap = MapFactory.Instance.CreateMap("Map", MapType.Map, MapViewingMode.Map, Basemap.Streets);
-                    FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                 });
+                await FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
             }
 
             string sProjectFolder = ProjectService.GetInstance().GetProjectFolder(true);
