@@ -37,8 +37,8 @@ namespace CyneTra.ArcGISProUI
                                                                     MapType.Map,
                                                                     MapViewingMode.Map,
                                                                     Basemap.None);
-                    FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                 });
+                await FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
             }
             string sProjectFolder = ProjectService.GetInstance().GetProjectFolder(true);
             bool bGeoDBExists = System.IO.Directory.Exists(sProjectFolder + "\\Model.gdb");

@@ -85,8 +85,8 @@ namespace CyneTra.ArcGISProUI
                 await QueuedTask.Run(() =>
                 {
                     pMap = MapFactory.Instance.CreateMap("Map", MapType.Map, MapViewingMode.Map, Basemap.Streets);
-                    FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
                 });
+                await FrameworkApplication.Panes.CreateMapPaneAsync(pMap);
             }
 
             string sProjectFolder = ProjectService.GetInstance().GetProjectFolder(true);
