@@ -46,11 +46,18 @@ namespace CyneTra.ArcGISProUI
             saveFileDialog.RestoreDirectory = true;
             if (saveFileDialog.ShowDialog() == true)
             {
-                string filePath = saveFileDialog.FileName;
-                string json = JsonConvert.SerializeObject(pRegInfo, Formatting.None);
-                // Any existing file at the path is replaced; the save dialog asks about
-                // overwriting by default.
-                File.WriteAllText(filePath, json);
+                try
+                {
+                    string filePath = saveFileDialog.FileName;
+                    string json = JsonConvert.SerializeObject(pRegInfo, Formatting.None);
+                    // Any existing file at the path is replaced; the save dialog asks about
+                    // overwriting by default.
+                    File.WriteAllText(filePath, json);
+                }
+                catch (Exception Err)
+                {
+                    ServiceModule.ShowMsg("Errors during saving project configuration. " + Err.Message, MessageCategory.Normal);
+                }
             }
         }
     }

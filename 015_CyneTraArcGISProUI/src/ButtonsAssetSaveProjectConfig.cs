@@ -46,10 +46,17 @@ namespace CyneTra.ArcGISProUI
             // chosen.
             if (saveFileDialog.ShowDialog() == true)
             {
-                string filePath = saveFileDialog.FileName;
-                string json = JsonConvert.SerializeObject(pRegInfo, Newtonsoft.Json.Formatting.None);
-                // WriteAllText replaces any existing file at the chosen path without asking.
-                System.IO.File.WriteAllText(filePath, json);
+                try
+                {
+                    string filePath = saveFileDialog.FileName;
+                    string json = JsonConvert.SerializeObject(pRegInfo, Newtonsoft.Json.Formatting.None);
+                    // WriteAllText replaces any existing file at the chosen path without asking.
+                    System.IO.File.WriteAllText(filePath, json);
+                }
+                catch (Exception ex)
+                {
+                    ServiceModule.ShowMsg("Errors during saving project configuration. " + ex.Message, MessageCategory.Attention);
+                }
             }
         }
     }
