@@ -287,7 +287,7 @@ namespace CyneTra.ArcGISProUI
 					{
 						if (_mediaPlayer != null)
 						{
-							_mediaPlayer.Pause();
+							_mediaPlayer.SetPause(true);
 							SetVideoViewAttached(false);
 						}
 						else

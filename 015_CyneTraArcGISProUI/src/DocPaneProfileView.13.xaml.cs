@@ -108,7 +108,7 @@ namespace CyneTra.ArcGISProUI
         {
             try
             {
-                Dispatcher.Invoke(() =>
+                Dispatcher.InvokeAsync(() =>
                 {
                     // Ensure position is within valid range to avoid the LibVLC error
                     if (_mediaPlayer.Length > 0 && e.Position >= 0 && e.Position <= 1.0f)
@@ -129,7 +129,7 @@ namespace CyneTra.ArcGISProUI
         {
             try
             {
-                Dispatcher.Invoke(() =>
+                Dispatcher.InvokeAsync(() =>
                 {
                     // Setting Value here raises SeekToMediaPosition, which keeps the 3D indicator,
                     // camera and label in step with playback.
@@ -466,12 +466,12 @@ namespace CyneTra.ArcGISProUI
                         // The video folder falls back to the asset registry default when the fault
                         // view has none. The inspection's own video replaces both when the fault
                         // view has no video name.
-                        sVideoLocation = AssetService.GetInstance().AssetRegInfo.VideoLocation;
+                        sVideoLocation = AssetService.GetInstance().AssetRegInfo?.VideoLocation;
                     }
                     sVideoName = m_pFaultViewPipe.VideoName;
                 }
 
-                string sDefaultVideoLocation = AssetService.GetInstance().AssetRegInfo.VideoLocation;                
+                string sDefaultVideoLocation = AssetService.GetInstance().AssetRegInfo?.VideoLocation;                
                 if (string.IsNullOrEmpty(sVideoName) && m_pInspection != null)
                 {
                     sVideoLocation = m_pInspection.VideoLocation;
@@ -771,9 +771,10 @@ namespace CyneTra.ArcGISProUI
 
                             //Offset the coordinates for lateral pipeline
                             double rLateralEnd = 1;
+                            double rWallScene = nConditionSegment * rWallDiameter / m_rLength;
                             newPipe.Path = CreatePath(50,
-                                new Point3D(rWallDiameter * 2 / 5 * Math.Cos(ang), -(rWallDiameter * 2 / 5) * Math.Sin(ang), dist),
-                                new Point3D(-rLateralEnd * Math.Sin(ang), rLateralEnd * Math.Cos(ang), dist));
+                                new Point3D(-(rWallScene * 2 / 5) * Math.Sin(ang), rWallScene * 2 / 5 * Math.Cos(ang), dist),
+                                new Point3D(-rLateralEnd * rWallScene * Math.Sin(ang), rLateralEnd * rWallScene * Math.Cos(ang), dist));
                             newPipe.Diameter = 0.3;
                         }
                         else if (!string.IsNullOrEmpty(p.Continuous) && p.Continuous.Substring(0, 1).ToUpper() == "S")
@@ -790,7 +791,7 @@ namespace CyneTra.ArcGISProUI
                             newPipe.Path = CreatePath(50,
                                 new Point3D(0, 0, dist),
                                 new Point3D(0, 0, fDist));
-                            newPipe.Diameter = rWallDiameter * 0.9;
+                            newPipe.Diameter = nConditionSegment * rWallDiameter / m_rLength * 0.9;
                             bContinuous = true;
                         }
                         else
@@ -965,7 +966,7 @@ namespace CyneTra.ArcGISProUI
                         return new Uri(sResult);
                     }
 
-                    sResult = System.IO.Path.Combine(sLocation, sVideoLocation);
+                    sResult = System.IO.Path.Combine(sLocation, sVideoLocation ?? string.Empty);
                     sResult = System.IO.Path.Combine(sResult, sFile);
                     if (System.IO.File.Exists(sResult))
                     {
@@ -1304,7 +1305,7 @@ namespace CyneTra.ArcGISProUI
                     // Pause the media
                     if (_mediaPlayer != null)
                     {
-                        _mediaPlayer.Pause();
+                        _mediaPlayer.SetPause(true);
                         timer.Stop();
                     }
                 }
@@ -1647,6 +1648,10 @@ namespace CyneTra.ArcGISProUI
                             return;
 
                         timelineSlider.Value = rSliderValue;
+                        if (_mediaPlayer != null && _mediaPlayer.IsSeekable)
+                        {
+                            _mediaPlayer.Time = (long)rSliderValue;
+                        }
 
                         if (!string.IsNullOrEmpty(item.Image))
                         {

@@ -981,12 +981,12 @@ namespace CyneTra.ArcGISProUI
                             strVideoLocation = GetInspectionVideoLocation(m_pInspection);
                             if (string.IsNullOrEmpty(strVideoLocation))
                             {
-                                strVideoLocation = AssetService.GetInstance().AssetRegInfo.VideoLocation;
+                                strVideoLocation = AssetService.GetInstance().AssetRegInfo?.VideoLocation;
                             }
                             strFile = m_pInspection.VideoName;
                         }
 
-                        string strDefault = AssetService.GetInstance().AssetRegInfo.VideoLocation;
+                        string strDefault = AssetService.GetInstance().AssetRegInfo?.VideoLocation;
                         // When the inspection names no video file, the fault-view pipe video is
                         // used, with its location defaulting to the asset register location.
                         if (string.IsNullOrEmpty(strFile) && m_pFaultViewPipe != null)
