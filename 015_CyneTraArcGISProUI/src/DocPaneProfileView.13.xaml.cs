@@ -614,15 +614,15 @@ namespace CyneTra.ArcGISProUI
                     if (m_pManholeInspection.Cover_Size > 0)
                         rConeTopDiameter = m_pManholeInspection.Cover_Size/12; //inches to feet
 
-                    // Frame depth is divided by 12. Chimney and cone depths are the differences
+                    // All depths are divided by 12. Chimney and cone depths are the differences
                     // between successive cumulative depths, clamped at zero when the values are
                     // out of order.
                     rFrameDepth = m_pManholeInspection.Frame_Depth/12;
-                    rChimneyDepth = m_pManholeInspection.Chimney_Depth - m_pManholeInspection.Frame_Depth;
+                    rChimneyDepth = (m_pManholeInspection.Chimney_Depth - m_pManholeInspection.Frame_Depth)/12;
                     if (rChimneyDepth < 0)
                         rChimneyDepth = 0;
 
-                    rConeDepth = m_pManholeInspection.Cone_Depth - m_pManholeInspection.Chimney_Depth;
+                    rConeDepth = (m_pManholeInspection.Cone_Depth - m_pManholeInspection.Chimney_Depth)/12;
                     if (rConeDepth < 0)
                         rConeDepth = 0;
 

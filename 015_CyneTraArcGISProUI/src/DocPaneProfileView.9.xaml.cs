@@ -342,9 +342,9 @@ namespace CyneTra.ArcGISProUI
                     // The depths are cumulative from the top, so each section is the difference
                     // from the one above. A negative result (missing or out-of-order depths) is
                     // clamped to 0, and that section is then not drawn.
-                    chimneyDepth = m_pManholeInspection.Chimney_Depth - m_pManholeInspection.Frame_Depth;
+                    chimneyDepth = (m_pManholeInspection.Chimney_Depth - m_pManholeInspection.Frame_Depth) / 12; //inch to feet
                     if (chimneyDepth < 0) chimneyDepth = 0;
-                    coneDepth = m_pManholeInspection.Cone_Depth - m_pManholeInspection.Chimney_Depth;
+                    coneDepth = (m_pManholeInspection.Cone_Depth - m_pManholeInspection.Chimney_Depth) / 12; //inch to feet
                     if (coneDepth < 0) coneDepth = 0;
                 }
 
