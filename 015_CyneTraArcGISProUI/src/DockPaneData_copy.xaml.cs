@@ -41,15 +41,15 @@ namespace CyneTra.ArcGISProUI
 
         #region Private Methds
         /// <summary>
-        /// Uses the shared instance's grid, which is not necessarily this view's. The grid is
+        /// Uses this view's own grid. The grid is
         /// cleared first, so repeated calls leave a single host.
         /// </summary>
         private void SetDocWinControl()
         {
-            m_pInstance!.gridData.Children.Clear();
+            gridData.Children.Clear();
             System.Windows.Forms.Integration.WindowsFormsHost oWinHost = new System.Windows.Forms.Integration.WindowsFormsHost();
             oWinHost.Child = CyneTra.AssetModule.DocWinData.Instance;
-            m_pInstance!.gridData.Children.Add(oWinHost);
+            gridData.Children.Add(oWinHost);
         }
         #endregion
     }
