@@ -11,8 +11,7 @@ namespace CyneTra.ArcGISProUI
 
         public DockPanePropertyView()
         {
-            // Must run before SetDocWinControl, which works through m_pInstance; only the first
-            // view created takes the slot.
+            // Only the first view created takes the slot.
             if (m_pInstance == null) m_pInstance = this;
             InitializeComponent();
 
@@ -35,10 +34,10 @@ namespace CyneTra.ArcGISProUI
         private void SetDocWinControl()
         {
             // Clearing first keeps exactly one host in the grid when this runs again.
-            m_pInstance.gridProperty.Children.Clear();
+            this.gridProperty.Children.Clear();
             System.Windows.Forms.Integration.WindowsFormsHost host = new System.Windows.Forms.Integration.WindowsFormsHost();
             host.Child = CyneTra.AssetModule.DocWinProperty.Instance;
-            m_pInstance.gridProperty.Children.Add(host);
+            this.gridProperty.Children.Add(host);
         }
     }
 }
