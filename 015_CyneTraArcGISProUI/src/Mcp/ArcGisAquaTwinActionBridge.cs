@@ -14,6 +14,7 @@ internal sealed class ArcGisAquaTwinActionBridge : IAquaTwinMcpActionBridge
 {
     private readonly SewerInspectionScoreAndRehabActionHandler _handler;
     private readonly AccessOptions _options;
+    private readonly bool _readOptionsPerCall;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="ArcGisAquaTwinActionBridge"/> class.
@@ -23,6 +24,7 @@ internal sealed class ArcGisAquaTwinActionBridge : IAquaTwinMcpActionBridge
             new SewerInspectionScoreAndRehabActionHandler(new ArcGisSewerInspectionScoreAndRehabActionRunner()),
             ArcGisAccessOptions.Create())
     {
+        _readOptionsPerCall = true;
     }
 
     /// <summary>
@@ -39,7 +41,8 @@ internal sealed class ArcGisAquaTwinActionBridge : IAquaTwinMcpActionBridge
 
     /// <summary>
     /// A new gateway is built on every call, so capability availability is re-read each time. The
-    /// same handler and access options are reused across calls.
+    /// same handler is reused across calls, and access options are re-read when the bridge was built
+    /// from the current settings.
     /// </summary>
     private ActionGateway CreateGateway()
     {
@@ -50,7 +53,7 @@ internal sealed class ArcGisAquaTwinActionBridge : IAquaTwinMcpActionBridge
         return new ActionGateway(
             new IActionHandler[] { _handler },
             capabilities,
-            _options);
+            _readOptionsPerCall ? ArcGisAccessOptions.Create() : _options);
     }
 
     /// <inheritdoc />
