@@ -1469,20 +1469,17 @@ namespace CyneTra.ArcGISProUI.Mcp
 
         private static void ApplySelection(IReadOnlyList<ResolvedAssetTarget> assets)
         {
-            // Groups are per asset type, and each type maps to one layer. The first layer's
-            // selection is replaced and later layers are added, so every requested layer ends up
-            // holding exactly its requested IDs.
-            var method = SelectionCombinationMethod.New;
+            // Groups are per asset type, and each type maps to one layer. Each layer's selection
+            // is replaced, so every requested layer ends up holding exactly its requested IDs.
             foreach (var group in assets.GroupBy(asset => asset.AssetType))
             {
                 var layer = group.First().Layer;
                 // Duplicate object IDs within a type, including from two assets entries naming the
                 // same type, are selected once.
                 var objectIds = group.Select(asset => asset.ObjectId).Distinct().ToList();
-                LayerWrapper.Select(layer, objectIds, method)
+                LayerWrapper.Select(layer, objectIds, SelectionCombinationMethod.New)
                     .GetAwaiter()
                     .GetResult();
-                method = SelectionCombinationMethod.Add;
             }
         }
 
@@ -1708,7 +1705,8 @@ namespace CyneTra.ArcGISProUI.Mcp
                 extents.Min(extent => extent.XMin),
                 extents.Min(extent => extent.YMin),
                 extents.Max(extent => extent.XMax),
-                extents.Max(extent => extent.YMax));
+                extents.Max(extent => extent.YMax),
+                extents[0].SpatialReference);
             // The notebook path zooms directly and reports the real outcome, padding the envelope
             // by 20% of its width and height (6 and 3 units in the example above). The other path
             // hands off to AssetModule.ZoomTo and always reports success.
