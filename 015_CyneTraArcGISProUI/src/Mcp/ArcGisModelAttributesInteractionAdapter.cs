@@ -106,7 +106,9 @@ internal sealed class ArcGisModelAttributesInteractionAdapter : IHostInteraction
             // When no target is requested, the default text is resolved against the active
             // category like a requested one. A failure is still reported against
             // arguments.targetType.
-            var nativeText = requestedTarget ?? CyneTra.Core.Common.WaterAssetType.WATER_JUNCTION.ToString();
+            var nativeText = requestedTarget ?? (context.Category == CyneTra.Core.Common.AssetCategory.WaterAsset
+                ? CyneTra.Core.Common.WaterAssetType.WATER_JUNCTION.ToString()
+                : ModelAttributesSemanticTargets.GetSewerTargets().FirstOrDefault() ?? string.Empty);
             if (!TryResolveTarget(context.Category, nativeText, out var targetNative, out targetError))
                 return TargetFailure(context.Category, "arguments.targetType", nativeText, targetError);
 
