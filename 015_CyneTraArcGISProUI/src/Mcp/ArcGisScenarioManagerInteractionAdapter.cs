@@ -480,72 +480,81 @@ internal sealed class ArcGisScenarioManagerInteractionAdapter : IHostInteraction
         {
             return HostInteractionResult.NotSupported("model.scenarios.open");
         }
-        // Commands that change the model need an authorized start checked against the current
-        // session snapshot. Assist and view commands skip this check.
-        if (ExecuteCommands.Contains(request.ElementId))
+        return RunOnUiThread(request.CancellationToken, () =>
         {
-            var rejected = HostInteractionExecutionGuard.RequireAuthorizedStart(
-                request, CreateSession(request.InteractionId, binding));
-            if (rejected is not null)
+            // Commands that change the model need an authorized start checked against the current
+            // session snapshot. Assist and view commands skip this check.
+            if (ExecuteCommands.Contains(request.ElementId))
             {
-                return rejected;
+                var rejected = HostInteractionExecutionGuard.RequireAuthorizedStart(
+                    request, CreateSession(request.InteractionId, binding));
+                if (rejected is not null)
+                {
+                    return rejected;
+                }
             }
-        }
-        var argumentError = ScenarioManagerInteractionArguments.ValidateCommand(request.Arguments);
-        if (argumentError is not null)
-        {
-            return HostInteractionResult.InvalidRequest(
-                "model.scenarios.open", argumentError.Message, argumentError);
-        }
-        if (request.ElementId is "create" or "confirm")
-        {
-            var interactionId = NormalizeInteractionId(request.InteractionId);
-            // Create and confirm open a native child dialog. The child slot is reserved now, and
-            // the open is posted with BeginInvoke so a modal child cannot block this caller.
-            var reservation = binding.Semantic.ReserveScenarioManagerSemanticChildOpen(
-                interactionId,
-                request.ElementId);
-            try
+            var argumentError = ScenarioManagerInteractionArguments.ValidateCommand(request.Arguments);
+            if (argumentError is not null)
             {
-                binding.Form.BeginInvoke(() =>
-                    binding.Semantic.InvokeReservedScenarioManagerSemanticChildOpen(
-                        interactionId,
-                        reservation,
-                        request.ElementId));
+                return HostInteractionResult.InvalidRequest(
+                    "model.scenarios.open", argumentError.Message, argumentError);
             }
-            catch
+            if (request.ElementId is "create" or "confirm")
             {
-                binding.Semantic.CancelScenarioManagerSemanticChildOpen(
+                var interactionId = NormalizeInteractionId(request.InteractionId);
+                // Create and confirm open a native child dialog. The child slot is reserved now, and
+                // the open is posted with BeginInvoke so a modal child cannot block this caller.
+                var reservation = binding.Semantic.ReserveScenarioManagerSemanticChildOpen(
                     interactionId,
-                    reservation);
-                throw;
+                    request.ElementId);
+                try
+                {
+                    binding.Form.BeginInvoke(() =>
+                        binding.Semantic.InvokeReservedScenarioManagerSemanticChildOpen(
+                            interactionId,
+                            reservation,
+                            request.ElementId));
+                }
+                catch
+                {
+                    binding.Semantic.CancelScenarioManagerSemanticChildOpen(
+                        interactionId,
+                        reservation);
+                    throw;
+                }
+                return HostInteractionResult.Success(
+                    "model.scenarios.open",
+                    nameof(ArcGisScenarioManagerInteractionAdapter),
+                    CreateSession(request.InteractionId, binding));
             }
-            return null;
-        }
-        if (request.ElementId == "applyTwinSetAssignment")
-        {
-            // Applying writes the staged value to the native twinSetAssignment element and clears
-            // the stage, so each staged value is applied at most once.
-            if (binding.PendingTwinSetAssignment is null)
+            if (request.ElementId == "applyTwinSetAssignment")
             {
-                throw new InvalidOperationException("No Twin Set assignment is staged.");
-            }
-            binding.Semantic.SetScenarioManagerSemanticValue(
-                "twinSetAssignment",
-                binding.PendingTwinSetAssignment);
-            binding.PendingTwinSetAssignment = null;
-        }
-        else
-        {
-            binding.Semantic.InvokeScenarioManagerSemanticCommand(request.ElementId);
-            // Delete and refresh can remove or reload the selected scenario, so any staged
-            // assignment is discarded.
-            if (request.ElementId is "delete" or "refresh")
-            {
+                // Applying writes the staged value to the native twinSetAssignment element and clears
+                // the stage, so each staged value is applied at most once.
+                if (binding.PendingTwinSetAssignment is null)
+                {
+                    throw new InvalidOperationException("No Twin Set assignment is staged.");
+                }
+                binding.Semantic.SetScenarioManagerSemanticValue(
+                    "twinSetAssignment",
+                    binding.PendingTwinSetAssignment);
                 binding.PendingTwinSetAssignment = null;
             }
-        }
-        return null;
+            else
+            {
+                binding.Semantic.InvokeScenarioManagerSemanticCommand(request.ElementId);
+                // Delete and refresh can remove or reload the selected scenario, so any staged
+                // assignment is discarded.
+                if (request.ElementId is "delete" or "refresh")
+                {
+                    binding.PendingTwinSetAssignment = null;
+                }
+            }
+            return HostInteractionResult.Success(
+                "model.scenarios.open",
+                nameof(ArcGisScenarioManagerInteractionAdapter),
+                CreateSession(request.InteractionId, binding));
+        });
     }
 
     private HostInteractionSession CreateSession(
