@@ -369,7 +369,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
 
     private HostInteractionResult CaptureScreenshot(string interactionId, UdfSession session)
     {
-        var size = session.Form.ClientSize;
+        var size = session.Form.Size;
         // A zero width or height would make the Bitmap constructor throw, so that case is reported
         // as NotReady instead.
         if (size.Width <= 0 || size.Height <= 0)
@@ -379,7 +379,7 @@ internal sealed class ArcGisWaterUdfNativeInteractionAdapter : IHostInteractionA
                 "The native UDF dialog has no drawable client area.");
         }
 
-        // The bitmap is sized to the client area, not the outer window bounds.
+        // The bitmap is sized to the outer window bounds, because the whole window is rendered.
         using var bitmap = new Drawing.Bitmap(size.Width, size.Height);
         session.Form.DrawToBitmap(bitmap, new Drawing.Rectangle(Drawing.Point.Empty, size));
         using var stream = new MemoryStream();
