@@ -36,13 +36,14 @@ namespace CyneTra.ArcGISProUI
         /// it when it hits no valid end node.
         /// </summary>
         private Geometry m_pLastGeo = null;
+        private Task m_pDoubleClickTask = Task.CompletedTask;
 
         public ToolsAssetEditAddLink()
         {
             IsSketchTool = true;
             SketchType = SketchGeometryType.Line;
             UseSnapping = true;
-            SketchOutputMode = SketchOutputMode.Screen;
+            SketchOutputMode = SketchOutputMode.Map;
             Cursor = System.Windows.Input.Cursors.Cross;
             m_pFromNodeInfo = null;
             m_pToNodeInfo = null;
@@ -69,7 +70,7 @@ namespace CyneTra.ArcGISProUI
                 return;
             if (MapView.Active == null)
                 return;
-            QueuedTask.Run(async () =>
+            m_pDoubleClickTask = QueuedTask.Run(async () =>
             {
                 MapPoint pt = null;
                 if (this.SnappingResults != null && this.SnappingResults.Count > 0)
@@ -153,6 +154,7 @@ namespace CyneTra.ArcGISProUI
 
         protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
         {
+            await m_pDoubleClickTask;
             if (m_pFromNodeInfo != null && m_pToNodeInfo != null)
             {
                 IDisposable pObj = null;

@@ -249,6 +249,56 @@ public class MapToolTests
         }
     }
 
+    /// <summary>
+    /// With Add Link on a water twin, a click on J2 and then a double-click on J1 that ends the sketch
+    /// at once make the pipe J2-J1 (named P3 in its dialog); it is deleted again afterwards.
+    /// </summary>
+    [Fact]
+    public void AddLinkMakesThePipeWhenTheDoubleClickEndsTheSketch()
+    {
+        var app = AppService.GetInstance().AppInfo;
+        app.LoginUser = new CyneTra.Core.License.User { LicenseCheckOutDetails = { new() { ProductId = CyneTra.Core.License.ProductType.Water, ExpirationDateTime = DateTime.Now.AddDays(1) } } };
+        var model = new CyneTra.Core.Water.WaterModelInfo
+        {
+            Junctions = new() { new CyneTra.Core.Water.Junction { AssetId = "J1" }, new CyneTra.Core.Water.Junction { AssetId = "J2", X = 100 } },
+            Tanks = new(), Reservoirs = new(), Pumps = new(), Valves = new(), Pipes = new()
+        };
+        ModelService.GetInstance().ModelInfo = model;
+        var pipes = _map.FindLayers("wPressurizedMain").OfType<FeatureLayer>().Single().GetFeatureClass();
+        try
+        {
+            AddInStart.Click("ButtonsAssetAbout");
+            Assert.NotNull(AddInStart.Click("ToolsAssetEditAddLink"));
+            var tool = AddInStart.PlugIn<MapTool>("ToolsAssetEditAddLink");
+            using (var rows = _map.FindLayers("wFitting").OfType<FeatureLayer>().Single().Search(new QueryFilter { WhereClause = "FacilityID = 'J1'" }))
+            {
+                rows.MoveNext();
+                var j1 = (MapPoint)((Feature)rows.Current).GetShape();
+                _ = tool.RaiseClickAsync(MapView.Active.MapToClient(Point(100, 0)));
+                Assert.True(AddInStart.Until(() => tool.GetType().GetField("m_pFromNodeInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tool) != null));
+                tool.SetCurrentSketchAsync(PolylineBuilderEx.CreatePolyline(new[] { Point(100, 0), j1 }, SpatialReferences.WebMercator)).Wait();
+                typeof(MapTool).GetMethod("OnToolDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(tool, new object[] { new MapViewMouseButtonEventArgs(MapView.Active, MapView.Active.MapToClient(j1), 0) });
+            }
+            _ = tool.FinishSketchAsync();
+            AddInStart.Closing(() => Assert.True(AddInStart.Until(() => model.Pipes.Count == 1)), form =>
+            {
+                if (form.Name != "frmCreateAsset") return false;
+                form.Controls.Find("txtID", true).Single().Text = "P3";
+                form.Controls.Find("btnOK", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+                return true;
+            });
+            Assert.Equal(("J2", "J1"), (model.Pipes[0].FromNodeId, model.Pipes[0].ToNodeId));
+        }
+        finally
+        {
+            pipes.DeleteRows(new QueryFilter { WhereClause = "FacilityID NOT IN ('P1', 'P2') OR FacilityID IS NULL" });
+            ModelService.GetInstance().ModelInfo = null;
+            app.LoginUser = null;
+            AddInStart.Click("ButtonsAssetAbout");
+        }
+    }
+
     [Fact]
     public void ResetMapHidesTheTwinDisplayAndGivesTheAssetLayersTheirDefaultLook()
     {
