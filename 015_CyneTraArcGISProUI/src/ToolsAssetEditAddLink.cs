@@ -35,6 +35,11 @@ internal class ToolsAssetEditAddLink : MapTool
     /// </summary>
     Geometry m_pLastGeo = null;
 
+    /// <summary>
+    /// The task that picks the end node.
+    /// </summary>
+    Task m_pToNodeTask = null;
+
     #endregion
     #region Initialization
 
@@ -83,7 +88,7 @@ internal class ToolsAssetEditAddLink : MapTool
         if (ArcGIS.Desktop.Mapping.MapView.Active == null)
             return;
 
-        QueuedTask.Run(async () =>
+        m_pToNodeTask = QueuedTask.Run(async () =>
         {
             MapPoint pt = null;
             // The last snap result is taken as the final vertex, but only when it lies on a
@@ -163,6 +168,12 @@ internal class ToolsAssetEditAddLink : MapTool
     }
     protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
     {
+        if (m_pToNodeTask != null)
+        {
+            await m_pToNodeTask;
+            m_pToNodeTask = null;
+        }
+
         // A pipe is created only when both end nodes are set. Otherwise the completion passes
         // straight to the base class.
         if (m_pFromNodeInfo != null && m_pToNodeInfo != null)
