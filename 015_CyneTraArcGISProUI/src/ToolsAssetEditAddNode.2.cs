@@ -26,7 +26,7 @@ namespace CyneTra.ArcGISProUI
             IsSketchTool = true;
             UseSnapping = true;
             SketchType = SketchGeometryType.Point;
-            SketchOutputMode = SketchOutputMode.Screen;
+            SketchOutputMode = SketchOutputMode.Map;
             Cursor = System.Windows.Input.Cursors.Cross;
         }
         protected override Task OnToolActivateAsync(bool active)
