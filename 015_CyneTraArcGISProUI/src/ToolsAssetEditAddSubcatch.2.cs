@@ -25,7 +25,7 @@ namespace CyneTra.ArcGISProUI
             IsSketchTool = true;
             UseSnapping = true;
             SketchType = SketchGeometryType.Polygon;
-            SketchOutputMode = SketchOutputMode.Screen;
+            SketchOutputMode = SketchOutputMode.Map;
             Cursor = System.Windows.Input.Cursors.Cross;
         }
         protected override Task OnToolActivateAsync(bool active)
@@ -43,10 +43,10 @@ namespace CyneTra.ArcGISProUI
                 return;
             }
         }
-        protected override Task<bool> OnSketchCompleteAsync(Geometry geometry)
+        protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
         {
             IDisposable pObj = null;
-            QueuedTask.Run(async () =>
+            await QueuedTask.Run(async () =>
             {
                 CIMSymbolReference pSymRef = SymbolFactory.Instance.ConstructPointSymbol(
                     ColorFactory.Instance.RedRGB, 4,
@@ -56,11 +56,11 @@ namespace CyneTra.ArcGISProUI
             });
 
             // Subcatchments have no end nodes, so both ID arguments are empty strings.
-            ModelModule.ModelModule.CreateAsset(AssetIDType.AT_Subcath, geometry, "", "");
+            await ModelModule.ModelModule.CreateAsset(AssetIDType.AT_Subcath, geometry, "", "");
 
             if (pObj != null)
                 pObj.Dispose();
-            return base.OnSketchCompleteAsync(geometry);
+            return await base.OnSketchCompleteAsync(geometry);
         }
     }
 }
