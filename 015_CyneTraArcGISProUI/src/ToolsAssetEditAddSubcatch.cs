@@ -53,19 +53,19 @@ internal class ToolsAssetEditAddSubcatch : MapTool
             return;
 
     }
-    protected override Task<bool> OnSketchCompleteAsync(Geometry geometry)
+    protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
     {
         IDisposable pObj = null;
         // The temporary marker uses a point symbol, not a fill, and is disposed after the create
         // call.
-        QueuedTask.Run(async () =>
+        await QueuedTask.Run(async () =>
         {
             var pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 4.0, SimpleMarkerStyle.Circle).MakeSymbolReference();
             pObj = await this.AddOverlayAsync(geometry, pSymRef);
         });
-        ModelModule.ModelModule.CreateAsset(AssetIDType.Subcatchment, geometry);
+        await ModelModule.ModelModule.CreateAsset(AssetIDType.Subcatchment, geometry);
         if (pObj != null) pObj.Dispose();
-        return base.OnSketchCompleteAsync(geometry);
+        return await base.OnSketchCompleteAsync(geometry);
     }
     #endregion
 }
