@@ -30,7 +30,7 @@ namespace CyneTra.ArcGISProUI
             IsSketchTool = true;
             UseSnapping = true;
             SketchType = SketchGeometryType.Polygon;
-            SketchOutputMode = SketchOutputMode.Screen;
+            SketchOutputMode = SketchOutputMode.Map;
             Cursor = System.Windows.Input.Cursors.Cross;
         }
         protected override Task OnToolActivateAsync(bool active)
