@@ -33,8 +33,8 @@ namespace CyneTra.ArcGISProUI
         /// </summary>
         private AssetInfo m_pFromNodeInfo = null;
         /// <summary>
-        /// Set by the double-click. It is not cleared after a pipe is created; the next
-        /// double-click overwrites it.
+        /// Set by the double-click. It is cleared once the sketch completes, so each pipe needs its
+        /// own double-click.
         /// </summary>
         private AssetInfo m_pToNodeInfo = null;
         /// <summary>
@@ -206,16 +206,18 @@ namespace CyneTra.ArcGISProUI
                 var pPipe = GISTools.SnapEndPoints(geometry, (MapPoint)m_pFromNodeInfo.GetGeometry(), (MapPoint)m_pToNodeInfo.GetGeometry());
                 var pLinkAssetInfo = await ModelModule.ModelModule.CreateAsset(AssetIDType.Pipe, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID, true);
 
+                var pToNodeInfo = m_pToNodeInfo;
                 m_pFromNodeInfo = null;
+                m_pToNodeInfo = null;
                 m_pLastGeo = null;
 
                 if (pLinkAssetInfo != null) ServiceModule.ShowMsg("Pipe " + pLinkAssetInfo.AssetID + " has been selected.", MessageCategory.Information);
 
                 // Continues the chain: a new sketch starts at the downstream node, which becomes
                 // the upstream node of the next pipe.
-                if ((pLinkAssetInfo != null) && (m_pToNodeInfo != null))
+                if ((pLinkAssetInfo != null) && (pToNodeInfo != null))
                 {
-                    var pAssetInfo = m_pToNodeInfo;
+                    var pAssetInfo = pToNodeInfo;
 
                     var pGeo = GISTools.GetFirstPointLine((MapPoint)pAssetInfo.GetGeometry());
                     if (pGeo != null)
