@@ -194,7 +194,7 @@ namespace CyneTra.ArcGISProUI
                 var pLinkAssetInfo = await CyneTra.ModelModule.ModelModule.CreateAsset(AssetIDType.Pipe, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID, true);
 
                 // The upstream node is cleared even when pipe creation returned null.
-                // m_pToNodeInfo is kept because it is read below.
+                // m_pToNodeInfo is cleared after it is read below.
                 m_pFromNodeInfo = null;
                 this.m_pLastGeo = null;
 
@@ -212,6 +212,7 @@ namespace CyneTra.ArcGISProUI
                     }
                     m_pFromNodeInfo = pAssetInfo;
                 }
+                m_pToNodeInfo = null;
             }
 
             return await base.OnSketchCompleteAsync(geometry);
