@@ -35,7 +35,7 @@ namespace CyneTra.ArcGISProUI
             IsSketchTool = true;
             UseSnapping = true;
             SketchType = SketchGeometryType.Line;
-            SketchOutputMode = SketchOutputMode.Screen;
+            SketchOutputMode = SketchOutputMode.Map;
             Cursor = System.Windows.Input.Cursors.Cross;
         }
 
