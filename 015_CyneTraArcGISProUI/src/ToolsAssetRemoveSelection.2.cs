@@ -46,7 +46,8 @@ namespace CyneTra.ArcGISProUI
         {
             if (MapView.Active == null) return;
 
-            _ = QueuedTask.Run(() =>
+            e.Handled = true;
+            await QueuedTask.Run(() =>
             {
                 m_pCurrentPoint = MapView.Active.ClientToMap(e.ClientPoint);
                 FinishSketchAsync();

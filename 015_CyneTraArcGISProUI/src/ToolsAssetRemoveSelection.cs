@@ -31,6 +31,7 @@ namespace CyneTra.ArcGISProUI
             if (MapView.Active == null)
                 return;
 
+            e.Handled = true;
             // The click point is mapped on the QueuedTask thread before the sketch is finished.
             ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(() =>
             {
