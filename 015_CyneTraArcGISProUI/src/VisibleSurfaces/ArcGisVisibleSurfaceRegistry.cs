@@ -227,8 +227,9 @@ internal sealed class ArcGisVisibleSurfaceRegistry
         lock (_gate)
         {
             nint handle = form.Handle;
-            // An entry is kept only while its ID still points to this exact live, visible form. A
-            // reused handle or a re-registered ID removes both entries.
+            // An entry is kept only while its ID still points to this exact live, visible form.
+            // Otherwise the handle entry is removed, and the ID entry too unless it now belongs to
+            // another live form.
             if (!_interactionIdsByHandle.TryGetValue(handle, out string interactionId))
             {
                 return null;
@@ -243,7 +244,12 @@ internal sealed class ArcGisVisibleSurfaceRegistry
             }
 
             _interactionIdsByHandle.Remove(handle);
-            _formsByInteractionId.Remove(interactionId);
+            if (weakReference == null ||
+                !weakReference.TryGetTarget(out Form currentForm) ||
+                ReferenceEquals(currentForm, form))
+            {
+                _formsByInteractionId.Remove(interactionId);
+            }
             return null;
         }
     }
@@ -252,7 +258,14 @@ internal sealed class ArcGisVisibleSurfaceRegistry
     {
         lock (_gate)
         {
-            _formsByInteractionId.Remove(interactionId);
+            if (_formsByInteractionId.TryGetValue(interactionId, out WeakReference<Form> weakReference) &&
+                (!weakReference.TryGetTarget(out Form registeredForm) ||
+                 registeredForm.IsDisposed ||
+                 !registeredForm.IsHandleCreated ||
+                 registeredForm.Handle == handle))
+            {
+                _formsByInteractionId.Remove(interactionId);
+            }
             if (_interactionIdsByHandle.TryGetValue(handle, out string registeredInteractionId) &&
                 string.Equals(registeredInteractionId, interactionId, StringComparison.Ordinal))
             {
