@@ -1051,7 +1051,7 @@ internal sealed class AquaViewForm : Form
             throw new FileNotFoundException("Manual-session flood data file was not found.", item.FloodPath);
         }
 
-        await BeginManualSessionAsync();
+        await BeginManualSessionAsync(clearLoadedSources: true);
         await LoadStandaloneFloodDataAsync(item.FloodPath, manageViewerLoading: false, titleOverride: item.DisplayLabel);
 
         if (!string.IsNullOrWhiteSpace(item.NetworkPath) && File.Exists(item.NetworkPath))

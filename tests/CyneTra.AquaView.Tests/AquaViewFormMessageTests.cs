@@ -89,6 +89,21 @@ public sealed class AquaViewFormMessageTests : IDisposable
     }
 
     [Fact]
+    public void ReopeningAManualSessionDropsTheNetworkOfTheProjectBefore()
+    {
+        OpenProjectRecent(_host.WriteProject("Base"), "Base");
+        var flood = Path.Combine(_host.Root, "manual", "flood.json");
+        AquaViewHarness.WriteFlood(flood);
+        _host.Recents.AddOrUpdateManualSessionRecent(flood, null, null, "flood");
+        var id = _host.Recents.LoadValidItems().Single(item => item.EntryType == StandaloneRecentEntryType.ManualSession).Id;
+
+        _host.Send($$"""{"type":"openStartupRecent","id":"{{id}}"}""");
+
+        Assert.Null(_host.Get<string?>("_loadedNetworkPath"));
+        Assert.Null(_host.Recents.LoadValidItems().Single(item => item.EntryType == StandaloneRecentEntryType.ManualSession).NetworkPath);
+    }
+
+    [Fact]
     public void ManualSessionStartsFromPickedFiles()
     {
         var project = _host.WriteProject("Base");
