@@ -36,15 +36,25 @@ public static class AquaViewStandaloneProjectSessionStore
             return null;
         }
 
-        // This replaces any project state read above, so the returned projectState holds only this
-        // one scenario.
-        projectState = AquaViewStandaloneProjectState.CreateFromLegacy(
+        // The legacy scenario is added to any project state read above, so its other scenarios are kept.
+        var legacyState = AquaViewStandaloneProjectState.CreateFromLegacy(
             scenarioName,
             legacyViewerSettings,
             legacyGraphSettings,
             manualSources);
         // The key is present because CreateFromLegacy stores it under the same normalized name.
-        return projectState.Scenarios[normalizedScenario];
+        var legacyScenario = legacyState.Scenarios[normalizedScenario];
+        if (projectState is null)
+        {
+            projectState = legacyState;
+            return legacyScenario;
+        }
+
+        var scenario = projectState.GetOrCreateScenario(scenarioName);
+        scenario.ViewerSettings = legacyScenario.ViewerSettings;
+        scenario.GraphSettings = legacyScenario.GraphSettings;
+        scenario.ManualSources = legacyScenario.ManualSources;
+        return scenario;
     }
 
     public static bool PersistScenarioState(

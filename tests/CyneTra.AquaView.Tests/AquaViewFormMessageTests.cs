@@ -212,6 +212,21 @@ public sealed class AquaViewFormMessageTests : IDisposable
         Assert.Equal("Velocity", ScenarioState(project, "Base").GetProperty("graphSettings").GetProperty("parameter").GetString());
     }
 
+    /// <summary>Storm has only the older viewer settings file; opening it keeps Base's saved state.</summary>
+    [Fact]
+    public void OpeningAScenarioWithOlderSettingsFilesKeepsTheOtherScenarios()
+    {
+        var project = _host.WriteProject("Base", "Storm");
+        OpenProjectRecent(project, "Base");
+        _host.Send("""{"type":"saveStandaloneGraphSettings","settings":{"parameter":"Velocity"}}""");
+        File.WriteAllText(Path.Combine(project, "AquaView", "Storm", "viewer-settings.json"), """{"darkMode":true}""");
+
+        OpenProjectRecent(project, "Storm");
+
+        Assert.Equal("Velocity", ScenarioState(project, "Base").GetProperty("graphSettings").GetProperty("parameter").GetString());
+        Assert.True(ScenarioState(project, "Storm").GetProperty("viewerSettings").GetProperty("darkMode").GetBoolean());
+    }
+
     [Fact]
     public void GraphCsvIsWrittenToTheChosenFile()
     {
