@@ -65,8 +65,8 @@ namespace CyneTra.ModelModule
 
             // Initial Statement type
             cmbStateType.Items.Clear();
-            // Item order must match RuleStatementType, because ReadData casts that enum straight
-            // to an index. Cases 0 to 5 in ReadData, ValidateInput, SetControlTypeStatus and
+            // ReadData maps RuleStatementType, which has Priority at 3, onto this order. Cases 0
+            // to 5 in ReadData, ValidateInput, SetControlTypeStatus and
             // SetStatement all rely on this order.
             cmbStateType.Items.Add("Rule ID");
             cmbStateType.Items.Add("Condition");
@@ -306,7 +306,8 @@ namespace CyneTra.ModelModule
         private bool ReadData()
         {
             // Statement Type
-            cmbStateType.SelectedIndex = (int)m_pControl.RuleStatementType;
+            RuleStatementType eType = m_pControl.RuleStatementType;
+            cmbStateType.SelectedIndex = eType == RuleStatementType.Priority ? 5 : eType > RuleStatementType.Priority ? (int)eType - 1 : (int)eType;
 
             string sParameter = "";
 

@@ -184,6 +184,18 @@ public class ModelFormTests
     }
 
     [Fact]
+    public void EditingAWaterRuleVariableLineKeepsItAVariable()
+    {
+        var project = WaterProject.Opened();
+        project.Model.RuleBasedControls = "VARIABLE V1 = SYSTEM DEMAND";
+
+        Drive(ModelModule.EditRuleControl, Click("frmRuleControl", "btnEdit"), Click("frmRuleControlEdit"),
+            Click("frmRuleControl", "btnSave", ready: f => Field<ToolStripButton>(f, "btnSave").Enabled));
+
+        Assert.StartsWith("VARIABLE", project.Model.RuleBasedControls);
+    }
+
+    [Fact]
     public void ASimpleControlBuiltFromTheDataExplorersListIsAppliedToTheModel()
     {
         var project = WaterProject.Opened();
