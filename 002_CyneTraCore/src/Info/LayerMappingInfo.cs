@@ -1,17 +1,15 @@
 using System;
 using System.Collections.Generic;
 
+
 namespace CyneTra.Core.Info
 {
-    /// <summary>
-    /// Maps the attribute columns of one source layer to one asset type during import. The Field
-    /// properties hold column names in that layer.
-    /// </summary>
     public class LayerMappingInfo
     {
         public int assetType { get; set; }
-
         public string LayerName { get; set; }
+        public string DataSourcePath { get; set; }
+        public string FeatureClassName { get; set; }
         public string IDField { get; set; }
         public string FromIDField { get; set; }
         public string ToIDField { get; set; }
@@ -25,34 +23,26 @@ namespace CyneTra.Core.Info
         public string SubtypeName { get; set; }
         public string IDPrefix { get; set; }
         public int IDStartingNum { get; set; }
-        public int IDIncrement { get; set; }
+        public int IDIncrement { get; set; } 
 
         /// <summary>
-        /// Get subtype set from SubtypeCode string (handles semicolon or comma-separated values)
+        /// Parses a list such as "3; 5,7" into {3,5,7}; tokens that are not integers are skipped.
         /// </summary>
-        public HashSet<int>? GetSubtypeSet()
+        public HashSet<int> GetSubtypeSet()
         {
-            if (string.IsNullOrEmpty(SubtypeCode))
-                return null;
+            if (String.IsNullOrEmpty(SubtypeCode)) return null;
 
-            var subtypeSet = new HashSet<int>();
-            
-            // Support both semicolon and comma as separators
-            string[] parts = SubtypeCode.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            
-            foreach (string part in parts)
+            HashSet<int> types = new HashSet<int>();
+            string[] splits = SubtypeCode.Split(new char[] {';', ','}, StringSplitOptions.RemoveEmptyEntries);
+            foreach(string s in splits)
             {
-                // Entries that are not integers are skipped silently, so "1; 3,x,,5" gives
-                // {1,3,5}.
-                if (int.TryParse(part.Trim(), out int code))
-                {
-                    subtypeSet.Add(code);
-                }
+                int nValue;
+                if (int.TryParse(s.Trim(), out nValue)) types.Add(nValue);
             }
 
-            // Null means no subtype filter. This is returned both for an empty string and for one
-            // with no valid numbers.
-            return subtypeSet.Count > 0 ? subtypeSet : null;
+            // Returns null both when no code is set and when no token parses, so callers treat
+            // null as no subtype filter.
+            return types.Count > 0 ? types : null;
         }
     }
 }
