@@ -26,7 +26,7 @@ namespace CyneTra.Core.Water
             // The report is rebuilt on every call; each asset group adds a heading only when it
             // found at least one clash.
             sDupliatedList = "";
-            string s1 = "";
+            string sDuplicates = "";
             // Patterns
             if (pModelInfo.Patterns != null)
             {
@@ -38,15 +38,15 @@ namespace CyneTra.Core.Water
                     Pattern? pPat = Patterns.FirstOrDefault(o => o.ID == p.ID);
                     if (pPat != null) 
                     {
-                        s1 += p.ID + "\n";
+                        sDuplicates += p.ID + "\n";
                     }
                     else Patterns.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting pattern(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting pattern(s) found:\n" + sDuplicates; }
 
             // Curves
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Curves != null)
             {
                 if (Curves == null) Curves = new List<Curve>();
@@ -55,15 +55,15 @@ namespace CyneTra.Core.Water
                     Curve? pCur = Curves.FirstOrDefault(o => o.ID == p.ID);
                     if (pCur != null)
                     {
-                        s1 += p.ID + "\n";
+                        sDuplicates += p.ID + "\n";
                     }
                     else Curves.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting curve(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting curve(s) found:\n" + sDuplicates; }
 
             // Junctions
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Junctions != null)
             {
                 if (Junctions == null) Junctions = new List<Junction>();
@@ -74,16 +74,16 @@ namespace CyneTra.Core.Water
                 {
                     if (dict.ContainsKey(pJ.AssetId))
                     {
-                        s1 += pJ.AssetId + "\n";
+                        sDuplicates += pJ.AssetId + "\n";
                         continue;
                     }
                     else Junctions.Add(pJ);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting junction(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting junction(s) found:\n" + sDuplicates; }
 
             // Tanks
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Tanks != null)
             {
                 if (Tanks == null) Tanks = new List<Tank>();
@@ -94,17 +94,17 @@ namespace CyneTra.Core.Water
                     if (Reservoirs != null)
                     {
                         Reservoir? pRes = Reservoirs.FirstOrDefault(o => o.AssetId == p.AssetId);
-                        if (pRes != null) { s1 += pRes.AssetId + "\n"; continue; }
+                        if (pRes != null) { sDuplicates += pRes.AssetId + "\n"; continue; }
                     }
                     Tank? pTank = Tanks.FirstOrDefault(o => o.AssetId == p.AssetId);
-                    if (pTank != null) { s1 += pTank.AssetId + "\n"; }
+                    if (pTank != null) { sDuplicates += pTank.AssetId + "\n"; }
                     else Tanks.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting tank(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting tank(s) found:\n" + sDuplicates; }
 
             // Reservoirs
-            s1 = "";
+            sDuplicates = "";
             // Tanks are merged before reservoirs, so this check also sees tanks that were added a
             // moment ago by this same call.
             if (pModelInfo.Reservoirs != null)
@@ -117,17 +117,17 @@ namespace CyneTra.Core.Water
                     if (Tanks != null)
                     {
                         Tank? pTank = Tanks.FirstOrDefault(o => o.AssetId == p.AssetId);
-                        if (pTank != null) { s1 += p.AssetId + "\n"; continue; }
+                        if (pTank != null) { sDuplicates += p.AssetId + "\n"; continue; }
                     }
                     Reservoir? pRes = Reservoirs.FirstOrDefault(o => o.AssetId == p.AssetId);
-                    if (pRes != null) { s1 += pRes.AssetId + "\n"; }
+                    if (pRes != null) { sDuplicates += pRes.AssetId + "\n"; }
                     else Reservoirs.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting reservoir(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting reservoir(s) found:\n" + sDuplicates; }
 
             // Pipes
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Pipes != null)
             {
                 if (Pipes == null) Pipes = new List<Pipe>();
@@ -138,44 +138,44 @@ namespace CyneTra.Core.Water
                 {
                     if (dict.ContainsKey(pP.AssetId))
                     {
-                        s1 += pP.AssetId + "\n";
+                        sDuplicates += pP.AssetId + "\n";
                         continue;
                     }
                     else Pipes.Add(pP);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting pipe(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting pipe(s) found:\n" + sDuplicates; }
 
             // Pumps
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Pumps != null)
             {
                 if (Pumps == null) Pumps = new List<Pump>();
                 foreach (Pump p in pModelInfo.Pumps)
                 {
                     Pump? pP = Pumps.FirstOrDefault(o => o.AssetId == p.AssetId);
-                    if (pP != null) { s1 += pP.AssetId + "\n"; }
+                    if (pP != null) { sDuplicates += pP.AssetId + "\n"; }
                     else Pumps.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting pump(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting pump(s) found:\n" + sDuplicates; }
 
             // Valves
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Valves != null)
             {
                 if (Valves == null) Valves = new List<Valve>();
                 foreach (Valve p in pModelInfo.Valves)
                 {
                     Valve? pV = Valves.FirstOrDefault(o => o.AssetId == p.AssetId);
-                    if (pV != null) { s1 += pV.AssetId + "\n"; }
+                    if (pV != null) { sDuplicates += pV.AssetId + "\n"; }
                     else Valves.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting valve(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting valve(s) found:\n" + sDuplicates; }
 
             // Controls
-            s1 = "";
+            sDuplicates = "";
             if (pModelInfo.Controls != null)
             {
                 if (Controls == null) Controls = new List<Control>();
@@ -186,12 +186,12 @@ namespace CyneTra.Core.Water
                     Control? pC = Controls.FirstOrDefault(o => o.GetStatement() == p.GetStatement());
                     if (pC != null) 
                     {
-                        s1 += p.GetStatement() + "\n";
+                        sDuplicates += p.GetStatement() + "\n";
                     }
                     else Controls.Add(p);
                 }
             }
-            if (!string.IsNullOrEmpty(s1)) { sDupliatedList += "\nExisting control(s) found:\n" + s1; }
+            if (!string.IsNullOrEmpty(sDuplicates)) { sDupliatedList += "\nExisting control(s) found:\n" + sDuplicates; }
 
             // The return value reports only that the source was not null; any duplicates are
             // reported through the ref string, not through the result.
@@ -288,35 +288,35 @@ namespace CyneTra.Core.Water
             // links keep the whole list.
             if (oAsset is Junction)
             {
-                Junction obj = (Junction)oAsset;
-                obj.X = pVertixList[0].X; obj.Y = pVertixList[0].Y;
+                Junction pJunction = (Junction)oAsset;
+                pJunction.X = pVertixList[0].X; pJunction.Y = pVertixList[0].Y;
             }
             else if (oAsset is Pipe)
             {
-                Pipe obj = (Pipe)oAsset;
+                Pipe pPipe = (Pipe)oAsset;
                 // The caller's list is stored itself, not copied, so later edits to that list
                 // change the link's shape.
-                obj.Points = pVertixList;
+                pPipe.Points = pVertixList;
             }
             else if (oAsset is Tank)
             {
-                Tank obj = (Tank)oAsset;
-                obj.X = pVertixList[0].X; obj.Y = pVertixList[0].Y;
+                Tank pTank = (Tank)oAsset;
+                pTank.X = pVertixList[0].X; pTank.Y = pVertixList[0].Y;
             }
             else if (oAsset is Reservoir)
             {
-                Reservoir obj = (Reservoir)oAsset;
-                obj.X = pVertixList[0].X; obj.Y = pVertixList[0].Y;
+                Reservoir pReservoir = (Reservoir)oAsset;
+                pReservoir.X = pVertixList[0].X; pReservoir.Y = pVertixList[0].Y;
             }
             else if (oAsset is Pump)
             {
-                Pump obj = (Pump)oAsset;
-                obj.Points = pVertixList;
+                Pump pPump = (Pump)oAsset;
+                pPump.Points = pVertixList;
             }
             else if (oAsset is Valve)
             {
-                Valve obj = (Valve)oAsset;
-                obj.Points = pVertixList;
+                Valve pValve = (Valve)oAsset;
+                pValve.Points = pVertixList;
             }
         }
 
@@ -334,47 +334,47 @@ namespace CyneTra.Core.Water
             {
                 case WaterAssetType.Junction:
                     if (Junctions == null) Junctions = new List<Junction>();
-                    Junction obj = (Junction)pAsset;
+                    Junction pJunction = (Junction)pAsset;
                     // The given ID overwrites any ID already set on the asset. No duplicate check
                     // is made here, unlike in MergeModel.
-                    obj.AssetId = sAssetID;
-                    obj.X = pVertixList[0].X; obj.Y = pVertixList[0].Y;
-                    Junctions.Add(obj);
+                    pJunction.AssetId = sAssetID;
+                    pJunction.X = pVertixList[0].X; pJunction.Y = pVertixList[0].Y;
+                    Junctions.Add(pJunction);
                     break;
                 case WaterAssetType.Tank:
                     if (Tanks == null) Tanks = new List<Tank>();
-                    Tank obj1 = (Tank)pAsset;
-                    obj1.AssetId = sAssetID;
-                    obj1.X = pVertixList[0].X; obj1.Y = pVertixList[0].Y;
-                    Tanks.Add(obj1);
+                    Tank pTank = (Tank)pAsset;
+                    pTank.AssetId = sAssetID;
+                    pTank.X = pVertixList[0].X; pTank.Y = pVertixList[0].Y;
+                    Tanks.Add(pTank);
                     break;
                 case WaterAssetType.Reservoir:
                     if (Reservoirs == null) Reservoirs = new List<Reservoir>();
-                    Reservoir obj2 = (Reservoir)pAsset;
-                    obj2.AssetId = sAssetID;
-                    obj2.X = pVertixList[0].X; obj2.Y = pVertixList[0].Y;
-                    Reservoirs.Add(obj2);
+                    Reservoir pReservoir = (Reservoir)pAsset;
+                    pReservoir.AssetId = sAssetID;
+                    pReservoir.X = pVertixList[0].X; pReservoir.Y = pVertixList[0].Y;
+                    Reservoirs.Add(pReservoir);
                     break;
                 case WaterAssetType.Pump:
                     if (Pumps == null) Pumps = new List<Pump>();
-                    Pump obj3 = (Pump)pAsset;
-                    obj3.AssetId = sAssetID;
-                    obj3.Points = pVertixList;
-                    Pumps.Add(obj3);
+                    Pump pPump = (Pump)pAsset;
+                    pPump.AssetId = sAssetID;
+                    pPump.Points = pVertixList;
+                    Pumps.Add(pPump);
                     break;
                 case WaterAssetType.Valve:
                     if (Valves == null) Valves = new List<Valve>();
-                    Valve obj4 = (Valve)pAsset;
-                    obj4.AssetId = sAssetID;
-                    obj4.Points = pVertixList;
-                    Valves.Add(obj4);
+                    Valve pValve = (Valve)pAsset;
+                    pValve.AssetId = sAssetID;
+                    pValve.Points = pVertixList;
+                    Valves.Add(pValve);
                     break;
                 case WaterAssetType.Pipe:
                     if (Pipes == null) Pipes = new List<Pipe>();
-                    Pipe obj5 = (Pipe)pAsset;
-                    obj5.AssetId = sAssetID;
-                    obj5.Points = pVertixList;
-                    Pipes.Add(obj5);
+                    Pipe pPipe = (Pipe)pAsset;
+                    pPipe.AssetId = sAssetID;
+                    pPipe.Points = pVertixList;
+                    Pipes.Add(pPipe);
                     break;
             }
         }
