@@ -240,16 +240,16 @@ namespace CyneTra.Core.Water
                 if (TraceOutput != null && TraceOutput.Count > 0)
                 {
                     string s = "";
-                    foreach(var s1 in TraceOutput)
+                    foreach(var pTrace in TraceOutput)
                     {
-                        string s2 = s1.Key + ": " + Math.Round(s1.Value,2).ToString()+ (DisplayUnit ? "%" : "");
+                        string sTrace = pTrace.Key + ": " + Math.Round(pTrace.Value,2).ToString()+ (DisplayUnit ? "%" : "");
                         if(string.IsNullOrEmpty(s))
                         {
-                            s = s2;
+                            s = sTrace;
                         }
                         else
                         {
-                            s = s + " " + s2;
+                            s = s + " " + sTrace;
                         }
                     }
                     return s;
