@@ -918,9 +918,9 @@ namespace CyneTra.Core.Water
             if(token == "TimeofCriticalPressure")
             {
                 strLine = strLine.TrimFirstToken("\t");
-                var str = strLine.GetFirstToken("\t").Str2Dbl();
-				str = Math.Round(str, 2);
-				OutageMinPressTime = str;
+                var rTime = strLine.GetFirstToken("\t").Str2Dbl();
+				rTime = Math.Round(rTime, 2);
+				OutageMinPressTime = rTime;
 
             }
             else if (token == "TransportedVolume")
@@ -1019,8 +1019,8 @@ namespace CyneTra.Core.Water
                     case "TankEmptyingStartandEndTime":
 						strLine = strLine.TrimFirstToken("\t");
 						strLine = strLine.TrimFirstToken("\t");
-						var val1 = strLine.GetFirstToken("\t").Str2Dbl();
-						val = val1 - val;
+						var rEndTime = strLine.GetFirstToken("\t").Str2Dbl();
+						val = rEndTime - val;
 						if (val < 0) val = 0;
 						val = Math.Round(val, 2);
 						tank.OutageEmpty = val;
