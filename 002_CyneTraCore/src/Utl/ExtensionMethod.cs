@@ -1413,13 +1413,13 @@ namespace CyneTra.Core.Utl
                 return false;
 
             // get the first item to figure out the filetype
-            PropertyInfo i1 = inputList[0].GetType().GetProperty(sField);
-            if (i1 == null)
+            PropertyInfo pFieldProInfo = inputList[0].GetType().GetProperty(sField);
+            if (pFieldProInfo == null)
                 return false;
             // Only int, long, double and float count as numeric here; any other type is classified
             // by its text values.
-            bool bNumericType = i1.PropertyType == typeof(int) || i1.PropertyType == typeof(long) ||
-                                       i1.PropertyType == typeof(double) || i1.PropertyType == typeof(float) || i1.PropertyType == typeof(float);
+            bool bNumericType = pFieldProInfo.PropertyType == typeof(int) || pFieldProInfo.PropertyType == typeof(long) ||
+                                       pFieldProInfo.PropertyType == typeof(double) || pFieldProInfo.PropertyType == typeof(float) || pFieldProInfo.PropertyType == typeof(float);
             List<string> aUniq = new List<string>();
 
 
@@ -1435,14 +1435,14 @@ namespace CyneTra.Core.Utl
                 // Numeric fields get equal-width ranges; other fields get one class per distinct
                 // text value.
                 pClassifyInfo.UniqueValue = false;
-                nMin = Convert.ToDouble(i1.GetValue(inputList[0]));
+                nMin = Convert.ToDouble(pFieldProInfo.GetValue(inputList[0]));
                 nMax = nMin;
-                bIntValue = i1.PropertyType == typeof(int) || i1.PropertyType == typeof(long);
+                bIntValue = pFieldProInfo.PropertyType == typeof(int) || pFieldProInfo.PropertyType == typeof(long);
             }
             else
             {
                 pClassifyInfo.UniqueValue = true;
-                sUniqValue = Convert.ToString(i1.GetValue(inputList[0]));
+                sUniqValue = Convert.ToString(pFieldProInfo.GetValue(inputList[0]));
                 pClassifyInfo.Classes = new List<ClassInfo>();
                 // The first item's value starts the list with score 0.
                 pClassifyInfo.Classes.Add(new ClassInfo()
@@ -1458,7 +1458,7 @@ namespace CyneTra.Core.Utl
             {
                 if (bNumericType)
                 {
-                    nValue = Convert.ToDouble(i1.GetValue(e));
+                    nValue = Convert.ToDouble(pFieldProInfo.GetValue(e));
                     if (nValue < nMin)
                         nMin = nValue;
                     if (nValue > nMax)
@@ -1466,7 +1466,7 @@ namespace CyneTra.Core.Utl
                 }
                 else
                 {
-                    string sVal = Convert.ToString(i1.GetValue(e));
+                    string sVal = Convert.ToString(pFieldProInfo.GetValue(e));
                     // A new class is added for each value not already among the classes.
                     if (sVal != sUniqValue && !pClassifyInfo.Classes.Any(c => c.Class == sVal))
                     {
