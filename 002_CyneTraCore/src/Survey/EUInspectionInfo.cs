@@ -345,14 +345,14 @@ namespace CyneTra.Core.Survey
                 {
                     rec.Conditions = new List<Condition>();
 
-                    foreach (var item1 in item.DirectOpticalPipelineObservations)
+                    foreach (var pObservation in item.DirectOpticalPipelineObservations)
                     {
                         nMaxConditionID++;
 
-                        Condition rec1 = new Condition();
+                        Condition pCondition = new Condition();
 
-                        rec1.ConditionID = nMaxConditionID;
-                        rec1.InspectionID = rec.InspectionID;
+                        pCondition.ConditionID = nMaxConditionID;
+                        pCondition.InspectionID = rec.InspectionID;
 
                         string sClock1 = "";
                         string sClock2 = "";
@@ -364,57 +364,57 @@ namespace CyneTra.Core.Survey
 
                         // GetCode fills the clock, data and remark strings through ref, so they
                         // are reset to "" for every observation.
-                        rec1.PACP_Code = item1.GetCode(ref sClock1, ref sClock2, ref sData1, ref sData2,ref sData3,ref sData4, ref sRemarks);
-                        rec1.Distance = item1.LongitudinalLocation;
+                        pCondition.PACP_Code = pObservation.GetCode(ref sClock1, ref sClock2, ref sData1, ref sData2,ref sData3,ref sData4, ref sRemarks);
+                        pCondition.Distance = pObservation.LongitudinalLocation;
 
                         // For Method "C" a zero distance is set to half the default connection
                         // length, e.g. a default of 4.0 gives 2.0.
-                        if (rec1.Distance == 0 && rec.Method == "C")
+                        if (pCondition.Distance == 0 && rec.Method == "C")
                         {
-                            rec1.Distance = rDefaultConnectionLength * 0.5;
+                            pCondition.Distance = rDefaultConnectionLength * 0.5;
                         }
 
-                        rec1.Clock_At_From = StringHandling.Str2DblNullale(sClock1);
-                        rec1.Clock_To = StringHandling.Str2DblNullale(sClock2);
-                        rec1.Ch1 = sData1;
-                        rec1.Ch2 = sData2;
+                        pCondition.Clock_At_From = StringHandling.Str2DblNullale(sClock1);
+                        pCondition.Clock_To = StringHandling.Str2DblNullale(sClock2);
+                        pCondition.Ch1 = sData1;
+                        pCondition.Ch2 = sData2;
 
                         if(!string.IsNullOrEmpty(sData3))
-                            rec1.Value_1st_Dimension = StringHandling.Str2Dbl(sData3);
+                            pCondition.Value_1st_Dimension = StringHandling.Str2Dbl(sData3);
 
                         if (!string.IsNullOrEmpty(sData4))
-                            rec1.Value_2nd_Dimension = StringHandling.Str2Dbl(sData4);
+                            pCondition.Value_2nd_Dimension = StringHandling.Str2Dbl(sData4);
 
-                        rec1.VCR_Time = item1.VideoRef;
-                        rec1.Image = item1.PhotoRef;
-                        rec1.Remarks = item1.Remarks;
+                        pCondition.VCR_Time = pObservation.VideoRef;
+                        pCondition.Image = pObservation.PhotoRef;
+                        pCondition.Remarks = pObservation.Remarks;
 
                         // A remark produced by GetCode takes precedence over the observation's own
                         // Remarks.
                         if (!string.IsNullOrEmpty(sRemarks))
-                            rec1.Remarks = sRemarks;
+                            pCondition.Remarks = sRemarks;
 
-                        if(item1.Continuous != null)
+                        if(pObservation.Continuous != null)
                         {
                             // A continuous defect with no code gets "01". Type A gives a start
                             // marker such as "S01" and type B a finish marker "F01". Any other
                             // type leaves Continuous unset.
                             string sCode = "01";
-                            if (!string.IsNullOrEmpty(item1.Continuous.Code))
-                                sCode = item1.Continuous.Code;
-                            if(item1.Continuous.Type == "A")
+                            if (!string.IsNullOrEmpty(pObservation.Continuous.Code))
+                                sCode = pObservation.Continuous.Code;
+                            if(pObservation.Continuous.Type == "A")
                             {
                                 //begin
-                                rec1.Continuous = "S"+ sCode;
+                                pCondition.Continuous = "S"+ sCode;
                             }
-                            else if(item1.Continuous.Type == "B")
+                            else if(pObservation.Continuous.Type == "B")
                             {
                                 //end
-                                rec1.Continuous = "F"+sCode;
+                                pCondition.Continuous = "F"+sCode;
                             }
                         }
 
-                        rec.Conditions.Add(rec1);
+                        rec.Conditions.Add(pCondition);
                     }
                 }
                 //char code 处理部分
@@ -516,29 +516,29 @@ namespace CyneTra.Core.Survey
                     {
                         nMaxConditionID++;
 
-                        Condition rec1 = new Condition();
+                        Condition pCondition = new Condition();
 
-                        rec1.ConditionID = nMaxConditionID;
-                        rec1.InspectionID = rec.InspectionID;
+                        pCondition.ConditionID = nMaxConditionID;
+                        pCondition.InspectionID = rec.InspectionID;
 
-                        rec1.PACP_Code = item.A;
+                        pCondition.PACP_Code = item.A;
                         // In this layout the distance is a string and is parsed; the ID counters
                         // behave as in the direct-format overload.
-                        rec1.Distance = StringHandling.Str2Dbl(item.I);
+                        pCondition.Distance = StringHandling.Str2Dbl(item.I);
 
-                        rec1.Clock_At_From = StringHandling.Str2DblNullale(item.G);
-                        rec1.Clock_To = StringHandling.Str2DblNullale(item.H);
-                        rec1.Ch1 = item.B;
-                        rec1.Ch2 = item.C;
+                        pCondition.Clock_At_From = StringHandling.Str2DblNullale(item.G);
+                        pCondition.Clock_To = StringHandling.Str2DblNullale(item.H);
+                        pCondition.Ch1 = item.B;
+                        pCondition.Ch2 = item.C;
 
-                        rec1.Value_1st_Dimension = StringHandling.Str2Dbl(item.D);
-                        rec1.Value_2nd_Dimension = StringHandling.Str2Dbl(item.E);
+                        pCondition.Value_1st_Dimension = StringHandling.Str2Dbl(item.D);
+                        pCondition.Value_2nd_Dimension = StringHandling.Str2Dbl(item.E);
 
-                        rec1.Image = item.M;
-                        rec1.VCR_Time = item.N;
-                        rec1.Remarks = item.F;
+                        pCondition.Image = item.M;
+                        pCondition.VCR_Time = item.N;
+                        pCondition.Remarks = item.F;
 
-                        rec.Conditions.Add(rec1);
+                        rec.Conditions.Add(pCondition);
                     }
                 }
                 //char code 处理部分
