@@ -826,16 +826,16 @@ namespace CyneTra.Core.Water
                     switch (nType)
                     {
                         case WaterAlternativeType.Junction:
-                            var aaaaa = JsonConvert.DeserializeObject<List<Junction>>(sJson1);
+                            var pFile1Junctions = JsonConvert.DeserializeObject<List<Junction>>(sJson1);
                             // An empty or unparsable first list aborts the merge, so sFile2 is
                             // never overwritten with nothing.
-                            if (aaaaa == null || aaaaa.Count < 1)
+                            if (pFile1Junctions == null || pFile1Junctions.Count < 1)
                                 return false;
 
-                            var aaa11 = JsonConvert.DeserializeObject<List<Junction>>(sJson2);
+                            var pFile2Junctions = JsonConvert.DeserializeObject<List<Junction>>(sJson2);
                             // If the second list parses to nothing, sFile1's original text is
                             // written instead of a re-serialized copy.
-                            if (aaa11 == null || aaa11.Count < 1)
+                            if (pFile2Junctions == null || pFile2Junctions.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
@@ -845,142 +845,142 @@ namespace CyneTra.Core.Water
                             // or a null ID. The catch below then returns false and leaves sFile2
                             // unwritten. Duplicates in sFile1 do not throw, because the indexer
                             // lets the last one win.
-                            var ddeee1 = aaa11.ToDictionary(p => p.AssetId);
+                            var pJunctionDict = pFile2Junctions.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa)
+                            foreach (var item in pFile1Junctions)
                             {
                                 // Indexer assignment lets an entry from sFile1 overwrite an entry
                                 // from sFile2 or add a new one. The output order follows the
                                 // dictionary, so sFile2's entries come first.
-                                ddeee1[item.AssetId] = item;
+                                pJunctionDict[item.AssetId] = item;
                             }
 
-                            var lll2 = ddeee1.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll2, Newtonsoft.Json.Formatting.None);
+                            var pMergedJunctions = pJunctionDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedJunctions, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Tank:
-                            var aaaaa1 = JsonConvert.DeserializeObject<List<Tank>>(sJson1);
-                            if (aaaaa1 == null || aaaaa1.Count < 1)
+                            var pFile1Tanks = JsonConvert.DeserializeObject<List<Tank>>(sJson1);
+                            if (pFile1Tanks == null || pFile1Tanks.Count < 1)
                                 return false;
 
-                            var aaa111 = JsonConvert.DeserializeObject<List<Tank>>(sJson2);
-                            if (aaa111 == null || aaa111.Count < 1)
+                            var pFile2Tanks = JsonConvert.DeserializeObject<List<Tank>>(sJson2);
+                            if (pFile2Tanks == null || pFile2Tanks.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee11 = aaa111.ToDictionary(p => p.AssetId);
+                            var pTankDict = pFile2Tanks.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa1)
+                            foreach (var item in pFile1Tanks)
                             {
-                                ddeee11[item.AssetId] = item;
+                                pTankDict[item.AssetId] = item;
                             }
 
-                            var lll21 = ddeee11.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll21, Newtonsoft.Json.Formatting.None);
+                            var pMergedTanks = pTankDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedTanks, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Reservoir:
-                            var aaaaa2 = JsonConvert.DeserializeObject<List<Reservoir>>(sJson1);
-                            if (aaaaa2 == null || aaaaa2.Count < 1)
+                            var pFile1Reservoirs = JsonConvert.DeserializeObject<List<Reservoir>>(sJson1);
+                            if (pFile1Reservoirs == null || pFile1Reservoirs.Count < 1)
                                 return false;
 
-                            var aaa1112 = JsonConvert.DeserializeObject<List<Reservoir>>(sJson2);
-                            if (aaa1112 == null || aaa1112.Count < 1)
+                            var pFile2Reservoirs = JsonConvert.DeserializeObject<List<Reservoir>>(sJson2);
+                            if (pFile2Reservoirs == null || pFile2Reservoirs.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee12 = aaa1112.ToDictionary(p => p.AssetId);
+                            var pReservoirDict = pFile2Reservoirs.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa2)
+                            foreach (var item in pFile1Reservoirs)
                             {
-                                ddeee12[item.AssetId] = item;
+                                pReservoirDict[item.AssetId] = item;
                             }
 
-                            var lll22 = ddeee12.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll22, Newtonsoft.Json.Formatting.None);
+                            var pMergedReservoirs = pReservoirDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedReservoirs, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Pump:
-                            var aaaaa3 = JsonConvert.DeserializeObject<List<Pump>>(sJson1);
-                            if (aaaaa3 == null || aaaaa3.Count < 1)
+                            var pFile1Pumps = JsonConvert.DeserializeObject<List<Pump>>(sJson1);
+                            if (pFile1Pumps == null || pFile1Pumps.Count < 1)
                                 return false;
 
-                            var aaa1113 = JsonConvert.DeserializeObject<List<Pump>>(sJson2);
-                            if (aaa1113 == null || aaa1113.Count < 1)
+                            var pFile2Pumps = JsonConvert.DeserializeObject<List<Pump>>(sJson2);
+                            if (pFile2Pumps == null || pFile2Pumps.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee13 = aaa1113.ToDictionary(p => p.AssetId);
+                            var pPumpDict = pFile2Pumps.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa3)
+                            foreach (var item in pFile1Pumps)
                             {
-                                ddeee13[item.AssetId] = item;
+                                pPumpDict[item.AssetId] = item;
                             }
 
-                            var lll23 = ddeee13.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll23, Newtonsoft.Json.Formatting.None);
+                            var pMergedPumps = pPumpDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedPumps, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Valve:
-                            var aaaaa4 = JsonConvert.DeserializeObject<List<Valve>>(sJson1);
-                            if (aaaaa4 == null || aaaaa4.Count < 1)
+                            var pFile1Valves = JsonConvert.DeserializeObject<List<Valve>>(sJson1);
+                            if (pFile1Valves == null || pFile1Valves.Count < 1)
                                 return false;
 
-                            var aaa1114 = JsonConvert.DeserializeObject<List<Valve>>(sJson2);
-                            if (aaa1114 == null || aaa1114.Count < 1)
+                            var pFile2Valves = JsonConvert.DeserializeObject<List<Valve>>(sJson2);
+                            if (pFile2Valves == null || pFile2Valves.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee14 = aaa1114.ToDictionary(p => p.AssetId);
+                            var pValveDict = pFile2Valves.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa4)
+                            foreach (var item in pFile1Valves)
                             {
-                                ddeee14[item.AssetId] = item;
+                                pValveDict[item.AssetId] = item;
                             }
 
-                            var lll24 = ddeee14.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll24, Newtonsoft.Json.Formatting.None);
+                            var pMergedValves = pValveDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedValves, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Pipe:
-                            var aaaaa5 = JsonConvert.DeserializeObject<List<Pipe>>(sJson1);
-                            if (aaaaa5 == null || aaaaa5.Count < 1)
+                            var pFile1Pipes = JsonConvert.DeserializeObject<List<Pipe>>(sJson1);
+                            if (pFile1Pipes == null || pFile1Pipes.Count < 1)
                                 return false;
 
-                            var aaa1115 = JsonConvert.DeserializeObject<List<Pipe>>(sJson2);
-                            if (aaa1115 == null || aaa1115.Count < 1)
+                            var pFile2Pipes = JsonConvert.DeserializeObject<List<Pipe>>(sJson2);
+                            if (pFile2Pipes == null || pFile2Pipes.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee15 = aaa1115.ToDictionary(p => p.AssetId);
+                            var pPipeDict = pFile2Pipes.ToDictionary(p => p.AssetId);
 
-                            foreach (var item in aaaaa5)
+                            foreach (var item in pFile1Pipes)
                             {
-                                ddeee15[item.AssetId] = item;
+                                pPipeDict[item.AssetId] = item;
                             }
 
-                            var lll25 = ddeee15.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll25, Newtonsoft.Json.Formatting.None);
+                            var pMergedPipes = pPipeDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedPipes, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Pattern:
-                            var aaaaa6 = JsonConvert.DeserializeObject<List<Pattern>>(sJson1);
-                            if (aaaaa6 == null || aaaaa6.Count < 1)
+                            var pFile1Patterns = JsonConvert.DeserializeObject<List<Pattern>>(sJson1);
+                            if (pFile1Patterns == null || pFile1Patterns.Count < 1)
                                 return false;
 
-                            var aaa1116 = JsonConvert.DeserializeObject<List<Pattern>>(sJson2);
-                            if (aaa1116 == null || aaa1116.Count < 1)
+                            var pFile2Patterns = JsonConvert.DeserializeObject<List<Pattern>>(sJson2);
+                            if (pFile2Patterns == null || pFile2Patterns.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
@@ -988,61 +988,61 @@ namespace CyneTra.Core.Water
 
                             // Patterns and curves are keyed by ID rather than AssetId, and
                             // controls by UID. An ID clash is judged on that key alone.
-                            var ddeee116 = aaa1116.ToDictionary(p => p.ID);
+                            var pPatternDict = pFile2Patterns.ToDictionary(p => p.ID);
 
-                            foreach (var item in aaaaa6)
+                            foreach (var item in pFile1Patterns)
                             {
-                                ddeee116[item.ID] = item;
+                                pPatternDict[item.ID] = item;
                             }
 
-                            var lll216 = ddeee116.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll216, Newtonsoft.Json.Formatting.None);
+                            var pMergedPatterns = pPatternDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedPatterns, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Curve:
-                            var aaaaa7 = JsonConvert.DeserializeObject<List<Curve>>(sJson1);
-                            if (aaaaa7 == null || aaaaa7.Count < 1)
+                            var pFile1Curves = JsonConvert.DeserializeObject<List<Curve>>(sJson1);
+                            if (pFile1Curves == null || pFile1Curves.Count < 1)
                                 return false;
 
-                            var aaa1117 = JsonConvert.DeserializeObject<List<Curve>>(sJson2);
-                            if (aaa1117 == null || aaa1117.Count < 1)
+                            var pFile2Curves = JsonConvert.DeserializeObject<List<Curve>>(sJson2);
+                            if (pFile2Curves == null || pFile2Curves.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee117 = aaa1117.ToDictionary(p => p.ID);
+                            var pCurveDict = pFile2Curves.ToDictionary(p => p.ID);
 
-                            foreach (var item in aaaaa7)
+                            foreach (var item in pFile1Curves)
                             {
-                                ddeee117[item.ID] = item;
+                                pCurveDict[item.ID] = item;
                             }
 
-                            var lll217 = ddeee117.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll217, Newtonsoft.Json.Formatting.None);
+                            var pMergedCurves = pCurveDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedCurves, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Control:
-                            var aaaa1 = JsonConvert.DeserializeObject<List<Control>>(sJson1);
-                            if (aaaa1 == null || aaaa1.Count < 1)
+                            var pFile1Controls = JsonConvert.DeserializeObject<List<Control>>(sJson1);
+                            if (pFile1Controls == null || pFile1Controls.Count < 1)
                                 return false;
 
-                            var ccc1 = JsonConvert.DeserializeObject<List<Control>>(sJson2);
-                            if (ccc1 == null || ccc1.Count < 1)
+                            var pFile2Controls = JsonConvert.DeserializeObject<List<Control>>(sJson2);
+                            if (pFile2Controls == null || pFile2Controls.Count < 1)
                             {
                                 sResult = sJson1;
                                 break;
                             }
 
-                            var ddeee = ccc1.ToDictionary(p => p.UID);
+                            var pControlDict = pFile2Controls.ToDictionary(p => p.UID);
 
-                            foreach (var item in aaaa1)
+                            foreach (var item in pFile1Controls)
                             {
-                                ddeee[item.UID] = item;
+                                pControlDict[item.UID] = item;
                             }
 
-                            var lll = ddeee.Values.ToList();
-                            sResult = JsonConvert.SerializeObject(lll, Newtonsoft.Json.Formatting.None);
+                            var pMergedControls = pControlDict.Values.ToList();
+                            sResult = JsonConvert.SerializeObject(pMergedControls, Newtonsoft.Json.Formatting.None);
 
                             break;
                         case WaterAlternativeType.Rule:
