@@ -49,49 +49,49 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Junction:
                     if (Junctions != null)
                     {
-                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pJunction = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
+                        if (pJunction != null)
                         {
-                            aa.SetFlowUnit(nFlowUnit);
-                            aa.SetPressureUnit(nPressureUnit);
-                            aa.SetTimeStep(nTimeStep);
+                            pJunction.SetFlowUnit(nFlowUnit);
+                            pJunction.SetPressureUnit(nPressureUnit);
+                            pJunction.SetTimeStep(nTimeStep);
 
                             // The unit array is assigned as passed, so null clears any units set
                             // by an earlier call.
-                            aa.UnitInfos = pUnitInfos;
+                            pJunction.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 // InitElmInfo must run first so that the ElmInfos indexer finds
                                 // sAssetID. Otherwise the indexer throws KeyNotFoundException.
                                 InitElmInfo(pInfoTable, sAssetID);
-                                aa.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pJunction.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
 
                         // Returns null when no junction has the ID. Null is also returned when the
                         // collection is null or the type is not handled.
-                        return aa;
+                        return pJunction;
                     }
                     break;
                 case WaterAssetType.Tank:
                     if (Tanks != null)
                     {
-                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pTank = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
+                        if (pTank != null)
                         {
-                            aa.SetFlowUnit(nFlowUnit);
-                            aa.SetPressureUnit(nPressureUnit);
-                            aa.SetTimeStep(nTimeStep);
+                            pTank.SetFlowUnit(nFlowUnit);
+                            pTank.SetPressureUnit(nPressureUnit);
+                            pTank.SetTimeStep(nTimeStep);
 
-                            aa.UnitInfos = pUnitInfos;
+                            pTank.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 InitElmInfo(pInfoTable, sAssetID);
-                                aa.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pTank.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
                         else
@@ -99,117 +99,117 @@ namespace CyneTra.Core.Water
                             // When no tank has the ID, the same ID is looked up among reservoirs,
                             // so callers asking for a Tank may get a Reservoir back. Reservoirs is
                             // not null-checked on this path.
-                            var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
-                            if (bb != null)
+                            var pReservoir = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                            if (pReservoir != null)
                             {
-                                bb.SetFlowUnit(nFlowUnit);
-                                bb.SetPressureUnit(nPressureUnit);
-                                bb.SetTimeStep(nTimeStep);
+                                pReservoir.SetFlowUnit(nFlowUnit);
+                                pReservoir.SetPressureUnit(nPressureUnit);
+                                pReservoir.SetTimeStep(nTimeStep);
 
-                                bb.UnitInfos = pUnitInfos;
+                                pReservoir.UnitInfos = pUnitInfos;
 
                                 if (pInfoTable != null)
                                 {
                                     InitElmInfo(pInfoTable, sAssetID);
-                                    bb.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                    pReservoir.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                                 }
                             }
 
-                            return bb;
+                            return pReservoir;
                         }
 
-                        return aa;
+                        return pTank;
                     }
                     break;
                 case WaterAssetType.Reservoir:
                     if (Reservoirs != null)
                     {
-                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
-                        if (bb != null)
+                        var pReservoir = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (pReservoir != null)
                         {
-                            bb.SetFlowUnit(nFlowUnit);
-                            bb.SetPressureUnit(nPressureUnit);
-                            bb.SetTimeStep(nTimeStep);
+                            pReservoir.SetFlowUnit(nFlowUnit);
+                            pReservoir.SetPressureUnit(nPressureUnit);
+                            pReservoir.SetTimeStep(nTimeStep);
 
-                            bb.UnitInfos = pUnitInfos;
+                            pReservoir.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 InitElmInfo(pInfoTable, sAssetID);
-                                bb.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pReservoir.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
 
-                        return bb;
+                        return pReservoir;
                     }
                     break;
                 case WaterAssetType.Pump:
                     if (Pumps != null)
                     {
-                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPump = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (cc != null)
+                        if (pPump != null)
                         {
-                            cc.SetFlowUnit(nFlowUnit);
-                            cc.SetPressureUnit(nPressureUnit);
-                            cc.SetTimeStep(nTimeStep);
+                            pPump.SetFlowUnit(nFlowUnit);
+                            pPump.SetPressureUnit(nPressureUnit);
+                            pPump.SetTimeStep(nTimeStep);
 
-                            cc.UnitInfos = pUnitInfos;
+                            pPump.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 InitElmInfo(pInfoTable, sAssetID);
-                                cc.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pPump.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
 
-                        return cc;
+                        return pPump;
                     }
                     break;
                 case WaterAssetType.Valve:
                     if (Valves != null)
                     {
-                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pValve = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (dd != null)
+                        if (pValve != null)
                         {
-                            dd.SetFlowUnit(nFlowUnit);
-                            dd.SetPressureUnit(nPressureUnit);
-                            dd.SetTimeStep(nTimeStep);
+                            pValve.SetFlowUnit(nFlowUnit);
+                            pValve.SetPressureUnit(nPressureUnit);
+                            pValve.SetTimeStep(nTimeStep);
 
-                            dd.UnitInfos = pUnitInfos;
+                            pValve.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 InitElmInfo(pInfoTable, sAssetID);
-                                dd.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pValve.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
 
-                        return dd;
+                        return pValve;
                     }
                     break;
                 case WaterAssetType.Pipe:
                     if (Pipes != null)
                     {
-                        var ff = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPipe = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (ff != null)
+                        if (pPipe != null)
                         {
-                            ff.SetFlowUnit(nFlowUnit);
-                            ff.SetPressureUnit(nPressureUnit);
-                            ff.SetTimeStep(nTimeStep);
+                            pPipe.SetFlowUnit(nFlowUnit);
+                            pPipe.SetPressureUnit(nPressureUnit);
+                            pPipe.SetTimeStep(nTimeStep);
 
-                            ff.UnitInfos = pUnitInfos;
+                            pPipe.UnitInfos = pUnitInfos;
 
                             if (pInfoTable != null)
                             {
                                 InitElmInfo(pInfoTable, sAssetID);
-                                ff.ElmInfo = pInfoTable.ElmInfos[sAssetID];
+                                pPipe.ElmInfo = pInfoTable.ElmInfos[sAssetID];
                             }
                         }
 
-                        return ff;
+                        return pPipe;
                     }
                     break;
                 default:
@@ -259,54 +259,54 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Junction:
                     if (Junctions != null)
                     {
-                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pJunction = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
-                            sDescription = aa.Description;
+                        if (pJunction != null)
+                            sDescription = pJunction.Description;
                     }
                     break;
                 case WaterAssetType.Tank:
                     if (Tanks != null)
                     {
-                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pTank = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
-                            sDescription = aa.Description;
+                        if (pTank != null)
+                            sDescription = pTank.Description;
                     }
                     break;
                 case WaterAssetType.Reservoir:
                     if (Reservoirs != null)
                     {
-                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
-                        if (bb != null)
-                            sDescription = bb.Description;
+                        var pReservoir = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (pReservoir != null)
+                            sDescription = pReservoir.Description;
                     }
                     break;
                 case WaterAssetType.Pump:
                     if (Pumps != null)
                     {
-                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPump = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (cc != null)
-                            sDescription = cc.Description;
+                        if (pPump != null)
+                            sDescription = pPump.Description;
                     }
                     break;
                 case WaterAssetType.Valve:
                     if (Valves != null)
                     {
-                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pValve = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (dd != null)
-                            sDescription = dd.Description;
+                        if (pValve != null)
+                            sDescription = pValve.Description;
                     }
                     break;
                 case WaterAssetType.Pipe:
                     if (Pipes != null)
                     {
-                        var ff = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPipe = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (ff != null)
-                            sDescription = ff.Description;
+                        if (pPipe != null)
+                            sDescription = pPipe.Description;
                     }
                     break;
                 default:
@@ -637,10 +637,10 @@ namespace CyneTra.Core.Water
                 // The Where query is lazy. Count forces one pass, and the foreach runs it again.
                 // Renaming the ends only changes properties and never alters the list, so
                 // iterating stays valid.
-                var ccc = Pipes.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
-                if (ccc != null && ccc.ToList().Count > 0)
+                var pConnectedPipes = Pipes.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (pConnectedPipes != null && pConnectedPipes.ToList().Count > 0)
                 {
-                    foreach (var item in ccc)
+                    foreach (var item in pConnectedPipes)
                     {
                         // Both ends are tested separately, so a link whose two ends share the old
                         // ID has both renamed.
@@ -655,10 +655,10 @@ namespace CyneTra.Core.Water
 
             if (Pumps != null)
             {
-                var ccc = Pumps.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
-                if (ccc != null && ccc.ToList().Count > 0)
+                var pConnectedPumps = Pumps.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (pConnectedPumps != null && pConnectedPumps.ToList().Count > 0)
                 {
-                    foreach (var item in ccc)
+                    foreach (var item in pConnectedPumps)
                     {
                         if (item.FromNodeId == sAssetID)
                             item.FromNodeId = sNewID;
@@ -671,10 +671,10 @@ namespace CyneTra.Core.Water
 
             if (Valves != null)
             {
-                var ccc = Valves.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
-                if (ccc != null && ccc.ToList().Count > 0)
+                var pConnectedValves = Valves.Where(p => p.FromNodeId == sAssetID || p.ToNodeId == sAssetID);
+                if (pConnectedValves != null && pConnectedValves.ToList().Count > 0)
                 {
-                    foreach (var item in ccc)
+                    foreach (var item in pConnectedValves)
                     {
                         if (item.FromNodeId == sAssetID)
                             item.FromNodeId = sNewID;
@@ -703,14 +703,14 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Junction:
                     if (Junctions != null)
                     {
-                        var aa = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pJunction = Junctions.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
+                        if (pJunction != null)
                         {
                             // The element's ID is changed before the links are updated, and
                             // ChangeConnectedID matches links by the old ID. The new ID is not
                             // checked against existing IDs.
-                            aa.AssetId = sNewID;
+                            pJunction.AssetId = sNewID;
                             ChangeConnectedID(sAssetID, sNewID);
                             return true;
                         }
@@ -719,11 +719,11 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Tank:
                     if (Tanks != null)
                     {
-                        var aa = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pTank = Tanks.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (aa != null)
+                        if (pTank != null)
                         {
-                            aa.AssetId = sNewID;
+                            pTank.AssetId = sNewID;
                             ChangeConnectedID(sAssetID, sNewID);
                             return true;
                         }
@@ -732,10 +732,10 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Reservoir:
                     if (Reservoirs != null)
                     {
-                        var bb = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
-                        if (bb != null)
+                        var pReservoir = Reservoirs.FirstOrDefault(p => p.AssetId == sAssetID);
+                        if (pReservoir != null)
                         {
-                            bb.AssetId = sNewID;
+                            pReservoir.AssetId = sNewID;
                             ChangeConnectedID(sAssetID, sNewID);
                             return true;
                         }
@@ -744,13 +744,13 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Pump:
                     if (Pumps != null)
                     {
-                        var cc = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPump = Pumps.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (cc != null)
+                        if (pPump != null)
                         {
                             // Pumps, valves and pipes are links, so renaming them touches no
                             // endpoint fields.
-                            cc.AssetId = sNewID;
+                            pPump.AssetId = sNewID;
                             return true;
                         }
                     }
@@ -758,11 +758,11 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Valve:
                     if (Valves != null)
                     {
-                        var dd = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pValve = Valves.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (dd != null)
+                        if (pValve != null)
                         {
-                            dd.AssetId = sNewID;
+                            pValve.AssetId = sNewID;
                             return true;
                         }
                     }
@@ -770,11 +770,11 @@ namespace CyneTra.Core.Water
                 case WaterAssetType.Pipe:
                     if (Pipes != null)
                     {
-                        var ee = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
+                        var pPipe = Pipes.FirstOrDefault(p => p.AssetId == sAssetID);
 
-                        if (ee != null)
+                        if (pPipe != null)
                         {
-                            ee.AssetId = sNewID;
+                            pPipe.AssetId = sNewID;
                             return true;
                         }
                     }

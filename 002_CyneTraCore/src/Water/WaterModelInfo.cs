@@ -692,23 +692,23 @@ namespace CyneTra.Core.Water
         public bool UpdateLinkFromToID(string sNodeID, List<AssetInfo> pLinkAssetList)
         {
             if (pLinkAssetList == null || pLinkAssetList.Count < 1) return false;
-            Dictionary<string, NodePosition> aa = new Dictionary<string, NodePosition>();
+            Dictionary<string, NodePosition> pLinkEndDict = new Dictionary<string, NodePosition>();
 
             foreach (AssetInfo pAI in pLinkAssetList)
             {
                 // Negative NodePosition values mean "no end" and are skipped. When an asset ID is
                 // listed twice, the later entry overrides the earlier one.
                 if (string.IsNullOrEmpty(pAI.AssetID) || (int)pAI.NodePosition <= -1) continue;
-                aa[pAI.AssetID] = pAI.NodePosition;
+                pLinkEndDict[pAI.AssetID] = pAI.NodePosition;
             }
-            if (aa.Count < 1) return false;
+            if (pLinkEndDict.Count < 1) return false;
             if (Pipes != null)
             {
                 foreach (Pipe pP in Pipes)
                 {
-                    if (!aa.ContainsKey(pP.AssetId)) continue;
+                    if (!pLinkEndDict.ContainsKey(pP.AssetId)) continue;
                     // Any position other than From is treated as To.
-                    if (aa[pP.AssetId] == NodePosition.From)
+                    if (pLinkEndDict[pP.AssetId] == NodePosition.From)
                         pP.FromNodeId = sNodeID;
                     else
                         pP.ToNodeId = sNodeID;
@@ -718,8 +718,8 @@ namespace CyneTra.Core.Water
             {
                 foreach (Pump pP in Pumps)
                 {
-                    if (!aa.ContainsKey(pP.AssetId)) continue;
-                    if (aa[pP.AssetId] == NodePosition.From)
+                    if (!pLinkEndDict.ContainsKey(pP.AssetId)) continue;
+                    if (pLinkEndDict[pP.AssetId] == NodePosition.From)
                         pP.FromNodeId = sNodeID;
                     else
                         pP.ToNodeId = sNodeID;
@@ -729,8 +729,8 @@ namespace CyneTra.Core.Water
             {
                 foreach (Valve pP in Valves)
                 {
-                    if (!aa.ContainsKey(pP.AssetId)) continue;
-                    if (aa[pP.AssetId] == NodePosition.From)
+                    if (!pLinkEndDict.ContainsKey(pP.AssetId)) continue;
+                    if (pLinkEndDict[pP.AssetId] == NodePosition.From)
                         pP.FromNodeId = sNodeID;
                     else
                         pP.ToNodeId = sNodeID;
