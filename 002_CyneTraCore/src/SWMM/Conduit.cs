@@ -79,12 +79,12 @@ namespace CyneTra.Core.SWMM
             if (Output.Count <= TimeStep)
                 return 0;
 
-            Dictionary<string, float> dd = Output[TimeStep];
-            if (dd == null)
+            Dictionary<string, float> pStepOutput = Output[TimeStep];
+            if (pStepOutput == null)
                 return 0;
 
             float fV;
-            if (dd.TryGetValue(sParameter, out fV))
+            if (pStepOutput.TryGetValue(sParameter, out fV))
                 return fV;
 
             return 0;
@@ -102,12 +102,12 @@ namespace CyneTra.Core.SWMM
             if (Output.Count <= TimeStep)
                 return null;
 
-            Dictionary<string, float> dd = Output[TimeStep];
-            if (dd == null)
+            Dictionary<string, float> pStepOutput = Output[TimeStep];
+            if (pStepOutput == null)
                 return null;
 
             float fV;
-            if (dd.TryGetValue(sParameter, out fV))
+            if (pStepOutput.TryGetValue(sParameter, out fV))
                 return fV + (DisplayUnit ? " " + sUnit : "");
 
             return null;
@@ -422,13 +422,13 @@ namespace CyneTra.Core.SWMM
                 if (Output.Count <= TimeStep)
                     return "";
 
-                Dictionary<string, float> dd = Output[TimeStep];
-                if (dd == null)
+                Dictionary<string, float> pStepOutput = Output[TimeStep];
+                if (pStepOutput == null)
                     return "";
                 // Relies on the dictionary's insertion order. The first SWMM_Link_Output_Count
                 // keys are the standard link outputs, and only the keys after them are listed,
                 // e.g. "TSS: 12.35 BOD: 4.1".
-                if (dd.Count <= SWMMModelInfo.SWMM_Link_Output_Count)
+                if (pStepOutput.Count <= SWMMModelInfo.SWMM_Link_Output_Count)
                     return "";
 
                 // Any failure while building the text yields an empty string rather than an
@@ -436,14 +436,14 @@ namespace CyneTra.Core.SWMM
                 try
                 {
                     string sLines = "";
-                    List<string> keyList = dd.Keys.ToList();
-                    for (int i = SWMMModelInfo.SWMM_Link_Output_Count; i < dd.Count; i++)
+                    List<string> keyList = pStepOutput.Keys.ToList();
+                    for (int i = SWMMModelInfo.SWMM_Link_Output_Count; i < pStepOutput.Count; i++)
                     {
                         string sKey = keyList[i];
                         if (string.IsNullOrEmpty(sLines))
-                            sLines = sKey + ": " + Math.Round(dd[sKey], 2).ToString();
+                            sLines = sKey + ": " + Math.Round(pStepOutput[sKey], 2).ToString();
                         else
-                            sLines = sLines + " " + sKey + ": " + Math.Round(dd[sKey], 2).ToString();
+                            sLines = sLines + " " + sKey + ": " + Math.Round(pStepOutput[sKey], 2).ToString();
                     }
 
                     return sLines;
