@@ -108,7 +108,7 @@ public class FireflowTest
             foreach (var item in BoundaryCondition.LinkConditions)
             {
                 // Status value 0 is written as 0; any other status is written as 1.
-                sLine = string.Format("{0}\t{1}", "LINK", (int)item.Status == 0 ? "0" : "1");
+                sLine = string.Format("{0}\t{1}", "LINK", item.Status == Common.LinkStatus.Closed ? "0" : "1");
                 sb.AppendLine(sLine);
             }
         }
