@@ -1049,7 +1049,7 @@ namespace CyneTra.Core.Water
 
 				// Only the first MSX result set is shown. The cast works because
 				// Dictionary<string,double> implements IDictionary.
-				return new CyneTra.Editor.DictionaryPropertyGridAdapter((IDictionary)MsxResults[0]);
+				return new CyneTra.Editor.DictionaryPropertyGridAdapter(MsxResults[0]);
 			}
 		}
 		[Category("7: MSX"), DisplayName("MSX Summary"), JsonIgnore, ReadOnly(true), TypeConverter(typeof(ExpandableObjectConverter))]
@@ -1059,7 +1059,7 @@ namespace CyneTra.Core.Water
 			{
 				// Wraps MsxSummary even when it is null; what the adapter does with null is
 				// decided there.
-				return new CyneTra.Editor.SummaryDictionaryPropertyGridAdapter((IDictionary)MsxSummary);
+				return new CyneTra.Editor.SummaryDictionaryPropertyGridAdapter(MsxSummary);
 			}
 		}
 		public Dictionary<string, double> GetMSXResults()

@@ -97,7 +97,7 @@ namespace CyneTra.Core.Water
             UID = Guid.NewGuid();
             QualityName = "Chlorine";
             QualityUnit = "mg/l";
-            SpecificDiffusivity = (float)1;
+            SpecificDiffusivity = 1;
             QualityTolerance = (float)0.1;
         }
     }

@@ -1353,9 +1353,9 @@ namespace CyneTra.Core.Water
         /// </summary>
         public Pipe()
         {
-            Length = (float)1000;
-            Diameter = (float)12;
-            Roughness = (float)100;
+            Length = 1000;
+            Diameter = 12;
+            Roughness = 100;
             FlowUnit = FlowUnit.GPM;
             InitialStatus = LinkStatus.Open;
             UID = Guid.NewGuid();

@@ -618,7 +618,7 @@ namespace CyneTra.Core.Water
             {
                 // When MsxSummary is null, the adapter is built with null rather than the property
                 // returning null.
-                return new SummaryDictionaryPropertyGridAdapter((IDictionary)MsxSummary);
+                return new SummaryDictionaryPropertyGridAdapter(MsxSummary);
             }
         }
 

@@ -424,7 +424,7 @@ namespace CyneTra.Core.Water
 
                 // A new adapter is built on every read over the first result set. The cast works
                 // because Dictionary implements the non-generic IDictionary.
-                var adapter = new DictionaryPropertyGridAdapter((System.Collections.IDictionary)MsxResults[0]);
+                var adapter = new DictionaryPropertyGridAdapter(MsxResults[0]);
                 return adapter;
             }
         }
@@ -439,7 +439,7 @@ namespace CyneTra.Core.Water
         {
             get
             {
-                var adapter = new SummaryDictionaryPropertyGridAdapter((System.Collections.IDictionary)MsxSummary);
+                var adapter = new SummaryDictionaryPropertyGridAdapter(MsxSummary);
                 return adapter;
             }
         }

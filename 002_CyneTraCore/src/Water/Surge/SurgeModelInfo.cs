@@ -91,7 +91,7 @@ namespace CyneTra.Core.Water.Surge
             curve.Values[6][1] = 1;
             curve.Values[7] = new float[2];
             curve.Values[7][0] = 5000;
-            curve.Values[7][1] = (float)1;
+            curve.Values[7][1] = 1;
 
             return curve;
         }
