@@ -846,7 +846,7 @@ namespace CyneTra.Core.Info
             if (bHasPortableValue)
             {
                 bool bMultiValue = IsMultiValueOperation(nOperation);
-                object pEffectiveValue = bMultiValue ? (object)((pValues != null && pValues.Count > 0) ? (object)pValues : (object)sValue) : sValue;
+                object pEffectiveValue = bMultiValue ? ((pValues != null && pValues.Count > 0) ? (object)pValues : (object)sValue) : sValue;
                 if (nValueType == QueryValueType.Unknown)
                 {
                     nValueType = InferValueType(pEffectiveValue);
@@ -892,7 +892,7 @@ namespace CyneTra.Core.Info
             else
             {
                 QueryValueType nCompareValueType = (nValueType == QueryValueType.Unknown) ? this.InferCompareValueType(pCompareValue) : nValueType;
-                string sNewValue = this.NormalizePortableValue(string.IsNullOrEmpty(sValue) ? pCompareValue : (object)sValue, nCompareValueType);
+                string sNewValue = this.NormalizePortableValue(string.IsNullOrEmpty(sValue) ? pCompareValue : sValue, nCompareValueType);
                 pCondition.Value = sNewValue;
                 pCondition.Values = null;
                 pCondition.ValueType = nCompareValueType;
