@@ -301,7 +301,7 @@ namespace CyneTra.Core.SWMM
                 pConduit.Inlet.Node = StringHandling.GetFirstToken(sLine);
                 sLine = StringHandling.TrimFirstToken(sLine);
                 // Str2Int returns a wider integer, and it is narrowed to int here.
-                pConduit.Inlet.Number = (int)StringHandling.Str2Int(StringHandling.GetFirstToken(sLine));
+                pConduit.Inlet.Number = StringHandling.Str2Int(StringHandling.GetFirstToken(sLine));
                 sLine = StringHandling.TrimFirstToken(sLine);
                 pConduit.Inlet.Clogged = StringHandling.Str2Dbl(StringHandling.GetFirstToken(sLine));
                 sLine = StringHandling.TrimFirstToken(sLine);
