@@ -71,8 +71,7 @@ namespace CyneTra.Core.Water
                 using (StreamReader reader = new StreamReader(sFile))
                 {
                     string sData = reader.ReadToEnd();
-                    List<GroupFFDemand> pList = JsonConvert.DeserializeObject<List<GroupFFDemand>>(sData);
-                    return pList;
+                    return JsonConvert.DeserializeObject<List<GroupFFDemand>>(sData);
                 }
             }
             catch

@@ -79,8 +79,7 @@ namespace CyneTra.Core.Water
 			get 
 			{
 				// Sums all ten demand slots regardless of the sign of any slot.
-				float vTotalDemand = Demand1 + Demand2 + Demand3 + Demand4 + Demand5 + Demand6 + Demand7 + Demand8 + Demand9 + Demand10;
-				return vTotalDemand;
+				return Demand1 + Demand2 + Demand3 + Demand4 + Demand5 + Demand6 + Demand7 + Demand8 + Demand9 + Demand10;
 			}
 		}
 

@@ -391,8 +391,7 @@ namespace CyneTra.Core.Water
                     // Returns 0 both for a missing "% Full" key and for an empty tank, because the
                     // property is a float and not a string.
                     if (!Output[TimeStep].ContainsKey("% Full")) return 0;
-                    var full = (float)Math.Round((double)Output[TimeStep]["% Full"], 2);
-                    return full;
+                    return (float)Math.Round((double)Output[TimeStep]["% Full"], 2);
                 }
                 catch
                 {

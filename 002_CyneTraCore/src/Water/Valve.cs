@@ -424,8 +424,7 @@ namespace CyneTra.Core.Water
 
                 // A new adapter is built on every read over the first result set. The cast works
                 // because Dictionary implements the non-generic IDictionary.
-                var adapter = new DictionaryPropertyGridAdapter(MsxResults[0]);
-                return adapter;
+                return new DictionaryPropertyGridAdapter(MsxResults[0]);
             }
         }
 
@@ -439,8 +438,7 @@ namespace CyneTra.Core.Water
         {
             get
             {
-                var adapter = new SummaryDictionaryPropertyGridAdapter(MsxSummary);
-                return adapter;
+                return new SummaryDictionaryPropertyGridAdapter(MsxSummary);
             }
         }
 

@@ -165,8 +165,7 @@ namespace CyneTra.Core.Water.Surge
             int minutes = nSeconds % 3600 / 60;
             int seconds = nSeconds % 60;
 
-            string sValue = string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, seconds);
-            return sValue;
+            return string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, seconds);
         }
         public void SetStartClockTime(int nValue)
         {
