@@ -154,8 +154,7 @@ namespace CyneTra.Core.SWMM
             // Elevation and DepthMax, e.g. invert 100 + depth 5 = rim 105.
             get
             {
-                double val = Elevation + DepthMax;
-                return val;
+                return Elevation + DepthMax;
             }
             set
             {

@@ -120,8 +120,7 @@ namespace CyneTra.Core.SWMM
                 }
             }
 
-            List<TimeSeries> pSeriList = new List<TimeSeries>(dicTotalSeris.Values);
-            return pSeriList;
+            return new List<TimeSeries>(dicTotalSeris.Values);
         }
 
         /// <summary>

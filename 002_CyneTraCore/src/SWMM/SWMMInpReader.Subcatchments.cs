@@ -225,8 +225,7 @@ namespace CyneTra.Core.SWMM
                 oSubcatchment.PercentRouted = StringHandling.Str2Dbl(StringHandling.GetFirstToken(sLine, "\t"), 100);
             }
             // Always true; rows that do not match a catchment are skipped silently.
-            var bRet = true;
-            return bRet;
+            return true;
         }
 
         /// <summary>
@@ -288,8 +287,7 @@ namespace CyneTra.Core.SWMM
             }
 
             // Always true; rows that cannot be matched are skipped rather than reported.
-            var bRet = true;
-            return bRet;
+            return true;
         }
 
         /// <summary>
@@ -559,8 +557,7 @@ namespace CyneTra.Core.SWMM
                 oSubcatchment.LIDUsage.LIDs.Add(oLIDItem);
             }
             // Always true; unmatched rows are dropped without error.
-            var bRet = true;
-            return bRet;
+            return true;
         }
     }
 }
