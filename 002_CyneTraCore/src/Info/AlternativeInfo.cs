@@ -163,8 +163,7 @@ namespace CyneTra.Core.Info
                     case SewerAlternativeType.Run:
                         return JsonConvert.DeserializeObject<OptionSimulation>(sLine);
                     case SewerAlternativeType.Inflow:
-                        List<InflowRec> z = JsonConvert.DeserializeObject<List<InflowRec>>(sLine);
-                        return z;
+                        return JsonConvert.DeserializeObject<List<InflowRec>>(sLine);
                     // Kinds with no case here fall through and return null.
                     default:
                         break;

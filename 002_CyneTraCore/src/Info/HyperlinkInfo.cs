@@ -47,9 +47,7 @@ namespace CyneTra.Core.Info
             if (eltlist == null) return null;
 
             // First entry with an exactly matching, case-sensitive id.
-            AssetHyperLink pElt = eltlist.FirstOrDefault(p => p.AssetId == sAssetID);
-
-            return pElt;
+            return eltlist.FirstOrDefault(p => p.AssetId == sAssetID);
         }
 
         /// <summary>

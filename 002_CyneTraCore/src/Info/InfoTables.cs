@@ -55,8 +55,7 @@ namespace CyneTra.Core.Info
                 using (StreamReader file = new StreamReader(sFile))
                 {
                     string json = file.ReadToEnd();
-                    InfoTables oInfoTable = JsonConvert.DeserializeObject<InfoTables>(json);
-                    return oInfoTable;
+                    return JsonConvert.DeserializeObject<InfoTables>(json);
                 }
             }
             catch

@@ -111,8 +111,7 @@ namespace CyneTra.Core.Rehab
                 return null;
             // Start nodes are those with no ingoing branches, so this relies on InitTreeData
             // having filled IngoingBranches first.
-            List<ProcessInfo> ret = RehabProcesses.Where(p => p.IngoingBranches == null || p.IngoingBranches.Count < 1).ToList();
-            return ret;
+            return RehabProcesses.Where(p => p.IngoingBranches == null || p.IngoingBranches.Count < 1).ToList();
         }
 
         /// <summary>

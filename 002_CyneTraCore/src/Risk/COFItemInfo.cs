@@ -198,8 +198,7 @@ namespace CyneTra.Core.Risk
             cofInfo2.LayerName = "Schools";
             cofInfo2.MaxDistance = 1000;
 
-            List<COFItemInfo> lResults = new List<COFItemInfo>() { cofInfo1, cofInfo2 };
-            return lResults;
+            return new List<COFItemInfo>() { cofInfo1, cofInfo2 };
         }
 
 

@@ -39,8 +39,7 @@ namespace CyneTra.Core.Risk
             lofInfo2.LayerName = "Railroads";
             lofInfo2.MaxDistance = 1000;
 
-            List<COFItemInfo> lResults = new List<COFItemInfo>() { lofInfo1, lofInfo2 };
-            return lResults;
+            return new List<COFItemInfo>() { lofInfo1, lofInfo2 };
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace CyneTra.Core.Survey
                 //2023-01-27 调整导入EU检测数据的检测类型编码规则
                 XmlSerializer xmlFormat = new XmlSerializer(typeof(EUInspection));
                 using (StringReader sr = new StringReader(sContents)) {
-                    EUInspection ai = (EUInspection)xmlFormat.Deserialize(sr);
-                    return ai;
+                    return (EUInspection)xmlFormat.Deserialize(sr);
                 }
             }
             else if (sContents.IndexOf("INDIRECT_OPTICAL_PIPELINE_INSPECTION") >= 0)
@@ -57,8 +56,7 @@ namespace CyneTra.Core.Survey
                 XmlSerializer xmlFormat = new XmlSerializer(typeof(EUInspection));
                 using (StringReader sr = new StringReader(sContents))
                 {
-                    EUInspection ai = (EUInspection)xmlFormat.Deserialize(sr);
-                    return ai;
+                    return (EUInspection)xmlFormat.Deserialize(sr);
                 }
             }
             else //2022-01-10 20:10 ZZA
@@ -68,8 +66,7 @@ namespace CyneTra.Core.Survey
                 XmlSerializer ser = new XmlSerializer(typeof(ZZA));
                 using (StringReader sr = new StringReader(sContents))
                 {
-                    ZZA ai = (ZZA)ser.Deserialize(sr);
-                    return ai;
+                    return (ZZA)ser.Deserialize(sr);
                 }
             }
         }

@@ -374,8 +374,7 @@ namespace CyneTra.Core.UDF
                     return null;
                 // This is an inner join, so results with no matching id are dropped. A result
                 // matched by an id listed twice shows up twice.
-                var flush_res = SeqResults.PipeResults.Join(flush_pipes, up=>up.AssetId, id=>id, (up, id) => up).ToList();
-                return flush_res;
+                return SeqResults.PipeResults.Join(flush_pipes, up=>up.AssetId, id=>id, (up, id) => up).ToList();
             }
             else
             {
@@ -414,8 +413,7 @@ namespace CyneTra.Core.UDF
 
             if (bCriticalOnly)
             {                
-                var res = SeqResults.JunctionResults.Where(p => p.Pressure <= rMinPressure).ToList();
-                return res;
+                return SeqResults.JunctionResults.Where(p => p.Pressure <= rMinPressure).ToList();
             }
             else
             {

@@ -39,8 +39,7 @@ namespace CyneTra.Core.Utl
                 // Only the first Category attribute is read; with none, the index throws and the
                 // catch returns "".
                 CategoryAttribute ca = attrs[0] as CategoryAttribute;
-                string sCat = ca.Category;
-                return sCat;
+                return ca.Category;
             }
             catch { return ""; }
         }
@@ -1201,8 +1200,7 @@ namespace CyneTra.Core.Utl
                 var queryitems = from x in source
                                  where x.ValidateRecord(pQuery, bActiveCheck, bConvertString)
                                  select x;
-                List<T> reslist = queryitems.ToList();
-                return reslist;
+                return queryitems.ToList();
 
             }
             catch
@@ -1271,8 +1269,7 @@ namespace CyneTra.Core.Utl
 
                     return false;
                 });
-                List<T> reslist = queryitems.ToList();
-                return reslist;
+                return queryitems.ToList();
 
             }
             catch
