@@ -1046,7 +1046,7 @@ namespace CyneTra.Core.Water
 				if (MsxResults == null || MsxResults.Count<1)
 					return null;
 
-				// Only the first MSX result set is shown. The cast works because
+				// Only the first MSX result set is shown. It converts implicitly because
 				// Dictionary<string,double> implements IDictionary.
 				return new CyneTra.Editor.DictionaryPropertyGridAdapter(MsxResults[0]);
 			}

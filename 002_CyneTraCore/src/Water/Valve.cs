@@ -422,8 +422,8 @@ namespace CyneTra.Core.Water
                 if (MsxResults == null || MsxResults.Count < 1)
                     return null;
 
-                // A new adapter is built on every read over the first result set. The cast works
-                // because Dictionary implements the non-generic IDictionary.
+                // A new adapter is built on every read over the first result set, which converts
+                // implicitly because Dictionary implements the non-generic IDictionary.
                 return new DictionaryPropertyGridAdapter(MsxResults[0]);
             }
         }
