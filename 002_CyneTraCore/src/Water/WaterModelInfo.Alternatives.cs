@@ -557,8 +557,8 @@ namespace CyneTra.Core.Water
         }
         private static string GetLabelParameter(int nAssetType, string sParameter)
         {
-            if ((nAssetType == 1
-                || nAssetType == 2)
+            if ((nAssetType == (int)Common.WaterAssetType.Tank
+                || nAssetType == (int)Common.WaterAssetType.Reservoir)
                 && sParameter == "Flow")
                 return "Net Flow";
             else
