@@ -951,7 +951,7 @@ namespace CyneTra.Core.Survey
                 {
                     // Each row gets a fresh UID from the constructor, so loading the same table
                     // twice gives different UIDs for the same InspectionID.
-                    Inspection tmp = new Inspection();
+                    Inspection pInspection = new Inspection();
                     try
                     {
                         // Columns are matched by exact, case-sensitive name, and unknown names are
@@ -968,177 +968,177 @@ namespace CyneTra.Core.Survey
                             {
                                 case "InspectionID":
                                 case "Inspection ID":
-                                    tmp.InspectionID = Convert.ToInt64(row[column.ColumnName]);
+                                    pInspection.InspectionID = Convert.ToInt64(row[column.ColumnName]);
                                     break;
                                 case "Surveyed_By":
                                 case "Surveyed By":
-                                    tmp.Surveyed_By = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Surveyed_By = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Certificate_Number":
                                 case "Certificate Number":
-                                    tmp.Certificate_Number = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Certificate_Number = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Owner":
-                                    tmp.Owner = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Owner = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Customer":
-                                    tmp.Customer = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Customer = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Drainage_Area":
                                 case "Drainage Area":
-                                    tmp.Drainage_Area = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Drainage_Area = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "PO_Number":
                                 case "PO Number":
-                                    tmp.PO_Number = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.PO_Number = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Pipe_Segment_Reference":
                                 case "Pipe Segment Reference":
-                                    tmp.Pipe_Segment_Reference = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Pipe_Segment_Reference = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Date":
                                 case "Inspection_Date":
-                                    tmp.Date = Convert.ToDateTime(row[column.ColumnName]);
+                                    pInspection.Date = Convert.ToDateTime(row[column.ColumnName]);
                                     break;
                                 case "Time":
                                 case "Inspection_Time":
-                                    tmp.Time = Convert.ToDateTime(row[column.ColumnName]);
+                                    pInspection.Time = Convert.ToDateTime(row[column.ColumnName]);
                                     break;
                                 case "Street":
-                                    tmp.Street = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Street = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "City":
-                                    tmp.City = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.City = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Location_Details":
                                 case "Location Details":
-                                    tmp.Location_Details = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Location_Details = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Upstream_MH":
                                 case "Upstream Manhole":
-                                    tmp.Upstream_MH = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Upstream_MH = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Up_Rim_to_Invert":
-                                    tmp.Up_Rim_to_Invert = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Up_Rim_to_Invert = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Up_Grade_to_Invert":
-                                    tmp.Up_Grade_to_Invert = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Up_Grade_to_Invert = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Up_Rim_to_Grade":
-                                    tmp.Up_Rim_to_Grade = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Up_Rim_to_Grade = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Downstream_MH":
                                 case "Downstream Manhole":
-                                    tmp.Downstream_MH = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Downstream_MH = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Down_Rim_to_Invert":
-                                    tmp.Down_Rim_to_Invert = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Down_Rim_to_Invert = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Down_Grade_to_Invert":
-                                    tmp.Down_Grade_to_Invert = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Down_Grade_to_Invert = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Down_Rim_to_Grade":
-                                    tmp.Down_Rim_to_Grade = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Down_Rim_to_Grade = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Sewer_Use":
                                 case "Pipe_Use":
-                                    tmp.Sewer_Use = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Sewer_Use = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Direction":
-                                    tmp.Direction = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Direction = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Flow_Control":
-                                    tmp.Flow_Control = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Flow_Control = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Height":
-                                    tmp.Height = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Height = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Width":
-                                    tmp.Width = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Width = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Shape":
-                                    tmp.Shape = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Shape = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Material":
-                                    tmp.Material = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Material = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Lining_Method":
-                                    tmp.Lining_Method = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Lining_Method = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Pipe_Joint_Length":
-                                    tmp.Pipe_Joint_Length = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Pipe_Joint_Length = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Total_Length":
-                                    tmp.Total_Length = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Total_Length = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Length_Surveyed":
-                                    tmp.Length_Surveyed = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.Length_Surveyed = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "Year_Laid":
                                 case "Year_Constructed":
-                                    tmp.Year_Laid = Convert.ToInt32(row[column.ColumnName]);
+                                    pInspection.Year_Laid = Convert.ToInt32(row[column.ColumnName]);
                                     break;
                                 case "Year_Renewed":
-                                    tmp.Year_Renewed = Convert.ToInt32(row[column.ColumnName]);
+                                    pInspection.Year_Renewed = Convert.ToInt32(row[column.ColumnName]);
                                     break;
                                 case "Media_Label":
-                                    tmp.Media_Label = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Media_Label = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Purpose":
-                                    tmp.Purpose = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Purpose = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Sewer_Category":
                                 case "Consequence_Of_Failure":
-                                    tmp.Sewer_Category = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Sewer_Category = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Pre-Cleaning":
                                 case "PreCleaning":
-                                    tmp.Pre_Cleaning = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Pre_Cleaning = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Date_Cleaned":
-                                    tmp.Date_Cleaned = Convert.ToDateTime(row[column.ColumnName]);
+                                    pInspection.Date_Cleaned = Convert.ToDateTime(row[column.ColumnName]);
                                     break;
                                 case "Weather":
-                                    tmp.Weather = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Weather = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Location_Code":
-                                    tmp.Location_Code = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Location_Code = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Additional_Info":
-                                    tmp.Additional_Info = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Additional_Info = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Reverse_Setup":
-                                    tmp.Reverse_Setup = Convert.ToInt32(row[column.ColumnName]);
+                                    pInspection.Reverse_Setup = Convert.ToInt32(row[column.ColumnName]);
                                     break;
                                 case "Sheet_Number":
-                                    tmp.Sheet_Number = Convert.ToInt32(row[column.ColumnName]);
+                                    pInspection.Sheet_Number = Convert.ToInt32(row[column.ColumnName]);
                                     break;
                                 case "IsImperial":
-                                    tmp.IsImperial = Convert.ToBoolean(row[column.ColumnName]);
+                                    pInspection.IsImperial = Convert.ToBoolean(row[column.ColumnName]);
                                     break;
                                 case "PressureValue":
-                                    tmp.PressureValue = Convert.ToDouble(row[column.ColumnName]);
+                                    pInspection.PressureValue = Convert.ToDouble(row[column.ColumnName]);
                                     break;
                                 case "WorkOrder":
-                                    tmp.WorkOrder = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.WorkOrder = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Project":
-                                    tmp.Project = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Project = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Northing":
-                                    tmp.Northing = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Northing = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Easting":
-                                    tmp.Easting = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Easting = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Elevation":
-                                    tmp.Elevation = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Elevation = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "Coordinate_System":
-                                    tmp.Coordinate_System = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.Coordinate_System = Convert.ToString(row[column.ColumnName]);
                                     break;
                                 case "GPS_Accuracy":
-                                    tmp.GPS_Accuracy = Convert.ToString(row[column.ColumnName]);
+                                    pInspection.GPS_Accuracy = Convert.ToString(row[column.ColumnName]);
                                     break;
                             }
                         }
@@ -1150,12 +1150,12 @@ namespace CyneTra.Core.Survey
 
                     // InspectionID 0 is the marker for "no usable ID", so such rows never reach
                     // the result.
-                    if (tmp.InspectionID == 0)
+                    if (pInspection.InspectionID == 0)
                     {
                         continue;
                     }
 
-                    inspections.Add(tmp);
+                    inspections.Add(pInspection);
                 }
                 return inspections;
             }
