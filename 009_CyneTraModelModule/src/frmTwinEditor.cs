@@ -475,7 +475,6 @@ namespace CyneTra.ModelModule
             //Column Visibility
             SetVisibility();
 
-            //DESCN-8784
             if (m_nType == WaterAssetType.JUNCTION)
             {
                 // This runs after SetVisibility because it only hides columns. A later
@@ -1297,7 +1296,6 @@ namespace CyneTra.ModelModule
             if (!frm.m_bOK)
                 return;
             SetVisibility();
-            //DESCN-8784
             if (m_nType == WaterAssetType.JUNCTION)
             {
                 SetDemandFieldVisibility();
@@ -1444,7 +1442,7 @@ namespace CyneTra.ModelModule
                 // entry unless it is "All". Trace and MSX columns are hidden there.
                 if (m_bForceSummary)
                 {
-                    if (sSurgeType == "Surge") //DESCN-8663
+                    if (sSurgeType == "Surge")
                     {
                         bVisible = nCat == 9;
                     }
@@ -1617,7 +1615,6 @@ namespace CyneTra.ModelModule
             if (!m_bForceSummary)
                 return;
             SetVisibility();
-            //DESCN-8784
             if (m_nType == WaterAssetType.JUNCTION)
             {
                 SetDemandFieldVisibility();
@@ -1906,7 +1903,6 @@ namespace CyneTra.ModelModule
             if (pResult != System.Windows.Forms.DialogResult.Yes)
                 return;
 
-            //Fixed issue DESCN-15494
             gridViewReport.BeginDataUpdate();
             try
             {
@@ -1957,7 +1953,6 @@ namespace CyneTra.ModelModule
             // editing leaves the map selection unchanged.
             HashSet<string> pAssetIDSet = GetSelectedAssetIds(true);
             if (pAssetIDSet == null || pAssetIDSet.Count < 1) return;
-            //DESCN-10219
             MapSelectionChangedEvent.Unsubscribe(OnMapSelectionChanged);
             AssetModule.AssetModule.AddAssetListSelection((int)m_nType, pAssetIDSet.ToList(), SelectionCombinationMethod.New);
         }
