@@ -1880,25 +1880,25 @@ namespace CyneTra.ModelModule
             var pTree = GetMeshRTree(p2DAreaInfo);
             if (pTree == null) return false;
 
-            bool flag = true;
+            bool bAllMatched = true;
             foreach (var pMesh in pMeshList)
             {
                 if (pMesh == null)
                 {
-                    flag = false;
+                    bAllMatched = false;
                     continue;
                 }
                 // ID is reset to -1 so that an entry with an invalid centre or no containing cell
                 // never keeps an old ID.
                 pMesh.ID = -1;
                 if (double.IsNaN(pMesh.CentralX) || double.IsInfinity(pMesh.CentralX) || double.IsNaN(pMesh.CentralY) || double.IsInfinity(pMesh.CentralY))
-                { flag = false; continue; }
+                { bAllMatched = false; continue; }
 
                 // The containing cell is found from the centre point through the R-tree, not
                 // through the map layer.
                 var pRtreePolygon = RTreeUtl.FindContainingPolygon(pTree, pMesh.CentralX, pMesh.CentralY);
                 if (pRtreePolygon == null || !long.TryParse(pRtreePolygon.OriginalPolygon.AssetId, out long nMeshID))
-                { flag = false; continue; }
+                { bAllMatched = false; continue; }
                 pMesh.ID = nMeshID;
             }
             return true;

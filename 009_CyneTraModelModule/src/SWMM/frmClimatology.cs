@@ -421,18 +421,18 @@ namespace CyneTra.ModelModule.SWMM
         private void ResetEvapFileCoeff()
         {
             if (m_pEvapFile == null) m_pEvapFile = [];
-            int num = 12;
-            if (m_pEvapFile.Count < num)
+            int nRowCount = 12;
+            if (m_pEvapFile.Count < nRowCount)
             {
-                int cnt = num - m_pEvapFile.Count;
+                int cnt = nRowCount - m_pEvapFile.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pEvapFile.Add(new DataPoint() { Value = 1 });
                 }
             }
-            else if (m_pEvapFile.Count > num)
+            else if (m_pEvapFile.Count > nRowCount)
             {
-                int cnt = m_pEvapFile.Count - num;
+                int cnt = m_pEvapFile.Count - nRowCount;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pEvapFile.RemoveAt(m_pEvapFile.Count - 1);
@@ -459,18 +459,18 @@ namespace CyneTra.ModelModule.SWMM
         private void ResetEvapMonthAvg()
         {
             if (m_pEvapMonthAvg == null) m_pEvapMonthAvg = [];
-            int num = 12;
-            if (m_pEvapMonthAvg.Count < num)
+            int nRowCount = 12;
+            if (m_pEvapMonthAvg.Count < nRowCount)
             {
-                int cnt = num - m_pEvapMonthAvg.Count;
+                int cnt = nRowCount - m_pEvapMonthAvg.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pEvapMonthAvg.Add(new DataPoint() { Value = 0 });
                 }
             }
-            else if (m_pEvapMonthAvg.Count > num)
+            else if (m_pEvapMonthAvg.Count > nRowCount)
             {
-                int cnt = m_pEvapMonthAvg.Count - num;
+                int cnt = m_pEvapMonthAvg.Count - nRowCount;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pEvapMonthAvg.RemoveAt(m_pEvapMonthAvg.Count - 1);
@@ -497,18 +497,18 @@ namespace CyneTra.ModelModule.SWMM
         private void ResetWindSpeed()
         {
             if (m_pWindSpeed == null) m_pWindSpeed = [];
-            int num = 12;
-            if (m_pWindSpeed.Count < num)
+            int nRowCount = 12;
+            if (m_pWindSpeed.Count < nRowCount)
             {
-                int cnt = num - m_pWindSpeed.Count;
+                int cnt = nRowCount - m_pWindSpeed.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pWindSpeed.Add(new DataPoint() { Value = 0 });
                 }
             }
-            else if (m_pWindSpeed.Count > num)
+            else if (m_pWindSpeed.Count > nRowCount)
             {
-                int cnt = m_pWindSpeed.Count - num;
+                int cnt = m_pWindSpeed.Count - nRowCount;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pWindSpeed.RemoveAt(m_pWindSpeed.Count - 1);
@@ -544,18 +544,18 @@ namespace CyneTra.ModelModule.SWMM
         private void ResetDepletion()
         {
             if (m_pDepletion == null) m_pDepletion = [];
-            int num = 10;
-            if (m_pDepletion.Count < num)
+            int nRowCount = 10;
+            if (m_pDepletion.Count < nRowCount)
             {
-                int cnt = num - m_pDepletion.Count;
+                int cnt = nRowCount - m_pDepletion.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pDepletion.Add(new DataPointDepletion() { Impervious = 1, Pervious = 1 });
                 }
             }
-            else if (m_pDepletion.Count > num)
+            else if (m_pDepletion.Count > nRowCount)
             {
-                int cnt = m_pDepletion.Count - num;
+                int cnt = m_pDepletion.Count - nRowCount;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pDepletion.RemoveAt(m_pDepletion.Count - 1);
@@ -626,18 +626,18 @@ namespace CyneTra.ModelModule.SWMM
         private void ResetAjustment()
         {
             if (m_pAjustment == null) m_pAjustment = [];
-            int num = 12;
-            if (m_pAjustment.Count < num)
+            int nRowCount = 12;
+            if (m_pAjustment.Count < nRowCount)
             {
-                int cnt = num - m_pAjustment.Count;
+                int cnt = nRowCount - m_pAjustment.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pAjustment.Add(new DataPointAjust() { Temperature = null, Evaporation = null, Rainfall = null, Conductivity = null });
                 }
             }
-            else if (m_pAjustment.Count > num)
+            else if (m_pAjustment.Count > nRowCount)
             {
-                int cnt = m_pAjustment.Count - num;
+                int cnt = m_pAjustment.Count - nRowCount;
                 for (int i = 0; i < cnt; i++)
                 {
                     m_pAjustment.RemoveAt(m_pAjustment.Count - 1);
