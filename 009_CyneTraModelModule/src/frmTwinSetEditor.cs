@@ -429,7 +429,7 @@ public class frmTwinSetEditor : Form
     private void btnGraph_Click(object sender, EventArgs e)
     {
         CyneTra.AssetModule.frmAssetGraphFrequency frmGraphFrequency = new CyneTra.AssetModule.frmAssetGraphFrequency();
-        if (frmGraphFrequency.Init((object)gridViewReport.DataSource, false, true))
+        if (frmGraphFrequency.Init(gridViewReport.DataSource, false, true))
         {
             frmGraphFrequency.ShowDialog(this);
         }
@@ -438,7 +438,7 @@ public class frmTwinSetEditor : Form
     private void btnGraphDistribution_Click(object sender, EventArgs e)
     {
         CyneTra.AssetModule.frmAssetGraphFrequency frmGraphFrequency = new CyneTra.AssetModule.frmAssetGraphFrequency();
-        if (frmGraphFrequency.Init((object)gridViewReport.DataSource, true, true))
+        if (frmGraphFrequency.Init(gridViewReport.DataSource, true, true))
         {
             frmGraphFrequency.ShowDialog(this);
         }

@@ -395,7 +395,7 @@ namespace CyneTra.ModelModule
             }
 
             CyneTra.AssetModule.Utl.frmExportToGIS frm = new CyneTra.AssetModule.Utl.frmExportToGIS();
-            if (!await frm.Init((object)pList, "AssetID", m_pDataInfo.GISExportSettings)) return;
+            if (!await frm.Init(pList, "AssetID", m_pDataInfo.GISExportSettings)) return;
             frm.ShowDialog(this);
 
         }
