@@ -241,8 +241,7 @@ namespace CyneTra.ModelModule
                     pGeoList.Add(pLateralFeature.GetShape());
                 }
                 if (pObjIDSet.Count <= nShapeCount) return pGeometry;
-                Geometry pGeometryConbine = GeometryEngine.Instance.Union(pGeoList.ToArray());
-                return pGeometryConbine;
+                return GeometryEngine.Instance.Union(pGeoList.ToArray());
             }
             catch (Exception)
             {

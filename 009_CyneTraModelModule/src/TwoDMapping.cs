@@ -25,8 +25,7 @@ namespace CyneTra.ModelModule
             var pSymbolRef = GetDefaultPointSourceSymbolRef();
             if (pSymbolRef == null) return null;
 
-            SimpleRendererDefinition simpleRender = new SimpleRendererDefinition { SymbolTemplate = pSymbolRef };
-            return simpleRender;
+            return new SimpleRendererDefinition { SymbolTemplate = pSymbolRef };
         }
         public static CIMSymbolReference GetDefaultPointSourceSymbolRef(CIMColor? pColor = null)
         {
@@ -307,8 +306,7 @@ namespace CyneTra.ModelModule
             CIMSymbolReference pCimSymRef = GetDefaultMeshSymbolRef(null, true, 1.00);
             if (pCimSymRef == null) return null;
 
-            SimpleRendererDefinition simpleRender = new SimpleRendererDefinition { SymbolTemplate = pCimSymRef };
-            return simpleRender;
+            return new SimpleRendererDefinition { SymbolTemplate = pCimSymRef };
         }
         private static List<CIMClassBreak> GetMeshColorClassBreaks(
             double rMinDepth,
@@ -356,7 +354,7 @@ namespace CyneTra.ModelModule
             string strField = "Depth";
             if (bDisplayMaxDepth) strField = "MaxDepth";
 
-            CIMClassBreaksRenderer cimRndr = new CIMClassBreaksRenderer
+            return new CIMClassBreaksRenderer
             {
                 ClassBreakType = ClassBreakType.GraduatedColor,
                 ClassificationMethod = ArcGIS.Core.CIM.ClassificationMethod.Quantile,
@@ -364,7 +362,6 @@ namespace CyneTra.ModelModule
                 Breaks = GetMeshColorClassBreaks(pRegInfo.TwoDSetting.MinDepth, pCimSymRef).ToArray(),
                 MinimumBreak = -9999999999.00
             };
-            return cimRndr;
         }
         private static async Task<CIMClassBreaksRenderer> GetMeshUnclassedRendererAsync(
             FeatureLayer lyr,

@@ -181,8 +181,7 @@ namespace CyneTra.ModelModule
         }
         private List<NodeDataPoint> GetDatapoints(string sScenario, List<NodeDataPoint> pNodeData, int nTimeStep, bool bWorstCase)
         {
-            var result = new List<NodeDataPoint>();
-            return result;
+            return new List<NodeDataPoint>();
         }
 
         private void chartResults_CustomDrawSeriesPoint(object sender, CustomDrawSeriesPointEventArgs e)

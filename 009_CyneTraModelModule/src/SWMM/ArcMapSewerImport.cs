@@ -639,8 +639,7 @@ namespace CyneTra.ModelModule.SWMM
 
             System.Numerics.Vector2 p00 = p0 + dir * fDist;
 
-            Vertix pVertix = new Vertix((double)p00.X, (double)p00.Y);
-            return pVertix;
+            return new Vertix(p00.X, p00.Y);
         }
 
         /// <summary>
