@@ -71,7 +71,7 @@ namespace CyneTra.ModelModule
                         // Node types expect pGeo to be a MapPoint and link types a Polyline; a
                         // mismatch throws InvalidCastException. GetDefaultAssetRecord must return
                         // the class that matches the asset type, or the cast throws as well.
-                        case 0:
+                        case (int)WaterAssetType.Junction:
                             if (waterModel.Junctions == null) waterModel.Junctions = new List<CyneTra.Core.Water.Junction>();
                             MapPoint pJunction = (MapPoint)pGeo;
                             CyneTra.Core.Water.Junction newJunction = (CyneTra.Core.Water.Junction)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -83,7 +83,7 @@ namespace CyneTra.ModelModule
                             newJunction.Y = pJunction.Y;
                             waterModel.Junctions.Add(newJunction);
                             break;
-                        case 1:
+                        case (int)WaterAssetType.Tank:
                             if (waterModel.Tanks == null) waterModel.Tanks = new List<Tank>();
                             MapPoint pTank = (MapPoint)pGeo;
                             Tank newTank = (Tank)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -94,7 +94,7 @@ namespace CyneTra.ModelModule
                             newTank.Y = pTank.Y;
                             waterModel.Tanks.Add(newTank);
                             break;
-                        case 2:
+                        case (int)WaterAssetType.Reservoir:
                             if (waterModel.Reservoirs == null) waterModel.Reservoirs = new List<Reservoir>();
                             MapPoint pRes = (MapPoint)pGeo;
                             Reservoir newRes = (Reservoir)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -105,7 +105,7 @@ namespace CyneTra.ModelModule
                             newRes.Y = pRes.Y;
                             waterModel.Reservoirs.Add(newRes);
                             break;
-                        case 3:
+                        case (int)WaterAssetType.Pump:
                             if (waterModel.Pumps == null) waterModel.Pumps = new List<CyneTra.Core.Water.Pump>();
                             Polyline linePump = (Polyline)pGeo;
                             CyneTra.Core.Water.Pump newPump = (CyneTra.Core.Water.Pump)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -116,7 +116,7 @@ namespace CyneTra.ModelModule
                             newPump.ToNodeId = sToNodeId;
                             waterModel.Pumps.Add(newPump);
                             break;
-                        case 4:
+                        case (int)WaterAssetType.Valve:
                             if (waterModel.Valves == null) waterModel.Valves = new List<Valve>();
                             Polyline lineValve = (Polyline)pGeo;
                             Valve newValve = (Valve)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -127,7 +127,7 @@ namespace CyneTra.ModelModule
                             newValve.ToNodeId = sToNodeId;
                             waterModel.Valves.Add(newValve);
                             break;
-                        case 5:
+                        case (int)WaterAssetType.Pipe:
                             if (waterModel.Pipes == null) waterModel.Pipes = new List<Pipe>();
                             Polyline linePipe = (Polyline)pGeo;
                             Pipe newPipe;
@@ -170,7 +170,7 @@ namespace CyneTra.ModelModule
                 {
                     switch (pIDInfo.AssetType)
                     {
-                        case 0:
+                        case (int)SewerAssetType.Junction:
                             if (modelInfo.Junctions == null) modelInfo.Junctions = new List<CyneTra.Core.SWMM.Junction>();
                             MapPoint pJunction = (MapPoint)pGeo;
                             CyneTra.Core.SWMM.Junction newJunction = (CyneTra.Core.SWMM.Junction)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -181,7 +181,7 @@ namespace CyneTra.ModelModule
                             newJunction.Y = pJunction.Y;
                             modelInfo.Junctions.Add(newJunction);
                             break;
-                        case 1:
+                        case (int)SewerAssetType.Outfall:
                             if (modelInfo.Outfalls == null) modelInfo.Outfalls = new List<Outfall>();
                             MapPoint pOutfall = (MapPoint)pGeo;
                             Outfall newOutfall = (Outfall)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -192,7 +192,7 @@ namespace CyneTra.ModelModule
                             newOutfall.Y = pOutfall.Y;
                             modelInfo.Outfalls.Add(newOutfall);
                             break;
-                        case 2:
+                        case (int)SewerAssetType.Divider:
                             if (modelInfo.Dividers == null) modelInfo.Dividers = new List<Divider>();
                             MapPoint pDivider = (MapPoint)pGeo;
                             Divider newDivider = (Divider)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -203,7 +203,7 @@ namespace CyneTra.ModelModule
                             newDivider.Y = pDivider.Y;
                             modelInfo.Dividers.Add(newDivider);
                             break;
-                        case 3:
+                        case (int)SewerAssetType.Storage:
                             if (modelInfo.Storages == null) modelInfo.Storages = new List<Storage>();
                             MapPoint pStorage = (MapPoint)pGeo;
                             Storage newStorage = (Storage)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -216,7 +216,7 @@ namespace CyneTra.ModelModule
                             break;
                         // Conduits are code 8 even though they sit before codes 4 to 7 here;
                         // switch order has no effect.
-                        case 8:
+                        case (int)SewerAssetType.Conduit:
                             if (modelInfo.Conduits == null) modelInfo.Conduits = new List<Conduit>();
                             Polyline lineConduit = (Polyline)pGeo;
                             Conduit newConduit;
@@ -234,7 +234,7 @@ namespace CyneTra.ModelModule
                             newConduit.ToNodeId = sToNodeId;
                             modelInfo.Conduits.Add(newConduit);
                             break;
-                        case 4:
+                        case (int)SewerAssetType.Pump:
                             if (modelInfo.Pumps == null) modelInfo.Pumps = new List<CyneTra.Core.SWMM.Pump>();
                             Polyline linePump = (Polyline)pGeo;
                             CyneTra.Core.SWMM.Pump newPump = (CyneTra.Core.SWMM.Pump)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -245,7 +245,7 @@ namespace CyneTra.ModelModule
                             newPump.ToNodeId = sToNodeId;
                             modelInfo.Pumps.Add(newPump);
                             break;
-                        case 5:
+                        case (int)SewerAssetType.Orifice:
                             if (modelInfo.Orifices == null) modelInfo.Orifices = new List<Orifice>();
                             Polyline lineOrifice = (Polyline)pGeo;
                             Orifice newOrifice = (Orifice)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -256,7 +256,7 @@ namespace CyneTra.ModelModule
                             newOrifice.ToNodeId = sToNodeId;
                             modelInfo.Orifices.Add(newOrifice);
                             break;
-                        case 6:
+                        case (int)SewerAssetType.Weir:
                             if (modelInfo.Weirs == null) modelInfo.Weirs = new List<Weir>();
                             Polyline lineWeir = (Polyline)pGeo;
                             Weir newWeir = (Weir)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -267,7 +267,7 @@ namespace CyneTra.ModelModule
                             newWeir.ToNodeId = sToNodeId;
                             modelInfo.Weirs.Add(newWeir);
                             break;
-                        case 7:
+                        case (int)SewerAssetType.Outlet:
                             if (modelInfo.Outlets == null) modelInfo.Outlets = new List<Outlet>();
                             Polyline lineOutlet = (Polyline)pGeo;
                             Outlet newOutlet = (Outlet)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -278,7 +278,7 @@ namespace CyneTra.ModelModule
                             newOutlet.ToNodeId = sToNodeId;
                             modelInfo.Outlets.Add(newOutlet);
                             break;
-                        case 9:
+                        case (int)SewerAssetType.Subcatchment:
                             if (modelInfo.Subcatchments == null) modelInfo.Subcatchments = new List<Subcatchment>();
                             Polygon polygonSubcatchment = (Polygon)pGeo;
                             Subcatchment newSubcatchment = (Subcatchment)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
@@ -290,7 +290,7 @@ namespace CyneTra.ModelModule
                             newSubcatchment.Area = rArea > 0 ? rArea : ModelWrapper.GetSubcatchArea(polygonSubcatchment, false);
                             modelInfo.Subcatchments.Add(newSubcatchment);
                             break;
-                        case 10:
+                        case (int)SewerAssetType.Raingage:
                             if (modelInfo.Raingages == null) modelInfo.Raingages = new List<Raingage>();
                             MapPoint pRaingage = (MapPoint)pGeo;
                             Raingage newRaingage = (Raingage)regInfo.GetDefaultAssetRecord(pIDInfo.AssetType);
