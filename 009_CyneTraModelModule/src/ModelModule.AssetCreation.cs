@@ -392,7 +392,7 @@ namespace CyneTra.ModelModule
             if (pNewAssetInfo == null) return null;
 
             //(3) update subcatch geometry and area
-            await GISTools.UpdateAssetGeometry(new AssetInfo() { AssetID = pAssetInfo.AssetID, AssetType = 9 }, newPolygon1, "", "", rNewArea);
+            await GISTools.UpdateAssetGeometry(new AssetInfo() { AssetID = pAssetInfo.AssetID, AssetType = (int)SewerAssetType.Subcatchment }, newPolygon1, "", "", rNewArea);
 
             //update flag
             AssetService.GetInstance().IsDigitalTwinDirty = true;

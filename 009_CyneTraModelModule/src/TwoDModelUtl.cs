@@ -480,7 +480,7 @@ namespace CyneTra.ModelModule
             RowCursor pRowCursor = await LayerWrapper.Search(pLayer, pSearchGeo, nSpatilRelate);
             if (pRowCursor == null) return null;
 
-            int nAssetType = 11;
+            int nAssetType = (int)SewerAssetType.Mesh;
             long nAssetIndex = 0;
 
             return await QueuedTask.Run(async () =>

@@ -70,15 +70,15 @@ namespace CyneTra.ModelModule
         {
             // Asset types 3, 4 and 5 map to Pump, Valve and Pipe by item position in InitControl.
             // Any other type, including -1, falls back to Link.
-            if (m_nAssetType == 3)
+            if (m_nAssetType == (int)WaterAssetType.Pump)
             {
                 cmbLinkType.SelectedIndex = 0;
             }
-            else if (m_nAssetType == 4)
+            else if (m_nAssetType == (int)WaterAssetType.Valve)
             { 
                 cmbLinkType.SelectedIndex = 1;
             }
-            else if ( m_nAssetType == 5)
+            else if ( m_nAssetType == (int)WaterAssetType.Pipe)
             {
                 cmbLinkType.SelectedIndex = 2;
             }
