@@ -1272,14 +1272,14 @@ namespace CyneTra.ModelModule {
                             return false;
                         }
                         var elseAction = selected.Where(p => p.KeyWord.ToUpper() == "ELSE").ToList();
-                        int jj = elseAction.Count();
-                        if (jj == 1) {
+                        int nElseCount = elseAction.Count();
+                        if (nElseCount == 1) {
                             // ELSE, if present, must come after THEN.
                             if (elseAction[0].Order < nThenOrder) {
                                 ServiceModule.ShowMsg("Rule '" + sRuleID + "': ELSE action statement should not be after THEN statement.", Core.Common.MessageCategory.Warning);
                                 return false;
                             }
-                        } else if (jj > 1) {
+                        } else if (nElseCount > 1) {
                             ServiceModule.ShowMsg("Rule '" + sRuleID + "' has more then one ELSE action statements.", Core.Common.MessageCategory.Warning);
                             return false;
                         }
