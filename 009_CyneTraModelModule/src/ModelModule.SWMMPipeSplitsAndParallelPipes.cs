@@ -264,9 +264,9 @@ namespace CyneTra.ModelModule
                                         // C12_SPLIT2; if that ID is already taken, the next free
                                         // ID is used instead.
                                         sNewPipeId = sAssetId + "_SPLIT" + nParts.ToString();
-                                        if (ModelWrapper.IsAssetIDDuplicated(8, sNewPipeId))
+                                        if (ModelWrapper.IsAssetIDDuplicated((int)SewerAssetType.Conduit, sNewPipeId))
                                         {
-                                            sNewPipeId = ModelWrapper.GetNextID(8, true);
+                                            sNewPipeId = ModelWrapper.GetNextID((int)SewerAssetType.Conduit, true);
                                         }
 
                                         // New

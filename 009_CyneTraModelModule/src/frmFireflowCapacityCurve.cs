@@ -309,12 +309,12 @@ namespace CyneTra.ModelModule
 				return;
 			}
 
-			Feature pFeature = await AssetModule.AssetModule.SelectAssetByID(0, sID, true);
+			Feature pFeature = await AssetModule.AssetModule.SelectAssetByID((int)WaterAssetType.Junction, sID, true);
 			if (pFeature != null)
 			{
 				// Layer 0 is used as the junction layer here, in FlashAsset, and in the property
 				// read.
-				await DocWinProperty.Instance.ReadAssetData(0, sID, pFeature, AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(0).LayerName);
+				await DocWinProperty.Instance.ReadAssetData((int)WaterAssetType.Junction, sID, pFeature, AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)WaterAssetType.Junction).LayerName);
 			}
 		}
 
@@ -476,11 +476,11 @@ namespace CyneTra.ModelModule
 			if (string.IsNullOrEmpty(sID))
 				return;
 
-			Feature pFeature = await AssetModule.AssetModule.SelectAssetByID(0, sID, false);
+			Feature pFeature = await AssetModule.AssetModule.SelectAssetByID((int)WaterAssetType.Junction, sID, false);
 			if (pFeature == null)
 				return;
 
-			FeatureLayer pFeatureLayer = AssetModule.AssetModule.GetAssetLayer(0);
+			FeatureLayer pFeatureLayer = AssetModule.AssetModule.GetAssetLayer((int)WaterAssetType.Junction);
 			if (pFeatureLayer == null)
 				return;
 

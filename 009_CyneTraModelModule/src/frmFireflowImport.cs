@@ -249,7 +249,7 @@ namespace CyneTra.ModelModule
             }
 
             // Open the junction asset layer.
-            FeatureLayer? pAssetLayer = AssetModule.AssetModule.GetAssetLayer(0);
+            FeatureLayer? pAssetLayer = AssetModule.AssetModule.GetAssetLayer((int)WaterAssetType.Junction);
             if (pAssetLayer == null)
             {
                 ServiceModule.ShowMsg("Could not find junction layer.", MessageCategory.Error);

@@ -111,7 +111,7 @@ namespace CyneTra.ModelModule
 
         private async void btnLoad_Click(object sender, EventArgs e)
         {
-            FeatureLayer layer = CyneTra.AssetModule.AssetModule.GetAssetLayer(0);
+            FeatureLayer layer = CyneTra.AssetModule.AssetModule.GetAssetLayer((int)WaterAssetType.Junction);
             if (layer == null)
             {
                 ShowMsg("Could not locate junction layer.");
@@ -351,13 +351,13 @@ namespace CyneTra.ModelModule
                 sAssetID = pDemand.AssetId2;
             }
 
-            Feature pFeature = await AssetModule.AssetModule.SelectAssetByID(0, sAssetID);
+            Feature pFeature = await AssetModule.AssetModule.SelectAssetByID((int)WaterAssetType.Junction, sAssetID);
             if (pFeature != null)
             {
-                await DocWinProperty.Instance.ReadAssetData(0,
+                await DocWinProperty.Instance.ReadAssetData((int)WaterAssetType.Junction,
                     sAssetID,
                     pFeature,
-                    AssetService.GetInstance().AssetRegInfo.LayerMappingInfo(0).LayerName);
+                    AssetService.GetInstance().AssetRegInfo.LayerMappingInfo((int)WaterAssetType.Junction).LayerName);
             }
         }
 
@@ -488,14 +488,14 @@ namespace CyneTra.ModelModule
             if (pWaterModel == null)
                 return false;
 
-            FeatureLayer pAssetLayer = CyneTra.AssetModule.AssetModule.GetAssetLayer(0);
+            FeatureLayer pAssetLayer = CyneTra.AssetModule.AssetModule.GetAssetLayer((int)WaterAssetType.Junction);
             if (pAssetLayer == null)
                 return false;
 
             try
             {
                 AssetRegInfo pAssetReginfo = AssetService.GetInstance().AssetRegInfo;
-                string sIDField = pAssetReginfo.LayerMappingInfo(0).IDField;
+                string sIDField = pAssetReginfo.LayerMappingInfo((int)WaterAssetType.Junction).IDField;
 
                 TableDefinition pAssetDefinition = await LayerWrapper.GetDefinition(pAssetLayer);
                 RowCursor pAssetCursor = null;

@@ -121,7 +121,7 @@ public partial class frmSWMMCreateMap : Form
         cmbNodeField.Items.Add(new MapFieldChoice("ExceedHGL", typeof(Core.SWMM.Junction)));
         if (assetRegInfo.InforTableEnable)
         {
-            var infoTable = ModelService.GetInstance().GetInfoTable(0);
+            var infoTable = ModelService.GetInstance().GetInfoTable((int)Core.Common.SewerAssetType.Junction);
             if (infoTable != null)
             {
                 // A table without TableInfo gets a new one attached to it here, so opening this
@@ -180,7 +180,7 @@ public partial class frmSWMMCreateMap : Form
         cmbLinkField.Items.Add(new MapFieldChoice("TravelTime", typeof(Core.SWMM.Conduit)));
         if (assetRegInfo.InforTableEnable)
         {
-            var infoTable = ModelService.GetInstance().GetInfoTable(8);
+            var infoTable = ModelService.GetInstance().GetInfoTable((int)Core.Common.SewerAssetType.Conduit);
             if (infoTable != null)
             {
                 if (infoTable.TableInfo == null)
@@ -218,7 +218,7 @@ public partial class frmSWMMCreateMap : Form
         cmbSubcatchField.Items.Add(new MapFieldChoice("SoilMoisture", typeof(Core.SWMM.Subcatchment)));
         if (assetRegInfo.InforTableEnable)
         {
-            var infoTable = ModelService.GetInstance().GetInfoTable(9);
+            var infoTable = ModelService.GetInstance().GetInfoTable((int)Core.Common.SewerAssetType.Subcatchment);
             if (infoTable != null)
             {
                 if (infoTable.TableInfo == null)
