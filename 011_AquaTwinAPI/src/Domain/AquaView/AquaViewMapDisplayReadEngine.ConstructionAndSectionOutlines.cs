@@ -39,7 +39,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         // Shifts y so the outline is centred on 0. With height 2, the bottom sits at -1 and the
         // top at +1.
         Func<double, double, CyneTra.AquaView.Contracts.HostViewer.AquaViewMapDisplayPoint2D> Point = (x, y) => new(x, y - halfHeight);
-        var shape = new xk { parameter3 = parameter, width = width, height = height, halfWidth = halfWidth, actualWidth = actualWidth };
+        var shape = new SectionShape { parameter = parameter, width = width, height = height, halfWidth = halfWidth, actualWidth = actualWidth };
         // In the TRAPEZOIDAL arm, G3 and G4 are side offsets per unit of height. Width 2, height 1
         // and G3 0.5 put the top-left corner at x = -1.5. Unknown shapes, and guarded shapes whose
         // parameter fails its guard, yield null.

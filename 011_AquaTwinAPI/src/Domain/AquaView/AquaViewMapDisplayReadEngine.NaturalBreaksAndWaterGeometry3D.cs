@@ -376,7 +376,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     /// Gives 16 points on an ellipse, 22.5 degrees apart, going anticlockwise from
     /// (horizontalRadius, 0). The first point is not repeated at the end.
     /// </summary>
-    internal static IReadOnlyList<AquaViewMapDisplayPoint2D> dbg(
+    internal static IReadOnlyList<AquaViewMapDisplayPoint2D> EllipseOutline(
         double horizontalRadius,
         double verticalRadius)
         => Enumerable.Range(0, 16)

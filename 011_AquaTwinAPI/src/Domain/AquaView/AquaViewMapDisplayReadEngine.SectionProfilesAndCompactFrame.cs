@@ -4,22 +4,22 @@ namespace AquaTwinAPI.Domain.AquaView;
 
 internal sealed partial class AquaViewMapDisplayReadEngine
 {
-    private sealed partial class xk
+    private sealed partial class SectionShape
     {
         internal AquaViewMapDisplayPoint2D ArchPoint(int index)
         {
-            var x = parameter3 / 2d - parameter3 * index / 12d;
+            var x = parameter / 2d - parameter * index / 12d;
             // Math.Clamp throws when height is negative.
             var springing = Math.Clamp(width.GetValueOrDefault(), 0d, height);
             // Elliptic rise from springing at the ends to height at index 6, where x is 0.
-            return fls(x, springing + (height - springing) * Math.Sqrt(Math.Max(0d, 1d - Math.Pow(2d * x / parameter3, 2d))));
+            return Point(x, springing + (height - springing) * Math.Sqrt(Math.Max(0d, 1d - Math.Pow(2d * x / parameter, 2d))));
         }
     }
 
     private sealed class VerticalCentering
     {
         public double bottom;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D Center(AquaViewMapDisplayPoint2D point)
             => new AquaViewMapDisplayPoint2D(point.X, point.Y - bottom - shape.height / 2d);
@@ -28,13 +28,13 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     private sealed class PowerCurve
     {
         public double exponent;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D CurvePoint(int index)
         {
             var x = -shape.halfWidth + shape.actualWidth * index / 12d;
             // y is 0 at x = 0 and height at x = ±halfWidth.
-            return shape.fls(x, shape.height * Math.Pow(Math.Abs(x / shape.halfWidth), exponent));
+            return shape.Point(x, shape.height * Math.Pow(Math.Abs(x / shape.halfWidth), exponent));
         }
     }
 
@@ -42,26 +42,26 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     {
         public double shoulder;
         public double radius;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D CrownPoint(int index)
         {
             var x = shape.halfWidth - shape.actualWidth * index / 12d;
             // The last term makes y equal shoulder at x = ±halfWidth.
-            return shape.fls(x, shoulder + Math.Sqrt(Math.Max(0d, radius * radius - x * x)) - Math.Sqrt(Math.Max(0d, radius * radius - shape.halfWidth * shape.halfWidth)));
+            return shape.Point(x, shoulder + Math.Sqrt(Math.Max(0d, radius * radius - x * x)) - Math.Sqrt(Math.Max(0d, radius * radius - shape.halfWidth * shape.halfWidth)));
         }
     }
 
     private sealed class CircularInvert
     {
         public double radius;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D InvertPoint(int index)
         {
             var x = -shape.halfWidth + shape.actualWidth * index / 10d;
             // Lowest at x = 0. Beyond radius, Max caps y at radius.
-            return shape.fls(x, radius - Math.Sqrt(Math.Max(0d, radius * radius - x * x)));
+            return shape.Point(x, radius - Math.Sqrt(Math.Max(0d, radius * radius - x * x)));
         }
     }
 
@@ -69,7 +69,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     {
         public double widestAt;
         public double widthRatio;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D EggPoint(int index, double sign)
         {
@@ -79,7 +79,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
             var spread = fraction == 0d || fraction == 1d
                 ? 0d
                 : Math.Pow(fraction / widestAt, widestAt) * Math.Pow((1d - fraction) / (1d - widestAt), 1d - widestAt);
-            return shape.fls(sign * shape.height * widthRatio / 2d * spread, fraction * shape.height);
+            return shape.Point(sign * shape.height * widthRatio / 2d * spread, fraction * shape.height);
         }
 
         internal AquaViewMapDisplayPoint2D LeftPoint(int index) => EggPoint(index, -1d);
@@ -91,12 +91,12 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     {
         public double radius;
         public double shoulder;
-        public xk shape;
+        public SectionShape shape;
 
         internal AquaViewMapDisplayPoint2D DomePoint(int index)
         {
             var x = radius - 2d * radius * index / 12d;
-            return shape.fls(x, shoulder + (shape.height - shoulder) * Math.Sqrt(Math.Max(0d, 1d - Math.Pow(x / radius, 2d))));
+            return shape.Point(x, shoulder + (shape.height - shoulder) * Math.Sqrt(Math.Max(0d, 1d - Math.Pow(x / radius, 2d))));
         }
     }
 

@@ -9,9 +9,9 @@ internal sealed partial class AquaViewMapDisplayReadEngine
     /// point of ConduitSectionOutline. The curved shapes are built from the profile classes beside
     /// it; every outline runs from the bottom left, as the straight-sided shapes do.
     /// </summary>
-    private sealed partial class xk
+    private sealed partial class SectionShape
     {
-        public double parameter3;
+        public double parameter;
         public double? width;
         public double height;
         public double halfWidth;
@@ -21,7 +21,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         /// Centres y on the section, like ConduitSectionOutline's Point: with height 2 the bottom
         /// sits at -1 and the top at +1.
         /// </summary>
-        internal AquaViewMapDisplayPoint2D fls(double x, double y) => new(x, y - height / 2d);
+        internal AquaViewMapDisplayPoint2D Point(double x, double y) => new(x, y - height / 2d);
 
         /// <summary>Open channel: left top, down the curve y = height·|x/halfWidth|^exponent, right top.</summary>
         internal AquaViewMapDisplayPoint2D[] PowerPoints(double exponent)
@@ -35,7 +35,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         {
             var invert = new CircularInvert { radius = radius, shape = this };
             return Enumerable.Range(0, 11).Select(invert.InvertPoint)
-                .Concat([fls(halfWidth, height), fls(-halfWidth, height)]).ToArray();
+                .Concat([Point(halfWidth, height), Point(-halfWidth, height)]).ToArray();
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         {
             var rise = radius - Math.Sqrt(Math.Max(0d, radius * radius - halfWidth * halfWidth));
             var crown = new ArcCrown { radius = radius, shoulder = Math.Max(0d, height - rise), shape = this };
-            return new[] { fls(-halfWidth, 0d), fls(halfWidth, 0d) }
+            return new[] { Point(-halfWidth, 0d), Point(halfWidth, 0d) }
                 .Concat(Enumerable.Range(0, 13).Select(crown.CrownPoint)).ToArray();
         }
 
@@ -54,7 +54,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         internal AquaViewMapDisplayPoint2D[] EllipsePoints(double semiWidth, double semiHeight) =>
             Enumerable.Range(0, 24)
                 .Select(index => -Math.PI / 2d + 2d * Math.PI * index / 24d)
-                .Select(angle => fls(semiWidth * Math.Cos(angle), height / 2d + semiHeight * Math.Sin(angle)))
+                .Select(angle => Point(semiWidth * Math.Cos(angle), height / 2d + semiHeight * Math.Sin(angle)))
                 .ToArray();
 
         /// <summary>
@@ -75,7 +75,7 @@ internal sealed partial class AquaViewMapDisplayReadEngine
         internal AquaViewMapDisplayPoint2D[] EllipticalPoints(double radiusFactor, double shoulderFactor)
         {
             var dome = new Dome { radius = halfWidth * radiusFactor, shoulder = height * shoulderFactor, shape = this };
-            return new[] { fls(-halfWidth, 0d), fls(halfWidth, 0d) }
+            return new[] { Point(-halfWidth, 0d), Point(halfWidth, 0d) }
                 .Concat(Enumerable.Range(0, 13).Select(dome.DomePoint)).ToArray();
         }
     }
