@@ -417,13 +417,13 @@ namespace CyneTra.API
                     }
                 }
 
-                string scenarioName2 = scenarioName;
-                if (string.IsNullOrEmpty(scenarioName2))
-                    scenarioName2 = "Base";
+                string displayedScenarioName = scenarioName;
+                if (string.IsNullOrEmpty(displayedScenarioName))
+                    displayedScenarioName = "Base";
 
                 if (bSilenceRun)
                 {
-                    returnMessage = "Running simulation of scenario '" + scenarioName2 + "'...";
+                    returnMessage = "Running simulation of scenario '" + displayedScenarioName + "'...";
                 }
 
                 // Scenario data is saved before the engine starts, so the run reads the current
@@ -499,7 +499,7 @@ namespace CyneTra.API
                     if (!bSilenceRun)
                         returnMessage = "Run was successful.";
                     else
-                        returnMessage = "Run was successful on scenario '" + scenarioName2 + "'.";
+                        returnMessage = "Run was successful on scenario '" + displayedScenarioName + "'.";
 
                     bSuccess = true;
                 }
@@ -508,7 +508,7 @@ namespace CyneTra.API
                     if (!bSilenceRun)
                         returnMessage = "Run failed.";
                     else
-                        returnMessage = "Run failed on scenario '" + scenarioName2 + "'.";
+                        returnMessage = "Run failed on scenario '" + displayedScenarioName + "'.";
 
                 }
             }
