@@ -195,8 +195,7 @@ namespace AquaTwinAPI.Domain.HostInteraction
 
             // Last cancellation point before the runner acts on the map.
             request.CancellationToken.ThrowIfCancellationRequested();
-            var execution = _runner.Run(parsed.Request, preview, executionAuthorization);
-            return execution;
+            return _runner.Run(parsed.Request, preview, executionAuthorization);
         }
 
         private static ActionResult Blocked() =>
