@@ -45,12 +45,12 @@ internal static class PrimaryReadArguments{
  /// field, operator and value, with field and operator checked as strings. value is left unchecked,
  /// since the schema accepts any JSON there. FirstOrDefault stops at the first failing element.
  /// </summary>
- internal static E? ValidateFilters(JsonElement arguments)=>arguments.TryGetProperty("filters",out var f)?f.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.filters","array",f):f.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.filters[{i}]",FilterFields)??S.String(v,"field",$"arguments.filters[{i}]",true)??S.String(v,"operator",$"arguments.filters[{i}]",true)).FirstOrDefault(e=>e is not null):null;
+ internal static E? ValidateFilters(JsonElement arguments)=>arguments.TryGetProperty("filters",out var filters)?filters.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.filters","array",filters):filters.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.filters[{i}]",FilterFields)??S.String(v,"field",$"arguments.filters[{i}]",true)??S.String(v,"operator",$"arguments.filters[{i}]",true)).FirstOrDefault(e=>e is not null):null;
  /// <summary>
  /// Only op is checked as required; field and alias may be omitted, and their meaning per operation
  /// is left to the service.
  /// </summary>
- private static E? ValidateMetrics(JsonElement arguments)=>arguments.TryGetProperty("metrics",out var m)?m.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.metrics","array",m):m.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.metrics[{i}]",MetricFields)??S.String(v,"op",$"arguments.metrics[{i}]",true)??S.String(v,"field",$"arguments.metrics[{i}]",false)??S.String(v,"alias",$"arguments.metrics[{i}]",false)).FirstOrDefault(e=>e is not null):null;
+ private static E? ValidateMetrics(JsonElement arguments)=>arguments.TryGetProperty("metrics",out var metrics)?metrics.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.metrics","array",metrics):metrics.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.metrics[{i}]",MetricFields)??S.String(v,"op",$"arguments.metrics[{i}]",true)??S.String(v,"field",$"arguments.metrics[{i}]",false)??S.String(v,"alias",$"arguments.metrics[{i}]",false)).FirstOrDefault(e=>e is not null):null;
 /// <summary>
 /// Every possible property is described once, then narrowed in the return to the capability's field
 /// list.
@@ -90,7 +90,7 @@ private static JsonElement BuildSchema(string capabilityId){var properties=new D
  /// The bounds restrict integers to the 32-bit range. For example, 2147483648 is rejected.
  /// </summary>
  private static object OptionalInteger(int? value,string description)=>new{type=new[]{"integer","null"},minimum=int.MinValue,maximum=int.MaxValue,@default=value,description=description+" Supply a 32-bit integer without decimal/exponent notation; omitted or null uses the default."};
-    private static bool Exists(string[] f,string n)=>f.Contains(n,StringComparer.Ordinal);
+    private static bool Exists(string[] fields,string name)=>fields.Contains(name,StringComparer.Ordinal);
  /// <summary>
  /// Only names that the capability allows are read. For example, includeSample is checked for
  /// registry reads and skipped for all others. The first error is returned.
