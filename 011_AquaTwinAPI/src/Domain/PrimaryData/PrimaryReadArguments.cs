@@ -1,6 +1,6 @@
 namespace AquaTwinAPI.Domain.PrimaryData;
 using System;using System.Collections.Generic;using System.Linq;
-using System.Text.Json;using S=AquaTwinAPI.ApiSurface.Arguments.ArgumentReader;using E=AquaTwinAPI.ApiSurface.Arguments.ArgumentValidationError;
+using System.Text.Json;using ArgumentReader=AquaTwinAPI.ApiSurface.Arguments.ArgumentReader;using ArgumentValidationError=AquaTwinAPI.ApiSurface.Arguments.ArgumentValidationError;
 /// <summary>
 /// Validation and schemas for asset read requests, selected by capability id;
 /// "asset.digitalTwin.rows.read" is handed to DigitalTwinRowsArguments in both Validate and
@@ -39,18 +39,18 @@ internal static class PrimaryReadArguments{
  /// Registry reads stop after the integer checks. assetId is optional in the attributes schema and
  /// required in the others, and the flag passed here follows that split.
  /// </summary>
- internal static E? Validate(string capabilityId,JsonElement arguments)=>capabilityId=="asset.digitalTwin.rows.read"?DigitalTwinRowsArguments.Validate(arguments):Fields(capabilityId) is not {} fields?null:S.Object(arguments,"arguments",fields)??S.String(arguments,"assetDomain","arguments",false)??Required(arguments,fields,new[]{"includeHidden","includeEmptySections","includeOutputSummary","includeSample"},"arguments",S.OptionalBoolean)??Required(arguments,fields,new[]{"sampleLimit","offset","limit","timeStep","maxRows","maxGroups"},"arguments",S.OptionalInt32)??(capabilityId=="asset.registryStatus.read"?null:S.String(arguments,"assetType","arguments",true)??(Exists(fields,"assetId")?(capabilityId=="asset.attributes.read"?S.String(arguments,"assetId","arguments",false,ExactIdHint):S.String(arguments,"assetId","arguments",true,ExactIdHint)):null)??(capabilityId=="asset.digitalTwin.properties.read"?S.String(arguments,"scenarioName","arguments",false)??S.String(arguments,"scenario","arguments",false):null)??(capabilityId=="asset.aggregate.read"?S.String(arguments,"scanMode","arguments",false)??ValidateMetrics(arguments):null)??(capabilityId=="asset.attributes.read"||capabilityId=="asset.aggregate.read"?S.StringArray(arguments,capabilityId=="asset.aggregate.read"?"groupBy":"fields","arguments")??ValidateFilters(arguments):null));
+ internal static ArgumentValidationError? Validate(string capabilityId,JsonElement arguments)=>capabilityId=="asset.digitalTwin.rows.read"?DigitalTwinRowsArguments.Validate(arguments):Fields(capabilityId) is not {} fields?null:ArgumentReader.Object(arguments,"arguments",fields)??ArgumentReader.String(arguments,"assetDomain","arguments",false)??Required(arguments,fields,new[]{"includeHidden","includeEmptySections","includeOutputSummary","includeSample"},"arguments",ArgumentReader.OptionalBoolean)??Required(arguments,fields,new[]{"sampleLimit","offset","limit","timeStep","maxRows","maxGroups"},"arguments",ArgumentReader.OptionalInt32)??(capabilityId=="asset.registryStatus.read"?null:ArgumentReader.String(arguments,"assetType","arguments",true)??(Exists(fields,"assetId")?(capabilityId=="asset.attributes.read"?ArgumentReader.String(arguments,"assetId","arguments",false,ExactIdHint):ArgumentReader.String(arguments,"assetId","arguments",true,ExactIdHint)):null)??(capabilityId=="asset.digitalTwin.properties.read"?ArgumentReader.String(arguments,"scenarioName","arguments",false)??ArgumentReader.String(arguments,"scenario","arguments",false):null)??(capabilityId=="asset.aggregate.read"?ArgumentReader.String(arguments,"scanMode","arguments",false)??ValidateMetrics(arguments):null)??(capabilityId=="asset.attributes.read"||capabilityId=="asset.aggregate.read"?ArgumentReader.StringArray(arguments,capabilityId=="asset.aggregate.read"?"groupBy":"fields","arguments")??ValidateFilters(arguments):null));
  /// <summary>
  /// Absent filters pass. A non-array is rejected as a whole. Otherwise each element may hold only
  /// field, operator and value, with field and operator checked as strings. value is left unchecked,
  /// since the schema accepts any JSON there. FirstOrDefault stops at the first failing element.
  /// </summary>
- internal static E? ValidateFilters(JsonElement arguments)=>arguments.TryGetProperty("filters",out var filters)?filters.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.filters","array",filters):filters.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.filters[{i}]",FilterFields)??S.String(v,"field",$"arguments.filters[{i}]",true)??S.String(v,"operator",$"arguments.filters[{i}]",true)).FirstOrDefault(e=>e is not null):null;
+ internal static ArgumentValidationError? ValidateFilters(JsonElement arguments)=>arguments.TryGetProperty("filters",out var filters)?filters.ValueKind!=JsonValueKind.Array?ArgumentReader.WrongType("arguments.filters","array",filters):filters.EnumerateArray().Select((v,i)=>ArgumentReader.Object(v,$"arguments.filters[{i}]",FilterFields)??ArgumentReader.String(v,"field",$"arguments.filters[{i}]",true)??ArgumentReader.String(v,"operator",$"arguments.filters[{i}]",true)).FirstOrDefault(e=>e is not null):null;
  /// <summary>
  /// Only op is checked as required; field and alias may be omitted, and their meaning per operation
  /// is left to the service.
  /// </summary>
- private static E? ValidateMetrics(JsonElement arguments)=>arguments.TryGetProperty("metrics",out var metrics)?metrics.ValueKind!=JsonValueKind.Array?S.WrongType("arguments.metrics","array",metrics):metrics.EnumerateArray().Select((v,i)=>S.Object(v,$"arguments.metrics[{i}]",MetricFields)??S.String(v,"op",$"arguments.metrics[{i}]",true)??S.String(v,"field",$"arguments.metrics[{i}]",false)??S.String(v,"alias",$"arguments.metrics[{i}]",false)).FirstOrDefault(e=>e is not null):null;
+ private static ArgumentValidationError? ValidateMetrics(JsonElement arguments)=>arguments.TryGetProperty("metrics",out var metrics)?metrics.ValueKind!=JsonValueKind.Array?ArgumentReader.WrongType("arguments.metrics","array",metrics):metrics.EnumerateArray().Select((v,i)=>ArgumentReader.Object(v,$"arguments.metrics[{i}]",MetricFields)??ArgumentReader.String(v,"op",$"arguments.metrics[{i}]",true)??ArgumentReader.String(v,"field",$"arguments.metrics[{i}]",false)??ArgumentReader.String(v,"alias",$"arguments.metrics[{i}]",false)).FirstOrDefault(e=>e is not null):null;
 /// <summary>
 /// Every possible property is described once, then narrowed in the return to the capability's field
 /// list.
@@ -95,5 +95,5 @@ private static JsonElement BuildSchema(string capabilityId){var properties=new D
  /// Only names that the capability allows are read. For example, includeSample is checked for
  /// registry reads and skipped for all others. The first error is returned.
  /// </summary>
- private static E? Required(JsonElement arguments,string[] allowed,string[] names,string parent,Func<JsonElement,string,string,E?> read)=>names.Where(n=>Exists(allowed,n)).Select(n=>read(arguments,n,parent)).FirstOrDefault(e=>e is not null);
+ private static ArgumentValidationError? Required(JsonElement arguments,string[] allowed,string[] names,string parent,Func<JsonElement,string,string,ArgumentValidationError?> read)=>names.Where(n=>Exists(allowed,n)).Select(n=>read(arguments,n,parent)).FirstOrDefault(e=>e is not null);
  }
