@@ -518,7 +518,7 @@ public sealed class CapabilityCatalog : ICapabilityResolver
     private static int NormalizeLimit(int limit)
     {
         // The sizes are fixed: 20 when no positive limit is given, at most 100.
-        return limit <= 0 ? 20 : Math.Min(limit, 100);
+        return limit <= 0 ? CapabilityDiscoveryRequest.DefaultLimit : Math.Min(limit, CapabilityDiscoveryRequest.MaxLimit);
     }
 
     /// <summary>
