@@ -310,8 +310,7 @@ public sealed class SewerInspectionDrawDefectsOutputReadOptions
     };
 
     /// <summary>
-    /// The schema bounds repeat MaximumLimit, DefaultLimit and MaximumAssetIdCount as literals, so
-    /// they must be updated together with those constants.
+    /// The schema bounds come from MaximumLimit, DefaultLimit and MaximumAssetIdCount.
     /// </summary>
     internal static JsonElement ArgumentSchema { get; } = JsonSerializer.SerializeToElement(new
     {
@@ -320,11 +319,11 @@ public sealed class SewerInspectionDrawDefectsOutputReadOptions
         properties = new
         {
             inspectionName = new { type = new[] { "string", "null" }, description = "Optional inspection-name filter. Omitted/null/blank means no filter; strings are trimmed. Native output availability and matching remain with the map reader." },
-            assetIds = new { type = new[] { "array", "null" }, maxItems = 100, items = new { type = "string", pattern = "[^\\t\\n\\v\\f\\r \\u0085\\u00a0\\u1680\\u2000-\\u200a\\u2028\\u2029\\u202f\\u205f\\u3000]" }, description = "String asset IDs; numeric coercion is not supported. Omitted/null/empty means no ID filter. Strings are trimmed and deduplicated case-insensitively, retaining the first spelling and leading zeros. The raw array is capped before deduplication." },
+            assetIds = new { type = new[] { "array", "null" }, maxItems = MaximumAssetIdCount, items = new { type = "string", pattern = "[^\\t\\n\\v\\f\\r \\u0085\\u00a0\\u1680\\u2000-\\u200a\\u2028\\u2029\\u202f\\u205f\\u3000]" }, description = "String asset IDs; numeric coercion is not supported. Omitted/null/empty means no ID filter. Strings are trimmed and deduplicated case-insensitively, retaining the first spelling and leading zeros. The raw array is capped before deduplication." },
             layers = new { type = new[] { "array", "null" }, items = new { type = "string", pattern = "[^\\t\\n\\v\\f\\r \\u0085\\u00a0\\u1680\\u2000-\\u200a\\u2028\\u2029\\u202f\\u205f\\u3000]" }, description = "Omitted/null/empty selects the existing Draw Defects layers. Strings are trimmed and deduplicated case-insensitively. Layer aliases and actual map-layer resolution remain native-owned." },
             fields = new { type = new[] { "array", "null" }, items = new { type = "string", pattern = "[^\\t\\n\\v\\f\\r \\u0085\\u00a0\\u1680\\u2000-\\u200a\\u2028\\u2029\\u202f\\u205f\\u3000]" }, description = "Optional output projection; omitted/null/empty uses the existing evidence fields. Strings are trimmed and deduplicated case-insensitively. The reader reports available/missing fields and includes the native object-ID field." },
             offset = new { type = new[] { "integer", "null" }, minimum = 0, maximum = 2147483647, @default = 0, description = "Offset within each layer. Omitted/null uses zero. JSON numbers must parse as Int32 without a decimal point or exponent." },
-            limit = new { type = new[] { "integer", "null" }, minimum = 1, maximum = 1000, @default = 100, description = "Maximum sampled rows per layer. Omitted/null uses 100. JSON numbers must parse as Int32 without a decimal point or exponent." },
+            limit = new { type = new[] { "integer", "null" }, minimum = 1, maximum = MaximumLimit, @default = DefaultLimit, description = "Maximum sampled rows per layer. Omitted/null uses 100. JSON numbers must parse as Int32 without a decimal point or exponent." },
             includeGeometry = new { type = new[] { "boolean", "null" }, @default = true, description = "Include the existing geometry evidence. Omitted/null uses true." }
         },
         description = "Owned Draw Defects output read arguments, with ordinal case-sensitive property names. Omission/null/empty object retains defaults. This reads existing output; map readiness, native layer/field resolution and cancellation retain their existing order."
