@@ -102,12 +102,12 @@ namespace AquaTwinAPI.Domain.Programs
         /// hex and dashed forms are rejected.
         /// </summary>
         private static object Id => new { type = "string", pattern = "^[0-9a-f]{32}$", description = "Existing host-issued programId, as 32 lowercase hexadecimal characters. Names, dashed UUIDs and caller-supplied identities are not accepted." };
-        private static object Limit => new { type = "integer", minimum = 1, maximum = 256, @default = 100, description = "Use a whole JSON integer literal from 1 to 256; null, strings, decimal points and exponent forms are rejected. Effective page size must remain identical on continuation." };
+        private static object Limit => new { type = "integer", minimum = 1, maximum = ProgramContentArguments.MaximumLimit, @default = ProgramContentArguments.DefaultLimit, description = "Use a whole JSON integer literal from 1 to 256; null, strings, decimal points and exponent forms are rejected. Effective page size must remain identical on continuation." };
         /// <summary>
         /// At most 128 characters, and the unanchored pattern rejects a cursor made only of
         /// whitespace.
         /// </summary>
-        private static object Cursor => new { type = "string", minLength = 1, maxLength = 128, pattern = @"[^\t\n\v\f\r \u0085\u00a0\u1680\u2000-\u200a\u2028\u2029\u202f\u205f\u3000]", description = "Exact opaque nextCursor returned by this caller and generation; omit explicitly to restart. Never put caller or host identity in arguments." };
+        private static object Cursor => new { type = "string", minLength = 1, maxLength = ProgramContentArguments.MaximumCursorLength, pattern = @"[^\t\n\v\f\r \u0085\u00a0\u1680\u2000-\u200a\u2028\u2029\u202f\u205f\u3000]", description = "Exact opaque nextCursor returned by this caller and generation; omit explicitly to restart. Never put caller or host identity in arguments." };
         /// <summary>
         /// Builds {"type":"string","const":value}, which allows only that one string. The oneOf
         /// branches below depend on these constants to tell view and operation apart.

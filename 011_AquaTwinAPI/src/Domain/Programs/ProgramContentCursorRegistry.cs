@@ -88,7 +88,7 @@ public sealed class ProgramContentCursorRegistry : IDisposable
                 return Unavailable(capability, "callerUnavailable", "A trusted application caller identity is required for program paging.");
             }
             // The limit is validated before any expiry or cursor state changes.
-            if (scope.Limit is < 1 or > 256)
+            if (scope.Limit is < 1 or > ProgramContentArguments.MaximumLimit)
             {
                 return ProgramContentResults.InvalidRead(
                     capability,
