@@ -143,8 +143,8 @@ public static class ProgramContentArguments
         }
         // The cursor is optional, but an empty or whitespace-only cursor is rejected instead of
         // being treated as absent.
-        ArgumentValidationError f = String(arguments,"cursor",false,false,out cursor);
-        return f ?? (cursor?.Length > MaximumCursorLength ? Error("outOfRange","cursor","an opaque returned cursor of at most 128 characters","oversized cursor","Use the exact returned cursor, or omit cursor to start a new listing.") : null);
+        ArgumentValidationError cursorError = String(arguments,"cursor",false,false,out cursor);
+        return cursorError ?? (cursor?.Length > MaximumCursorLength ? Error("outOfRange","cursor","an opaque returned cursor of at most 128 characters","oversized cursor","Use the exact returned cursor, or omit cursor to start a new listing.") : null);
     }
     internal static ArgumentValidationError ProgramId(JsonElement arguments, out string id)
     {
