@@ -1,101 +1,104 @@
-using ArcGIS.Core.Geometry;
-using ArcGIS.Desktop.Framework.Threading.Tasks;
-using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISNative;
-using CyneTra.AssetModule;
-using CyneTra.ModelModule;
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
+
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Mapping;
+using ArcGIS.Core.Geometry;
+
+using CyneTra.Application;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
+using CyneTra.AssetModule;
 
 namespace CyneTra.ArcGISProUI
 {
     /// <summary>
-    /// This tool provides the ability to move nodes.
+    /// Moves a node. Pressing on a node selects it, and releasing moves it to the release point.
     /// </summary>
-    internal class ToolsAssetEditMoveNode : MapTool
+    class ToolsAssetEditMoveNode : MapTool
     {
-        private AssetInfo? m_pSelectNodeInfo = null;
+        private AssetInfo m_pSelectNodeInfo = null;
         public ToolsAssetEditMoveNode()
         {
-            IsSketchTool = true;
-            SketchType = SketchGeometryType.Line;
-            SketchOutputMode = SketchOutputMode.Map;
-            Cursor = System.Windows.Input.Cursors.Arrow;
+            this.IsSketchTool = true;
+            this.UseSnapping = true;
+            this.SketchType = SketchGeometryType.Line;
+            this.SketchOutputMode = ArcGIS.Desktop.Mapping.SketchOutputMode.Map;
+            this.Cursor = System.Windows.Input.Cursors.Arrow;
 
             m_pSelectNodeInfo = null;
         }
 
-        protected override Task OnToolActivateAsync(bool active)
+        protected override async Task OnToolActivateAsync(bool active)
         {
-            CyneTra.Application.ServiceModule.ShowMsg("Please select a node to move.", Core.Common.MessageCategory.MessageBar);
-            return base.OnToolActivateAsync(active);
+            ServiceModule.ShowMsg("Please select a node to move.", MessageCategory.Information);
+
+            await base.OnToolActivateAsync(active);
         }
 
         /// <summary>
-        /// Mouse-down picks the node and starts a line sketch. The last vertex of that sketch
-        /// becomes the destination.
+        /// The first press selects a node, passing true where later presses pass false. A press on
+        /// the same node starts a sketch for the drag, and a press on another node replaces the
+        /// selection. A press on nothing ends the sketch but keeps the selected node.
         /// </summary>
-        protected override void OnToolMouseDown(MapViewMouseButtonEventArgs e)
+        protected override async void OnToolMouseDown(MapViewMouseButtonEventArgs e)
         {
             if (MapView.Active == null) return;
 
-            QueuedTask.Run(async () =>
+            _ = QueuedTask.Run(async () =>
             {
-                // Convert the screen coordinates where the user clicked to map coordinates.
-                var pt = MapView.Active.ClientToMap(e.ClientPoint);
+                // No snapping is read here; the raw press location is used.
+                MapPoint pt = MapView.Active.ClientToMap(e.ClientPoint);
 
                 if (m_pSelectNodeInfo == null)
                 {
-                    // Select a movable node
-                    var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, true, true);
-                    // With no node under the pointer, the sketch is ended so nothing waits for a
-                    // drop point.
-                    if (pAssetInfo != null)
-                        this.StartSketchAsync();
-                    else
-                        this.FinishSketchAsync();
+                    var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, true, true, true);
+                    FinishSketchAsync();
                     m_pSelectNodeInfo = pAssetInfo;
+                }
+                else
+                {
+                    var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true, true);
+                    if (pAssetInfo != null)
+                    {
+                        if (pAssetInfo.AssetID != m_pSelectNodeInfo.AssetID)
+                        {
+                            FinishSketchAsync();
+                            m_pSelectNodeInfo = pAssetInfo;
+                        }
+                        else
+                        {
+                            StartSketchAsync();
+                        }
+                    }
+                    else
+                    {
+                        FinishSketchAsync();
+                    }
                 }
             });
         }
 
         /// <summary>
-        /// Mouse-up applies the move. The destination is the last sketch vertex when the sketch has
-        /// at least two points, otherwise the release position.
+        /// Release moves the selected node to the release point, then clears the selection so the
+        /// next press selects again.
         /// </summary>
-        protected override void OnToolMouseUp(MapViewMouseButtonEventArgs e)
+        protected override async void OnToolMouseUp(ArcGIS.Desktop.Mapping.MapViewMouseButtonEventArgs e)
         {
             if (MapView.Active == null) return;
 
-            QueuedTask.Run(async () =>
+            await QueuedTask.Run(async () =>
             {
                 if (m_pSelectNodeInfo != null)
                 {
-                    MapPoint? pPt = null;
-
-                    // Read the last point of the geometry if the user doesn't input and double click.
-                    var pGeo = await GetCurrentSketchAsync();
-                    if (pGeo != null && pGeo is Polyline)
-                    {
-                        Polyline pLine = (Polyline)pGeo;
-                        // A one-point sketch holds only the start, so it gives no destination.
-                        if (pLine.PointCount > 1)
-                        {
-                            pPt = pLine.Points[pLine.PointCount - 1];
-                        }
-                    }
-
-                    if (pPt == null) pPt = MapView.Active.ClientToMap(e.ClientPoint);
-
-                    AssetModule.GISTools.MoveNode(m_pSelectNodeInfo, pPt);
-                    // Cleared after every move, so each move needs a fresh node selection.
+                    MapPoint p = MapView.Active.ClientToMap(e.ClientPoint);
+                    await GISTools.MoveNode(m_pSelectNodeInfo, p);
                     m_pSelectNodeInfo = null;
                 }
-
-                // Ends the sketch on every mouse-up, even when no node was selected.
-                this.FinishSketchAsync();
+                FinishSketchAsync();
             });
         }
 
@@ -104,10 +107,15 @@ namespace CyneTra.ArcGISProUI
             return base.OnSketchCompleteAsync(geometry);
         }
 
+        /// <summary>
+        /// Cancel drops the selected node.
+        /// </summary>
         protected override Task<bool> OnSketchCanceledAsync()
         {
             m_pSelectNodeInfo = null;
+
             return base.OnSketchCanceledAsync();
         }
+
     }
 }

@@ -1,38 +1,54 @@
-using ArcGIS.Core.Geometry;
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Documents;
+using System.Windows.Input;
+
+using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISNative;
-using CyneTra.AssetModule;
-using CyneTra.ModelModule;
-using System;
-using System.Threading.Tasks;
-using System.Windows.Input;
+using ArcGIS.Core.Data;
+using ArcGIS.Core.Data.DDL;
+using ArcGIS.Core.Geometry;
+
+using CyneTra.Application;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
+using CyneTra.AssetModule;
 
 namespace CyneTra.ArcGISProUI
 {
     /// <summary>
-    /// This tool provides the ability to reshape links.
+    /// Reshapes a pipe in stages. The first click selects the pipe and the next click picks an
+    /// existing start node. Further clicks add bends, and a double-click picks the end node.
+    /// Completing the sketch rewrites the pipe's geometry and its end node IDs.
     /// </summary>
-    internal class ToolsAssetEditReshapeLink : MapTool
+    class ToolsAssetEditReshapeLink : MapTool
     {
         /// <summary>
-        /// The tool moves through three steps. m_pSelectLinkInfo is the pipe to reshape,
-        /// m_pFromNodeInfo is the node the new shape starts at, and m_pToNodeInfo is the node it
-        /// ends at.
+        /// Null until a pipe is selected; while null, every click tries to select a pipe.
         /// </summary>
-        private AssetInfo? m_pSelectLinkInfo = null;
-        private AssetInfo? m_pFromNodeInfo = null;
-        private AssetInfo? m_pToNodeInfo = null;
-        private Geometry? m_pLastGeo = null;
+        private AssetInfo m_pSelectLinkInfo = null;
+        /// <summary>
+        /// Null until the start node is picked; while null, a click tries to pick it.
+        /// </summary>
+        private AssetInfo m_pFromNodeInfo = null;
+        /// <summary>
+        /// Set only by a double-click that hits a node other than the start node.
+        /// </summary>
+        private AssetInfo m_pToNodeInfo = null;
+        /// <summary>
+        /// Sketch as it stood after the last single click; a failed double-click falls back to it.
+        /// </summary>
+        private Geometry m_pLastGeo = null;
 
         public ToolsAssetEditReshapeLink()
         {
-            IsSketchTool = true;
-            UseSnapping = true;
-            SketchType = SketchGeometryType.Line;
-            SketchOutputMode = SketchOutputMode.Map;
-            Cursor = System.Windows.Input.Cursors.Cross;
+            this.IsSketchTool = true;
+            this.UseSnapping = true;
+            this.SketchType = SketchGeometryType.Line;
+            this.SketchOutputMode = ArcGIS.Desktop.Mapping.SketchOutputMode.Map;
+            this.Cursor = System.Windows.Input.Cursors.Cross;
 
             m_pSelectLinkInfo = null;
             m_pFromNodeInfo = null;
@@ -40,163 +56,152 @@ namespace CyneTra.ArcGISProUI
             m_pLastGeo = null;
         }
 
-        protected override Task OnToolActivateAsync(bool active)
+        protected override async Task OnToolActivateAsync(bool active)
         {
-            CyneTra.Application.ServiceModule.ShowMsg("Please select a link to reshape.", Core.Common.MessageCategory.MessageBar);
+            ServiceModule.ShowMsg("Please select a link to reshape.", MessageCategory.Information);
 
-            return base.OnToolActivateAsync(active);
+            await base.OnToolActivateAsync(active);
         }
-        protected override Task OnToolDeactivateAsync(bool active)
+
+        protected override async Task OnToolDeactivateAsync(bool active)
         {
             m_pSelectLinkInfo = null;
             m_pFromNodeInfo = null;
             m_pToNodeInfo = null;
             m_pLastGeo = null;
 
-            return base.OnToolActivateAsync(active);
+            await base.OnToolActivateAsync(active);
         }
-
 
         /// <summary>
-        /// The first click selects the pipe, the second picks the start node, and later clicks only
-        /// record the sketch for rollback.
+        /// Handles the pipe-selection and start-node stages; once both are set, clicks only record
+        /// the sketch.
         /// </summary>
-        protected override void OnToolMouseUp(MapViewMouseButtonEventArgs e)
+        protected override async void OnToolMouseUp(MapViewMouseButtonEventArgs e)
         {
             if (MapView.Active == null) return;
 
-            QueuedTask.Run(async () =>
+            _ = QueuedTask.Run(async () =>
             {
                 if (m_pSelectLinkInfo == null)
                 {
-                    // Convert the screen coordinates where the user clicked to map coordinates.
                     MapPoint pt = null;
-                    // A snap location is used only when there is exactly one snap result tied to a
-                    // feature. Otherwise the raw click position is used.
-                    if (SnappingResults != null && SnappingResults.Count == 1)
+                    if ((SnappingResults != null) && (SnappingResults.Count == 1))
                     {
-                        SnapResult? snapResultPoint = SnappingResults[0];
-                        if (snapResultPoint != null && snapResultPoint.SnapLocation != null && snapResultPoint.ObjectID >= 0)
+                        var snapResultPoint = SnappingResults[0];
+                        if ((snapResultPoint != null) && (snapResultPoint.SnapLocation != null) && (snapResultPoint.ObjectID >= 0))
                         {
                             pt = snapResultPoint.SnapLocation;
                         }
                     }
-
                     if (pt == null)
                     {
                         pt = MapView.Active.ClientToMap(e.ClientPoint);
                     }
 
-                    // Select a movable link
-                    var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Pipe, pt, true, true);
-                    // Ends the sketch containing the selecting click, so the new shape is drawn as
-                    // a separate sketch.
-                    this.FinishSketchAsync();
+                    // A miss leaves the pipe null, so the next click tries again. The sketch is
+                    // ended in either case.
+                    var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Pipe, pt, true, true, true);
+                    FinishSketchAsync();
                     m_pSelectLinkInfo = pAssetInfo;
                     if (pAssetInfo != null)
                     {
-                        CyneTra.Application.ServiceModule.ShowMsg("Link " + pAssetInfo.AssetID + " has been selected to reshape.", Core.Common.MessageCategory.MessageBar);
+                        ServiceModule.ShowMsg("Link " + pAssetInfo.AssetID + " has been selected to reshape.", MessageCategory.Information);
                     }
                 }
                 else
                 {
                     if (m_pFromNodeInfo == null)
                     {
-                        // Convert the screen coordinates where the user clicked to map coordinates.
                         MapPoint pt = null;
-                        if (SnappingResults != null && SnappingResults.Count == 1)
+                        if ((SnappingResults != null) && (SnappingResults.Count == 1))
                         {
-                            SnapResult? snapResultPoint = SnappingResults[0];
-                            if (snapResultPoint != null && snapResultPoint.SnapLocation != null && snapResultPoint.ObjectID >= 0)
+                            var snapResultPoint = SnappingResults[0];
+                            if ((snapResultPoint != null) && (snapResultPoint.SnapLocation != null) && (snapResultPoint.ObjectID >= 0))
                             {
                                 pt = snapResultPoint.SnapLocation;
                             }
                         }
-
                         if (pt == null)
                         {
                             pt = MapView.Active.ClientToMap(e.ClientPoint);
                         }
 
-                        // The start must be an existing node, and none is created here. On a miss
-                        // the sketch is ended but the pipe stays selected, so the next click tries
-                        // again for a start node.
-                        var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true);
-                        if (pAssetInfo == null || string.IsNullOrEmpty(pAssetInfo.AssetID))
+                        // Unlike the digitize tool, no node is created; a miss ends the sketch and
+                        // the start-node stage repeats.
+                        var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true, true);
+                        if ((pAssetInfo == null || string.IsNullOrEmpty(pAssetInfo.AssetID)))
                         {
                             FinishSketchAsync();
                             return;
                         }
                         m_pFromNodeInfo = pAssetInfo;
-                        Geometry m_pLastGeo = await GetCurrentSketchAsync();
-                        CyneTra.Application.ServiceModule.ShowMsg("Start node " + pAssetInfo.AssetID + " has been selected.", Core.Common.MessageCategory.MessageBar);
+                        var m_pLastGeo = await GetCurrentSketchAsync();
+
+                        ServiceModule.ShowMsg("Start node " + pAssetInfo.AssetID + " has been selected.", MessageCategory.Information);
                     }
                     else
                     {
-                        Geometry pGeo = await GetCurrentSketchAsync();
-                        this.m_pLastGeo = pGeo;
+                        // Kept so the double-click handler can drop the double-click vertex from
+                        // it.
+                        m_pLastGeo = await GetCurrentSketchAsync();
                     }
                 }
             });
         }
 
         /// <summary>
-        /// The double-click picks the end node. It must be an existing node other than the start
-        /// node.
+        /// Picks the end node. Ignored until a start node exists.
         /// </summary>
-        protected override void OnToolDoubleClick(MapViewMouseButtonEventArgs e)
+        protected override async void OnToolDoubleClick(MapViewMouseButtonEventArgs e)
         {
             if (m_pFromNodeInfo == null) return;
             if (MapView.Active == null) return;
 
-            QueuedTask.Run(async () =>
+            _ = QueuedTask.Run(async () =>
             {
                 MapPoint pt = null;
-                if (SnappingResults != null && SnappingResults.Count > 0)
+                if ((SnappingResults != null) && (SnappingResults.Count > 0))
                 {
-                    // Unlike single clicks, this takes the last of several snap results.
-                    SnapResult? snapResultPoint = SnappingResults[SnappingResults.Count - 1];
-                    if (snapResultPoint != null && snapResultPoint.SnapLocation != null && snapResultPoint.ObjectID >= 0)
+                    var snapResultPoint = SnappingResults[SnappingResults.Count - 1];
+                    if ((snapResultPoint != null) && (snapResultPoint.SnapLocation != null) && (snapResultPoint.ObjectID >= 0))
                     {
                         pt = snapResultPoint.SnapLocation;
                     }
                 }
-
                 if (pt == null)
                 {
                     pt = MapView.Active.ClientToMap(e.ClientPoint);
                 }
 
-                var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true);
-                // A miss, or the start node again, leaves m_pToNodeInfo unset. The double-click
-                // vertex is removed from the sketch recorded at the last click, and sketching
-                // continues.
-                if (pAssetInfo == null || string.IsNullOrEmpty(pAssetInfo.AssetID) || m_pFromNodeInfo.AssetID == pAssetInfo.AssetID)
+                var pAssetInfo = await AssetModule.AssetModule.SelectAsset(AssetIDType.Node, pt, false, true, true);
+                // A miss, or the start node itself, drops the double-click vertex and keeps the
+                // sketch open; no node is created.
+                if ((pAssetInfo == null || string.IsNullOrEmpty(pAssetInfo.AssetID))
+                    || (m_pFromNodeInfo.AssetID == pAssetInfo.AssetID))
                 {
-                    // Drop the last point and keep sketching
-                    var pLastGeo = AssetModule.GISTools.RemoveLastPoint(m_pLastGeo);
+                    var pLastGeo = GISTools.RemoveLastPoint(m_pLastGeo);
+
                     StartSketchAsync();
                     await SetCurrentSketchAsync(pLastGeo);
                     return;
                 }
-
                 m_pToNodeInfo = pAssetInfo;
 
-                CyneTra.Application.ServiceModule.ShowMsg("End node " + pAssetInfo.AssetID + " has been selected.", Core.Common.MessageCategory.MessageBar);
+                ServiceModule.ShowMsg("End node " + pAssetInfo.AssetID + " has been selected.", MessageCategory.Information);
             });
         }
 
         /// <summary>
-        /// The selected pipe's geometry and end nodes are rewritten only when all three are known,
-        /// with the end vertices snapped to the node locations. All state is then cleared, so the
-        /// next click selects a new pipe. If any step is missing, the state is kept.
+        /// Updates the pipe only when the pipe and both end nodes are known, then clears everything
+        /// so the next click selects a new pipe.
         /// </summary>
         protected override Task<bool> OnSketchCompleteAsync(Geometry geometry)
         {
-            if (m_pSelectLinkInfo != null && m_pFromNodeInfo != null && m_pToNodeInfo != null)
+            if ((m_pSelectLinkInfo != null) && (m_pFromNodeInfo != null) && (m_pToNodeInfo != null))
             {
-                Geometry pPipe = AssetModule.GISTools.SnapEndPoints(geometry, (MapPoint)m_pFromNodeInfo.GetGeometry(), (MapPoint)m_pToNodeInfo.GetGeometry());
-                AssetModule.GISTools.UpdateAssetGeometry(m_pSelectLinkInfo, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID);
+                var pPipe = GISTools.SnapEndPoints(geometry, (MapPoint)m_pFromNodeInfo.GetGeometry(), (MapPoint)m_pToNodeInfo.GetGeometry());
+                GISTools.UpdateAssetGeometry(m_pSelectLinkInfo, pPipe, m_pFromNodeInfo.AssetID, m_pToNodeInfo.AssetID);
 
                 m_pSelectLinkInfo = null;
                 m_pFromNodeInfo = null;
@@ -207,9 +212,11 @@ namespace CyneTra.ArcGISProUI
             return base.OnSketchCompleteAsync(geometry);
         }
 
+        /// <summary>
+        /// Cancel returns the tool to the pipe-selection stage.
+        /// </summary>
         protected override Task<bool> OnSketchCanceledAsync()
         {
-            // Resetting all state makes the next click select a pipe again.
             m_pSelectLinkInfo = null;
             m_pFromNodeInfo = null;
             m_pToNodeInfo = null;

@@ -1,24 +1,34 @@
+using ArcGIS.Core.CIM;
 using ArcGIS.Core.Geometry;
+using ArcGIS.Desktop.Editing;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Controls;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using CyneTra.ArcGISNative;
 using CyneTra.AssetModule;
+using CyneTra.Application;
+using CyneTra.Core.Info;
 using CyneTra.ModelModule;
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using System.Windows.Input;
-using ArcGIS.Core.CIM;
-using CyneTra.Core.Info;
+using HelperTools = CyneTra.AssetModule.GISTools;
+using AssetModuleHelper = CyneTra.AssetModule.AssetModule;
+using CyneTra.Core.Common;
 
 namespace CyneTra.ArcGISProUI
 {
     /// <summary>
-    /// This tool provides the ability to split subcatchment feature.
+    /// Works in two steps. A click chooses the subcatchment, then a drawn line splits it.
     /// </summary>
     internal class ToolsAssetEditSplitSubcatch : MapTool
     {
-        private MapPoint? m_pCurrentPoint = null;
-        private AssetInfo? m_pSelectNodeInfo = null;
+        private MapPoint m_pCurrentPoint = null;
+        /// <summary>
+        /// Despite its name, this holds the chosen subcatchment. Null means the next click selects
+        /// one. Non-null means the next completed line sketch splits it.
+        /// </summary>
+        private AssetInfo m_pSelectNodeInfo = null;
 
         public ToolsAssetEditSplitSubcatch()
         {
@@ -31,40 +41,35 @@ namespace CyneTra.ArcGISProUI
 
         protected override Task OnToolActivateAsync(bool active)
         {
-            CyneTra.Application.ServiceModule.ShowMsg("Please select a subcatchment to split.", Core.Common.MessageCategory.MessageBar);
+            ServiceModule.ShowMsg("Please select a subcatchment to split.");
             return base.OnToolActivateAsync(active);
         }
 
-        /// <summary>
-        /// A click selects the subcatchment only while none is selected. Later clicks are not
-        /// handled here and only add vertices to the cutting line.
-        /// </summary>
         protected override void OnToolMouseUp(MapViewMouseButtonEventArgs e)
         {
-            if (MapView.Active == null) return;
+            if (MapView.Active == null)
+                return;
 
             QueuedTask.Run(async () =>
             {
-                // Convert the screen coordinates where the user clicked to map coordinates.
-                var pt = MapView.Active.ClientToMap(e.ClientPoint);
+                MapPoint pt = MapView.Active.ClientToMap(e.ClientPoint);
 
+                // Only a click with no subcatchment chosen makes a selection. Once one is held,
+                // clicks just add vertices to the split line.
                 if (m_pSelectNodeInfo == null)
                 {
-                    var pAssetInfo = await CyneTra.AssetModule.AssetModule.SelectAsset(AssetIDType.SubCatch, pt, true, true);
-                    // Ends the sketch that holds the selecting click, so the cutting line is drawn
-                    // as a new sketch once the subcatchment is chosen.
-                    this.FinishSketchAsync();
+                    AssetInfo pAssetInfo = await AssetModuleHelper.SelectAsset(AssetIDType.Subcatchment, pt, true, true, true);
+                    // Ends the sketch begun by the selecting click, so the split line is drawn as
+                    // a new sketch.
+                    base.FinishSketchAsync();
                     m_pSelectNodeInfo = pAssetInfo;
-                    if (m_pCurrentPoint == null) CyneTra.Application.ServiceModule.ShowMsg("Please select a subcatchment to split.", Core.Common.MessageCategory.MessageBar);
+                    // On a miss the prompt repeats, and the next click tries again.
+                    if (m_pSelectNodeInfo == null)
+                        ServiceModule.ShowMsg("Please select a subcatchment to split.");
                 }
             });
         }
 
-        /// <summary>
-        /// Splits the selected subcatchment with the finished line. Without a selection, the sketch
-        /// is passed on and nothing is split. The selection is cleared after each split, so the
-        /// next click selects again.
-        /// </summary>
         protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
         {
             if (m_pSelectNodeInfo != null)
@@ -72,16 +77,20 @@ namespace CyneTra.ArcGISProUI
                 IDisposable pObj = null;
                 await QueuedTask.Run(async () =>
                 {
-                    var pSymRef = SymbolFactory.Instance.ConstructLineSymbol(ColorFactory.Instance.RedRGB, 1, SimpleLineStyle.Solid).MakeSymbolReference();
-                    // Shows the cutting line as an overlay while the split runs. It is disposed
-                    // once the split returns.
-                    pObj = await AddOverlayAsync(geometry, pSymRef, -1);
+                    QueuedTask.Run(async () =>
+                    {
+                        CIMSymbolReference pSymRef = SymbolFactory.Instance.ConstructLineSymbol(
+                            ColorFactory.Instance.RedRGB, 1, SimpleLineStyle.Solid)?.MakeSymbolReference();
+                        pObj = await AddOverlayAsync(geometry, pSymRef);
+                    });
                 });
 
-                await CyneTra.ModelModule.ModelModule.SplitSubcathment(m_pSelectNodeInfo, geometry);
-
+                // The completed line is the cutting geometry for the stored subcatchment.
+                await ModelModule.ModelModule.SplitSubcathment(m_pSelectNodeInfo, geometry);
+                // Cleared so the next click selects a new subcatchment.
                 m_pSelectNodeInfo = null;
-                if (pObj != null) pObj.Dispose();
+                if (pObj != null)
+                    pObj.Dispose();
             }
 
             return await base.OnSketchCompleteAsync(geometry);
@@ -89,8 +98,9 @@ namespace CyneTra.ArcGISProUI
 
         protected override Task<bool> OnSketchCanceledAsync()
         {
-            // Dropping the selection makes the next click start over by selecting a subcatchment.
+            // Cancelling returns the tool to the selection step.
             m_pSelectNodeInfo = null;
+
             return base.OnSketchCanceledAsync();
         }
     }
