@@ -24,22 +24,22 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
         /// </summary>
         private static Dictionary<string, object?> BuildNetworkRequestArguments(JsonElement request)
         {
-            var dict = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
+            var arguments = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
 
-            dict["viewerContext"] = "dashboard";
+            arguments["viewerContext"] = "dashboard";
 
             // Only the JSON literal true is passed on; false, or a string "true", leaves the key
             // absent.
             if (request.TryGetProperty("modelOnly", out var modelOnly)
                 && modelOnly.ValueKind == JsonValueKind.True)
             {
-                dict["modelOnly"] = true;
+                arguments["modelOnly"] = true;
             }
 
             if (request.TryGetProperty("requestId", out var requestId)
                 && requestId.TryGetInt32(out var numericId))
             {
-                dict["requestId"] = numericId;
+                arguments["requestId"] = numericId;
             }
 
             if (request.TryGetProperty("bounds", out var bounds))
@@ -50,7 +50,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 {
                     if (TryReadDouble(bounds, name, out var value))
                     {
-                        dict[name] = value;
+                        arguments[name] = value;
                     }
                 }
             }
@@ -62,14 +62,14 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 {
                     if (TryReadDouble(request, name, out var value))
                     {
-                        dict[name] = value;
+                        arguments[name] = value;
                     }
                 }
             }
 
             if (TryReadDouble(request, "zoom", out var zoom))
             {
-                dict["zoom"] = zoom;
+                arguments["zoom"] = zoom;
             }
 
             if (request.TryGetProperty("layerFamily", out var layerFamily)
@@ -78,7 +78,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 var value = layerFamily.GetString();
                 if (!string.IsNullOrWhiteSpace(value))
                 {
-                    dict["layerFamily"] = value;
+                    arguments["layerFamily"] = value;
                 }
             }
 
@@ -87,28 +87,28 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
                 && defectScore.ValueKind == JsonValueKind.Number
                 && defectScore.TryGetInt32(out var score))
             {
-                dict["defectScore"] = score;
+                arguments["defectScore"] = score;
             }
 
             if (request.TryGetProperty("pipeInspectionScore", out var inspectionScore)
                 && inspectionScore.ValueKind == JsonValueKind.Number
                 && inspectionScore.TryGetInt32(out var condition))
             {
-                dict["pipeInspectionScore"] = condition;
+                arguments["pipeInspectionScore"] = condition;
             }
 
             if (request.TryGetProperty("enabledAssetIds", out var visibleIds)
                 && visibleIds.ValueKind == JsonValueKind.Array)
             {
                 // Null and blank entries are dropped; duplicates are kept.
-                dict["enabledAssetIds"] = visibleIds.EnumerateArray()
+                arguments["enabledAssetIds"] = visibleIds.EnumerateArray()
                     .Select(item => item.GetString())
                     .Where(value => !string.IsNullOrWhiteSpace(value))
                     .Cast<string>()
                     .ToArray();
             }
 
-            return dict;
+            return arguments;
         }
 
         /// <summary>

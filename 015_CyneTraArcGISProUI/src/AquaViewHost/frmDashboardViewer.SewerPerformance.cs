@@ -341,11 +341,11 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 		{
 			switch (value)
 			{
-			case double num:
+			case double doubleValue:
 				// JSON has no literal for NaN or infinity, so those values become null.
-				return ((!double.IsFinite(num)) ? (null, string.Empty) : (num, string.Empty));
-			case float num2:
-				return ((!float.IsFinite(num2)) ? (null, string.Empty) : (num2, string.Empty));
+				return ((!double.IsFinite(doubleValue)) ? (null, string.Empty) : (doubleValue, string.Empty));
+			case float floatValue:
+				return ((!float.IsFinite(floatValue)) ? (null, string.Empty) : (floatValue, string.Empty));
 			default:
 			{
 				if (!(value is string text))
