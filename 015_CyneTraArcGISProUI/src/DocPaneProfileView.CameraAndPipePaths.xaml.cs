@@ -577,12 +577,12 @@ namespace CyneTra.ArcGISProUI
 
             for (int longitudinalIndex = 0; longitudinalIndex <= longitudinalSegments; longitudinalIndex++)
             {
-                double longitudinalT = (double)longitudinalIndex / (double)longitudinalSegments;
+                double longitudinalT = (double)longitudinalIndex / longitudinalSegments;
                 double x = fromX + (toX - fromX) * longitudinalT;
 
                 for (int angleIndex = 0; angleIndex <= angularSegments; angleIndex++)
                 {
-                    double angleT = (double)angleIndex / (double)angularSegments;
+                    double angleT = (double)angleIndex / angularSegments;
                     double clock = fromClock + clockSpan * angleT;
                     double angle = 2 * Math.PI * clock / 12;
                     double y = -offsetRadius * Math.Sin(angle);

@@ -933,12 +933,12 @@ namespace CyneTra.ArcGISProUI
             }
             if (!FrameworkApplication.State.Contains("CyneTra_IsWater"))
             {
-               if ((int)assetRegInfo.AssetCategory == (int)CyneTra.Core.Common.AssetCategory.Water)
+               if (assetRegInfo.AssetCategory == CyneTra.Core.Common.AssetCategory.Water)
                   FrameworkApplication.State.Activate("CyneTra_IsWater");
             }
             else
             {
-               if ((int)assetRegInfo.AssetCategory != (int)CyneTra.Core.Common.AssetCategory.Water)
+               if (assetRegInfo.AssetCategory != CyneTra.Core.Common.AssetCategory.Water)
                   FrameworkApplication.State.Deactivate("CyneTra_IsWater");
             }
          }

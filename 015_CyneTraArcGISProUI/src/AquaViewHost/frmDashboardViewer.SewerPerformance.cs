@@ -165,7 +165,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 				label = label,
 				count = count,
 				total = total,
-				percent = ((total > 0) ? ((double)count / (double)total * 100.0) : 0.0),
+				percent = ((total > 0) ? ((double)count / total * 100.0) : 0.0),
 				color = color,
 				junctionIds = junctionIds.Where((string junctionId) => !string.IsNullOrWhiteSpace(junctionId)).Distinct(StringComparer.OrdinalIgnoreCase)
 					.ToArray()
