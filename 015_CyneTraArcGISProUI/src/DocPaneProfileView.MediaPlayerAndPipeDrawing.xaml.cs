@@ -615,7 +615,7 @@ namespace CyneTra.ArcGISProUI
 
                     // The defect code dictionary is loaded once and kept for later draws.
                     if (m_pPipeDefectCodeDict == null)
-                        m_pPipeDefectCodeDict = AssetService.GetInstance().GetDefectCodeDictionary(8);
+                        m_pPipeDefectCodeDict = AssetService.GetInstance().GetDefectCodeDictionary((int)SewerAssetType.Conduit);
 
                     AssetRegInfo objAssetRegInfo = AssetService.GetInstance().AssetRegInfo;
                     if (objAssetRegInfo != null)

@@ -276,7 +276,7 @@ namespace CyneTra.ArcGISProUI
 
                 if (m_pManholeDefectCodeDict == null)
                     m_pManholeDefectCodeDict =
-                        AssetService.GetInstance().GetDefectCodeDictionary(0);
+                        AssetService.GetInstance().GetDefectCodeDictionary((int)CyneTra.Core.Common.SewerAssetType.Manhole);
 
                 int pipeSectors = 180;
                 double totalPipeLength = 10;

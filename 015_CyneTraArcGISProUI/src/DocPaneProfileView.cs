@@ -337,7 +337,7 @@ public partial class DocPaneProfileView : UserControl
                 nCostOption = (RehabCostOption)cAssetReg.DefaultRehabCostMethod;
                 // Manhole cost rows are always read for the Manholes asset type, not the active
                 // asset type.
-                aCostRecs = cAssetService.GetRehabCosts(0); // manholes, as in GetDefectCodeDictionary(0)
+                aCostRecs = cAssetService.GetRehabCosts((int)CyneTra.Core.Common.SewerAssetType.Manhole);
             }
         }
         catch
