@@ -15,23 +15,23 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 	{
 		private static object BuildSewerPerformanceConduitSummary(CyneTra.Core.SWMM.SWMMModelInfo modelInfo)
 		{
-			List<CyneTra.Core.SWMM.Conduit> source = modelInfo.Conduits ?? new List<CyneTra.Core.SWMM.Conduit>();
+			List<CyneTra.Core.SWMM.Conduit> conduits = modelInfo.Conduits ?? new List<CyneTra.Core.SWMM.Conduit>();
 			// Min and Max throw on an empty sequence, so an empty model reports 0 for both values
 			// and then lists every conduit whose value is 0.
-			double minRemainingCapacity = source.Count == 0 ? 0 : source.Min((CyneTra.Core.SWMM.Conduit conduit) => conduit.GetSummaryValue(6));
-			double maxFlow = source.Count == 0 ? 0 : source.Max((CyneTra.Core.SWMM.Conduit conduit) => conduit.GetSummaryValue(0));
+			double minRemainingCapacity = conduits.Count == 0 ? 0 : conduits.Min((CyneTra.Core.SWMM.Conduit conduit) => conduit.GetSummaryValue(6));
+			double maxFlow = conduits.Count == 0 ? 0 : conduits.Max((CyneTra.Core.SWMM.Conduit conduit) => conduit.GetSummaryValue(0));
 			// Every conduit within the 1e-6 tolerance of the minimum is listed, so ties give
 			// several ids. Blank ids are dropped and case variants are merged.
-			string[] minimumAssetIds = source.Where((CyneTra.Core.SWMM.Conduit conduit) => NearlyEqual(conduit.GetSummaryValue(6), minRemainingCapacity, 1e-6)).Select((CyneTra.Core.SWMM.Conduit conduit) => conduit.AssetId ?? string.Empty).Where((string assetId) => assetId.Length > 0)
+			string[] minimumAssetIds = conduits.Where((CyneTra.Core.SWMM.Conduit conduit) => NearlyEqual(conduit.GetSummaryValue(6), minRemainingCapacity, 1e-6)).Select((CyneTra.Core.SWMM.Conduit conduit) => conduit.AssetId ?? string.Empty).Where((string assetId) => assetId.Length > 0)
 				.Distinct(StringComparer.OrdinalIgnoreCase)
 				.ToArray();
-			string[] maximumAssetIds = source.Where((CyneTra.Core.SWMM.Conduit conduit) => NearlyEqual(conduit.GetSummaryValue(0), maxFlow, 1e-6)).Select((CyneTra.Core.SWMM.Conduit conduit) => conduit.AssetId ?? string.Empty).Where((string assetId) => assetId.Length > 0)
+			string[] maximumAssetIds = conduits.Where((CyneTra.Core.SWMM.Conduit conduit) => NearlyEqual(conduit.GetSummaryValue(0), maxFlow, 1e-6)).Select((CyneTra.Core.SWMM.Conduit conduit) => conduit.AssetId ?? string.Empty).Where((string assetId) => assetId.Length > 0)
 				.Distinct(StringComparer.OrdinalIgnoreCase)
 				.ToArray();
 			// Only conduits with positive depth and length form rows, though all conduits count
 			// toward the minimum and maximum above. Grouping is on the exact double, so depths
 			// that differ slightly make separate rows even if they print as the same size.
-			var subsetData = source.Where((CyneTra.Core.SWMM.Conduit conduit) => conduit.DepthMax > 0 && conduit.Length > 0).GroupBy((CyneTra.Core.SWMM.Conduit conduit) => conduit.DepthMax).Select(group => new
+			var depthGroups = conduits.Where((CyneTra.Core.SWMM.Conduit conduit) => conduit.DepthMax > 0 && conduit.Length > 0).GroupBy((CyneTra.Core.SWMM.Conduit conduit) => conduit.DepthMax).Select(group => new
 			{
 				depth = group.Key,
 				length = group.Sum((CyneTra.Core.SWMM.Conduit conduit) => conduit.Length),
@@ -42,8 +42,8 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 				.ToArray();
 			// Lengths of 300 and 100 give percentages of 75 and 25. With no rows, percentages fall
 			// back to 0 instead of dividing by zero.
-			double totalLength = subsetData.Sum(item => item.length);
-			var rows = subsetData.Select(item => new
+			double totalLength = depthGroups.Sum(item => item.length);
+			var rows = depthGroups.Select(item => new
 			{
 				inches = SewerDepthToInches(item.depth),
 				size = FormatSewerPipeSize(item.depth),
@@ -67,8 +67,8 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 		/// </summary>
 		private static object[] BuildSewerPerformanceJunctionStatus(CyneTra.Core.SWMM.SWMMModelInfo modelInfo)
 		{
-			List<CyneTra.Core.SWMM.Junction> source = modelInfo.Junctions ?? new List<CyneTra.Core.SWMM.Junction>();
-			int total = source.Count;
+			List<CyneTra.Core.SWMM.Junction> junctions = modelInfo.Junctions ?? new List<CyneTra.Core.SWMM.Junction>();
+			int total = junctions.Count;
 			int surcharged = 0;
 			int exceedHgl = 0;
 			int flooded = 0;
@@ -77,7 +77,7 @@ namespace CyneTra.ArcGISProUI.AquaViewHost
 			List<string> surchargedIds = new List<string>();
 			List<string> exceedHglIds = new List<string>();
 			List<string> floodedIds = new List<string>();
-			foreach (CyneTra.Core.SWMM.Junction junction in source)
+			foreach (CyneTra.Core.SWMM.Junction junction in junctions)
 			{
 				string assetId = junction.AssetId ?? string.Empty;
 				bool isSurcharged = junction.GetSummaryValue(15) > 0;
