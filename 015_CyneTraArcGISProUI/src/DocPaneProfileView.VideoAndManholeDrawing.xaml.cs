@@ -364,28 +364,28 @@ namespace CyneTra.ArcGISProUI
 
                 if (frameDepth > 0)
                 {
-                    var pipeVisual1 = new TubeVisual3D();
+                    var frameVisual = new TubeVisual3D();
                     // For example, a frame depth of 0.5 on a length of 8 moves the frame bottom to
                     // 5 - 10*0.5/8 = 4.375. Each later section starts where the previous one
                     // ended.
                     zFrame = zFrame - totalPipeLength * (frameDepth / m_rLength);
-                    pipeVisual1.Path = CreatePath(pipeSectors,
+                    frameVisual.Path = CreatePath(pipeSectors,
                         new Point3D(0, 0, 5), new Point3D(0, 0, zFrame));
-                    pipeVisual1.Fill = brush;
-                    pipeVisual1.Diameter = totalPipeLength * rCoverDiameter / m_rLength;
-                    sortingVisual1.Children.Add(pipeVisual1);
+                    frameVisual.Fill = brush;
+                    frameVisual.Diameter = totalPipeLength * rCoverDiameter / m_rLength;
+                    sortingVisual1.Children.Add(frameVisual);
                 }
 
                 zChemny = zFrame;
                 if (chimneyDepth > 0)
                 {
-                    var pipeVisual2 = new TubeVisual3D();
+                    var chimneyVisual = new TubeVisual3D();
                     zChemny = zFrame - totalPipeLength * (chimneyDepth / m_rLength);
-                    pipeVisual2.Path = CreatePath(pipeSectors,
+                    chimneyVisual.Path = CreatePath(pipeSectors,
                         new Point3D(0, 0, zFrame), new Point3D(0, 0, zChemny));
-                    pipeVisual2.Fill = brush;
-                    pipeVisual2.Diameter = totalPipeLength * rCoverDiameter / m_rLength;
-                    sortingVisual1.Children.Add(pipeVisual2);
+                    chimneyVisual.Fill = brush;
+                    chimneyVisual.Diameter = totalPipeLength * rCoverDiameter / m_rLength;
+                    sortingVisual1.Children.Add(chimneyVisual);
                 }
 
                 zCone = zChemny;
@@ -580,10 +580,10 @@ namespace CyneTra.ArcGISProUI
 
                                 // Draw 3D arc at the manhole surface position using custom clock
                                 // Arc radius = just outside the manhole wall
-                                double arcRadius2 = GetManholeRadiusForClock(totalPipeLength, reference) / 2d + 0.015;
+                                double arcRadius = GetManholeRadiusForClock(totalPipeLength, reference) / 2d + 0.015;
 
-                                var clockArcPath3 = CreateFullManholeClockArcPath(reference, arcRadius2, condition);
-                                defectVisual.Path = clockArcPath3;
+                                var clockArcPath = CreateFullManholeClockArcPath(reference, arcRadius, condition);
+                                defectVisual.Path = clockArcPath;
                                 defectVisual.Diameter = 0.05;
                                 defectVisual.AddCaps = false;
                                 // The tube stays transparent. The visible colour comes from the
@@ -596,9 +596,9 @@ namespace CyneTra.ArcGISProUI
                                 var arcColor = GetDefectScoreBrush(scoreBucket);
                                 var whiteHalo = CreateFrozenBrush(WpfColor.FromArgb(120,
                                     arcColor.Color.R, arcColor.Color.G, arcColor.Color.B));
-                                var whiteHaloOverlay = AddManholeScreenArcOverlay(clockArcPath3,
+                                var whiteHaloOverlay = AddManholeScreenArcOverlay(clockArcPath,
                                     whiteHalo, 3, frontHalf: true);
-                                var colorOverlay = AddManholeScreenArcOverlay(clockArcPath3,
+                                var colorOverlay = AddManholeScreenArcOverlay(clockArcPath,
                                     arcColor, 4, frontHalf: false);
                                 if (whiteHaloOverlay != null) screenArcOverlays.Add(whiteHaloOverlay);
                                 if (colorOverlay != null) screenArcOverlays.Add(colorOverlay);
@@ -794,10 +794,10 @@ namespace CyneTra.ArcGISProUI
             // 3. Bare filename + video location (e.g. mov.mp4 + VideoLocation)
             if (!string.IsNullOrEmpty(sVideoLocation))
             {
-                string fullPath2 = System.IO.Path.Combine(sVideoLocation, sFile);
-                if (System.IO.File.Exists(fullPath2))
+                string videoLocationPath = System.IO.Path.Combine(sVideoLocation, sFile);
+                if (System.IO.File.Exists(videoLocationPath))
                 {
-                    return new Uri(System.IO.Path.GetFullPath(fullPath2));
+                    return new Uri(System.IO.Path.GetFullPath(videoLocationPath));
                 }
             }
 
