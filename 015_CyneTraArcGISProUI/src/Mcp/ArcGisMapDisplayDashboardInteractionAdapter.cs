@@ -99,8 +99,8 @@ internal sealed class ArcGisMapDisplayDashboardInteractionAdapter : IHostInterac
                     // An attached user Dashboard is never switched to another template.
                     if (!owned) return HostInteractionResult.NotReady(Capability, "The existing Dashboard is not Map Display. Open a separate test-owned session after closing it yourself.");
                     var dispatch = await viewer.DispatchDashboardAutomationAsync(JsonSerializer.SerializeToElement(new { openDashboard = "map-display" }));
-                    var envelope2 = Result(dispatch);
-                    if (envelope2?["accepted"]?.GetValue<bool>() != true) return await OpenFailure(viewer, Text(envelope2, "message") ?? "The Dashboard rejected Map Display.");
+                    var dispatchResult = Result(dispatch);
+                    if (dispatchResult?["accepted"]?.GetValue<bool>() != true) return await OpenFailure(viewer, Text(dispatchResult, "message") ?? "The Dashboard rejected Map Display.");
                 }
 
                 JsonObject? readyState = null;
