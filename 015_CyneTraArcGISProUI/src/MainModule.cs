@@ -374,11 +374,11 @@ namespace CyneTra.ArcGISProUI
          var svc = CyneTra.Application.AssetService.GetInstance();
          if (svc == null || svc.AssetRegInfo?.AssetCategory != CyneTra.Core.Common.AssetCategory.Water) return;
          DocPaneProfileViewModel.Hide();
-         var dispatcher = ((System.Windows.Threading.DispatcherObject)System.Windows.Application.Current)?.Dispatcher;
+         var dispatcher = System.Windows.Application.Current?.Dispatcher;
          if (dispatcher != null)
             dispatcher.BeginInvoke((Action)DocPaneProfileViewModel.Hide, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
          System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => {
-            var d = ((System.Windows.Threading.DispatcherObject)System.Windows.Application.Current)?.Dispatcher;
+            var d = System.Windows.Application.Current?.Dispatcher;
             if (d != null)
                d.BeginInvoke((Action)DocPaneProfileViewModel.Hide, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
          });
