@@ -117,20 +117,20 @@ namespace CyneTra.ArcGISProUI
                             await FinishSketchAsync();
                             return;
                         }
-                        var m_pLastGeo = await GetCurrentSketchAsync();
+                        var pSketchGeo = await GetCurrentSketchAsync();
                         m_pFromNodeInfo = pAssetInfo;
                     }
                     else
                     {
-                        var m_pLastGeo = await GetCurrentSketchAsync();
-                        if (m_pLastGeo != null)
+                        var pSketchGeo = await GetCurrentSketchAsync();
+                        if (pSketchGeo != null)
                         {
                             // Moves the sketch's first vertex onto the selected node, then
                             // restarts the sketch with that geometry so the pipe starts exactly on
                             // the node.
-                            m_pLastGeo = GISTools.SnapFirstPoint(m_pLastGeo, (MapPoint)pAssetInfo.GetGeometry());
+                            pSketchGeo = GISTools.SnapFirstPoint(pSketchGeo, (MapPoint)pAssetInfo.GetGeometry());
                             await StartSketchAsync();
-                            await SetCurrentSketchAsync(m_pLastGeo);
+                            await SetCurrentSketchAsync(pSketchGeo);
                         }
                         m_pFromNodeInfo = pAssetInfo;
                     }

@@ -136,7 +136,7 @@ namespace CyneTra.ArcGISProUI
                             return;
                         }
                         m_pFromNodeInfo = pAssetInfo;
-                        var m_pLastGeo = await GetCurrentSketchAsync();
+                        var pSketchGeo = await GetCurrentSketchAsync();
 
                         ServiceModule.ShowMsg("Start node " + pAssetInfo.AssetID + " has been selected.", MessageCategory.Information);
                     }
