@@ -302,7 +302,7 @@ internal sealed class ArcGisScenarioActionRunner : IScenarioActionRunner, IScena
 
     private static ActionResult ActivationResult(ScenarioActionRequest request, ScenarioActivationObservation result, string previous)
     {
-        var r = new AquaTwinAPI.Domain.Model.ScenarioActivationResult
+        var activation = new AquaTwinAPI.Domain.Model.ScenarioActivationResult
         {
             Status = result.Status,
             RequestedScenario = request.ScenarioName,
@@ -317,8 +317,8 @@ internal sealed class ArcGisScenarioActionRunner : IScenarioActionRunner, IScena
         // active name to equal the requested name ordinally, and warnings are deduplicated and
         // capped at eight.
         return result.Status is "complete" or "unchanged"
-            ? ActionResult.Success(request.CapabilityId, nameof(ArcGisScenarioActionRunner), r)
-            : ActionResult.NotReady(request.CapabilityId, "Native scenario activation is incomplete; no rollback was performed.", r);
+            ? ActionResult.Success(request.CapabilityId, nameof(ArcGisScenarioActionRunner), activation)
+            : ActionResult.NotReady(request.CapabilityId, "Native scenario activation is incomplete; no rollback was performed.", activation);
     }
 
     private ActionResult RunAgainstCatalog(
