@@ -149,7 +149,7 @@ public static class AquaViewStandaloneNetworkImportStore
         var geometry = string.Join(", ", parsed.Assets
             .GroupBy(asset => string.IsNullOrWhiteSpace(asset.GeometryKind) ? "unknown" : asset.GeometryKind)
             .OrderBy(group => group.Key)
-            .Select(group => (string)$"{group.Count()} {group.Key}"));
+            .Select(group => $"{group.Count()} {group.Key}"));
 
         return new
         {
