@@ -2411,7 +2411,7 @@ internal sealed class AquaViewForm : Form
         if (meshCount == 0)
             return;
 
-        var gmax = new float[meshCount];
+        var globalMaxDepths = new float[meshCount];
 
         foreach (var frame in document.Frames)
         {
@@ -2420,9 +2420,9 @@ internal sealed class AquaViewForm : Form
                 var len = Math.Min(meshCount, frame.Depths.Length);
                 for (var i = 0; i < len; i++)
                 {
-                    var d = frame.Depths[i];
-                    if (float.IsFinite(d) && d > gmax[i])
-                        gmax[i] = d;
+                    var depth = frame.Depths[i];
+                    if (float.IsFinite(depth) && depth > globalMaxDepths[i])
+                        globalMaxDepths[i] = depth;
                 }
             }
             if (frame.MaxDepths is not null)
@@ -2430,9 +2430,9 @@ internal sealed class AquaViewForm : Form
                 var len = Math.Min(meshCount, frame.MaxDepths.Length);
                 for (var i = 0; i < len; i++)
                 {
-                    var d = frame.MaxDepths[i];
-                    if (float.IsFinite(d) && d > gmax[i])
-                        gmax[i] = d;
+                    var depth = frame.MaxDepths[i];
+                    if (float.IsFinite(depth) && depth > globalMaxDepths[i])
+                        globalMaxDepths[i] = depth;
                 }
             }
         }
@@ -2441,7 +2441,7 @@ internal sealed class AquaViewForm : Form
         {
             // Intentionally share the same backing array across all frames to keep memory
             // usage low; do not mutate MaxDepths in place after EnsureGlobalMaxDepths.
-            frame.MaxDepths = gmax;
+            frame.MaxDepths = globalMaxDepths;
         }
     }
 
