@@ -324,7 +324,7 @@ internal sealed partial class AquaTwinMcpServerGeneration : IAquaTwinMcpServerGe
     /// such as 2,000,000, give 0, so a declared length can never presize a buffer beyond 1 MiB.
     /// </summary>
     private static int InitialRequestBodyCapacity(long contentLength) =>
-        contentLength > 0 && contentLength <= 1048576L
+        contentLength > 0 && contentLength <= McpHttpAdmissionPolicy.MaximumRequestBodyBytes
             ? (int)contentLength
             : 0;
 
