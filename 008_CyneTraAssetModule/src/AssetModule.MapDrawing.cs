@@ -941,7 +941,7 @@ namespace CyneTra.AssetModule
     }
 }
 
-// Members of AssetModule that only AssetModule.20.2.cs holds (the rest of that file repeats this class).
+// Members of AssetModule that only AssetModule.AssetSelected.Repeat.cs holds (the rest of that file repeats this class).
 namespace CyneTra.AssetModule
 {
     using global::System;

@@ -632,7 +632,7 @@ namespace CyneTra.AssetModule
     }
 }
 
-// Members of AssetModule that only AssetModule.18.2.cs holds (the rest of that file repeats this class).
+// Members of AssetModule that only AssetModule.FireflowOnepageReport.Repeat.cs holds (the rest of that file repeats this class).
 namespace CyneTra.AssetModule
 {
     using global::System;

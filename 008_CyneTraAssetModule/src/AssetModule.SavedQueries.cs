@@ -679,7 +679,7 @@ namespace CyneTra.AssetModule
     }
 }
 
-// Members of AssetModule that only AssetModule.6.2.cs holds (the rest of that file repeats this class).
+// Members of AssetModule that only AssetModule.Classification.Repeat.cs holds (the rest of that file repeats this class).
 namespace CyneTra.AssetModule
 {
     using global::System;
