@@ -869,7 +869,7 @@ namespace CyneTra.AssetModule
     }
 }
 
-// Members of GISTools that only GISTools.16.2.cs holds (the rest of that file repeats this class).
+// Members of GISTools that only GISTools.MapPointsAndZoom.Repeat.cs holds (the rest of that file repeats this class).
 namespace CyneTra.AssetModule
 {
     using global::System;
