@@ -374,17 +374,17 @@ namespace CyneTra.AssetModule
                         }
                         else
                         {
-                            // l0 is the candidate's rank as a fraction, from 0 up to (n-1)/n, so
+                            // rRankFraction is the candidate's rank as a fraction, from 0 up to (n-1)/n, so
                             // the top candidate always gets 0. With 10 candidates and
                             // RiskCategory1 = 0.1, ranks 0 and 1 (0.0 and 0.1) are both VeryHigh
                             // because the test is <=. The categories must ascend; one smaller than
                             // an earlier one is never reached.
-                            double l0 = (double)i / iNumCandidates;
+                            double rRankFraction = (double)i / iNumCandidates;
 
-                            if (l0 <= pRiskInfo.RiskCategory1) results[i].RiskLevel = RiskLevel.VeryHigh;
-                            else if (l0 <= pRiskInfo.RiskCategory2) results[i].RiskLevel = RiskLevel.High;
-                            else if (l0 <= pRiskInfo.RiskCategory3) results[i].RiskLevel = RiskLevel.Medium;
-                            else if (l0 <= pRiskInfo.RiskCategory4) results[i].RiskLevel = RiskLevel.Low;
+                            if (rRankFraction <= pRiskInfo.RiskCategory1) results[i].RiskLevel = RiskLevel.VeryHigh;
+                            else if (rRankFraction <= pRiskInfo.RiskCategory2) results[i].RiskLevel = RiskLevel.High;
+                            else if (rRankFraction <= pRiskInfo.RiskCategory3) results[i].RiskLevel = RiskLevel.Medium;
+                            else if (rRankFraction <= pRiskInfo.RiskCategory4) results[i].RiskLevel = RiskLevel.Low;
                             else results[i].RiskLevel = RiskLevel.VeryLow;
                         }
                     }

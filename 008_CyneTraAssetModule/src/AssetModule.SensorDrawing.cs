@@ -132,13 +132,13 @@ namespace CyneTra.AssetModule
                 while (pAssetCursor.MoveNext())
                 {
                     Row pRow = (Row)pAssetCursor.Current;
-                    object obj = pRow[nAssetIDFld];
+                    object oAssetID = pRow[nAssetIDFld];
 
                     nCount++;
 
                     // Matching is on the field value's text, so the layer's ID must format exactly
                     // as the model's AssetId.
-                    if (obj == null || !pIDSet.Contains(obj.ToString())) continue;
+                    if (oAssetID == null || !pIDSet.Contains(oAssetID.ToString())) continue;
 
                     Feature pFeature = pRow as Feature;
                     if (pFeature == null) continue;
@@ -271,13 +271,13 @@ namespace CyneTra.AssetModule
                 while (pAssetCursor.MoveNext())
                 {
                     Row pRow = pAssetCursor.Current;
-                    object obj = pRow[nAssetIDFld];
+                    object oAssetID = pRow[nAssetIDFld];
 
                     nCount++;
 
-                    if (obj == null || pSensorAssetIDDict.ContainsKey(obj.ToString()) == false) continue;
+                    if (oAssetID == null || pSensorAssetIDDict.ContainsKey(oAssetID.ToString()) == false) continue;
 
-                    string sID = obj.ToString();
+                    string sID = oAssetID.ToString();
                     Geometry pGeometry = null;
 
                     // Nodes are drawn from the layer's own shape. Links are drawn from the model's

@@ -137,7 +137,7 @@ namespace CyneTra.AssetModule
 						{
 							// Conditions are matched by InspectionID. An inspection with no
 							// matching conditions gets an empty list, not null.
-							p.Conditions = conditions.Where(p2 => p2.InspectionID == p.InspectionID).ToList();
+							p.Conditions = conditions.Where(condition => condition.InspectionID == p.InspectionID).ToList();
 						}
 
 						PipeInspectionInfo pPipeInspection = new PipeInspectionInfo();
