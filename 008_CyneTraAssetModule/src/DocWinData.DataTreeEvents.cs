@@ -153,9 +153,9 @@ namespace CyneTra.AssetModule
 
             // The point is relative to the tree view, but the menu is shown relative to this
             // control, so it is converted through screen coordinates.
-            Point p2 = treeViewData.PointToScreen(p);
-            Point p1 = this.PointToClient(p2);
-            contextMenuAsset.Show(this, p1);
+            Point screen = treeViewData.PointToScreen(p);
+            Point client = this.PointToClient(screen);
+            contextMenuAsset.Show(this, client);
         }
 
         private void treeViewData_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)

@@ -64,8 +64,8 @@ namespace CyneTra.AssetModule
                 {
                     // Only Yes goes on. No and Cancel both return before any state changes, so the
                     // dirty flags further down are not set either.
-                    var dr1 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete pattern '{sID}'?", "Pattern",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr1 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete pattern '{sID}'?", "Pattern",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().ModelInfo;
                     // If the model or its list is null, nothing is removed from the model. The
@@ -89,8 +89,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Curves" || node.Parent.Name.IndexOf("ATTAG_Curve") >= 0)
                 {
-                    var dr2 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete curve '{sID}'?", "Curve",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr2 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete curve '{sID}'?", "Curve",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().ModelInfo;
                     if (modelInfo != null && modelInfo.Curves != null)
@@ -108,8 +108,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "MSX")
                 {
-                    var dr3 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete MSX model '{sID}'?", "MSX",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr3 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete MSX model '{sID}'?", "MSX",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     // MSX, Surge, ATLive and the scenario and calibration kinds below are removed
                     // through AssetService rather than a ModelInfo list. No combo cache entry is
@@ -121,8 +121,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Surge")
                 {
-                    var dr4 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Surge model '{sID}'?", "Surge",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr4 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Surge model '{sID}'?", "Surge",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteSurge(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -131,8 +131,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "ATLive")
                 {
-                    var dr5 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete ATLive model '{sID}'?", "Surge",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr5 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete ATLive model '{sID}'?", "Surge",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteLive(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -141,8 +141,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "UDF")
                 {
-                    var dr6 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete UDF Zone '{sID}' and its UDF sequences?", "UDF",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr6 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete UDF Zone '{sID}' and its UDF sequences?", "UDF",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     // The prompt warns that the zone's UDF sequences go too. Any cascade to the
                     // sequences happens inside DeleteUDFZone.
@@ -157,8 +157,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Name == "SystemSafety")
                 {
-                    var dr7 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete fire flow scenario '{sID}'?", "Fire Flow",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr7 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete fire flow scenario '{sID}'?", "Fire Flow",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteFireflowZone(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -167,8 +167,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Name == "FireflowTest")
                 {
-                    var dr8 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Fire Flow Test Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr8 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Fire Flow Test Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteFireflowTest(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -177,8 +177,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Name == "WaterCalibration")
                 {
-                    var dr9 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr9 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteWaterCalibration(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -192,8 +192,8 @@ namespace CyneTra.AssetModule
                 // when the parent is 2DModeling.
                 if (node.Parent.Name == "2DModeling")
                 {
-                    var dr1 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete 2D model '{sID}'?", "2D Modeling",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr1 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete 2D model '{sID}'?", "2D Modeling",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().Delete2DModel(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -201,8 +201,8 @@ namespace CyneTra.AssetModule
                     Logger.AddLog(LogArea.WaterModeling, LogAction.Delete, "2D Model", sID, "Delete a 2D model.");
                 }else if (node.Parent.Text == "Patterns" || node.Parent.Name.IndexOf("ATTAG_Pattern") >= 0)
                 {
-                    var dr1 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete time pattern '{sID}'?", "Time Pattern",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr1 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete time pattern '{sID}'?", "Time Pattern",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Patterns != null)
@@ -222,8 +222,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Curves" || node.Parent.Name.IndexOf("ATTAG_Curve") >= 0)
                 {
-                    var dr2 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete curve '{sID}'?", "Curve",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr2 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete curve '{sID}'?", "Curve",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Curves != null)
@@ -241,8 +241,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "RDII Calibration")
                 {
-                    var dr3 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete RDII Calibration '{sID}'?", "RDII Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr3 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete RDII Calibration '{sID}'?", "RDII Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     // The kinds in this group are removed through AssetService, with no change to
                     // SWMMModelInfo lists or the combo cache.
@@ -252,8 +252,8 @@ namespace CyneTra.AssetModule
                     Logger.AddLog(LogArea.Wastewater, LogAction.Delete, "RDII Calibration", sID, "Delete a RDII Calibration.");
                 }else if (node.Parent.Name == "SubcatchCalibration")
                 {
-                    var dr4 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr4 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete Calibration '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteSubcatchCalibration(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -261,8 +261,8 @@ namespace CyneTra.AssetModule
                     Logger.AddLog(LogArea.WaterModelerCalibration, LogAction.Delete, "Calibration", sID, "Delete a Calibration.");
                 }else if (node.Parent.Name == "RDIISensitivity")
                 {
-                    var dr5 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete RDII Sensitivity '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr5 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete RDII Sensitivity '{sID}'?", "Calibration",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteRDIISensitivity(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -271,8 +271,8 @@ namespace CyneTra.AssetModule
 
                 }else if (node.Parent.Name == "TemperatureModel")
                 {
-                    var dr7 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete temperature model '{sID}'?", "Temperature Modeling",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr7 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete temperature model '{sID}'?", "Temperature Modeling",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     AssetService.GetInstance().DeleteTemperatureModel(sID);
                     treeViewModel.Nodes.Remove(node);
@@ -280,8 +280,8 @@ namespace CyneTra.AssetModule
                     Logger.AddLog(LogArea.WaterModelerFireFlow, LogAction.Delete, "Temperature Modeling", sID, "Delete a temperature model.");
                 }else if (node.Parent.Text == "Time Series" || node.Parent.Name.IndexOf("ATTAG_TimeSeries") >= 0)
                 {
-                    var dr8 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete time series '{sID}'?", "Time Series",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr8 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete time series '{sID}'?", "Time Series",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     // The time series, street, inlet, transect, pollutant, land use, aquifer, snow
                     // pack, unit hydrograph and LID branches all follow the same order. They
@@ -303,8 +303,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Streets")
                 {
-                    var dr9 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete street '{sID}'?", "Street",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr9 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete street '{sID}'?", "Street",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Streets != null)
@@ -322,8 +322,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Inlets")
                 {
-                    var dr7 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete inlet '{sID}'?", "Inlet",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr7 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete inlet '{sID}'?", "Inlet",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Inlets != null)
@@ -341,8 +341,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Transects")
                 {
-                    var dr1 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete transect '{sID}'?", "Transect",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr1 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete transect '{sID}'?", "Transect",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Transects != null)
@@ -360,8 +360,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Pollutants")
                 {
-                    var dr2 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete pollutant '{sID}'?", "Pollutant",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr2 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete pollutant '{sID}'?", "Pollutant",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Pollutants != null)
@@ -379,8 +379,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Land Uses")
                 {
-                    var dr3 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete land use '{sID}'?", "Land Use",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr3 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete land use '{sID}'?", "Land Use",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Landuses != null)
@@ -398,8 +398,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Aquifers")
                 {
-                    var dr4 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete aquifer '{sID}'?", "Aquifer",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr4 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete aquifer '{sID}'?", "Aquifer",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.Aquifers != null)
@@ -417,8 +417,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Snow Packs")
                 {
-                    var dr5 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete snow pack '{sID}'?", "Snow Pack",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr5 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete snow pack '{sID}'?", "Snow Pack",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.SnowPacks != null)
@@ -436,8 +436,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "Unit Hydrographs")
                 {
-                    var dr6 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete unit hydrograph '{sID}'?", "Unit Hydrograph",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr6 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete unit hydrograph '{sID}'?", "Unit Hydrograph",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.UHGroups != null)
@@ -455,8 +455,8 @@ namespace CyneTra.AssetModule
                 }
                 else if (node.Parent.Text == "LID Controls")
                 {
-                    var dr7 = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete LID control '{sID}'?", "LID Control",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
-                    if (dr7 != System.Windows.Forms.DialogResult.Yes) return;
+                    var dr = System.Windows.Forms.MessageBox.Show($"Are you sure you want to delete LID control '{sID}'?", "LID Control",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Warning);
+                    if (dr != System.Windows.Forms.DialogResult.Yes) return;
 
                     var modelInfo = ModelService.GetInstance().SWMMModelInfo;
                     if (modelInfo != null && modelInfo.LIDControls != null)
