@@ -186,17 +186,17 @@ namespace CyneTra.AssetModule
               // field name.
               if (string.IsNullOrEmpty(sFldCaption)) sFldCaption = pField.Name;
 
-              object obj0 = pFeature[nIdx];
+              object oFieldValue = pFeature[nIdx];
 
               if (pDomain == null)
               {
-                object oValue = obj0;
+                object oValue = oFieldValue;
 
                 // Only non-null Double and Single values are rounded for display. For example,
                 // 12.34567 with OutputPrecision 2 shows as 12.35.
-                if(obj0 != null && (pField.FieldType == FieldType.Double || pField.FieldType == FieldType.Single ))
+                if(oFieldValue != null && (pField.FieldType == FieldType.Double || pField.FieldType == FieldType.Single ))
                 {
-                  double dValue = Convert.ToDouble(obj0);
+                  double dValue = Convert.ToDouble(oFieldValue);
                   dValue = Math.Round(dValue, pRegInfo.OutputPrecision);
 
                   oValue = dValue;
@@ -209,11 +209,11 @@ namespace CyneTra.AssetModule
                  
                 // Coded-value fields show the domain name and are always read-only. A code with no
                 // name in the domain falls back to the raw stored value as text.
-                string sVal = pDomain.GetName(obj0);
+                string sVal = pDomain.GetName(oFieldValue);
 
                 if (string.IsNullOrEmpty(sVal))
                 {
-                  sVal = StringHandling.DBObj2Str(obj0);
+                  sVal = StringHandling.DBObj2Str(oFieldValue);
                 }
                   
                 pProperties.Add(new CustomProperty(pField.Name, sFldCaption, sCategory, sVal, typeof(string), true, bVisible));
@@ -381,10 +381,10 @@ namespace CyneTra.AssetModule
       string sName = giActive.PropertyDescriptor.Name;
       if (string.IsNullOrEmpty(sName)) return;
 
-      object obj = giActive.Value;
-      if (obj == null) return;
+      object oValue = giActive.Value;
+      if (oValue == null) return;
 
-      string sValue = StringHandling.DBObj2Str(obj);
+      string sValue = StringHandling.DBObj2Str(oValue);
       if (string.IsNullOrEmpty(sValue)) return;
 
       // Get the properties for this asset type.
