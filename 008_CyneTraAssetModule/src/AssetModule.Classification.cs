@@ -129,7 +129,7 @@ namespace CyneTra.AssetModule
                                     // 400, 600, 800 and a last breaker of 5000, with scores 0, 2,
                                     // 4, 6, 8, 10. With nClass=3 it gives 0, 333, 666 and 5000.
                                     double rBreaker = i * 1000 / nClass;
-                                    int nScore = (int)(i * 10 / nClass);
+                                    int nScore = i * 10 / nClass;
                                     if (nScore > 10) nScore = 10;
                                     if(i == nClass) rBreaker = 5000;
                                     pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
@@ -145,7 +145,7 @@ namespace CyneTra.AssetModule
                                 for (int i = 0; i <= (nClass - 1); i++)
                                 {
                                     double rBreaker = i * 10 / nClass;
-                                    int nScore = (int)(i * 10 / nClass);
+                                    int nScore = i * 10 / nClass;
                                     if (nScore > 10) nScore = 10;
                                     if (i == nClass) rBreaker = 500;
                                     pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
@@ -161,7 +161,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= nClass; i++)
                             {
                                 double rBreaker = i * 1000 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 if (i == nClass) rBreaker = 5000;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
@@ -177,7 +177,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 10 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -190,7 +190,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 20 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -205,7 +205,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 200 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -221,7 +221,7 @@ namespace CyneTra.AssetModule
                             {
                                 // With nClass=5 the breakers are 0, 1, 2, 3, 4.
                                 double rBreaker = i * 5 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -236,7 +236,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 5 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -250,7 +250,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 5 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -267,7 +267,7 @@ namespace CyneTra.AssetModule
                                 // 0.2, 0.4, 0.6, 0.8, while the other simulation fields are
                                 // truncated to whole numbers.
                                 double rBreaker = (double)i / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -280,7 +280,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 500 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 if (i == nClass) rBreaker = 5000;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
@@ -297,7 +297,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 20 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
                             }
@@ -311,7 +311,7 @@ namespace CyneTra.AssetModule
                             for (int i = 0; i <= (nClass - 1); i++)
                             {
                                 double rBreaker = i * 500 / nClass;
-                                int nScore = (int)(i * 10 / nClass);
+                                int nScore = i * 10 / nClass;
                                 if (nScore > 10) nScore = 10;
                                 if (i == nClass) rBreaker = 5000;
                                 pClassifyInfo.Classes.Add(new ClassInfo { ID = pClassifyInfo.ID.ToString(), Breaker = rBreaker, Label = "<=" + rBreaker, Score = nScore });
@@ -404,7 +404,7 @@ namespace CyneTra.AssetModule
 
                     // Derived attributes exist only for pipes and manholes. Other asset types fall
                     // to the break and return false.
-                    if(nAssetType == (int)AssetType.Conduit)
+                    if(nAssetType == AssetType.Conduit)
                     {
                         List<Inspection> pIspList = AssetService.GetInstance().GetPipeInspectionData(true);
                         // Without inspection data the method returns false and Classes are not
@@ -413,7 +413,7 @@ namespace CyneTra.AssetModule
                         
                         return pIspList.CreateListClassification(pClassifyInfo, nClass, pClassifyInfo.FieldName);
                     }
-                    else if(nAssetType ==(int)AssetType.Manhole)
+                    else if(nAssetType == AssetType.Manhole)
                     {
                         List<ManholeInspection> pIspList = AssetService.GetInstance().GetManholeInspectionData(true);
                         if (pIspList == null || pIspList.Count < 1) return false;

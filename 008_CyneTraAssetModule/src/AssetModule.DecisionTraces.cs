@@ -234,7 +234,7 @@ namespace CyneTra.AssetModule
                 {
                     Field = pQueryInfo.Field2,
                     Operator = GetTraceOperationSymbol(pQueryInfo.FieldOperation2),
-                    Value = (object)pQueryInfo.CompareValue2
+                    Value = pQueryInfo.CompareValue2
                 });
             }
         }

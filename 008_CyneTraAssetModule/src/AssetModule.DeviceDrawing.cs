@@ -212,7 +212,7 @@ namespace CyneTra.AssetModule
 				// One symbol reference, size 12, is built once and shared by every force-main
 				// overlay.
 				CIMSymbolReference? pSymRef = new CIMSymbolReference();
-				pSymRef.Symbol = (CIMSymbol)MappingTool.GetForceMainSymbol(12);
+				pSymRef.Symbol = MappingTool.GetForceMainSymbol(12);
 
 				while (pAssetCursor.MoveNext())
 				{
@@ -276,8 +276,8 @@ namespace CyneTra.AssetModule
 			AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
 			if (pRegInfo == null) return;
 
-			string sAssetLayer = pRegInfo.GetLayerName((int)AssetType.Pipe);
-			string sField = pRegInfo.LayerMappingInfo((int)AssetType.Pipe).IDField;
+			string sAssetLayer = pRegInfo.GetLayerName(AssetType.Pipe);
+			string sField = pRegInfo.LayerMappingInfo(AssetType.Pipe).IDField;
 			if (string.IsNullOrEmpty(sAssetLayer))
 			{
 				ServiceModule.ShowMsg("Pipe layer is empty.", MessageCategory.Warning);
@@ -384,8 +384,8 @@ namespace CyneTra.AssetModule
 			AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
 			if (pRegInfo == null) return;
 
-			string sAssetLayer = pRegInfo.GetLayerName((int)AssetType.Pipe);
-			string sField = pRegInfo.LayerMappingInfo((int)AssetType.Pipe).IDField;
+			string sAssetLayer = pRegInfo.GetLayerName(AssetType.Pipe);
+			string sField = pRegInfo.LayerMappingInfo(AssetType.Pipe).IDField;
 			if (string.IsNullOrEmpty(sAssetLayer))
 			{
 				ServiceModule.ShowMsg("Pipe layer is empty.", MessageCategory.Warning);
@@ -503,7 +503,7 @@ namespace CyneTra.AssetModule
 			AssetRegInfo pRegInfo = AssetService.GetInstance().AssetRegInfo;
 			if (pRegInfo == null) return;
 
-			string sAssetLayer = pRegInfo.GetLayerName((int)AssetType.Valve);
+			string sAssetLayer = pRegInfo.GetLayerName(AssetType.Valve);
 			if (string.IsNullOrEmpty(sAssetLayer))
 			{
 				ServiceModule.ShowMsg("Valve layer is empty.", MessageCategory.Warning);
@@ -543,8 +543,8 @@ namespace CyneTra.AssetModule
 
 			if (pTankSet == null || pTankSet.Count < 1) return;
 
-			string sAssetLayer = pRegInfo.GetLayerName((int)AssetType.Tank);
-			string sField = pRegInfo.LayerMappingInfo((int)AssetType.Tank).IDField;
+			string sAssetLayer = pRegInfo.GetLayerName(AssetType.Tank);
+			string sField = pRegInfo.LayerMappingInfo(AssetType.Tank).IDField;
 			if (string.IsNullOrEmpty(sAssetLayer))
 			{
 				ServiceModule.ShowMsg("Tank layer is empty.", MessageCategory.Warning);
@@ -670,8 +670,8 @@ namespace CyneTra.AssetModule
 			mapView = MapView.Active;
 			if (mapView == null) return;
 
-			string sAssetLayer = pRegInfo.GetLayerName((int)AssetType.Junction);
-			string sField = pRegInfo.LayerMappingInfo((int)AssetType.Junction).IDField;
+			string sAssetLayer = pRegInfo.GetLayerName(AssetType.Junction);
+			string sField = pRegInfo.LayerMappingInfo(AssetType.Junction).IDField;
 			if (string.IsNullOrEmpty(sAssetLayer))
 			{
 				ServiceModule.ShowMsg("Junction layer is empty.", MessageCategory.Warning);

@@ -530,7 +530,7 @@ namespace CyneTra.AssetModule
         static string GetActiveDraftRehabJsonFilePath(int nAssetType = 8)
         {
             string sModelName = string.Empty;
-            if (nAssetType == (int)AssetType.Manhole)
+            if (nAssetType == AssetType.Manhole)
             {
                 ManholeInspectionInfo pInspectionInfo = AssetService.GetInstance().GetManholeInspectionInfo();
                 sModelName = pInspectionInfo?.Name;

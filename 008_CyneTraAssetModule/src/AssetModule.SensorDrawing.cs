@@ -131,7 +131,7 @@ namespace CyneTra.AssetModule
                 // cursor and geometry access on its main CIM thread.
                 while (pAssetCursor.MoveNext())
                 {
-                    Row pRow = (Row)pAssetCursor.Current;
+                    Row pRow = pAssetCursor.Current;
                     object oAssetID = pRow[nAssetIDFld];
 
                     nCount++;
