@@ -583,7 +583,7 @@ namespace CyneTra.AssetModule
 
         void IScenarioActivationHost.RefreshScenarioProperties()
         {
-            (DocWinProperty.Instance as DocWinProperty)?.RefreshTwinData();
+            DocWinProperty.Instance?.RefreshTwinData();
         }
 
         void IScenarioActivationHost.RedrawScenario(bool force)
