@@ -371,7 +371,7 @@ namespace CyneTra.AssetModule
       if (!tabPageModel.PageVisible) return;
       if (propertyGridModel.SelectedObject == null) return;
 
-      object pObj = propertyGridModel.SelectedObject as object;
+      object pObj = propertyGridModel.SelectedObject;
       if (pObj == null) return;
 
       // Get the active property (they are all stored as string)
@@ -453,7 +453,7 @@ namespace CyneTra.AssetModule
       if (!tabPageModel.PageVisible) return;
       if (propertyGridModel.SelectedObject == null) return;
 
-      object pObj = propertyGridModel.SelectedObject as object;
+      object pObj = propertyGridModel.SelectedObject;
 
       if (pObj == null) return;
 
