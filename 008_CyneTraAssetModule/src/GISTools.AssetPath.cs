@@ -323,8 +323,7 @@ namespace CyneTra.AssetModule
                 ServiceModule.ShowMsg("Asset ID field is empty.", MessageCategory.Error);
                 return null;
             }
-            Geometry pGeo = await LayerWrapper.GetGeometryByID(pLayer, sAssetIDFld, sID);
-            return pGeo;
+            return await LayerWrapper.GetGeometryByID(pLayer, sAssetIDFld, sID);
         }
         /// <summary>
         /// Without snapping, the two points are added as new first and last vertices. With

@@ -775,7 +775,7 @@ namespace CyneTra.AssetModule
                 // A data source under a ".backups" folder is mapped back to its parent path, so a
                 // backup copy of the project geodatabase still counts as native. The match must
                 // not be at position 0.
-                if ((sDatasource as string).IndexOf("\\.backups") > 0)
+                if (sDatasource.IndexOf("\\.backups") > 0)
                 {
                     sDatasource = sDatasource.Replace("\\.backups", "");
                 }

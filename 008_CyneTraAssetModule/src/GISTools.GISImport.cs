@@ -96,7 +96,7 @@ namespace CyneTra.AssetModule
             if (pImportSettings.DatasourceType == 0)
             {
                 // Takes the first feature layer with this name, searching into group layers.
-                FeatureLayer pSFeatureLayer = ((FeatureLayer)(MapView.Active.Map.FindLayers(pImportSettings.Table, true).OfType<FeatureLayer>().FirstOrDefault()));
+                FeatureLayer pSFeatureLayer = MapView.Active.Map.FindLayers(pImportSettings.Table, true).OfType<FeatureLayer>().FirstOrDefault();
                 if (pSFeatureLayer != null)
                 {
                     // Conversion needs a point source and a matching asset type. The pump check

@@ -111,8 +111,7 @@ namespace CyneTra.AssetModule
                 return await QueuedTask.Run(() =>
                 {
                     FileGeodatabaseConnectionPath pConnPath = new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath));
-                    Geodatabase pWorkspace = new Geodatabase(pConnPath);
-                    return pWorkspace;
+                    return new Geodatabase(pConnPath);
                 });
             }
             catch (ArcGIS.Core.Data.Exceptions.GeodatabaseNotFoundOrOpenedException)

@@ -907,8 +907,7 @@ namespace CyneTra.AssetModule
             double retX = (pPointArray[m].X + pPointArray[n].X) / 2;
             double retY = (pPointArray[m].Y + pPointArray[n].Y) / 2;
             // The point is built without a spatial reference, even when the input line has one.
-            MapPoint retPt = MapPointBuilderEx.CreateMapPoint(retX, retY);
-            return retPt;
+            return MapPointBuilderEx.CreateMapPoint(retX, retY);
         }
         /// <summary>
         ///  Get Line middle point
@@ -929,8 +928,7 @@ namespace CyneTra.AssetModule
             if (n > retPoints.Count - 1) n = retPoints.Count - 1;
             double retX = (retPoints[m].X + retPoints[n].X) / 2;
             double retY = (retPoints[m].Y + retPoints[n].Y) / 2;
-            Vertix retPt = new Vertix(retX, retY, 0);
-            return retPt;
+            return new Vertix(retX, retY, 0);
         }
         /// <summary>
         /// 删除最后一个点

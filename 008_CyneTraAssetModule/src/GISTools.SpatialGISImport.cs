@@ -164,7 +164,7 @@ namespace CyneTra.AssetModule
                             return;
                         }
                         // Report progress of our background operation.
-                        int percentComplete = (int)(((double)(100 * nCounter)) / (double)nTotal);
+                        int percentComplete = (int)(((double)(100 * nCounter)) / nTotal);
 
                         // Progress is reported only when the whole percentage rises, so the worker
                         // is not flooded with repeated values.
