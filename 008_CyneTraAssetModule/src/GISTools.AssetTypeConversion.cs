@@ -613,7 +613,7 @@ namespace CyneTra.AssetModule
                             // nToAssetType is 5, only the inlet offset is kept. Otherwise the two
                             // are averaged. For example, an inlet of 0.4 and an outlet of 1.0 give
                             // 0.7.
-                            if (nToAssetType == 5)
+                            if (nToAssetType == (int)SewerAssetType.Orifice)
                                 rOffset = pAsset.InletOffset;
                             else
                                 rOffset = (pAsset.InletOffset + pAsset.OutletOffset) / 2;

@@ -12,6 +12,7 @@ using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping.Events;
 using CyneTra.Application;
 using CyneTra.Core;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
@@ -172,13 +173,13 @@ namespace CyneTra.AssetModule
             else
             {
                 //询问是否确认删除
-                if (pAssetInfo.AssetType == 9)
+                if (pAssetInfo.AssetType == (int)SewerAssetType.Subcatchment)
                 {
                     var bResult = MessageBox.Show(pMainWin, "Are you sure you want to delete subcatchment '" + pAssetInfo.AssetID + "'?", "Delete", MessageBoxButtons.YesNo);
                     if (DialogResult.Yes != bResult)
                         return null;
                 }
-                else if (pAssetInfo.AssetType == 10)
+                else if (pAssetInfo.AssetType == (int)SewerAssetType.Raingage)
                 {
                     var bResult = MessageBox.Show(pMainWin, "Are you sure you want to delete raingage '" + pAssetInfo.AssetID + "'?", "Delete", MessageBoxButtons.YesNo);
                     if (DialogResult.Yes != bResult)

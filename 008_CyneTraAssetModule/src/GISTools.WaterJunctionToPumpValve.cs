@@ -42,7 +42,7 @@ namespace CyneTra.AssetModule
             }
 
             // Only 3 means pump. Any other value is handled as a valve.
-            bool bPump = (nToAssetType == 3);
+            bool bPump = (nToAssetType == (int)WaterAssetType.Pump);
             WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
             if (pModelInfo == null)
                 return false;
@@ -341,8 +341,8 @@ namespace CyneTra.AssetModule
 
                     // Pipe graphics are redrawn with their shortened geometry and new end nodes.
                     // The results of these calls are not checked.
-                    await UpdateAssetGraphicAsync(5, pFromPipe.AssetId, pFromPipeGeo, pFromPipe.FromNodeId, pFromPipe.ToNodeId);
-                    await UpdateAssetGraphicAsync(5, pToPipe.AssetId, pToPipeGeo, pToPipe.FromNodeId, pToPipe.ToNodeId);
+                    await UpdateAssetGraphicAsync((int)WaterAssetType.Pipe, pFromPipe.AssetId, pFromPipeGeo, pFromPipe.FromNodeId, pFromPipe.ToNodeId);
+                    await UpdateAssetGraphicAsync((int)WaterAssetType.Pipe, pToPipe.AssetId, pToPipeGeo, pToPipe.FromNodeId, pToPipe.ToNodeId);
                 }
             }
             else

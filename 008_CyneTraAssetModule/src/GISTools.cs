@@ -14,6 +14,7 @@ using ArcGIS.Core.Data.Exceptions;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Core.CIM;
 using System.Windows.Forms;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Utl;
 using CyneTra.Core.SWMM;
@@ -295,8 +296,8 @@ namespace CyneTra.AssetModule
                 // Only junctions and pipes are looked up through a dictionary. Other types use a
                 // linear search per row, so large tank or valve lists cost one scan for each
                 // feature.
-                if (nAssetType == 0) pJunctionDict = pModelInfo.GetJunctionDictionary();
-                else if (nAssetType == 5) pPipeDict = pModelInfo.GetPipeDictionary();
+                if (nAssetType == (int)WaterAssetType.Junction) pJunctionDict = pModelInfo.GetJunctionDictionary();
+                else if (nAssetType == (int)WaterAssetType.Pipe) pPipeDict = pModelInfo.GetPipeDictionary();
                 do                          // set assets under selected area active
                 {
                     var row = pCursor.Current;
@@ -304,7 +305,7 @@ namespace CyneTra.AssetModule
                     // Inside a do-while, continue jumps to the MoveNext condition, so a skipped
                     // row still advances the cursor.
                     if(string.IsNullOrWhiteSpace(sAssetID)) continue;         // no asset id
-                    if(nAssetType == 0)             // junction
+                    if(nAssetType == (int)WaterAssetType.Junction)             // junction
                     {
                         if (pJunctionDict.ContainsKey(sAssetID))
                         {
@@ -313,7 +314,7 @@ namespace CyneTra.AssetModule
                         }
                         else if (bActicate) continue;       // no waterInfoAsset
                     }
-                    else if(nAssetType == 5)        // pipe
+                    else if(nAssetType == (int)WaterAssetType.Pipe)        // pipe
                     {
                         if (pPipeDict.ContainsKey(sAssetID))
                         {
@@ -322,7 +323,7 @@ namespace CyneTra.AssetModule
                         }
                         else if (bActicate) continue;       // no waterInfoAsset
                     }
-                    else if(nAssetType == 1)            // tank
+                    else if(nAssetType == (int)WaterAssetType.Tank)            // tank
                     {
                         // If the model has no tank list, the row still falls through to the Active
                         // field update below.
@@ -333,7 +334,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no waterInfoAsset
                         }
                     }
-                    else if(nAssetType == 2)        // resvoir
+                    else if(nAssetType == (int)WaterAssetType.Reservoir)        // resvoir
                     {
                         if(pModelInfo.Reservoirs != null)
                         {
@@ -342,7 +343,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no waterInfoAsset
                         }
                     }
-                    else if(nAssetType == 3)        // pump
+                    else if(nAssetType == (int)WaterAssetType.Pump)        // pump
                     {
                         if(pModelInfo.Pumps != null)
                         {
@@ -351,7 +352,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no waterInfoAsset
                         }
                     }
-                    else if(nAssetType == 4)        // valve
+                    else if(nAssetType == (int)WaterAssetType.Valve)        // valve
                     {
                         if(pModelInfo.Valves != null)
                         {
@@ -409,16 +410,16 @@ namespace CyneTra.AssetModule
                 Dictionary<string, Subcatchment> pSubcatchDict = null;
                 // Only junctions, conduits and subcatchments use dictionaries. The other sewer
                 // types are found by a linear search per row.
-                if (nAssetType == 0) pJunctionDict = pModelInfo.GetJunctionDictionary(false);       // false: including virtual and junction
-                else if (nAssetType == 8) pPipeDict = pModelInfo.GetPipeDictionary();
-                else if (nAssetType == 9) pSubcatchDict = pModelInfo.GetSubcatchmentDictionary();
+                if (nAssetType == (int)SewerAssetType.Junction) pJunctionDict = pModelInfo.GetJunctionDictionary(false);       // false: including virtual and junction
+                else if (nAssetType == (int)SewerAssetType.Conduit) pPipeDict = pModelInfo.GetPipeDictionary();
+                else if (nAssetType == (int)SewerAssetType.Subcatchment) pSubcatchDict = pModelInfo.GetSubcatchmentDictionary();
                 do                          // set assets under selected area active
                 {
                     var row = pCursor.Current;
                     string sAssetID = row[nIDFld].DBObj2Str();
                     // continue goes to the MoveNext condition, so the cursor still advances.
                     if (string.IsNullOrWhiteSpace(sAssetID)) continue;         // no asset id
-                    if (nAssetType == 0)             // junction
+                    if (nAssetType == (int)SewerAssetType.Junction)             // junction
                     {
                         if (pJunctionDict.ContainsKey(sAssetID))
                         {
@@ -427,7 +428,7 @@ namespace CyneTra.AssetModule
                         }
                         else if (bActicate) continue;       // no sewerInfoAsset
                     }
-                    else if (nAssetType == 8)        // conduit
+                    else if (nAssetType == (int)SewerAssetType.Conduit)        // conduit
                     {
                         if (pPipeDict.ContainsKey(sAssetID))
                         {
@@ -436,7 +437,7 @@ namespace CyneTra.AssetModule
                         }
                         else if (bActicate) continue;       // no sewerInfoAsset
                     }
-                    else if (nAssetType == 9)        // subcatch
+                    else if (nAssetType == (int)SewerAssetType.Subcatchment)        // subcatch
                     {
                         if (pSubcatchDict.ContainsKey(sAssetID))
                         {
@@ -445,7 +446,7 @@ namespace CyneTra.AssetModule
                         }
                         else if (bActicate) continue;       // no sewerInfoAsset
                     }
-                    else if (nAssetType == 1)            // outfall
+                    else if (nAssetType == (int)SewerAssetType.Outfall)            // outfall
                     {
                         if (pModelInfo.Outfalls != null)
                         {
@@ -454,7 +455,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 2)        // divider
+                    else if (nAssetType == (int)SewerAssetType.Divider)        // divider
                     {
                         if (pModelInfo.Dividers != null)
                         {
@@ -463,7 +464,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 3)        // storage
+                    else if (nAssetType == (int)SewerAssetType.Storage)        // storage
                     {
                         if (pModelInfo.Storages != null)
                         {
@@ -472,7 +473,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 4)        // pump
+                    else if (nAssetType == (int)SewerAssetType.Pump)        // pump
                     {
                         if (pModelInfo.Pumps != null)
                         {
@@ -481,7 +482,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 5)        // orifice
+                    else if (nAssetType == (int)SewerAssetType.Orifice)        // orifice
                     {
                         if (pModelInfo.Orifices != null)
                         {
@@ -490,7 +491,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 6)        // weir
+                    else if (nAssetType == (int)SewerAssetType.Weir)        // weir
                     {
                         if (pModelInfo.Weirs != null)
                         {
@@ -499,7 +500,7 @@ namespace CyneTra.AssetModule
                             else if (bActicate) continue;       // no sewerInfoAsset
                         }
                     }
-                    else if (nAssetType == 7)        // outlet
+                    else if (nAssetType == (int)SewerAssetType.Outlet)        // outlet
                     {
                         if (pModelInfo.Outlets != null)
                         {
@@ -558,7 +559,7 @@ namespace CyneTra.AssetModule
                 if (!pLayer.IsVisible) { continue; }
                 // Subcatchments (type 9) are looked up in the node status dictionary, not the link
                 // dictionary, alongside the types that IsNode reports.
-                if (pAssetReginfo.IsNode(item.assetType) || item.assetType == 9)
+                if (pAssetReginfo.IsNode(item.assetType) || item.assetType == (int)SewerAssetType.Subcatchment)
                     await RefreshActiveStatus(pNodeDict, item.assetType, item.IDField, pLayer);
                 else
                     await RefreshActiveStatus(pLinkDict, item.assetType, item.IDField, pLayer);

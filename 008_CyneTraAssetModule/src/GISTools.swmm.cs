@@ -360,8 +360,8 @@ namespace CyneTra.AssetModule
                     await AddGraphicAssetAsync(0, sToId, pToGeo);
                     Polyline pFromPipeGeo = PolylineBuilderEx.CreatePolyline(GetMapPoints(pFromPipe.Points));
                     Polyline pToPipeGeo = PolylineBuilderEx.CreatePolyline(GetMapPoints(pToPipe.Points));
-                    await UpdateAssetGraphicAsync(8, pFromPipe.AssetId, pFromPipeGeo, pFromPipe.FromNodeId, pFromPipe.ToNodeId);
-                    await UpdateAssetGraphicAsync(8, pToPipe.AssetId, pToPipeGeo, pToPipe.FromNodeId, pToPipe.ToNodeId);
+                    await UpdateAssetGraphicAsync((int)SewerAssetType.Conduit, pFromPipe.AssetId, pFromPipeGeo, pFromPipe.FromNodeId, pFromPipe.ToNodeId);
+                    await UpdateAssetGraphicAsync((int)SewerAssetType.Conduit, pToPipe.AssetId, pToPipeGeo, pToPipe.FromNodeId, pToPipe.ToNodeId);
                 }
             }
             else //Delete pipe connected to the pump.
