@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Mapping;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.Rehab;
 using CyneTra.Core.Survey;
@@ -262,8 +263,8 @@ namespace CyneTra.AssetModule
         private async Task<string[]> GetFieldsAsync()
         {
             AssetRegInfo regInfo = Application.AssetService.GetInstance().AssetRegInfo;
-            bool bIsPipeAsset = (regInfo.IsWater()) ? m_pContext.AssetType == 5 : m_pContext.AssetType == 8;
-            bool bIsJunctionAsset = (regInfo.IsWater()) ? m_pContext.AssetType == 0 : m_pContext.AssetType == 0;
+            bool bIsPipeAsset = (regInfo.IsWater()) ? m_pContext.AssetType == (int)WaterAssetType.Pipe : m_pContext.AssetType == (int)SewerAssetType.Conduit;
+            bool bIsJunctionAsset = (regInfo.IsWater()) ? m_pContext.AssetType == (int)WaterAssetType.Junction : m_pContext.AssetType == (int)SewerAssetType.Junction;
             switch (m_pContext.DataSourceType)
             {
                 case DataSourceType.Layer:
