@@ -397,7 +397,7 @@ namespace CyneTra.AssetModule
                     // Inspections are created only for sewer networks. Active type 0 opens a
                     // manhole inspection and type 8 opens a pipe inspection. Any other
                     // combination, water included, drops the entered name without a message.
-                    if (!pRegInfo.IsWater() && pRegInfo.SewerActiveAssetType == 0)
+                    if (!pRegInfo.IsWater() && pRegInfo.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
                     {
                         ManholeInspectionInfo pInspInfo = new ManholeInspectionInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                         frmManholeInspection frm = new frmManholeInspection();
@@ -413,7 +413,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (!pRegInfo.IsWater() && pRegInfo.SewerActiveAssetType == 8)
+                    else if (!pRegInfo.IsWater() && pRegInfo.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.PIPE)
                     {
                         PipeInspectionInfo pInspInfo = new PipeInspectionInfo() { Name = pNameInfo.Name, Comment = pNameInfo.Comment };
                         frmPipeInspection frm = new frmPipeInspection();
@@ -489,7 +489,7 @@ namespace CyneTra.AssetModule
                         pRehabInfo.RehabProcesses = ProcessInfo.GetWaterDecisionTreeSeed();
                     else
                     {
-                        if (pRegInfo.SewerActiveAssetType == 0)
+                        if (pRegInfo.SewerActiveAssetType == (int)SURVEYED_ASSET_TYPE.MANHOLE)
                             pRehabInfo.RehabProcesses = new List<ProcessInfo>();
                         else
                             pRehabInfo.RehabProcesses = (ProcessInfo.GetSewerDecisionTreeSeed("FacilityID"));
