@@ -401,7 +401,7 @@ namespace CyneTra.AssetModule
                 return false;
 
             // this is the special case in SWMM for 2D objects
-            if(pRegInfo.IsWater() == false && nAssetType == 11)
+            if(pRegInfo.IsWater() == false && nAssetType == (int)SewerAssetType.Mesh)
             {
                  sAssetId = GetAssetID(pCustomClass, "MeshID");
                 if (string.IsNullOrEmpty(sAssetId))

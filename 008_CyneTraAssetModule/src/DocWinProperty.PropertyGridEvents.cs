@@ -354,7 +354,7 @@ namespace CyneTra.AssetModule
             if (string.IsNullOrEmpty(sAssetID)) return;
 
             // assign hyperlinks to asset
-            if (!pRegInfo.IsWater() && nAssetType == 11) // SWMM mesh
+            if (!pRegInfo.IsWater() && nAssetType == (int)SewerAssetType.Mesh) // SWMM mesh
             {
                 ServiceModule.ShowMsg("Mesh cells do not support hyperlinks.", MessageCategory.Error);
                 return;
