@@ -102,7 +102,7 @@ namespace CyneTra.AssetModule
                 //从水力模型中删除
                 switch (pAssetInfo.AssetType) //0：junction；1：tank；2：reservoir；3：pump；4：valve；5：pipe
                 {
-                    case 0:
+                    case (int)WaterAssetType.Junction:
                         if (pWaterModel.Junctions != null)
                         {
                             // Only the first entry with a matching AssetId is removed; if the
@@ -114,7 +114,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 1:
+                    case (int)WaterAssetType.Tank:
                         if (pWaterModel.Tanks != null)
                         {
                             var pAsset = pWaterModel.Tanks.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -124,7 +124,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 2:
+                    case (int)WaterAssetType.Reservoir:
                         if (pWaterModel.Reservoirs != null)
                         {
                             var pAsset = pWaterModel.Reservoirs.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -134,7 +134,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 3:
+                    case (int)WaterAssetType.Pump:
                         if (pWaterModel.Pumps != null)
                         {
                             var pAsset = pWaterModel.Pumps.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -144,7 +144,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 4:
+                    case (int)WaterAssetType.Valve:
                         if (pWaterModel.Valves != null)
                         {
                             var pAsset = pWaterModel.Valves.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -154,7 +154,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 5:
+                    case (int)WaterAssetType.Pipe:
                         if (pWaterModel.Pipes != null)
                         {
                             var pAsset = pWaterModel.Pipes.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -236,7 +236,7 @@ namespace CyneTra.AssetModule
                 //从水力模型中删除
                 switch (pAssetInfo.AssetType)//0:junction;1:outfall;2:divider;3:storage;8:conduit;4:pump;5:orifice;6:weir;7:outlet;9:subcatchment;10:raingage
                 {
-                    case 0:
+                    case (int)SewerAssetType.Junction:
                         if (pModelInfo.Junctions != null)
                         {
                             var pAsset = pModelInfo.Junctions.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -246,7 +246,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 1:
+                    case (int)SewerAssetType.Outfall:
                         if (pModelInfo.Outfalls != null)
                         {
                             var pAsset = pModelInfo.Outfalls.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -256,7 +256,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 2:
+                    case (int)SewerAssetType.Divider:
                         if (pModelInfo.Dividers != null)
                         {
                             var pAsset = pModelInfo.Dividers.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -266,7 +266,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 3:
+                    case (int)SewerAssetType.Storage:
                         if (pModelInfo.Storages != null)
                         {
                             var pAsset = pModelInfo.Storages.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -276,7 +276,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 8:
+                    case (int)SewerAssetType.Conduit:
                         if (pModelInfo.Conduits != null)
                         {
                             var pAsset = pModelInfo.Conduits.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -286,7 +286,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 4:
+                    case (int)SewerAssetType.Pump:
                         if (pModelInfo.Pumps != null)
                         {
                             var pAsset = pModelInfo.Pumps.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -296,7 +296,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 5:
+                    case (int)SewerAssetType.Orifice:
                         if (pModelInfo.Orifices != null)
                         {
                             var pAsset = pModelInfo.Orifices.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -306,7 +306,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 6:
+                    case (int)SewerAssetType.Weir:
                         if (pModelInfo.Weirs != null)
                         {
                             var pAsset = pModelInfo.Weirs.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -316,7 +316,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 7:
+                    case (int)SewerAssetType.Outlet:
                         if (pModelInfo.Outlets != null)
                         {
                             var pAsset = pModelInfo.Outlets.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -326,7 +326,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 9:
+                    case (int)SewerAssetType.Subcatchment:
                         if (pModelInfo.Subcatchments != null)
                         {
                             var pAsset = pModelInfo.Subcatchments.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
@@ -336,7 +336,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                         break;
-                    case 10:
+                    case (int)SewerAssetType.Raingage:
                         if (pModelInfo.Raingages != null)
                         {
                             var pAsset = pModelInfo.Raingages.FirstOrDefault(p => p.AssetId == pAssetInfo.AssetID);
