@@ -653,22 +653,22 @@ namespace CyneTra.AssetModule
 
             switch (nAssetType)
             {
-                case 0:
+                case (int)WaterAssetType.Junction:
                     if (pModelInfo.Junctions is null || pModelInfo.Junctions.Count < 1) return false;
                     return !pModelInfo.Junctions.Any(p => p.AssetId == sID);
-                case 1:
+                case (int)WaterAssetType.Tank:
                     if (pModelInfo.Tanks is null || pModelInfo.Tanks.Count < 1) return false;
                     return !pModelInfo.Tanks.Any(p => p.AssetId == sID);
-                case 2:
+                case (int)WaterAssetType.Reservoir:
                     if (pModelInfo.Reservoirs is null || pModelInfo.Reservoirs.Count < 1) return false;
                     return !pModelInfo.Reservoirs.Any(p => p.AssetId == sID);
-                case 3:
+                case (int)WaterAssetType.Pump:
                     if (pModelInfo.Pumps is null || pModelInfo.Pumps.Count < 1) return false;
                     return !pModelInfo.Pumps.Any(p => p.AssetId == sID);
-                case 4:
+                case (int)WaterAssetType.Valve:
                     if (pModelInfo.Valves is null || pModelInfo.Valves.Count < 1) return false;
                     return !pModelInfo.Valves.Any(p => p.AssetId == sID);
-                case 5:
+                case (int)WaterAssetType.Pipe:
                     if (pModelInfo.Pipes is null || pModelInfo.Pipes.Count < 1) return false;
                     return !pModelInfo.Pipes.Any(p => p.AssetId == sID);
             }
