@@ -108,27 +108,27 @@ namespace CyneTra.AssetModule
             // the selection.
             switch (nAssetType)
             {
-                case 0:
+                case (int)WaterAssetType.Junction:
                     if (pModelInfo.Junctions == null || pModelInfo.Junctions.Count < 1) return;
                     pAssetIDList = pModelInfo.Junctions.Select(p => p.AssetId).ToList();
                     break;
-                case 1:
+                case (int)WaterAssetType.Tank:
                     if (pModelInfo.Tanks == null || pModelInfo.Tanks.Count < 1) return;
                     pAssetIDList = pModelInfo.Tanks.Select(p => p.AssetId).ToList();
                     break;
-                case 2:
+                case (int)WaterAssetType.Reservoir:
                     if (pModelInfo.Reservoirs == null || pModelInfo.Reservoirs.Count < 1) return;
                     pAssetIDList = pModelInfo.Reservoirs.Select(p => p.AssetId).ToList();
                     break;
-                case 3:
+                case (int)WaterAssetType.Pump:
                     if (pModelInfo.Pumps == null || pModelInfo.Pumps.Count < 1) return;
                     pAssetIDList = pModelInfo.Pumps.Select(p => p.AssetId).ToList();
                     break;
-                case 4:
+                case (int)WaterAssetType.Valve:
                     if (pModelInfo.Valves == null || pModelInfo.Valves.Count < 1) return;
                     pAssetIDList = pModelInfo.Valves.Select(p => p.AssetId).ToList();
                     break;
-                case 5:
+                case (int)WaterAssetType.Pipe:
                     if (pModelInfo.Pipes == null || pModelInfo.Pipes.Count < 1) return;
                     pAssetIDList = pModelInfo.Pipes.Select(p => p.AssetId).ToList();
                     break;
@@ -179,47 +179,47 @@ namespace CyneTra.AssetModule
             // the list null, so nothing is selected.
             switch (nAssetType)
             {
-                case 0:
+                case (int)SewerAssetType.Junction:
                     if (pModelInfo.Junctions == null || pModelInfo.Junctions.Count < 1) return;
                     pAssetIDList = pModelInfo.Junctions.Select(p => p.AssetId).ToList();
                     break;
-                case 1:
+                case (int)SewerAssetType.Outfall:
                     if (pModelInfo.Outfalls == null || pModelInfo.Outfalls.Count < 1) return;
                     pAssetIDList = pModelInfo.Outfalls.Select(p => p.AssetId).ToList();
                     break;
-                case 2:
+                case (int)SewerAssetType.Divider:
                     if (pModelInfo.Dividers == null || pModelInfo.Dividers.Count < 1) return;
                     pAssetIDList = pModelInfo.Dividers.Select(p => p.AssetId).ToList();
                     break;
-                case 3:
+                case (int)SewerAssetType.Storage:
                     if (pModelInfo.Storages == null || pModelInfo.Storages.Count < 1) return;
                     pAssetIDList = pModelInfo.Storages.Select(p => p.AssetId).ToList();
                     break;
-                case 4:
+                case (int)SewerAssetType.Pump:
                     if (pModelInfo.Pumps == null || pModelInfo.Pumps.Count < 1) return;
                     pAssetIDList = pModelInfo.Pumps.Select(p => p.AssetId).ToList();
                     break;
-                case 5:
+                case (int)SewerAssetType.Orifice:
                     if (pModelInfo.Orifices == null || pModelInfo.Orifices.Count < 1) return;
                     pAssetIDList = pModelInfo.Orifices.Select(p => p.AssetId).ToList();
                     break;
-                case 6:
+                case (int)SewerAssetType.Weir:
                     if (pModelInfo.Weirs == null || pModelInfo.Weirs.Count < 1) return;
                     pAssetIDList = pModelInfo.Weirs.Select(p => p.AssetId).ToList();
                     break;
-                case 7:
+                case (int)SewerAssetType.Outlet:
                     if (pModelInfo.Outlets == null || pModelInfo.Outlets.Count < 1) return;
                     pAssetIDList = pModelInfo.Outlets.Select(p => p.AssetId).ToList();
                     break;
-                case 8:
+                case (int)SewerAssetType.Conduit:
                     if (pModelInfo.Conduits == null || pModelInfo.Conduits.Count < 1) return;
                     pAssetIDList = pModelInfo.Conduits.Select(p => p.AssetId).ToList();
                     break;
-                case 9:
+                case (int)SewerAssetType.Subcatchment:
                     if (pModelInfo.Subcatchments == null || pModelInfo.Subcatchments.Count < 1) return;
                     pAssetIDList = pModelInfo.Subcatchments.Select(p => p.AssetId).ToList();
                     break;
-                case 10:
+                case (int)SewerAssetType.Raingage:
                     if (pModelInfo.Raingages == null || pModelInfo.Raingages.Count < 1) return;
                     pAssetIDList = pModelInfo.Raingages.Select(p => p.AssetId).ToList();
                     break;
