@@ -25,9 +25,9 @@ namespace CyneTra.AssetModule
             var rows = pRehabCosts.Where(p => StringHandling.StrMatch(sRehabMethod, p.Name, StringComparison.OrdinalIgnoreCase));
             if (string.IsNullOrWhiteSpace(sPipeMaterial) == false)
             {
-                var rows2 = rows.Where(p => StringHandling.StrMatch(sPipeMaterial, p.AssetMaterial, StringComparison.OrdinalIgnoreCase));
-                if (rows2.Any() == true)
-                    rows = rows2;
+                var materialRows = rows.Where(p => StringHandling.StrMatch(sPipeMaterial, p.AssetMaterial, StringComparison.OrdinalIgnoreCase));
+                if (materialRows.Any() == true)
+                    rows = materialRows;
             }
 
             if (rDiameter > 0)
@@ -48,9 +48,9 @@ namespace CyneTra.AssetModule
 
                 if (rMinDiameter > 0)
                 {
-                    var rows3 = rows.Where(p => p.Diameter >= rMinDiameter && p.Diameter < rMaxDiameter);
-                    if (rows3.Any() == true)
-                        rows = rows3;
+                    var diameterRows = rows.Where(p => p.Diameter >= rMinDiameter && p.Diameter < rMaxDiameter);
+                    if (diameterRows.Any() == true)
+                        rows = diameterRows;
                 }
             }
 
@@ -75,9 +75,9 @@ namespace CyneTra.AssetModule
 
                 if (rMaxDepth > 0)
                 {
-                    var rows3 = rows.Where(p => p.Depth > rMinDepth && p.Depth <= rMaxDepth);
-                    if (rows3.Any() == true)
-                        rows = rows3;
+                    var depthRows = rows.Where(p => p.Depth > rMinDepth && p.Depth <= rMaxDepth);
+                    if (depthRows.Any() == true)
+                        rows = depthRows;
                 }
             }
 

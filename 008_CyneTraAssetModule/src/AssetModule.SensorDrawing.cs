@@ -336,8 +336,8 @@ namespace CyneTra.AssetModule
                         Geometry pOutletGeo = GetOuletGeometry(ModelService.GetInstance().SWMMModelInfo, sID);
                         if (pOutletGeo != null)
                         {
-                            IDisposable pDisposable01 = mapView.AddOverlay(pOutletGeo);
-                            if (pDisposable01 == null) continue;
+                            IDisposable pOutletOverlay = mapView.AddOverlay(pOutletGeo);
+                            if (pOutletOverlay == null) continue;
 
                             pOverlayObject.SetTips(sID);
 
@@ -347,7 +347,7 @@ namespace CyneTra.AssetModule
                             m_pSWMMLinkages.Add(sID, pOverlayObject);
                             // The outlet overlay is stored under the asset ID plus the suffix
                             // "TEXT", so the two keys for one asset stay distinct.
-                            m_pSWMMLinkages.Add(sID + "TEXT", pDisposable01);
+                            m_pSWMMLinkages.Add(sID + "TEXT", pOutletOverlay);
                         }
                         else
                         {
