@@ -135,8 +135,7 @@ namespace CyneTra.AssetModule
             var failhistory = failure_data.Select(s => new { Year = s.InstallYear + s.AssetAge }).Where(p => p.Year > 0).GroupBy(p => p.Year);
             // The group key is cast to int for the Year field.
             var failhistcount = failhistory.Select(x => new FailureCountInfo { Year = (int)x.Key, Total = x.Count() });
-            var failhistcount1 = failhistcount.OrderByDescending(p => p.Year).ToList();
-            return (failhistcount1);
+            return failhistcount.OrderByDescending(p => p.Year).ToList();
         }
         /// <summary>
         /// Counts predicted failures for each year after the reference year, in ascending order,
