@@ -704,21 +704,21 @@ namespace CyneTra.AssetModule
 
                 //Create new line
                 //Calc from position to downstream nodes
-                double rDist2 = rDist + rLinePartDist;
+                double rDownstreamDist = rDist + rLinePartDist;
                 // A segment is drawn only when the full search distance fits on that side. With
                 // length 100, position 70 and search distance 10, segments 70–80 and 60–70 are
                 // drawn. At position 95 only 85–95 is drawn.
-                if (rDist2 <= pPolyline.Length)
+                if (rDownstreamDist <= pPolyline.Length)
                 {
-                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rDist, rDist2)[1]);
+                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rDist, rDownstreamDist)[1]);
                     m_pGraphics.Add(mapView.AddOverlay(line_poly, pSymRef));
                 }
 
                 //Calc from position to upstream nodes
-                double rDist1 = rDist - rLinePartDist;
-                if (rDist1 >= 0)
+                double rUpstreamDist = rDist - rLinePartDist;
+                if (rUpstreamDist >= 0)
                 {
-                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rDist1, rDist)[1]);
+                    Polyline line_poly = PolylineBuilderEx.CreatePolyline(pPolyline.Cut(rUpstreamDist, rDist)[1]);
                     m_pGraphics.Add(mapView.AddOverlay(line_poly, pSymRef));
                 }
             }, TaskCreationOptions.None);
