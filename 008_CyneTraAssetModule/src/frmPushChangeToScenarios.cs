@@ -680,15 +680,15 @@ namespace CyneTra.AssetModule
                                     // combos must stay in step.
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[0]);
 
-                                    foreach (Junction item2 in pCurWaterInfo.Junctions)
+                                    foreach (Junction pRecord in pCurWaterInfo.Junctions)
                                     {
                                         // A record without an AssetId can't be matched to a target
                                         // record, so it is neither appended nor updated.
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
                                         // A record missing from the target is appended only when
@@ -696,14 +696,14 @@ namespace CyneTra.AssetModule
                                         // geometry and field updates reach only records the target
                                         // already had. The appended object is the same instance
                                         // that sits in the active model.
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Junctions == null)
                                                     pWaterInfo.Junctions = new List<Junction>();
 
-                                                pWaterInfo.Junctions.Add(item2);
+                                                pWaterInfo.Junctions.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -713,8 +713,8 @@ namespace CyneTra.AssetModule
                                         // For nodes, geometry means X and Y only.
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
@@ -726,7 +726,7 @@ namespace CyneTra.AssetModule
                                             // The active scenario's record is passed first and the
                                             // matching target record second, together with the
                                             // checked field names.
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -750,23 +750,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, Tank> changedFieldDict = pWaterInfo.GetTankDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[1]);
 
-                                    foreach (Tank item2 in pCurWaterInfo.Tanks)
+                                    foreach (Tank pRecord in pCurWaterInfo.Tanks)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Tanks == null)
                                                     pWaterInfo.Tanks = new List<Tank>();
 
-                                                pWaterInfo.Tanks.Add(item2);
+                                                pWaterInfo.Tanks.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -775,14 +775,14 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -806,23 +806,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, Reservoir> changedFieldDict = pWaterInfo.GetReservoirDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[2]);
 
-                                    foreach (Reservoir item2 in pCurWaterInfo.Reservoirs)
+                                    foreach (Reservoir pRecord in pCurWaterInfo.Reservoirs)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Reservoirs == null)
                                                     pWaterInfo.Reservoirs = new List<Reservoir>();
 
-                                                pWaterInfo.Reservoirs.Add(item2);
+                                                pWaterInfo.Reservoirs.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -831,14 +831,14 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -862,23 +862,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, Pump> changedFieldDict = pWaterInfo.GetPumpDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[3]);
 
-                                    foreach (Pump item2 in pCurWaterInfo.Pumps)
+                                    foreach (Pump pRecord in pCurWaterInfo.Pumps)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Pumps == null)
                                                     pWaterInfo.Pumps = new List<Pump>();
 
-                                                pWaterInfo.Pumps.Add(item2);
+                                                pWaterInfo.Pumps.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -891,15 +891,15 @@ namespace CyneTra.AssetModule
                                         // same object, not copied.
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -923,23 +923,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, Valve> changedFieldDict = pWaterInfo.GetValveDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[4]);
 
-                                    foreach (Valve item2 in pCurWaterInfo.Valves)
+                                    foreach (Valve pRecord in pCurWaterInfo.Valves)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Valves == null)
                                                     pWaterInfo.Valves = new List<Valve>();
 
-                                                pWaterInfo.Valves.Add(item2);
+                                                pWaterInfo.Valves.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -948,15 +948,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -980,23 +980,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, Pipe> changedFieldDict = pWaterInfo.GetPipeDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[5]);
 
-                                    foreach (Pipe item2 in pCurWaterInfo.Pipes)
+                                    foreach (Pipe pRecord in pCurWaterInfo.Pipes)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pWaterInfo.Pipes == null)
                                                     pWaterInfo.Pipes = new List<Pipe>();
 
-                                                pWaterInfo.Pipes.Add(item2);
+                                                pWaterInfo.Pipes.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1005,15 +1005,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1084,28 +1084,28 @@ namespace CyneTra.AssetModule
                                         // are, and nothing is ever removed.
                                         Dictionary<string, object> pPatterns = pWaterInfo.GetPatternDictionary();
 
-                                        foreach (Pattern item2 in pCurWaterInfo.Patterns)
+                                        foreach (Pattern pRecord in pCurWaterInfo.Patterns)
                                         {
-                                            if (string.IsNullOrEmpty(item2.ID)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.ID)) continue;
 
                                             Pattern pNew = null;
-                                            if (pPatterns.ContainsKey(item2.ID))
+                                            if (pPatterns.ContainsKey(pRecord.ID))
                                             {
-                                                pNew = (Pattern)pPatterns[item2.ID];
+                                                pNew = (Pattern)pPatterns[pRecord.ID];
                                             }
 
                                             if (pNew == null)
                                             {
-                                                pNew = new Pattern() { ID = item2.ID };
+                                                pNew = new Pattern() { ID = pRecord.ID };
                                                 pWaterInfo.Patterns.Add(pNew);
                                             }
 
-                                            pNew.Description = item2.Description;
-                                            pNew.Tag = item2.Tag;
-                                            pNew.Type = item2.Type;
+                                            pNew.Description = pRecord.Description;
+                                            pNew.Tag = pRecord.Tag;
+                                            pNew.Type = pRecord.Type;
                                             // The values array is cloned so the target pattern
                                             // doesn't share an array with the active model.
-                                            pNew.Values = item2.Values == null ? null : (float[])item2.Values.Clone();
+                                            pNew.Values = pRecord.Values == null ? null : (float[])pRecord.Values.Clone();
                                             bHasPush = true;
                                         }
                                     }
@@ -1118,30 +1118,30 @@ namespace CyneTra.AssetModule
 
                                         Dictionary<string, object> pCurves = pWaterInfo.GetCurveDictionary();
 
-                                        foreach (Curve item2 in pCurWaterInfo.Curves)
+                                        foreach (Curve pRecord in pCurWaterInfo.Curves)
                                         {
-                                            if (string.IsNullOrEmpty(item2.ID)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.ID)) continue;
 
                                             Curve pNew = null;
-                                            if (pCurves.ContainsKey(item2.ID))
+                                            if (pCurves.ContainsKey(pRecord.ID))
                                             {
-                                                pNew = (Curve)pCurves[item2.ID];
+                                                pNew = (Curve)pCurves[pRecord.ID];
                                             }
 
                                             if (pNew == null)
                                             {
-                                                pNew = new Curve() { ID = item2.ID };
+                                                pNew = new Curve() { ID = pRecord.ID };
                                                 pWaterInfo.Curves.Add(pNew);
                                             }
 
-                                            pNew.Description = item2.Description;
-                                            pNew.Tag = item2.Tag;
-                                            pNew.Type = item2.Type;
+                                            pNew.Description = pRecord.Description;
+                                            pNew.Tag = pRecord.Tag;
+                                            pNew.Type = pRecord.Type;
                                             // Curve values are an array of arrays, and each row is
                                             // cloned on its own. For example, [[0,10],[5,8]]
                                             // yields two new row arrays, so editing a point in one
                                             // scenario leaves the other unchanged.
-                                            pNew.Values = item2.Values == null ? null : item2.Values.Select(p => p == null ? null : (float[])p.Clone()).ToArray();
+                                            pNew.Values = pRecord.Values == null ? null : pRecord.Values.Select(p => p == null ? null : (float[])p.Clone()).ToArray();
                                             bHasPush = true;
                                         }
                                     }
@@ -1220,23 +1220,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Junction> changedFieldDict = pSewerInfo.GetJunctionDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[0]);
 
-                                    foreach (CyneTra.Core.SWMM.Junction item2 in pCurSewerInfo.Junctions)
+                                    foreach (CyneTra.Core.SWMM.Junction pRecord in pCurSewerInfo.Junctions)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Junctions == null)
                                                     pSewerInfo.Junctions = new List<CyneTra.Core.SWMM.Junction>();
 
-                                                pSewerInfo.Junctions.Add(item2);
+                                                pSewerInfo.Junctions.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1246,14 +1246,14 @@ namespace CyneTra.AssetModule
                                         // Sewer nodes also take only X and Y as geometry.
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1277,23 +1277,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Outfall> changedFieldDict = pSewerInfo.GetOutfallDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[1]);
 
-                                    foreach (CyneTra.Core.SWMM.Outfall item2 in pCurSewerInfo.Outfalls)
+                                    foreach (CyneTra.Core.SWMM.Outfall pRecord in pCurSewerInfo.Outfalls)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Outfalls == null)
                                                     pSewerInfo.Outfalls = new List<CyneTra.Core.SWMM.Outfall>();
 
-                                                pSewerInfo.Outfalls.Add(item2);
+                                                pSewerInfo.Outfalls.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1302,14 +1302,14 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1333,23 +1333,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Divider> changedFieldDict = pSewerInfo.GetDividerDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[2]);
 
-                                    foreach (CyneTra.Core.SWMM.Divider item2 in pCurSewerInfo.Dividers)
+                                    foreach (CyneTra.Core.SWMM.Divider pRecord in pCurSewerInfo.Dividers)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Dividers == null)
                                                     pSewerInfo.Dividers = new List<CyneTra.Core.SWMM.Divider>();
 
-                                                pSewerInfo.Dividers.Add(item2);
+                                                pSewerInfo.Dividers.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1358,14 +1358,14 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1389,23 +1389,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Storage> changedFieldDict = pSewerInfo.GetStorageDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[3]);
 
-                                    foreach (CyneTra.Core.SWMM.Storage item2 in pCurSewerInfo.Storages)
+                                    foreach (CyneTra.Core.SWMM.Storage pRecord in pCurSewerInfo.Storages)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Storages == null)
                                                     pSewerInfo.Storages = new List<CyneTra.Core.SWMM.Storage>();
 
-                                                pSewerInfo.Storages.Add(item2);
+                                                pSewerInfo.Storages.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1414,14 +1414,14 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].X = item2.X;
-                                            changedFieldDict[item2.AssetId].Y = item2.Y;
+                                            changedFieldDict[pRecord.AssetId].X = pRecord.X;
+                                            changedFieldDict[pRecord.AssetId].Y = pRecord.Y;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1445,23 +1445,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Pump> changedFieldDict = pSewerInfo.GetPumpDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[4]);
 
-                                    foreach (CyneTra.Core.SWMM.Pump item2 in pCurSewerInfo.Pumps)
+                                    foreach (CyneTra.Core.SWMM.Pump pRecord in pCurSewerInfo.Pumps)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Pumps == null)
                                                     pSewerInfo.Pumps = new List<CyneTra.Core.SWMM.Pump>();
 
-                                                pSewerInfo.Pumps.Add(item2);
+                                                pSewerInfo.Pumps.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1470,15 +1470,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1502,23 +1502,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Orifice> changedFieldDict = pSewerInfo.GetOrificeDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[5]);
 
-                                    foreach (CyneTra.Core.SWMM.Orifice item2 in pCurSewerInfo.Orifices)
+                                    foreach (CyneTra.Core.SWMM.Orifice pRecord in pCurSewerInfo.Orifices)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Orifices == null)
                                                     pSewerInfo.Orifices = new List<CyneTra.Core.SWMM.Orifice>();
 
-                                                pSewerInfo.Orifices.Add(item2);
+                                                pSewerInfo.Orifices.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1527,15 +1527,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1559,23 +1559,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Weir> changedFieldDict = pSewerInfo.GetWeirDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[6]);
 
-                                    foreach (CyneTra.Core.SWMM.Weir item2 in pCurSewerInfo.Weirs)
+                                    foreach (CyneTra.Core.SWMM.Weir pRecord in pCurSewerInfo.Weirs)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Weirs == null)
                                                     pSewerInfo.Weirs = new List<CyneTra.Core.SWMM.Weir>();
 
-                                                pSewerInfo.Weirs.Add(item2);
+                                                pSewerInfo.Weirs.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1584,15 +1584,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1616,23 +1616,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Outlet> changedFieldDict = pSewerInfo.GetOutletDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[7]);
 
-                                    foreach (CyneTra.Core.SWMM.Outlet item2 in pCurSewerInfo.Outlets)
+                                    foreach (CyneTra.Core.SWMM.Outlet pRecord in pCurSewerInfo.Outlets)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Outlets == null)
                                                     pSewerInfo.Outlets = new List<CyneTra.Core.SWMM.Outlet>();
 
-                                                pSewerInfo.Outlets.Add(item2);
+                                                pSewerInfo.Outlets.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1641,15 +1641,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1673,23 +1673,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Conduit> changedFieldDict = pSewerInfo.GetPipeDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[8]);
 
-                                    foreach (CyneTra.Core.SWMM.Conduit item2 in pCurSewerInfo.Conduits)
+                                    foreach (CyneTra.Core.SWMM.Conduit pRecord in pCurSewerInfo.Conduits)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Conduits == null)
                                                     pSewerInfo.Conduits = new List<CyneTra.Core.SWMM.Conduit>();
 
-                                                pSewerInfo.Conduits.Add(item2);
+                                                pSewerInfo.Conduits.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1698,15 +1698,15 @@ namespace CyneTra.AssetModule
 
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].FromNodeId = item2.FromNodeId;
-                                            changedFieldDict[item2.AssetId].ToNodeId = item2.ToNodeId;
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].FromNodeId = pRecord.FromNodeId;
+                                            changedFieldDict[pRecord.AssetId].ToNodeId = pRecord.ToNodeId;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1730,23 +1730,23 @@ namespace CyneTra.AssetModule
                                     Dictionary<string, CyneTra.Core.SWMM.Subcatchment> changedFieldDict = pSewerInfo.GetSubcatchmentDictionary();
                                     HashSet<string> changedFieldSet = GetFieldSet(m_pDataInfo.SelectedFields[9]);
 
-                                    foreach (CyneTra.Core.SWMM.Subcatchment item2 in pCurSewerInfo.Subcatchments)
+                                    foreach (CyneTra.Core.SWMM.Subcatchment pRecord in pCurSewerInfo.Subcatchments)
                                     {
-                                        if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                        if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                         if (m_pDataInfo.ApplySelection && assetIdSet != null)
                                         {
-                                            if (!assetIdSet.Contains(item2.AssetId)) continue;
+                                            if (!assetIdSet.Contains(pRecord.AssetId)) continue;
                                         }
 
-                                        if (!changedFieldDict.ContainsKey(item2.AssetId))
+                                        if (!changedFieldDict.ContainsKey(pRecord.AssetId))
                                         {
                                             if (m_pDataInfo.AppendNew)
                                             {
                                                 if (pSewerInfo.Subcatchments == null)
                                                     pSewerInfo.Subcatchments = new List<CyneTra.Core.SWMM.Subcatchment>();
 
-                                                pSewerInfo.Subcatchments.Add(item2);
+                                                pSewerInfo.Subcatchments.Add(pRecord);
                                                 bHasPush = true;
                                             }
 
@@ -1757,13 +1757,13 @@ namespace CyneTra.AssetModule
                                         // There are no node coordinates or end nodes to copy.
                                         if (m_pDataInfo.UpdateGeometry)
                                         {
-                                            changedFieldDict[item2.AssetId].Points = item2.Points;
+                                            changedFieldDict[pRecord.AssetId].Points = pRecord.Points;
                                             bHasPush = true;
                                         }
 
                                         if (m_pDataInfo.UpdateFields && changedFieldSet != null && changedFieldSet.Count > 0)
                                         {
-                                            ExtensionMethod.UpdateFields(item2, changedFieldDict[item2.AssetId], changedFieldSet);
+                                            ExtensionMethod.UpdateFields(pRecord, changedFieldDict[pRecord.AssetId], changedFieldSet);
                                             bHasPush = true;
                                         }
                                     }
@@ -1873,40 +1873,40 @@ namespace CyneTra.AssetModule
 
                                         Dictionary<string, CyneTra.Core.SWMM.Raingage> raingages = pSewerInfo.GetRaingageDictionary();
 
-                                        foreach (CyneTra.Core.SWMM.Raingage item2 in pCurSewerInfo.Raingages)
+                                        foreach (CyneTra.Core.SWMM.Raingage pRecord in pCurSewerInfo.Raingages)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                             CyneTra.Core.SWMM.Raingage raingage;
-                                            if (!raingages.TryGetValue(item2.AssetId, out raingage))
+                                            if (!raingages.TryGetValue(pRecord.AssetId, out raingage))
                                             {
                                                 raingage = new CyneTra.Core.SWMM.Raingage
                                                 {
-                                                    AssetId = item2.AssetId
+                                                    AssetId = pRecord.AssetId
                                                 };
                                                 pSewerInfo.Raingages.Add(raingage);
                                                 // The new raingage is also added to the lookup. A
                                                 // later source item with the same AssetId then
                                                 // updates this one instead of appending a second
                                                 // copy.
-                                                raingages[item2.AssetId] = raingage;
+                                                raingages[pRecord.AssetId] = raingage;
                                             }
 
-                                            raingage.Description = item2.Description;
-                                            raingage.Tag = item2.Tag;
+                                            raingage.Description = pRecord.Description;
+                                            raingage.Tag = pRecord.Tag;
                                             // A raingage is non-network data, yet its X and Y are
                                             // copied here together with its other properties.
-                                            raingage.X = item2.X;
-                                            raingage.Y = item2.Y;
+                                            raingage.X = pRecord.X;
+                                            raingage.Y = pRecord.Y;
 
-                                            raingage.Form = item2.Form;
-                                            raingage.Interval = item2.Interval;
-                                            raingage.SnowCatchFactor = item2.SnowCatchFactor;
-                                            raingage.Datasource = item2.Datasource;
-                                            raingage.TimeSeries = item2.TimeSeries;
-                                            raingage.FileName = item2.FileName;
-                                            raingage.Station = item2.Station;
-                                            raingage.Units = item2.Units;
+                                            raingage.Form = pRecord.Form;
+                                            raingage.Interval = pRecord.Interval;
+                                            raingage.SnowCatchFactor = pRecord.SnowCatchFactor;
+                                            raingage.Datasource = pRecord.Datasource;
+                                            raingage.TimeSeries = pRecord.TimeSeries;
+                                            raingage.FileName = pRecord.FileName;
+                                            raingage.Station = pRecord.Station;
+                                            raingage.Units = pRecord.Units;
                                             bHasPush = true;
                                         }
                                     }
@@ -1926,84 +1926,84 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(lid.AssetId))
                                                 lidControls[lid.AssetId] = lid;
 
-                                        foreach (LIDControl item2 in pCurSewerInfo.LIDControls)
+                                        foreach (LIDControl pRecord in pCurSewerInfo.LIDControls)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!lidControls.TryGetValue(item2.AssetId, out var control))
+                                            if (!lidControls.TryGetValue(pRecord.AssetId, out var control))
                                             {
-                                                control = new LIDControl { AssetId = item2.AssetId };
+                                                control = new LIDControl { AssetId = pRecord.AssetId };
                                                 pSewerInfo.LIDControls.Add(control);
-                                                lidControls[item2.AssetId] = control;
+                                                lidControls[pRecord.AssetId] = control;
                                             }
 
                                             // Each sub-block below is rebuilt as a new instance,
                                             // so the target never shares it with the active model.
                                             // A null block in the source clears the matching block
                                             // in the target.
-                                            control.Type = item2.Type;
+                                            control.Type = pRecord.Type;
 
-                                            control.Surface = item2.Surface == null ? null : new LIDSurface()
+                                            control.Surface = pRecord.Surface == null ? null : new LIDSurface()
                                             {
-                                                StorHt = item2.Surface.StorHt,
-                                                VegFrac = item2.Surface.VegFrac,
-                                                Rough = item2.Surface.Rough,
-                                                Slope = item2.Surface.Slope,
-                                                Xslope = item2.Surface.Xslope,
+                                                StorHt = pRecord.Surface.StorHt,
+                                                VegFrac = pRecord.Surface.VegFrac,
+                                                Rough = pRecord.Surface.Rough,
+                                                Slope = pRecord.Surface.Slope,
+                                                Xslope = pRecord.Surface.Xslope,
                                             };
 
-                                            control.Soil = item2.Soil == null ? null : new LIDSoil()
+                                            control.Soil = pRecord.Soil == null ? null : new LIDSoil()
                                             {
-                                                Thick = item2.Soil.Thick,
-                                                Por = item2.Soil.Por,
-                                                FC = item2.Soil.FC,
-                                                WP = item2.Soil.WP,
-                                                Ksat = item2.Soil.Ksat,
-                                                Kcoeff = item2.Soil.Kcoeff,
-                                                Suct = item2.Soil.Suct
+                                                Thick = pRecord.Soil.Thick,
+                                                Por = pRecord.Soil.Por,
+                                                FC = pRecord.Soil.FC,
+                                                WP = pRecord.Soil.WP,
+                                                Ksat = pRecord.Soil.Ksat,
+                                                Kcoeff = pRecord.Soil.Kcoeff,
+                                                Suct = pRecord.Soil.Suct
                                             };
 
-                                            control.Storage = item2.Storage == null ? null : new LIDStorage()
+                                            control.Storage = pRecord.Storage == null ? null : new LIDStorage()
                                             {
-                                                Height = item2.Storage.Height,
-                                                Vratio = item2.Storage.Vratio,
-                                                Seepage = item2.Storage.Seepage,
-                                                Vclog = item2.Storage.Vclog,
-                                                Covrd = item2.Storage.Covrd
+                                                Height = pRecord.Storage.Height,
+                                                Vratio = pRecord.Storage.Vratio,
+                                                Seepage = pRecord.Storage.Seepage,
+                                                Vclog = pRecord.Storage.Vclog,
+                                                Covrd = pRecord.Storage.Covrd
                                             };
 
-                                            control.Drain = item2.Drain == null ? null : new LIDDrain()
+                                            control.Drain = pRecord.Drain == null ? null : new LIDDrain()
                                             {
-                                                Coeff = item2.Drain.Coeff,
-                                                Expon = item2.Drain.Expon,
-                                                Offset = item2.Drain.Offset,
-                                                Delay = item2.Drain.Delay,
-                                                Hopen = item2.Drain.Hopen,
-                                                Hclose = item2.Drain.Hclose,
-                                                Qcurve = item2.Drain.Qcurve
+                                                Coeff = pRecord.Drain.Coeff,
+                                                Expon = pRecord.Drain.Expon,
+                                                Offset = pRecord.Drain.Offset,
+                                                Delay = pRecord.Drain.Delay,
+                                                Hopen = pRecord.Drain.Hopen,
+                                                Hclose = pRecord.Drain.Hclose,
+                                                Qcurve = pRecord.Drain.Qcurve
                                             };
 
-                                            control.DrainMat = item2.DrainMat == null ? null : new LIDDrainMat()
+                                            control.DrainMat = pRecord.DrainMat == null ? null : new LIDDrainMat()
                                             {
-                                                Thick = item2.DrainMat.Thick,
-                                                Vratio = item2.DrainMat.Vratio,
-                                                Rough = item2.DrainMat.Rough
+                                                Thick = pRecord.DrainMat.Thick,
+                                                Vratio = pRecord.DrainMat.Vratio,
+                                                Rough = pRecord.DrainMat.Rough
                                             };
 
-                                            control.Pavement = item2.Pavement == null ? null : new LIDPavement()
+                                            control.Pavement = pRecord.Pavement == null ? null : new LIDPavement()
                                             {
-                                                Thick = item2.Pavement.Thick,
-                                                Vratio = item2.Pavement.Vratio,
-                                                FracImp = item2.Pavement.FracImp,
-                                                Perm = item2.Pavement.Perm,
-                                                Vclog = item2.Pavement.Vclog,
-                                                Treg = item2.Pavement.Treg,
-                                                Freg = item2.Pavement.Freg
+                                                Thick = pRecord.Pavement.Thick,
+                                                Vratio = pRecord.Pavement.Vratio,
+                                                FracImp = pRecord.Pavement.FracImp,
+                                                Perm = pRecord.Pavement.Perm,
+                                                Vclog = pRecord.Pavement.Vclog,
+                                                Treg = pRecord.Pavement.Treg,
+                                                Freg = pRecord.Pavement.Freg
                                             };
 
                                             // The removal list is rebuilt entry by entry, and null
                                             // entries stay null in the same positions.
-                                            control.PollutRmvs = item2.PollutRmvs == null ? null : item2.PollutRmvs.Select(p => p == null ? null : new CyneTra.Editor.SWMM.LIDRemoval()
+                                            control.PollutRmvs = pRecord.PollutRmvs == null ? null : pRecord.PollutRmvs.Select(p => p == null ? null : new CyneTra.Editor.SWMM.LIDRemoval()
                                             {
                                                 Pollut = p.Pollut,
                                                 Rmv = p.Rmv
@@ -2025,30 +2025,30 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(aquifer.AssetId))
                                                 aquifers[aquifer.AssetId] = aquifer;
 
-                                        foreach (Editor.SWMM.Aquifer item2 in pCurSewerInfo.Aquifers)
+                                        foreach (Editor.SWMM.Aquifer pRecord in pCurSewerInfo.Aquifers)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!aquifers.TryGetValue(item2.AssetId, out var aquifer))
+                                            if (!aquifers.TryGetValue(pRecord.AssetId, out var aquifer))
                                             {
-                                                aquifer = new Editor.SWMM.Aquifer { AssetId = item2.AssetId };
+                                                aquifer = new Editor.SWMM.Aquifer { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Aquifers.Add(aquifer);
-                                                aquifers[item2.AssetId] = aquifer;
+                                                aquifers[pRecord.AssetId] = aquifer;
                                             }
 
-                                            aquifer.Por = item2.Por;
-                                            aquifer.WP = item2.WP;
-                                            aquifer.FC = item2.FC;
-                                            aquifer.Ks = item2.Ks;
-                                            aquifer.Kslp = item2.Kslp;
-                                            aquifer.Tslp = item2.Tslp;
-                                            aquifer.ETu = item2.ETu;
-                                            aquifer.ETs = item2.ETs;
-                                            aquifer.Seep = item2.Seep;
-                                            aquifer.Ebot = item2.Ebot;
-                                            aquifer.Egw = item2.Egw;
-                                            aquifer.Umc = item2.Umc;
-                                            aquifer.Epat = item2.Epat;
+                                            aquifer.Por = pRecord.Por;
+                                            aquifer.WP = pRecord.WP;
+                                            aquifer.FC = pRecord.FC;
+                                            aquifer.Ks = pRecord.Ks;
+                                            aquifer.Kslp = pRecord.Kslp;
+                                            aquifer.Tslp = pRecord.Tslp;
+                                            aquifer.ETu = pRecord.ETu;
+                                            aquifer.ETs = pRecord.ETs;
+                                            aquifer.Seep = pRecord.Seep;
+                                            aquifer.Ebot = pRecord.Ebot;
+                                            aquifer.Egw = pRecord.Egw;
+                                            aquifer.Umc = pRecord.Umc;
+                                            aquifer.Epat = pRecord.Epat;
                                             bHasPush = true;
                                         }
                                     }
@@ -2065,62 +2065,62 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(snowPack.AssetId))
                                                 snowPacks[snowPack.AssetId] = snowPack;
 
-                                        foreach (var item2 in pCurSewerInfo.SnowPacks)
+                                        foreach (var pRecord in pCurSewerInfo.SnowPacks)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!snowPacks.TryGetValue(item2.AssetId, out var snowPack))
+                                            if (!snowPacks.TryGetValue(pRecord.AssetId, out var snowPack))
                                             {
-                                                snowPack = new SnowPack { AssetId = item2.AssetId };
+                                                snowPack = new SnowPack { AssetId = pRecord.AssetId };
                                                 pSewerInfo.SnowPacks.Add(snowPack);
-                                                snowPacks[item2.AssetId] = snowPack;
+                                                snowPacks[pRecord.AssetId] = snowPack;
                                             }
 
                                             // The snow pack's plowable, impervious, pervious and
                                             // removal blocks are each rebuilt as new objects. A
                                             // null block in the source becomes null in the target.
-                                            snowPack.Plowable = item2.Plowable == null ? null : new SPPlowable()
+                                            snowPack.Plowable = pRecord.Plowable == null ? null : new SPPlowable()
                                             {
-                                                Cmin = item2.Plowable.Cmin,
-                                                Cmax = item2.Plowable.Cmax,
-                                                Tbase = item2.Plowable.Tbase,
-                                                FWF = item2.Plowable.FWF,
-                                                SD0 = item2.Plowable.SD0,
-                                                FW0 = item2.Plowable.FW0,
-                                                SNN0 = item2.Plowable.SNN0
+                                                Cmin = pRecord.Plowable.Cmin,
+                                                Cmax = pRecord.Plowable.Cmax,
+                                                Tbase = pRecord.Plowable.Tbase,
+                                                FWF = pRecord.Plowable.FWF,
+                                                SD0 = pRecord.Plowable.SD0,
+                                                FW0 = pRecord.Plowable.FW0,
+                                                SNN0 = pRecord.Plowable.SNN0
                                             };
 
-                                            snowPack.Impervious = item2.Impervious == null ? null : new SPParameter()
+                                            snowPack.Impervious = pRecord.Impervious == null ? null : new SPParameter()
                                             {
-                                                Cmin = item2.Impervious.Cmin,
-                                                Cmax = item2.Impervious.Cmax,
-                                                Tbase = item2.Impervious.Tbase,
-                                                FWF = item2.Impervious.FWF,
-                                                SD0 = item2.Impervious.SD0,
-                                                FW0 = item2.Impervious.FW0,
-                                                SD100 = item2.Impervious.SD100
+                                                Cmin = pRecord.Impervious.Cmin,
+                                                Cmax = pRecord.Impervious.Cmax,
+                                                Tbase = pRecord.Impervious.Tbase,
+                                                FWF = pRecord.Impervious.FWF,
+                                                SD0 = pRecord.Impervious.SD0,
+                                                FW0 = pRecord.Impervious.FW0,
+                                                SD100 = pRecord.Impervious.SD100
                                             };
 
-                                            snowPack.Pervious = item2.Pervious == null ? null : new SPParameter()
+                                            snowPack.Pervious = pRecord.Pervious == null ? null : new SPParameter()
                                             {
-                                                Cmin = item2.Pervious.Cmin,
-                                                Cmax = item2.Pervious.Cmax,
-                                                Tbase = item2.Pervious.Tbase,
-                                                FWF = item2.Pervious.FWF,
-                                                SD0 = item2.Pervious.SD0,
-                                                FW0 = item2.Pervious.FW0,
-                                                SD100 = item2.Pervious.SD100
+                                                Cmin = pRecord.Pervious.Cmin,
+                                                Cmax = pRecord.Pervious.Cmax,
+                                                Tbase = pRecord.Pervious.Tbase,
+                                                FWF = pRecord.Pervious.FWF,
+                                                SD0 = pRecord.Pervious.SD0,
+                                                FW0 = pRecord.Pervious.FW0,
+                                                SD100 = pRecord.Pervious.SD100
                                             };
 
-                                            snowPack.Removal = item2.Removal == null ? null : new SPRemoval()
+                                            snowPack.Removal = pRecord.Removal == null ? null : new SPRemoval()
                                             {
-                                                Dplow = item2.Removal.Dplow,
-                                                Fout = item2.Removal.Fout,
-                                                Fimp = item2.Removal.Fimp,
-                                                Fperv = item2.Removal.Fperv,
-                                                Fimelt = item2.Removal.Fimelt,
-                                                Fsub = item2.Removal.Fsub,
-                                                Scatch = item2.Removal.Scatch
+                                                Dplow = pRecord.Removal.Dplow,
+                                                Fout = pRecord.Removal.Fout,
+                                                Fimp = pRecord.Removal.Fimp,
+                                                Fperv = pRecord.Removal.Fperv,
+                                                Fimelt = pRecord.Removal.Fimelt,
+                                                Fsub = pRecord.Removal.Fsub,
+                                                Scatch = pRecord.Removal.Scatch
                                             };
 
                                             bHasPush = true;
@@ -2139,22 +2139,22 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(group.AssetId))
                                                 uhGroups[group.AssetId] = group;
 
-                                        foreach (var item2 in pCurSewerInfo.UHGroups)
+                                        foreach (var pRecord in pCurSewerInfo.UHGroups)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!uhGroups.TryGetValue(item2.AssetId, out var group))
+                                            if (!uhGroups.TryGetValue(pRecord.AssetId, out var group))
                                             {
-                                                group = new UHGroup { AssetId = item2.AssetId };
+                                                group = new UHGroup { AssetId = pRecord.AssetId };
                                                 pSewerInfo.UHGroups.Add(group);
-                                                uhGroups[item2.AssetId] = group;
+                                                uhGroups[pRecord.AssetId] = group;
                                             }
 
-                                            group.Raingage = item2.Raingage;
+                                            group.Raingage = pRecord.Raingage;
                                             // The unit hydrograph list is rebuilt with new
                                             // entries, so monthly terms edited later in one
                                             // scenario don't show up in the other.
-                                            group.UHs = item2.UHs == null ? null : item2.UHs.Select(p => p == null ? null : new UnitHydrograph()
+                                            group.UHs = pRecord.UHs == null ? null : pRecord.UHs.Select(p => p == null ? null : new UnitHydrograph()
                                             {
                                                 Month = p.Month,
                                                 Term = p.Term,
@@ -2182,27 +2182,27 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(street.AssetId))
                                                 streets[street.AssetId] = street;
 
-                                        foreach (var item2 in pCurSewerInfo.Streets)
+                                        foreach (var pRecord in pCurSewerInfo.Streets)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!streets.TryGetValue(item2.AssetId, out var street))
+                                            if (!streets.TryGetValue(pRecord.AssetId, out var street))
                                             {
-                                                street = new Street { AssetId = item2.AssetId };
+                                                street = new Street { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Streets.Add(street);
-                                                streets[item2.AssetId] = street;
+                                                streets[pRecord.AssetId] = street;
                                             }
 
-                                            street.Tcrown = item2.Tcrown;
-                                            street.Hcurb = item2.Hcurb;
-                                            street.Sx = item2.Sx;
-                                            street.nRoad = item2.nRoad;
-                                            street.Sides = item2.Sides;
-                                            street.a = item2.a;
-                                            street.W = item2.W;
-                                            street.Tback = item2.Tback;
-                                            street.Sback = item2.Sback;
-                                            street.nBack = item2.nBack;
+                                            street.Tcrown = pRecord.Tcrown;
+                                            street.Hcurb = pRecord.Hcurb;
+                                            street.Sx = pRecord.Sx;
+                                            street.nRoad = pRecord.nRoad;
+                                            street.Sides = pRecord.Sides;
+                                            street.a = pRecord.a;
+                                            street.W = pRecord.W;
+                                            street.Tback = pRecord.Tback;
+                                            street.Sback = pRecord.Sback;
+                                            street.nBack = pRecord.nBack;
 
                                             bHasPush = true;
                                         }
@@ -2219,27 +2219,27 @@ namespace CyneTra.AssetModule
                                         foreach (var inlet in pSewerInfo.Inlets)
                                             if (!string.IsNullOrEmpty(inlet.AssetId))
                                                 inlets[inlet.AssetId] = inlet;
-                                        foreach (Editor.SWMM.Inlet item2 in pCurSewerInfo.Inlets)
+                                        foreach (Editor.SWMM.Inlet pRecord in pCurSewerInfo.Inlets)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!inlets.TryGetValue(item2.AssetId, out var inlet))
+                                            if (!inlets.TryGetValue(pRecord.AssetId, out var inlet))
                                             {
-                                                inlet = new Editor.SWMM.Inlet { AssetId = item2.AssetId };
+                                                inlet = new Editor.SWMM.Inlet { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Inlets.Add(inlet);
-                                                inlets[item2.AssetId] = inlet;
+                                                inlets[pRecord.AssetId] = inlet;
                                             }
 
-                                            inlet.Type = item2.Type;
-                                            inlet.Length = item2.Length;
-                                            inlet.CurbLength = item2.CurbLength;
-                                            inlet.Width = item2.Width;
-                                            inlet.Height = item2.Height;
-                                            inlet.GrateType = item2.GrateType;
-                                            inlet.Aopen = item2.Aopen;
-                                            inlet.Vsplash = item2.Vsplash;
-                                            inlet.Throat = item2.Throat;
-                                            inlet.Curve = item2.Curve;
+                                            inlet.Type = pRecord.Type;
+                                            inlet.Length = pRecord.Length;
+                                            inlet.CurbLength = pRecord.CurbLength;
+                                            inlet.Width = pRecord.Width;
+                                            inlet.Height = pRecord.Height;
+                                            inlet.GrateType = pRecord.GrateType;
+                                            inlet.Aopen = pRecord.Aopen;
+                                            inlet.Vsplash = pRecord.Vsplash;
+                                            inlet.Throat = pRecord.Throat;
+                                            inlet.Curve = pRecord.Curve;
                                             bHasPush = true;
                                         }
                                     }
@@ -2256,29 +2256,29 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(pollutant.AssetId))
                                                 pollutants[pollutant.AssetId] = pollutant;
 
-                                        foreach (var item2 in pCurSewerInfo.Pollutants)
+                                        foreach (var pRecord in pCurSewerInfo.Pollutants)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!pollutants.TryGetValue(item2.AssetId, out var pollutant))
+                                            if (!pollutants.TryGetValue(pRecord.AssetId, out var pollutant))
                                             {
-                                                pollutant = new Pollutant { AssetId = item2.AssetId };
+                                                pollutant = new Pollutant { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Pollutants.Add(pollutant);
-                                                pollutants[item2.AssetId] = pollutant;
+                                                pollutants[pRecord.AssetId] = pollutant;
                                             }
 
-                                            pollutant.Units = item2.Units;
-                                            pollutant.Crain = item2.Crain;
-                                            pollutant.Cgw = item2.Cgw;
-                                            pollutant.Cii = item2.Cii;
-                                            pollutant.Kdecay = item2.Kdecay;
-                                            pollutant.Sflag = item2.Sflag;
-                                            pollutant.CoPoll = item2.CoPoll;
-                                            pollutant.CoFract = item2.CoFract;
-                                            pollutant.Cdwf = item2.Cdwf;
-                                            pollutant.Cinit = item2.Cinit;
-                                            pollutant.Settling = item2.Settling;
-                                            pollutant.Terminal = item2.Terminal;
+                                            pollutant.Units = pRecord.Units;
+                                            pollutant.Crain = pRecord.Crain;
+                                            pollutant.Cgw = pRecord.Cgw;
+                                            pollutant.Cii = pRecord.Cii;
+                                            pollutant.Kdecay = pRecord.Kdecay;
+                                            pollutant.Sflag = pRecord.Sflag;
+                                            pollutant.CoPoll = pRecord.CoPoll;
+                                            pollutant.CoFract = pRecord.CoFract;
+                                            pollutant.Cdwf = pRecord.Cdwf;
+                                            pollutant.Cinit = pRecord.Cinit;
+                                            pollutant.Settling = pRecord.Settling;
+                                            pollutant.Terminal = pRecord.Terminal;
 
                                             bHasPush = true;
                                         }
@@ -2296,24 +2296,24 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(landuse.AssetId))
                                                 landuses[landuse.AssetId] = landuse;
 
-                                        foreach (var item2 in pCurSewerInfo.Landuses)
+                                        foreach (var pRecord in pCurSewerInfo.Landuses)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!landuses.TryGetValue(item2.AssetId, out var landuse))
+                                            if (!landuses.TryGetValue(pRecord.AssetId, out var landuse))
                                             {
-                                                landuse = new Editor.SWMM.Landuse { AssetId = item2.AssetId };
+                                                landuse = new Editor.SWMM.Landuse { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Landuses.Add(landuse);
-                                                landuses[item2.AssetId] = landuse;
+                                                landuses[pRecord.AssetId] = landuse;
                                             }
 
-                                            landuse.SweepInterval = item2.SweepInterval;
-                                            landuse.Availability = item2.Availability;
-                                            landuse.LastSweep = item2.LastSweep;
+                                            landuse.SweepInterval = pRecord.SweepInterval;
+                                            landuse.Availability = pRecord.Availability;
+                                            landuse.LastSweep = pRecord.LastSweep;
                                             // Buildup and washoff lists are rebuilt with new
                                             // entries. A null list in the source clears the
                                             // target's list.
-                                            landuse.Buildups = item2.Buildups == null ? null : item2.Buildups.Select(p => p == null ? null : new Buildup()
+                                            landuse.Buildups = pRecord.Buildups == null ? null : pRecord.Buildups.Select(p => p == null ? null : new Buildup()
                                             {
                                                 Pollutant = p.Pollutant,
                                                 FuncType = p.FuncType,
@@ -2322,7 +2322,7 @@ namespace CyneTra.AssetModule
                                                 C3 = p.C3,
                                                 PerUnit = p.PerUnit,
                                             }).ToList();
-                                            landuse.Washoffs = item2.Washoffs == null ? null : item2.Washoffs.Select(p => p == null ? null : new Washoff()
+                                            landuse.Washoffs = pRecord.Washoffs == null ? null : pRecord.Washoffs.Select(p => p == null ? null : new Washoff()
                                             {
                                                 Pollutant = p.Pollutant,
                                                 FuncType = p.FuncType,
@@ -2348,23 +2348,23 @@ namespace CyneTra.AssetModule
                                             if (!string.IsNullOrEmpty(ts.AssetId))
                                                 timeSeries[ts.AssetId] = ts;
 
-                                        foreach (var item2 in pCurSewerInfo.TimeSeries)
+                                        foreach (var pRecord in pCurSewerInfo.TimeSeries)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
-                                            if (!timeSeries.TryGetValue(item2.AssetId, out var ts))
+                                            if (!timeSeries.TryGetValue(pRecord.AssetId, out var ts))
                                             {
-                                                ts = new Editor.SWMM.TimeSeries { AssetId = item2.AssetId };
+                                                ts = new Editor.SWMM.TimeSeries { AssetId = pRecord.AssetId };
                                                 pSewerInfo.TimeSeries.Add(ts);
-                                                timeSeries[item2.AssetId] = ts;
+                                                timeSeries[pRecord.AssetId] = ts;
                                             }
 
-                                            ts.File = item2.File;
-                                            ts.UseFile = item2.UseFile;
-                                            ts.Tag = item2.Tag;
+                                            ts.File = pRecord.File;
+                                            ts.UseFile = pRecord.UseFile;
+                                            ts.Tag = pRecord.Tag;
                                             // Each row of string values is cloned, so the target's
                                             // time series rows are separate arrays.
-                                            ts.Values = item2.Values == null ? null : item2.Values.Select(p => p == null ? null : (string[])p.Clone()).ToList();
+                                            ts.Values = pRecord.Values == null ? null : pRecord.Values.Select(p => p == null ? null : (string[])p.Clone()).ToList();
                                             bHasPush = true;
                                         }
                                     }
@@ -2382,28 +2382,28 @@ namespace CyneTra.AssetModule
                                         // instead of appending another.
                                         Dictionary<string, object> pCurves = pSewerInfo.GetCurveDictionary();
 
-                                        foreach (var item2 in pCurSewerInfo.Curves)
+                                        foreach (var pRecord in pCurSewerInfo.Curves)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId)) continue;
+                                            if (string.IsNullOrEmpty(pRecord.AssetId)) continue;
 
                                             Editor.SWMM.Curve pNew = null;
-                                            if (pCurves.ContainsKey(item2.AssetId))
+                                            if (pCurves.ContainsKey(pRecord.AssetId))
                                             {
-                                                pNew = (Editor.SWMM.Curve)pCurves[item2.AssetId];
+                                                pNew = (Editor.SWMM.Curve)pCurves[pRecord.AssetId];
                                             }
 
                                             if (pNew == null)
                                             {
-                                                pNew = new Editor.SWMM.Curve() { AssetId = item2.AssetId };
+                                                pNew = new Editor.SWMM.Curve() { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Curves.Add(pNew);
-                                                pCurves[item2.AssetId] = pNew;
+                                                pCurves[pRecord.AssetId] = pNew;
                                             }
 
-                                            pNew.Description = item2.Description;
-                                            pNew.Tag = item2.Tag;
-                                            pNew.Type = item2.Type;
+                                            pNew.Description = pRecord.Description;
+                                            pNew.Tag = pRecord.Tag;
+                                            pNew.Type = pRecord.Type;
                                             // Each curve row is cloned, as in the water path.
-                                            pNew.Values = item2.Values == null ? null : item2.Values.Select(p => p == null ? null : (float[])p.Clone()).ToArray();
+                                            pNew.Values = pRecord.Values == null ? null : pRecord.Values.Select(p => p == null ? null : (float[])p.Clone()).ToArray();
                                             bHasPush = true;
                                         }
                                     }
@@ -2419,30 +2419,30 @@ namespace CyneTra.AssetModule
                                         // created.
                                         Dictionary<string, object> pPatterns = pSewerInfo.GetPatternDictionary();
 
-                                        foreach (Editor.SWMM.Pattern item2 in pCurSewerInfo.Patterns)
+                                        foreach (Editor.SWMM.Pattern pRecord in pCurSewerInfo.Patterns)
                                         {
-                                            if (string.IsNullOrEmpty(item2.AssetId))
+                                            if (string.IsNullOrEmpty(pRecord.AssetId))
                                                 continue;
 
                                             Editor.SWMM.Pattern pNew = null;
-                                            if (pPatterns.ContainsKey(item2.AssetId))
+                                            if (pPatterns.ContainsKey(pRecord.AssetId))
                                             {
-                                                pNew = (Editor.SWMM.Pattern)pPatterns[item2.AssetId];
+                                                pNew = (Editor.SWMM.Pattern)pPatterns[pRecord.AssetId];
                                             }
 
                                             if (pNew == null)
                                             {
-                                                pNew = new Editor.SWMM.Pattern() { AssetId = item2.AssetId };
+                                                pNew = new Editor.SWMM.Pattern() { AssetId = pRecord.AssetId };
                                                 pSewerInfo.Patterns.Add(pNew);
-                                                pPatterns[item2.AssetId] = pNew;
+                                                pPatterns[pRecord.AssetId] = pNew;
                                             }
 
-                                            pNew.Description = item2.Description;
-                                            pNew.Tag = item2.Tag;
-                                            pNew.Type = item2.Type;
+                                            pNew.Description = pRecord.Description;
+                                            pNew.Tag = pRecord.Tag;
+                                            pNew.Type = pRecord.Type;
                                             // The values array is cloned so the two scenarios
                                             // don't share it.
-                                            pNew.Values = item2.Values == null ? null : (float[])item2.Values.Clone();
+                                            pNew.Values = pRecord.Values == null ? null : (float[])pRecord.Values.Clone();
                                             bHasPush = true;
                                         }
                                     }
