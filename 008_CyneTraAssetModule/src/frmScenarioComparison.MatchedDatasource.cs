@@ -30,12 +30,12 @@ namespace CyneTra.AssetModule
 
             if (nType == CyneTra.Core.Info.WaterAlternativeType.Junction)
             {
-                var list1 = m_pCurrentModelInfo.Junctions;
-                var list2 = m_pCompareModelInfo.Junctions;
+                var lstCurrent = m_pCurrentModelInfo.Junctions;
+                var lstCompare = m_pCompareModelInfo.Junctions;
                 // Inner join on AssetId: an asset present in only one scenario is left out. If an
                 // AssetId occurs n times in one list and m times in the other, n × m rows result,
                 // for example 2 × 3 = 6.
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
                                             (i, j) => new { Current = i, Compare = j });
@@ -64,10 +64,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Demand)
             {
-                List<CyneTra.Core.Water.Demand> list1 = m_pCurrentModelInfo.GetDemandList();
-                List<CyneTra.Core.Water.Demand> list2 = m_pCompareModelInfo.GetDemandList();
+                List<CyneTra.Core.Water.Demand> lstCurrent = m_pCurrentModelInfo.GetDemandList();
+                List<CyneTra.Core.Water.Demand> lstCompare = m_pCompareModelInfo.GetDemandList();
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -89,10 +89,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Tank)
             {
-                List<CyneTra.Core.Water.Tank> list1 = m_pCurrentModelInfo.Tanks;
-                List<CyneTra.Core.Water.Tank> list2 = m_pCompareModelInfo.Tanks;
+                List<CyneTra.Core.Water.Tank> lstCurrent = m_pCurrentModelInfo.Tanks;
+                List<CyneTra.Core.Water.Tank> lstCompare = m_pCompareModelInfo.Tanks;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -114,10 +114,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Reservoir)
             {
-                List<CyneTra.Core.Water.Reservoir> list1 = m_pCurrentModelInfo.Reservoirs;
-                List<CyneTra.Core.Water.Reservoir> list2 = m_pCompareModelInfo.Reservoirs;
+                List<CyneTra.Core.Water.Reservoir> lstCurrent = m_pCurrentModelInfo.Reservoirs;
+                List<CyneTra.Core.Water.Reservoir> lstCompare = m_pCompareModelInfo.Reservoirs;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -139,10 +139,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pump)
             {
-                List<CyneTra.Core.Water.Pump> list1 = m_pCurrentModelInfo.Pumps;
-                List<CyneTra.Core.Water.Pump> list2 = m_pCompareModelInfo.Pumps;
+                List<CyneTra.Core.Water.Pump> lstCurrent = m_pCurrentModelInfo.Pumps;
+                List<CyneTra.Core.Water.Pump> lstCompare = m_pCompareModelInfo.Pumps;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -164,10 +164,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Valve)
             {
-                List<CyneTra.Core.Water.Valve> list1 = m_pCurrentModelInfo.Valves;
-                List<CyneTra.Core.Water.Valve> list2 = m_pCompareModelInfo.Valves;
+                List<CyneTra.Core.Water.Valve> lstCurrent = m_pCurrentModelInfo.Valves;
+                List<CyneTra.Core.Water.Valve> lstCompare = m_pCompareModelInfo.Valves;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -189,10 +189,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pipe)
             {
-                List<CyneTra.Core.Water.Pipe> list1 = m_pCurrentModelInfo.Pipes;
-                List<CyneTra.Core.Water.Pipe> list2 = m_pCompareModelInfo.Pipes;
+                List<CyneTra.Core.Water.Pipe> lstCurrent = m_pCurrentModelInfo.Pipes;
+                List<CyneTra.Core.Water.Pipe> lstCompare = m_pCompareModelInfo.Pipes;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.AssetId,
                                             j => j.AssetId,
 
@@ -214,11 +214,11 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Pattern)
             {
-                List<CyneTra.Core.Water.Pattern> list1 = m_pCurrentModelInfo.Patterns;
-                List<CyneTra.Core.Water.Pattern> list2 = m_pCompareModelInfo.Patterns;
+                List<CyneTra.Core.Water.Pattern> lstCurrent = m_pCurrentModelInfo.Patterns;
+                List<CyneTra.Core.Water.Pattern> lstCompare = m_pCompareModelInfo.Patterns;
 
                 // Patterns and curves are matched by ID, not AssetId.
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                             i => i.ID,
                                             j => j.ID,
 
@@ -242,10 +242,10 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Curve)
             {
-                List<CyneTra.Core.Water.Curve> list1 = m_pCurrentModelInfo.Curves;
-                List<CyneTra.Core.Water.Curve> list2 = m_pCompareModelInfo.Curves;
+                List<CyneTra.Core.Water.Curve> lstCurrent = m_pCurrentModelInfo.Curves;
+                List<CyneTra.Core.Water.Curve> lstCompare = m_pCompareModelInfo.Curves;
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                     i => i.ID,
                                     j => j.ID,
 
@@ -266,7 +266,7 @@ namespace CyneTra.AssetModule
             }
             else if (nType == CyneTra.Core.Info.WaterAlternativeType.Control)
             {
-                List<ControlData> list1 = new List<ControlData>();
+                List<ControlData> lstCurrent = new List<ControlData>();
                 // A null Controls list on either side gives an empty list, so the join gives no
                 // rows and no exception.
                 if (m_pCurrentModelInfo.Controls != null)
@@ -274,16 +274,16 @@ namespace CyneTra.AssetModule
                     // Controls are grouped per AssetId, so each asset gives one row holding all of
                     // its controls. This keeps the join from giving n × m rows when an asset has
                     // several controls.
-                    list1 = m_pCurrentModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData { AssetId = r.Key, Controls = r.ToList() }).ToList();
+                    lstCurrent = m_pCurrentModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData { AssetId = r.Key, Controls = r.ToList() }).ToList();
                 }
 
-                List<ControlData> list2 = new List<ControlData>();
+                List<ControlData> lstCompare = new List<ControlData>();
                 if (m_pCompareModelInfo.Controls != null)
                 {
-                    list2 = m_pCompareModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData { AssetId = r.Key, Controls = r.ToList() }).ToList();
+                    lstCompare = m_pCompareModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData { AssetId = r.Key, Controls = r.ToList() }).ToList();
                 }
 
-                var joinedLists = list1.Join(list2,
+                var joinedLists = lstCurrent.Join(lstCompare,
                                     i => i.AssetId,
                                     j => j.AssetId,
 

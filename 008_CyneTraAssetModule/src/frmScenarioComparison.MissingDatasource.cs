@@ -163,7 +163,7 @@ namespace CyneTra.AssetModule
             }
             else if (nType == WaterAlternativeType.Control)
             {
-                var list1 = new List<ControlData>();
+                var lstCurrent = new List<ControlData>();
                 // A null control list stays an empty list. A null on the current side shows
                 // nothing. A null on the compared side lists every current asset.
                 if (m_pCurrentModelInfo.Controls != null)
@@ -171,16 +171,16 @@ namespace CyneTra.AssetModule
                     // Controls are grouped so each asset is one row holding all its controls.
                     // Comparison is then by asset, not by single control: an asset with 3 controls
                     // here and 1 there counts as matched.
-                    list1 = m_pCurrentModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData
+                    lstCurrent = m_pCurrentModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData
                     {
                         AssetId = r.Key,
                         Controls = r.ToList()
                     }).ToList();
                 }
-                var list2 = new List<ControlData>();
+                var lstCompare = new List<ControlData>();
                 if (m_pCompareModelInfo.Controls != null)
                 {
-                    list2 = m_pCompareModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData
+                    lstCompare = m_pCompareModelInfo.Controls.GroupBy(p => p.AssetId).Select(r => new ControlData
                     {
                         AssetId = r.Key,
                         Controls = r.ToList()
@@ -188,13 +188,13 @@ namespace CyneTra.AssetModule
                 }
 
 
-                var matched = list1.Join(
-                list2,
+                var matched = lstCurrent.Join(
+                lstCompare,
                 table1 => table1.AssetId,
                 table2 => table2.AssetId,
                 (table1, table2) => table1);
 
-                var unMatched = list1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Rule)
