@@ -284,9 +284,9 @@ namespace CyneTra.AssetModule.Risk
 			List<string> messages = result?.Messages?.Select((IGPMessage message) => message?.Text)
 				.Where((string message) => !string.IsNullOrWhiteSpace(message))
 				.ToList() ?? new List<string>();
-			string text2 = string.Join(" | ", parameters ?? Enumerable.Empty<string>());
-			string text3 = ((messages.Count > 0) ? string.Join(" | ", messages) : "ArcGIS returned no message text.");
-			return operation + " failed. ArcGIS error code: " + errorCode + ". Cancelled: " + ((result != null && result.IsCanceled) ? "yes" : "no") + ". Parameters: " + text2 + ". Messages: " + text3;
+			string parameterText = string.Join(" | ", parameters ?? Enumerable.Empty<string>());
+			string messageText = ((messages.Count > 0) ? string.Join(" | ", messages) : "ArcGIS returned no message text.");
+			return operation + " failed. ArcGIS error code: " + errorCode + ". Cancelled: " + ((result != null && result.IsCanceled) ? "yes" : "no") + ". Parameters: " + parameterText + ". Messages: " + messageText;
 		}
 
 		/// <summary>
