@@ -221,14 +221,14 @@ namespace CyneTra.AssetModule.SWMM {
                 List<TSPoint> pPoints = new List<TSPoint>(); double nTime = 0;
                 double nAddHour = nTimeStep / 3600.0;
                 if (m_pOutput != null && m_pOutput.Count > 0) {
-                    for (int num = 0; num < m_pOutput.Count; num ++) {
-                        float fVal = m_pOutput[num][sParameter];
+                    for (int nStep = 0; nStep < m_pOutput.Count; nStep ++) {
+                        float fVal = m_pOutput[nStep][sParameter];
                         // The absolute value is applied only when drawing. m_pOutputs keeps the
                         // signed values that the reports use.
                         if (m_bAbsoluteValue) {
                             fVal = Math.Abs(fVal);
                         }
-                        pPoints.Add(new TSPoint { X = nTime + num * nAddHour, Y = fVal });
+                        pPoints.Add(new TSPoint { X = nTime + nStep * nAddHour, Y = fVal });
                     }
                 }
                     return pPoints;
@@ -668,11 +668,11 @@ namespace CyneTra.AssetModule.SWMM {
                 int nTotal = m_pOutputs[0].Count;
                 double dAddDay = m_nTimeStep / 86400.0;
                 string sTime = "";
-                for (int num = 0; num < nTotal; num++) {
+                for (int nStep = 0; nStep < nTotal; nStep++) {
                     // Time is in days. The first row is one step after the start, not the start
                     // itself. For example, a 900 s step adds 0.0104167 days, so row 0 is the start
                     // plus 15 minutes.
-                    double rTime = m_nStartTime + dAddDay * (num + 1);
+                    double rTime = m_nStartTime + dAddDay * (nStep + 1);
                     sTime = SWMMModelInfo.GetSWMMTime(rTime);
 
                     TSDataInfo ts = new TSDataInfo();
@@ -686,26 +686,26 @@ namespace CyneTra.AssetModule.SWMM {
                         string sAssetId = lstAssets.Items[i].ToString(); if (string.IsNullOrEmpty(sAssetId)) continue;
                         List<Dictionary<string, float>> pOutput = m_pOutputs[i]; if (pOutput == null || pOutput.Count < 1) continue;
                         index++;
-                        if (index == 1) ts.Field1 = pOutput[num][sParameter];
-                        else if (index == 2) ts.Field2 = pOutput[num][sParameter];
-                        else if (index == 3) ts.Field3 = pOutput[num][sParameter];
-                        else if (index == 4) ts.Field4 = pOutput[num][sParameter];
-                        else if (index == 5) ts.Field5 = pOutput[num][sParameter];
-                        else if (index == 6) ts.Field6 = pOutput[num][sParameter];
-                        else if (index == 7) ts.Field7 = pOutput[num][sParameter];
-                        else if (index == 8) ts.Field8 = pOutput[num][sParameter];
-                        else if (index == 9) ts.Field9 = pOutput[num][sParameter];
-                        else if (index == 10) ts.Field10 = pOutput[num][sParameter];
-                        else if (index == 11) ts.Field11 = pOutput[num][sParameter];
-                        else if (index == 12) ts.Field12 = pOutput[num][sParameter];
-                        else if (index == 13) ts.Field13 = pOutput[num][sParameter];
-                        else if (index == 14) ts.Field14 = pOutput[num][sParameter];
-                        else if (index == 15) ts.Field15 = pOutput[num][sParameter];
-                        else if (index == 16) ts.Field16 = pOutput[num][sParameter];
-                        else if (index == 17) ts.Field17 = pOutput[num][sParameter];
-                        else if (index == 18) ts.Field18 = pOutput[num][sParameter];
-                        else if (index == 19) ts.Field19 = pOutput[num][sParameter];
-                        else if (index == 20) ts.Field20 = pOutput[num][sParameter];
+                        if (index == 1) ts.Field1 = pOutput[nStep][sParameter];
+                        else if (index == 2) ts.Field2 = pOutput[nStep][sParameter];
+                        else if (index == 3) ts.Field3 = pOutput[nStep][sParameter];
+                        else if (index == 4) ts.Field4 = pOutput[nStep][sParameter];
+                        else if (index == 5) ts.Field5 = pOutput[nStep][sParameter];
+                        else if (index == 6) ts.Field6 = pOutput[nStep][sParameter];
+                        else if (index == 7) ts.Field7 = pOutput[nStep][sParameter];
+                        else if (index == 8) ts.Field8 = pOutput[nStep][sParameter];
+                        else if (index == 9) ts.Field9 = pOutput[nStep][sParameter];
+                        else if (index == 10) ts.Field10 = pOutput[nStep][sParameter];
+                        else if (index == 11) ts.Field11 = pOutput[nStep][sParameter];
+                        else if (index == 12) ts.Field12 = pOutput[nStep][sParameter];
+                        else if (index == 13) ts.Field13 = pOutput[nStep][sParameter];
+                        else if (index == 14) ts.Field14 = pOutput[nStep][sParameter];
+                        else if (index == 15) ts.Field15 = pOutput[nStep][sParameter];
+                        else if (index == 16) ts.Field16 = pOutput[nStep][sParameter];
+                        else if (index == 17) ts.Field17 = pOutput[nStep][sParameter];
+                        else if (index == 18) ts.Field18 = pOutput[nStep][sParameter];
+                        else if (index == 19) ts.Field19 = pOutput[nStep][sParameter];
+                        else if (index == 20) ts.Field20 = pOutput[nStep][sParameter];
                     }
                     pData.Add(ts);
                 }
@@ -715,9 +715,9 @@ namespace CyneTra.AssetModule.SWMM {
                 // Column 0 is Time. Columns 1 to 20 line up with Field1 to Field20 in the same
                 // checked-asset order as the rows above.
                 FieldDisplayInfo[] fields = new FieldDisplayInfo[21];
-                for (int num = 0; num < 21; num++) {
-                    fields[num] = new FieldDisplayInfo();
-                    fields[num].Visible = false;
+                for (int nField = 0; nField < 21; nField++) {
+                    fields[nField] = new FieldDisplayInfo();
+                    fields[nField].Visible = false;
                 }
                 fields[0].Visible = true;
                 fields[0].Caption = "Time";
@@ -948,10 +948,10 @@ namespace CyneTra.AssetModule.SWMM {
                 double dAddDay = m_nTimeStep / 86400.0;
                 string sTime = "";
 
-                for (int num1 = 0; num1 < nTotal; num1++) {
+                for (int nStep = 0; nStep < nTotal; nStep++) {
                     // This uses the same day-based timing as the quick report: row 0 is one step
                     // after the start.
-                    double rTime = m_nStartTime + dAddDay * (num1 + 1);
+                    double rTime = m_nStartTime + dAddDay * (nStep + 1);
                     sTime = SWMMModelInfo.GetSWMMTime(rTime);
                     DataRow row = table.NewRow();
                     row["Time"] = sTime;
@@ -961,7 +961,7 @@ namespace CyneTra.AssetModule.SWMM {
                         if (string.IsNullOrEmpty(sAssetId)) continue;
 
                         var pOutput = resultsBySelectedAsset.ElementAt(i).Value; if (pOutput == null) continue;
-                        row[sAssetId] = pOutput[num1][sParameter];
+                        row[sAssetId] = pOutput[nStep][sParameter];
                     }
                     table.Rows.Add(row);
 

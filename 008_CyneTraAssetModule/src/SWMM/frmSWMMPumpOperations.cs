@@ -291,14 +291,14 @@ namespace CyneTra.AssetModule.SWMM
                 // A step is kept only if both node result lists reach it. m_pOutput can therefore
                 // be shorter than the pump results, and its indices match time steps only up to
                 // that length.
-                for (int num = 0; num < results.Count; num++)
+                for (int nStep = 0; nStep < results.Count; nStep++)
                 {
-                    float pumpFlow = results[num]["Flow"];
-                    if (pNodeResults.Count > num && pNodeDownstreamResults.Count > num)
+                    float pumpFlow = results[nStep]["Flow"];
+                    if (pNodeResults.Count > nStep && pNodeDownstreamResults.Count > nStep)
                     {
                         // Downstream head minus upstream head. For example, 12.5 downstream and
                         // 10.0 upstream gives 2.5.
-                        float diffHead = pNodeDownstreamResults[num]["Head"] - pNodeResults[num]["Head"];
+                        float diffHead = pNodeDownstreamResults[nStep]["Head"] - pNodeResults[nStep]["Head"];
                         Dictionary<string, float> pTempResults = new Dictionary<string, float>();
                         pTempResults["X"] = diffHead;
                         pTempResults["Y"] = pumpFlow;
@@ -994,20 +994,19 @@ namespace CyneTra.AssetModule.SWMM
                 List<TSDataInfo> pList = new List<TSDataInfo>();
                 double dblMin = nTotalDuration / 86400.00;
                 string s = "";
-                int num = 0;
 
                 if (m_pOutput != null && m_pOutput.Count > 0)
                 {
                     if (m_pOutput[0].ContainsKey("X"))
                     {
-                        for (int num2 = 0; num2 < m_pOutput.Count; num2++)
+                        for (int nStep = 0; nStep < m_pOutput.Count; nStep++)
                         {
-                            double timeDays = m_nStartTime + dblMin * (double)(num2 + 1);
+                            double timeDays = m_nStartTime + dblMin * (double)(nStep + 1);
                             s = SWMMModelInfo.GetSWMMTime(timeDays);
                             TSDataInfo pInfo = new TSDataInfo();
                             pInfo.ID = s;
-                            pInfo.Field1 = m_pOutput[num2]["X"];
-                            pInfo.Field2 = m_pOutput[num2]["Y"];
+                            pInfo.Field1 = m_pOutput[nStep]["X"];
+                            pInfo.Field2 = m_pOutput[nStep]["Y"];
                             pList.Add(pInfo);
                         }
                     }
