@@ -184,25 +184,25 @@ namespace CyneTra.AssetModule
                 if (pRecList == null || pRecList.Count < 1) return;
                 // An id to node lookup built from the same list. If it is null, the nodes stay
                 // cleared and nothing is added.
-                var innerList = SWMMModelInfo.GetAssetDictionary(pList);
-                if (innerList == null) return;
-                var dictionary = innerList as Dictionary<string, Junction>;
+                var pAssetDict = SWMMModelInfo.GetAssetDictionary(pList);
+                if (pAssetDict == null) return;
+                var pNodes = pAssetDict as Dictionary<string, Junction>;
                 foreach (var inflow in pRecList)
                 {
                     if (inflow == null) continue;
                     // Entries without a node id or a pollutant name are dropped, and so are ids
                     // that match no node, so such rows are lost on save.
                     if (string.IsNullOrEmpty(inflow.AssetId) || string.IsNullOrEmpty(inflow.Pollut)) continue;
-                    if (!dictionary.ContainsKey(inflow.AssetId)) continue;
-                    var main = dictionary[inflow.AssetId];
-                    if (main == null) continue;
+                    if (!pNodes.ContainsKey(inflow.AssetId)) continue;
+                    var pNode = pNodes[inflow.AssetId];
+                    if (pNode == null) continue;
                     // Creates the containers on demand for nodes that had no inflows before the
                     // edit.
-                    main.Inflows ??= new Inflow();
-                    main.Inflows.Inflows ??= new List<InflowItem>();
+                    pNode.Inflows ??= new Inflow();
+                    pNode.Inflows.Inflows ??= new List<InflowItem>();
                     // Entries are appended in pRecList order, so a node with several matching rows
                     // gets them in that order. Identical rows are not merged.
-                    main.Inflows.Inflows.Add(inflow.GetRec());
+                    pNode.Inflows.Inflows.Add(inflow.GetRec());
                 }
                 return;
             }
@@ -214,19 +214,19 @@ namespace CyneTra.AssetModule
                 list.Where(p => p.Inflows != null && p.Inflows.Inflows != null && p.Inflows.Inflows.Count > 0).ToList()
                     .ForEach(p => p.Inflows.Inflows.Clear());
                 if (pRecList == null || pRecList.Count < 1) return;
-                var innerList = SWMMModelInfo.GetAssetDictionary(pList);
-                if (innerList == null) return;
-                var dictionary = innerList as Dictionary<string, Outfall>;
+                var pAssetDict = SWMMModelInfo.GetAssetDictionary(pList);
+                if (pAssetDict == null) return;
+                var pNodes = pAssetDict as Dictionary<string, Outfall>;
                 foreach (var inflow in pRecList)
                 {
                     if (inflow == null) continue;
                     if (string.IsNullOrEmpty(inflow.AssetId) || string.IsNullOrEmpty(inflow.Pollut)) continue;
-                    if (!dictionary.ContainsKey(inflow.AssetId)) continue;
-                    var main = dictionary[inflow.AssetId];
-                    if (main == null) continue;
-                    main.Inflows ??= new Inflow();
-                    main.Inflows.Inflows ??= new List<InflowItem>();
-                    main.Inflows.Inflows.Add(inflow.GetRec());
+                    if (!pNodes.ContainsKey(inflow.AssetId)) continue;
+                    var pNode = pNodes[inflow.AssetId];
+                    if (pNode == null) continue;
+                    pNode.Inflows ??= new Inflow();
+                    pNode.Inflows.Inflows ??= new List<InflowItem>();
+                    pNode.Inflows.Inflows.Add(inflow.GetRec());
                 }
                 return;
             }
@@ -238,19 +238,19 @@ namespace CyneTra.AssetModule
                 list.Where(p => p.Inflows != null && p.Inflows.Inflows != null && p.Inflows.Inflows.Count > 0).ToList()
                     .ForEach(p => p.Inflows.Inflows.Clear());
                 if (pRecList == null || pRecList.Count < 1) return;
-                var innerList = SWMMModelInfo.GetAssetDictionary(pList);
-                if (innerList == null) return;
-                var dictionary = innerList as Dictionary<string, Divider>;
+                var pAssetDict = SWMMModelInfo.GetAssetDictionary(pList);
+                if (pAssetDict == null) return;
+                var pNodes = pAssetDict as Dictionary<string, Divider>;
                 foreach (var inflow in pRecList)
                 {
                     if (inflow == null) continue;
                     if (string.IsNullOrEmpty(inflow.AssetId) || string.IsNullOrEmpty(inflow.Pollut)) continue;
-                    if (!dictionary.ContainsKey(inflow.AssetId)) continue;
-                    var main = dictionary[inflow.AssetId];
-                    if (main == null) continue;
-                    main.Inflows ??= new Inflow();
-                    main.Inflows.Inflows ??= new List<InflowItem>();
-                    main.Inflows.Inflows.Add(inflow.GetRec());
+                    if (!pNodes.ContainsKey(inflow.AssetId)) continue;
+                    var pNode = pNodes[inflow.AssetId];
+                    if (pNode == null) continue;
+                    pNode.Inflows ??= new Inflow();
+                    pNode.Inflows.Inflows ??= new List<InflowItem>();
+                    pNode.Inflows.Inflows.Add(inflow.GetRec());
                 }
                 return;
             }
@@ -262,19 +262,19 @@ namespace CyneTra.AssetModule
                 list.Where(p => p.Inflows != null && p.Inflows.Inflows != null && p.Inflows.Inflows.Count > 0).ToList()
                     .ForEach(p => p.Inflows.Inflows.Clear());
                 if (pRecList == null || pRecList.Count < 1) return;
-                var innerList = SWMMModelInfo.GetAssetDictionary(pList);
-                if (innerList == null) return;
-                var dictionary = innerList as Dictionary<string, Storage>;
+                var pAssetDict = SWMMModelInfo.GetAssetDictionary(pList);
+                if (pAssetDict == null) return;
+                var pNodes = pAssetDict as Dictionary<string, Storage>;
                 foreach (var inflow in pRecList)
                 {
                     if (inflow == null) continue;
                     if (string.IsNullOrEmpty(inflow.AssetId) || string.IsNullOrEmpty(inflow.Pollut)) continue;
-                    if (!dictionary.ContainsKey(inflow.AssetId)) continue;
-                    var main = dictionary[inflow.AssetId];
-                    if (main == null) continue;
-                    main.Inflows ??= new Inflow();
-                    main.Inflows.Inflows ??= new List<InflowItem>();
-                    main.Inflows.Inflows.Add(inflow.GetRec());
+                    if (!pNodes.ContainsKey(inflow.AssetId)) continue;
+                    var pNode = pNodes[inflow.AssetId];
+                    if (pNode == null) continue;
+                    pNode.Inflows ??= new Inflow();
+                    pNode.Inflows.Inflows ??= new List<InflowItem>();
+                    pNode.Inflows.Inflows.Add(inflow.GetRec());
                 }
                 return;
             }
@@ -287,19 +287,19 @@ namespace CyneTra.AssetModule
                 list.Where(p => p.Inflows != null && p.Inflows.Inflows != null && p.Inflows.Inflows.Count > 0).ToList()
                     .ForEach(p => p.Inflows.Inflows.Clear());
                 if (pRecList == null || pRecList.Count < 1) return;
-                var innerList = SWMMModelInfo.GetAssetDictionary(pList);
-                if (innerList == null) return;
-                var dictionary = innerList as Dictionary<string, InflowRec>;
+                var pAssetDict = SWMMModelInfo.GetAssetDictionary(pList);
+                if (pAssetDict == null) return;
+                var pNodes = pAssetDict as Dictionary<string, InflowRec>;
                 foreach (var inflow in pRecList)
                 {
                     if (inflow == null) continue;
                     if (string.IsNullOrEmpty(inflow.AssetId) || string.IsNullOrEmpty(inflow.Pollut)) continue;
-                    if (!dictionary.ContainsKey(inflow.AssetId)) continue;
-                    var main = dictionary[inflow.AssetId];
-                    if (main == null) continue;
-                    main.Inflows ??= new Inflow();
-                    main.Inflows.Inflows ??= new List<InflowItem>();
-                    main.Inflows.Inflows.Add(inflow.GetRec());
+                    if (!pNodes.ContainsKey(inflow.AssetId)) continue;
+                    var pNode = pNodes[inflow.AssetId];
+                    if (pNode == null) continue;
+                    pNode.Inflows ??= new Inflow();
+                    pNode.Inflows.Inflows ??= new List<InflowItem>();
+                    pNode.Inflows.Inflows.Add(inflow.GetRec());
                 }
                 return;
             }
