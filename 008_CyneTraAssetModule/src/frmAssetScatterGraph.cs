@@ -92,7 +92,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       };
       // Blank parameter names are dropped, so "Pressure" and "" give "Pressure", not "Pressure vs
       // ".
-      string parameters = string.Join(" vs ", ((IEnumerable<string>) values).Where<string>((Func<string, bool>) (value => !string.IsNullOrWhiteSpace(value))));
+      string parameters = string.Join(" vs ", values.Where<string>(value => !string.IsNullOrWhiteSpace(value)));
       string parameterCaption = parameters;
       return string.IsNullOrWhiteSpace(parameterCaption) ? assetCaption : assetCaption + " — " + parameterCaption;
     }
@@ -124,7 +124,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     // Snapshot the checked, non-current scenario names before Init rebuilds the tree, so they can
     // be checked again afterwards. The current scenario is grey and always checked, so it is left
     // out. Names match without regard to case.
-    HashSet<string> hashSet = this.treeScenario.Nodes.Count < 1 ? new HashSet<string>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase) : new HashSet<string>(((IEnumerable<TreeNode>) this.GetAllNodes(this.treeScenario.Nodes[0])).Where<TreeNode>((Func<TreeNode, bool>) (node => node.Checked && node.ForeColor != SystemColors.GrayText)).Select<TreeNode, string>((Func<TreeNode, string>) (node => node.Name)), (IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
+    HashSet<string> hashSet = this.treeScenario.Nodes.Count < 1 ? new HashSet<string>(StringComparer.OrdinalIgnoreCase) : new HashSet<string>(this.GetAllNodes(this.treeScenario.Nodes[0]).Where<TreeNode>(node => node.Checked && node.ForeColor != SystemColors.GrayText).Select<TreeNode, string>(node => node.Name), StringComparer.OrdinalIgnoreCase);
     // Throws when the asset is no longer in the current model, so callers must handle the
     // exception.
     object assetElement = ModelService.GetInstance().ModelInfo?.GetModelElmInfo(this.m_nAssetType, this.m_sID);
@@ -169,13 +169,13 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       Parameter = this.cmbParameter.Text,
       CompareParameter = this.cmbCompareParameter.Text,
       Options = GraphOptionPersistence.Capture(this.chart, this.m_bAbsoluteValue, this.m_pGraphOptions, true),
-      Scenarios = this.treeScenario.Nodes.Count < 1 ? new List<string>() : ((IEnumerable<TreeNode>) this.GetAllNodes(this.treeScenario.Nodes[0])).Where<TreeNode>((Func<TreeNode, bool>) (node => node.Checked && node.ForeColor != SystemColors.GrayText && !string.IsNullOrWhiteSpace(node.Name))).Select<TreeNode, string>((Func<TreeNode, string>) (node => node.Name)).ToList<string>()
+      Scenarios = this.treeScenario.Nodes.Count < 1 ? new List<string>() : this.GetAllNodes(this.treeScenario.Nodes[0]).Where<TreeNode>(node => node.Checked && node.ForeColor != SystemColors.GrayText && !string.IsNullOrWhiteSpace(node.Name)).Select<TreeNode, string>(node => node.Name).ToList<string>()
     };
   }
 
   private void NotifyWorkspacePresentationChanged()
   {
-    this.WorkspacePresentationChanged?.Invoke((object) this, EventArgs.Empty);
+    this.WorkspacePresentationChanged?.Invoke(this, EventArgs.Empty);
   }
 
   /// <summary>
@@ -184,7 +184,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   /// </summary>
   private string GetWorkspaceScenarioCaption()
   {
-    return this.treeScenario.Nodes.Count < 1 ? string.Empty : string.Join(", ", ((IEnumerable<TreeNode>) this.GetAllNodes(this.treeScenario.Nodes[0])).Where<TreeNode>((Func<TreeNode, bool>) (node => node.Checked && !string.IsNullOrWhiteSpace(node.Name))).Select<TreeNode, string>((Func<TreeNode, string>) (node => node.Name)).Distinct<string>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase));
+    return this.treeScenario.Nodes.Count < 1 ? string.Empty : string.Join(", ", this.GetAllNodes(this.treeScenario.Nodes[0]).Where<TreeNode>(node => node.Checked && !string.IsNullOrWhiteSpace(node.Name)).Select<TreeNode, string>(node => node.Name).Distinct<string>(StringComparer.OrdinalIgnoreCase));
   }
 
   public bool Init(GraphInfo pGraphInfo)
@@ -309,7 +309,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       foreach (KeyValuePair<string, float> keyValuePair in this.m_pOutput[0])
       {
         if (!(keyValuePair.Key == "Status"))
-          this.cmbParameter.Items.Add((object) keyValuePair.Key);
+          this.cmbParameter.Items.Add(keyValuePair.Key);
       }
     }
     else
@@ -367,8 +367,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   {
     if (comboBox == null || string.IsNullOrWhiteSpace(value))
       return;
-    if (!comboBox.Items.Cast<object>().Any<object>((Func<object, bool>) (item => string.Equals(Convert.ToString(item), value, StringComparison.OrdinalIgnoreCase))))
-      comboBox.Items.Add((object) value);
+    if (!comboBox.Items.Cast<object>().Any<object>(item => string.Equals(Convert.ToString(item), value, StringComparison.OrdinalIgnoreCase)))
+      comboBox.Items.Add(value);
   }
 
   private void PopulateTree()
@@ -391,7 +391,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       treeNode1.Text = "Base (Current)";
     }
     this.treeScenario.Nodes.Add(treeNode1);
-    List<ScenarioInfo> pList = scenarioInfos.Where<ScenarioInfo>((Func<ScenarioInfo, bool>) (p => p.Parenent.ToUpper() == "BASE")).ToList<ScenarioInfo>();
+    List<ScenarioInfo> pList = scenarioInfos.Where<ScenarioInfo>(p => p.Parenent.ToUpper() == "BASE").ToList<ScenarioInfo>();
     if (pList.Count < 1)
       return;
     this.AddBranchNodes(scenarioInfos, pList, treeNode1, activeScenario);
@@ -417,7 +417,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
           treeNode.Text = name + " (Current)";
         }
         pParentNode.Nodes.Add(treeNode);
-        List<ScenarioInfo> list = pAllScenarios.Where<ScenarioInfo>((Func<ScenarioInfo, bool>) (p => p.Parenent.ToUpper() == name.ToUpper())).ToList<ScenarioInfo>();
+        List<ScenarioInfo> list = pAllScenarios.Where<ScenarioInfo>(p => p.Parenent.ToUpper() == name.ToUpper()).ToList<ScenarioInfo>();
         if (list != null && list.Count >= 1)
           this.AddBranchNodes(pAllScenarios, list, treeNode, sActiveScenario);
       }
@@ -497,7 +497,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       WaterModelInfo modelInfo = ModelService.GetInstance().ModelInfo;
       if (modelInfo?.Tanks != null)
       {
-        Tank tank = ((IEnumerable<Tank>) modelInfo.Tanks).FirstOrDefault<Tank>((Func<Tank, bool>) (p => p.AssetId == sID));
+        Tank tank = modelInfo.Tanks.FirstOrDefault<Tank>(p => p.AssetId == sID);
         if (tank != null)
           nElevation = tank.Elevation;
       }
@@ -519,7 +519,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     List<TreeNode> allNodes = new List<TreeNode>();
     allNodes.Add(root);
     foreach (TreeNode root1 in root.Nodes)
-      allNodes.AddRange((IEnumerable<TreeNode>) this.GetAllNodes(root1));
+      allNodes.AddRange(this.GetAllNodes(root1));
     return allNodes;
   }
 
@@ -676,11 +676,11 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       return;
     string text = this.cmbCompareParameter.Text;
     this.cmbCompareParameter.Items.Clear();
-    this.cmbCompareParameter.Items.Add((object) "");
+    this.cmbCompareParameter.Items.Add("");
     foreach (KeyValuePair<string, float> keyValuePair in this.m_pOutput[0])
     {
       if (!(keyValuePair.Key == "Status") && !(keyValuePair.Key == this.cmbParameter.Text))
-        this.cmbCompareParameter.Items.Add((object) keyValuePair.Key);
+        this.cmbCompareParameter.Items.Add(keyValuePair.Key);
     }
     WinControl.SelectComboItem(this.cmbCompareParameter, text, "");
   }
@@ -1153,7 +1153,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     float nQuality = 0.0f;
     if (nAssetType == 1 && modelInfo != null && modelInfo.Tanks != null)
     {
-      Tank tank = ((IEnumerable<Tank>) modelInfo.Tanks).FirstOrDefault<Tank>((Func<Tank, bool>) (p => p.AssetId == sID));
+      Tank tank = modelInfo.Tanks.FirstOrDefault<Tank>(p => p.AssetId == sID);
       if (tank != null)
         nQuality = tank.Elevation;
     }
@@ -1182,7 +1182,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       graphInfos = new List<GraphInfo>();
     // Saved graph names match without regard to case, and a match is replaced rather than
     // duplicated.
-    int index = graphInfos.FindIndex((Predicate<GraphInfo>) (item => item.Name.ToUpper() == pGraphInfo.Name.ToUpper()));
+    int index = graphInfos.FindIndex(item => item.Name.ToUpper() == pGraphInfo.Name.ToUpper());
     bool bAdd = true;
     if (index >= 0)
     {
@@ -1231,7 +1231,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   /// </summary>
   private void chart_MouseClick(object sender, MouseEventArgs e)
   {
-    if (this.chart.Diagram == null || ((object) this.chart.Diagram).GetType() == typeof (XYDiagram3D))
+    if (this.chart.Diagram == null || this.chart.Diagram.GetType() == typeof (XYDiagram3D))
       return;
     ChartHitInfo chartHitInfo = this.chart.CalcHitInfo(e.X, e.Y);
     if (chartHitInfo == null || !chartHitInfo.InLegend || chartHitInfo.Series == null)
