@@ -173,7 +173,7 @@ namespace CyneTra.AssetModule
                 // field, and the pair is recorded in the selection set. That record is what lets
                 // the caption be told apart from literal text later. Every build adds to the set.
                 var pValue = GetCriteriaValue(pExpression);
-                var pCriteriaValue = (object)pValue;
+                var pCriteriaValue = pValue;
                 if (QueryInfo.IsFieldOperand(pExpression))
                 {
                     MarkAdvancedFieldOperandSelection(pExpression.Field, pExpression.CompareField);

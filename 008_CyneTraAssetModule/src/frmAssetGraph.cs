@@ -437,7 +437,7 @@ namespace CyneTra.AssetModule
                 return false;
             }
 
-            if ((object)m_sDescription != null)
+            if (m_sDescription != null)
                 m_sDescription = m_sDescription.Trim();
 
             if (!bActive)

@@ -88,7 +88,7 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                 int nCount = 0;
                 while (pCursor != null && pCursor.MoveNext())
                 {
-                    Feature pFeature = (Feature)(object)pCursor.Current;
+                    Feature pFeature = (Feature)pCursor.Current;
                     string sID = pFeature[nIDField]?.ToString();
                     Subcatchment pItem = string.IsNullOrEmpty(sID) ? null : pModelInfo.Subcatchments.FirstOrDefault(p => p.AssetId == sID);
                     if (pItem == null || (!bOverwrite && pItem.Slope != 0)) continue;

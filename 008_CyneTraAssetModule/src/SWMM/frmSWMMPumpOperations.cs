@@ -1001,7 +1001,7 @@ namespace CyneTra.AssetModule.SWMM
                     {
                         for (int nStep = 0; nStep < m_pOutput.Count; nStep++)
                         {
-                            double timeDays = m_nStartTime + dblMin * (double)(nStep + 1);
+                            double timeDays = m_nStartTime + dblMin * (nStep + 1);
                             s = SWMMModelInfo.GetSWMMTime(timeDays);
                             TSDataInfo pInfo = new TSDataInfo();
                             pInfo.ID = s;

@@ -417,7 +417,7 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                         nCounter++;
                     }
 
-                    Feature pFeature = (Feature)(object)pSubcatchCursor.Current;
+                    Feature pFeature = (Feature)pSubcatchCursor.Current;
 
                     // Direct cast: the mapped ID field has to hold text.
                     string sId = (string)pFeature[nIDFldIndex];

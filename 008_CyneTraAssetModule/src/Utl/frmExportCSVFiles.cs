@@ -511,12 +511,12 @@ namespace CyneTra.AssetModule.Utl
 
                 // The step is in seconds and the start date is in days. For example, 900 s is
                 // 0.0104167 day.
-                double dTimeDif = (double)(nTimeStep) / 86400.0;
+                double dTimeDif = nTimeStep / 86400.0;
 
                 // Starts at 1, so the first time is one step after the start date. With 4 periods
                 // there are 4 entries, at start + 1 to start + 4 steps.
                 for(long i = 1; i <= nNumPeriods; i++)
-                    timeList.Add(SWMMModelInfo.GetSWMMTime(dStartDate +  dTimeDif * (double)(i)));
+                    timeList.Add(SWMMModelInfo.GetSWMMTime(dStartDate +  dTimeDif * i));
             }
 
             return timeList;
