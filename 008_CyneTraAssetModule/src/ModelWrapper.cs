@@ -575,8 +575,7 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                float rReturn = (float)(A + B * Math.Pow(rFlow, C));
-                return rReturn;
+                return (float)(A + B * Math.Pow(rFlow, C));
             }
 
         }
@@ -590,8 +589,7 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                float rReturn = (float)(A + B * Math.Pow(rFlow, C));
-                return rReturn;
+                return (float)(A + B * Math.Pow(rFlow, C));
             }
 
         }

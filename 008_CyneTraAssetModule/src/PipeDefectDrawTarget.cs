@@ -57,8 +57,7 @@ public sealed class PipeDefectDrawTargetPlan
 
         // Sorting by ObjectID makes Targets independent of input order. ToDictionary cannot throw
         // here because ObjectIDs are already unique.
-        var plan = new PipeDefectDrawTargetPlan(normalized.OrderBy(target => target.ObjectId).ToArray());
-        return plan;
+        return new PipeDefectDrawTargetPlan(normalized.OrderBy(target => target.ObjectId).ToArray());
     }
 
     /// <summary>

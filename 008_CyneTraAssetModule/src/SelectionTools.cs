@@ -858,8 +858,7 @@ namespace CyneTra.AssetModule
 
             // This waits until the chooser completes _tcs with a chosen asset, until the user
             // closes it (null), or until a newer pick replaces it (null).
-            AssetInfo pAssetInfo = await _tcs.Task;
-            return pAssetInfo;
+            return await _tcs.Task;
         }
 
         /// <summary>

@@ -120,8 +120,7 @@ namespace CyneTra.AssetModule
             if (pSymRef == null)
                 return null;
 
-            SimpleRendererDefinition pSimpleRenderDef = new SimpleRendererDefinition { SymbolTemplate = pSymRef };
-            return pSimpleRenderDef;
+            return new SimpleRendererDefinition { SymbolTemplate = pSymRef };
         }
 
         public static SimpleRendererDefinition? GetDefaultHydrantRendererDef()
@@ -130,8 +129,7 @@ namespace CyneTra.AssetModule
             if (pSymRef == null)
                 return null;
 
-            SimpleRendererDefinition pSimpleRenderDef = new SimpleRendererDefinition { SymbolTemplate = pSymRef };
-            return pSimpleRenderDef;
+            return new SimpleRendererDefinition { SymbolTemplate = pSymRef };
         }
 
         public static CIMSymbolReference? GetDefaultHydrantSymbolRef(CIMColor? pColor = null)

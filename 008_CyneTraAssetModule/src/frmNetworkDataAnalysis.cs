@@ -696,8 +696,7 @@ namespace CyneTra.AssetModule
             Map pMap = Map.BuildModelMap(pModelInfo, null, null, true);
             if (pMap == null) return null;
             if (pMap.Nodes == null || pMap.Nodes.Count < 1) return null;
-            List<string> pList = pMap.Nodes.Where(p=>p.Connections==null || p.Connections.Count<1).Select(x=>x.Name).ToList();
-            return pList;
+            return pMap.Nodes.Where(p=>p.Connections==null || p.Connections.Count<1).Select(x=>x.Name).ToList();
         }
         /// <summary>
         /// Background-worker body for sewer models. The loop has the same shape as the water
@@ -2271,8 +2270,7 @@ namespace CyneTra.AssetModule
             Map pMap = Map.BuildModelMap(pModelInfo, true);
             if (pMap == null) return null;
             if (pMap.Nodes == null || pMap.Nodes.Count < 1) return null;
-            List<string> pList = pMap.Nodes.Where(p => p.Connections == null || p.Connections.Count < 1).Select(x => x.Name).ToList();
-            return pList;
+            return pMap.Nodes.Where(p => p.Connections == null || p.Connections.Count < 1).Select(x => x.Name).ToList();
         }
         private void btnClearResults_Click(object sender, EventArgs e)
         {

@@ -134,8 +134,7 @@ namespace CyneTra.AssetModule
             object pAsset = pModelInfo.GetModelElmInfo((WaterAssetType)pGraphInfo.AssetType, pGraphInfo.AssetId, 0, null, null);
             if (pAsset == null) return false;
 
-            bool bRet = Init(pAsset, true, pGraphInfo);
-            return bRet;
+            return Init(pAsset, true, pGraphInfo);
         }
 
         /// <summary>
@@ -501,8 +500,7 @@ namespace CyneTra.AssetModule
             Random randomGen = new Random();
             KnownColor[] names = (KnownColor[])Enum.GetValues(typeof(KnownColor));
             KnownColor randomColorName = names[randomGen.Next(28,names.Length-1)];
-            Color randomColor = Color.FromKnownColor(randomColorName);
-            return randomColor;
+            return Color.FromKnownColor(randomColorName);
         }
 
         /// <summary>

@@ -152,8 +152,7 @@ namespace CyneTra.AssetModule
                 return null;
             }
 
-            List<string> paths = Map.GetPathLinkList(pWaterModelInfo, pNodeList);
-            return paths;
+            return Map.GetPathLinkList(pWaterModelInfo, pNodeList);
         }
 
         private async void btnFindPath_Click(object sender, EventArgs e)

@@ -105,8 +105,7 @@ namespace CyneTra.AssetModule.SWMM
             object pAsset = pSWMMModelInfo.GetModelElmInfo((SewerAssetType)pGraphInfo.AssetType, pGraphInfo.AssetId);
             if (pAsset == null) return false;
 
-            bool bReturn = Init(pAsset, true, pGraphInfo);
-            return bReturn;
+            return Init(pAsset, true, pGraphInfo);
         }
         /// <summary>
         /// Every path out of this wrapper clears m_bInit, including early returns and exceptions

@@ -302,8 +302,7 @@ namespace CyneTra.AssetModule.SubcatchmentTool
 
             // Result is "<project key>.gdb\PourPoints", used as the snap tool's input features.
             var sNodeDatasource = System.IO.Path.Combine(sPrjPath, "PourPoints");
-            string sOutputPath = sNodeDatasource;
-            return sOutputPath;
+            return sNodeDatasource;
         }
 
         #region Event Handlers

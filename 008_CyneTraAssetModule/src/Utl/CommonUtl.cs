@@ -48,8 +48,7 @@ namespace CyneTra.AssetModule.Utl
             // A false m_bOK or a cleared m_pConfirmInfo both yield not_come.
             if (frm.m_bOK == false || frm.m_pConfirmInfo == null) return ConfirmResult.not_come;
 
-            ConfirmResult result = frm.m_pConfirmInfo.ConfirmResult;
-            return result;
+            return frm.m_pConfirmInfo.ConfirmResult;
         }
 
         #region import/export
