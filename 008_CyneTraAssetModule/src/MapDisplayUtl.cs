@@ -2176,7 +2176,7 @@ namespace CyneTra.AssetModule
                 rStepInDay = nStepInSec / (24.0 * 3600);
 
 
-                double rDate = (double)rReportStart + rStepInDay * nTimeStep;
+                double rDate = rReportStart + rStepInDay * nTimeStep;
 
                 sTime = SWMMModelInfo.GetSWMMTime(rDate);
 
@@ -2344,7 +2344,7 @@ namespace CyneTra.AssetModule
                         // All time steps output
                         for (int k = 0; k < nTotalStep; k++)
                         {
-                            double rStepDate = (double)rReportStart + rStepInDay * k;
+                            double rStepDate = rReportStart + rStepInDay * k;
                             sTime = SWMMModelInfo.GetSWMMTime(rStepDate);
                             // Each step's results are loaded before its features are written. A
                             // step that fails to load is skipped and does not end the run.

@@ -289,8 +289,7 @@ namespace CyneTra.AssetModule
             String sHydrantIDFld = pRegInfo.GetUDFHydrantIDField();
             if (String.IsNullOrEmpty(sHydrantIDFld)) { CyneTra.Application.ServiceModule.ShowMsg("Hydrant ID field is empty.", MessageCategory.Warning); return null; }
 
-            Geometry pHydrantGeo = await LayerWrapper.GetGeometryByID(pHydrantLayer, sHydrantIDFld, sHydrantID);
-            return pHydrantGeo;
+            return await LayerWrapper.GetGeometryByID(pHydrantLayer, sHydrantIDFld, sHydrantID);
         }
 
         public async static Task<Feature> SelectValveByID(String sID, Boolean bZoom = false, Boolean bFlash = true)
@@ -320,8 +319,7 @@ namespace CyneTra.AssetModule
             String sVavleIDFld = pRegInfo.GetUDFValveIDField();
             if (String.IsNullOrEmpty(sVavleIDFld)) { CyneTra.Application.ServiceModule.ShowMsg("Valve ID field is empty.", MessageCategory.Warning); return null; }
 
-            Geometry pHydrantGeo = await LayerWrapper.GetGeometryByID(pValveLayer, sVavleIDFld, sValveID);
-            return pHydrantGeo;
+            return await LayerWrapper.GetGeometryByID(pValveLayer, sVavleIDFld, sValveID);
         }
 
 
@@ -1544,7 +1542,7 @@ namespace CyneTra.AssetModule
                                 if (nECode == ErrorCode.OK && ni > 0)
                                 {
                                     CyneTra.Application.Engine.WaterEngineAPI.ENgetnodevalue(ni, NodeProperty.Pressure, out rValue);
-                                    pOriginalPressureDict[pJnt.AssetId] = (double)rValue;
+                                    pOriginalPressureDict[pJnt.AssetId] = rValue;
                                 }
                             }
                         }
