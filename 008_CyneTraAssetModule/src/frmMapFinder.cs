@@ -2,6 +2,7 @@
 using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
+using CyneTra.Core.Common;
 using CyneTra.Core.Info;
 using CyneTra.Core.SWMM;
 using CyneTra.Core.Water;
@@ -147,10 +148,10 @@ namespace CyneTra.AssetModule
                 {
                     // Without a loaded model, the asset is located by ID on its map layer. No
                     // adjacent assets are listed, and the typed ID is kept as entered.
-                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID(0, sAssetID);
+                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID((int)WaterAssetType.Junction, sAssetID);
                     if (pFeature != null)
                     {
-                        m_nAssetType = 0;
+                        m_nAssetType = (int)WaterAssetType.Junction;
                         m_sID = sAssetID;
                     }
                 }  
@@ -178,10 +179,10 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID(0, sAssetID);
+                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID((int)SewerAssetType.Junction, sAssetID);
                     if (pFeature != null)
                     {
-                        m_nAssetType = 0;
+                        m_nAssetType = (int)SewerAssetType.Junction;
                         m_sID = sAssetID;
                     }
                 }
@@ -217,10 +218,10 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID(5, sAssetID);
+                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID((int)WaterAssetType.Pipe, sAssetID);
                     if(pFeature != null)
                     {
-                        m_nAssetType = 5;
+                        m_nAssetType = (int)WaterAssetType.Pipe;
                         m_sID = sAssetID;
                     }
                 }
@@ -249,10 +250,10 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID(8, sAssetID);
+                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID((int)SewerAssetType.Conduit, sAssetID);
                     if (pFeature != null)
                     {
-                        m_nAssetType = 8;
+                        m_nAssetType = (int)SewerAssetType.Conduit;
                         m_sID = sAssetID;
                     }
                 }
@@ -278,7 +279,7 @@ namespace CyneTra.AssetModule
                         Subcatchment pAsset = pModelInfo.Subcatchments.FirstOrDefault(p => p.AssetId.ToUpper() == sAssetID.ToUpper());
                         if(pAsset != null)
                         {
-                            m_nAssetType = 9;
+                            m_nAssetType = (int)SewerAssetType.Subcatchment;
                             m_sID = pAsset.AssetId;
                             if(!string.IsNullOrEmpty(pAsset.Outlet))
                                 lstAdjacent.Items.Add(pAsset.Outlet);
@@ -287,10 +288,10 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID(9, sAssetID);
+                    ArcGIS.Core.Data.Feature pFeature = await AssetModule.SelectAssetByID((int)SewerAssetType.Subcatchment, sAssetID);
                     if (pFeature != null)
                     {
-                        m_nAssetType = 9;
+                        m_nAssetType = (int)SewerAssetType.Subcatchment;
                         m_sID = sAssetID;
                     }
                 }

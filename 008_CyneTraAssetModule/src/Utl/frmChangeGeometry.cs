@@ -72,7 +72,7 @@ namespace CyneTra.AssetModule.Utl
                     // ReadData return false.
                     switch (m_nAssetType)
                     {
-                        case 0:
+                        case (int)WaterAssetType.Junction:
                             CyneTra.Core.Water.Junction junction = (CyneTra.Core.Water.Junction)m_pAsset;
 
                             this.txtFrom.Text = junction.X.ToString();
@@ -80,7 +80,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 1:
+                        case (int)WaterAssetType.Tank:
                             CyneTra.Core.Water.Tank tank = (CyneTra.Core.Water.Tank)m_pAsset;
 
                             this.txtFrom.Text = tank.X.ToString();
@@ -88,7 +88,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 2:
+                        case (int)WaterAssetType.Reservoir:
                             CyneTra.Core.Water.Reservoir reservoir = (CyneTra.Core.Water.Reservoir)m_pAsset;
 
                             this.txtFrom.Text = reservoir.X.ToString();
@@ -96,7 +96,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 3:
+                        case (int)WaterAssetType.Pump:
                             {
                                 CyneTra.Core.Water.Pump pump = (CyneTra.Core.Water.Pump)m_pAsset;
 
@@ -110,7 +110,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 4:
+                        case (int)WaterAssetType.Valve:
                             {
                                 CyneTra.Core.Water.Valve valve = (CyneTra.Core.Water.Valve)m_pAsset;
 
@@ -122,7 +122,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 5:
+                        case (int)WaterAssetType.Pipe:
                             {
                                 CyneTra.Core.Water.Pipe pipe = (CyneTra.Core.Water.Pipe)m_pAsset;
 
@@ -147,7 +147,7 @@ namespace CyneTra.AssetModule.Utl
                     // other.
                     switch (m_nAssetType)
                     {
-                        case 0:
+                        case (int)SewerAssetType.Junction:
                             CyneTra.Core.SWMM.Junction junction = (CyneTra.Core.SWMM.Junction)m_pAsset;
 
                             this.txtFrom.Text = junction.X.ToString();
@@ -155,7 +155,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 1:
+                        case (int)SewerAssetType.Outfall:
                             CyneTra.Core.SWMM.Outfall outfall = (CyneTra.Core.SWMM.Outfall)m_pAsset;
 
                             this.txtFrom.Text = outfall.X.ToString();
@@ -163,7 +163,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 2:
+                        case (int)SewerAssetType.Divider:
                             CyneTra.Core.SWMM.Divider divider = (CyneTra.Core.SWMM.Divider)m_pAsset;
 
                             this.txtFrom.Text = divider.X.ToString();
@@ -171,7 +171,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 3:
+                        case (int)SewerAssetType.Storage:
                             CyneTra.Core.SWMM.Storage storage = (CyneTra.Core.SWMM.Storage)m_pAsset;
 
                             this.txtFrom.Text = storage.X.ToString();
@@ -179,7 +179,7 @@ namespace CyneTra.AssetModule.Utl
 
                             break;
 
-                        case 4:
+                        case (int)SewerAssetType.Pump:
                             {
                                 CyneTra.Core.SWMM.Pump pump = (CyneTra.Core.SWMM.Pump)m_pAsset;
 
@@ -191,7 +191,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 5:
+                        case (int)SewerAssetType.Orifice:
                             {
                                 CyneTra.Core.SWMM.Orifice orifice = (CyneTra.Core.SWMM.Orifice)m_pAsset;
 
@@ -203,7 +203,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 6:
+                        case (int)SewerAssetType.Weir:
                             {
                                 CyneTra.Core.SWMM.Weir weir = (CyneTra.Core.SWMM.Weir)m_pAsset;
 
@@ -215,7 +215,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 7:
+                        case (int)SewerAssetType.Outlet:
                             {
                                 CyneTra.Core.SWMM.Outlet outlet = (CyneTra.Core.SWMM.Outlet)m_pAsset;
 
@@ -227,7 +227,7 @@ namespace CyneTra.AssetModule.Utl
                             }
                             break;
 
-                        case 8:
+                        case (int)SewerAssetType.Conduit:
                             {
                                 CyneTra.Core.SWMM.Conduit conduit = (CyneTra.Core.SWMM.Conduit)m_pAsset;
 

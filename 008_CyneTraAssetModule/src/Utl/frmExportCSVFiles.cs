@@ -390,12 +390,12 @@ namespace CyneTra.AssetModule.Utl
                 WaterModelInfo pModelInfo = ModelService.GetInstance().ModelInfo;
                 if (pModelInfo != null)
                 {
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Junctions, AssetType = 0, FileName = "Junction.csv", IsWater = true});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Reservoirs, AssetType = 2, FileName = "Reservoir.csv", IsWater = true});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Tanks, AssetType = 1, FileName = "Tank.csv", IsWater = true});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pipes, AssetType = 5, FileName = "Pipe.csv", IsWater = true});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pumps, AssetType = 3, FileName = "Pump.csv", IsWater = true});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Valves, AssetType = 4, FileName = "Valve.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Junctions, AssetType = (int)WaterAssetType.Junction, FileName = "Junction.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Reservoirs, AssetType = (int)WaterAssetType.Reservoir, FileName = "Reservoir.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Tanks, AssetType = (int)WaterAssetType.Tank, FileName = "Tank.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pipes, AssetType = (int)WaterAssetType.Pipe, FileName = "Pipe.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pumps, AssetType = (int)WaterAssetType.Pump, FileName = "Pump.csv", IsWater = true});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Valves, AssetType = (int)WaterAssetType.Valve, FileName = "Valve.csv", IsWater = true});
                 }
             }
             else
@@ -403,16 +403,16 @@ namespace CyneTra.AssetModule.Utl
                 CyneTra.Core.SWMM.SWMMModelInfo pModelInfo = ModelService.GetInstance().SWMMModelInfo;
                 if (pModelInfo != null)
                 {
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Subcatchments, AssetType = 9, FileName = "Subcatchment.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Junctions, AssetType = 0, FileName = "Junction.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Outfalls, AssetType = 1, FileName = "Outfall.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Dividers, AssetType = 2, FileName = "Divider.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Storages, AssetType = 3, FileName = "Storage.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Conduits, AssetType = 8, FileName = "Conduit.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pumps, AssetType = 4, FileName = "Pump.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Orifices, AssetType = 5, FileName = "Orifice.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Weirs, AssetType = 6, FileName = "Weir.csv"});
-                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Outlets, AssetType = 7, FileName = "Outlet.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Subcatchments, AssetType = (int)SewerAssetType.Subcatchment, FileName = "Subcatchment.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Junctions, AssetType = (int)SewerAssetType.Junction, FileName = "Junction.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Outfalls, AssetType = (int)SewerAssetType.Outfall, FileName = "Outfall.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Dividers, AssetType = (int)SewerAssetType.Divider, FileName = "Divider.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Storages, AssetType = (int)SewerAssetType.Storage, FileName = "Storage.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Conduits, AssetType = (int)SewerAssetType.Conduit, FileName = "Conduit.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Pumps, AssetType = (int)SewerAssetType.Pump, FileName = "Pump.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Orifices, AssetType = (int)SewerAssetType.Orifice, FileName = "Orifice.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Weirs, AssetType = (int)SewerAssetType.Weir, FileName = "Weir.csv"});
+                    pJobs.Add(new AssetExportJob{Assets = pModelInfo.Outlets, AssetType = (int)SewerAssetType.Outlet, FileName = "Outlet.csv"});
                 }
             }
 
