@@ -47,8 +47,8 @@ public class AssetProfileData
                 if (OutputPoints == null || OutputPoints.Count <= 0)
                     return 0;
 
-                // For asset types 1 and 2, "Demand" is read from the "Flow" key instead.
-                if (sParameter == "Demand" && (AssetType == 1 || AssetType == 2))
+                // For tanks and reservoirs, "Demand" is read from the "Flow" key instead.
+                if (sParameter == "Demand" && (AssetType == (int)WaterAssetType.Tank || AssetType == (int)WaterAssetType.Reservoir))
                 {
                     sParameter = "Flow";
                 }

@@ -1151,7 +1151,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       return false;
     string activeScenario = assetRegInfo.ActiveScenario;
     float nQuality = 0.0f;
-    if (nAssetType == 1 && modelInfo != null && modelInfo.Tanks != null)
+    if (nAssetType == (int) WaterAssetType.Tank && modelInfo != null && modelInfo.Tanks != null)
     {
       Tank tank = modelInfo.Tanks.FirstOrDefault<Tank>(p => p.AssetId == sID);
       if (tank != null)
