@@ -124,7 +124,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     // Snapshot the checked, non-current scenario names before Init rebuilds the tree, so they can
     // be checked again afterwards. The current scenario is grey and always checked, so it is left
     // out. Names match without regard to case.
-    HashSet<string> hashSet = this.treeScenario.Nodes.Count < 1 ? new HashSet<string>(StringComparer.OrdinalIgnoreCase) : new HashSet<string>(this.GetAllNodes(this.treeScenario.Nodes[0]).Where<TreeNode>(node => node.Checked && node.ForeColor != SystemColors.GrayText).Select<TreeNode, string>(node => node.Name), StringComparer.OrdinalIgnoreCase);
+    HashSet<string> checkedScenarios = this.treeScenario.Nodes.Count < 1 ? new HashSet<string>(StringComparer.OrdinalIgnoreCase) : new HashSet<string>(this.GetAllNodes(this.treeScenario.Nodes[0]).Where<TreeNode>(node => node.Checked && node.ForeColor != SystemColors.GrayText).Select<TreeNode, string>(node => node.Name), StringComparer.OrdinalIgnoreCase);
     // Throws when the asset is no longer in the current model, so callers must handle the
     // exception.
     object assetElement = ModelService.GetInstance().ModelInfo?.GetModelElmInfo(this.m_nAssetType, this.m_sID);
@@ -142,7 +142,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         {
           // Grey nodes are skipped because BeforeCheck cancels any check change on them, including
           // one made in code.
-          if (allNode.ForeColor != SystemColors.GrayText && hashSet.Contains(allNode.Name))
+          if (allNode.ForeColor != SystemColors.GrayText && checkedScenarios.Contains(allNode.Name))
             allNode.Checked = true;
         }
       }
@@ -518,8 +518,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   {
     List<TreeNode> allNodes = new List<TreeNode>();
     allNodes.Add(root);
-    foreach (TreeNode root1 in root.Nodes)
-      allNodes.AddRange(this.GetAllNodes(root1));
+    foreach (TreeNode childNode in root.Nodes)
+      allNodes.AddRange(this.GetAllNodes(childNode));
     return allNodes;
   }
 
@@ -546,18 +546,18 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
     if (assetRegInfo == null)
       return;
-    string text = this.cmbCompareParameter.Text;
+    string compareParameter = this.cmbCompareParameter.Text;
     // No Y-axis parameter means no series at all, not an X-only plot.
-    if (string.IsNullOrEmpty(text))
+    if (string.IsNullOrEmpty(compareParameter))
       return;
-    List<TSPoint> datapoints = this.GetDatapoints(this.m_pOutput, this.cmbParameter.Text, text, this.m_nStartTime, this.m_nTimeStep);
+    List<TSPoint> datapoints = this.GetDatapoints(this.m_pOutput, this.cmbParameter.Text, compareParameter, this.m_nStartTime, this.m_nTimeStep);
     WaterModelInfo modelInfo = ModelService.GetInstance().ModelInfo;
     OptionQuality optionQuality = (OptionQuality) null;
     if (modelInfo != null)
       optionQuality = modelInfo.OptionQuality;
-    string unitLabel1 = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, optionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
-    string unitLabel2 = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, text, optionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
-    bool bCompare = !string.IsNullOrWhiteSpace(text);
+    string xUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, optionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    string yUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, compareParameter, optionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    bool bCompare = !string.IsNullOrWhiteSpace(compareParameter);
     string scenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
     // An empty active scenario is labelled "Base", matching the root node of the tree.
     if (string.IsNullOrEmpty(scenario))
@@ -573,10 +573,10 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     XYDiagram diagram = (XYDiagram) this.chart.Diagram;
     diagram.AxisX.Title.Visibility = DefaultBoolean.True;
     diagram.AxisX.Title.Alignment = StringAlignment.Center;
-    diagram.AxisX.Title.Text = $"{WaterModelInfo.GetParameterTitle(this.cmbParameter.Text, optionQuality)}{(string.IsNullOrEmpty(unitLabel1) ? "" : " (" + unitLabel1 + ")")}";
+    diagram.AxisX.Title.Text = $"{WaterModelInfo.GetParameterTitle(this.cmbParameter.Text, optionQuality)}{(string.IsNullOrEmpty(xUnitLabel) ? "" : " (" + xUnitLabel + ")")}";
     diagram.AxisY.Title.Visibility = DefaultBoolean.True;
     diagram.AxisY.Title.Alignment = StringAlignment.Center;
-    diagram.AxisY.Title.Text = $"{WaterModelInfo.GetParameterTitle(text, optionQuality)}{(string.IsNullOrEmpty(unitLabel2) ? "" : " (" + unitLabel2 + ")")}";
+    diagram.AxisY.Title.Text = $"{WaterModelInfo.GetParameterTitle(compareParameter, optionQuality)}{(string.IsNullOrEmpty(yUnitLabel) ? "" : " (" + yUnitLabel + ")")}";
     diagram.AxisY.WholeRange.AlwaysShowZeroLevel = this.chkShowZero.Checked;
     if (this.treeScenario.Nodes.Count > 0)
     {
@@ -592,12 +592,12 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
           // are skipped silently.
           if (!string.IsNullOrEmpty(name) && File.Exists(AssetService.GetInstance().GetModelRunPath(name, true)))
           {
-            List<TSPoint> datapoints1 = this.GetDatapoints(name, this.m_nAssetType, this.m_sID, this.cmbParameter.Text, text);
+            List<TSPoint> scenarioPoints = this.GetDatapoints(name, this.m_nAssetType, this.m_sID, this.cmbParameter.Text, compareParameter);
             // A scenario returning null or no points adds no series and no legend entry.
-            if (datapoints1 != null && datapoints1.Count >= 1)
+            if (scenarioPoints != null && scenarioPoints.Count >= 1)
             {
               DevExpress.XtraCharts.Series series2 = new DevExpress.XtraCharts.Series($"{this.m_sID} ({name})", ViewType.Point);
-              series2.DataSource = (object) datapoints1;
+              series2.DataSource = (object) scenarioPoints;
               this.chart.Series.Add(series2);
               series2.ArgumentScaleType = ScaleType.Numerical;
               series2.ArgumentDataMember = "X";
@@ -610,8 +610,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
                 series2.View.Color = this.GetRandomColor();
               if (bCompare)
               {
-                DevExpress.XtraCharts.Series series3 = new DevExpress.XtraCharts.Series($"{text} ({name})", ViewType.ScatterLine);
-                series3.DataSource = (object) datapoints1;
+                DevExpress.XtraCharts.Series series3 = new DevExpress.XtraCharts.Series($"{compareParameter} ({name})", ViewType.ScatterLine);
+                series3.DataSource = (object) scenarioPoints;
                 this.chart.Series.Add(series3);
                 series3.ArgumentScaleType = ScaleType.Numerical;
                 series3.ArgumentDataMember = "X";
@@ -674,7 +674,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   {
     if (this.m_pOutput == null || this.m_pOutput.Count < 1)
       return;
-    string text = this.cmbCompareParameter.Text;
+    string compareParameter = this.cmbCompareParameter.Text;
     this.cmbCompareParameter.Items.Clear();
     this.cmbCompareParameter.Items.Add("");
     foreach (KeyValuePair<string, float> keyValuePair in this.m_pOutput[0])
@@ -682,7 +682,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       if (!(keyValuePair.Key == "Status") && !(keyValuePair.Key == this.cmbParameter.Text))
         this.cmbCompareParameter.Items.Add(keyValuePair.Key);
     }
-    WinControl.SelectComboItem(this.cmbCompareParameter, text, "");
+    WinControl.SelectComboItem(this.cmbCompareParameter, compareParameter, "");
   }
 
   /// <summary>
@@ -794,8 +794,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
     if (assetRegInfo == null)
       return;
-    string unitLabel1 = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
-    string unitLabel2 = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbCompareParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    string xUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    string yUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbCompareParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
     bool bCompare = !string.IsNullOrWhiteSpace(this.cmbCompareParameter.Text);
     string scenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
     if (string.IsNullOrEmpty(scenario))
@@ -809,20 +809,20 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       int reportTimeStep = modelInfo.OptionTime.GetReportTimeStep();
       int totalDuration = modelInfo.OptionTime.GetTotalDuration();
       int reportStartTime = modelInfo.OptionTime.GetReportStartTime();
-      int index1 = 0;
+      int nStep = 0;
       // Rows stop at the first step that lacks the X parameter, or once the clock passes the total
       // duration. For example, start 0, step 3600 and duration 7200 give rows at 0, 3600 and 7200.
       // The loop breaks after the third row because 10800 > 7200.
-      while (index1 < this.m_pOutput.Count && this.m_pOutput[index1].ContainsKey(sParameter))
+      while (nStep < this.m_pOutput.Count && this.m_pOutput[nStep].ContainsKey(sParameter))
       {
         TSDataInfo tsDataInfo = new TSDataInfo()
         {
           ID = ModelUtl.GetTime(reportStartTime, true)
         };
-        tsDataInfo.Field1 = this.m_pOutput[index1][sParameter];
-        if (bCompare && this.m_pOutput[index1].ContainsKey(this.cmbCompareParameter.Text))
-          tsDataInfo.Field2 = this.m_pOutput[index1][this.cmbCompareParameter.Text];
-        ++index1;
+        tsDataInfo.Field1 = this.m_pOutput[nStep][sParameter];
+        if (bCompare && this.m_pOutput[nStep].ContainsKey(this.cmbCompareParameter.Text))
+          tsDataInfo.Field2 = this.m_pOutput[nStep][this.cmbCompareParameter.Text];
+        ++nStep;
         reportStartTime += reportTimeStep;
         tsDataInfoList.Add(tsDataInfo);
         if (totalDuration < reportStartTime)
@@ -830,20 +830,20 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       }
       // 21 columns: Time, then Field1 to Field20. Unused columns stay hidden.
       FieldDisplayInfo[] dataItems = new FieldDisplayInfo[21];
-      for (int index2 = 0; index2 < 21; ++index2)
+      for (int nField = 0; nField < 21; ++nField)
       {
-        dataItems[index2] = new FieldDisplayInfo();
-        dataItems[index2].Visible = false;
+        dataItems[nField] = new FieldDisplayInfo();
+        dataItems[nField].Visible = false;
       }
       dataItems[0].Visible = true;
       dataItems[0].Caption = "Time";
       dataItems[1].Visible = true;
-      dataItems[1].Caption = $"{this.cmbParameter.Text} - {scenario}{(string.IsNullOrEmpty(unitLabel1) ? "" : " (" + unitLabel1 + ")")}";
+      dataItems[1].Caption = $"{this.cmbParameter.Text} - {scenario}{(string.IsNullOrEmpty(xUnitLabel) ? "" : " (" + xUnitLabel + ")")}";
 
       if (bCompare)
       {
         dataItems[2].Visible = true;
-        dataItems[2].Caption = $"{this.cmbCompareParameter.Text} - {scenario}{(string.IsNullOrEmpty(unitLabel2) ? "" : " (" + unitLabel2 + ")")}";
+        dataItems[2].Caption = $"{this.cmbCompareParameter.Text} - {scenario}{(string.IsNullOrEmpty(yUnitLabel) ? "" : " (" + yUnitLabel + ")")}";
       }
       frmGraphDataReport frmGraphDataReport = new frmGraphDataReport();
       if (!frmGraphDataReport.Init($"Report - Time Series - {this.m_nAssetType.ToString()} - {this.m_sID}", tsDataInfoList, dataItems))
@@ -883,31 +883,31 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     if (count < 1)
       return;
     string[] parameters = new string[count];
-    int index1 = 0;
+    int nParameter = 0;
     foreach (KeyValuePair<string, float> keyValuePair in this.m_pOutput[0])
     {
       if (!(keyValuePair.Key == "Status"))
       {
-        parameters[index1] = keyValuePair.Key;
-        ++index1;
+        parameters[nParameter] = keyValuePair.Key;
+        ++nParameter;
       }
     }
     FieldDisplayInfo[] dataItems = new FieldDisplayInfo[21];
-    for (int index2 = 0; index2 < 21; ++index2)
+    for (int nField = 0; nField < 21; ++nField)
     {
-      dataItems[index2] = new FieldDisplayInfo();
-      dataItems[index2].Visible = false;
+      dataItems[nField] = new FieldDisplayInfo();
+      dataItems[nField].Visible = false;
     }
     dataItems[0].Visible = true;
     dataItems[0].Caption = "Time";
     // Column n shows parameter n-1 and is filled from Field n below.
-    for (int index3 = 1; index3 <= count && index3 < 21; ++index3)
+    for (int nColumn = 1; nColumn <= count && nColumn < 21; ++nColumn)
     {
-      string unitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, parameters[index3 - 1], modelInfo.OptionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
-      dataItems[index3].Visible = true;
-      dataItems[index3].Caption = parameters[index3 - 1] + (string.IsNullOrEmpty(unitLabel) ? "" : " (" + unitLabel + ")");
+      string unitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, parameters[nColumn - 1], modelInfo.OptionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+      dataItems[nColumn].Visible = true;
+      dataItems[nColumn].Caption = parameters[nColumn - 1] + (string.IsNullOrEmpty(unitLabel) ? "" : " (" + unitLabel + ")");
 
-      dataItems[index3].DecimalPlaces = 2;
+      dataItems[nColumn].DecimalPlaces = 2;
     }
     try
     {
@@ -915,90 +915,90 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       int reportTimeStep = modelInfo.OptionTime.GetReportTimeStep();
       int totalDuration = modelInfo.OptionTime.GetTotalDuration();
       int reportStartTime = modelInfo.OptionTime.GetReportStartTime();
-      int index4 = 0;
+      int nStep = 0;
       // Unlike the single-parameter report, a step missing a parameter still adds a row, with that
       // field left unset.
-      while (index4 < this.m_pOutput.Count)
+      while (nStep < this.m_pOutput.Count)
       {
         TSDataInfo tsDataInfo = new TSDataInfo()
         {
           ID = ModelUtl.GetTime(reportStartTime, true)
         };
-        for (int index5 = 1; index5 <= count; ++index5)
+        for (int nColumn = 1; nColumn <= count; ++nColumn)
         {
-          string parameter = parameters[index5 - 1];
-          if (!string.IsNullOrEmpty(parameter) && this.m_pOutput[index4].ContainsKey(parameter))
+          string parameter = parameters[nColumn - 1];
+          if (!string.IsNullOrEmpty(parameter) && this.m_pOutput[nStep].ContainsKey(parameter))
           {
             // Maps the column number to its TSDataInfo field. continue moves on to the next
             // parameter.
-            switch (index5)
+            switch (nColumn)
             {
               case 1:
-                tsDataInfo.Field1 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field1 = this.m_pOutput[nStep][parameter];
                 continue;
               case 2:
-                tsDataInfo.Field2 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field2 = this.m_pOutput[nStep][parameter];
                 continue;
               case 3:
-                tsDataInfo.Field3 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field3 = this.m_pOutput[nStep][parameter];
                 continue;
               case 4:
-                tsDataInfo.Field4 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field4 = this.m_pOutput[nStep][parameter];
                 continue;
               case 5:
-                tsDataInfo.Field5 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field5 = this.m_pOutput[nStep][parameter];
                 continue;
               case 6:
-                tsDataInfo.Field6 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field6 = this.m_pOutput[nStep][parameter];
                 continue;
               case 7:
-                tsDataInfo.Field7 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field7 = this.m_pOutput[nStep][parameter];
                 continue;
               case 8:
-                tsDataInfo.Field8 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field8 = this.m_pOutput[nStep][parameter];
                 continue;
               case 9:
-                tsDataInfo.Field9 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field9 = this.m_pOutput[nStep][parameter];
                 continue;
               case 10:
-                tsDataInfo.Field10 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field10 = this.m_pOutput[nStep][parameter];
                 continue;
               case 11:
-                tsDataInfo.Field11 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field11 = this.m_pOutput[nStep][parameter];
                 continue;
               case 12:
-                tsDataInfo.Field12 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field12 = this.m_pOutput[nStep][parameter];
                 continue;
               case 13:
-                tsDataInfo.Field13 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field13 = this.m_pOutput[nStep][parameter];
                 continue;
               case 14:
-                tsDataInfo.Field14 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field14 = this.m_pOutput[nStep][parameter];
                 continue;
               case 15:
-                tsDataInfo.Field15 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field15 = this.m_pOutput[nStep][parameter];
                 continue;
               case 16:
-                tsDataInfo.Field16 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field16 = this.m_pOutput[nStep][parameter];
                 continue;
               case 17:
-                tsDataInfo.Field17 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field17 = this.m_pOutput[nStep][parameter];
                 continue;
               case 18:
-                tsDataInfo.Field18 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field18 = this.m_pOutput[nStep][parameter];
                 continue;
               case 19:
-                tsDataInfo.Field19 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field19 = this.m_pOutput[nStep][parameter];
                 continue;
               case 20:
-                tsDataInfo.Field20 = this.m_pOutput[index4][parameter];
+                tsDataInfo.Field20 = this.m_pOutput[nStep][parameter];
                 continue;
               default:
                 continue;
             }
           }
         }
-        ++index4;
+        ++nStep;
         reportStartTime += reportTimeStep;
         tsDataInfoList.Add(tsDataInfo);
         if (totalDuration < reportStartTime)
@@ -1134,10 +1134,10 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
     if (assetRegInfo == null)
       return;
-    string text = this.cmbParameter.Text;
-    if (string.IsNullOrEmpty(text))
+    string parameter = this.cmbParameter.Text;
+    if (string.IsNullOrEmpty(parameter))
       return;
-    assetRegInfo.SetActiveGraphParameter((int) this.m_nAssetType, text);
+    assetRegInfo.SetActiveGraphParameter((int) this.m_nAssetType, parameter);
   }
 
   private bool SetOtherAsset(int nAssetType, string sID)
