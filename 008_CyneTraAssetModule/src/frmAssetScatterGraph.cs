@@ -26,7 +26,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   /// Defaults are used until Init reads report times from the model. The start is in seconds, and
   /// 3600 is one hour.
   /// </summary>
-  private object m_pAsset = (object) null;
+  private object m_pAsset = null;
   private FlowUnit m_nFlowUnit = FlowUnit.CFS;
   private PressureUnit m_nPressureUnit = PressureUnit.PSI;
   private int m_nStartTime = 0;
@@ -437,7 +437,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     int nTimeStep = 3600)
   {
     if (string.IsNullOrEmpty(sParameter))
-      return (List<TSPoint>) null;
+      return null;
     try
     {
       List<TSPoint> datapoints = new List<TSPoint>();
@@ -474,7 +474,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     catch (Exception ex)
     {
       ServiceModule.ShowMsg(ex.Message, MessageCategory.Warning);
-      return (List<TSPoint>) null;
+      return null;
     }
   }
 
@@ -504,11 +504,11 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     }
     List<Dictionary<string, float>> dictionaryList = AssetModule.ReadOutputTSData(sScenario, (int) nAssetType, sID, nQuality, nElevation, true, 0.0, 2, 2);
     if (dictionaryList == null || dictionaryList.Count < 1)
-      return (List<TSPoint>) null;
+      return null;
     int nStartTime = 0;
     int nTimeStep = 3600;
     int nDuration = 0;
-    return !AssetModule.ReadOutputTimeInfo(sScenario, ref nStartTime, ref nTimeStep, ref nDuration) ? (List<TSPoint>) null : this.GetDatapoints(dictionaryList, sParameter, sParameter2, nStartTime, nTimeStep);
+    return !AssetModule.ReadOutputTimeInfo(sScenario, ref nStartTime, ref nTimeStep, ref nDuration) ? null : this.GetDatapoints(dictionaryList, sParameter, sParameter2, nStartTime, nTimeStep);
   }
 
   /// <summary>
@@ -552,7 +552,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       return;
     List<TSPoint> datapoints = this.GetDatapoints(this.m_pOutput, this.cmbParameter.Text, compareParameter, this.m_nStartTime, this.m_nTimeStep);
     WaterModelInfo modelInfo = ModelService.GetInstance().ModelInfo;
-    OptionQuality optionQuality = (OptionQuality) null;
+    OptionQuality optionQuality = null;
     if (modelInfo != null)
       optionQuality = modelInfo.OptionQuality;
     string xUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, optionQuality, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
@@ -564,7 +564,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
       scenario = "Base";
     string sSeriesName = $"{this.m_sID} ({scenario})";
     DevExpress.XtraCharts.Series series1 = new DevExpress.XtraCharts.Series(sSeriesName, ViewType.Point);
-    series1.DataSource = (object) datapoints;
+    series1.DataSource = datapoints;
     this.chart.Series.Add(series1);
     series1.ArgumentScaleType = ScaleType.Numerical;
     series1.ArgumentDataMember = "X";
@@ -597,7 +597,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
             if (scenarioPoints != null && scenarioPoints.Count >= 1)
             {
               DevExpress.XtraCharts.Series series2 = new DevExpress.XtraCharts.Series($"{this.m_sID} ({name})", ViewType.Point);
-              series2.DataSource = (object) scenarioPoints;
+              series2.DataSource = scenarioPoints;
               this.chart.Series.Add(series2);
               series2.ArgumentScaleType = ScaleType.Numerical;
               series2.ArgumentDataMember = "X";
@@ -611,7 +611,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
               if (bCompare)
               {
                 DevExpress.XtraCharts.Series series3 = new DevExpress.XtraCharts.Series($"{compareParameter} ({name})", ViewType.ScatterLine);
-                series3.DataSource = (object) scenarioPoints;
+                series3.DataSource = scenarioPoints;
                 this.chart.Series.Add(series3);
                 series3.ArgumentScaleType = ScaleType.Numerical;
                 series3.ArgumentDataMember = "X";
@@ -749,15 +749,15 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     }
     else
     {
-      diagram.AxisY.WholeRange.MaxValue = (object) pGraphOptionInfo.Max;
-      diagram.AxisY.WholeRange.MinValue = (object) pGraphOptionInfo.Min;
+      diagram.AxisY.WholeRange.MaxValue = pGraphOptionInfo.Max;
+      diagram.AxisY.WholeRange.MinValue = pGraphOptionInfo.Min;
     }
     // The X range is applied only when MaxX exceeds MinX. For example, 0 and 0 leave the X axis as
     // it was.
     if (pGraphOptionInfo.MaxX <= pGraphOptionInfo.MinX)
       return;
-    diagram.AxisX.WholeRange.MaxValue = (object) pGraphOptionInfo.MaxX;
-    diagram.AxisX.WholeRange.MinValue = (object) pGraphOptionInfo.MinX;
+    diagram.AxisX.WholeRange.MaxValue = pGraphOptionInfo.MaxX;
+    diagram.AxisX.WholeRange.MinValue = pGraphOptionInfo.MinX;
   }
 
   private void chart_MouseUp(object sender, MouseEventArgs e)
@@ -772,8 +772,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     XYDiagram diagram = (XYDiagram) this.chart.Diagram;
     if (diagram == null)
       return;
-    diagram.AxisY.WholeRange.MaxValue = (object) rMax;
-    diagram.AxisY.WholeRange.MinValue = (object) rMin;
+    diagram.AxisY.WholeRange.MaxValue = rMax;
+    diagram.AxisY.WholeRange.MinValue = rMin;
     // Zero side margins make the axis end exactly at rMax and rMin.
     diagram.AxisY.WholeRange.SideMarginsValue = 0.0;
   }
@@ -794,8 +794,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
     if (assetRegInfo == null)
       return;
-    string xUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
-    string yUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbCompareParameter.Text, (OptionQuality) null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    string xUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbParameter.Text, null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
+    string yUnitLabel = WaterModelInfo.GetUnitLabel(this.m_nFlowUnit, this.m_nPressureUnit, this.cmbCompareParameter.Text, null, assetRegInfo.WaterUnitInfos, (int) this.m_nAssetType);
     bool bCompare = !string.IsNullOrWhiteSpace(this.cmbCompareParameter.Text);
     string scenario = AssetService.GetInstance().AssetRegInfo.ActiveScenario;
     if (string.IsNullOrEmpty(scenario))
