@@ -26,11 +26,11 @@ namespace CyneTra.AssetModule
         {
             if (nType == WaterAlternativeType.Junction)
             {
-                var junctions1 = m_pCurrentModelInfo.Junctions;
-                var junctions2 = m_pCompareModelInfo.Junctions;
+                var lstCurrent = m_pCurrentModelInfo.Junctions;
+                var lstCompare = m_pCompareModelInfo.Junctions;
 
-                var matched = junctions1.Join(
-               junctions2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
@@ -40,7 +40,7 @@ namespace CyneTra.AssetModule
                 // compared list repeats an id, the current item appears more than once in matched,
                 // which does not change the result. Current items that share an AssetId are all
                 // kept or all dropped together.
-                var unMatched = junctions1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 // The grid receives a materialized list, so the scenario lists are read once here.
                 gridReport.DataSource = unMatched.ToList();
             }
@@ -48,117 +48,117 @@ namespace CyneTra.AssetModule
             {
                 // Demands come from a list built by the model and are matched by AssetId like the
                 // other kinds.
-                var junctions1 = m_pCurrentModelInfo.GetDemandList();
-                var junctions2 = m_pCompareModelInfo.GetDemandList();
+                var lstCurrent = m_pCurrentModelInfo.GetDemandList();
+                var lstCompare = m_pCompareModelInfo.GetDemandList();
 
-                var matched = junctions1.Join(
-               junctions2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = junctions1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Tank)
             {
-                var objs1 = m_pCurrentModelInfo.Tanks;
-                var objs2 = m_pCompareModelInfo.Tanks;
+                var lstCurrent = m_pCurrentModelInfo.Tanks;
+                var lstCompare = m_pCompareModelInfo.Tanks;
 
-                var matched = objs1.Join(
-               objs2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = objs1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Reservoir)
             {
-                var objs1 = m_pCurrentModelInfo.Reservoirs;
-                var objs2 = m_pCompareModelInfo.Reservoirs;
+                var lstCurrent = m_pCurrentModelInfo.Reservoirs;
+                var lstCompare = m_pCompareModelInfo.Reservoirs;
 
-                var matched = objs1.Join(
-               objs2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = objs1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pump)
             {
                 // Pumps and valves follow the same AssetId match as junctions.
-                var objs1 = this.m_pCurrentModelInfo.Pumps;
-                var objs2 = this.m_pCompareModelInfo.Pumps;
+                var lstCurrent = this.m_pCurrentModelInfo.Pumps;
+                var lstCompare = this.m_pCompareModelInfo.Pumps;
 
-                var matched = objs1.Join(
-               objs2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = objs1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Valve)
             {
-                var objs1 = this.m_pCurrentModelInfo.Valves;
-                var objs2 = this.m_pCompareModelInfo.Valves;
+                var lstCurrent = this.m_pCurrentModelInfo.Valves;
+                var lstCompare = this.m_pCompareModelInfo.Valves;
 
-                var matched = objs1.Join(
-               objs2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = objs1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pipe)
             {
-                var objs1 = m_pCurrentModelInfo.Pipes;
-                var objs2 = m_pCompareModelInfo.Pipes;
+                var lstCurrent = m_pCurrentModelInfo.Pipes;
+                var lstCompare = m_pCompareModelInfo.Pipes;
 
-                var matched = objs1.Join(
-               objs2,
+                var matched = lstCurrent.Join(
+               lstCompare,
                table1 => table1.AssetId,
                table2 => table2.AssetId,
                (table1, table2) => table1);
 
-                var unMatched = objs1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Pattern)
             {
-                var patterns1 = m_pCurrentModelInfo.Patterns;
-                var patterns2 = m_pCompareModelInfo.Patterns;
+                var lstCurrent = m_pCurrentModelInfo.Patterns;
+                var lstCompare = m_pCompareModelInfo.Patterns;
 
                 // Patterns are matched by ID, not AssetId.
-                var matched = patterns1.Join(
-                patterns2,
+                var matched = lstCurrent.Join(
+                lstCompare,
                 table1 => table1.ID,
                 table2 => table2.ID,
                 (table1, table2) => table1);
 
-                var unMatched = patterns1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Curve)
             {
-                var patterns1 = m_pCurrentModelInfo.Curves;
-                var patterns2 = m_pCompareModelInfo.Curves;
+                var lstCurrent = m_pCurrentModelInfo.Curves;
+                var lstCompare = m_pCompareModelInfo.Curves;
 
                 // Curves are matched by ID in the same way.
-                var matched = patterns1.Join(
-                patterns2,
+                var matched = lstCurrent.Join(
+                lstCompare,
                 table1 => table1.ID,
                 table2 => table2.ID,
                 (table1, table2) => table1);
 
-                var unMatched = patterns1.Where(table1 => !matched.Contains(table1));
+                var unMatched = lstCurrent.Where(table1 => !matched.Contains(table1));
                 gridReport.DataSource = unMatched.ToList();
             }
             else if (nType == WaterAlternativeType.Control)
