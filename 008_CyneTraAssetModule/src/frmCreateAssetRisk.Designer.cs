@@ -199,16 +199,16 @@ namespace CyneTra.AssetModule
                 if (e.Column.FieldName == "RiskLevel" || e.Column.FieldName == "LOFLevel" || e.Column.FieldName == "COFLevel")
                 {
                     int value1 = 0, value2 = 0;
-                    var object1 = view.GetListSourceRowCellValue(e.ListSourceRowIndex1, e.Column.FieldName);
-                    if (object1 != null)
+                    var cellValue1 = view.GetListSourceRowCellValue(e.ListSourceRowIndex1, e.Column.FieldName);
+                    if (cellValue1 != null)
                     {
-                        value1 = Convert.ToInt32(object1);
+                        value1 = Convert.ToInt32(cellValue1);
                     }
 
-                    var object2 = view.GetListSourceRowCellValue(e.ListSourceRowIndex2, e.Column.FieldName);
-                    if (object2 != null)
+                    var cellValue2 = view.GetListSourceRowCellValue(e.ListSourceRowIndex2, e.Column.FieldName);
+                    if (cellValue2 != null)
                     {
-                        value2 = Convert.ToInt32(object2);
+                        value2 = Convert.ToInt32(cellValue2);
                     }
 
                     e.Handled = true;
