@@ -303,7 +303,7 @@ namespace CyneTra.Application
 				AssetRegInfo = new AssetRegInfo();
 				return true;
 			}
-			AssetRegInfo? pRegInfo = AssetRegInfo.ReadData(sFile) as AssetRegInfo;
+			AssetRegInfo? pRegInfo = AssetRegInfo.ReadData(sFile);
 			if (pRegInfo == null) return false;
 			AssetRegInfo = pRegInfo;
 			return true;

@@ -32,14 +32,14 @@ namespace CyneTra.Application
         public static void AddLog(string sArea, string sAction, string sDataType, string sName, string sDetails)
         {
             // Until an AssetService instance exists, the entry is silently dropped.
-            var pAssetService = (AssetService)AssetService.GetInstance();
+            var pAssetService = AssetService.GetInstance();
             if (pAssetService == null) return;
             pAssetService.AddLog(sArea, sAction, sDataType, sName, sDetails);
         }
 
         public static void FlushLogs(Logger pLogger)
         {
-            var pAssetService = (AssetService)AssetService.GetInstance();
+            var pAssetService = AssetService.GetInstance();
             if (pAssetService == null) return;
             pAssetService.FlushLogs(pLogger);
         }

@@ -279,7 +279,7 @@ namespace CyneTra.Application
                             // value of 2.0 maps to enum value 2.
                             junction.SourceType = (SourceType?)vCurrentValue;
                             WaterEngineAPI.ENgetnodevalue(i, NodeProperty.SOURCEQUAL, out vCurrentValue);
-                            junction.SourceQuality = (float?)vCurrentValue;
+                            junction.SourceQuality = vCurrentValue;
                             WaterEngineAPI.ENgetnodevalue(i, NodeProperty.SOURCEPAT, out vCurrentValue);
                             iCurrentIndex = (int)Math.Round(vCurrentValue);
                             if (iCurrentIndex > 0)
@@ -654,7 +654,7 @@ namespace CyneTra.Application
                             WaterEngineAPI.ENgetlinkvalue(i, LinkProperty.MINORLOSS, out vCurrentValue);
                             pump.MinorLoss = vCurrentValue;
                             WaterEngineAPI.ENgetlinkvalue(i, LinkProperty.PUMP_POWER, out vCurrentValue);
-                            pump.Power = (float?)vCurrentValue;
+                            pump.Power = vCurrentValue;
                             WaterEngineAPI.ENgetlinkvalue(i, LinkProperty.INITSETTING, out vCurrentValue);
                             pump.SpeedSetting = vCurrentValue;
                             WaterEngineAPI.ENgetlinkvalue(i, LinkProperty.INITSTATUS, out vCurrentValue);

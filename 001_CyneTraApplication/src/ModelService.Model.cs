@@ -206,7 +206,7 @@ namespace CyneTra.Application
             // Only the first pipe break counts, and only when its size is positive. Every missing
             // or empty case returns "".
             AssetRegInfo pAssetRegInfo = AssetService.GetInstance().AssetRegInfo;
-            if (pAssetRegInfo as AssetRegInfo == null) return "";
+            if (pAssetRegInfo == null) return "";
 
             if (pAssetRegInfo.PipeBreakAnalysisInfo is null || pAssetRegInfo.PipeBreakAnalysisInfo.PipeBraks is null) return "";
             if (pAssetRegInfo.PipeBreakAnalysisInfo.PipeBraks.Count < 1) return "";

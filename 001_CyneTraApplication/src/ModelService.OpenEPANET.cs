@@ -1742,8 +1742,8 @@ namespace CyneTra.Application
                         }
                         else if (pTargetCurve.Values.Length == 1)
                         {
-                            fStartSpeed = (float)pTargetCurve.Values[0][0];
-                            fDesignHeight = (float)pTargetCurve.Values[0][1];
+                            fStartSpeed = pTargetCurve.Values[0][0];
+                            fDesignHeight = pTargetCurve.Values[0][1];
 
                             boRunOK = CalculateSinglePointPumpCurve(fStartSpeed, fDesignHeight, out fShutoffHeight, out fMaxHeight, out fMaxFlow);
                         }
@@ -1756,14 +1756,14 @@ namespace CyneTra.Application
                         }
                         else if (pTargetCurve.Values.Length == 3)
                         {
-                            fStartSpeed = (float)pTargetCurve.Values[1][0];
-                            fDesignHeight = (float)pTargetCurve.Values[0][1];
+                            fStartSpeed = pTargetCurve.Values[1][0];
+                            fDesignHeight = pTargetCurve.Values[0][1];
 
-                            float f1 = (float)pTargetCurve.Values[0][1];
-                            float f2 = (float)pTargetCurve.Values[1][1];
-                            float f3 = (float)pTargetCurve.Values[1][0];
-                            float f4 = (float)pTargetCurve.Values[2][1];
-                            float f5 = (float)pTargetCurve.Values[2][0];
+                            float f1 = pTargetCurve.Values[0][1];
+                            float f2 = pTargetCurve.Values[1][1];
+                            float f3 = pTargetCurve.Values[1][0];
+                            float f4 = pTargetCurve.Values[2][1];
+                            float f5 = pTargetCurve.Values[2][0];
 
                             // Arguments are passed as shutoff head, design head, max head, design
                             // flow, then max flow. This follows the curve's row order, with the
@@ -1811,8 +1811,8 @@ namespace CyneTra.Application
                             List<CyneTra.Core.Common.CurvePoint> pCurvePoints1 = new List<CurvePoint>();
                             for (int j = 0; j < pTargetCurve.Values.Length; j++)
                             {
-                                float x = (float)pTargetCurve.Values[j][0];
-                                float y = (float)pTargetCurve.Values[j][1];
+                                float x = pTargetCurve.Values[j][0];
+                                float y = pTargetCurve.Values[j][1];
                                 pCurvePoints.Add(new CurvePoint() { X = x, Y = y });
                             }
 
@@ -1820,7 +1820,7 @@ namespace CyneTra.Application
                             {
                                 // Sweep flows run from 0 to MaxFlow in MaxInterval steps. Example:
                                 // MaxFlow 1000 and 10 intervals give 0, 100, …, 1000.
-                                float fDemandJunc = (float)(i) * ModelInfo.OptionSystemCurve.MaxFlow / ModelInfo.OptionSystemCurve.MaxInterval;
+                                float fDemandJunc = i * ModelInfo.OptionSystemCurve.MaxFlow / ModelInfo.OptionSystemCurve.MaxInterval;
                                 float fHeight = 0;
 
                                 // The sweep flow is withdrawn at the suction node and injected at
@@ -1891,7 +1891,7 @@ namespace CyneTra.Application
 
                             for (int i = 1; i <= ModelInfo.OptionSystemCurve.MaxInterval; i++)
                             {
-                                float fDemandJunc = (float)(i) * ModelInfo.OptionSystemCurve.MaxFlow / ModelInfo.OptionSystemCurve.MaxInterval;
+                                float fDemandJunc = i * ModelInfo.OptionSystemCurve.MaxFlow / ModelInfo.OptionSystemCurve.MaxInterval;
                                 float fHeight = 0;
 
                                 if (pTank1Type != NodeType.Reservoir )  WaterEngineAPI.ENsetbasedemand(node1, 1, fDemandJunc);

@@ -1728,7 +1728,7 @@ namespace CyneTra.Application
                             {
                                 // A network that already broke a limit at normal demand gets no
                                 // maximum flow.
-                                pFF.MFFlow = (float)0;
+                                pFF.MFFlow = 0;
                             }                            
 
 
@@ -2227,8 +2227,8 @@ namespace CyneTra.Application
                         }
                         else if (pPumpCurve.Values.Length == 1)
                         {
-                            Y2 = (float)pPumpCurve.Values[0][0];
-                            X2 = (float)pPumpCurve.Values[0][1];
+                            Y2 = pPumpCurve.Values[0][0];
+                            X2 = pPumpCurve.Values[0][1];
 
                             bOkay = CalculateSinglePointPumpCurve(Y2, X2, out X1, out Y1, out H0);
                         }
@@ -2239,15 +2239,15 @@ namespace CyneTra.Application
                         }
                         else if (pPumpCurve.Values.Length == 3)
                         {
-                            Y2 = (float)pPumpCurve.Values[1][0];
-                            X2 = (float)pPumpCurve.Values[0][1];
+                            Y2 = pPumpCurve.Values[1][0];
+                            X2 = pPumpCurve.Values[0][1];
 
-                            float X0 = (float)pPumpCurve.Values[0][1];
-                            float X01 = (float)pPumpCurve.Values[1][1];
-                            float Y0 = (float)pPumpCurve.Values[1][0];
+                            float X0 = pPumpCurve.Values[0][1];
+                            float X01 = pPumpCurve.Values[1][1];
+                            float Y0 = pPumpCurve.Values[1][0];
 
-                            float Y1_1 = (float)pPumpCurve.Values[2][1];
-                            float X1_1 = (float)pPumpCurve.Values[2][0];
+                            float Y1_1 = pPumpCurve.Values[2][1];
+                            float X1_1 = pPumpCurve.Values[2][0];
 
                             bOkay = powercurve(X0, X01, Y1_1, Y0, X1_1, out X1, out Y1, out H0);
                         }
@@ -2305,8 +2305,8 @@ namespace CyneTra.Application
 
                             for (int i = 0; i < pPumpCurve.Values.Length; i = i + 1)
                             {
-                                X1 = (float)pPumpCurve.Values[i][0];
-                                Y1 = (float)pPumpCurve.Values[i][1];
+                                X1 = pPumpCurve.Values[i][0];
+                                Y1 = pPumpCurve.Values[i][1];
 
                                 lPoint1.Add(new CurvePoint { X = X1, Y = Y1 });
                             }

@@ -521,12 +521,12 @@ namespace CyneTra.Application
                             p.ServiceDisrupted = p.ImpactedJunctions > 0;
 
                             if (nJunCount > 0)
-                                p.PerLowPresNode = (double)(100 * nLowPressureNodes / nJunCount);
+                                p.PerLowPresNode = 100 * nLowPressureNodes / nJunCount;
 
                             if (nPipeCount > 0)
                             {
-                                p.PerHighLossPipe = (double)(100 * nHighHeadlossPipes / nPipeCount);
-                                p.PerHighVelPipe = (double)(100 * nHighFlowPipes / nPipeCount);
+                                p.PerHighLossPipe = 100 * nHighHeadlossPipes / nPipeCount;
+                                p.PerHighVelPipe = 100 * nHighFlowPipes / nPipeCount;
                             }
 
                             // Reopening the closed pipes puts the network back in its initial

@@ -467,13 +467,13 @@ namespace CyneTra.Application
                                 }
                             }
 
-                            pi.LowPressureNode = (int?)nLowPressureNodeCounter;
+                            pi.LowPressureNode = nLowPressureNodeCounter;
 
                             pi.LowPresDmd = Math.Round(dbLowPressureDemand, 2);
 
-                            pi.HighVelocityPipe = (int?)nHighVelCounter;
+                            pi.HighVelocityPipe = nHighVelCounter;
 
-                            pi.HighHeadlossPipe = (int?)nHighLosCounter;
+                            pi.HighHeadlossPipe = nHighLosCounter;
 
                             pi.ServiceDisrupted = pi.ImpactedJunctions > 0;
 

@@ -90,9 +90,8 @@ namespace CyneTra.Application
             if (valid.Count < 1) return;
 
             var pMessageService = (MessageService)BaseService.Container.Resolve(typeof(MessageService), "MessageService");
-            // The cast selects the Show overload that takes a read-only list, so all messages are
-            // passed in one call.
-            pMessageService.Show((System.Collections.Generic.IReadOnlyList<MsgInfo>)valid);
+            // The Show overload that takes a read-only list passes all messages in one call.
+            pMessageService.Show(valid);
         }
 
         /// <summary>
