@@ -30,7 +30,7 @@ namespace CyneTra.Editor.SWMM
         }
         private bool ReadData()
         {
-            propertyGrid1.SelectedObject = (object)m_pValue;
+            propertyGrid1.SelectedObject = m_pValue;
             return true;
         }
 
