@@ -391,9 +391,9 @@ namespace FennoNia
             {
                 // 1.96 times the standard error gives the half-width of a normal 95% interval.
                 // Example: a standard error of 0.01 prints as 0.0196.
-                frmMain.Log($"{features[i]}\t{((Microsoft.ML.Trainers.LinearModelParameters)linearModel.Model.SubModel).Weights[i]:0.00}\t{pfiMetrics[i].Mean:G4}\t{1.96 * pfiMetrics[i].StandardError:G4}");
+                frmMain.Log($"{features[i]}\t{linearModel.Model.SubModel.Weights[i]:0.00}\t{pfiMetrics[i].Mean:G4}\t{1.96 * pfiMetrics[i].StandardError:G4}");
 
-                line = $"{features[i]}, {((Microsoft.ML.Trainers.LinearModelParameters)linearModel.Model.SubModel).Weights[i]:0.00}, {pfiMetrics[i].Mean:G4}, {1.96 * pfiMetrics[i].StandardError:G4}";
+                line = $"{features[i]}, {linearModel.Model.SubModel.Weights[i]:0.00}, {pfiMetrics[i].Mean:G4}, {1.96 * pfiMetrics[i].StandardError:G4}";
                 sb.AppendLine(line);
             }
             var file = sModelPath + "\\PFI.csv";
