@@ -73,8 +73,7 @@ namespace CyneTra.Application
         {
             if (AppInfo == null)
                 return "";
-            string sPath = Path.Combine(AppInfo.AppHome, "Bin\\Evrelor-Logo.svg");
-            return sPath;
+            return Path.Combine(AppInfo.AppHome, "Bin\\Evrelor-Logo.svg");
         }
 
         /// <summary>

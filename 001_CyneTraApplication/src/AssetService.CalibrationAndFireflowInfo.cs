@@ -569,8 +569,7 @@ namespace CyneTra.Application
             string fileName = Path.Combine(udfPath, "UDFAssetModel.json");
             if (!File.Exists(fileName))
             {
-                var model = new UDFAssetModelInfo();
-                return model;
+                return new UDFAssetModelInfo();
             }
 
             try
@@ -579,8 +578,7 @@ namespace CyneTra.Application
                 {
                     string jsonString = reader.ReadToEnd();
                     // No Name is set here because the model always lives in the one fixed file.
-                    var pDataInfo = JsonConvert.DeserializeObject<UDFAssetModelInfo>(jsonString);
-                    return pDataInfo;
+                    return JsonConvert.DeserializeObject<UDFAssetModelInfo>(jsonString);
                 }
             }
             catch (Exception)
@@ -779,8 +777,7 @@ namespace CyneTra.Application
                 using (StreamReader reader = new StreamReader(fileName))
                 {
                     string jsonString = reader.ReadToEnd();
-                    var pDataInfo = JsonConvert.DeserializeObject<UDFSequenceResult>(jsonString);
-                    return pDataInfo;
+                    return JsonConvert.DeserializeObject<UDFSequenceResult>(jsonString);
                 }
             }
             catch (Exception)

@@ -422,8 +422,7 @@ namespace CyneTra.Application
             if (pipes == null || pipes.Count < 1) return null;
             // The match is exact and case-sensitive, and the first match wins. Returns null if
             // there are no pipes or no match.
-            var res = pipes.FirstOrDefault(p => p.PipeID == sPipeID);
-            return res;
+            return pipes.FirstOrDefault(p => p.PipeID == sPipeID);
         }
 
         //Get the pipes for FaultView

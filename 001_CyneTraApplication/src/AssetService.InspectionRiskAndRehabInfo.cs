@@ -37,8 +37,7 @@ namespace CyneTra.Application
                     using (StreamReader sr = new StreamReader(sFile))
                     {
                         string sData = sr.ReadToEnd();
-                        DualDrainageInfo pDualDrainageInfo = JsonConvert.DeserializeObject<DualDrainageInfo>(sData);
-                        return pDualDrainageInfo;
+                        return JsonConvert.DeserializeObject<DualDrainageInfo>(sData);
                     }
                 }
                 catch (Exception)

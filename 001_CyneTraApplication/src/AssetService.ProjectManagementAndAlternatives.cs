@@ -907,8 +907,7 @@ namespace CyneTra.Application
                 using (StreamReader reader = new StreamReader(sFilePath))
                 {
                     string json = reader.ReadToEnd();
-                    var pInfo = JsonConvert.DeserializeObject<ScenarioPushInfo>(json);
-                    return pInfo;
+                    return JsonConvert.DeserializeObject<ScenarioPushInfo>(json);
                 }
             }
             catch (Exception)

@@ -583,8 +583,7 @@ namespace CyneTra.Application
 			}
 			if ( m_pPipeInspInfo == null) return null;
 			if ( m_pPipeInspInfo.Inspections == null || m_pPipeInspInfo.Inspections.Count < 1) return null;
-			Inspection? pInspection = m_pPipeInspInfo.Inspections.FirstOrDefault(p => p.InspectionID == nID);
-			return pInspection;
+			return m_pPipeInspInfo.Inspections.FirstOrDefault(p => p.InspectionID == nID);
 		}
 
 		public Inspection? GetInspectionByPipeID(string sPipeID)

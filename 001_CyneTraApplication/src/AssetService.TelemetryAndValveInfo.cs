@@ -111,8 +111,7 @@ namespace CyneTra.Application
                 using (var reader = new StreamReader(sJsonFilePath))
                 {
                     var json = reader.ReadToEnd();
-                    var data = JsonConvert.DeserializeObject<Core.Survey.FaultViewScoring>(json);
-                    return data;
+                    return JsonConvert.DeserializeObject<Core.Survey.FaultViewScoring>(json);
                 }
             }
             catch (Exception pEx)
@@ -157,8 +156,7 @@ namespace CyneTra.Application
                 using (var reader = new StreamReader(sJsonFilePath))
                 {
                     var json = reader.ReadToEnd();
-                    var data = JsonConvert.DeserializeObject<PZAInfo>(json);
-                    return data;
+                    return JsonConvert.DeserializeObject<PZAInfo>(json);
                 }
             }
             catch (Exception pEx)
@@ -201,8 +199,7 @@ namespace CyneTra.Application
                 {
                     var json = reader.ReadToEnd();
 
-                    var data = JsonConvert.DeserializeObject<ValvePrioritizationInfo>(json);
-                    return data;
+                    return JsonConvert.DeserializeObject<ValvePrioritizationInfo>(json);
                 }
             }
             catch (Exception pEx)
@@ -324,8 +321,7 @@ namespace CyneTra.Application
                 using (JsonTextReader reader = new JsonTextReader(file))
                 {
                     JsonSerializer serializer = new JsonSerializer();
-                    ValveCriticalityInfo info = serializer.Deserialize<ValveCriticalityInfo>(reader);
-                    return info;
+                    return serializer.Deserialize<ValveCriticalityInfo>(reader);
                 }
             }
             catch (Exception pEx)
@@ -363,8 +359,7 @@ namespace CyneTra.Application
                 using (JsonTextReader reader = new JsonTextReader(file))
                 {
                     JsonSerializer serializer = new JsonSerializer();
-                    PipeOutageInfo info = serializer.Deserialize<PipeOutageInfo>(reader);
-                    return info;
+                    return serializer.Deserialize<PipeOutageInfo>(reader);
                 }
             }
             catch (Exception pEx)
@@ -424,8 +419,7 @@ namespace CyneTra.Application
                 using (var reader = new StreamReader(sJsonFilePath))
                 {
                     var json = reader.ReadToEnd();
-                    var data = JsonConvert.DeserializeObject<HyperlinkInfo>(json);
-                    return data;
+                    return JsonConvert.DeserializeObject<HyperlinkInfo>(json);
                 }
             }
             catch (Exception pEx)
@@ -465,8 +459,7 @@ namespace CyneTra.Application
                 using (var reader = new StreamReader(sJsonFilePath))
                 {
                     var json = reader.ReadToEnd();
-                    var data = JsonConvert.DeserializeObject<CustomUnitInfo>(json);
-                    return data;
+                    return JsonConvert.DeserializeObject<CustomUnitInfo>(json);
                 }
             }
             catch (Exception pEx)

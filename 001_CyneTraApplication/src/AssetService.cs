@@ -433,8 +433,7 @@ namespace CyneTra.Application
 
         public string GetActiveMSXModelName()
         {
-            string msxModelName = AssetRegInfo.MSXActiveModel;
-            return msxModelName;
+            return AssetRegInfo.MSXActiveModel;
         }
 
         public MSXModelInfo GetMSXModelInfo(string sName)
@@ -582,8 +581,7 @@ namespace CyneTra.Application
             if (string.IsNullOrEmpty(sFolder))
                 return "";
 
-            string sTwoDModelPath = Path.Combine(sFolder, "Model.json");
-            return sTwoDModelPath;
+            return Path.Combine(sFolder, "Model.json");
         }
 
         public string Get2DModelDirectory(string sName = "")
@@ -598,8 +596,7 @@ namespace CyneTra.Application
             if (string.IsNullOrEmpty(sFolder))
                 return "";
 
-            string sModelDirectory = Path.Combine(sFolder, "Model");
-            return sModelDirectory;
+            return Path.Combine(sFolder, "Model");
         }
 
         public Core.Info.TwoDModelInfo Get2DModelInfo(string sName = "")
@@ -626,8 +623,7 @@ namespace CyneTra.Application
                     string sText = reader.ReadToEnd();
                     // Name is kept as stored in the JSON, unlike the MSX, temperature and RDII
                     // readers, which overwrite it from the file name.
-                    Core.Info.TwoDModelInfo pModelInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<Core.Info.TwoDModelInfo>(sText);
-                    return pModelInfo;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<Core.Info.TwoDModelInfo>(sText);
                 }
             }
             catch (Exception)

@@ -34,8 +34,7 @@ namespace CyneTra.Application
             string lockFile = filePath + ".lock";
             if (File.Exists(lockFile))
             {
-                string user = File.ReadAllText(lockFile);
-                return user;
+                return File.ReadAllText(lockFile);
             }
             return null;
         }

@@ -195,8 +195,7 @@ namespace CyneTra.Application
             if (string.IsNullOrEmpty(sProjectKey)) return "";
 
             // This is the directory of the key, e.g. "C:\Maps\Site.proj" gives "C:\Maps".
-            var sLocation = Path.GetDirectoryName(sProjectKey);
-            return sLocation;
+            return Path.GetDirectoryName(sProjectKey);
         }
 
 
