@@ -24,8 +24,7 @@ namespace TelraTec.Model
             ITransformer mlModel = mlContext.Model.Load(modelPath, out var modelInputSchema);
             var predEngine = mlContext.Model.CreatePredictionEngine<ModelInput, ModelOutput>(mlModel);
 
-            ModelOutput result = predEngine.Predict(input);
-            return result;
+            return predEngine.Predict(input);
             
         }
 
