@@ -298,8 +298,7 @@ namespace FennoNia
                 using (StreamReader r = new StreamReader(sPathFile))
                 {
                     string json = r.ReadToEnd();
-                    var item = JsonConvert.DeserializeObject<BestModel >(json);
-                    return item;
+                    return JsonConvert.DeserializeObject<BestModel >(json);
                 }
             }
             catch
@@ -437,8 +436,7 @@ namespace FennoNia
             if (sAlgorithm == "LightGbmBinary")
             {
                 var trainer = mlContext.BinaryClassification.Trainers.LightGbm(labelColumnName: "Label", featureColumnName: "Features", numberOfIterations: 100);
-                var trainingPipeline =  pipeline.Append(trainer);
-                return trainingPipeline;
+                return pipeline.Append(trainer);
             }
             else if (sAlgorithm == "SdcaLogisticRegressionBinary")
             {
@@ -460,8 +458,7 @@ namespace FennoNia
                     LabelColumnName = "Label",
                     FeatureColumnName = "Features"
                 });
-                var trainingPipeline = pipeline.Append(trainer);
-                return trainingPipeline;
+                return pipeline.Append(trainer);
             }
         }
 
@@ -546,16 +543,14 @@ namespace FennoNia
             // This is the sample deviation, dividing by n minus 1, so a single value gives 0/0,
             // which is NaN. Example: 0.8 and 0.9 give mean 0.85, a squared sum of 0.005 and a
             // result of about 0.0707.
-            double standardDeviation = Math.Sqrt(sumOfSquaresOfDifferences / (values.Count() - 1));
-            return standardDeviation;
+            return Math.Sqrt(sumOfSquaresOfDifferences / (values.Count() - 1));
         }
 
         public static double CalculateConfidenceInterval95(IEnumerable<double> values)
         {
             // Example: with 5 folds and a deviation of 0.02, the result is 1.96 × 0.02 / √4 =
             // 0.0196.
-            double confidenceInterval95 = 1.96 * CalculateStandardDeviation(values) / Math.Sqrt((values.Count() - 1));
-            return confidenceInterval95;
+            return 1.96 * CalculateStandardDeviation(values) / Math.Sqrt((values.Count() - 1));
         }
 
         /// <summary>
