@@ -235,13 +235,13 @@ namespace CyneTra.Editor.SWMM
             lblAdditional.Visible = !string.IsNullOrEmpty(m_pFieldCaption[shape].Additional);
 
             // The three combos share one location, so only one of them is ever shown.
-            cmbCurve.Visible = shape == 24;
-            cmbStreet.Visible = shape == 23;
-            cmbTransect.Visible = shape == 22;
+            cmbCurve.Visible = shape == (int)XsectType.CUSTOM;
+            cmbStreet.Visible = shape == (int)XsectType.STREET;
+            cmbTransect.Visible = shape == (int)XsectType.IRREGULAR;
 
-            // Barrels are hidden for the transect, street and index-25 shapes.
-            lblBarrel.Visible = !(shape == 22 || shape == 23 || shape == 25);
-            cmbBarrel.Visible = !(shape == 22 || shape == 23 || shape == 25);
+            // Barrels are hidden for the transect, street and dummy shapes.
+            lblBarrel.Visible = !(shape == (int)XsectType.IRREGULAR || shape == (int)XsectType.STREET || shape == (int)XsectType.DUMMY);
+            cmbBarrel.Visible = !(shape == (int)XsectType.IRREGULAR || shape == (int)XsectType.STREET || shape == (int)XsectType.DUMMY);
 
             this.Text = "Cross Section - " + listView1.Items[shape].Text;
         }
