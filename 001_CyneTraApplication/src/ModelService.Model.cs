@@ -275,8 +275,8 @@ namespace CyneTra.Application
                 int nDuration = nReportTime - nReportStart;
                 nDuration = nDuration / nReportStep;
                 nDuration++;
-                // Check if is link
-                bool bIsLink = false;
+                // Check if is node
+                bool bIsNode = false;
                 // Types 0, 1 and 2 read the junction part of each record (demand, head, pressure,
                 // quality). Every other type skips the 16*nNumJunctions junction bytes and reads
                 // the link part. nNetworkIndex is 1-based within the part being read.
@@ -285,7 +285,7 @@ namespace CyneTra.Application
                     case 0:
                     case 1:
                     case 2:
-                        bIsLink = true;
+                        bIsNode = true;
                         break;
                 }
 
@@ -333,9 +333,9 @@ namespace CyneTra.Application
                         break;
 
                     // Move to the entry of the nIndex result
-                    if (!bIsLink) nPos += 16 * nNumJunctions;
+                    if (!bIsNode) nPos += 16 * nNumJunctions;
 
-                    if (bIsLink)
+                    if (bIsNode)
                     {
                         // Read demand
                         pFileStream.Seek(nPos + (nNetworkIndex - 1) * 4, SeekOrigin.Begin);
