@@ -482,10 +482,10 @@ namespace CyneTra.Application
                     objSubcatchVals = new float[iSubcatchmentCountNum, 8 + iPollutantCountNum];
 
                     for (int i = 0; i < iSubcatchmentCountNum; i++) {
-                        int itmpInt1 = br.ReadInt32();
+                        int nIDLength = br.ReadInt32();
                         // Each ID is length-prefixed with an Int32, so every earlier section must
                         // be read through to reach a later one.
-                        sSubCatIDs[i] = new string(br.ReadChars(itmpInt1));
+                        sSubCatIDs[i] = new string(br.ReadChars(nIDLength));
 
                         if (nSectionType == SWMMOutputSectionType.eSubCatchment) {
                             if (sID == sSubCatIDs[i]) {
@@ -503,8 +503,8 @@ namespace CyneTra.Application
                     objNodeVals = new float[iNodeCountNum, 6 + iPollutantCountNum];
 
                     for (int i = 0; i < iNodeCountNum; i++) {
-                        int itmpInt1 = br.ReadInt32();
-                        sNodeIDs[i] = new string(br.ReadChars(itmpInt1));
+                        int nIDLength = br.ReadInt32();
+                        sNodeIDs[i] = new string(br.ReadChars(nIDLength));
 
                         if (nSectionType == SWMMOutputSectionType.eNode) {
                             if (sID == sNodeIDs[i]) {
@@ -522,8 +522,8 @@ namespace CyneTra.Application
                     objLinkVals = new float[iLinkCountNum, 5 + iPollutantCountNum];
 
                     for (int i = 0; i < iLinkCountNum; i++) {
-                        int itmpInt1 = br.ReadInt32();
-                        sLinkIDs[i] = new string(br.ReadChars(itmpInt1));
+                        int nIDLength = br.ReadInt32();
+                        sLinkIDs[i] = new string(br.ReadChars(nIDLength));
 
                         if (nSectionType == SWMMOutputSectionType.eLink) {
                             if (sID == sLinkIDs[i]) {
@@ -540,8 +540,8 @@ namespace CyneTra.Application
                     iPollutantUnits = new int[iPollutantCountNum];
 
                     for (int i = 0; i < iPollutantCountNum; i++) {
-                        int itmpInt1 = br.ReadInt32();
-                        sPollutantIDs[i] = new string(br.ReadChars(itmpInt1));
+                        int nIDLength = br.ReadInt32();
+                        sPollutantIDs[i] = new string(br.ReadChars(nIDLength));
 
                         if (nSectionType == SWMMOutputSectionType.ePollutant) {
                             if (sID == sPollutantIDs[i]) {
