@@ -21,12 +21,12 @@ namespace CyneTra.Editor.SWMM
 		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
 		{
 			IWindowsFormsEditorService editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-			StorageShape m_pTemp = value as StorageShape;
+			StorageShape pShape = value as StorageShape;
 			if (editorService != null) {
 				using (frmStorageShape dialogBox = new frmStorageShape()) {
 					StorageShape pVal = null;
 
-					if (m_pTemp != null) pVal = JsonConvert.DeserializeObject<StorageShape>(JsonConvert.SerializeObject(m_pTemp));
+					if (pShape != null) pVal = JsonConvert.DeserializeObject<StorageShape>(JsonConvert.SerializeObject(pShape));
 					if (pVal == null)
 					{
 						pVal = new StorageShape();
@@ -41,13 +41,13 @@ namespace CyneTra.Editor.SWMM
 						{
 							// The dialog's own value is returned, which is not necessarily the
 							// copy passed to Init.
-							m_pTemp = dialogBox.m_pValue;
+							pShape = dialogBox.m_pValue;
 						}
 					}
 				}
 			}
 
-			return m_pTemp;
+			return pShape;
 		}
 	}
 
