@@ -29,21 +29,21 @@ public class LIDUsageEditor : UITypeEditor
 
         if (service != null)
         {
-            LIDUsage o = null;
+            LIDUsage copy = null;
 
             // The JSON round trip breaks shared references. Newtonsoft skips private fields by
             // default, so each item's subcatchment area is not carried into the copy.
-            if (val != null) o = JsonConvert.DeserializeObject<LIDUsage>(JsonConvert.SerializeObject(val));
+            if (val != null) copy = JsonConvert.DeserializeObject<LIDUsage>(JsonConvert.SerializeObject(val));
 
-            if (o == null)
+            if (copy == null)
             {
-                o = new LIDUsage();
+                copy = new LIDUsage();
             }
 
             EditorCmdInfo info = new()
             {
                 EditorCmdType = EditorCmdType.LIDUsage,
-                DataObject = o
+                DataObject = copy
             };
             // A false return keeps the original value, which may be null.
             if (EditorCallback.GetInstance().InvokeEditorCmd(info))

@@ -29,20 +29,20 @@ public class LoadingEditor : UITypeEditor
 
         if (service != null)
         {
-            Loading o = null;
+            Loading copy = null;
 
-            if (val != null) o = JsonConvert.DeserializeObject<Loading>(JsonConvert.SerializeObject(val));
+            if (val != null) copy = JsonConvert.DeserializeObject<Loading>(JsonConvert.SerializeObject(val));
 
             // A null value becomes an empty Loading, so the host always receives an object.
-            if (o == null)
+            if (copy == null)
             {
-                o = new Loading();
+                copy = new Loading();
             }
 
             EditorCmdInfo info = new()
             {
                 EditorCmdType = EditorCmdType.Loading,
-                DataObject = o
+                DataObject = copy
             };
 
             if (EditorCallback.GetInstance().InvokeEditorCmd(info))

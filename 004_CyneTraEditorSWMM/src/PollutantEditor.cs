@@ -29,21 +29,21 @@ public class PollutantEditor : UITypeEditor
 
         if (service != null)
         {
-            Pollutant o = null;
+            Pollutant copy = null;
 
             // The copy keeps the grid's value unchanged if the host edits the object and then
             // declines.
-            if (val != null) o = JsonConvert.DeserializeObject<Pollutant>(JsonConvert.SerializeObject(val));
+            if (val != null) copy = JsonConvert.DeserializeObject<Pollutant>(JsonConvert.SerializeObject(val));
 
-            if (o == null)
+            if (copy == null)
             {
-                o = new Pollutant();
+                copy = new Pollutant();
             }
 
             EditorCmdInfo info = new()
             {
                 EditorCmdType = EditorCmdType.Pollutant,
-                DataObject = o
+                DataObject = copy
             };
             if (EditorCallback.GetInstance().InvokeEditorCmd(info))
             {

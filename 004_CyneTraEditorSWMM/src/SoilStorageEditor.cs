@@ -31,18 +31,18 @@ public class SoilStorageEditor : UITypeEditor
         {
             using (frmSoilStorage f = new())
             {
-                SoilStorage o = null;
+                SoilStorage copy = null;
 
                 // Editing a JSON copy leaves the original untouched when the dialog is cancelled.
-                if (val != null) o = JsonConvert.DeserializeObject<SoilStorage>(JsonConvert.SerializeObject(val));
-                if (o == null)
+                if (val != null) copy = JsonConvert.DeserializeObject<SoilStorage>(JsonConvert.SerializeObject(val));
+                if (copy == null)
                 {
-                    o = new SoilStorage();
+                    copy = new SoilStorage();
                 }
 
                 // The dialog is shown only if Init accepts the copy. Otherwise the value is
                 // returned unchanged.
-                if (f.Init(o))
+                if (f.Init(copy))
                 {
                     service.ShowDialog(f);
                     // The result is taken only when the form reports OK. The using block disposes

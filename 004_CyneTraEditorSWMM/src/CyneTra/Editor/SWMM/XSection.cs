@@ -58,10 +58,10 @@ public class XSectionEditor : UITypeEditor
         var service = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
         XSection val = value as XSection;
         if (service == null) return val;
-        XSection o = val == null ? new XSection() : JsonConvert.DeserializeObject<XSection>(JsonConvert.SerializeObject(val));
+        XSection copy = val == null ? new XSection() : JsonConvert.DeserializeObject<XSection>(JsonConvert.SerializeObject(val));
         using (frmXSection f = new frmXSection())
         {
-            if (f.Init(o))
+            if (f.Init(copy))
             {
                 service.ShowDialog(f);
                 if (f.m_bOK) val = f.m_pValue;
