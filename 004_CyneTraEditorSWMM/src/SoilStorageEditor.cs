@@ -29,7 +29,7 @@ public class SoilStorageEditor : UITypeEditor
 
         if (service != null)
         {
-            using (frmSoilStorage f = new())
+            using (frmSoilStorage dialogBox = new())
             {
                 SoilStorage copy = null;
 
@@ -42,14 +42,14 @@ public class SoilStorageEditor : UITypeEditor
 
                 // The dialog is shown only if Init accepts the copy. Otherwise the value is
                 // returned unchanged.
-                if (f.Init(copy))
+                if (dialogBox.Init(copy))
                 {
-                    service.ShowDialog(f);
+                    service.ShowDialog(dialogBox);
                     // The result is taken only when the form reports OK. The using block disposes
                     // the form afterwards.
-                    if (f.m_bOK)
+                    if (dialogBox.m_bOK)
                     {
-                        val = f.m_pValue;
+                        val = dialogBox.m_pValue;
                     }
                 }
             }

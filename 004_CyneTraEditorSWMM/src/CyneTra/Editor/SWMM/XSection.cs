@@ -59,12 +59,12 @@ public class XSectionEditor : UITypeEditor
         XSection val = value as XSection;
         if (service == null) return val;
         XSection copy = val == null ? new XSection() : JsonConvert.DeserializeObject<XSection>(JsonConvert.SerializeObject(val));
-        using (frmXSection f = new frmXSection())
+        using (frmXSection dialogBox = new frmXSection())
         {
-            if (f.Init(copy))
+            if (dialogBox.Init(copy))
             {
-                service.ShowDialog(f);
-                if (f.m_bOK) val = f.m_pValue;
+                service.ShowDialog(dialogBox);
+                if (dialogBox.m_bOK) val = dialogBox.m_pValue;
             }
         }
         return val;
