@@ -857,9 +857,7 @@ namespace CyneTra.Application
         public List<RiskResult> GetOldRiskResults()
         {
             CyneTraDbContext _dbContext = GetDBContext();
-            var dbResults = _dbContext.RiskResults.ToList();
-
-            return dbResults;
+            return _dbContext.RiskResults.ToList();
         }
 
 

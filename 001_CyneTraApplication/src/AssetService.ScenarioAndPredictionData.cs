@@ -355,9 +355,7 @@ namespace CyneTra.Application
 					string json = file.ReadToEnd();
 
 					// 使用 JsonConvert.DeserializeObject 来反序列化 JSON 字符串
-					var model = JsonConvert.DeserializeObject<List<MLModelInput>>(json);
-
-					return model;
+					return JsonConvert.DeserializeObject<List<MLModelInput>>(json);
 				}
 			} catch ( Exception ex)
 			{
@@ -472,9 +470,7 @@ namespace CyneTra.Application
 					string json = file.ReadToEnd();
 
 					// 使用 JsonConvert.DeserializeObject 来反序列化 JSON 字符串
-					var model = JsonConvert.DeserializeObject<List<TelraTec.Model.ModelResult>>(json);
-
-					return model;
+					return JsonConvert.DeserializeObject<List<TelraTec.Model.ModelResult>>(json);
 				}
 			}
 			catch (Exception ex)
@@ -624,9 +620,7 @@ namespace CyneTra.Application
 					string json = file.ReadToEnd();
 
 					// 使用 JsonConvert.DeserializeObject 来反序列化 JSON 字符串
-					var model = JsonConvert.DeserializeObject<List<DefectCode>>(json);
-
-					return model;
+					return JsonConvert.DeserializeObject<List<DefectCode>>(json);
 				}
 			}
 			catch (Exception)

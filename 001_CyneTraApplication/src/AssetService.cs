@@ -361,9 +361,7 @@ namespace CyneTra.Application
                 using (StreamReader reader = new StreamReader(sFile))
                 {
                     string sText = reader.ReadToEnd();
-                    TractiveForceDesignInfo pDataInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<TractiveForceDesignInfo>(sText);
-
-                    return pDataInfo;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<TractiveForceDesignInfo>(sText);
                 }
             }
             catch (Exception)

@@ -223,9 +223,7 @@ namespace CyneTra.Application.Engine
             // The engine expects its own shape numbering, so the translation must happen before
             // the native call.
             int nEngShapeType = GetEngineShapeType(nShapeType);
-            double rTemp = swmm_getfullarea(nEngShapeType, p0, p1, p2, p3);
-
-            return rTemp;
+            return swmm_getfullarea(nEngShapeType, p0, p1, p2, p3);
         }
         #endregion
     }
