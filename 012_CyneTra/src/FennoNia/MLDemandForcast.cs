@@ -285,9 +285,7 @@ namespace FennoNia
             });
 
             // Set the training algorithm 
-            var trainingPipeline = dataProcessPipeline.Append(trainer);
-
-            return trainingPipeline;
+            return dataProcessPipeline.Append(trainer);
         }
 
         // 2. TRAIN TEH MODEL
@@ -334,9 +332,7 @@ namespace FennoNia
             FileInfo _dataRoot = new FileInfo(typeof(Program).Assembly.Location);
             string assemblyFolderPath = _dataRoot.Directory.FullName;
 
-            string fullPath = Path.Combine(assemblyFolderPath, relativePath);
-
-            return fullPath;
+            return Path.Combine(assemblyFolderPath, relativePath);
         }
 
         public static void PrintRegressionMetrics(RegressionMetrics metrics)
@@ -385,9 +381,7 @@ namespace FennoNia
 			// This fits the LightGBM pipeline from BuildPipeline, not the FastTree pipeline, so
 			// the model expects the AssetID and instant columns.
 			var pipeline = BuildPipeline(context);
-			var model = pipeline.Fit(trainData);
-
-			return model;
+			return pipeline.Fit(trainData);
 		}
 
 		/// <summary>
@@ -420,9 +414,7 @@ namespace FennoNia
 			});
 
 			// Set the training algorithm 
-			var trainingPipeline = dataProcessPipeline.Append(trainer);
-
-			return trainingPipeline;
+			return dataProcessPipeline.Append(trainer);
 		}
 		#endregion Retrain
 	}

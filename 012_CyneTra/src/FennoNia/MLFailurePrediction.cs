@@ -499,9 +499,7 @@ namespace FennoNia
             FileInfo _dataRoot = new FileInfo(typeof(Program).Assembly.Location);
             string assemblyFolderPath = _dataRoot.Directory.FullName;
 
-            string fullPath = Path.Combine(assemblyFolderPath, relativePath);
-
-            return fullPath;
+            return Path.Combine(assemblyFolderPath, relativePath);
         }
 
         public static void PrintBinaryClassificationMetrics(BinaryClassificationMetrics metrics)
@@ -657,9 +655,7 @@ namespace FennoNia
         public static ITransformer RetrainPipeline(MLContext context, IDataView trainData)
         {
             var pipeline = BuildPipeline(context);
-            var model = pipeline.Fit(trainData);
-
-            return model;
+            return pipeline.Fit(trainData);
         }
 
          /// <summary>
