@@ -300,7 +300,7 @@ namespace CyneTra.AssetModule.Risk
     }
 }
 
-// Members of RiskUtl that only RiskUtl.11.cs holds (the rest of that file repeats this class).
+// Members of RiskUtl that only RiskUtl.Repeat.cs holds (the rest of that file repeats this class).
 namespace CyneTra.AssetModule.Risk
 {
     using global::System;
