@@ -3,6 +3,6 @@ global using AssetType = CyneTra.Core.AssetType;
 
 using System.Runtime.CompilerServices;
 
-// The add-in (part 015) calls the module's internal members.
+// The add-in (CyneTra.ArcGISProUI) calls the module's internal members.
 [assembly: InternalsVisibleTo("CyneTra.ArcGISProUI")]
 [assembly: InternalsVisibleTo("CyneTra.AssetModule.Tests")]
