@@ -53,7 +53,7 @@ namespace CyneTra.AssetModule.SWMM
         [Category("2: Hydraulic"), DisplayName("Surcharge"), Description("Maximum additional pressure head above the ground elevation that the junction can sustain under surcharge conditions (ft or m) (default is 0).")]
         public double DepthSur { get; set; } = 0;
         [Category("2: Hydraulic"), DisplayName("Ponded Area"), Description("Area subjected to surface ponding once water depth exceeds Max. Depth (ft2 or m2).")]
-        public double PondedArea { get; set; } = (double)0;
+        public double PondedArea { get; set; } = 0;
         [Category("2: Hydraulic"), DisplayName("Connected to 2D"), Description("Whether the junction will exchange water with the 2D mesh.")]
         public bool Connected2D { get; set; } = true;
         [Category("2: Hydraulic"), DisplayName("Design HGL"), Description("Design head of the manhole (ft or m) (default is 0).")]

@@ -69,7 +69,7 @@ namespace CyneTra.AssetModule.SWMM
                 // The multiplication comes before the integer division so small values do not drop
                 // to zero. With a total of 26, enum value 0 gives 100 * 1 / 26 = 3, and enum value
                 // 12 gives 100 * 13 / 26 = 50.
-                int nPercentage = (int)(100 * ((int)eAltType + 1) / nTotal);
+                int nPercentage = 100 * ((int)eAltType + 1) / nTotal;
                 if (pWorker != null)
                 {
                     // Progress is reported only when it rises above the highest value so far.

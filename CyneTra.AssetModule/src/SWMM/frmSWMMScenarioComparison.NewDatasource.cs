@@ -33,8 +33,8 @@ namespace CyneTra.AssetModule.SWMM
             {
                 // The direct cast to List<Junction> throws InvalidCastException if the collection
                 // is another kind of IList. The same holds for every branch below.
-                List<Junction> pCurrentinfo = (List<Junction>)this.m_pCurrentModelInfo.Junctions;
-                List<Junction> pCompareInfo = (List<Junction>)this.m_pCompareModelInfo.Junctions;
+                List<Junction> pCurrentinfo = this.m_pCurrentModelInfo.Junctions;
+                List<Junction> pCompareInfo = this.m_pCompareModelInfo.Junctions;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Junction> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -51,8 +51,8 @@ namespace CyneTra.AssetModule.SWMM
                 gridReport.DataSource = additionalJunctions;
             } else if (nType == SewerAlternativeType.Outfall)
             {
-                List<Outfall> pCurrentinfo = (List<Outfall>)this.m_pCurrentModelInfo.Outfalls;
-                List<Outfall> pCompareInfo = (List<Outfall>)this.m_pCompareModelInfo.Outfalls;
+                List<Outfall> pCurrentinfo = this.m_pCurrentModelInfo.Outfalls;
+                List<Outfall> pCompareInfo = this.m_pCompareModelInfo.Outfalls;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Outfall> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -67,8 +67,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Divider)
             {
-                List<Divider> pCurrentinfo = (List<Divider>)this.m_pCurrentModelInfo.Dividers;
-                List<Divider> pCompareInfo = (List<Divider>)this.m_pCompareModelInfo.Dividers;
+                List<Divider> pCurrentinfo = this.m_pCurrentModelInfo.Dividers;
+                List<Divider> pCompareInfo = this.m_pCompareModelInfo.Dividers;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Divider> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -80,8 +80,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Storage)
             {
-                List<Storage> pCurrentinfo = (List<Storage>)this.m_pCurrentModelInfo.Storages;
-                List<Storage> pCompareInfo = (List<Storage>)this.m_pCompareModelInfo.Storages;
+                List<Storage> pCurrentinfo = this.m_pCurrentModelInfo.Storages;
+                List<Storage> pCompareInfo = this.m_pCompareModelInfo.Storages;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Storage> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -93,8 +93,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Pump)
             {
-                List<Pump> pCurrentinfo = (List<Pump>)this.m_pCurrentModelInfo.Pumps;
-                List<Pump> pCompareInfo = (List<Pump>)this.m_pCompareModelInfo.Pumps;
+                List<Pump> pCurrentinfo = this.m_pCurrentModelInfo.Pumps;
+                List<Pump> pCompareInfo = this.m_pCompareModelInfo.Pumps;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Pump> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -106,8 +106,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Orifice)
             {
-                List<Orifice> pCurrentinfo = (List<Orifice>)this.m_pCurrentModelInfo.Orifices;
-                List<Orifice> pCompareInfo = (List<Orifice>)this.m_pCompareModelInfo.Orifices;
+                List<Orifice> pCurrentinfo = this.m_pCurrentModelInfo.Orifices;
+                List<Orifice> pCompareInfo = this.m_pCompareModelInfo.Orifices;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Orifice> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -119,8 +119,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Weir)
             {
-                List<Weir> pCurrentinfo = (List<Weir>)this.m_pCurrentModelInfo.Weirs;
-                List<Weir> pCompareInfo = (List<Weir>)this.m_pCompareModelInfo.Weirs;
+                List<Weir> pCurrentinfo = this.m_pCurrentModelInfo.Weirs;
+                List<Weir> pCompareInfo = this.m_pCompareModelInfo.Weirs;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Weir> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -132,8 +132,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Outlet)
             {
-                List<Outlet> pCurrentinfo = (List<Outlet>)this.m_pCurrentModelInfo.Outlets;
-                List<Outlet> pCompareInfo = (List<Outlet>)this.m_pCompareModelInfo.Outlets;
+                List<Outlet> pCurrentinfo = this.m_pCurrentModelInfo.Outlets;
+                List<Outlet> pCompareInfo = this.m_pCompareModelInfo.Outlets;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Outlet> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -145,8 +145,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Conduit)
             {
-                List<Conduit> pCurrentinfo = (List<Conduit>)this.m_pCurrentModelInfo.Conduits;
-                List<Conduit> pCompareInfo = (List<Conduit>)this.m_pCompareModelInfo.Conduits;
+                List<Conduit> pCurrentinfo = this.m_pCurrentModelInfo.Conduits;
+                List<Conduit> pCompareInfo = this.m_pCompareModelInfo.Conduits;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Conduit> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -158,8 +158,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Subcatchment)
             {
-                List<Subcatchment> pCurrentinfo = (List<Subcatchment>)this.m_pCurrentModelInfo.Subcatchments;
-                List<Subcatchment> pCompareInfo = (List<Subcatchment>)this.m_pCompareModelInfo.Subcatchments;
+                List<Subcatchment> pCurrentinfo = this.m_pCurrentModelInfo.Subcatchments;
+                List<Subcatchment> pCompareInfo = this.m_pCompareModelInfo.Subcatchments;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Subcatchment> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -171,8 +171,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Raingage)
             {
-                List<Raingage> pCurrentinfo = (List<Raingage>)this.m_pCurrentModelInfo.Raingages;
-                List<Raingage> pCompareInfo = (List<Raingage>)this.m_pCompareModelInfo.Raingages;
+                List<Raingage> pCurrentinfo = this.m_pCurrentModelInfo.Raingages;
+                List<Raingage> pCompareInfo = this.m_pCompareModelInfo.Raingages;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<Raingage> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -184,8 +184,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Pattern)
             {
-                List<CyneTra.Editor.SWMM.Pattern> pCurrentinfo = (List<CyneTra.Editor.SWMM.Pattern>)this.m_pCurrentModelInfo.Patterns;
-                List<CyneTra.Editor.SWMM.Pattern> pCompareInfo = (List<CyneTra.Editor.SWMM.Pattern>)this.m_pCompareModelInfo.Patterns;
+                List<CyneTra.Editor.SWMM.Pattern> pCurrentinfo = this.m_pCurrentModelInfo.Patterns;
+                List<CyneTra.Editor.SWMM.Pattern> pCompareInfo = this.m_pCompareModelInfo.Patterns;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<CyneTra.Editor.SWMM.Pattern> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
@@ -197,8 +197,8 @@ namespace CyneTra.AssetModule.SWMM
             }
             else if (nType == SewerAlternativeType.Curve)
             {
-                List<CyneTra.Editor.SWMM.Curve> pCurrentinfo = (List<CyneTra.Editor.SWMM.Curve>)this.m_pCurrentModelInfo.Curves;
-                List<CyneTra.Editor.SWMM.Curve> pCompareInfo = (List<CyneTra.Editor.SWMM.Curve>)this.m_pCompareModelInfo.Curves;
+                List<CyneTra.Editor.SWMM.Curve> pCurrentinfo = this.m_pCurrentModelInfo.Curves;
+                List<CyneTra.Editor.SWMM.Curve> pCompareInfo = this.m_pCompareModelInfo.Curves;
                 // Use join to find table rows with matching assetIDs  
                 IEnumerable<CyneTra.Editor.SWMM.Curve> matched = pCurrentinfo.Join(pCompareInfo,
                     table1 => table1.AssetId, //defines what we are joining on in each table  
