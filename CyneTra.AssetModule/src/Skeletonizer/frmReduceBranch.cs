@@ -467,7 +467,7 @@ namespace CyneTra.AssetModule.Skeletonizer
                         return 0;
                     }
 
-                    int percentComplete = (int)(100 * nCounter / nTotal);
+                    int percentComplete = 100 * nCounter / nTotal;
                     if (percentComplete > pStatusInfo.HighestPercentageReached)
                     {
                         pStatusInfo.HighestPercentageReached = percentComplete;

@@ -374,7 +374,7 @@ namespace CyneTra.AssetModule.Utl
                                             // length under 0.005 passes this check and rounds to
                                             // 0. Example: 33.333 map units with scale 3 gives
                                             // 99.999, stored as 100.
-                                            if (rLength <= 0) rLength = (float)5; // 5'
+                                            if (rLength <= 0) rLength = 5; // 5'
                                             rLength = (float)Math.Round(rLength, 2);
 
                                             Pipe pPipe = new Pipe()
