@@ -823,7 +823,7 @@ internal static class ScriptRunForms
                 }
                 invalidName = null;
                 var value = validate == null
-                    ? (IReadOnlyDictionary<string, object>)contract.Validate(parsed, (ScriptInputResolutionContext?)null, true)
+                    ? (IReadOnlyDictionary<string, object>)contract.Validate(parsed, null, true)
                     : validate(parsed);
                 complete = true;
                 completion.TrySetResult(new ScriptInputAnswer(true, value));

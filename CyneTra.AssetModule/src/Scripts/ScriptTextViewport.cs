@@ -103,7 +103,7 @@ static class ScriptTextViewport
             if (!live) return;
             ScrollToLine(text, firstLine);
             if (!text.WordWrap) ScrollToHorizontal(text, horizontal);
-            if (atBottom) SendMessage(text.Handle, WmVScroll, (nint)SbBottom, IntPtr.Zero);
+            if (atBottom) SendMessage(text.Handle, WmVScroll, SbBottom, IntPtr.Zero);
         }
         finally
         {
@@ -130,11 +130,11 @@ static class ScriptTextViewport
         }
         // Going to the left edge and then one character gives the pixel width of a step. At 7 px
         // per step, 70000 px is 10000 steps with remainder 0.
-        SendMessage(text.Handle, WmHScroll, (nint)6, IntPtr.Zero);
-        SendMessage(text.Handle, EmLineScroll, (nint)1, IntPtr.Zero);
+        SendMessage(text.Handle, WmHScroll, 6, IntPtr.Zero);
+        SendMessage(text.Handle, EmLineScroll, 1, IntPtr.Zero);
         var step = Math.Max(1, HorizontalPosition(text));
         SendMessage(text.Handle, WmHScroll, new IntPtr(((pixels % step) << 16) | 4), IntPtr.Zero);
-        SendMessage(text.Handle, EmLineScroll, (nint)(pixels / step), IntPtr.Zero);
+        SendMessage(text.Handle, EmLineScroll, pixels / step, IntPtr.Zero);
     }
 
     internal static int FirstVisibleLine(System.Windows.Forms.TextBox text) => (int)SendMessage(text.Handle, EmGetFirstVisibleLine, IntPtr.Zero, IntPtr.Zero);
@@ -142,7 +142,7 @@ static class ScriptTextViewport
     /// <summary>
     /// EM_LINESCROLL is relative, so this scrolls by the difference from the current first line.
     /// </summary>
-    static void ScrollToLine(System.Windows.Forms.TextBox text, int line) => SendMessage(text.Handle, EmLineScroll, IntPtr.Zero, (nint)(line - FirstVisibleLine(text)));
+    static void ScrollToLine(System.Windows.Forms.TextBox text, int line) => SendMessage(text.Handle, EmLineScroll, IntPtr.Zero, line - FirstVisibleLine(text));
 
     internal static bool IsAtBottom(System.Windows.Forms.TextBox text)
     {
