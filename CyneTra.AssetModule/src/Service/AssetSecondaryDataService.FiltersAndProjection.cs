@@ -625,7 +625,7 @@ namespace CyneTra.AssetModule.Service
                     string alias = string.IsNullOrWhiteSpace(metric.Alias) ? (op == "count" ? "count" : op + "_" + metric.Field) : metric.Alias;
                     // A count is always the group size. A field named on a count metric is not
                     // checked for nulls.
-                    metricValues[alias] = op == "count" ? (object)group.Count : NumericMetric(group, metric.Field, op);
+                    metricValues[alias] = op == "count" ? group.Count : NumericMetric(group, metric.Field, op);
                 }
 
                 result.Add(new AssetAggregateGroupResult

@@ -186,7 +186,7 @@ namespace CyneTra.AssetModule.Service
             {
                 // Produces one row per tank per outage pipe. Pipes whose tank list is null
                 // contribute no rows.
-                var rows = (data.OutagePipes ?? new List<CyneTra.Core.Info.OutagePipeInfo>()).SelectMany(pipe => (pipe.GetOutageTanks() ?? new List<CyneTra.Core.Info.TankOutageInfo>()).Select(tank => Row(("datasetType", descriptor.DatasetType), ("datasetId", descriptor.DefaultDatasetId), ("table", table), ("pipeId", pipe.AssetID), ("tankId", ((CyneTra.Core.BaseAssetInfo)tank).AssetId), ("outageSupply", tank.OutageVol), ("outageEmptyTime", tank.OutageEmpty), ("preLevel", tank.PreLevel), ("postLevel", tank.PostLevel), ("empty", tank.Empty), ("source", "PipeOutageInfo.OutagePipes.OutageTankDict")))).ToList();
+                var rows = (data.OutagePipes ?? new List<CyneTra.Core.Info.OutagePipeInfo>()).SelectMany(pipe => (pipe.GetOutageTanks() ?? new List<CyneTra.Core.Info.TankOutageInfo>()).Select(tank => Row(("datasetType", descriptor.DatasetType), ("datasetId", descriptor.DefaultDatasetId), ("table", table), ("pipeId", pipe.AssetID), ("tankId", tank.AssetId), ("outageSupply", tank.OutageVol), ("outageEmptyTime", tank.OutageEmpty), ("preLevel", tank.PreLevel), ("postLevel", tank.PostLevel), ("empty", tank.Empty), ("source", "PipeOutageInfo.OutagePipes.OutageTankDict")))).ToList();
                 read = new AssetSecondaryRowsRead(descriptor.SourceName, PropertyFields(descriptor.SourceName, "tankResult", "datasetType", "datasetId", "table", "pipeId", "tankId", "outageSupply", "outageEmptyTime", "preLevel", "postLevel", "empty", "source"), rows);
                 return true;
             }

@@ -80,10 +80,10 @@ internal static partial class AssetSecondaryRows
                 ("closedPipe", item.ClosedPipe),
                 ("affectedCustomers", item.AffectedCustomers),
                 ("consequence", item.Consequence),
-                ("pondPipeCount", (Int32?)null),
-                ("isolatedValveCount", (Int32?)null),
-                ("connectedCustomers", (Int32?)null),
-                ("pondAffected", (Double?)null),
+                ("pondPipeCount", null),
+                ("isolatedValveCount", null),
+                ("connectedCustomers", null),
+                ("pondAffected", null),
                 ("source", "ValvePrioritizationInfo.ValveConsequences")))
             .Concat(info.GetPipeConsequenceList()
                 .Select(item => Row(
@@ -92,9 +92,9 @@ internal static partial class AssetSecondaryRows
                     ("table", table),
                     ("assetType", "pipe"),
                     ("assetId", item.AssetID),
-                    ("closedPipe", (String?)null),
-                    ("affectedCustomers", (Int32?)null),
-                    ("consequence", (Double?)null),
+                    ("closedPipe", null),
+                    ("affectedCustomers", null),
+                    ("consequence", null),
                     ("pondPipeCount", item.PondPipes?.Count ?? 0),
                     ("isolatedValveCount", item.IsolatedValves?.Count ?? 0),
                     ("connectedCustomers", item.ConnectedCustomers),

@@ -159,8 +159,8 @@ namespace CyneTra.AssetModule.Service {
                                 ("flow", item.Flow),
                                 ("stress", item.Stress),
                                 ("group", item.Group),
-                                ("pressure", (double?)null),
-                                ("pressureChange", (double?)null),
+                                ("pressure", null),
+                                ("pressureChange", null),
                                 ("source", "UDFSequenceResult.PipeResults"))));
                             rows.AddRange((result?.JunctionResults ?? new List<UDFJunctionResult>()).Select(item => Row(
                                 ("datasetType", descriptor.DatasetType),
@@ -169,10 +169,10 @@ namespace CyneTra.AssetModule.Service {
                                 ("sequence", seq.Name),
                                 ("assetType", "junction"),
                                 ("assetId", item.AssetId),
-                                ("velocity", (double?)null),
-                                ("flow", (double?)null),
-                                ("stress", (double?)null),
-                                ("group", (int?)null),
+                                ("velocity", null),
+                                ("flow", null),
+                                ("stress", null),
+                                ("group", null),
                                 ("pressure", item.Pressure),
                                 ("pressureChange", item.Diff),
                                 ("source", "UDFSequenceResult.JunctionResults"))));
@@ -272,8 +272,8 @@ namespace CyneTra.AssetModule.Service {
                     ("deviceType", "pipeWaveSpeed"),
                     ("assetId", item.AssetID),
                     ("speed", item.Speed),
-                    ("size", (double?)null),
-                    ("delayTime", (double?)null),
+                    ("size", null),
+                    ("delayTime", null),
                     ("source", "SurgeModelInfo.PipeWaveSpeeds")))
                     .Concat((info.SurgeLeaks ?? new List<SurgeLeak>()).Select(item => Row(
                         ("datasetType", descriptor.DatasetType),
@@ -281,7 +281,7 @@ namespace CyneTra.AssetModule.Service {
                         ("table", table),
                         ("deviceType", "leak"),
                         ("assetId", item.AssetID),
-                        ("speed", (double?)null),
+                        ("speed", null),
                         ("size", item.Size),
                         ("delayTime", item.DelayTime),
                         ("source", "SurgeModelInfo.SurgeLeaks"))))
@@ -291,9 +291,9 @@ namespace CyneTra.AssetModule.Service {
                         ("table", table),
                         ("deviceType", "tank"),
                         ("assetId", GetPropertyValue(item, "AssetID")),
-                        ("speed", (double?)null),
-                        ("size", (double?)null),
-                        ("delayTime", (double?)null),
+                        ("speed", null),
+                        ("size", null),
+                        ("delayTime", null),
                         ("source", "SurgeModelInfo.SurgeTanks"))))
                     .Concat((info.SurgeValves ?? new List<SurgeValve>()).Select(item => Row(
                         ("datasetType", descriptor.DatasetType),
@@ -301,9 +301,9 @@ namespace CyneTra.AssetModule.Service {
                         ("table", table),
                         ("deviceType", "valve"),
                         ("assetId", GetPropertyValue(item, "AssetID")),
-                        ("speed", (double?)null),
-                        ("size", (double?)null),
-                        ("delayTime", (double?)null),
+                        ("speed", null),
+                        ("size", null),
+                        ("delayTime", null),
                         ("source", "SurgeModelInfo.SurgeValves")))).ToList();
                 // One column set covers all four device types, so its order must match the keys in
                 // every Row above.
