@@ -425,11 +425,11 @@ namespace CyneTra.AssetModule.SWMM
 
             ServiceModule.ShowMsg($"Please trace a straight line on the map.", MessageCategory.Warning);
 
-            var obj = AssetModule.GetLiveSelectLine(this);
-            if (obj is null)
+            var pTracedLine = AssetModule.GetLiveSelectLine(this);
+            if (pTracedLine is null)
                 return;
 
-            var pPolyline = (Polyline)obj;
+            var pPolyline = (Polyline)pTracedLine;
             if (pPolyline.Points is null || pPolyline.Points is null || pPolyline.Points.Count < 2)
                 return;
 
