@@ -21,7 +21,7 @@ public sealed class SimpleControlActionRequest
         // any other operation accepts the definition fields alone. Every value is built as a
         // Dictionary so that the cast below and the enum additions can modify it.
         var properties = (operation == "delete" ? new[] { "controlUid" } : DefinitionProperties.Concat(operation == "edit" ? new[] { "controlUid" } : Array.Empty<string>()).ToArray())
-            .ToDictionary(name => name, name => (Dictionary<string, object?>)(name == "controlUid"
+            .ToDictionary(name => name, name => (name == "controlUid"
                 ? new Dictionary<string, object?>
                 {
                     ["type"] = "string", ["minLength"] = 1, ["not"] = new { pattern = @"[\r\n]" },

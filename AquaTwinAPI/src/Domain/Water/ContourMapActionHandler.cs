@@ -68,7 +68,7 @@ public sealed class ContourMapActionHandler : IActionHandler
             return ActionResult.NotReady(
                 CapabilityId,
                 "Contour Map preview did not resolve an executable target.",
-                (object?)null);
+                null);
         }
 
         return ActionResult.Success(
