@@ -231,7 +231,7 @@ namespace CyneTra.ModelModule
                 // Integer division keeps the percentage whole, e.g. at the fourth step 100 * 4 /
                 // 12 = 33. A value is reported only when it beats the highest reached so far, so
                 // the bar never moves backwards.
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -265,7 +265,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -294,7 +294,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -318,7 +318,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -342,7 +342,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -375,7 +375,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -437,7 +437,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -461,7 +461,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -485,7 +485,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -509,7 +509,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;
@@ -533,7 +533,7 @@ namespace CyneTra.ModelModule
                     pStatusInfo.WorkEventArgs.Cancel = true;
                     return;
                 }
-                int percentComplete = (int)(100 * nCounter / nTotal);
+                int percentComplete = (100 * nCounter / nTotal);
                 if (percentComplete > pStatusInfo.HighestPercentageReached)
                 {
                     pStatusInfo.HighestPercentageReached = percentComplete;

@@ -409,7 +409,7 @@ namespace CyneTra.ModelModule
 
             // Splitting fills pPipeCustomList with the customer IDs of each pipe. It must finish
             // before the consequence pass, which reads that dictionary.
-            Task<WaterModelInfo> pSplitModelResult = IsolationUtl.GetPipeSplitModel((BackgroundWorker)worker, e, pWaterModelInfo, bApplySelection, null, null, pPipeCustomList);
+            Task<WaterModelInfo> pSplitModelResult = IsolationUtl.GetPipeSplitModel(worker, e, pWaterModelInfo, bApplySelection, null, null, pPipeCustomList);
             while (!pSplitModelResult.Wait(100))
             {
                 System.Windows.Forms.Application.DoEvents();
@@ -572,7 +572,7 @@ namespace CyneTra.ModelModule
                     }
                     // Uses the count before it is incremented, so the first valve reports 0 and
                     // the last stays below 100. Integer division truncates, so 2 of 3 gives 66.
-                    int percentComplete = (int)(100 * nCounter) / (int)nValveCount;
+                    int percentComplete = (100 * nCounter) / (int)nValveCount;
                     if (worker != null)
                     {
                         if (percentComplete > frmCreateProgressStatus.GetInstance().StatusInfo.HighestPercentageReached)
@@ -729,7 +729,7 @@ namespace CyneTra.ModelModule
                             break;
                         }
                     }
-                    int percentComplete = (int)(100 * nCounter) / (int)nValveCount;
+                    int percentComplete = (100 * nCounter) / (int)nValveCount;
                     if (worker != null)
                     {
                         if (percentComplete > frmCreateProgressStatus.GetInstance().StatusInfo.HighestPercentageReached)
@@ -895,7 +895,7 @@ namespace CyneTra.ModelModule
                 nCounter++;
                 // The counter is incremented before the percentage is taken, so the last pipe
                 // yields exactly 100.
-                int percentComplete = (int)(100 * nCounter) / nPipeCount;
+                int percentComplete = (100 * nCounter) / nPipeCount;
                 if (worker != null)
                 {
                     if (percentComplete > frmCreateProgressStatus.GetInstance().StatusInfo.HighestPercentageReached)

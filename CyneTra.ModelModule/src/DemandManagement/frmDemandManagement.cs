@@ -1027,7 +1027,7 @@ namespace CyneTra.ModelModule.DemandManagement
 
                         // Progress is reported only when the whole-number percentage rises. This
                         // keeps the worker to at most about 100 ReportProgress calls.
-                        int percentComplete = (100 * nCounter / (int)nTotal);
+                        int percentComplete = (100 * nCounter / nTotal);
                         if (percentComplete > pStatusInfo.HighestPercentageReached)
                         {
                             pStatusInfo.HighestPercentageReached = percentComplete;
@@ -1258,7 +1258,7 @@ namespace CyneTra.ModelModule.DemandManagement
                             return;
                         }
 
-                        int percentComplete = (100 * nCounter / (int)nTotal);
+                        int percentComplete = (100 * nCounter / nTotal);
                         if (percentComplete > pStatusInfo.HighestPercentageReached)
                         {
                             pStatusInfo.HighestPercentageReached = percentComplete;

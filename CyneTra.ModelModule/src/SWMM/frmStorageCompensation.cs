@@ -202,7 +202,7 @@ namespace CyneTra.ModelModule.SWMM
                         }
                         // Integer percent, reported only when it rises, so the worker sends at
                         // most about 100 updates.
-                        int percentComplete = (int)(100 * nCounter / nTotalLinks);
+                        int percentComplete = (100 * nCounter / nTotalLinks);
                         if (percentComplete > pStatusInfo.HighestPercentageReached)
                         {
                             pStatusInfo.HighestPercentageReached = percentComplete;
