@@ -1549,7 +1549,7 @@ namespace CyneTra.ModelModule
                     // Null source values are skipped, so values already stored for that element
                     // are kept.
                     if (row[mapping.Key] == DBNull.Value) continue;
-                    ((Dictionary<string, object>)element.ElmInfo)[mapping.Value] = row[mapping.Key];
+                    element.ElmInfo[mapping.Value] = row[mapping.Key];
                 }
             }
             return fieldMappings;

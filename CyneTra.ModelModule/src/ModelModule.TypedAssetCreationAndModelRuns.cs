@@ -135,7 +135,7 @@ namespace CyneTra.ModelModule
                 }
             }
 
-            CyneTra.Core.Info.AssetInfo pIDInfo = new CyneTra.Core.Info.AssetInfo((CyneTra.Core.Info.AssetIDType)nIDType);
+            CyneTra.Core.Info.AssetInfo pIDInfo = new CyneTra.Core.Info.AssetInfo(nIDType);
 
             // With auto ID the asset type comes from the geometry: a point becomes a junction and
             // a polyline becomes a pipe. Any other geometry aborts.

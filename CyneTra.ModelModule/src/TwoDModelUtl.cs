@@ -1860,7 +1860,7 @@ namespace CyneTra.ModelModule
             {
                 // Each tree entry is created with the cell's list position, which is the same
                 // index as MeshID.
-                polygons.Add(new SpatialPolygon((long)i, p2DAreaInfo.Meshes[i]));
+                polygons.Add(new SpatialPolygon(i, p2DAreaInfo.Meshes[i]));
             }
 
             tree.BulkLoad(polygons);

@@ -69,7 +69,7 @@ namespace CyneTra.ModelModule
         public GraphInfo CaptureWorkspaceGraphInfo() => new GraphInfo
         {
             GraphType = GraphType.Profile2D,
-            AssetType = (int)AssetType.Conduit,
+            AssetType = AssetType.Conduit,
             Points = m_pPath == null ? null : GISTools.GetVertixPoints(m_pPath),
             Options = GraphOptionPersistence.Capture(chart, m_bAbsoluteValue, m_pGraphOptions)
         };
@@ -635,7 +635,7 @@ namespace CyneTra.ModelModule
 
             GraphInfo pGraphInfo = new GraphInfo();
             pGraphInfo.GraphType = GraphType.Profile2D;
-            pGraphInfo.AssetType = (int)AssetType.Conduit;
+            pGraphInfo.AssetType = AssetType.Conduit;
             pGraphInfo.AssetId = "";
             pGraphInfo.Points = GISTools.GetVertixPoints(m_pPath);
             pGraphInfo.Options = GraphOptionPersistence.Capture(chart, m_bAbsoluteValue, m_pGraphOptions);
@@ -847,8 +847,8 @@ namespace CyneTra.ModelModule
             AssetRegInfo pRegInfo = CyneTra.Application.AssetService.GetInstance().AssetRegInfo;
             SWMMModelInfo pModel = CyneTra.Application.ModelService.GetInstance().SWMMModelInfo;
             if (pRegInfo == null || pModel == null) return;
-            LayerMappingInfo conduitMapping = pRegInfo.LayerMappingInfo((int)AssetType.Conduit);
-            LayerMappingInfo manholeMapping = pRegInfo.LayerMappingInfo((int)AssetType.Manhole);
+            LayerMappingInfo conduitMapping = pRegInfo.LayerMappingInfo(AssetType.Conduit);
+            LayerMappingInfo manholeMapping = pRegInfo.LayerMappingInfo(AssetType.Manhole);
             HashSet<string> pConduitIDs = await GetIntersectingAssetIds(GetAssetLayer(AssetType.Conduit), pSelectedMeshGeometry, conduitMapping.IDField);
             HashSet<string> pManholeIDs = await GetIntersectingAssetIds(GetAssetLayer(AssetType.Manhole), pSelectedMeshGeometry, manholeMapping.IDField);
             m_pProfileData.ConduitPoints = new List<LinkDataPoint>();
