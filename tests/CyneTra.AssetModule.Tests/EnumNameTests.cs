@@ -29,7 +29,7 @@ public class EnumNameTests
     {
         // The calculate field form saves its first item "=" as index 0.
         var record = new Record();
-        AssetModule.CalculateRecord(record, new CalculateFieldInfo { IsDouble = true, FieldOperation = (CalculateFieldOperation)0, CalculateValue = 7.0 }, "Value");
+        AssetModule.CalculateRecord(record, new CalculateFieldInfo { IsDouble = true, FieldOperation = 0, CalculateValue = 7.0 }, "Value");
         Assert.Equal(7, record.Value);
     }
 
