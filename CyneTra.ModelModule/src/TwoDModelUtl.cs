@@ -1280,8 +1280,7 @@ namespace CyneTra.ModelModule
         {
             if (MapView.Active == null) return null;
 
-            FeatureLayer pLayer = MapView.Active.Map.FindLayers("Mesh", true).OfType<FeatureLayer>().FirstOrDefault();
-            return pLayer;
+            return MapView.Active.Map.FindLayers("Mesh", true).OfType<FeatureLayer>().FirstOrDefault();
         }
 
         /// <summary>
@@ -1300,8 +1299,7 @@ namespace CyneTra.ModelModule
             Row pMeshPolyRow = pMeshPolyCursor.Current;
             if (pMeshPolyRow == null) return -1;
 
-            int nIndex = StringHandling.DBObj2Int(pMeshPolyRow[nMeshIDFld]);
-            return nIndex;
+            return StringHandling.DBObj2Int(pMeshPolyRow[nMeshIDFld]);
         }
 
         public static async Task<bool> Populate1DNodesAsync(Polygon pPolygon, TwoDAreaInfo p2DAreaInfo)
