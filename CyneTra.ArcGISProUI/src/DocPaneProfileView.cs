@@ -107,7 +107,7 @@ public partial class DocPaneProfileView : UserControl
     {
         // Nearest by absolute distance. On a tie the earlier list item wins because the ordering
         // is stable. For example, defects at 10 and 18 with distance 30 and tolerance 5 give null.
-        CondtionDescription condtionDescription = (from CondtionDescription item in ((ItemsControl)lstView).Items.OfType<CondtionDescription>()
+        CondtionDescription condtionDescription = (from CondtionDescription item in lstView.Items.OfType<CondtionDescription>()
                                                    orderby Math.Abs(item.Distance - distance)
                                                    select item).FirstOrDefault();
         if (condtionDescription is null)
@@ -123,7 +123,7 @@ public partial class DocPaneProfileView : UserControl
         if (defect is null)
         {
             _pendingDefectTimelineSync = null;
-            ((Selector)lstView).SelectedItem = null;
+            lstView.SelectedItem = null;
             HighlightDefect(null);
             UpdateSelectedDefectDistanceLabel(null);
             HighlightDefectFeatureOnMapAsync(null);
@@ -138,15 +138,15 @@ public partial class DocPaneProfileView : UserControl
 
         if (ensureVisible)
         {
-            ((ListBox)lstView).ScrollIntoView(defect);
+            lstView.ScrollIntoView(defect);
         }
 
         // If this changes the list selection, the method returns at once. The highlight, distance
         // label, map and media steps below run only when the defect is already the list's selected
         // item.
-        if (((Selector)lstView).SelectedItem != defect)
+        if (lstView.SelectedItem != defect)
         {
-            ((Selector)lstView).SelectedItem = defect;
+            lstView.SelectedItem = defect;
             return;
         }
 
@@ -163,7 +163,7 @@ public partial class DocPaneProfileView : UserControl
     {
         if (draftRehab is null)
         {
-            ((Selector)lstDraftRehab).SelectedItem = null;
+            lstDraftRehab.SelectedItem = null;
             m_pSelectedDraftRehab = null;
             ApplyDraftRehabSelection();
             UpdateDraftRehabCostCalculationButtonState();
@@ -176,20 +176,20 @@ public partial class DocPaneProfileView : UserControl
         // clears defect selection/highlight state.  The defect timeline should
         // no longer drive media playback while a draft-rehab row is selected.
         _pendingDefectTimelineSync = null;
-        ((Selector)lstView).SelectedItem = null;
+        lstView.SelectedItem = null;
         HighlightDefect(null);
         ClearHighlightedDefectFeaturesOnMapAsync();
 
         if (ensureVisible)
         {
-            ((ListBox)lstDraftRehab).ScrollIntoView(draftRehab);
+            lstDraftRehab.ScrollIntoView(draftRehab);
         }
 
         // If the selection changed and no map flash was requested, return before storing the draft
         // rehab. With flashMapFeature the code falls through and applies the selection directly.
-        if (((Selector)lstDraftRehab).SelectedItem != draftRehab)
+        if (lstDraftRehab.SelectedItem != draftRehab)
         {
-            ((Selector)lstDraftRehab).SelectedItem = draftRehab;
+            lstDraftRehab.SelectedItem = draftRehab;
 
             if (!flashMapFeature)
             {
@@ -624,7 +624,7 @@ public partial class DocPaneProfileView : UserControl
         }
 
         double surveyLength = GetDefectSurveyLength(defect);
-        if (surveyLength <= 0 || ((RangeBase)timelineSlider).Maximum <= 0)
+        if (surveyLength <= 0 || timelineSlider.Maximum <= 0)
         {
             return;
         }
@@ -632,21 +632,21 @@ public partial class DocPaneProfileView : UserControl
         // The defect distance maps linearly onto the slider range, which is treated as
         // milliseconds. For example, distance 30 on a 120 survey with Maximum 600000 gives 150000
         // ms, clamped to 0..Maximum.
-        double proportionalTime = defect.Distance * ((RangeBase)timelineSlider).Maximum / surveyLength;
+        double proportionalTime = defect.Distance * timelineSlider.Maximum / surveyLength;
         if (proportionalTime < 0)
         {
             proportionalTime = 0;
         }
 
-        if (proportionalTime > ((RangeBase)timelineSlider).Maximum)
+        if (proportionalTime > timelineSlider.Maximum)
         {
-            proportionalTime = ((RangeBase)timelineSlider).Maximum;
+            proportionalTime = timelineSlider.Maximum;
         }
 
         // The flag is raised only while the value is set from code, so the slider's own seek path
         // stays quiet. The seek is queued explicitly below, and only when the media can seek.
         _suppressTimelineSeek = true;
-        ((RangeBase)timelineSlider).Value = proportionalTime;
+        timelineSlider.Value = proportionalTime;
         _suppressTimelineSeek = false;
 
         if (_mediaPlayer is not null && _mediaPlayer.Media is not null && _mediaPlayer.IsSeekable)
