@@ -459,7 +459,7 @@ namespace CyneTra.ArcGISProUI.Mcp
             var payload = new
             {
                 Session = form.IsDisposed
-                    ? (HostInteractionSession?)null
+                    ? null
                     : CreateSession(request.InteractionId, form),
                 Outcome = completion.Outcome,
                 PollAfterSeconds = 0

@@ -151,7 +151,7 @@ internal static class ArcGisMcpVisibleSurfaceRecognizers
             {
                 frmCreateSelectionAlternative => "multiTypeNameInput",
                 frmCreateAlternative => "nameInput",
-                _ => (string?)null,
+                _ => null,
             };
             return field is null
                 ? null

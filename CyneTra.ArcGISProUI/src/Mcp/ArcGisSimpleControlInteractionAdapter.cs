@@ -112,7 +112,7 @@ internal sealed class ArcGisSimpleControlInteractionAdapter : IHostInteractionAd
         // interactionId, not bind again.
         if (!string.IsNullOrEmpty(semanticParent.InteractionId)) return HostInteractionResult.NotReady(CapabilityId,
             "This Simple Control parent already has an interaction owner. Continue using its existing interactionId.");
-        var binding = Register("simpleControl:" + Guid.NewGuid().ToString("N"), (System.Windows.Forms.Form)semanticParent.Form,
+        var binding = Register("simpleControl:" + Guid.NewGuid().ToString("N"), semanticParent.Form,
             (ISimpleControlSemanticParent)semanticParent.Form, host, false);
         return Success(CreateSession(binding, true), "Attached native Simple Control parent; pending text was not applied.");
     }
@@ -225,7 +225,7 @@ internal sealed class ArcGisSimpleControlInteractionAdapter : IHostInteractionAd
         var host = RequireHost();
         // A binding is usable only while its form is alive and the surface registry still maps
         // this ID to the same form instance.
-        if (!_bindings.TryGetValue(id, out var binding) || ((System.Windows.Forms.Control)binding.Form).IsDisposed
+        if (!_bindings.TryGetValue(id, out var binding) || binding.Form.IsDisposed
             || !_surfaces.TryGetRegisteredForm(id, out var current) || !ReferenceEquals(current, binding.Form))
             throw new InvalidOperationException("The native Simple Control interaction owner is no longer available.");
         // The project, the model instance and the version must all match what was captured when

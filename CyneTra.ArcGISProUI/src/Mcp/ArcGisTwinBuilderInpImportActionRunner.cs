@@ -92,7 +92,7 @@ internal sealed class ArcGisTwinBuilderInpImportActionRunner : ITwinBuilderInpIm
                     request.CancellationToken);
                 prepared = RunOnUiThread(request.CancellationToken, () =>
                 {
-                    var asset = AssetService.GetInstance()?.AssetRegInfo as AssetRegInfo;
+                    var asset = AssetService.GetInstance()?.AssetRegInfo;
                     if (asset == null)
                     {
                         throw new InvalidOperationException(

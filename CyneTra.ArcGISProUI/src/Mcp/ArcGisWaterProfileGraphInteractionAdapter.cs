@@ -443,7 +443,7 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
             // GetState ask for them, while update and command responses return the shorter session.
             SetValueSchema = includeDescriptions
                 ? WaterProfileGraphInteractionArguments.GetValueSchema(elementId)
-                : (JsonElement?)null
+                : null
         };
         return element;
     }
