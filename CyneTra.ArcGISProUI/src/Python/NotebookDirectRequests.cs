@@ -323,13 +323,13 @@ internal sealed class NotebookDirectRequests
                     switch (request.Operation)
                     {
                         case "project_status":
-                            body = new NotebookDirectResult(await actions.ProjectStatusAsync(request.RequestId, _ports.ProjectStatus).ConfigureAwait(false), (ApplicationImageAttachment)null);
+                            body = new NotebookDirectResult(await actions.ProjectStatusAsync(request.RequestId, _ports.ProjectStatus).ConfigureAwait(false), null);
                             break;
                         case "capabilities":
-                            body = new NotebookDirectResult(await actions.DiscoverAsync(request.RequestId, _ports.Capabilities, request.Discovery).ConfigureAwait(false), (ApplicationImageAttachment)null);
+                            body = new NotebookDirectResult(await actions.DiscoverAsync(request.RequestId, _ports.Capabilities, request.Discovery).ConfigureAwait(false), null);
                             break;
                         case "read":
-                            body = new NotebookDirectResult(await actions.ReadAsync(request.RequestId, _ports.Reads, new ReadCapabilityCommand(request.CapabilityId, request.Arguments)).ConfigureAwait(false), (ApplicationImageAttachment)null);
+                            body = new NotebookDirectResult(await actions.ReadAsync(request.RequestId, _ports.Reads, new ReadCapabilityCommand(request.CapabilityId, request.Arguments)).ConfigureAwait(false), null);
                             break;
                         case "read_content":
                             ApplicationReadResult content = await actions.ReadContentAsync(request.RequestId, (IReadApplicationContentPort)_ports.Reads, new ReadCapabilityCommand(request.CapabilityId, request.Arguments)).ConfigureAwait(false);
@@ -342,7 +342,7 @@ internal sealed class NotebookDirectRequests
                             receipt = await actions.RunAsync(request.RequestId, bytes, new ActionRunCommand(request.CapabilityId, request.ConfirmationToken, request.Arguments)).ConfigureAwait(false);
                             break;
                         case "action_status":
-                            body = new NotebookDirectResult(await actions.StatusAsync(request.RequestId, new ActionStatusCommand(request.CapabilityId, request.ActionId)).ConfigureAwait(false), (ApplicationImageAttachment)null);
+                            body = new NotebookDirectResult(await actions.StatusAsync(request.RequestId, new ActionStatusCommand(request.CapabilityId, request.ActionId)).ConfigureAwait(false), null);
                             break;
                         case "cancel_action":
                             receipt = await actions.CancelAsync(request.RequestId, bytes, new ActionCancelCommand(request.CapabilityId, request.ActionId)).ConfigureAwait(false);
@@ -351,7 +351,7 @@ internal sealed class NotebookDirectRequests
                             receipt = await actions.OpenInteractionAsync(request.RequestId, bytes, _ports.Interactions, new OpenInteractionCommand(request.CapabilityId, request.HostKind, request.Arguments)).ConfigureAwait(false);
                             break;
                         case "interaction_state":
-                            body = new NotebookDirectResult(await actions.InteractionStateAsync(request.RequestId, _ports.Interactions, new InteractionStateCommand(request.InteractionId)).ConfigureAwait(false), (ApplicationImageAttachment)null);
+                            body = new NotebookDirectResult(await actions.InteractionStateAsync(request.RequestId, _ports.Interactions, new InteractionStateCommand(request.InteractionId)).ConfigureAwait(false), null);
                             break;
                         case "set_interaction_element":
                             receipt = await actions.SetInteractionElementAsync(request.RequestId, bytes, _ports.Interactions, new SetInteractionElementCommand(request.InteractionId, request.ElementId, request.Arguments)).ConfigureAwait(false);
@@ -514,7 +514,7 @@ internal sealed class NotebookDirectRequests
             // treated as an expired result.
             if (!entry.Owner.Receipts.TryRecover(entry.ReceiptRequestId, out PythonReceiptSnapshot snapshot))
                 throw new NotebookDirectException("host_busy", "The original receipt is being updated; observe it again later.", "indeterminate");
-            return snapshot.Result == null ? null : new NotebookDirectResult(snapshot.Result, (ApplicationImageAttachment)null);
+            return snapshot.Result == null ? null : new NotebookDirectResult(snapshot.Result, null);
         }
         catch (PythonReceiptException)
         {
