@@ -248,7 +248,7 @@ public partial class frmDashboardViewer : Form
                 {
                     status = "not-ready",
                     message = "The dashboard project is not ready."
-                } as object;
+                };
             await PostWebMessageSafeAsync(new
             {
                 type = "aquaTwinReadResult",
