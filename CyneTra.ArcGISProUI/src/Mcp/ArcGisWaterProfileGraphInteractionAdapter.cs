@@ -427,7 +427,7 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
         bool isEnabled = true,
         bool includeDescriptions = false)
     {
-        var element = new HostInteractionElement
+        return new HostInteractionElement
         {
             ElementId = elementId,
             DisplayName = displayName,
@@ -445,7 +445,6 @@ internal sealed class ArcGisWaterProfileGraphInteractionAdapter : IHostInteracti
                 ? WaterProfileGraphInteractionArguments.GetValueSchema(elementId)
                 : null
         };
-        return element;
     }
 
     private static HostInteractionElement CreateCommandElement(
