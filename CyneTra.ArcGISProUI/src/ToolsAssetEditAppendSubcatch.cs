@@ -47,20 +47,20 @@ namespace CyneTra.ArcGISProUI
         /// </summary>
         protected override async Task<bool> OnSketchCompleteAsync(Geometry geometry)
         {
-            IDisposable pObj = null;
+            IDisposable pOverlay = null;
             await QueuedTask.Run(async () =>
             {
                 var pNewGeo = (Geometry)await CyneTra.AssetModule.GISTools.GetAppendedPolygon((Polygon)geometry);
                 if (pNewGeo != null)
                 {
                     var pSymRef = SymbolFactory.Instance.ConstructPointSymbol(ColorFactory.Instance.RedRGB, 4, SimpleMarkerStyle.Circle).MakeSymbolReference();
-                    pObj = await AddOverlayAsync(pNewGeo, pSymRef, -1);
+                    pOverlay = await AddOverlayAsync(pNewGeo, pSymRef, -1);
                     await CyneTra.ModelModule.ModelModule.CreateAsset(AssetIDType.Subcatchment, pNewGeo, "", "", false, -1);
                 }
             });
             // The overlay is removed only after the queued work, including CreateAsset, has
-            // finished. pObj stays null when no polygon was produced.
-            if (pObj != null) pObj.Dispose();
+            // finished. pOverlay stays null when no polygon was produced.
+            if (pOverlay != null) pOverlay.Dispose();
             return await base.OnSketchCompleteAsync(geometry);
         }
     }
