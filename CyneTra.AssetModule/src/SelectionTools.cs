@@ -55,13 +55,13 @@ namespace CyneTra.AssetModule
             int nFromType = 0, nToType = 0;
             if (pAssetReginfo.IsWater())
             {
-                nFromType = (int)AssetType.ASSET_WATER_JUNCTION;
-                nToType = (int)AssetType.ASSET_WATER_PIPE;
+                nFromType = AssetType.ASSET_WATER_JUNCTION;
+                nToType = AssetType.ASSET_WATER_PIPE;
             }
             else
             {
-                nFromType = (int)AssetType.ASSET_SEWER_MANHOLE;
-                nToType = (int)AssetType.ASSET_SEWER_EFFLUENT;
+                nFromType = AssetType.ASSET_SEWER_MANHOLE;
+                nToType = AssetType.ASSET_SEWER_EFFLUENT;
             }
 
             // The loop relies on the AssetType values in the range being contiguous integers;
@@ -130,8 +130,8 @@ namespace CyneTra.AssetModule
 
             if (pAssetReginfo.IsWater())
             {
-                nFromType = (int)AssetType.ASSET_WATER_PUMP;
-                nToType = (int)AssetType.ASSET_WATER_PIPE;
+                nFromType = AssetType.ASSET_WATER_PUMP;
+                nToType = AssetType.ASSET_WATER_PIPE;
 
                 // Needs the loaded network model; without it nothing is selected, and no message
                 // is shown.
@@ -141,8 +141,8 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                nFromType = (int)AssetType.ASSET_SEWER_PUMP;
-                nToType = (int)AssetType.ASSET_SEWER_CONDUIT;
+                nFromType = AssetType.ASSET_SEWER_PUMP;
+                nToType = AssetType.ASSET_SEWER_CONDUIT;
 
                 pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
                 if (pSWMMModelInfo is null)
@@ -174,7 +174,7 @@ namespace CyneTra.AssetModule
 
                 if (pAssetReginfo.IsWater())
                 {
-                    if (i == (int)AssetType.ASSET_WATER_PUMP)
+                    if (i == AssetType.ASSET_WATER_PUMP)
                     {
                         Dictionary<string, CyneTra.Core.Water.Pump> pDict = pWaterModelInfo.GetPumpDictionary();
                         foreach (string sID in pSelectSet)
@@ -194,7 +194,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_WATER_VALVE)
+                    else if (i == AssetType.ASSET_WATER_VALVE)
                     {
                         Dictionary<string, Valve> pDict = pWaterModelInfo.GetValveDictionary();
                         foreach (string sID in pSelectSet)
@@ -213,7 +213,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_WATER_PIPE)
+                    else if (i == AssetType.ASSET_WATER_PIPE)
                     {
                         Dictionary<string, Pipe> pDict = pWaterModelInfo.GetPipeDictionary();
                         foreach (string sID in pSelectSet)
@@ -235,7 +235,7 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    if (i == (int)AssetType.ASSET_SEWER_PUMP)
+                    if (i == AssetType.ASSET_SEWER_PUMP)
                     {
                         Dictionary<string, CyneTra.Core.SWMM.Pump> pDict = pSWMMModelInfo.GetPumpDictionary();
                         foreach (string sID in pSelectSet)
@@ -254,7 +254,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_ORIFICE)
+                    else if (i == AssetType.ASSET_SEWER_ORIFICE)
                     {
                         Dictionary<string, Orifice> pDict = pSWMMModelInfo.GetOrificeDictionary();
                         foreach (string sID in pSelectSet)
@@ -273,7 +273,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_WEIR)
+                    else if (i == AssetType.ASSET_SEWER_WEIR)
                     {
                         Dictionary<string, Weir> pDict = pSWMMModelInfo.GetWeirDictionary();
                         foreach (string sID in pSelectSet)
@@ -292,7 +292,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_OUTLET)
+                    else if (i == AssetType.ASSET_SEWER_OUTLET)
                     {
                         Dictionary<string, Outlet> pDict = pSWMMModelInfo.GetOutletDictionary();
                         foreach (string sID in pSelectSet)
@@ -311,7 +311,7 @@ namespace CyneTra.AssetModule
                                 pAllIDSet.Add(pAsset.ToNodeId);
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_CONDUIT)
+                    else if (i == AssetType.ASSET_SEWER_CONDUIT)
                     {
                         // For sewer networks, conduits are held in the dictionary returned by
                         // GetPipeDictionary.
@@ -342,13 +342,13 @@ namespace CyneTra.AssetModule
             // them against that type's layer.
             if (pAssetReginfo.IsWater())
             {
-                nFromType = (int)AssetType.ASSET_WATER_JUNCTION;
-                nToType = (int)AssetType.ASSET_WATER_RESERVOIR;
+                nFromType = AssetType.ASSET_WATER_JUNCTION;
+                nToType = AssetType.ASSET_WATER_RESERVOIR;
             }
             else
             {
-                nFromType = (int)AssetType.ASSET_SEWER_MANHOLE;
-                nToType = (int)AssetType.ASSET_SEWER_OUTFALL;
+                nFromType = AssetType.ASSET_SEWER_MANHOLE;
+                nToType = AssetType.ASSET_SEWER_OUTFALL;
             }
 
             for (int i = nFromType; i <= nToType; i++)
@@ -380,8 +380,8 @@ namespace CyneTra.AssetModule
 
             if (pAssetReginfo.IsWater())
             {
-                nFromType = (int)AssetType.ASSET_WATER_JUNCTION;
-                nToType = (int)AssetType.ASSET_WATER_RESERVOIR;
+                nFromType = AssetType.ASSET_WATER_JUNCTION;
+                nToType = AssetType.ASSET_WATER_RESERVOIR;
 
                 pWaterModelInfo = ModelService.GetInstance().ModelInfo;
                 if (pWaterModelInfo is null)
@@ -389,8 +389,8 @@ namespace CyneTra.AssetModule
             }
             else
             {
-                nFromType = (int)AssetType.ASSET_SEWER_MANHOLE;
-                nToType = (int)AssetType.ASSET_SEWER_OUTFALL;
+                nFromType = AssetType.ASSET_SEWER_MANHOLE;
+                nToType = AssetType.ASSET_SEWER_OUTFALL;
 
                 pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
                 if (pSWMMModelInfo is null)
@@ -430,13 +430,13 @@ namespace CyneTra.AssetModule
 
             if (pAssetReginfo.IsWater())
             {
-                nFromType = (int)AssetType.ASSET_WATER_PUMP;
-                nToType = (int)AssetType.ASSET_WATER_PIPE;
+                nFromType = AssetType.ASSET_WATER_PUMP;
+                nToType = AssetType.ASSET_WATER_PIPE;
             }
             else
             {
-                nFromType = (int)AssetType.ASSET_SEWER_PUMP;
-                nToType = (int)AssetType.ASSET_SEWER_CONDUIT;
+                nFromType = AssetType.ASSET_SEWER_PUMP;
+                nToType = AssetType.ASSET_SEWER_CONDUIT;
             }
 
             for (int i = nFromType; i <= nToType; i++)
@@ -444,7 +444,7 @@ namespace CyneTra.AssetModule
                 HashSet<string> pIDSet = new HashSet<string>();
                 if (pAssetReginfo.IsWater())
                 {
-                    if (i == (int)AssetType.ASSET_WATER_PUMP)
+                    if (i == AssetType.ASSET_WATER_PUMP)
                     {
                         if (pWaterModelInfo.Pumps is null)
                             continue;
@@ -476,7 +476,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_WATER_VALVE)
+                    else if (i == AssetType.ASSET_WATER_VALVE)
                     {
                         if (pWaterModelInfo.Valves is null)
                             continue;
@@ -505,7 +505,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_WATER_PIPE)
+                    else if (i == AssetType.ASSET_WATER_PIPE)
                     {
                         if (pWaterModelInfo.Pipes is null)
                             continue;
@@ -537,7 +537,7 @@ namespace CyneTra.AssetModule
                 }
                 else
                 {
-                    if (i == (int)AssetType.ASSET_SEWER_PUMP)
+                    if (i == AssetType.ASSET_SEWER_PUMP)
                     {
                         if (pSWMMModelInfo.Pumps is null)
                             continue;
@@ -566,7 +566,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_ORIFICE)
+                    else if (i == AssetType.ASSET_SEWER_ORIFICE)
                     {
                         if (pSWMMModelInfo.Orifices is null)
                             continue;
@@ -595,7 +595,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_WEIR)
+                    else if (i == AssetType.ASSET_SEWER_WEIR)
                     {
                         if (pSWMMModelInfo.Weirs is null)
                             continue;
@@ -624,7 +624,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_OUTLET)
+                    else if (i == AssetType.ASSET_SEWER_OUTLET)
                     {
                         if (pSWMMModelInfo.Outlets is null)
                             continue;
@@ -653,7 +653,7 @@ namespace CyneTra.AssetModule
                             }
                         }
                     }
-                    else if (i == (int)AssetType.ASSET_SEWER_CONDUIT)
+                    else if (i == AssetType.ASSET_SEWER_CONDUIT)
                     {
                         if (pSWMMModelInfo.Conduits is null)
                             continue;
@@ -711,11 +711,11 @@ namespace CyneTra.AssetModule
 
             int nFromType = 0, nToType = 0;
 
-            nFromType = (int)AssetType.ASSET_SEWER_MANHOLE;
+            nFromType = AssetType.ASSET_SEWER_MANHOLE;
             // The range runs from manhole to subcatchment, and the check below keeps only node
             // types plus the subcatchment type. This lets a subcatchment draining to another
             // selected subcatchment be picked up as well.
-            nToType = (int)AssetType.ASSET_SEWER_SUBCATCHMENT;
+            nToType = AssetType.ASSET_SEWER_SUBCATCHMENT;
 
             SWMMModelInfo pSWMMModelInfo = null;
             pSWMMModelInfo = ModelService.GetInstance().SWMMModelInfo;
@@ -729,7 +729,7 @@ namespace CyneTra.AssetModule
             HashSet<string> pAllIDSet = new HashSet<string>();
             for (int i = nFromType; i <= nToType; i++)
             {
-                if (false == pAssetReginfo.IsNode(i) && i != (int)AssetType.ASSET_SEWER_SUBCATCHMENT)
+                if (false == pAssetReginfo.IsNode(i) && i != AssetType.ASSET_SEWER_SUBCATCHMENT)
                     continue;
 
                 LayerMappingInfo pLyrMappingInfo = pAssetReginfo.LayerMappingInfo(i);
@@ -779,7 +779,7 @@ namespace CyneTra.AssetModule
             if (pIDSet is null || pIDSet.Count < 1)
                 return;
 
-            await AssetModule.RunSelection(pIDSet, (int)AssetType.ASSET_SEWER_SUBCATCHMENT);
+            await AssetModule.RunSelection(pIDSet, AssetType.ASSET_SEWER_SUBCATCHMENT);
             return;
         }
 
