@@ -227,7 +227,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = junction.AssetId;
         this.m_sDescription = junction.Description;
         this.m_nAssetType = WaterAssetType.Junction;
-        iIndex = (int) junction.NetworkIndex;
+        iIndex = junction.NetworkIndex;
         bActive = junction.Active;
         nElevation = junction.Elevation;
         break;
@@ -236,7 +236,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = tank.AssetId;
         this.m_sDescription = tank.Description;
         this.m_nAssetType = WaterAssetType.Tank;
-        iIndex = (int) tank.NetworkIndex;
+        iIndex = tank.NetworkIndex;
         bActive = tank.Active;
         nElevation = tank.Elevation;
         break;
@@ -245,7 +245,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = reservoir.AssetId;
         this.m_sDescription = reservoir.Description;
         this.m_nAssetType = WaterAssetType.Reservoir;
-        iIndex = (int) reservoir.NetworkIndex;
+        iIndex = reservoir.NetworkIndex;
         bActive = reservoir.Active;
         nElevation = reservoir.Elevation;
         break;
@@ -254,7 +254,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = pump.AssetId;
         this.m_sDescription = pump.Description;
         this.m_nAssetType = WaterAssetType.Pump;
-        iIndex = (int) pump.NetworkIndex;
+        iIndex = pump.NetworkIndex;
         bActive = pump.Active;
         break;
       case Valve _:
@@ -262,7 +262,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = valve.AssetId;
         this.m_sDescription = valve.Description;
         this.m_nAssetType = WaterAssetType.Valve;
-        iIndex = (int) valve.NetworkIndex;
+        iIndex = valve.NetworkIndex;
         bActive = valve.Active;
         break;
       case Pipe _:
@@ -270,7 +270,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
         this.m_sID = pipe.AssetId;
         this.m_sDescription = pipe.Description;
         this.m_nAssetType = WaterAssetType.Pipe;
-        iIndex = (int) pipe.NetworkIndex;
+        iIndex = pipe.NetworkIndex;
         fLength = (float) pipe.Length;
         bActive = pipe.Active;
         break;
@@ -441,8 +441,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     try
     {
       List<TSPoint> datapoints = new List<TSPoint>();
-      double rStartHour = (double) (nStartTime / 3600);
-      double rStepHours = (double) nTimeStep / 3600.0;
+      double rStartHour = nStartTime / 3600;
+      double rStepHours = nTimeStep / 3600.0;
       if (m_pOutput != null && m_pOutput.Count > 0 && m_pOutput[0].ContainsKey(sParameter))
       {
         for (int index = 0; index < m_pOutput.Count; ++index)
@@ -732,7 +732,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     frmAssetGraphOptions assetGraphOptions = new frmAssetGraphOptions();
     if (!assetGraphOptions.Init(pGraphOptionInfo, this.m_bAbsoluteValue, false))
       return;
-    assetGraphOptions.ShowDialog((IWin32Window) this);
+    assetGraphOptions.ShowDialog(this);
     if (!assetGraphOptions.m_bOK)
       return;
     this.m_pGraphOptions = pGraphOptionInfo.Copy();
@@ -1250,7 +1250,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     using (Bitmap image = new Bitmap(this.chart.Width, this.chart.Height))
     {
       this.chart.DrawToBitmap(image, new Rectangle(0, 0, this.chart.Width, this.chart.Height));
-      Clipboard.SetImage((Image) image);
+      Clipboard.SetImage(image);
     }
   }
 
@@ -1301,10 +1301,10 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.toolStrip1.ImageScalingSize = new Size(20, 20);
     this.toolStrip1.Items.AddRange(new ToolStripItem[4]
     {
-      (ToolStripItem) this.btnZoom,
-      (ToolStripItem) this.btnMap,
-      (ToolStripItem) this.toolStripSeparator2,
-      (ToolStripItem) this.btnOptions
+      this.btnZoom,
+      this.btnMap,
+      this.toolStripSeparator2,
+      this.btnOptions
     });
     this.toolStrip1.Location = new Point(10, 0);
     this.toolStrip1.Name = "toolStrip1";
@@ -1337,8 +1337,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.btnOptions.Text = "Options";
     this.btnOptions.Click += new EventHandler(this.btnOptions_Click);
     // panel1
-    this.panel1.Controls.Add((Control) this.panel2);
-    this.panel1.Controls.Add((Control) this.panel3);
+    this.panel1.Controls.Add(this.panel2);
+    this.panel1.Controls.Add(this.panel3);
     this.panel1.Dock = DockStyle.Left;
     this.panel1.Location = new Point(10, 27);
     this.panel1.Margin = new Padding(3, 4, 3, 4);
@@ -1346,7 +1346,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.panel1.Size = new Size(240, 523);
     this.panel1.TabIndex = 21;
     // panel2
-    this.panel2.Controls.Add((Control) this.panel4);
+    this.panel2.Controls.Add(this.panel4);
     this.panel2.Dock = DockStyle.Fill;
     this.panel2.Location = new Point(0, 95);
     this.panel2.Margin = new Padding(3, 4, 3, 4);
@@ -1355,7 +1355,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.panel2.Size = new Size(240, 428);
     this.panel2.TabIndex = 5;
     // panel4
-    this.panel4.Controls.Add((Control) this.treeScenario);
+    this.panel4.Controls.Add(this.treeScenario);
     this.panel4.Dock = DockStyle.Fill;
     this.panel4.Location = new Point(10, 0);
     this.panel4.Name = "panel4";
@@ -1372,11 +1372,11 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.treeScenario.AfterCheck += new TreeViewEventHandler(this.treeScenario_AfterCheck);
     this.treeScenario.BeforeSelect += new TreeViewCancelEventHandler(this.treeScenario_BeforeSelect);
     // panel3
-    this.panel3.Controls.Add((Control) this.cmbCompareParameter);
-    this.panel3.Controls.Add((Control) this.label3);
-    this.panel3.Controls.Add((Control) this.cmbParameter);
-    this.panel3.Controls.Add((Control) this.label1);
-    this.panel3.Controls.Add((Control) this.chkShowZero);
+    this.panel3.Controls.Add(this.cmbCompareParameter);
+    this.panel3.Controls.Add(this.label3);
+    this.panel3.Controls.Add(this.cmbParameter);
+    this.panel3.Controls.Add(this.label1);
+    this.panel3.Controls.Add(this.chkShowZero);
     this.panel3.Dock = DockStyle.Top;
     this.panel3.Location = new Point(0, 0);
     this.panel3.Margin = new Padding(3, 4, 3, 4);
@@ -1429,13 +1429,13 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.toolStrip2.ImageScalingSize = new Size(20, 20);
     this.toolStrip2.Items.AddRange(new ToolStripItem[7]
     {
-      (ToolStripItem) this.btnSelect,
-      (ToolStripItem) this.btnReport,
-      (ToolStripItem) this.btnSave,
-      (ToolStripItem) this.btnCopy,
-      (ToolStripItem) this.toolStripSeparator1,
-      (ToolStripItem) this.btnGraphOptions,
-      (ToolStripItem) this.btnGraphStyle
+      this.btnSelect,
+      this.btnReport,
+      this.btnSave,
+      this.btnCopy,
+      this.toolStripSeparator1,
+      this.btnGraphOptions,
+      this.btnGraphStyle
     });
     this.toolStrip2.Location = new Point(10, 0);
     this.toolStrip2.Name = "toolStrip2";
@@ -1453,7 +1453,7 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     // btnReport
     this.btnReport.DropDownItems.AddRange(new ToolStripItem[1]
     {
-      (ToolStripItem) this.mnuAllParameterReport
+      this.mnuAllParameterReport
     });
     this.btnReport.Image = (Image) resources.GetObject("btnReport.Image");
     this.btnReport.ImageTransparentColor = Color.Magenta;
@@ -1519,9 +1519,9 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     this.AutoScaleMode = AutoScaleMode.Font;
     this.ClientSize = new Size(957, 562);
     this.Controls.Add((Control) this.chart);
-    this.Controls.Add((Control) this.panel1);
-    this.Controls.Add((Control) this.toolStrip1);
-    this.Controls.Add((Control) this.toolStrip2);
+    this.Controls.Add(this.panel1);
+    this.Controls.Add(this.toolStrip1);
+    this.Controls.Add(this.toolStrip2);
     this.Icon = (Icon) resources.GetObject("$this.Icon");
     this.Margin = new Padding(3, 4, 3, 4);
     this.Name = "frmAssetScatterGraph";
