@@ -377,7 +377,7 @@ namespace CyneTra.AssetModule
                     // The score is (32 - errors) / 32. For example, 3 errors give 29/32 = 0.90625,
                     // shown as 90.625%. The most this loop can count is 9 (two for a missing pipe
                     // plus seven empty or invalid fields), which gives 23/32.
-                    item.HeaderAccuracyLevel = ((double)32 - (double)nErrorCount) / (double)32;
+                    item.HeaderAccuracyLevel = (32 - (double)nErrorCount) / 32;
 
                     if (bValid)
                     {

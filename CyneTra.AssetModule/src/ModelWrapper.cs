@@ -420,7 +420,7 @@ namespace CyneTra.AssetModule
                 return -1;
             // Times past the end are clamped to the last index. With duration 86400 s and interval
             // 3600 s, rHours 30 gives 86400 / 3600 = 24.
-            if (rHours * 3600 > (double)nDuration)
+            if (rHours * 3600 > nDuration)
                 return nDuration / nInterval;
 
             return (int)(rHours * 3600 / nInterval);

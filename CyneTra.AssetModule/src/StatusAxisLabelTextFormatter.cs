@@ -14,11 +14,11 @@ namespace CyneTra.AssetModule
         {
             // Exact double comparison, so only whole values land on a label. A tick at 2.5 gets an
             // empty string.
-            if (value == (double)3)
+            if (value == 3)
             {
                 return "Open";
             }
-            else if (value == (double)2)
+            else if (value == 2)
             {
                 return "Closed";
             }
@@ -34,11 +34,11 @@ namespace CyneTra.AssetModule
         /// </summary>
         public string GetAxisLabelText(object axisValue)
         {
-            if (axisValue.DBObj2Dbl() == (double)3)
+            if (axisValue.DBObj2Dbl() == 3)
             {
                 return "Open";
             }
-            else if (axisValue.DBObj2Dbl() == (double)2)
+            else if (axisValue.DBObj2Dbl() == 2)
             {
                 return "Closed";
             }
