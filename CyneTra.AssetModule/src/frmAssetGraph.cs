@@ -1487,7 +1487,7 @@ namespace CyneTra.AssetModule
                         // X is the point's own time in seconds divided by nTimeStep. With the 3600
                         // passed from RefreshChart, 5400 s gives 1.5, the same hour unit as the
                         // model series.
-                        double rStartTimeH = (double)nSeconds / (double)nTimeStep;
+                        double rStartTimeH = (double)nSeconds / nTimeStep;
 
                         pListPoint.Add(new TSPoint { X = rStartTimeH, Y = rValue });
                     }

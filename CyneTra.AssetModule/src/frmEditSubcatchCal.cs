@@ -1076,7 +1076,7 @@ namespace CyneTra.AssetModule
         private void trackWidth_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackWidth.Value / (double)100;
+            double rValue = (double)trackWidth.Value / 100;
 #pragma warning restore 0618
             // The text box and slider update each other. The text box shows the fraction with the
             // "p0" percent mask, so slider 25 becomes 0.25 and is displayed as 25 %. The text
@@ -1088,7 +1088,7 @@ namespace CyneTra.AssetModule
         private void trackSlope_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackSlope.Value / (double)100;
+            double rValue = (double)trackSlope.Value / 100;
 #pragma warning restore 0618
             txtSlope.Text = rValue.ToString();
             SilentRun();
@@ -1097,7 +1097,7 @@ namespace CyneTra.AssetModule
         private void trackImperv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackImperv.Value / (double)100;
+            double rValue = (double)trackImperv.Value / 100;
 #pragma warning restore 0618
 
             txtImperv.Text = rValue.ToString();
@@ -1107,7 +1107,7 @@ namespace CyneTra.AssetModule
         private void trackNImperv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackNImperv.Value / (double)100;
+            double rValue = (double)trackNImperv.Value / 100;
 #pragma warning restore 0618
 
             txtNImperv.Text = rValue.ToString();
@@ -1117,7 +1117,7 @@ namespace CyneTra.AssetModule
         private void trackNPerv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackNPerv.Value / (double)100;
+            double rValue = (double)trackNPerv.Value / 100;
 #pragma warning restore 0618
 
             txtNPerv.Text = rValue.ToString();
@@ -1127,7 +1127,7 @@ namespace CyneTra.AssetModule
         private void trackDstoreImperv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackDstoreImperv.Value / (double)100;
+            double rValue = (double)trackDstoreImperv.Value / 100;
 #pragma warning restore 0618
 
             txtDstoreImperv.Text = rValue.ToString();
@@ -1137,7 +1137,7 @@ namespace CyneTra.AssetModule
         private void trackDstorePerv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackDstorePerv.Value / (double)100;
+            double rValue = (double)trackDstorePerv.Value / 100;
 #pragma warning restore 0618
             txtDstorePerv.Text = rValue.ToString();
             SilentRun();
@@ -1146,7 +1146,7 @@ namespace CyneTra.AssetModule
         private void trackZeroImperv_EditValueChanged(object sender, EventArgs e)
         {
 #pragma warning disable 0618
-            double rValue = (double)trackZeroImperv.Value / (double)100;
+            double rValue = (double)trackZeroImperv.Value / 100;
 #pragma warning restore 0618
 
             txtZeroImperv.Text = rValue.ToString();

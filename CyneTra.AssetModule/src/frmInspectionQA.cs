@@ -294,7 +294,7 @@ namespace CyneTra.AssetModule
                 if (nCount < 1) { this.UseWaitCursor = false; e.Handled = true; return; }
 
                 // The sample size rounds up. 23 inspections at 0.05 give 1.15, so 2 are picked.
-                int nQCCount = (int)Math.Ceiling((double)nCount * rRatio);
+                int nQCCount = (int)Math.Ceiling(nCount * rRatio);
                 if (nQCCount < 1) nQCCount = 1;
                 m_pInspections = pInspections.PickRandom(nQCCount).ToList();
 
