@@ -335,7 +335,7 @@ namespace CyneTra.AssetModule
 
                 // The decimal count comes from the saved settings, which okButton_Click has
                 // already updated from the dialog.
-                var task = this.CreateConnectionAsync(bIsPipe, pDemandLayer, sField, sMeterIDFld, bUsDEM, sElevationFld, sDEMLayer, sPressureDisplayField, bLabel, bUnit, (int)m_pDemandMgrInfo.PressureDecimal,pStatusInfo);
+                var task = this.CreateConnectionAsync(bIsPipe, pDemandLayer, sField, sMeterIDFld, bUsDEM, sElevationFld, sDEMLayer, sPressureDisplayField, bLabel, bUnit, m_pDemandMgrInfo.PressureDecimal,pStatusInfo);
 
                 // Blocks the worker thread until the map is built, polling every 100 ms. DoWork
                 // must not return before the async work ends, because the background worker counts

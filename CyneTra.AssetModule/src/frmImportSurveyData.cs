@@ -74,8 +74,8 @@ namespace CyneTra.AssetModule
             lstInspectionMapping.Columns.Add("Inspection Fields");
             lstInspectionMapping.Columns.Add("Source Data Fields");
             // Integer arithmetic on the list width: at 427 pixels the columns get 170 and 213.
-            this.lstInspectionMapping.Columns[0].Width = (int)(this.lstInspectionMapping.Width * 4 / 10);
-            this.lstInspectionMapping.Columns[1].Width = (int)(this.lstInspectionMapping.Width * 5 / 10);
+            this.lstInspectionMapping.Columns[0].Width = this.lstInspectionMapping.Width * 4 / 10;
+            this.lstInspectionMapping.Columns[1].Width = this.lstInspectionMapping.Width * 5 / 10;
             this.lstInspectionMapping.MultiSelect = false;
             this.lstInspectionMapping.Items.Clear();
             Inspection pInspection = new Inspection();
@@ -96,8 +96,8 @@ namespace CyneTra.AssetModule
 
             this.lstConditionMapping.Columns.Add("Inspection Fields");
             this.lstConditionMapping.Columns.Add("Source Data Fields");
-            this.lstConditionMapping.Columns[0].Width = (int)(this.lstInspectionMapping.Width * 4 / 10);
-            this.lstConditionMapping.Columns[1].Width = (int)(this.lstInspectionMapping.Width * 5 / 10);
+            this.lstConditionMapping.Columns[0].Width = this.lstInspectionMapping.Width * 4 / 10;
+            this.lstConditionMapping.Columns[1].Width = this.lstInspectionMapping.Width * 5 / 10;
             this.lstConditionMapping.MultiSelect = false;
             this.lstConditionMapping.Items.Clear();
             Condition pCondition = new Condition();

@@ -221,7 +221,7 @@ namespace CyneTra.AssetModule
                     // gives 14. Progress is reported only when this exceeds the highest value
                     // already reached. With zero nodes the loop never runs, so there is no
                     // division.
-                    int percentComplete = (int)(100 * nCounter / nTotal);
+                    int percentComplete = 100 * nCounter / nTotal;
                     if (worker != null)
                     {
                         if (percentComplete > frmCreateProgressStatus.GetInstance().StatusInfo.HighestPercentageReached)
