@@ -673,7 +673,7 @@ namespace CyneTra.AssetModule
             frmWaterCalGroup frm = new frmWaterCalGroup();
             if (!await frm.InitAsync(m_pCalibrationInfo.AssetGroupInfo, true)) return;
 
-            frm.ShowDialog((IWin32Window)this);
+            frm.ShowDialog(this);
 
             m_pCalibrationInfo.AssetGroupInfo = frm.m_pDataInfo;
         }
@@ -857,7 +857,7 @@ namespace CyneTra.AssetModule
             if (!frm.Init(GenericGraphType.PressureComparison, "Calibration Results - Pressure", "Pressure", sLabel, pPressureData))
                 return;
 
-            frm.ShowDialog((IWin32Window)this);
+            frm.ShowDialog(this);
         }
 
         private void btnBoundaryCondition_Click(object sender, EventArgs e)
@@ -873,7 +873,7 @@ namespace CyneTra.AssetModule
             frmWaterBoundaryCondition frm = new frmWaterBoundaryCondition();
             if (!frm.Init(pDataInfo)) return;
 
-            frm.ShowDialog((IWin32Window)this);
+            frm.ShowDialog(this);
 
             if (!frm.m_bOK) return;
             pPressure.BoundaryCondition = frm.m_pDataInfo;
