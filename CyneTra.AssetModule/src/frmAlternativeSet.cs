@@ -807,7 +807,7 @@ namespace CyneTra.AssetModule
         {
             if (_semanticInteractionOwner != interactionId)
                 return string.IsNullOrEmpty(_semanticInteractionOwner);
-            Form activeChild = _semanticCurrentChild as Form;
+            Form activeChild = _semanticCurrentChild;
             if (activeChild != null && _semanticActiveChildOwnedByInteraction && !activeChild.IsDisposed)
                 activeChild.Close();
             if (!string.IsNullOrEmpty(_semanticChildOpenReservationOwner))

@@ -616,7 +616,7 @@ namespace CyneTra.AssetModule
                                         rowBuffer["InspectionName"] = m_pInspectionInfo.Name;
 
                                     // Inspection 속성항목
-                                    foreach (PropertyInfo prop in ((ManholeCondition)pCondition).GetType().GetProperties())
+                                    foreach (PropertyInfo prop in pCondition.GetType().GetProperties())
                                     {
                                         try
                                         {

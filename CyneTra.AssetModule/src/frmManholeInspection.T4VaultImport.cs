@@ -88,7 +88,7 @@ namespace CyneTra.AssetModule
 
                             HttpWebResponse pResS1 = (HttpWebResponse)pReqS1.GetResponse();
 
-                            using (StreamReader pRedS1 = new StreamReader(pResS1.GetResponseStream()) as StreamReader)
+                            using (StreamReader pRedS1 = new StreamReader(pResS1.GetResponseStream()))
                             {
                                 string sResulttS1 = pRedS1.ReadToEnd();
 
