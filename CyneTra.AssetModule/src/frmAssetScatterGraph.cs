@@ -194,10 +194,10 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     if (modelInfo == null)
       return false;
     // False when no model is loaded or the saved asset is no longer in it.
-    object assetElee = modelInfo.GetModelElmInfo((WaterAssetType) pGraphInfo.AssetType, pGraphInfo.AssetId);
-    if (assetElee == null)
+    object assetElement = modelInfo.GetModelElmInfo((WaterAssetType) pGraphInfo.AssetType, pGraphInfo.AssetId);
+    if (assetElement == null)
       return false;
-    return this.Init(assetElee, true, pGraphInfo);
+    return this.Init(assetElement, true, pGraphInfo);
   }
 
   public bool Init(object pAsset, bool bPopulateTree = true, GraphInfo pGraphInfo = null)
@@ -864,8 +864,8 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
   {
     if (this.m_pOutput == null || this.m_pOutput.Count < 1)
       return;
-    string str = this.cmbParameter.Text;
-    if (string.IsNullOrEmpty(str))
+    string sParameter = this.cmbParameter.Text;
+    if (string.IsNullOrEmpty(sParameter))
       return;
     AssetRegInfo assetRegInfo = AssetService.GetInstance().AssetRegInfo;
     if (assetRegInfo == null)
@@ -1045,9 +1045,9 @@ public class frmAssetScatterGraph : Form, IGraphWorkspaceDocument, IGraphWorkspa
     {
       // A different asset type, or an empty window, takes the full Init path. The tree is built
       // only when no asset was loaded yet.
-      object assetElee = modelInfo.GetModelElmInfo((WaterAssetType) nAssetType, sID);
+      object assetElement = modelInfo.GetModelElmInfo((WaterAssetType) nAssetType, sID);
       GraphInfo guiInfo = bNoAsset ? new GraphInfo() { GraphType = GraphType.Scatter, AssetType = nAssetType, AssetId = sID } : (GraphInfo) null;
-      if (!this.Init(assetElee, bNoAsset, guiInfo) || !bNoAsset || !string.IsNullOrWhiteSpace(this.cmbCompareParameter.Text) || this.cmbCompareParameter.Items.Count <= 1)
+      if (!this.Init(assetElement, bNoAsset, guiInfo) || !bNoAsset || !string.IsNullOrWhiteSpace(this.cmbCompareParameter.Text) || this.cmbCompareParameter.Items.Count <= 1)
         return;
       // On a first selection into an empty window, the first real Y parameter is chosen. Index 0
       // is the blank entry.
