@@ -78,9 +78,9 @@ namespace CyneTra.AssetModule
                     bufData.Inspections = new List<ManholeInspection>();
                     for (int i = 0; i < selectedRows.Length; i++)
                     {
-                        object obj = gridMaster.GetRow(selectedRows[i]);
-                        if (obj == null) continue;
-                        ManholeInspection row = (ManholeInspection)obj;
+                        object rowObj = gridMaster.GetRow(selectedRows[i]);
+                        if (rowObj == null) continue;
+                        ManholeInspection row = (ManholeInspection)rowObj;
                         bufData.Inspections.Add(row);
 
                         //save the package info

@@ -161,9 +161,9 @@ namespace CyneTra.AssetModule
                 // Only active tanks and reservoirs are listed per zone. The boundary node test in
                 // GetBoundaryNodes does not filter on Active.
                 if (pModelInfo.Tanks != null && pModelInfo.Tanks.Count > 0)
-                    pTankSet = new HashSet<string>(pModelInfo.Tanks.Where(p => p.Active).Select(obj => obj.AssetId));
+                    pTankSet = new HashSet<string>(pModelInfo.Tanks.Where(p => p.Active).Select(p => p.AssetId));
                 if (pModelInfo.Reservoirs != null && pModelInfo.Reservoirs.Count > 0)
-                    pResSet = new HashSet<string>(pModelInfo.Reservoirs.Where(p => p.Active).Select(obj => obj.AssetId));
+                    pResSet = new HashSet<string>(pModelInfo.Reservoirs.Where(p => p.Active).Select(p => p.AssetId));
 
                 m_pGraphMap = PZAUtl.CreateTreeMap(m_pPZAInfo);
                 if (m_pGraphMap.Nodes == null) return;

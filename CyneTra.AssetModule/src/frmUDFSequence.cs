@@ -680,8 +680,8 @@ namespace CyneTra.AssetModule
             var input = Microsoft.VisualBasic.Interaction.InputBox("Please enter the number of rows.", "Number of Rows", "10");
             // Cancel in the input box returns an empty string and changes nothing.
             if (string.IsNullOrEmpty(input)) return;
-            var num = StringHandling.Str2Int(input);
-            if (num <= 0)
+            var nRequestedRows = StringHandling.Str2Int(input);
+            if (nRequestedRows <= 0)
             {
                 ServiceModule.ShowMsg("Invalid number of rows.");
                 return;
@@ -690,20 +690,20 @@ namespace CyneTra.AssetModule
             if (gridValve.DataSource == null) gridValve.DataSource = new List<UDFValveStatus>();
             var pValves = gridValve.DataSource as List<UDFValveStatus>;
             var nRows = pValves.Count;
-            if (nRows == num) return;
+            if (nRows == nRequestedRows) return;
 
             // Trim rows from the end, or pad with blank rows. For example, 3 rows and an input of
             // 5 adds 2 blanks, and an input of 1 removes the last 2.
-            if (nRows > num)
+            if (nRows > nRequestedRows)
             {
-                for (int i = 0; i < nRows - num; i++)
+                for (int i = 0; i < nRows - nRequestedRows; i++)
                 {
                     pValves.RemoveAt(nRows - i - 1);
                 }
             }
             else
             {
-                for (int i = 0; i < num - nRows; i++)
+                for (int i = 0; i < nRequestedRows - nRows; i++)
                 {
                     pValves.Add(new UDFValveStatus());
                 }
