@@ -191,6 +191,24 @@ namespace CyneTra.Core.Tests
         }
 
         [Fact]
+        public void OutageRules_WriteTheTimesWithAPointUnderACommaCulture()
+        {
+            var pOutage = new CyneTra.Core.Info.SWMMOutageInfo { TargetPipe = "C2", OutageTime = "06:30", Duration = 2 };
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string sControl = pOutage.GetControlStatement();
+                Assert.Contains("IF SIMULATION TIME >= 6.5" + Environment.NewLine, sControl);
+                Assert.Contains("AND SIMULATION TIME < 8.5" + Environment.NewLine, sControl);
+                Assert.Contains("IF SIMULATION TIME >= 8.5" + Environment.NewLine, sControl);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            }
+        }
+
+        [Fact]
         public void RdiiCalibrationInp_HoldsTheMeasuredFlowsOfAModelWithoutTimeSeries()
         {
             // The gage reads a rain file, so the model has no time series of its own.

@@ -62,6 +62,26 @@ public class WaterModelTests
     }
 
     [Fact]
+    public void PipeOutageInput_WritesTheTimeWithAPointUnderACommaCulture()
+    {
+        var pOutage = new CyneTra.Core.Info.PipeOutageInfo { OutageTime = "06:30", Duration = 2.5, MinPressure = 20 };
+        var pPipes = new CyneTra.Core.Info.SelectionInfo(true);
+        pPipes.AddAsset((int)CyneTra.Core.Common.WaterAssetType.Pipe, 3, "P3");
+        string sInp = TempFile(".inp");
+        var pCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.True(pOutage.CreateInputFile(MakeModel(), pOutage, pPipes, null, sInp));
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = pCulture;
+        }
+        Assert.Equal(new[] { "P3\t6.5\t2.5", "ALL\t20" }, File.ReadAllLines(sInp));
+    }
+
+    [Fact]
     public void ShortestPath_FollowsTheModelLengthsNotTheDrawing()
     {
         Map pMap = Map.BuildModelMap(MakeModel());

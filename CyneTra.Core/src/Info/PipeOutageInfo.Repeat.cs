@@ -58,7 +58,7 @@ namespace CyneTra.Core.Info
                 {
                     if (!pipes.Contains(p.AssetId)) continue; ;
 
-                    string sLine = String.Format("{0}\t{1}\t{2}", p.AssetId, dStartHour, pOutageInfo.Duration);
+                    string sLine = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}\t{2}", p.AssetId, dStartHour, pOutageInfo.Duration);
 
                     sw.AppendLine(sLine);
 
@@ -73,7 +73,7 @@ namespace CyneTra.Core.Info
             // junction.
             if (nodes == null || nodes.Count < 1)
             {
-                string sLine = String.Format("{0}\t{1}", "ALL", pOutageInfo.MinPressure);
+                string sLine = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}", "ALL", pOutageInfo.MinPressure);
                 sw.AppendLine(sLine);
             }
             else if (pModelInfo.Junctions != null)
@@ -82,7 +82,7 @@ namespace CyneTra.Core.Info
                 {
                     if (!nodes.Contains(n.AssetId)) continue;
 
-                    string sLine = String.Format("{0}\t{1}", n.AssetId, pOutageInfo.MinPressure);
+                    string sLine = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}", n.AssetId, pOutageInfo.MinPressure);
 
                     sw.AppendLine(sLine);
 

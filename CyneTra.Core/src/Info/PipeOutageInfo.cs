@@ -58,8 +58,8 @@ namespace CyneTra.Core.Info
                 {
                     if (pipeIDs.Contains(pipe.AssetId) == false)
                         continue;
-                    // Numbers use the current culture's format.
-                    string sPipeOutage = string.Format("{0}\t{1}\t{2}", pipe.AssetId, dTimeInHours, pOutageInfo.Duration);
+                    // Numbers use the invariant culture, so the engine always reads a point.
+                    string sPipeOutage = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}\t{2}", pipe.AssetId, dTimeInHours, pOutageInfo.Duration);
                     sb.AppendLine(sPipeOutage);
                 }
             }
@@ -72,7 +72,7 @@ namespace CyneTra.Core.Info
             // "ALL\t20".
             if (junctionIDs == null || junctionIDs.Count < 1)
             {
-                string sPressLine = string.Format("{0}\t{1}", "ALL", pOutageInfo.MinPressure);
+                string sPressLine = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}", "ALL", pOutageInfo.MinPressure);
                 sb.AppendLine(sPressLine);
             }
             else if (pModelInfo.Junctions != null)
@@ -81,7 +81,7 @@ namespace CyneTra.Core.Info
                 {
                     if (junctionIDs.Contains(j.AssetId) == false)
                         continue;
-                    string sPressLine = string.Format("{0}\t{1}", j.AssetId, pOutageInfo.MinPressure);
+                    string sPressLine = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1}", j.AssetId, pOutageInfo.MinPressure);
                     sb.AppendLine(sPressLine);
                 }
             }

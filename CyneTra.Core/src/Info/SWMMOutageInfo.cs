@@ -35,12 +35,11 @@ namespace CyneTra.Core.Info
                 dEndTime = dStartTime + Duration;
 
             sControl = "RULE OUTAGE_RULE1" + Environment.NewLine;
-            // ToString uses the current culture, so a comma decimal separator would appear in the
-            // rule text.
-            sControl += "IF SIMULATION TIME >= " + dStartTime.ToString() + Environment.NewLine;
+            // Times are written with the invariant culture, so the rule text always uses a point.
+            sControl += "IF SIMULATION TIME >= " + dStartTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + Environment.NewLine;
             if (Duration>0)
             {
-                sControl += "AND SIMULATION TIME < " + dEndTime.ToString() + Environment.NewLine;
+                sControl += "AND SIMULATION TIME < " + dEndTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + Environment.NewLine;
             }
             sControl += "THEN CONDUIT " + TargetPipe + " STATUS = CLOSED" + Environment.NewLine;
             if (Duration>0)
@@ -49,7 +48,7 @@ namespace CyneTra.Core.Info
                 // The second rule reopens the conduit at the end time, which is also where the
                 // first rule's closing window stops.
                 sControl += "RULE OUTAGE_RULE2" + Environment.NewLine;
-                sControl += "IF SIMULATION TIME >= " + dEndTime.ToString() + Environment.NewLine;
+                sControl += "IF SIMULATION TIME >= " + dEndTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + Environment.NewLine;
                 sControl += "THEN CONDUIT " + TargetPipe + " STATUS = OPEN" + Environment.NewLine;
             }
 
