@@ -71,10 +71,11 @@ namespace CyneTra.Application
             nCancel = 0;
             if (ProgressStatusInfo != null)
             {
-                if (ProgressStatusInfo.Worker.CancellationPending)
+                if (ProgressStatusInfo.Worker != null && ProgressStatusInfo.Worker.CancellationPending)
                 {
                     ProgressStatusInfo.Canceled = true;
-                    ProgressStatusInfo.WorkEventArgs.Cancel = true;
+                    if (ProgressStatusInfo.WorkEventArgs != null)
+                        ProgressStatusInfo.WorkEventArgs.Cancel = true;
                     nCancel = 1;
                 }
                 else

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using CyneTra.Core.Info;
 using CyneTra.Core.Water;
 using Xunit;
 
@@ -75,5 +77,19 @@ Two pipes from a reservoir
         Assert.True(model.OpenEPANET(upper, bRunModel: true), string.Join("; ", fixture.Messages.Select(m => m.Description)));
         Assert.True(model.OpenEPANET(null, upper, bRunModel: true), string.Join("; ", fixture.Messages.Select(m => m.Description)));
         Assert.True(File.Exists(Path.Combine(folder, "Net.out")));
+    }
+
+    [Fact]
+    public void AutoCalibrationProgressWithoutAWorkerShowsTheGeneration()
+    {
+        var model = new ModelService(null) { ProgressStatusInfo = new ProgressStatusInfo("Calibration") };
+        var callback = typeof(ModelService).GetMethod("ProgressRunAutoCal", BindingFlags.Instance | BindingFlags.NonPublic);
+        var args = new object[] { 40, 3, 0.123456, "", 0 };
+
+        callback.Invoke(model, args);
+
+        Assert.Equal(0, args[4]);
+        Assert.Equal("Generation no.: 3", model.ProgressStatusInfo.Message);
+        Assert.Equal(40, model.ProgressStatusInfo.HighestPercentageReached);
     }
 }
