@@ -61,4 +61,17 @@ public class AssetServiceTests
         Assert.Equal("diameter 200", entries[0].Details);
         Assert.Equal("Base", entries[1].Name);
     }
+
+    [Fact]
+    public void EuPipeCodesScoreRootsAsRootsAndConnectionsAsConnections()
+    {
+        using var fixture = new ProjectFixture();
+        var codes = fixture.Assets.GetDefectCodes(8, "eu-pipe");
+
+        var roots = codes.Single(c => c.Code == "BBA");
+        Assert.Equal(("Roots", 2d, "Cleaning"), (roots.Description, roots.DefaultScore, roots.RehabMethod));
+        Assert.Equal(4, codes.Single(c => c.Code == "BAA").DefaultScore);
+        Assert.Equal("Connection", codes.Single(c => c.Code == "BCA").Description);
+        Assert.Equal("Defective connection", codes.Single(c => c.Code == "BAH").Description);
+    }
 }

@@ -784,7 +784,7 @@ namespace CyneTra.Core.Survey
             var peipeDefects = new List<DefectCode>()
             {
                 //structures
-                new DefectCode{ Code = "BBA", DefaultScore = 4, DefectType = DefectCodeType.Structural, Description="Deformation", RehabMethod = "Point Repair" },
+                new DefectCode{ Code = "BAA", DefaultScore = 4, DefectType = DefectCodeType.Structural, Description="Deformation", RehabMethod = "Point Repair" },
                 new DefectCode{Code = "BAB", DefaultScore = 2, DefectType = DefectCodeType.Structural, Description="Crack", RehabMethod = "Lining"},
                 new DefectCode{Code = "BAC", DefaultScore = 4, DefectType = DefectCodeType.Structural, Description="Breakup/collapse", RehabMethod = "Point Repair"},
                 new DefectCode{Code = "BAD", DefaultScore = 3, DefectType = DefectCodeType.Structural, Description="Defective brickwork or masonry units ", RehabMethod = "Point Repair"},
@@ -794,7 +794,7 @@ namespace CyneTra.Core.Survey
                 new DefectCode{Code = "BAI", DefaultScore = 3, DefectType = DefectCodeType.Structural, Description="Exposed seal", RehabMethod = "Point Repair"},
                 new DefectCode{Code = "BAJ", DefaultScore = 4, DefectType = DefectCodeType.Structural, Description="Assembly movement", RehabMethod = "Lining"},
                 new DefectCode{Code = "BAK", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="Coating defect", RehabMethod = "Lining"},
-                new DefectCode{Code = "BCA", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="Defective connection", RehabMethod = "Point Repair"},
+                new DefectCode{Code = "BAH", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="Defective connection", RehabMethod = "Point Repair"},
                 new DefectCode{Code = "BCB", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="Faulty repair", RehabMethod = "Lining"},
                 new DefectCode{Code = "BCC", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="collector curvature", RehabMethod = "Point Repair"},
                 new DefectCode{Code = "BAM", DefaultScore = 1, DefectType = DefectCodeType.Structural, Description="Welding fault", RehabMethod = "Point Repair"},
