@@ -107,8 +107,9 @@ namespace CyneTra.AssetModule
                         pJunction.Y = Y;
                         pJunction.Elevation = rElv;
 
-                        // The graphic is added before the new asset joins its collection. A failed
-                        // add returns false without adding it.
+                        // The new asset joins its collection before its graphic is added, so a
+                        // failed add returns false with the asset kept in the model.
+                        pModelInfo.Junctions.Add(pJunction);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -116,8 +117,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Junctions.Add(pJunction);
                         break;
                     case WaterAssetType.Tank:
 
@@ -130,6 +129,7 @@ namespace CyneTra.AssetModule
                         pTank.Y = Y;
                         pTank.Elevation = rElv;
 
+                        pModelInfo.Tanks.Add(pTank);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -137,7 +137,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Tanks.Add(pTank);
                         break;
                     case WaterAssetType.Reservoir:
                         if (pModelInfo.Reservoirs == null)
@@ -149,6 +148,7 @@ namespace CyneTra.AssetModule
                         pReservoir.Y = Y;
                         pReservoir.Elevation = rElv;
 
+                        pModelInfo.Reservoirs.Add(pReservoir);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -156,8 +156,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Reservoirs.Add(pReservoir);
                         break;
 
                     default:
@@ -239,6 +237,7 @@ namespace CyneTra.AssetModule
                         // The new link is given the same vertex list object the source link held.
                         pPump.Points = pPoints;
 
+                        pModelInfo.Pumps.Add(pPump);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -246,7 +245,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Pumps.Add(pPump);
                         break;
                     case WaterAssetType.Valve:
                         if (pModelInfo.Valves == null)
@@ -258,6 +256,7 @@ namespace CyneTra.AssetModule
                         pValve.ToNodeId = sToID;
                         pValve.Points = pPoints;
 
+                        pModelInfo.Valves.Add(pValve);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -265,7 +264,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Valves.Add(pValve);
                         break;
                     case WaterAssetType.Pipe:
                         if (pModelInfo.Pipes == null)
@@ -283,6 +281,7 @@ namespace CyneTra.AssetModule
                         pPipe.Points = pPoints;
                         pPipe.Length = rLength;
 
+                        pModelInfo.Pipes.Add(pPipe);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -290,8 +289,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Pipes.Add(pPipe);
                         break;
                     default:
                         return false;
@@ -438,6 +435,7 @@ namespace CyneTra.AssetModule
                         pJunction.DepthInit = Y0;
                         pJunction.PondedArea = Apond;
 
+                        pModelInfo.Junctions.Add(pJunction);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -445,8 +443,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Junctions.Add(pJunction);
                         break;
                     case SewerAssetType.Outfall:
 
@@ -463,6 +459,7 @@ namespace CyneTra.AssetModule
                         // depths read from the source are not used.
                         pOutfall.Elevation = rElv;
 
+                        pModelInfo.Outfalls.Add(pOutfall);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -470,7 +467,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Outfalls.Add(pOutfall);
                         break;
                     case SewerAssetType.Divider:
                         if (pModelInfo.Dividers == null)
@@ -488,6 +484,7 @@ namespace CyneTra.AssetModule
                         pDivider.DepthInit = Y0;
                         pDivider.PondedArea = Apond;
 
+                        pModelInfo.Dividers.Add(pDivider);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -495,8 +492,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Dividers.Add(pDivider);
                         break;
                     case SewerAssetType.Storage:
                         if (pModelInfo.Storages == null)
@@ -514,6 +509,7 @@ namespace CyneTra.AssetModule
                         // Storage takes the depths but not the ponded area.
                         pStorage.DepthInit = Y0;
 
+                        pModelInfo.Storages.Add(pStorage);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -521,8 +517,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Storages.Add(pStorage);
                         break;
 
                     default:
@@ -640,6 +634,7 @@ namespace CyneTra.AssetModule
                         pPump.ToNodeId = sToID;
                         pPump.Points = pPoints;
 
+                        pModelInfo.Pumps.Add(pPump);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -647,7 +642,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Pumps.Add(pPump);
                         break;
                     case SewerAssetType.Orifice:
                         if (pModelInfo.Orifices == null)
@@ -661,6 +655,7 @@ namespace CyneTra.AssetModule
                         // Orifices and outlets store the single carried offset directly.
                         pOrifice.Offset = rOffset;
 
+                        pModelInfo.Orifices.Add(pOrifice);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -668,7 +663,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-                        pModelInfo.Orifices.Add(pOrifice);
                         break;
                     case SewerAssetType.Weir:
                         if (pModelInfo.Weirs == null)
@@ -680,6 +674,7 @@ namespace CyneTra.AssetModule
                         pWeir.ToNodeId = sToID;
                         pWeir.Points = pPoints;
 
+                        pModelInfo.Weirs.Add(pWeir);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -687,8 +682,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Weirs.Add(pWeir);
                         break;
                     case SewerAssetType.Outlet:
                         if (pModelInfo.Outlets == null)
@@ -701,6 +694,7 @@ namespace CyneTra.AssetModule
                         pOutlet.Points = pPoints;
                         pOutlet.Offset = rOffset;
 
+                        pModelInfo.Outlets.Add(pOutlet);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -708,8 +702,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Outlets.Add(pOutlet);
                         break;
                     case SewerAssetType.Conduit:
                         if (pModelInfo.Conduits == null)
@@ -730,6 +722,7 @@ namespace CyneTra.AssetModule
                         pConduit.OutletOffset = rOffset;
                         pConduit.Length = rLength;
 
+                        pModelInfo.Conduits.Add(pConduit);
                         if (bEditGraphic)
                         {
                             if (await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo, "", "", null) == false)
@@ -737,8 +730,6 @@ namespace CyneTra.AssetModule
                                 return false;
                             }
                         }
-
-                        pModelInfo.Conduits.Add(pConduit);
                         break;
                     default:
                         return false;

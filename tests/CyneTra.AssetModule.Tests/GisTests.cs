@@ -96,6 +96,24 @@ public class GisTests
     }
 
     [Fact]
+    public async Task ConvertingAWaterJunctionWhoseNewGraphicFailsKeepsTheAssetInTheModel()
+    {
+        using var project = new NetworkToolsProject();
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new CyneTra.Core.Water.WaterModelInfo();
+        model.Junctions.Add(new CyneTra.Core.Water.Junction { AssetId = "J1", X = 0, Y = 0, Elevation = 12 });
+        ModelService.GetInstance().ModelInfo = model;
+        try
+        {
+            // The map has no tank layer, so the tank graphic cannot be added.
+            Assert.False(await GISTools.ConvertWaterAssetTypeAsync(true, (int)WaterAssetType.Junction, (int)WaterAssetType.Tank, "J1", true));
+        }
+        finally { ModelService.GetInstance().ModelInfo = null; }
+
+        Assert.Equal(12, Assert.Single(model.Tanks, p => p.AssetId == "J1").Elevation);
+    }
+
+    [Fact]
     public async Task UpdatingWaterValvesFromATableSetsTheirInitialStatus()
     {
         using var project = new NetworkToolsProject();
