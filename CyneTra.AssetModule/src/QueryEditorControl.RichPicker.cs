@@ -43,7 +43,7 @@ public partial class QueryEditorControl : UserControl, IMessageFilter
                     && pPreloadCandidate.Values.Count > 0);
             bool bHasFieldOperands = GetAvailableAdvancedFieldOperands(sField).Any();
             string sMode = GetAdvancedValuePopupMode(sField, bHasValueOperands, bHasFieldOperands);
-            QueryValueCandidateResult? pResult = null;
+            QueryValueCandidateResult? pResult = m_pAdvancedValueCandidates.TryGetValue(GetAdvancedColumnKey(sField, GetAdvancedColumnDataSource(sField)), out QueryValueCandidateResult pCachedResult) ? pCachedResult : null;
             bool bLoadingValues = false;
             bool bCommittingSelection = false;
             int nSelectionUpdateDepth = 0;
@@ -94,7 +94,7 @@ public partial class QueryEditorControl : UserControl, IMessageFilter
             {
                 // Only the sample list is fetched here. Full values come from the load-all row,
                 // and a load already running is not started twice.
-                if (!bHasValueOperands && !bLoadingValues)
+                if (pResult == null && !bLoadingValues)
                 {
                     bLoadingValues = true;
                     try
