@@ -118,10 +118,10 @@ namespace CyneTra.AssetModule.Risk
                 return;
             }
 
-            // Loads only the LOF and COF files named in the risk. The rest are loaded but
-            // disabled.
-            List<COFItemInfo> pLOFItems = GetLOFCOFInfoList(true, pRiskInfo.LOFList);
-            List<COFItemInfo> pCOFItems = GetLOFCOFInfoList(false, pRiskInfo.COFList);
+            // Keeps only the LOF and COF items named in the risk. The rest are loaded disabled
+            // and left out.
+            List<COFItemInfo> pLOFItems = GetLOFCOFInfoList(true, pRiskInfo.LOFList)?.Where(p => p.Enable).ToList();
+            List<COFItemInfo> pCOFItems = GetLOFCOFInfoList(false, pRiskInfo.COFList)?.Where(p => p.Enable).ToList();
 
             if ((pLOFItems == null || pLOFItems.Count < 1) &&
                 (pCOFItems == null || pCOFItems.Count < 1)){
