@@ -418,8 +418,11 @@ namespace CyneTra.ModelModule
 						sLine = sLine.TrimFirstToken(" ");
 						if (!string.IsNullOrEmpty(sLine))
 						{
-							// Only a remainder of exactly "PM" adds 12 hours. For example,
-							// "CLOCKTIME 3 PM" gives 10800 + 43200 = 54000 seconds.
+							// A remainder of "AM" or "PM" reads a 12-hour clock, so 12 AM is midnight
+							// and 12 PM noon. For example, "CLOCKTIME 3 PM" gives 10800 + 43200 = 54000
+							// seconds.
+							if ((sLine.ToUpper() == "AM" || sLine.ToUpper() == "PM") && nTime >= 43200)
+								nTime -= 43200;
 							if (sLine.ToUpper() == "PM")
 							{
 								nTime += 43200;

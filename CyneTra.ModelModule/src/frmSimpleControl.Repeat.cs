@@ -430,11 +430,15 @@ namespace CyneTra.ModelModule
                             line = CyneTra.Core.Utl.StringHandling.TrimFirstToken(line);
                             if (!string.IsNullOrEmpty(line))
                             {
+                                // A trailing "AM" or "PM" reads a 12-hour clock, so 12 AM is
+                                // midnight and 12 PM noon.
+                                if ((line.ToUpper() == "AM" || line.ToUpper() == "PM") && nTimeSeconds >= 43200)
+                                    nTimeSeconds = nTimeSeconds - 43200;
                                 if (line.ToUpper() == "PM")
                                 {
                                     // A trailing "PM" adds 12 hours, so "7 PM" gives 25200 + 43200
-                                    // = 68400 seconds. Any other trailing word, including "AM",
-                                    // leaves the value unchanged.
+                                    // = 68400 seconds. Any other trailing word leaves the value
+                                    // unchanged.
                                     nTimeSeconds = nTimeSeconds + 43200; //12 * 3600
                                 }
                             }

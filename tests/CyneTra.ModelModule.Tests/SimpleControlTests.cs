@@ -28,6 +28,20 @@ public class SimpleControlTests
     }
 
     [Fact]
+    public void NoonAndMidnightClockTimesKeepTheirTimeThroughTheEditorText()
+    {
+        var model = Model();
+        model.Controls.Add(new Control { AssetId = "P1", ControlType = ControlType.ClockTime, Time = 43200 });
+        model.Controls.Add(new Control { AssetId = "P1", ControlType = ControlType.ClockTime, Time = 0, Setting = 1 });
+        var controls = new List<Control>();
+
+        // The editor shows them as "12:00 PM" and "12:00 AM".
+        Assert.True(SimpleControlService.TryParse(model, SimpleControlService.GetEditorText(model).Split(new[] { Environment.NewLine }, StringSplitOptions.None), controls, out string error), error);
+
+        Assert.Equal(new[] { 43200, 0 }, controls.Select(c => c.Time));
+    }
+
+    [Fact]
     public void UnknownLinksAndPipeSettingsAreRefused()
     {
         var controls = new List<Control>();
