@@ -213,4 +213,20 @@ public class ModelFormTests
         var control = project.Model.Controls.Single();
         Assert.Equal(("P2", CyneTra.Core.Water.ControlType.Time, 0f), (control.AssetId, control.ControlType, control.Setting));
     }
+
+    [Fact]
+    public void CancellingTheInflowDialogLeavesTheInflowAsItWas()
+    {
+        var inflow = new CyneTra.Editor.SWMM.Inflow { Inflows = new List<CyneTra.Editor.SWMM.InflowItem> { new() { Base = 1 } } };
+
+        Drive(() =>
+            {
+                var form = (Form)Activator.CreateInstance(typeof(ModelModule).Assembly.GetType("CyneTra.ModelModule.SWMM.frmInflow")!)!;
+                form.GetType().GetMethod("Init")!.Invoke(form, new object[] { inflow });
+                form.ShowDialog();
+            },
+            Click("frmInflow", "btnCancel", f => Field<DevExpress.XtraGrid.Views.Grid.GridView>(f, "gridViewDirect").SetRowCellValue(0, "Base", 5.0)));
+
+        Assert.Equal(1, inflow.Inflows.Single().Base);
+    }
 }

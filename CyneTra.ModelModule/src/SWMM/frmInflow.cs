@@ -46,7 +46,9 @@ namespace CyneTra.ModelModule.SWMM
         public bool Init(Editor.SWMM.Inflow pValue)
         {
             m_bInit = true;
-            m_pValue = pValue;
+            // The form edits a copy, so Cancel leaves the caller's object as it was; the edited
+            // inflow is handed back in m_pValue.
+            m_pValue = Newtonsoft.Json.JsonConvert.DeserializeObject<Editor.SWMM.Inflow>(Newtonsoft.Json.JsonConvert.SerializeObject(pValue));
             m_bOK = false;
 
             if (!InitControls()) return false;
@@ -74,8 +76,7 @@ namespace CyneTra.ModelModule.SWMM
 
         bool ReadData()
         {
-            // The grids are bound straight to these lists, with no copy, so grid edits reach the
-            // caller's object whether the dialog ends with OK or Cancel.
+            // The grids are bound straight to the copy's lists.
             if (m_pValue.Inflows == null)
                 m_pValue.Inflows = new List<InflowItem>();
             gridDirect.DataSource = m_pValue.Inflows;
