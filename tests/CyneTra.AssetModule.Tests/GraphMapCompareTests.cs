@@ -448,6 +448,33 @@ public class GraphMapCompareTests
     }
 
     [Fact]
+    public void ASewerScatterGraphKeepsItsFlowAxisNumericUnderAClockTimeLabel()
+    {
+        var service = OpenProject(AssetCategory.Sewer);
+        try
+        {
+            OpenSewerRunModel(service);
+            using var form = new SWMM.frmAssetSWMMScatterGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Scatter, AssetType = (int)SewerAssetType.Conduit, AssetId = "C1", Parameter = "Flow",
+                CompareParameter = "Velocity", Options = new GraphOptionInfo { TimeLabel = TimeLabelOption.Clock } }));
+            var chart = form.Controls.Find("chart", true).OfType<DevExpress.XtraCharts.ChartControl>().Single();
+            // The labels of the flow axis as drawn, after the form's own handler.
+            var labels = new List<string>();
+            chart.CustomDrawAxisLabel += (s, e) => { if (e.Item.Axis is DevExpress.XtraCharts.AxisX) labels.Add(e.Item.Text); };
+
+            chart.ExportToImage(new MemoryStream(), System.Drawing.Imaging.ImageFormat.Png);
+
+            Assert.NotEmpty(labels);
+            Assert.All(labels, text => double.Parse(text, System.Globalization.CultureInfo.CurrentCulture));
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
     public async Task TheSewerTwinDisplayColoursTheConduitsByTheFlowsOfTheRun()
     {
         using var project = new RiskProject();

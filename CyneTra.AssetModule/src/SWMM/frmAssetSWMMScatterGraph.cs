@@ -1521,8 +1521,9 @@ namespace CyneTra.AssetModule.SWMM
 
         private void chart_CustomDrawAxisLabel(object sender, CustomDrawAxisLabelEventArgs e)
         {
-            // With Hrs24 the chart's own numeric labels are left unchanged.
-            if (m_nTimeLabelOption == TimeLabelOption.Hrs24) return;
+            // Both axes hold parameter values, not hours, so the chart's own numeric labels are
+            // left unchanged whatever the time label option.
+            return;
 
             AxisBase pAxis = e.Item.Axis;
             if (pAxis is not AxisX) return;
