@@ -558,6 +558,28 @@ public class GraphMapCompareTests
         finally { AssetService.GetInstance().AssetRegInfo = null; }
     }
 
+    [Fact]
+    public void TheSewerComparisonsTwinButtonOpensTheEditorOfTheSelectedConduit()
+    {
+        var service = OpenProject(AssetCategory.Sewer);
+        var events = new Prism.Events.EventAggregator();
+        var commands = new List<ModelCmdInfo>();
+        events.GetEvent<OnModelCmdEvent>().Subscribe(c => commands.Add(c));
+        new ModelService(events);
+        try
+        {
+            using var form = new SWMM.frmSWMMScenarioComparison();
+            form.Init();
+            var tree = form.Controls.Find("tree", true).OfType<TreeView>().Single();
+            tree.SelectedNode = tree.Nodes["Conduit"].Nodes.Add("C1");
+
+            form.Controls.Find("toolStrip1", true).OfType<ToolStrip>().Single().Items["btnTwinAttribute"].PerformClick();
+
+            Assert.Equal((ModelCmdType.TwinEditor, (int)SewerAssetType.Conduit), (commands.Single().ModelCmdType, commands.Single().AssetType));
+        }
+        finally { service.AssetRegInfo = null; }
+    }
+
     [Theory]
     [InlineData(true, "Pipe")]
     [InlineData(false, "Conduit")]

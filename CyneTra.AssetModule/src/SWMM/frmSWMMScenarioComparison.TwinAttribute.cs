@@ -39,9 +39,9 @@ namespace CyneTra.AssetModule.SWMM
             {
                 return;
             }
-            // Only enum values 0 through 5 are accepted; a name that parses to a higher value
-            // stops here.
-            if ((int)aType > 5)
+            // Only the kinds the twin editor shows, Junction through Raingage, are accepted; a
+            // name that parses to a later value stops here.
+            if (aType > SewerAlternativeType.Raingage)
             {
                 return;
             }
