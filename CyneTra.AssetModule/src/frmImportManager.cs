@@ -372,7 +372,9 @@ namespace CyneTra.AssetModule
         private async Task<bool> ReadDataAsync()
         {
             // With m_bInitControl cleared, this fires cmbAssetType_SelectedIndexChanged, which
-            // rebuilds the target rows that ReadMapping fills.
+            // rebuilds the target rows that ReadMapping fills. The index is cleared first so the
+            // event fires also for the type InitControl already selected.
+            cmbAssetType.SelectedIndex = -1;
             cmbAssetType.SelectedIndex = m_pImportSettings.AssetType;
 
             if (m_pImportSettings.DatasourceType == 1)

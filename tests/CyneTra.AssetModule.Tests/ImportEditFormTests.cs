@@ -170,6 +170,22 @@ public sealed class ImportEditFormTests : IDisposable
     }
 
     [Fact]
+    public void SavedImportSettingsForTheFirstAssetTypeShowItsFieldsWithTheirMappings()
+    {
+        using var project = new RiskProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        using var ui = UiThread.Own();
+        using var form = new frmImportManager();
+        var settings = new ImportSettings { AssetType = (int)SewerAssetType.Manhole, Table = "wPressurizedMain", IDField = "FacilityID",
+            TwinMappings = new Dictionary<string, string> { ["Active"] = "Material" } };
+
+        Assert.True(NetworkToolsProject.Pump(form.InitAsync(settings)));
+
+        var active = Find<ListView>(form, "lstTwinMapping").Items.Cast<ListViewItem>().Single(i => i.Text == "Active");
+        Assert.Equal("Material", active.SubItems[1].Text);
+    }
+
+    [Fact]
     public void TheInformationTableIsEditedAndSavedWithTheProject()
     {
         using var project = new RiskProject();
