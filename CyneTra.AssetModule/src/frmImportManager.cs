@@ -77,8 +77,8 @@ namespace CyneTra.AssetModule
             {
                 // The combo index is used as the asset type value everywhere else (ReadDataAsync,
                 // SaveData, ResetTargetMappingFields), so this loop must add every enum member
-                // from Hydrant to Pump in enum order, and Hydrant must be value 0.
-                for (WaterAssetType AssetType = WaterAssetType.Hydrant; AssetType <= WaterAssetType.Pump; AssetType++)
+                // from Junction (value 0) to Pump in enum order.
+                for (WaterAssetType AssetType = WaterAssetType.Junction; AssetType <= WaterAssetType.Pump; AssetType++)
                 {
                     cmbAssetType.Items.Add(AssetType.ToString());
                 }

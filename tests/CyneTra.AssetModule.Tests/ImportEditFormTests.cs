@@ -186,6 +186,24 @@ public sealed class ImportEditFormTests : IDisposable
     }
 
     [Fact]
+    public void AWaterProjectsImportManagerOffersJunctionsWithTheirTargetFields()
+    {
+        using var project = new RiskProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Water;
+        using var ui = UiThread.Own();
+        using var form = new frmImportManager();
+        Assert.True(NetworkToolsProject.Pump(form.InitAsync(new ImportSettings { AssetType = (int)WaterAssetType.Tank, Table = "wPressurizedMain", IDField = "FacilityID" })));
+
+        var assetType = Find<ComboBox>(form, "cmbAssetType");
+        assetType.SelectedItem = "Junction";
+
+        Assert.Equal((int)WaterAssetType.Junction, assetType.SelectedIndex);
+        var targets = Find<ListView>(form, "lstTwinMapping").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+        Assert.Equal("Active", targets[0]);
+        Assert.Contains(targets, t => t.StartsWith("EmitFlowCoeff"));
+    }
+
+    [Fact]
     public void TheInformationTableIsEditedAndSavedWithTheProject()
     {
         using var project = new RiskProject();
