@@ -60,7 +60,16 @@ namespace CyneTra.AssetModule
                 // geodatabase access on that thread.
                 await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(async () =>
                 {
-                    pAssetInfo = await SelectElementAsync(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
+                    if (!pRowCursor.MoveNext()) return;
+                    pFeat = pRowCursor.Current as Feature;
+                    if (pFeat == null) return;
+                    sValue = StringHandling.DBObj2Str(pFeat[nFldIndex]);
+                    if (bReadAttributes)
+                        await DocWinProperty.Instance.ReadAssetData(nAssetType, sValue, pFeat, sLayerName);
+                    pAssetInfo = new AssetInfo { AssetType = nAssetType, AssetID = sValue };
+                    pAssetInfo.SetGeometry(pFeat.GetShape());
+                    if (bZoom) ZoomToGeometry(pFeat.GetShape());
+                    if (bFlash) MapView.Active.FlashFeature(layer, pFeat.GetObjectID());
                 });
                 return pAssetInfo;
             }

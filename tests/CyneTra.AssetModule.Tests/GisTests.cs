@@ -34,6 +34,19 @@ public class GisTests
     }
 
     [Fact]
+    public async Task PickingWithASearchDistanceReturnsTheNearestAsset()
+    {
+        using var project = new NetworkToolsProject();
+        var pick = ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(50, 40, ArcGIS.Core.Geometry.SpatialReferences.WebMercator);
+
+        // Neither main touches the pick: P2 (y=50) lies 10 from it, P1 (y=0) 40.
+        var info = await new AssetModule().GetAssetInfoAsync(project.Service.AssetRegInfo.GetPipeAssetType(), "wPressurizedMain", "FacilityID", pick,
+            false, false, false, true, SpatialRelationship.Intersects, 60);
+
+        Assert.Equal("P2", info?.AssetID);
+    }
+
+    [Fact]
     public void AStreetLineBesideABentPipeKeepsEachLegParallelAndClearOfThePipe()
     {
         static ArcGIS.Core.Geometry.MapPoint Pt(double x, double y) => ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(x, y);
