@@ -177,10 +177,9 @@ namespace CyneTra.AssetModule.Risk
         }
 
         /// <summary>
-        /// async void: the caller cannot await this or observe its exceptions. It only fills items
-        /// that have no classes yet.
+        /// It only fills items that have no classes yet.
         /// </summary>
-        private static async void EnforceClassificationAsync(bool bIsWater, List<COFItemInfo> pLOFCOFItems)
+        private static async Task EnforceClassificationAsync(bool bIsWater, List<COFItemInfo> pLOFCOFItems)
         {
             foreach (COFItemInfo pItem in pLOFCOFItems)
             {
@@ -1767,10 +1766,10 @@ namespace CyneTra.AssetModule.Risk
         private static async Task<List<RiskResult>> CalculateTotalLOFCOFAsync(BackgroundWorker worker, DoWorkEventArgs e, List<COFItemInfo> pLOFCOFItems, RiskInfo pRiskInfo, bool bIsLOF = false, bool bUsePeakValue = false)
         {
             AssetRegInfo pAssetReginfo = AssetService.GetInstance().AssetRegInfo;
-            if (pAssetReginfo == null)return null;
+            if (pAssetReginfo == null || pLOFCOFItems == null)return null;
             // Gives default classes to items that have none. The items' scores are then read from
             // their stored results.
-            EnforceClassificationAsync(pAssetReginfo.IsWater(), pLOFCOFItems);
+            await EnforceClassificationAsync(pAssetReginfo.IsWater(), pLOFCOFItems);
             FeatureLayer assetlayer = AssetModule.GetActiveAssetLayer();
             
             if (assetlayer == null)
