@@ -1847,7 +1847,17 @@ namespace CyneTra.AssetModule
                                     bHasPush = true;
                                     break;
                                 case SewerAlternativeType.Inflow:
-                                    pSewerInfo.Junctions = pCurSewerInfo.Junctions;
+                                    // Inflows sit on the nodes: each node of the target takes the
+                                    // inflows of the active model's node with its ID, or none.
+                                    Dictionary<string, CyneTra.Editor.SWMM.Inflow> pInflowDict = new Dictionary<string, CyneTra.Editor.SWMM.Inflow>();
+                                    pCurSewerInfo.Junctions?.ForEach(p => pInflowDict[p.AssetId ?? ""] = p.Inflows);
+                                    pCurSewerInfo.Outfalls?.ForEach(p => pInflowDict[p.AssetId ?? ""] = p.Inflows);
+                                    pCurSewerInfo.Dividers?.ForEach(p => pInflowDict[p.AssetId ?? ""] = p.Inflows);
+                                    pCurSewerInfo.Storages?.ForEach(p => pInflowDict[p.AssetId ?? ""] = p.Inflows);
+                                    pSewerInfo.Junctions?.ForEach(p => p.Inflows = pInflowDict.TryGetValue(p.AssetId ?? "", out CyneTra.Editor.SWMM.Inflow f) ? f : null);
+                                    pSewerInfo.Outfalls?.ForEach(p => p.Inflows = pInflowDict.TryGetValue(p.AssetId ?? "", out CyneTra.Editor.SWMM.Inflow f) ? f : null);
+                                    pSewerInfo.Dividers?.ForEach(p => p.Inflows = pInflowDict.TryGetValue(p.AssetId ?? "", out CyneTra.Editor.SWMM.Inflow f) ? f : null);
+                                    pSewerInfo.Storages?.ForEach(p => p.Inflows = pInflowDict.TryGetValue(p.AssetId ?? "", out CyneTra.Editor.SWMM.Inflow f) ? f : null);
                                     bHasPush = true;
                                     break;
                             }

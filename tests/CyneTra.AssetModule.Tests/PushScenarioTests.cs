@@ -139,4 +139,46 @@ public sealed class PushScenarioTests : IDisposable
             ModelService.GetInstance().SWMMModelInfo = null;
         }
     }
+
+    [Fact]
+    public void CloningASewerScenarioCopiesTheInflowsOfItsStorages()
+    {
+        var service = AssetService.GetInstance();
+        service.AssetRegInfo = new Core.Info.AssetRegInfo { AssetDataPath = folder, AssetCategory = Core.Common.AssetCategory.Sewer };
+        File.WriteAllText(Path.Combine(folder, "Base.inp"), "[TITLE]\nBase network\n");
+        Assert.True(new ScenarioService().CreateScenario(service.GetScenarioInfos(), "Base", "Child").Success);
+        // Base and Child share the storage twin set "S", so the storages themselves are not cloned.
+        var scenarios = service.GetScenarioInfos();
+        foreach (var scenario in scenarios) scenario.AlternativeInfo[(int)Core.Info.SewerAlternativeType.Storage] = new Core.Info.AlternativeInfo((int)Core.Info.SewerAlternativeType.Storage, "S") { IsWater = false };
+        Assert.True(service.SaveScenarioInfoToDB(scenarios));
+        Assert.True(service.SaveScenarioData(service.GetScenarioInfo("Child"), new Core.SWMM.SWMMModelInfo { Storages = new() { new Core.SWMM.Storage { AssetId = "S1" } } }));
+        // The base, the active scenario, gives S1 a dry weather inflow.
+        ModelService.GetInstance().SWMMModelInfo = new Core.SWMM.SWMMModelInfo
+        {
+            Storages = new() { new Core.SWMM.Storage { AssetId = "S1", Inflows = new Editor.SWMM.Inflow { DWFs = new() { new Editor.SWMM.DWF { Base = 2.5 } } } } }
+        };
+        try
+        {
+            AssetFormTests.Drive(ScenarioUtl.PushChangeToScenarios, forms =>
+            {
+                var form = forms.OfType<frmPushChangeToScenarios>().SingleOrDefault();
+                if (form == null) return false;
+                form.Controls.Find("treeScenario", true).OfType<TreeView>().Single().Nodes.Find("Child", true).Single().Checked = true;
+                form.BeginInvoke(new Action(form.Controls.Find("toolStrip2", true).OfType<ToolStrip>().Single().Items["btnClone"].PerformClick));
+                return true;
+            }, HydraulicTests.Answer("Yes"), forms =>
+            {
+                if (!forms.OfType<frmPushChangeToScenarios>().Any()) return false;
+                var form = forms.OfType<frmPushChangeToScenarios>().Single();
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            });
+
+            Assert.Equal(2.5, service.OpenSWMMModelInfo("Child").Storages.Single().Inflows?.DWFs?.Single().Base);
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+        }
+    }
 }
