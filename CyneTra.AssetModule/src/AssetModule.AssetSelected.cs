@@ -114,7 +114,7 @@ namespace CyneTra.AssetModule
 
                 AssetInfo? pAssetInfo = await ArcGIS.Desktop.Framework.Threading.Tasks.QueuedTask.Run(async () =>
                 {
-                    return await SelectElementAsync(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID);
+                    return await SelectElementAsync(nAssetType, sLayerName, sIDField, pGeo, bZoom, bFlash, bReadAttributes, bReadID, nSpatilRelate, rSrearchDistance, sWhereClause);
                 });
                 return pAssetInfo;
             }

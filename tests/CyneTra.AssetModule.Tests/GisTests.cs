@@ -47,6 +47,19 @@ public class GisTests
     }
 
     [Fact]
+    public async Task PickingWithAWhereClauseReturnsOnlyAnAssetThatMeetsIt()
+    {
+        using var project = new NetworkToolsProject();
+        var pick = ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(50, 0, ArcGIS.Core.Geometry.SpatialReferences.WebMercator);
+
+        // PU1 and PU2 lie on the same line through the pick; the clause keeps PU2 alone.
+        var info = await new AssetModule().GetAssetInfoAsync((int)WaterAssetType.Pump, "wPump", "FacilityID", pick,
+            false, false, false, true, SpatialRelationship.Intersects, 0, "FacilityID = 'PU2'");
+
+        Assert.Equal("PU2", info?.AssetID);
+    }
+
+    [Fact]
     public void AStreetLineBesideABentPipeKeepsEachLegParallelAndClearOfThePipe()
     {
         static ArcGIS.Core.Geometry.MapPoint Pt(double x, double y) => ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(x, y);
