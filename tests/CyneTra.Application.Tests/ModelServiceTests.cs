@@ -80,6 +80,38 @@ Two pipes from a reservoir
     }
 
     [Fact]
+    public void TheMultiSpeciesIdGetterHandsBackTheSpeciesName()
+    {
+        using var fixture = new ProjectFixture();
+        var app = AppService.GetInstance();
+        app.SetAppHome(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+        Assert.True(app.LoadDlls());
+        string inp = Path.Combine(fixture.Folder, "Base.inp"), msx = Path.Combine(fixture.Folder, "Base.msx");
+        File.WriteAllText(inp, Network);
+        File.WriteAllText(msx, "[SPECIES]\n BULK CL2 MG\n");
+        // Mono binds the engine calls when the method holding them is compiled, so they follow
+        // LoadDlls in a method of their own.
+        ReadSpecies();
+
+        void ReadSpecies()
+        {
+            Assert.Equal(ErrorCode.Ok, Engine.WaterEngineAPI.ENopen(inp, Path.Combine(fixture.Folder, "Base.rpt")));
+            try
+            {
+                Assert.Equal(Engine.MSXErrorCode.Ok, Engine.MSXEngineAPI.MSXopen(msx, null));
+                var name = new System.Text.StringBuilder(Engine.MSXEngineAPI.MAXID + 1);
+                Assert.Equal(Engine.MSXErrorCode.Ok, Engine.MSXEngineAPI.MSXgetID(Engine.MSXObjectType.MSX_SPECIES, 1, name, out int length));
+                Assert.Equal(("CL2", 3), (name.ToString(), length));
+            }
+            finally
+            {
+                Engine.MSXEngineAPI.MSXclose();
+                Engine.WaterEngineAPI.ENclose();
+            }
+        }
+    }
+
+    [Fact]
     public void AutoCalibrationProgressWithoutAWorkerShowsTheGeneration()
     {
         var model = new ModelService(null) { ProgressStatusInfo = new ProgressStatusInfo("Calibration") };

@@ -99,12 +99,12 @@ namespace CyneTra.Application.Engine
         public static extern MSXErrorCode MSXgetIDlen(MSXObjectType objType, 
             int nIndex, out int nLength);
         /// <summary>
-        /// The name buffer is an immutable managed string marshalled in only, so any text the
-        /// engine writes into it is not seen by the caller.
+        /// The caller supplies a StringBuilder of at least MAXID + 1 characters to receive the
+        /// name.
         /// </summary>
         [DllImport(EngineDll, CharSet = CHARSET, CallingConvention = CONVENTION)]
         public static extern MSXErrorCode MSXgetID(MSXObjectType objType, 
-            int nIndex, [MarshalAs(UnmanagedType.LPStr)] string name, out int nLength);
+            int nIndex, [Out, MarshalAs(UnmanagedType.LPStr)] StringBuilder name, out int nLength);
         [DllImport(EngineDll, CallingConvention = CONVENTION)]
         public static extern MSXErrorCode MSXgetcount(MSXObjectType objType, out int nCount);
         /// <summary>
