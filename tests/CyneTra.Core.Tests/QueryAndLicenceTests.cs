@@ -50,6 +50,21 @@ public class QueryAndLicenceTests
     }
 
     [Fact]
+    public void AttributeTable_KeepsEveryRecordWhenOneHoldsAnAttributeWithoutAColumn()
+    {
+        var pTable = new InfoTable
+        {
+            TableInfo = new TableInfo { Fields = new List<FieldInfo> { new FieldInfo { Name = "DIAM", DataType = FieldDataType.Double } } },
+            ElmInfos = new Dictionary<string, ElementInfo>
+            {
+                ["P1"] = new ElementInfo { ElmInfo = new Dictionary<string, object> { ["DIAM"] = "150", ["OLD"] = "x" } },
+                ["P2"] = new ElementInfo { ElmInfo = new Dictionary<string, object> { ["DIAM"] = "200" } },
+            }
+        };
+        Assert.Equal(new object[] { "P1", 150d, "P2", 200d }, pTable.GetDataTable().Rows.Cast<System.Data.DataRow>().SelectMany(r => new[] { r["ID"], r["DIAM"] }));
+    }
+
+    [Fact]
     public void LicenceKey_IsRefused()
     {
         AppInfo pInfo = new AppInfo();

@@ -255,6 +255,8 @@ namespace CyneTra.Core.Info
                         dgRow["ID"] = sID;
                         foreach (var y in vInfo)
                         {
+                            // Attributes with no matching column are left out.
+                            if (!dgTable.Columns.Contains(y.Key)) continue;
                             // Null or whitespace values are written as DBNull, whatever the column
                             // type.
                             if (y.Value == null || string.IsNullOrWhiteSpace(y.Value.ToString()))
@@ -262,7 +264,6 @@ namespace CyneTra.Core.Info
                                 dgRow[y.Key] = DBNull.Value;
                                 continue;
                             }
-                            // The record key must name a column of the table being built.
                             Type dFieldType = dgTable.Columns[y.Key].DataType;
                             string sValue = y.Value.ToString();
                             if (dFieldType == typeof(double))

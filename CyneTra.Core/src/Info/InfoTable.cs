@@ -299,6 +299,9 @@ namespace CyneTra.Core.Info
                         pRow["ID"] = sID;
                         foreach (var pField in pInfo)
                         {
+                            // Attributes with no matching column are left out.
+                            if (!pTable.Columns.Contains(pField.Key))
+                                continue;
                             // Null or whitespace-only values are written as DBNull so typed
                             // columns accept them.
                             if (pField.Value == null || string.IsNullOrWhiteSpace(pField.Value.ToString()))
