@@ -475,6 +475,34 @@ public class GraphMapCompareTests
     }
 
     [Fact]
+    public void ASewerScatterGraphPlotsASystemCompareParameterFromTheSystemOutput()
+    {
+        var service = OpenProject(AssetCategory.Sewer);
+        try
+        {
+            OpenSewerRunModel(service);
+            // The system's outflow (the 12th system value, after each period's time, node and link
+            // values) is 1, 3 and 6.
+            string file = service.GetModelOutputPath("Base", "");
+            byte[] bytes = File.ReadAllBytes(file);
+            int results = BitConverter.ToInt32(bytes, bytes.Length - 16);
+            for (int i = 0; i < 3; i++) BitConverter.GetBytes(new[] { 1f, 3f, 6f }[i]).CopyTo(bytes, results + 136 * i + 8 + 4 * (12 + 5 + 11));
+            File.WriteAllBytes(file, bytes);
+            using var form = new SWMM.frmAssetSWMMScatterGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Scatter, AssetType = (int)SewerAssetType.Conduit, AssetId = "C1", Parameter = "Flow", CompareParameter = "System - Outflow" }));
+
+            var points = Plotted(form);
+            Assert.Equal(new[] { 0.5d, 1.5d, 3d }, points.Select(p => p.X));
+            Assert.Equal(new[] { 1d, 3d, 6d }, points.Select(p => p.Y));
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
     public async Task TheSewerTwinDisplayColoursTheConduitsByTheFlowsOfTheRun()
     {
         using var project = new RiskProject();

@@ -486,11 +486,12 @@ namespace CyneTra.AssetModule.SWMM
         }
 
         /// <summary>
-        /// X comes from sParameter and Y from sParameter2. Absolute values are applied to both when
-        /// enabled.
+        /// X comes from sParameter and Y from sParameter2, read from pOutput2 when given (the
+        /// system output). Absolute values are applied to both when enabled.
         /// </summary>
         private List<TSPoint>? GetDatapoints(List<Dictionary<string, float>> m_pOutput, string sParameter,
-            string sParameter2, double nStartTime = 0, long nTimeStep = 3600)
+            string sParameter2, double nStartTime = 0, long nTimeStep = 3600,
+            List<Dictionary<string, float>>? pOutput2 = null)
         {
             if (string.IsNullOrEmpty(sParameter)) return null;
             try
@@ -517,7 +518,7 @@ namespace CyneTra.AssetModule.SWMM
                             float rValue2 = 0;
                             if (!string.IsNullOrEmpty(sParameter2))
                             {
-                                rValue2 = m_pOutput[i][sParameter2];
+                                rValue2 = (pOutput2 ?? m_pOutput)[i][sParameter2];
                                 if (m_bAbsoluteValue)
                                 {
                                     rValue2 = Math.Abs(rValue2);
@@ -543,7 +544,7 @@ namespace CyneTra.AssetModule.SWMM
         /// time info is unavailable.
         /// </summary>
         private List<TSPoint>? GetDatapoints(string sScenario, SewerAssetType nAssetType, string sID, string sParameter,
-            string sParameter2)
+            string sParameter2, bool bIsSystemItem = false)
         {
             var pAssetRegInfo = AssetService.GetInstance().AssetRegInfo;
             if (pAssetRegInfo == null) return null;
@@ -568,7 +569,8 @@ namespace CyneTra.AssetModule.SWMM
                 return null;
             }
             
-            return GetDatapoints(m_pOutput, sParameter, sParameter2, nStartTime, nTimeStep);
+            return GetDatapoints(m_pOutput, sParameter, sParameter2, nStartTime, nTimeStep,
+                bIsSystemItem ? AssetModule.ReadSWMMSystemTSData(sScenario) : null);
         }
 
         /// <summary>
@@ -617,13 +619,12 @@ namespace CyneTra.AssetModule.SWMM
             string sParameter2 = "";
             string sParameter2WithoutSystem = "";
 
-            // Compare items prefixed "System -" come from ResetCompareCombo. Only the name after
-            // the first "-" token is used, and only for the unit label. sParameter2 stays empty
-            // for them.
+            // Compare items prefixed "System -" come from ResetCompareCombo. The name after the
+            // first "-" token is the key read from the system output.
             if (!string.IsNullOrEmpty(cmbCompareParameter.Text) &&
                 cmbCompareParameter.Text.IndexOf("System -") >= 0)
             {
-                sParameter2WithoutSystem = StringHandling.TrimFirstToken(cmbCompareParameter.Text, "-");
+                sParameter2 = sParameter2WithoutSystem = StringHandling.TrimFirstToken(cmbCompareParameter.Text, "-");
                 bIsSystemItem = true;
             }
             else
@@ -631,7 +632,8 @@ namespace CyneTra.AssetModule.SWMM
                 sParameter2 = cmbCompareParameter.Text;
             }
 
-            var pList = GetDatapoints(m_pOutput, cmbParameter.Text, sParameter2, m_nStartTime, m_nTimeStep);
+            var pList = GetDatapoints(m_pOutput, cmbParameter.Text, sParameter2, m_nStartTime, m_nTimeStep,
+                bIsSystemItem ? m_pSystemOutput : null);
 
             List<Pollutant> pPollutantList = ModelWrapper.GetPollutantList();
             string sBODPollutantName = ModelWrapper.GetBODPollutantName();
@@ -707,7 +709,7 @@ namespace CyneTra.AssetModule.SWMM
                     var sScenarioFile = CyneTra.Application.AssetService.GetInstance().GetModelRunPath(sScenarioName);
                     if (!File.Exists(sScenarioFile)) continue;
 
-                    var dl = GetDatapoints(sScenarioName, m_nAssetType, m_sID, cmbParameter.Text, sParameter2);
+                    var dl = GetDatapoints(sScenarioName, m_nAssetType, m_sID, cmbParameter.Text, sParameter2, bIsSystemItem);
                     if (dl == null || dl.Count < 1) continue;
 
                     var se = new Series(m_sID + " (" + sScenarioName + ")", ViewType.Point);
