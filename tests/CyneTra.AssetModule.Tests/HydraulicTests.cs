@@ -139,6 +139,22 @@ public class HydraulicTests
     }
 
     [Fact]
+    public void TheInflowsUnitHydrographButtonOpensTheGroupInTheUnitHydrographEditor()
+    {
+        OpenProject();
+        List<ModelCmdInfo> commands = WatchModelCommands();
+        using var form = new frmInflow();
+        Assert.True(form.Init(new Inflow()));
+        form.Show();
+        Find<TabControl>(form, "tabControl1").SelectedTab = Find<TabPage>(form, "tabPageRDII");
+        Find<ComboBox>(form, "cmbUHGroup").Text = "UH1";
+
+        Find<Button>(form, "btnUHGroup").PerformClick();
+
+        Assert.Equal((ModelCmdType.UHGroup, "UH1"), (commands.Single().ModelCmdType, commands.Single().ID));
+    }
+
+    [Fact]
     public void FlushingSequenceIsEditedAndSavedWithItsZone()
     {
         OpenProject();

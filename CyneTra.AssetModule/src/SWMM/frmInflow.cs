@@ -471,7 +471,7 @@ namespace CyneTra.AssetModule.SWMM
             if (string.IsNullOrEmpty(id))
                 return;
 
-            ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.Timeseries, ID = id });
+            ModelService.GetInstance().RunModelCmd(new ModelCmdInfo() { ModelCmdType = ModelCmdType.UHGroup, ID = id });
             // Marks the model dirty after the command runs.
             AssetService.GetInstance().IsDigitalTwinDirty = true;
         }
