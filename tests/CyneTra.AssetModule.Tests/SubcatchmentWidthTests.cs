@@ -74,6 +74,38 @@ public sealed class SubcatchmentWidthTests : IDisposable
         Assert.Equal(("flowdir.asc", "flowlen"), (info.FlowDirectionLyr, info.OutputFlowLength));
     }
 
+    [Fact]
+    public void AWidthRunOverTwoSubcatchmentsLeavesOneFlowLengthLayerOnTheMap()
+    {
+        using var project = new RiskProject();
+        var model = HydrologyEditFormTests.SewerCatchments(project);
+        File.WriteAllText(Path.Combine(project.Folder, "flowdir.asc"), "ncols 6\nnrows 2\nxllcorner 0\nyllcorner 0\ncellsize 50\nNODATA_value -9999\n1 1 1 1 1 1\n1 1 1 1 1 1\n");
+        ArcGIS.Desktop.Mapping.LayerFactory.Instance.CreateLayer(new Uri(Path.Combine(project.Folder, "flowdir.asc")), ArcGIS.Desktop.Mapping.MapView.Active.Map);
+        ProjectService.GetInstance().SetProjectKey(Path.Combine(project.Folder, "Risk.aprx"));
+        try
+        {
+            AssetFormTests.Drive(GPTools.CalculateWidth, forms =>
+            {
+                var form = forms.OfType<frmCalculateWidth>().SingleOrDefault();
+                if (form == null) return false;
+                Find<TextBox>(form, "txtOutput").Text = "flowlen";
+                Find<Button>(form, "btnRun").PerformClick();
+                return true;
+            }, forms =>
+            {
+                var form = forms.OfType<frmCalculateWidth>().Single();
+                if (!Find<TextBox>(form, "lblOK").Visible) return false;
+                forms.OfType<frmCreateProgressStatus>().SingleOrDefault()?.Close();
+                Find<Button>(form, "btnClose").PerformClick();
+                return true;
+            }, forms => forms.Length == 0);
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        Assert.Equal(new[] { 200d, 200 }, model.Subcatchments.Select(s => s.Width));
+        Assert.Single(ArcGIS.Desktop.Mapping.MapView.Active.Map.FindLayers("flowlen"));
+    }
+
     /// <summary>
     /// J1 -C1-> J2 -C2-> J3: the profile's Paths button asks for a downstream node on the map,
     /// which the live select tool picks around J3; the path dialog lists J1 -> J3, and a double

@@ -235,6 +235,10 @@ namespace CyneTra.AssetModule.SubcatchmentTool
                 // value.
                 parameters = Geoprocessing.MakeValueArray(sCutPolygonDataSource, "AssetId", sOutputFlowLengthPath, sOutputZonePath, "MAXIMUM");
 
+                // The layer added for the previous subcatchment holds the raster overwritten here,
+                // so it leaves the map and the lookup below reads only this subcatchment's layer.
+                await QueuedTask.Run(() => MapView.Active.Map.RemoveLayers(MapView.Active.Map.FindLayers(m_pSubcatchToolInfo.OutputFlowLength, true)));
+
                 cts = new System.Threading.CancellationTokenSource();
 
                 results = await Geoprocessing.ExecuteToolAsync("ZonalStatistics_sa", parameters, null,
