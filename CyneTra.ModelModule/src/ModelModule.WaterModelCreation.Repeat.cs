@@ -150,15 +150,14 @@ public partial class ModelModule : IModule
                 }
                 rDmd = Math.Round(rDmd, 1);
 
-                // Pipes are added only when the junction layer and its ID field were found.
-                // Without them the loop builds no pipes and still writes the file.
-                if (pJunctionLayer != null && nJunctionIDField > -1)
+                // The junction layer is searched only when it and its ID field were found.
+                // Without them each pipe end is resolved by the steps that follow.
                 {
                     // Only the first feature inside the buffer is used. When several junctions lie
                     // within the search distance, the cursor order decides which one the pipe
                     // connects to.
                     pRowCursor?.Dispose(); pFeature?.Dispose();
-                    pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                    pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects) : null;
                     if (pRowCursor != null)
                     {
                         if (pRowCursor.MoveNext())
@@ -225,7 +224,7 @@ public partial class ModelModule : IModule
                     // layer, then system valve layer, then an existing junction at the same point,
                     // then a generated one.
                     pRowCursor?.Dispose(); pFeature?.Dispose();
-                    pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                    pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects) : null;
                     if (pRowCursor != null)
                     {
                         if (pRowCursor.MoveNext())

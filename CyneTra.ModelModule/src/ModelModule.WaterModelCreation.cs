@@ -175,11 +175,10 @@ namespace CyneTra.ModelModule
 
                     rDmd = Math.Round(rDmd, 1);
 
-                    // Every pipe is linked and added only inside this block, so without a junction
-                    // layer and its ID field no pipes end up in the model or the exported file.
-                    if (pJunctionLayer != null && nJunctionIDField > -1)
+                    // The junction layer is searched only when it and its ID field were found.
+                    // Without them each pipe end is resolved by the steps that follow.
                     {
-                        pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer, SpatialRelationship.Intersects, "");
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pFromBuffer, SpatialRelationship.Intersects, "") : null;
 
                         if (pRowCursor != null)
                         {
@@ -250,7 +249,7 @@ namespace CyneTra.ModelModule
                         }
 
                         // The end point is resolved with the same steps as the start point.
-                        pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects, "");
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects, "") : null;
                         if (pRowCursor != null)
                         {
                             if (pRowCursor.MoveNext())

@@ -128,7 +128,7 @@ public class IsolationTwoDTests
     }
 
     /// <summary>The project with a layer of each name drawn in an active map (ASSETID the features' IDs), Pipe its pipe layer.</summary>
-    static WaterProject Drawn(params (string Layer, string Id, Geometry Shape)[] drawn)
+    internal static WaterProject Drawn(params (string Layer, string Id, Geometry Shape)[] drawn)
     {
         var project = WaterProject.Opened(network: Line);
         File.WriteAllText(Path.Combine(project.Folder, "Site.aprx"), "");
