@@ -171,13 +171,11 @@ namespace CyneTra.ModelModule
                     }
                     rDmd = Math.Round(rDmd, 1);
 
-                    // All matching and pipe creation happen only when the junction layer and its
-                    // ID field were found; without them every pipe is skipped and the scenario is
-                    // still saved.
-                    if (pJunctionLayer != null && nJunctionIDField > -1)
+                    // The junction layer is searched only when it and its ID field were found.
+                    // Without them each pipe end is resolved by the steps that follow.
                     {
                         //From point search junction
-                        pRowCursor = await LayerWrapper.Search(pJunctionLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pFromBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects) : null;
                         if (pRowCursor != null)
                         {
                             // Only the first intersecting feature is used; when several junctions
@@ -249,7 +247,7 @@ namespace CyneTra.ModelModule
 
                         //To point search junction
                         pRowCursor?.Dispose();
-                        pRowCursor = await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects);
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await LayerWrapper.Search(pJunctionLayer, pToBuffer, ArcGIS.Core.Data.SpatialRelationship.Intersects) : null;
                         if (pRowCursor != null)
                         {
                             if (pRowCursor.MoveNext())

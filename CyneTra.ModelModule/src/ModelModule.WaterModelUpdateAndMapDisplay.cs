@@ -154,12 +154,10 @@ namespace CyneTra.ModelModule
                     }
                     // Demand is stored to one decimal place, for example 33.33 becomes 33.3.
                     rDmd = Math.Round(rDmd, 1);
-                    // Nodes are resolved and pipes are written only inside this block. If the
-                    // junction layer or its ID field is missing, no pipe is created or updated for
-                    // any asset.
-                    if (pJunctionLayer != null && nJunctionIDField > -1)
+                    // The junction layer is searched only when it and its ID field were found.
+                    // Without them each pipe end is resolved by the steps that follow.
                     {
-                        pRowCursor = await CyneTra.AssetModule.LayerWrapper.Search(pJunctionLayer, pFromBuffer, SpatialRelationship.Intersects);
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await CyneTra.AssetModule.LayerWrapper.Search(pJunctionLayer, pFromBuffer, SpatialRelationship.Intersects) : null;
                         if (pRowCursor != null)
                         {
                             if (pRowCursor.MoveNext())
@@ -222,7 +220,7 @@ namespace CyneTra.ModelModule
 
                         //now for end node
                         pRowCursor?.Dispose();
-                        pRowCursor = await CyneTra.AssetModule.LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects);
+                        pRowCursor = pJunctionLayer != null && nJunctionIDField > -1 ? await CyneTra.AssetModule.LayerWrapper.Search(pJunctionLayer, pToBuffer, SpatialRelationship.Intersects) : null;
                         if (pRowCursor != null)
                         {
                             if (pRowCursor.MoveNext())
