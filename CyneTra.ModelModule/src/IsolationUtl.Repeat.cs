@@ -2074,6 +2074,8 @@ namespace CyneTra.ModelModule
             }
             if (string.IsNullOrEmpty(sPipeID)) return false;
 
+            // A pipe already traced is not traced again, so a loop without valves ends.
+            if (pIsolatedPipeIDList.Contains(sPipeID)) return true;
             // The pipe is recorded before any early return, so every pipe visited is in the
             // isolated set.
             AddToList(pIsolatedPipeIDList, sPipeID);

@@ -2036,6 +2036,8 @@ namespace CyneTra.ModelModule
                 sPipeID = StringHandling.DBObj2Str(pPipeFeature[sPipeIDField]);
             }
             if (string.IsNullOrEmpty(sPipeID)) return false;
+            // A pipe already traced is not traced again, so a loop without valves ends.
+            if (pIsolatedPipeIDList.Contains(sPipeID)) return true;
             AddToList(pIsolatedPipeIDList, sPipeID);
             // Search customer layer
             if (pCustomerLayer != null)

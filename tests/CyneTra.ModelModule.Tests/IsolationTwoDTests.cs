@@ -58,6 +58,19 @@ public class IsolationTwoDTests
     }
 
     [Fact]
+    public async Task IsolatingAPipeOnALoopWithoutValvesTracesEachPipeOnce()
+    {
+        // P1, P2 and P3 close a loop; the one valve stands off it.
+        Drawn(Pipes.Take(2).Append(("Pipe", "P3", PolylineBuilderEx.CreatePolyline(new[] { At(100), MapPointBuilderEx.CreateMapPoint(0, 100, SpatialReferences.WebMercator), At(-100) }, SpatialReferences.WebMercator)))
+            .Append(("Valve", "V1", MapPointBuilderEx.CreateMapPoint(0, 500, SpatialReferences.WebMercator))).ToArray());
+        AssetService.GetInstance().AssetRegInfo.IsolationValveLayer = "Valve";
+
+        var isolated = await Task.Run(() => IsolationUtl.IsolateSinglePipeAsync("P2")).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Contains("P3", isolated);
+    }
+
+    [Fact]
     public async Task ValveCriticalityCutsAPipeWithTwoValvesIntoThreePiecesInARow()
     {
         Drawn(Pipes.Append(("Valve", "V1", At(30))).Append(("Valve", "V2", At(60))).Append(("Customer", "C1", At(150))).ToArray());
