@@ -659,8 +659,8 @@ namespace FennoNia
         }
 
          /// <summary>
-         /// This pipeline differs from the one in BuildTrainingPipeline. It also feeds AssetId,
-         /// InstallYear and the featurized ID into Features, and trains a one-versus-all FastForest
+         /// This pipeline differs from the one in BuildTrainingPipeline. It also feeds InstallYear
+         /// and the featurized AssetId and ID text into Features, and trains a one-versus-all FastForest
          /// multiclass model.
          /// </summary>
          public static IEstimator<ITransformer> BuildPipeline(MLContext mlContext)
@@ -689,8 +689,7 @@ namespace FennoNia
                                                                 , new InputOutputColumnPair("Feature40", "Feature40")
                               })
                                     .Append(mlContext.Transforms.ReplaceMissingValues(new[] {
-                                          new InputOutputColumnPair("AssetId", "AssetId")
-                                        , new InputOutputColumnPair("InstallYear", "InstallYear")
+                                          new InputOutputColumnPair("InstallYear", "InstallYear")
                                         , new InputOutputColumnPair("AssetAge", "AssetAge")
                                         , new InputOutputColumnPair("Feature1", "Feature1")
                                         , new InputOutputColumnPair("Feature2", "Feature2")
@@ -713,6 +712,7 @@ namespace FennoNia
                                         , new InputOutputColumnPair("Feature19", "Feature19")
                                         , new InputOutputColumnPair("Feature20", "Feature20")
                             }))
+                                    .Append(mlContext.Transforms.Text.FeaturizeText("AssetId", "AssetId"))
                                     .Append(mlContext.Transforms.Text.FeaturizeText("ID", "ID"))
                                     .Append(mlContext.Transforms.Concatenate("Features", "Feature21", "Feature22", "Feature23", "Feature24", "Feature25", "Feature26", "Feature27", "Feature28", "Feature29", "Feature30", "Feature31", "Feature32", "Feature33", "Feature34", "Feature35", "Feature36", "Feature37", "Feature38", "Feature39", "Feature40", "AssetId", "InstallYear", "AssetAge", "Feature1", "Feature2", "Feature3", "Feature4", "Feature5", "Feature6", "Feature7", "Feature8", "Feature9", "Feature10", "Feature11", "Feature12", "Feature13", "Feature14", "Feature15", "Feature16", "Feature17", "Feature18", "Feature19", "Feature20", "ID"))
                                     .Append(mlContext.Transforms.Conversion.MapValueToKey("Label","Label"))
