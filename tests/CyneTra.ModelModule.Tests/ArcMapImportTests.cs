@@ -86,4 +86,23 @@ public class ArcMapImportTests
         Assert.Matches(@"\nRG1\s+\S+\s+1:00\s+1\s+FILE\s+\S*rain\.dat\S*\s+ST1\s", File.ReadAllText(inp));
         Assert.Matches(@"\nO1\s+RECT_CLOSED\s+1\s+2\s", File.ReadAllText(inp));
     }
+
+    [Fact]
+    public void AnArcMapSewerProjectsPipeInvertsAreWrittenAsElevationOffsets()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        File.Delete(Path.Combine(project.Folder, "Base.inp"));
+        Directory.CreateDirectory(ProjectService.GetInstance().GetProjectFolder(true) + "\\Model.gdb");
+        string db = Path.Combine(project.Folder, "Old.IEDB");
+        Table(Path.Combine(db, "PIPEHYD.dbf"), new[] { "ID", "LENGTH", "FROM_INV", "TO_INV", "COEFF", "DIAMETER" }, new[] { "C1", "400", "95", "94", "0.013", "12" });
+        foreach (string file in Directory.GetFiles(db, "*.dbf")) File.Copy(file, Path.ChangeExtension(file, ".DBF"));
+        string mxd = Path.Combine(project.Folder, "Old.MXD");
+        File.WriteAllText(mxd, "");
+
+        Dialogs.Drive(CyneTra.ModelModule.SWMM.ArcMapSewerImport.ImportArcMapSewerProject, ExchangeTests.ChooseFile(mxd, "Open"));
+
+        string inp = Path.Combine(project.Folder, "Imported.inp");
+        Assert.True(ModelService.GetInstance().SWMMModelInfo.ExportInpFile(inp, project.Folder));
+        Assert.Matches(@"\nLINK_OFFSETS\s+ELEVATION\s", File.ReadAllText(inp));
+    }
 }

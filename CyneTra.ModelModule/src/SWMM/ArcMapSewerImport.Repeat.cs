@@ -70,11 +70,11 @@ namespace CyneTra.ModelModule.SWMM
                 ImportInfoTables(sDBPath);
 
                 ReadRunOptions(modelInfo2, pkPara, sDBPath, "BASE");
-                // Guarantees run options exist even when RUNOPT.DBF has no BASE row, so depth
-                // offsets can always be set.
+                // Guarantees run options exist even when RUNOPT.DBF has no BASE row, so elevation
+                // offsets (the pipe file's invert elevations) can always be set.
                 if (modelInfo2.OptionSimulation == null) modelInfo2.OptionSimulation = new Core.SWMM.OptionSimulation();
                 if (modelInfo2.OptionSimulation.OptionGeneral == null) modelInfo2.OptionSimulation.OptionGeneral = new Core.SWMM.OptionGeneral();
-                modelInfo2.OptionSimulation.OptionGeneral.LinkOffsets = Core.SWMM.LinkOffsets.DepthOffsets;
+                modelInfo2.OptionSimulation.OptionGeneral.LinkOffsets = Core.SWMM.LinkOffsets.Elevation;
 
                 modelInfo2.Patterns = GetPatterns(sDBPath);
                 modelInfo2.Curves = GetCurves(sDBPath);

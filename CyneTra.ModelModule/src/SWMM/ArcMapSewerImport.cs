@@ -107,8 +107,8 @@ namespace CyneTra.ModelModule.SWMM
                 if (pSModel.OptionSimulation == null) pSModel.OptionSimulation = new OptionSimulation();
                 if (pSModel.OptionSimulation.OptionGeneral == null) pSModel.OptionSimulation.OptionGeneral = new OptionGeneral();
                 // Set after ReadRunOptions and before the scenario snapshot, so every scenario
-                // copy keeps depth offsets.
-                pSModel.OptionSimulation.OptionGeneral.LinkOffsets = LinkOffsets.Depth;
+                // copy keeps elevation offsets: the pipe file's offsets are invert elevations.
+                pSModel.OptionSimulation.OptionGeneral.LinkOffsets = LinkOffsets.Elevation;
 
                 // Read patterns
                 pSModel.Patterns = GetPatterns(sArcMapSewerFolder);
