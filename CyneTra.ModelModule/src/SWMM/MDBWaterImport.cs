@@ -310,7 +310,10 @@ namespace CyneTra.ModelModule.SWMM
                 FROM WaterPump AS p INNER JOIN Element AS e ON p.ElementId=e.ElementId ORDER BY p.ElementId", r =>
                 {
                     if (Endpoints(r, nodes, tops, bottoms, out string a, out string b) is false) return;
-                    long profile = r.NullableLong("FlowHeadProfileId") ?? -1L; if (profiles.TryGetValue(profile, out var p)) p.IsPumpCurve = true;
+                    // A pump with no flow-head profile points has no head curve to name, so it is
+                    // left out with a warning rather than naming an undefined curve.
+                    long profile = r.NullableLong("FlowHeadProfileId") ?? -1L; if (profiles.TryGetValue(profile, out var p) is false || p.Points.Count == 0) { result.Warnings.Add($"Pump {Id(links, r.Long("ElementId"), "PU")} was not exported because it has no flow-head profile."); return; }
+                    p.IsPumpCurve = true;
                     double rated = r.Number("RatedSpeed"); double reference = r.Number("ReferenceSpeed");
                     // Speed is the rated speed divided by the reference speed, so 1750 over 1800
                     // gives 0.97222. It is 1 when either value is zero or negative.
