@@ -1928,6 +1928,7 @@ namespace CyneTra.ModelModule
                         m_pModelInfo.Pipes?.RemoveAll(p => pAssetIDSet.Contains(p.AssetId));
                         break;
                 }
+                AssetService.GetInstance().IsDigitalTwinDirty = true;
 
                 // Grid rows are removed first and stay removed even when the GIS delete fails, and
                 // the message says so.

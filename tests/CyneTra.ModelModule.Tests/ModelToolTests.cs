@@ -268,6 +268,21 @@ public class ModelToolTests
     }
 
     [Fact]
+    public void DeletingATwinEditorsRowTakesItOutOfTheModelAndMarksTheTwinChanged()
+    {
+        var project = WaterProject.Opened();
+        AssetService.GetInstance().IsDigitalTwinDirty = false;
+
+        using (WaterProject.SignIn())
+            Drive(() => ModelModule.TwinEditorAsync((int)WaterAssetType.Junction),
+                Click("frmTwinEditor", "btnDelete", f => Field<DevExpress.XtraGrid.Views.Grid.GridView>(f, "gridViewReport").SelectRow(0)),
+                Answer("Yes"), On("frmTwinEditor", f => f.BeginInvoke(new Action(f.Close))));
+
+        Assert.Equal(new[] { "J2" }, project.Model.Junctions.Select(j => j.AssetId));
+        Assert.True(AssetService.GetInstance().IsDigitalTwinDirty);
+    }
+
+    [Fact]
     public void PopulatingConnectivityFillsALinksEmptyEndsWithTheNodesAtItsLineEnds()
     {
         var project = WaterProject.Opened();
