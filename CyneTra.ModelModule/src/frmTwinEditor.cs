@@ -1660,6 +1660,7 @@ namespace CyneTra.ModelModule
             {
                 pItem.ClearDemand();
             }
+            AssetService.GetInstance().IsDigitalTwinDirty = true;
         }
 
         private void btnFieldStat_Click(object sender, EventArgs e)

@@ -283,6 +283,20 @@ public class ModelToolTests
     }
 
     [Fact]
+    public void ClearingTheTwinEditorsDemandsMarksTheTwinChanged()
+    {
+        var project = WaterProject.Opened();
+        AssetService.GetInstance().IsDigitalTwinDirty = false;
+
+        using (WaterProject.SignIn())
+            Drive(() => ModelModule.TwinEditorAsync((int)WaterAssetType.Junction), Click("frmTwinEditor", "btnClearDemand"),
+                Answer("Yes"), On("frmTwinEditor", f => f.BeginInvoke(new Action(f.Close))));
+
+        Assert.Equal(new[] { 0f, 0f }, project.Model.Junctions.Select(j => j.Demand1));
+        Assert.True(AssetService.GetInstance().IsDigitalTwinDirty);
+    }
+
+    [Fact]
     public void PopulatingConnectivityFillsALinksEmptyEndsWithTheNodesAtItsLineEnds()
     {
         var project = WaterProject.Opened();
