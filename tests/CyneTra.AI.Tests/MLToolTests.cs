@@ -117,6 +117,8 @@ namespace CyneTra.AI.Tests
 
             var predicted = model.Transform(data).GetColumn<bool>("PredictedLabel");
             Assert.True(predicted.Zip(data.GetColumn<bool>("Label"), (p, l) => p == l).Count(same => same) > 100);
+            // The fitted text features leave a large heap that would slow the timed runs after this one.
+            GC.Collect(); GC.WaitForPendingFinalizers();
         }
 
         /// <summary>
