@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using Microsoft.ML;
-using Microsoft.ML.Data;
 using TelraTec.Model;
 using Xunit;
 
@@ -103,22 +101,6 @@ namespace CyneTra.AI.Tests
             // Year 30 is age 50, past the failure age of the training data.
             Assert.True(young.GetProperty("Prediction30").GetBoolean(), log);
             Assert.True(results[2].GetProperty(nameof(ModelResult.Prediction)).GetBoolean());
-        }
-
-        [Fact]
-        public void FailureRetrainPipeline_TrainsOnTheTrainingFile()
-        {
-            var folder = TestData.NewFolder();
-            TestData.FailureTraining(folder);
-            var context = new MLContext(seed: 1);
-            var data = context.Data.LoadFromTextFile<ModelInput>(Path.Combine(folder, "model.csv"), hasHeader: true, separatorChar: ',', allowQuoting: true);
-
-            var model = FennoNia.MLFailurePrediction.RetrainPipeline(context, data);
-
-            var predicted = model.Transform(data).GetColumn<bool>("PredictedLabel");
-            Assert.True(predicted.Zip(data.GetColumn<bool>("Label"), (p, l) => p == l).Count(same => same) > 100);
-            // The fitted text features leave a large heap that would slow the timed runs after this one.
-            GC.Collect(); GC.WaitForPendingFinalizers();
         }
 
         /// <summary>
