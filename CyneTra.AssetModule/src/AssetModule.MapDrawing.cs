@@ -1165,7 +1165,7 @@ namespace CyneTra.AssetModule
                     }
                 }
 
-                var pRowCursor = await LayerWrapper.Search(layer, pGeo, nSpatilRelate, "");
+                var pRowCursor = await LayerWrapper.Search(layer, pGeo, nSpatilRelate, sWhereClause);
                 if (pRowCursor == null) return null;
 
                 lAssetIndex = 0L;

@@ -60,6 +60,19 @@ public class GisTests
     }
 
     [Fact]
+    public async Task TheClosestAssetLookupWithAWhereClauseReturnsOnlyAnAssetThatMeetsIt()
+    {
+        using var project = new NetworkToolsProject();
+        var pick = ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(50, 0, ArcGIS.Core.Geometry.SpatialReferences.WebMercator);
+
+        // PU1 and PU2 both cross the pick; without a search distance the spatial relation is used.
+        var info = await AssetModule.GetClosestAssetInfoAsync((int)WaterAssetType.Pump, "wPump", "FacilityID", pick,
+            false, false, false, true, SpatialRelationship.Intersects, 0, "FacilityID = 'PU2'");
+
+        Assert.Equal("PU2", info?.AssetID);
+    }
+
+    [Fact]
     public void AStreetLineBesideABentPipeKeepsEachLegParallelAndClearOfThePipe()
     {
         static ArcGIS.Core.Geometry.MapPoint Pt(double x, double y) => ArcGIS.Core.Geometry.MapPointBuilderEx.CreateMapPoint(x, y);
