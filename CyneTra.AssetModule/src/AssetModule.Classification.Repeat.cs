@@ -424,6 +424,7 @@ namespace CyneTra.AssetModule
             // the geodatabase cursor.
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pFeatureCursor;
                 while (pFeatureCursor.MoveNext())
                 {
                     Row pFeat = pFeatureCursor.Current;

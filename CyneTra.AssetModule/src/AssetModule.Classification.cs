@@ -449,6 +449,7 @@ namespace CyneTra.AssetModule
             RowCursor pCursor = await LayerWrapper.Search(pSpatialLayer, pAssetGeo, rDistance);
             await QueuedTask.Run(() =>
             {
+                using RowCursor pOpenCursor = pCursor;
                 while (pCursor.MoveNext())
                 {
                     Row pRow = pCursor.Current;
