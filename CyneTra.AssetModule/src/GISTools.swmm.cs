@@ -414,8 +414,9 @@ namespace CyneTra.AssetModule
             pPump.FromNodeId = sFromId;
             pPump.ToNodeId = sToId;
             pPump.Points = pPoints;
-            // When graphics are edited, the pump joins the model only if its map feature was
-            // added, so a failed add leaves no pump in the model.
+            // The pump joins the model before its graphic is added, so a failed add returns
+            // false with the pump kept in place of the removed junction.
+            pModelInfo.Pumps.Add(pPump);
             if (bEditGraphic)
             {
                 if (!(await AddGraphicAssetAsync(nToAssetType, sNewLinkID, pGeo)))
@@ -423,7 +424,6 @@ namespace CyneTra.AssetModule
                     return false;
                 }
             }
-            pModelInfo.Pumps.Add(pPump);
 
             //Reflash the document window. 
             await DocWinProperty.Instance.ReadAssetData(nToAssetType, sNewLinkID, false);
@@ -554,6 +554,8 @@ namespace CyneTra.AssetModule
             pPump.FromNodeId = sFromId;
             pPump.ToNodeId = sToId;
             pPump.Points = pPoints;
+            // As in the main conversion, the pump joins the model before its graphic is added.
+            pModelInfo.Pumps.Add(pPump);
             if (bEditGraphic)
             {
                 if (!(await AddGraphicAssetAsync(nToAssetType, sAssetID, pGeo)))
@@ -561,9 +563,6 @@ namespace CyneTra.AssetModule
                     return false;
                 }
             }
-            // As in the main conversion, the pump is added only after its graphic succeeds when
-            // bEditGraphic is true.
-            pModelInfo.Pumps.Add(pPump);
 
             //Reflash the document window. 
             await DocWinProperty.Instance.ReadAssetData(nToAssetType, sAssetID, false);

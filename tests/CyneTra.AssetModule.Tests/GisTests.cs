@@ -135,6 +135,39 @@ public class GisTests
     }
 
     [Fact]
+    public async Task ConvertingASewerJunctionToAPumpWhoseGraphicFailsKeepsThePumpInTheModel()
+    {
+        using var project = new NetworkToolsProject();
+        project.Service.AssetRegInfo.AssetCategory = AssetCategory.Sewer;
+        project.Service.AssetRegInfo.InsertLinkJnt = false;
+        using var gdb = SchemaBuilder.CreateGeodatabase(new FileGeodatabaseConnectionPath(new Uri(Path.Combine(project.Folder, "sewer.gdb"))));
+        var builder = new SchemaBuilder(gdb);
+        builder.Create(new FeatureClassDescription("ssManhole", new[] { FieldDescription.CreateStringField("FacilityID", 20) },
+            new ShapeDescription(ArcGIS.Core.Geometry.GeometryType.Point, ArcGIS.Core.Geometry.SpatialReferences.WebMercator)));
+        Assert.True(builder.Build());
+        LayerFactory.Instance.CreateFeatureLayer(gdb.OpenDataset<FeatureClass>("ssManhole"), MapView.Active.Map, 0, "ssManhole");
+        if (ModelService.GetInstance() == null) new ModelService(new Prism.Events.EventAggregator());
+        var model = new CyneTra.Core.SWMM.SWMMModelInfo();
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J1", X = 0, Y = 0 });
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J2", X = 100, Y = 0 });
+        model.Junctions.Add(new CyneTra.Core.SWMM.Junction { AssetId = "J3", X = 200, Y = 0 });
+        model.Conduits.Add(new CyneTra.Core.SWMM.Conduit { AssetId = "C1", FromNodeId = "J1", ToNodeId = "J2" });
+        model.Conduits.Add(new CyneTra.Core.SWMM.Conduit { AssetId = "C2", FromNodeId = "J2", ToNodeId = "J3" });
+        ModelService.GetInstance().SWMMModelInfo = model;
+        try
+        {
+            // The map has no pump layer, so the pump graphic cannot be added.
+            Assert.False(await GISTools.ConvertSWMMJunctionToPumpValve((int)SewerAssetType.Pump, "J2", true));
+        }
+        finally { ModelService.GetInstance().SWMMModelInfo = null; }
+
+        // J2 and its pipes are gone, and the pump now joins J1 to J3.
+        Assert.DoesNotContain(model.Junctions, p => p.AssetId == "J2");
+        var pump = Assert.Single(model.Pumps, p => p.AssetId == "J2");
+        Assert.Equal(("J1", "J3"), (pump.FromNodeId, pump.ToNodeId));
+    }
+
+    [Fact]
     public async Task ConvertingAWaterJunctionWhoseNewGraphicFailsKeepsTheAssetInTheModel()
     {
         using var project = new NetworkToolsProject();
