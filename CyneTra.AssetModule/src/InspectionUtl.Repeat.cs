@@ -77,12 +77,12 @@ namespace CyneTra.AssetModule
                     FileGeodatabaseConnectionPath fileGDBConnectionPath = new FileGeodatabaseConnectionPath(new Uri(sGeoDBPath));
                     pGdb = SchemaBuilder.CreateGeodatabase(fileGDBConnectionPath);
                 }
-                SchemaBuilder schemaBuilder = new SchemaBuilder(pGdb);
                 // Pass 0 makes the point class, pass 1 the continuous line class and pass 2 the
                 // connection line class. These names are the ones the layer URIs in
                 // CreatePipeDefectsAsync point to.
                 for (int i = 0; i < 3; i++)
                 {
+                    SchemaBuilder schemaBuilder = new SchemaBuilder(pGdb);
                     string sLayer = "";
                     GeometryType pLayerType = GeometryType.Polyline;
                     if (i == 0)
@@ -94,8 +94,7 @@ namespace CyneTra.AssetModule
                     else sLayer = "DefectConnection";
                     FeatureClassDescription defectLine = new FeatureClassDescription(sLayer, GetLineDefectFields(), new ShapeDescription(pLayerType, pSpatialRef));
                     FeatureClassToken pFCToken = schemaBuilder.Create(defectLine);
-                    // Build runs once per pass, so each class is built with every Create queued so
-                    // far.
+                    // Each pass has its own builder, so Build creates only this pass's class.
                     bool builtStatus = schemaBuilder.Build();
                 }
                 return true;
