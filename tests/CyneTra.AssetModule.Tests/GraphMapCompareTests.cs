@@ -386,15 +386,20 @@ public class GraphMapCompareTests
     /// A SWMM run's output in the engine's binary layout: nodes J1 and J2, conduit C1 whose flow in
     /// each hourly period is given; every other value, the system's included, is 0.
     /// </summary>
-    internal static void WriteSewerOutput(string file, params float[] flows)
+    internal static void WriteSewerOutput(string file, params float[] flows) => WriteSewerOutput(file, new string[0], flows);
+
+    /// <summary>The same output with the given pollutants, each 0 throughout.</summary>
+    internal static void WriteSewerOutput(string file, string[] pollutants, params float[] flows)
     {
+        int p = pollutants.Length;
         using var writer = new BinaryWriter(File.Create(file));
-        foreach (int value in new[] { 516114522, 51000, 0, 0, 2, 1, 0 }) writer.Write(value);
+        foreach (int value in new[] { 516114522, 51000, 0, 0, 2, 1, p }) writer.Write(value);
         int ids = (int)writer.BaseStream.Position;
-        foreach (string id in new[] { "J1", "J2", "C1" }) { writer.Write(id.Length); writer.Write(System.Text.Encoding.ASCII.GetBytes(id)); }
+        foreach (string id in new[] { "J1", "J2", "C1" }.Concat(pollutants)) { writer.Write(id.Length); writer.Write(System.Text.Encoding.ASCII.GetBytes(id)); }
+        foreach (string id in pollutants) writer.Write(0);
         int properties = (int)writer.BaseStream.Position;
         foreach (int value in new[] { 0, 0, 0 }) writer.Write(value);
-        foreach (int count in new[] { 0, 6, 5, 15 })
+        foreach (int count in new[] { 0, 6 + p, 5 + p, 15 })
         {
             writer.Write(count);
             for (int i = 0; i < count; i++) writer.Write(i);
@@ -405,9 +410,9 @@ public class GraphMapCompareTests
         foreach (float flow in flows)
         {
             writer.Write(0.0);
-            for (int i = 0; i < 12; i++) writer.Write(0f);
+            for (int i = 0; i < 12 + 2 * p; i++) writer.Write(0f);
             writer.Write(flow);
-            for (int i = 0; i < 4 + 15; i++) writer.Write(0f);
+            for (int i = 0; i < 4 + p + 15; i++) writer.Write(0f);
         }
         foreach (int value in new[] { ids, properties, results, flows.Length, 0, 516114522 }) writer.Write(value);
     }
@@ -494,6 +499,37 @@ public class GraphMapCompareTests
             var points = Plotted(form);
             Assert.Equal(new[] { 0.5d, 1.5d, 3d }, points.Select(p => p.X));
             Assert.Equal(new[] { 1d, 3d, 6d }, points.Select(p => p.Y));
+        }
+        finally
+        {
+            ModelService.GetInstance().SWMMModelInfo = null;
+            service.AssetRegInfo = null;
+        }
+    }
+
+    [Fact]
+    public void ASewerScatterGraphsAllParameterReportShowsTheFirstTwentyOfMoreParameters()
+    {
+        var service = OpenProject(AssetCategory.Sewer);
+        try
+        {
+            OpenSewerRunModel(service);
+            // The conduit's six values, then 16 pollutants: 22 parameters, of which the report holds 20.
+            WriteSewerOutput(service.GetModelOutputPath("Base", ""), Enumerable.Range(1, 16).Select(i => "Q" + i).ToArray(), 0.5f, 1.5f, 3f);
+            using var form = new SWMM.frmAssetSWMMScatterGraph();
+            Assert.True(form.Init(new GraphInfo { GraphType = GraphType.Scatter, AssetType = (int)SewerAssetType.Conduit, AssetId = "C1", Parameter = "Flow", CompareParameter = "Velocity" }));
+            var report = (ToolStripDropDownItem)form.Controls.Find("toolStrip2", true).OfType<ToolStrip>().Single().Items["btnReport"];
+
+            AssetFormTests.Drive(() => report.DropDownItems["mnuAllParameterReport"].PerformClick(), forms =>
+            {
+                var dialog = forms.OfType<Report.frmGraphDataReport>().SingleOrDefault();
+                if (dialog == null) return false;
+                var view = dialog.Controls.Find("gridControl1", true).OfType<DevExpress.XtraGrid.GridControl>().Single().MainView as DevExpress.XtraGrid.Views.Grid.GridView;
+                Assert.Equal(21, view.Columns.Cast<DevExpress.XtraGrid.Columns.GridColumn>().Count(c => c.Visible));
+                Assert.StartsWith("Q14", view.Columns[20].Caption);
+                dialog.BeginInvoke(new Action(dialog.Close));
+                return true;
+            });
         }
         finally
         {

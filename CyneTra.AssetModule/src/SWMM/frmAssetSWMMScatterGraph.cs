@@ -1142,8 +1142,8 @@ namespace CyneTra.AssetModule.SWMM
             dfi[0].Caption = "Time";
 
             // Columns follow the dictionary order of the first row. TSDataInfo holds at most 20
-            // value fields.
-            for (int ii = 1; ii <= nItemCount; ii++)
+            // value fields, so parameters past the 20th are left out.
+            for (int ii = 1; ii <= nItemCount && ii < dfi.Length; ii++)
             {
                 var sUnit = SWMMModelInfo.GetUnitLabel(m_nFlowUnit, sParameterList[ii - 1], null, "",
                     pAssetRegInfo.SWMMUnitInfos,
