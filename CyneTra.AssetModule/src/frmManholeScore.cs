@@ -83,8 +83,10 @@ namespace CyneTra.AssetModule
             grid.MainView = gridMaster;
             grid.ViewCollection.Add(gridMaster);
 
-            Controls.Add(toolStrip1);
+            // Docking goes in reverse order of the Controls collection, so the toolbar, added
+            // last, claims the top edge first and the grid fills what is left.
             Controls.Add(grid);
+            Controls.Add(toolStrip1);
 
             gridMaster.OptionsBehavior.Editable = false;
             gridMaster.OptionsSelection.MultiSelect = true;

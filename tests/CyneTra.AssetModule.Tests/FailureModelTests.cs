@@ -109,7 +109,10 @@ public sealed class FailureModelTests : IDisposable
         {
             var form = forms.OfType<frmManholeScore>().SingleOrDefault();
             if (form == null) return false;
-            var score = Assert.Single((List<ManholeScoreResult>)form.Controls.OfType<DevExpress.XtraGrid.GridControl>().Single().DataSource);
+            var grid = form.Controls.OfType<DevExpress.XtraGrid.GridControl>().Single();
+            // The grid, column headers included, lies below the toolbar.
+            Assert.True(grid.Top >= form.Controls.OfType<ToolStrip>().Single().Bottom);
+            var score = Assert.Single((List<ManholeScoreResult>)grid.DataSource);
             Assert.Equal(("MH1", 4d, 5d, 4d, 0d), (score.ManholeID, score.PeakScore, score.TotalScore, score.StructuralPeakScore, score.OMPeakScore));
             return true;
         });
