@@ -159,6 +159,49 @@ public class RiskGroupingTests
     }
 
     [Fact]
+    public void CancellingARiskGroupingRunKeepsTheGroupsItHadBefore()
+    {
+        using var project = new RiskProject();
+        Assert.True(project.Service.SaveRiskInfoToDB(new RiskInfo
+        {
+            Name = "Base",
+            RiskResults = new List<RiskResult> { new() { AssetId = "P1", RiskScore = 20 }, new() { AssetId = "P2", RiskScore = 40 } },
+            RiskGroupingInfo = new RiskGroupInfo { GroupField = "Material", RiskGroupResults = new List<RiskGroupResult> { new() { Name = "Old" } } }
+        }));
+        var risk = project.Service.GetRiskInfo("Base");
+        var form = new frmEditRiskGrouping();
+        Assert.True(form.Init(risk));
+        // The map's worker is held until Cancel is clicked, so the run stops before its first feature.
+        using var hold = new ManualResetEventSlim();
+        frmCreateProgressStatus progress = null;
+
+        Drive(() => form.ShowDialog(),
+            forms =>
+            {
+                if (!forms.OfType<frmEditRiskGrouping>().Any(f => f.Visible)) return false;
+                QueuedTask.Run(() => hold.Wait());
+                return true;
+            },
+            Click<frmEditRiskGrouping>("btnRun"),
+            forms =>
+            {
+                progress = forms.OfType<frmCreateProgressStatus>().SingleOrDefault();
+                if (progress == null || !progress.BackgroundWorker.IsBusy) return false;
+                Find<Button>(progress, "btnCancel").PerformClick();
+                hold.Set();
+                return true;
+            },
+            CloseFinishedProgress,
+            forms =>
+            {
+                Assert.Equal(ProgressOperationOutcome.Cancelled, progress.Completion.Result.Outcome);
+                Assert.Equal(new[] { "Old" }, risk.RiskGroupingInfo.RiskGroupResults.Select(g => g.Name));
+                return true;
+            },
+            Close<frmEditRiskGrouping>());
+    }
+
+    [Fact]
     public void RiskSensitivityAppliesTheAdjustedWeightToTheStoredScores()
     {
         using var project = new RiskProject();

@@ -935,6 +935,7 @@ namespace CyneTra.AssetModule.Risk
 
             ProgressStatusInfo pProgresStatus = frmCreateProgressStatus.GetInstance().StatusInfo;
             pProgresStatus.Worker = pWorker;
+            pProgresStatus.WorkEventArgs = e;
 
             #endregion
 
@@ -956,6 +957,9 @@ namespace CyneTra.AssetModule.Risk
                 pResults = GetPoundIDGroupingResults(pProgresStatus, m_pValveCritiInfo);
 
             #endregion
+
+            // A cancelled run keeps the previous results and leaves the form clean.
+            if (e.Cancel) return;
 
             // Clear previous results
             m_pDataInfo.ClearResults();
@@ -985,8 +989,8 @@ namespace CyneTra.AssetModule.Risk
                 ApplyRiskGroupGridDisplayOptions();
             }));
 
-            // The form is marked dirty after every run, including one that produced no groups, so
-            // closing always asks about saving.
+            // The form is marked dirty after every run that was not cancelled, including one that
+            // produced no groups, so closing then asks about saving.
             m_bDirty = true;
         }
 
