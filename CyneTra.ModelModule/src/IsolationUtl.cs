@@ -1178,9 +1178,8 @@ namespace CyneTra.ModelModule
                 pJuntionKey.Value.Description = "";
             }
 
-            // Shared by all pipes of the run. New valve junctions go only into
-            // pModelInfo.Junctions and never into pJunctionDict, so this set is the only record
-            // that keeps their IDs unique.
+            // Shared by all pipes of the run. New valve junctions go into pModelInfo.Junctions and
+            // pJunctionDict; this set records every valve node ID issued, so none repeats.
             HashSet<string> pValveIDSet = new HashSet<string>();
             int nCounter = 0;
             bool bCancel = false;
