@@ -105,4 +105,33 @@ public class ArcMapImportTests
         Assert.True(ModelService.GetInstance().SWMMModelInfo.ExportInpFile(inp, project.Folder));
         Assert.Matches(@"\nLINK_OFFSETS\s+ELEVATION\s", File.ReadAllText(inp));
     }
+
+    // MHHYD.DBF with the ten inflow slots the importer reads, all empty.
+    static void Manholes(string db, params (string id, string rim)[] manholes)
+    {
+        string[] columns = new[] { "ID", "RIM_ELEV" }.Concat(Enumerable.Range(1, 10).SelectMany(n => new[] { "LOAD" + n, "PATTERN" + n, "TYPE" + n })).ToArray();
+        Table(Path.Combine(db, "MHHYD.dbf"), new[] { columns }.Concat(manholes.Select(m => columns.Select(c => c == "ID" ? m.id : c == "RIM_ELEV" ? m.rim : "").ToArray())).ToArray());
+    }
+
+    [Fact]
+    public void AnArcMapSewerManholeKeepsItsRimAndTakesTheDepthOfItsDeepestPipe()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        File.Delete(Path.Combine(project.Folder, "Base.inp"));
+        Directory.CreateDirectory(ProjectService.GetInstance().GetProjectFolder(true) + "\\Model.gdb");
+        string db = Path.Combine(project.Folder, "Old.IEDB");
+        Manholes(db, ("M1", "100"));
+        Table(Path.Combine(db, "PIPEHYD.dbf"), new[] { "ID", "LENGTH", "FROM_INV", "TO_INV", "COEFF", "DIAMETER" },
+            new[] { "C1", "100", "90", "89", "0.013", "12" }, new[] { "C2", "100", "96", "95", "0.013", "12" });
+        Table(Path.Combine(db, "LINK.dbf"), new[] { "ID", "FROM", "TO" }, new[] { "C1", "M1", "M2" }, new[] { "C2", "M0", "M1" });
+        foreach (string file in Directory.GetFiles(db, "*.dbf")) File.Copy(file, Path.ChangeExtension(file, ".DBF"));
+        string mxd = Path.Combine(project.Folder, "Old.MXD");
+        File.WriteAllText(mxd, "");
+
+        Dialogs.Drive(CyneTra.ModelModule.SWMM.ArcMapSewerImport.ImportArcMapSewerProject, ExchangeTests.ChooseFile(mxd, "Open"));
+
+        var manhole = ModelService.GetInstance().SWMMModelInfo.Junctions.Single(j => j.AssetId == "M1");
+        Assert.Equal(90, manhole.Elevation);
+        Assert.Equal(100, manhole.RimElv);
+    }
 }

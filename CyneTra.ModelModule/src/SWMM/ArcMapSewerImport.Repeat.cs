@@ -947,6 +947,7 @@ namespace CyneTra.ModelModule.SWMM
                         if (jcDict[fromId].DepthMax < h)
                         {
                             jcDict[fromId].Elevation = jcDict[fromId].RimElv - h;
+                            jcDict[fromId].DepthMax = h;
                         }
                     }
 
@@ -957,6 +958,7 @@ namespace CyneTra.ModelModule.SWMM
                         if (jcDict[toId].DepthMax < h)
                         {
                             jcDict[toId].Elevation = jcDict[toId].RimElv - h;
+                            jcDict[toId].DepthMax = h;
                         }
                     }
                 }

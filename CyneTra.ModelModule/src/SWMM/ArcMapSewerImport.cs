@@ -984,10 +984,11 @@ namespace CyneTra.ModelModule.SWMM
                         double dblDepth = pJuncDict[sFrom].RimElv - pCondDict[sID].InletOffset + rMhOffset;
                         if (dblDepth < 0) dblDepth = 0;
                         // Applied only when the junction's DepthMax is below that depth; DepthMax
-                        // itself is not updated here.
+                        // then takes that depth, so the rim stays and the deepest pipe decides.
                         if (pJuncDict[sFrom].DepthMax < dblDepth)
                         {
                             pJuncDict[sFrom].Elevation = pJuncDict[sFrom].RimElv - dblDepth;
+                            pJuncDict[sFrom].DepthMax = dblDepth;
                         }
                     }
                     if (pJuncDict.ContainsKey(sTo))
@@ -997,6 +998,7 @@ namespace CyneTra.ModelModule.SWMM
                         if (pJuncDict[sTo].DepthMax < dblDepth)
                         {
                             pJuncDict[sTo].Elevation = pJuncDict[sTo].RimElv - dblDepth;
+                            pJuncDict[sTo].DepthMax = dblDepth;
                         }
                     }
                 }
