@@ -134,4 +134,38 @@ public class ArcMapImportTests
         Assert.Equal(90, manhole.Elevation);
         Assert.Equal(100, manhole.RimElv);
     }
+
+    [Fact]
+    public void AnArcMapSewerScenarioWithActiveListsKeepsTheOutletJunctionAndConnectorOfAnActiveOutfall()
+    {
+        var project = new WaterProject(AssetCategory.Sewer, WaterProject.SewerNetwork);
+        File.Delete(Path.Combine(project.Folder, "Base.inp"));
+        Directory.CreateDirectory(ProjectService.GetInstance().GetProjectFolder(true) + "\\Model.gdb");
+        // Opening a project gives it information tables; the import files outfalls in them.
+        ModelService.GetInstance().InfoTables = new InfoTables();
+        string db = Path.Combine(project.Folder, "Old.IEDB");
+        // O1 is an outfall that two pipes reach, so the import moves it and joins the pipes to it
+        // through the junction O1_ATOUTLET and the conduit C1_ATOUTLET.
+        Table(Path.Combine(db, "MANHOLE.dbf"), new[] { "ID", "TYPE" }, new[] { "O1", "2" });
+        Manholes(db, ("M1", "100"), ("M2", "100"), ("O1", "90"));
+        Table(Path.Combine(db, "PIPEHYD.dbf"), new[] { "ID", "LENGTH", "FROM_INV", "TO_INV", "COEFF", "DIAMETER" },
+            new[] { "C1", "100", "95", "90", "0.013", "12" }, new[] { "C2", "100", "95", "90", "0.013", "12" });
+        Table(Path.Combine(db, "NODE.dbf"), new[] { "ID", "X", "Y" }, new[] { "M1", "0", "100" }, new[] { "M2", "100", "100" }, new[] { "O1", "50", "0" });
+        Table(Path.Combine(db, "LINK.dbf"), new[] { "ID", "FROM", "TO" }, new[] { "C1", "M1", "O1" }, new[] { "C2", "M2", "O1" });
+        Table(Path.Combine(db, "VERTEX.dbf"), new[] { "ID", "SEQ", "X", "Y" }, new[] { "C1", "1", "0", "100" }, new[] { "C2", "1", "100", "100" });
+        Table(Path.Combine(db, "SCENARIO.dbf"), new[] { "ID", "PARENT", "DESCRIPT" }, new[] { "BASE", "", "" });
+        Table(Path.Combine(db, "ANODE.dbf"), new[] { "ID" }, new[] { "M1" }, new[] { "M2" }, new[] { "O1" });
+        Table(Path.Combine(db, "ALINK.dbf"), new[] { "ID" }, new[] { "C1" }, new[] { "C2" });
+        File.WriteAllText(Path.Combine(db, "Project.ini"), "[Scenario]\nActive Scenario ID=BASE\n");
+        foreach (string file in Directory.GetFiles(db, "*.dbf")) File.Copy(file, Path.ChangeExtension(file, ".DBF"));
+        string mxd = Path.Combine(project.Folder, "Old.MXD");
+        File.WriteAllText(mxd, "");
+
+        Dialogs.Drive(CyneTra.ModelModule.SWMM.ArcMapSewerImport.ImportArcMapSewerProject, ExchangeTests.ChooseFile(mxd, "Open"));
+
+        var scenario = CyneTra.Core.SWMM.SWMMModelInfo.ReadData(AssetService.GetInstance().GetModelRunPath("Base"));
+        Assert.Equal("O1_ATOUTLET", scenario.Conduits.Single(c => c.AssetId == "C2").ToNodeId);
+        Assert.True(scenario.Junctions.Single(j => j.AssetId == "O1_ATOUTLET").Active);
+        Assert.True(scenario.Conduits.Single(c => c.AssetId == "C1_ATOUTLET").Active);
+    }
 }

@@ -1519,6 +1519,7 @@ namespace CyneTra.ModelModule.SWMM
                 {
                     item.Active = false;
                     if (nodeHashs != null && nodeHashs.Contains(item.AssetId)) item.Active = true;
+                    if (nodeHashs != null && item.AssetId.EndsWith("_ATOUTLET") && nodeHashs.Contains(item.AssetId.Substring(0, item.AssetId.Length - "_ATOUTLET".Length))) item.Active = true;
                 }
             }
             if (pModelInfo.Outfalls != null)
@@ -1551,6 +1552,7 @@ namespace CyneTra.ModelModule.SWMM
                 {
                     item.Active = false;
                     if (linkHashs != null && linkHashs.Contains(item.AssetId)) item.Active = true;
+                    if (nodeHashs != null && item.AssetId.EndsWith("_ATOUTLET") && nodeHashs.Contains(item.ToNodeId)) item.Active = true;
                 }
             }
         }

@@ -1523,8 +1523,8 @@ namespace CyneTra.ModelModule.SWMM
         /// When either file lists any ID, every node and link is first deactivated and only the
         /// listed IDs are switched back on. A filled node file with an empty link file therefore
         /// leaves every link inactive. When both files are missing or empty, Active flags stay as
-        /// copied. The '_ATOUTLET' junctions and conduits added on import are deactivated unless
-        /// they are listed.
+        /// copied. The '_ATOUTLET' junction and conduit added on import for an outfall follow that
+        /// outfall, as they are in neither file.
         /// </summary>
         private static void ActiveAssets(SWMMModelInfo pModelInfo, string sANodeFile, string sALinkFile)
         {
@@ -1541,6 +1541,7 @@ namespace CyneTra.ModelModule.SWMM
                 {
                     pJunc.Active = false;
                     if (nodeSet != null && nodeSet.Contains(pJunc.AssetId)) pJunc.Active = true;
+                    if (nodeSet != null && pJunc.AssetId.EndsWith("_ATOUTLET") && nodeSet.Contains(pJunc.AssetId.Substring(0, pJunc.AssetId.Length - "_ATOUTLET".Length))) pJunc.Active = true;
                 }
             }
             if (pModelInfo.Outfalls != null)
@@ -1574,6 +1575,7 @@ namespace CyneTra.ModelModule.SWMM
                 {
                     pCond.Active = false;
                     if (linkSet != null && linkSet.Contains(pCond.AssetId)) pCond.Active = true;
+                    if (nodeSet != null && pCond.AssetId.EndsWith("_ATOUTLET") && nodeSet.Contains(pCond.ToNodeId)) pCond.Active = true;
                 }
             }
         }
