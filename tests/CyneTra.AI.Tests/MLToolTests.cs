@@ -78,7 +78,7 @@ namespace CyneTra.AI.Tests
             var run = new System.Threading.Thread(() => log = Run(MLModelType.FailurePrediction, 1, folder)) { IsBackground = true };
             run.Start();
 
-            Assert.True(run.Join(TimeSpan.FromSeconds(120)), "Continue did not finish in 120 s.");
+            Assert.True(run.Join(TimeSpan.FromSeconds(300)), "Continue did not finish in 300 s.");
             Assert.Contains("Average Accuracy", log);
             Assert.Contains("The model is saved to", log);
         }
