@@ -233,5 +233,21 @@ namespace CyneTra.Core.Tests
                 try { Directory.Delete(sFolder, true); } catch { }
             }
         }
+
+        [Fact]
+        public void GetSWMMModelInfo_ImplicitRoutingStepIsSixRoutingStepsToTheSecond()
+        {
+            string sInp = Path.Combine(Path.GetTempPath(), "swmm-implicit-" + Guid.NewGuid().ToString("N") + ".inp"), sError = "";
+            File.WriteAllLines(sInp, new[] { "[OPTIONS]", "FLOW_ROUTING\tIMPLICIT", "ROUTING_STEP\t0:00:05", "MAX_TRIALS\t12" });
+            try
+            {
+                SWMMModelInfo pModel = SWMMModelInfo.GetSWMMModelInfo(sInp, ref sError);
+                Assert.Equal("0:00:30", pModel.OptionSimulation.OptionImplicit.RoutingStep);
+            }
+            finally
+            {
+                File.Delete(sInp);
+            }
+        }
     }
 }

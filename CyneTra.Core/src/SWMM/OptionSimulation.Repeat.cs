@@ -48,13 +48,13 @@ namespace CyneTra.Core.SWMM
                         // place.
                         if (nStep > 0)
                         {
-                            m_pOptionImplicit.RoutingStep = ModelUtl.GetTime(nStep, true);
+                            m_pOptionImplicit.RoutingStep = ModelUtl.GetTime(nStep, false);
                             m_pOptionImplicit.ReportStep = m_pOptionImplicit.RoutingStep;
 
                             var nReportStep = ModelUtl.GetSeconds(this.OptionTimeSteps.ReportStep);
                             // Example: report 15 s with implicit routing 30 s is raised to 30 s.
                             if (nReportStep < nStep) nReportStep = nStep;
-                            m_pOptionImplicit.ReportStep = ModelUtl.GetTime(nReportStep, true);//Report Step is greater or equal to Routing Step
+                            m_pOptionImplicit.ReportStep = ModelUtl.GetTime(nReportStep, false);//Report Step is greater or equal to Routing Step
                         }
                     }
 

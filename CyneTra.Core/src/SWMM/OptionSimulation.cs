@@ -52,7 +52,7 @@ namespace CyneTra.Core.SWMM
                         // at their own defaults.
                         if (nSeconds > 0)
                         {
-                            m_pOptionImplicit.RoutingStep = Utl.ModelUtl.GetTime(nSeconds, true);
+                            m_pOptionImplicit.RoutingStep = Utl.ModelUtl.GetTime(nSeconds, false);
                             m_pOptionImplicit.ReportStep = m_pOptionImplicit.RoutingStep;
                             int nReportSeconds = Utl.ModelUtl.GetSeconds(OptionTimeSteps.ReportStep);
                             // The implicit report step is never shorter than its routing step,
@@ -60,7 +60,7 @@ namespace CyneTra.Core.SWMM
                             // s stays 900 s.
                             if (nReportSeconds < nSeconds) nReportSeconds = nSeconds;
 
-                            m_pOptionImplicit.ReportStep = Utl.ModelUtl.GetTime(nReportSeconds, true);
+                            m_pOptionImplicit.ReportStep = Utl.ModelUtl.GetTime(nReportSeconds, false);
                         }
                     }
 
