@@ -32,12 +32,11 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns this record itself, typed as RDII. The node's RDII then refers to this instance,
-        /// including its AssetId.
+        /// Returns a copy of the record, so after SaveData the node and the grid row stay apart.
         /// </summary>
         public RDII GetRec()
         {
-            return this;
+            return new RDII { Descript = Descript, UHgroup = UHgroup, SewerArea = SewerArea };
         }
 
         /// <summary>

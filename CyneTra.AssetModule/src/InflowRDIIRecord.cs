@@ -37,12 +37,11 @@ namespace CyneTra.AssetModule
 
 
         /// <summary>
-        /// Returns this row itself, not a copy. After SaveData the node's RDII is the row object,
-        /// AssetId included, so later edits to the row change the node.
+        /// Returns a copy of the row, so after SaveData the node and the grid row stay apart.
         /// </summary>
         public Editor.SWMM.RDII GetRec()
         {
-            return this;
+            return new Editor.SWMM.RDII { Descript = Descript, UHgroup = UHgroup, SewerArea = SewerArea };
         }
 
         /// <summary>

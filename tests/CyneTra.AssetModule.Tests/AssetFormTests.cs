@@ -257,6 +257,22 @@ public sealed class AssetFormTests : IDisposable
     }
 
     [Fact]
+    public void AnEditAfterSavingTheRdiiTableStaysOutOfTheJunctionUntilSavedAgain()
+    {
+        using var project = new RiskProject();
+        var junctions = new List<Core.SWMM.Junction> { new Core.SWMM.Junction { AssetId = "J1", Inflows = new Editor.SWMM.Inflow { RDII = new Editor.SWMM.RDII { UHgroup = "UH1", SewerArea = 3 } } } };
+        using var table = new frmEditTable();
+        Assert.True(table.Init(EditTableType.InflowsRDII, junctions));
+        table.Show();
+        var view = (GridView)Find<DevExpress.XtraGrid.GridControl>(table, "gridControl1").MainView;
+        view.SetRowCellValue(0, "SewerArea", 5d);
+        Find<ToolStrip>(table, "toolStrip1").Items["btnSave"].PerformClick();
+        view.SetRowCellValue(0, "SewerArea", 9d);
+
+        Assert.Equal(5, junctions[0].Inflows.RDII.SewerArea);
+    }
+
+    [Fact]
     public void TheIdSearchFindsTheAssetsByIdAndZoomsToTheOneChosen()
     {
         using var project = new RiskProject();
