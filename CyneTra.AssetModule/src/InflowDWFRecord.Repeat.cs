@@ -36,12 +36,11 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns this record itself, typed as DWF. After SaveData, the node's DWFs list holds the
-        /// record instances, including their AssetId, not separate copies.
+        /// Returns a copy of the record, so after SaveData the node and the grid row stay apart.
         /// </summary>
         public DWF GetRec()
         {
-            return this;
+            return new DWF { Descript = Descript, Pollut = Pollut, Base = Base, Pat1 = Pat1, Pat2 = Pat2, Pat3 = Pat3, Pat4 = Pat4 };
         }
 
         /// <summary>

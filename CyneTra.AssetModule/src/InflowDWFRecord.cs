@@ -39,12 +39,11 @@ namespace CyneTra.AssetModule
         }
 
         /// <summary>
-        /// Returns this row itself, not a copy. After SaveData the node's list holds the row
-        /// object, AssetId included, so later edits to the row change the node directly.
+        /// Returns a copy of the row, so after SaveData the node and the grid row stay apart.
         /// </summary>
         public Editor.SWMM.DWF GetRec()
         {
-            return this;
+            return new Editor.SWMM.DWF { Descript = Descript, Pollut = Pollut, Base = Base, Pat1 = Pat1, Pat2 = Pat2, Pat3 = Pat3, Pat4 = Pat4 };
         }
 
         /// <summary>

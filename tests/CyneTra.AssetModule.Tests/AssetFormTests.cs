@@ -273,6 +273,22 @@ public sealed class AssetFormTests : IDisposable
     }
 
     [Fact]
+    public void AnEditAfterSavingTheDwfTableStaysOutOfTheJunctionUntilSavedAgain()
+    {
+        using var project = new RiskProject();
+        var junctions = new List<Core.SWMM.Junction> { new Core.SWMM.Junction { AssetId = "J1", Inflows = new Editor.SWMM.Inflow { DWFs = new List<Editor.SWMM.DWF> { new Editor.SWMM.DWF { Base = 3 } } } } };
+        using var table = new frmEditTable();
+        Assert.True(table.Init(EditTableType.InflowsDWF, junctions));
+        table.Show();
+        var view = (GridView)Find<DevExpress.XtraGrid.GridControl>(table, "gridControl1").MainView;
+        view.SetRowCellValue(0, "Base", 5d);
+        Find<ToolStrip>(table, "toolStrip1").Items["btnSave"].PerformClick();
+        view.SetRowCellValue(0, "Base", 9d);
+
+        Assert.Equal(5, junctions[0].Inflows.DWFs[0].Base);
+    }
+
+    [Fact]
     public void TheIdSearchFindsTheAssetsByIdAndZoomsToTheOneChosen()
     {
         using var project = new RiskProject();
