@@ -99,4 +99,38 @@ public sealed class ChangeAssetIdTests : IDisposable
         }).Wait();
         Assert.Equal(new[] { "P2", "P9" }, ids.OrderBy(id => id));
     }
+
+    [Fact]
+    public void ClosingTheScenarioQuestionChangesNoId()
+    {
+        // With a second scenario the three-way question is asked; the user closes it instead.
+        Assert.True(AssetService.GetInstance().SaveScenarioInfoToDB(new List<ScenarioInfo> { new() { Name = "Base", Parenent = "" }, new() { Name = "Other", Parenent = "Base" } }));
+        int ticks = 0;
+        AssetFormTests.Drive(AssetModule.ChangeID, forms =>
+        {
+            var form = forms.OfType<frmChangeAssetID>().SingleOrDefault();
+            if (form == null) return false;
+            var items = ((ToolStrip)form.Controls.Find("toolStrip1", true).Single()).Items;
+            ((ToolStripComboBox)items["cmbAssetType"]).SelectedIndex = (int)WaterAssetType.Pipe;
+            var row = ((List<Utl.Record>)((DevExpress.XtraGrid.GridControl)form.Controls.Find("gridControl1", true).Single()).DataSource)[0];
+            (row.OriginalID, row.NewID) = ("P1", "P9");
+            form.BeginInvoke(new Action(items["btnChangeID"].PerformClick));
+            return true;
+        }, forms =>
+        {
+            var question = forms.OfType<frmConfirmation>().SingleOrDefault();
+            if (question == null) return false;
+            question.Close();
+            return true;
+        }, forms =>
+        {
+            // A change would report its total; give it two seconds to show.
+            if (!messages.Any(m => m.StartsWith("Total changed IDs")) && ticks++ < 40) return false;
+            forms.OfType<frmChangeAssetID>().Single().Close();
+            return true;
+        });
+
+        Assert.DoesNotContain(messages, m => m.StartsWith("Total changed IDs"));
+        Assert.Equal(new[] { "P1", "P2" }, ModelService.GetInstance().ModelInfo.Pipes.Select(p => p.AssetId));
+    }
 }

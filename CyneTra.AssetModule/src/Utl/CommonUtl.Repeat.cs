@@ -11,8 +11,8 @@ namespace CyneTra.AssetModule.Utl
     public class CommonUtl
     {
         /// <summary>
-        /// Returns Cance if the form fails to initialise, or if the user closes the dialog without
-        /// confirming.
+        /// Returns Cance if the form fails to initialise, and Cancel if the user closes the dialog
+        /// without confirming.
         /// </summary>
         public static ConfirmResult GetConfirmation(ConfirmationInfo pConfirmInfo)
         {
@@ -33,7 +33,7 @@ namespace CyneTra.AssetModule.Utl
             });
 
             if (!frm.m_bOK || frm.m_pConfirmInfo == null)
-                return ConfirmResult.Cance;
+                return ConfirmResult.Cancel;
 
             return frm.m_pConfirmInfo.ConfirmResult;
         }

@@ -45,8 +45,8 @@ namespace CyneTra.AssetModule.Utl
                 frm.Shown += (s, e) => frm.Activate();
                 frm.ShowDialog(new Win32Window(helper.Handle));
             });
-            // A false m_bOK or a cleared m_pConfirmInfo both yield not_come.
-            if (frm.m_bOK == false || frm.m_pConfirmInfo == null) return ConfirmResult.not_come;
+            // A dialog closed without a choice counts as Cancel, as callers stop only on Cancel.
+            if (frm.m_bOK == false || frm.m_pConfirmInfo == null) return ConfirmResult.Cancel;
 
             return frm.m_pConfirmInfo.ConfirmResult;
         }
